@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Cheater
+{
+    /// <summary>
+    /// Holds no logic.
+    /// </summary>
+    public class FpsCounter : MonoBehaviour
+    {
+    }
+}

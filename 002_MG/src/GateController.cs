@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// Empty abstract base shared by gate components.
+/// </summary>
+public abstract class GateController : MonoBehaviour
+{
+}

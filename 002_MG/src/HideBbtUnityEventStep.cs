@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class HideBbtUnityEventStep : MonoBehaviour
+{
+    public void HideActiveBbt()
+    {
+        InterfaceController.Instance.HideBbt();
+    }
+}

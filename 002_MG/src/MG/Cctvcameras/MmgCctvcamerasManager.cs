@@ -1,0 +1,13 @@
+using MG.Base;
+using System;
+
+namespace MG.Cctvcameras
+{
+    /// <summary>
+    /// Kept only for compatibility.
+    /// </summary>
+    [Obsolete]
+    public class MmgCctvcamerasManager : AMgSingleStageManager<MmgCctvcamerasStage.State>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using MG.Base;
+
+namespace MG.Friendsfears
+{
+    [Obsolete]
+    public class MgFriendsfears : AMgSingleStageManager<MgFriendsfearsStage.State>
+    {
+        
+    }
+}

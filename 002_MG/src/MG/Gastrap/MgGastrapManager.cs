@@ -1,0 +1,11 @@
+using System;
+using MG.Base;
+
+namespace MG.Gastrap
+{
+    [Obsolete]
+    public class MgGastrapManager : AMgSingleStageManager<MgGastrapStage.State>
+    {
+        
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using MG.Base;
+
+namespace MG.Scanningbarrier
+{
+    [Obsolete]
+    public class MgScanningbarrier : AMgSingleStageManager<MgScanningbarrierStage.State>
+    {
+    }
+}

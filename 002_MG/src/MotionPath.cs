@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component that identifies a knot's motion path collider.
+/// </summary>
+public class MotionPath : MonoBehaviour
+{
+}

@@ -1,0 +1,12 @@
+namespace Notes
+{
+    /// <summary>
+    /// Zero value is InZZ.
+    /// </summary>
+    public enum NoteType
+    {
+        InZZ,
+        InInvZone,
+        OnLocation
+    }
+}

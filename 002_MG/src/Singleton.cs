@@ -1,0 +1,40 @@
+using UnityEngine;
+
+/// <summary>
+/// Instance points at the most recently awakened component and is cleared on destroy.
+/// </summary>
+public abstract class StaticInstance<T> : MonoBehaviour where T : MonoBehaviour
+{
+    public static T Instance { get; private set; }
+    protected virtual void Awake() => Instance = this as T;
+    protected virtual void OnDestroy() => Instance = null;
+    protected virtual void OnApplicationQuit() => Destroy(gameObject);
+}
+
+public abstract class Singleton<T> : StaticInstance<T> where T : MonoBehaviour
+{
+    /// <summary>
+    /// A second instance does not replace the first, but it stays alive.
+    /// </summary>
+    protected override void Awake()
+    {
+        if (Instance != null)
+        {
+            return;
+        }
+
+        base.Awake();
+    }
+}
+
+public abstract class PersistentSingleton<T> : Singleton<T> where T : MonoBehaviour
+{
+    /// <summary>
+    /// Persistence is applied even when this instance did not become Instance.
+    /// </summary>
+    protected override void Awake()
+    {
+        base.Awake();
+        DontDestroyOnLoad(gameObject);
+    }
+}

@@ -1,0 +1,35 @@
+using UnityEngine;
+
+public class WaitForFrames : CustomYieldInstruction
+{
+    private int _frameCount;
+    private bool _isLock;
+
+    /// <summary>
+    /// Waits numberOfFrames frames. With isLock the LockController is held, and it is released once
+    /// keepWaiting is polled exactly on the target frame.
+    /// </summary>
+    public WaitForFrames(int numberOfFrames, bool isLock)
+    {
+        _frameCount = Time.frameCount + numberOfFrames;
+        _isLock = isLock;
+        if (_isLock && LockController.Instance)
+        {
+            LockController.Instance.Lock(this);
+        }
+    }
+
+    public override bool keepWaiting
+    {
+        get
+        {
+            if (Time.frameCount == _frameCount && LockController.Instance)
+            {
+                LockController.Instance.UnLock(this);
+            }
+
+            // Zero or negative frames finish at once, and then no unlock happens.
+            return Time.frameCount < _frameCount;
+        }
+    }
+}
