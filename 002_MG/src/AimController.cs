@@ -27,7 +27,7 @@ public class AimController : MonoBehaviour
         {
             if (_setAim)
             {
-                _setStoneSpawner.DestroyStone(isPositive: true);
+                _setStoneSpawner.DestroyStone(spawnNext: true);
             }
         });
     }

@@ -1,9 +1,9 @@
-public class BitOperations
+public static class BitOperations
 {
     /// <summary>
     /// index is a bit mask, not a bit position; Add(5, 2) gives 7.
     /// </summary>
-    public static int Add(int memory, int index)
+    public static int Add(this int memory, int index)
     {
         return memory |= index;
     }
@@ -20,14 +20,14 @@ public class BitOperations
         return memory;
     }
 
-    public static bool Contains(int memory, int index)
+    public static bool Contains(this int memory, int index)
     {
         // True only when every bit in index is set; Contains(5, 6) is false.
         return (memory & index) == index;
     }
 }
 
-public class Bits
+public static class Bits
 {
     private static int[] bits = {
         1, 2, 4, 8, 16, 32, 64, 128, 256, 512, 1024, 2048,
@@ -40,7 +40,7 @@ public class Bits
     /// </summary>
     private static int[] masks = {255, 65280, 16711680, -16777216};
 
-    public static int GetBit(int index)
+    public static int GetBit(this int index)
     {
         // index must be 0 to 31; index 31 gives the sign bit.
         return bits[index];

@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
-using GameLogic.Components.BoostersSystem;
 using Sirenix.Utilities;
 using UnityEngine.Audio;
 

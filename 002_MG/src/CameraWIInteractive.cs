@@ -117,7 +117,7 @@ public class CameraWIInteractive : InteractiveManager
             Cursor.visible = false;
             
             var currentPosition = StaticInstance<CameraController>.Instance.Camera.transform.position;
-            var difference = Helpers.GetPointerPosition() - _prevMousePosition;
+            var difference = Helpers.GetPointerPosition() - (Vector2)_prevMousePosition;
 
             // The sign looks one _maxStep ahead in the drag direction, so movement stops before
             // the camera crosses a third of the screen size from the origin. Example: width 1920

@@ -3,9 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-using EzySlice;
 
-using Galrelio.Utils;
 
 using DialogueSystem;
 

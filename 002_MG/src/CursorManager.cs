@@ -127,7 +127,7 @@ public class CursorManager : SerializedMonoBehaviour
     /// </summary>
     /// <param name="cursorType">Тип курсора.</param>
     /// <param name="isInterface">Находится ли курсор над интерфейсом.</param>
-    public void ShowCursor(CURSORTYPE cursorType, bool isInterface)
+    public void ShowCursor(CURSORTYPE cursorType = CURSORTYPE.DEFAULT, bool isInterface = false)
     {
         // Stops any running animation, so only one cursor animation runs at a time.
         StopAllCoroutines();

@@ -8,7 +8,7 @@ public class DesktopScreenSaver
     /// Writes SCRNSAVE.EXE and ScreenSaveActive under HKCU\Control Panel\Desktop through reg.exe;
     /// timeOutMin is not used here.
     /// </summary>
-    public static void Set(string pathToScr, bool isActive, int timeOutMin = 1)
+    public static void Set(string pathToScr, bool isActive = true, int timeOutMin = 1)
     {
         if (!File.Exists(pathToScr))
         {

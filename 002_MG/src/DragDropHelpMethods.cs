@@ -31,7 +31,7 @@ public class DragDropHelpMethods
     /// Default becomes lazy drag: the next press ends it. Real drag ends on release. The first
     /// update precedes the yield so the press that began the drag is not read as the stop.
     /// </summary>
-    public static IEnumerator DragCoroutine(Action<DRAGTYPE> onUpdate, Action<DRAGTYPE> onCheckStop, DRAGTYPE dragType = DRAGTYPE.DEFAULT)
+    public static IEnumerator DragCoroutine(Action<DRAGTYPE> onUpdate, Action<DRAGTYPE> onCheckStop = null, DRAGTYPE dragType = DRAGTYPE.DEFAULT)
     {
         if (dragType == DRAGTYPE.DEFAULT)
         {

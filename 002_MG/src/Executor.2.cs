@@ -1,9 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Galrelio.NestedObjects;
-using Galrelio.NestedObjects.PC;
-using GameSystems.Navigation.UI.StackElements;
 using UnityEngine;
 using UnityEngine.Localization.Settings;
 using UnityEngine.UI;
@@ -103,9 +100,9 @@ public class Executor : MonoBehaviour, GameSystems.IGameSystem
     /// Coroutines run on Instance, so they stop when this object is destroyed or Unload stops all
     /// coroutines, even if the caller is still alive.
     /// </summary>
-    public static Coroutine Execute(List<ActionStep> actionSteps, GameObject action = null, Action executionComplete = null)
+    public static Coroutine Execute(List<ActionStep> actionSteps, GameObject action = null, Action onComplete = null)
     {
-        return Instance.StartCoroutine(ExecuteCoroutine(actionSteps, action, executionComplete));
+        return Instance.StartCoroutine(ExecuteCoroutine(actionSteps, action, onComplete));
     }
 
     private static IEnumerator ExecuteCoroutine(List<ActionStep> actionSteps, GameObject action = null, Action executionComplete = null)

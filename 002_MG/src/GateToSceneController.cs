@@ -1,4 +1,3 @@
-using EasyButtons;
 using HintSystem;
 using Map;
 using Newtonsoft.Json;

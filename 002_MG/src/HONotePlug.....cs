@@ -1,8 +1,4 @@
-using Galrelio.UIElements.Runtime;
-using Galrelio.UIElements.Runtime.API.Mil;
-using Holders;
 using HOSystem;
-using VelbeRel;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -834,7 +830,7 @@ public class HOBigNoteController : MonoBehaviour, IPointerDownHandler, IPointerE
             {
                 if (InterfaceController.Instance != null)
                 {
-                    InterfaceController.Instance.ShowBbtRequest(bbt, null, isBeautiful: false);
+                    InterfaceController.Instance.ShowBbtRequest(bbt, null, false);
                 }
             }));
         }

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using HOSystem;
-using Localization;
 using Sirenix.OdinInspector;
 using Spine;
 using Spine.Unity;
-using SRDebugger.Services;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -15,7 +13,6 @@ using UnityEngine.Timeline;
 using UnityEngine.UI;
 using Utilities;
 using Animator = UnityEngine.Animator;
-using HOBBT = HOSystem.PlayableSystem.TimelineExt;
 
 /// <summary>
 /// Clickable small note that opens its big note; child notes listed here get this note as their

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Linq;
-using UpdatedDialogueSystem;
 using DialogueSystem;
 
 public class IconController : IconControllerBase, IPointerDownHandler

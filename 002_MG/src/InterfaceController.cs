@@ -406,7 +406,7 @@ public class InterfaceController : MonoBehaviour, IGameSystem
 
     public void ShowHOWinRequest()
     {
-        _storage.Add(new UIRequestPanel("Panel", "inventoryPanel"));
+        _storage.Add(new UIRequestPanel("Panel", "inventoryPanel", true));
         _storage.Add(new UIRequest("ShowHOWin"));
         PushRequestToQueue();
     }
@@ -664,7 +664,7 @@ public class InterfaceController : MonoBehaviour, IGameSystem
         }
     }
 
-    public void OpenMessageWindow(string message, bool toShowOnlyOkButton, Action buttonOkYesListener = null, 
+    public void OpenMessageWindow(string message, bool toShowOnlyOkButton = true, Action buttonOkYesListener = null, 
         Action buttonNoListener = null)
     {
         _messageWindow.Open(message, toShowOnlyOkButton, buttonOkYesListener, buttonNoListener);

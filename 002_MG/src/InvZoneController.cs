@@ -1,4 +1,3 @@
-using AdventureQuestCreator.ActionSteps;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;

@@ -5,7 +5,6 @@ using System.Linq;
 using DialogueSystem;
 using GameSystems;
 using InventorySaveSystem;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using GameSystems;
-using Scripts.Editor.GameSystems.ActionList;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Sirenix.OdinInspector;
-using Galrelio.UIElements.Runtime;
 using DG.Tweening;
 
 /// <summary>

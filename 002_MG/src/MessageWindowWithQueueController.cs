@@ -52,9 +52,9 @@ public class MessageWindowWithQueueController : MonoBehaviour
         }
     }
 
-    public static void AddMessageInQueue(string message, bool toShowOnlyOkButton, Action buttonOkYesListener = null, Action buttonNoListener = null)
+    public static void AddMessageInQueue(string message, bool showOkOnly = true, Action onPositiveCallback = null, Action onNegativeCallback = null)
     {
-        _messagesQueue.Enqueue(new MessageParameters(message, toShowOnlyOkButton, buttonOkYesListener, buttonNoListener));
+        _messagesQueue.Enqueue(new MessageParameters(message, showOkOnly, onPositiveCallback, onNegativeCallback));
 
         if (Instance != null)
         {

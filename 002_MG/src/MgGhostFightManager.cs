@@ -1,4 +1,3 @@
-using Match3.Core;
 using Newtonsoft.Json;
 using Spine.Unity;
 using System.Collections;

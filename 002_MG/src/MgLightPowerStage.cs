@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Galrelio.Common;
 using DG.Tweening;
-using Euphoria.Galrelio.Core.Common.Tween;
 using JetBrains.Annotations;
 using MG.Base;
 using UnityEngine;
@@ -82,7 +80,7 @@ public class MgLightPowerStage : AMgStageController<MgLightPowerStage.State>
 		LockController.Instance.Lock(this);
 
 		// The win steps run first, and the fade-out and base EndStage follow once they complete.
-		Executor.Execute(_winSteps, (System.Action)null, () =>
+		Executor.Execute(_winSteps, (GameObject)null, () =>
 			_canvasGroup
 				.DOFade(0, 0.5f)
 				.OnComplete(() =>

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using DG.Tweening;
 using MG.Base;
-using StaticHelpers;
 
 /// <summary>
 /// Drag-and-drop stage; saved state holds, per piece, the index of its point, or -1 for none.

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using SaveController;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -21,7 +21,7 @@ public class MgProgressBar : MonoBehaviour
         _filledImage = GetComponent<Image>();
     }
 
-    public void SetProgress(int newValue, bool shouldBeAnimated, System.Action callback = null)
+    public void SetProgress(int newValue, bool shouldBeAnimated = false, System.Action callback = null)
     {
         // 0 and size are both accepted; a value out of range is logged and the callback is never
         // invoked.

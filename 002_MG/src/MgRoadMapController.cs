@@ -5,8 +5,6 @@ using System.Linq;
 using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
-using Quests;
-using UI;
 using Utilities;
 using UnityEngine;
 using UnityEngine.UI;

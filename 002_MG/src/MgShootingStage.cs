@@ -3,8 +3,6 @@ using System.Collections;
 using System.Linq;
 using DG.Tweening;
 using MG.Base;
-using Quests;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using System.Collections;
-using Common.Animation;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Common.Animation;
 using DG.Tweening;
 using UnityEngine;
 using Utilities;

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Core_AudioSystem;
-using Localization;
 using Newtonsoft.Json;
 using UnityEngine;
 

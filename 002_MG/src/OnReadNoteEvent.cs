@@ -22,7 +22,7 @@ public class OnReadNoteEvent : ActionList
     /// <summary>
     /// alpha is an int, so only 0 or 1 are meaningful color alphas.
     /// </summary>
-    public void ReplaceSmallNote(int alpha)
+    public void ReplaceSmallNote(int alpha = 1)
     {
         if (_replaceSmallNoteAfterFirstRead != null)
         {

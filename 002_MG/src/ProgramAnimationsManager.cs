@@ -77,7 +77,7 @@ public class ProgramAnimationsManager : MonoBehaviour, IGameSystem
     /// Fades every SpriteRenderer, Image and TextMeshProUGUI under go, including go itself;
     /// functionEnd fires once from a separate timer, not from the fades.
     /// </summary>
-    public static void AnimateGameObjectAlpha(GameObject go, float fromValue, float toValue, float time, Action functionEnd)
+    public static void AnimateGameObjectAlpha(GameObject go, float fromValue, float toValue, float time, Action functionEnd = null)
     {
         var spriteRenderers = go.GetComponentsInChildren<SpriteRenderer>();
         foreach (var spriteRenderer in spriteRenderers)
@@ -102,7 +102,7 @@ public class ProgramAnimationsManager : MonoBehaviour, IGameSystem
         StartTimer(time, functionEnd);
     }
 
-    public static void AnimateSpriteAlpha(SpriteRenderer sprite, float fromValue, float toValue, float time, Action functionEnd)
+    public static void AnimateSpriteAlpha(SpriteRenderer sprite, float fromValue, float toValue, float time, Action functionEnd = null)
     {
         Instance.StartCoroutine(AnimateSpriteAlphaCoroutine(sprite, fromValue, toValue, time, functionEnd));
     }
@@ -143,7 +143,7 @@ public class ProgramAnimationsManager : MonoBehaviour, IGameSystem
         functionEnd?.Invoke();
     }
 
-    public static void AnimateLocalPosition(Transform transform, Vector3 fromValue, Vector3 toValue, float time, Action functionEnd)
+    public static void AnimateLocalPosition(Transform transform, Vector3 fromValue, Vector3 toValue, float time, Action functionEnd = null)
     {
         Instance.StartCoroutine(AnimateLocalPositionCoroutine(transform, fromValue, toValue, time, functionEnd));
     }
@@ -242,7 +242,7 @@ public class ProgramAnimationsManager : MonoBehaviour, IGameSystem
         functionEnd?.Invoke();
     }
 
-    public static void AnimateLocalScale(Transform transform, Vector3 fromValue, Vector3 toValue, float time, Action functionEnd)
+    public static void AnimateLocalScale(Transform transform, Vector3 fromValue, Vector3 toValue, float time, Action functionEnd = null)
     {
         Instance.StartCoroutine(AnimateLocalScaleCoroutine(transform, fromValue, toValue, time, functionEnd));
     }
@@ -312,7 +312,7 @@ public class ProgramAnimationsManager : MonoBehaviour, IGameSystem
         functionEnd?.Invoke();
     }
 
-    public static void AnimateTextAlpha(TextMeshProUGUI textUI, float fromValue, float toValue, float time, Action functionEnd)
+    public static void AnimateTextAlpha(TextMeshProUGUI textUI, float fromValue, float toValue, float time, Action functionEnd = null)
     {
         Instance.StartCoroutine(AnimateTextAlphaCoroutine(textUI, fromValue, toValue, time, functionEnd));
     }
@@ -378,7 +378,7 @@ public class ProgramAnimationsManager : MonoBehaviour, IGameSystem
         functionEnd?.Invoke();
     }
 
-    public static void AnimateImageAlpha(Image image, float fromValue, float toValue, float time, Action functionEnd)
+    public static void AnimateImageAlpha(Image image, float fromValue, float toValue, float time, Action functionEnd = null)
     {
         // The Image overload shares the CanvasGroup coroutine's name and is selected by parameter
         // type.

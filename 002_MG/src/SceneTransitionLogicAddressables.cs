@@ -181,7 +181,7 @@ public class SceneTransitionLogicAddressables : ISceneTransitionLogic
         }
     }
 
-    private class SceneData
+    public class SceneData
     {
         public bool IsAddressableScene;
         public AsyncOperationHandle<SceneInstance> AdressableSceneHandler;

@@ -1,13 +1,13 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class SetInputStepMethods
+public static class SetInputStepMethods
 {
     /// <summary>
     /// Turns clicks and raycast hits on or off for one object: its 2D colliders, CanvasGroup, and
     /// its Image or EmptyGraphic.
     /// </summary>
-    public static void SetInput(GameObject obj, bool isOn)
+    public static void SetInput(this GameObject obj, bool isOn)
     {
         Collider2D[] colliders = obj.GetComponents<Collider2D>();
         foreach (var col in colliders)

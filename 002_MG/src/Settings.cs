@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Bits;
+using static Bits;
 using UnityEngine;
 
 /// <summary>

@@ -222,7 +222,7 @@ public class SkipHintTimerManager
     /// Resets the charge to 0 and saves it before playing the discharge clip; the timer coroutine
     /// starts only when that clip completes.
     /// </summary>
-    public static void PlayPressedButtonClip(bool isSkip)
+    public static void PlayPressedButtonClip(bool isSkip = false)
     {
         SkeletonGraphic spineData = isSkip ? _skipAnimation : _hintAnimation;
 
@@ -404,7 +404,7 @@ public class SkipHintTimerManager
     /// <summary>
     /// Skip and hint are handled separately; a null array is treated as having no extra animations.
     /// </summary>
-    public static void HandleAdditionalChargeAnimation(bool isForSkip, bool state)
+    public static void HandleAdditionalChargeAnimation(bool isForSkip, bool state = false)
     {
         if (isForSkip && _additionalChargingSkipAnimations != null)
         {

@@ -1,4 +1,3 @@
-using MyBox;
 using Spine.Unity;
 using UnityEngine;
 

@@ -41,7 +41,7 @@ public class StepPlaySpineAnimationExecutor : IStepExecutor
 
         if (!toPlay.Bool)
         {
-            LockController.Instance.Lock(executorReference: this);
+            LockController.Instance.Lock(this);
             entry.Interrupt += InterruptedAnimation;
             
             // Unsubscribes itself so a later interrupt cannot complete the step a second time.
@@ -66,14 +66,14 @@ public class StepPlaySpineAnimationExecutor : IStepExecutor
     }
 
     /// <summary>
-    /// Restores the pose on load without playing; Bool here is passed as findHidden, not as a loop
-    /// flag.
+    /// Restores the pose on load without playing; Bool is the loop flag here too, so a looping
+    /// animation is sampled at its start and any other at its end.
     /// </summary>
     public void Load(ActionStep step)
     {
         ISkeletonAnimation component = step.Obj.GetComponent<ISkeletonAnimation>();
 
-        bool animationSampled = SpineUtils.SampleAnimationAtStartEnd(component, animationName: step.String1, findHidden: step.Bool);
+        bool animationSampled = SpineUtils.SampleAnimationAtStartEnd(component, animationName: step.String1, isLooped: step.Bool);
         
         if (!animationSampled)
         {

@@ -17,7 +17,7 @@ public class SwitchButtonHandler : InterfaceRequestHandler
 
         // Additive mode touches only the listed buttons. Override mode also switches every
         // unlisted button off, and State is ignored.
-        if (ssbRequest.Mode == ButtonSetMode.AdditiveMode)
+        if (ssbRequest.Mode == SetButtonMode.Additive)
         {
             AdditiveMode(ssbRequest.State, ssbRequest.ActiveButtons);
         }

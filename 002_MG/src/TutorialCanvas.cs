@@ -4,7 +4,6 @@ using System.Linq;
 
 using DG.Tweening;
 
-using Galrelio.Utils;
 
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -9,7 +9,7 @@ public class WaitForFrames : CustomYieldInstruction
     /// Waits numberOfFrames frames. With isLock the LockController is held, and it is released once
     /// keepWaiting is polled exactly on the target frame.
     /// </summary>
-    public WaitForFrames(int numberOfFrames, bool isLock)
+    public WaitForFrames(int numberOfFrames, bool isLock = false)
     {
         _frameCount = Time.frameCount + numberOfFrames;
         _isLock = isLock;

@@ -1,13 +1,13 @@
 using System.Collections;
 using UnityEngine;
 
-public class WaitForSecondsHelper
+public static class WaitForSecondsHelper
 {
     /// <summary>
     /// Accumulates scaled deltaTime per frame, so pausing time scale stalls the wait and the total
     /// can exceed timeToWait by up to one frame.
     /// </summary>
-    public static IEnumerator WaitRoutine(float timeToWait)
+    public static IEnumerator WaitRoutine(this float timeToWait)
     {
         float timePassed = 0f;
 

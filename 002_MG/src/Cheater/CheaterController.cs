@@ -1,4 +1,3 @@
-using Utilities.Attributes;
 using UnityEngine;
 
 namespace Cheater

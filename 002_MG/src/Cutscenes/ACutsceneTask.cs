@@ -1,6 +1,5 @@
 using System;
 using Galrelio.UIElements;
-using Craft;
 using UnityEngine;
 
 namespace Cutscenes

@@ -119,7 +119,7 @@ namespace HOSystem
                     }
 
                     // Only closes the zone when the flag is on, even for the last stage.
-                    if (_hOController.GetHOType == ControllerType.MAIN && _isCloseNotesAndZZOnWin && PlayerInfo.Instance.ActiveZone != null && PlayerInfo.Instance.ActiveZone is ZZController)
+                    if (_hOController.GetHOType == UniversalHOController.HOType.HO && _isCloseNotesAndZZOnWin && PlayerInfo.Instance.ActiveZone != null && PlayerInfo.Instance.ActiveZone is ZZController)
                     {
                         (PlayerInfo.Instance.ActiveZone as ZZController).CloseZone();
                     }

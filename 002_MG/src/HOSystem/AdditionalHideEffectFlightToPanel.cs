@@ -70,7 +70,7 @@ namespace HOSystem
             // The original is hidden at once and only the copy animates, so the scene item cannot
             // be clicked again during the flight.
             _flyingObject.gameObject.SetActive(false);
-            var flyingObjectCopy = Instantiate(_flyingObject.gameObject, _flyingObject.transform.parent);
+            var flyingObjectCopy = UnityEngine.Object.Instantiate(_flyingObject.gameObject, _flyingObject.transform.parent);
             // Reparented next to the item panel, so the copy can move over the panels rather than
             // being clipped or sorted inside the item's own hierarchy.
             flyingObjectCopy.transform.SetParent(HOManager.Instance.ItemPanel.transform.parent);
@@ -87,7 +87,7 @@ namespace HOSystem
                 {
                     flyingObjectCopy.transform.DOScale(scaleStartFinish, 0.2f).OnComplete(() =>
                     {
-                        Destroy(flyingObjectCopy);
+                        UnityEngine.Object.Destroy(flyingObjectCopy);
                     });
                 });
             });

@@ -58,7 +58,7 @@ namespace HOSystem
                 
                 // The shape module is a struct wrapper; setting its sprite still applies to the
                 // spawned particle system.
-                var particleShape = Instantiate(HOManager.Instance.FindParticlePrefab, image.transform.position, image.transform.rotation, image.transform.parent).GetComponent<ParticleSystem>().shape;
+                var particleShape = UnityEngine.Object.Instantiate(HOManager.Instance.FindParticlePrefab, image.transform.position, image.transform.rotation, image.transform.parent).GetComponent<ParticleSystem>().shape;
                 particleShape.sprite = image.sprite;
             }
 

@@ -48,7 +48,7 @@ namespace HOSystem
         public override void ShowEffect(Action endFunction, Action fullyEndFunction)
         {
             var localizedText = LocalizationController.GetLocalizedString("level_ho_tasks", _localizationKey);
-            GameObject textyGO = Instantiate(HOManager.Instance.FindTextPrefab, _spawnPoint.position, _spawnPoint.rotation);
+            GameObject textyGO = UnityEngine.Object.Instantiate(HOManager.Instance.FindTextPrefab, _spawnPoint.position, _spawnPoint.rotation);
             // Sorting order 130 draws the text above the scene; the prefab must have a Canvas and
             // a TextMeshProUGUI on its root.
             textyGO.GetComponent<Canvas>().sortingOrder = 130;
@@ -59,7 +59,7 @@ namespace HOSystem
 
             text.DOFade(0f, ANIM_TIME).OnComplete(() =>
             {
-                Destroy(textyGO);
+                UnityEngine.Object.Destroy(textyGO);
             });
 
             if (_isWithLock)

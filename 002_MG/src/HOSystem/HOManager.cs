@@ -124,7 +124,7 @@ namespace HOSystem
         /// change. Only a SpriteRenderer or an Image on the root is handled; with neither, nothing
         /// is shown but functionEnd still fires after 0.6 s.
         /// </summary>
-        public static void HideSpriteWithFx(GameObject spriteGO, Action functionEnd)
+        public static void HideSpriteWithFx(GameObject spriteGO, Action functionEnd = null)
         {
             float speedHideSprite = 0.6f;
             //SpriteRenderer
@@ -300,7 +300,7 @@ namespace HOSystem
         /// Turns all child Collider2Ds on or off. A root Image also turns raycast targets on or off
         /// for all child Images. Null is ignored.
         /// </summary>
-        public static void SetInputGameObject(GameObject gameObject, bool isInput)
+        public static void SetInputGameObject(GameObject gameObject, bool isActive)
         {
             if (gameObject == null) return;
             
@@ -308,12 +308,12 @@ namespace HOSystem
                 gameObject.GetComponentsInChildren<Collider2D>();
             for (int i = 0; i < listRenderer.Length; i++)
             {
-                listRenderer[i].enabled = isInput;
+                listRenderer[i].enabled = isActive;
             }
 
             if (gameObject.GetComponent<Image>() != null)
             {
-                SetInputImage(gameObject, isInput);
+                SetInputImage(gameObject, isActive);
             }
         }
 

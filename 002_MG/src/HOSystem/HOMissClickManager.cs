@@ -38,20 +38,18 @@ namespace HOSystem
         }            
         
         /// <summary>
-        /// Only a plain HOController or a MAIN-type UniversalHOController shows the effect; nothing
+        /// Only a plain HOController or an HO-type UniversalHOController shows the effect; nothing
         /// happens when no search is open.
         /// </summary>
         public static void OnHOMissClick()
         {
             if (HOManager.CurrentHO != null)
             {
-                if(HOManager.CurrentHO is HOController || (HOManager.CurrentHO is UniversalHOController && (HOManager.CurrentHO as UniversalHOController).GetHOType == ControllerType.MAIN))
+                if(HOManager.CurrentHO is HOController || (HOManager.CurrentHO is UniversalHOController && (HOManager.CurrentHO as UniversalHOController).GetHOType == UniversalHOController.HOType.HO))
                 {
                     string missclickKey = HOManager.CurrentHO.HOName + "_missclicked";
-                    // The flag is written once per search name, and never in the CASUAL edition or
-                    // while the BbtController is shown.
-                    if (EditionManager.Instance.CurrentEdition != EditionManager.Edition.CASUAL && 
-                        !InterfaceController.Instance.BbtController.IsShown && 
+                    // The flag is written once per search name, and never while the BbtController is shown.
+                    if (!InterfaceController.Instance.BbtController.IsShown && 
                         !SaverAdapter.GetBool(missclickKey))
                         SaverAdapter.SetBool(missclickKey, true);
 

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Localization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

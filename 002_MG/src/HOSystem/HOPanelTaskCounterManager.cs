@@ -1,6 +1,5 @@
 using System;
 using DG.Tweening;
-using Localization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

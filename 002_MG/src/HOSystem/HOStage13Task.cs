@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using Localization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 
-using ItemPanelController;
+using static HOSystem.ItemPanelController;
 
 namespace HOSystem
 {

@@ -3,7 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Spine.Unity;
-using HOSystem.Utilities;
+using Utilities;
 using Task = HOSystem.HOTask;
 
 namespace HOSystem

@@ -1,4 +1,3 @@
-using Scripts;
 using System.Collections.Generic;
 using System;
 using UnityEngine;

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using DapperDino.UMP;
 using Sirenix.OdinInspector;
-using static HOConst;
 using UnityEngine.Localization.Settings;
-using TaskPanelController.Grid;
 
 namespace HOSystem
 {

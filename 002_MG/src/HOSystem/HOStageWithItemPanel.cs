@@ -1,10 +1,9 @@
-using DarkTonic.MasterAudio;
 using Sirenix.OdinInspector;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using static HOManager;
-using static ItemPanelController;
+using static HOSystem.HOManager;
+using static HOSystem.ItemPanelController;
 
 namespace HOSystem
 {
@@ -375,7 +374,7 @@ namespace HOSystem
             // called exactly once, either directly or through ShowCompleteEffects.
             Action functionAnimationEnd = () =>
             {
-                HOManager.Instance.ItemPanel.CompleteTask(task.TaskName);
+                HOManager.Instance.ItemPanel.CompleteTask(task.TaskName, true);
                 UpdateLockedTaskIndication();
                 if (isLastTask)
                     task.ShowCompleteEffects(_hOController, functionEnd);

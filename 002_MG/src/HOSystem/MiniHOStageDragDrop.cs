@@ -67,7 +67,7 @@ namespace HOSystem
 			}
 			foreach (HOMark mark in MarkList)
 			{
-				mark.UpdateInput(isVisible: false);
+				mark.UpdateInput(false);
 			}
 		}
 
@@ -88,7 +88,7 @@ namespace HOSystem
 					};
 					list.Add(item);
 				}
-				HOManager.Instance.MiniTaskPanel.LoadTaskPanel(_miniHOController.HOName, list, isWithZoomOutIcons: true, withoutCopy: true);
+				HOManager.Instance.MiniTaskPanel.LoadTaskPanel(_miniHOController.HOName, list, true, true);
 			}
 			else if (_panelMode == PanelMode.MiniItemPanel)
 			{
@@ -172,7 +172,7 @@ namespace HOSystem
 
 				if (!HOManager.IsMarkLockedByOtherMarks(mark, MarkList, this))
 				{
-					mark.UpdateInput(isVisible: true);
+					mark.UpdateInput(true);
 				}
 			}
 		}

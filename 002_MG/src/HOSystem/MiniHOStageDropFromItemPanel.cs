@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Utilities;
 namespace HOSystem
 {
     /// <summary>
@@ -402,6 +403,15 @@ namespace HOSystem
             // Several candidate hints may be collected; only one variant is returned.
             return HOManager.GetOneHintVariant(totalHintGameObjectsList);
 
+        }
+
+        /// <summary>
+        /// The zone the player sees now: the opened note's zone when it holds the objects, else none.
+        /// </summary>
+        private HOZoneComponent GetTopWorldZone(List<GameObject> gameObjects)
+        {
+            var zone = HOManager.CurrentOpenedNote != null ? HOManager.CurrentOpenedNote.GetComponent<HOZoneComponent>() : null;
+            return zone != null && zone.IsGameObjectsInThisZoneAndChildZones(gameObjects) ? zone : null;
         }
         /// <summary>
         /// Ids are StageName plus "_" plus the zone object name or mark name, tasks first then

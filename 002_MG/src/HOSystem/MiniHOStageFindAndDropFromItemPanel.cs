@@ -137,7 +137,7 @@ namespace HOSystem
                     HOManager.SetVisibleGameObject(task.TaskZoneGameObjects, false);
                     HOManager.SetInputGameObject(task.TaskZoneGameObjects, false);
                     if (isWithChangesInPanel)
-                        HOManager.Instance.MiniTaskPanel.CompleteTask(task.TaskName);
+                        HOManager.Instance.MiniTaskPanel.CompleteTask(task.TaskName, false);
                 }
                 else
                 {

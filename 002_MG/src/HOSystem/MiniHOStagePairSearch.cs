@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using UI_ElementsGame.Scripts;
 using Sirenix.OdinInspector;
-using RuntimeInspectorNamespace;
-using QuizCanners.Lerp;
 
 namespace HOSystem
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Galrelio.Utils;
 using TMPro;
 using UnityEngine.UI;
 using System;

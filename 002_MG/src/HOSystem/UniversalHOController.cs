@@ -1,10 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Galrelio.HOCustomContent;
-using DarkTonic.MasterAudio;
 using Map;
-using MiniHOSystem;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -19,7 +16,8 @@ namespace HOSystem
         public enum HOType
         {
             HO,
-            MiniHO
+            MiniHO,
+            Small
         }
 
         

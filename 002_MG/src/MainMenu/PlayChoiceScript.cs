@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Localization;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

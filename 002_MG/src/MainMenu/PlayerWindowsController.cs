@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using DG.Tweening;
-using Localization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -169,7 +168,7 @@ namespace MainMenu
 
             if (!IsProfileNameValid(newName))
             {
-                _messageWindow.Open(LocalizationController.GetLocalizedString("Menu", "Enter name"), showOkOnly: true);
+                _messageWindow.Open(LocalizationController.GetLocalizedString("Menu", "Enter name"), true);
                 return;
             }
 
@@ -178,7 +177,7 @@ namespace MainMenu
             {
                 if (string.Equals(str,newName, StringComparison.OrdinalIgnoreCase))
                 {
-                    _messageWindow.Open(LocalizationController.GetLocalizedString("Menu", "Player exists"), showOkOnly: true);
+                    _messageWindow.Open(LocalizationController.GetLocalizedString("Menu", "Player exists"), true);
                     return;
                 }
             }
@@ -275,7 +274,7 @@ namespace MainMenu
 
         private void DeleteProfile()
         {
-            _messageWindow.Open(LocalizationController.GetLocalizedString("Menu", "Delete profile"), onPositiveCallback: ProcessDeleteProfile);
+            _messageWindow.Open(LocalizationController.GetLocalizedString("Menu", "Delete profile"), false, ProcessDeleteProfile);
         }
 
         private void ProcessDeleteProfile()

@@ -14,7 +14,7 @@ namespace Map
     /// </summary>
     public sealed class MapManager : Singleton<MapManager>, GameSystems.IGameSystem
     {
-        public enum LocationStatus { Completed, Uncompleted, Unexplored, Blocked, Collectibles}
+        public enum LocationStatus { Completed, Uncompleted, Unexplored, Blocked, Collectibles, None}
         
         public const string MAP_SUFFIX = "map_";
         private const string MAP_TUTORIAL_NAME = "InsideMapTutorial";

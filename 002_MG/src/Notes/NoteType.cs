@@ -7,6 +7,7 @@ namespace Notes
     {
         InZZ,
         InInvZone,
-        OnLocation
+        OnLocation,
+        InPlayer
     }
 }

@@ -176,11 +176,45 @@ public static class TransformExtensions
   }
 }
 
+public static class CollectionExtensions
+{
+  public static T GetRandomElement<T>(this IList<T> list)
+  {
+    // Range's integer upper bound is exclusive, so every index is valid.
+    return list[UnityEngine.Random.Range(0, list.Count)];
+  }
+
+  public static T GetRandomElementExcept<T>(this IList<T> list, IEnumerable<T> except)
+  {
+    return list.Where(x => !except.Contains(x)).ToList().GetRandomElement();
+  }
+
+  /// <summary>
+  /// Shuffles in place (Fisher-Yates).
+  /// </summary>
+  public static void Shuffle<T>(this IList<T> list)
+  {
+    for (int i = list.Count - 1; i > 0; i--)
+    {
+      int j = UnityEngine.Random.Range(0, i + 1);
+      (list[i], list[j]) = (list[j], list[i]);
+    }
+  }
+
+  /// <summary>
+  /// A one-element list, or an empty one for a missing object.
+  /// </summary>
+  public static List<GameObject> ToListSafe(this GameObject gameObject)
+  {
+    return gameObject != null ? new List<GameObject> { gameObject } : new List<GameObject>();
+  }
+}
+
 public static class Helpers
 {
   public static Vector2 GetPointerPosition()
   {
-    return Pointer.current.position.ReadValue();
+    return UnityEngine.InputSystem.Pointer.current.position.ReadValue();
   }
 
   public static Vector3 GetMouseWorldPosition()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using AudioSystem;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
@@ -72,7 +71,7 @@ namespace VideoSystem
 
         private IEnumerator PlayAnimation()
         {        
-            AudioSystem.AudioSystem.Instance.PlayEffectSound(CommonSounds.logo_animation);
+            AudioSystem.Instance.PlayEffectSound(CommonSounds.logo_animation);
             var waitTime = 0f;
 
             if (_animator != null)
@@ -97,7 +96,7 @@ namespace VideoSystem
         /// </summary>
         private void OnSkipClick()
         {
-            AudioSystem.AudioSystem.Instance.StopAllEffects();
+            AudioSystem.Instance.StopAllEffects();
             StopCoroutine(_playAnimationCoroutine);
             _mainCanvas.DOFade(0, 0.5f).OnComplete(() =>_onComplete?.Invoke());
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using AudioSystem;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -10,7 +9,6 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using Color = UnityEngine.Color;
-using Log = Utilities.Log;
 using Object = UnityEngine.Object;
 
 namespace VideoSystem
@@ -48,7 +46,7 @@ namespace VideoSystem
 
         private AsyncOperationHandle<VideoData> _activeVideo;
         
-        private AudioSystem.AudioSystem _audioSystem;
+        private AudioSystem _audioSystem;
 
         private bool _isFirstSceneFromMenuLoad;
 
@@ -76,7 +74,7 @@ namespace VideoSystem
             _skipButton.onClick.AddListener(OnSkipClick);
 
             _videos = LoadVideos();
-            _audioSystem = AudioSystem.AudioSystem.Instance;
+            _audioSystem = AudioSystem.Instance;
         }
 
         /// <summary>

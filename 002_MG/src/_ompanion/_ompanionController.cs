@@ -175,7 +175,7 @@ namespace Сompanion
                         SaverAdapter.Save();
                     });
                     break;
-                case CompanionActivationType.showDialogueIcon:
+                case CompanionActivationType.newDialogue:
                     _currentDialogue.Name = current.DialogueName;
                     _currentDialogue.SaveKey = current.SaveKey;
                     SetCompanionActive(true);

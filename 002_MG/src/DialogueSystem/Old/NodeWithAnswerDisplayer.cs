@@ -1,5 +1,4 @@
 using System;
-using DialogueSystem.Core.Data;
 
 namespace DialogueSystem.Old
 {

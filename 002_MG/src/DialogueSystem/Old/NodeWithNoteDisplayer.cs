@@ -1,5 +1,4 @@
 using System;
-using DialogueSystem.Core.Data;
 using DialogueSystem.View.Notes;
 using UnityEngine;
 

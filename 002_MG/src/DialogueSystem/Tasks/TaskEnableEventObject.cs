@@ -1,7 +1,6 @@
 using System;
 using Galrelio.UIElements;
 using DefaultNamespace;
-using Scripts.Data.Chapter8.Scene8.DNA_Analyzer;
 
 namespace DialogueSystem.Tasks
 {

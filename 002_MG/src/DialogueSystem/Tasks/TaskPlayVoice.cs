@@ -1,5 +1,4 @@
 using System;
-using Galrelio.AudioSystem;
 using Galrelio.UIElements;
 using HintSystem;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using Galrelio.UIElements;
-using DefaultNamespace.Utilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;

@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using Character;
 using DG.Tweening;
-using WELDEBEX.Utilities;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using DialogueSystem.Data;
 using DialogueSystem.Data.Nodes;
 using DialogueSystem.Tasks;
-using Galrelio.Extensions.Spine;
-using DefaultNamespace.Utilities.Switchers;
 using Notes;
 using Utilities;
 

@@ -64,7 +64,7 @@ namespace Interactives.DragDropToSlot
                     item.ItemRect,
                     item.TargetRect,
                     item.StartPosition,
-                    ignoreTriggers: true);
+                    true);
             }
 
             _canvasGroup.DOFade(1, 0.25f);

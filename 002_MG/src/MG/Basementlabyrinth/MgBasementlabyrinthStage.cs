@@ -5,7 +5,6 @@ using UnityEngine;
 using DG.Tweening;
 using Spine;
 using MG.Base;
-using MG.Components;
 using Spine.Unity;
 
 

@@ -378,7 +378,7 @@ namespace MG.Deduction
             arrow.SetSize(0);
             CalculateDragArrow(arrow);
             arrow.gameObject.SetActive(true);
-            arrow.ChangeAlpha(1f);
+            arrow.ChangeAlpha(1f, false);
 
             while (_isArrowDrag)
             {

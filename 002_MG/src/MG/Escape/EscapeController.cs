@@ -370,13 +370,13 @@ namespace MG.Escape
             LockController.Instance.UnLock(this);
         }
         /// <summary>
-        /// Returns true to keep sliding through this cell. Any non-none cell is recorded as
+        /// Returns true to keep sliding through this cell. Any non-empty cell is recorded as
         /// interacted and stops the slide. A plain cell stops it only when a side path opens,
         /// meaning any direction other than forward or back.
         /// </summary>
         private bool CheckToStop(int x, int y, Direction forword, Direction back)
         {
-            if (_mapp[y][x].Type != CellType.none)
+            if (_mapp[y][x].Type != CellType.empty)
             {
                 _state.InteractedTrapX.Add(x);
                 _state.InteractedTrapY.Add(y);

@@ -271,14 +271,14 @@ namespace MG.Fightingthedragon
 
             if (oldDropZone != -1)
             {
-                dropZoneFightingthedragons[oldDropZone].UpdateState(isAnimated: true);
+                dropZoneFightingthedragons[oldDropZone].UpdateState(true);
             }
             
             if (dropZoneFightingthedragon != null)
             {
                 if (isUpdateNewDropZone)
                 {
-                    dropZoneFightingthedragon.UpdateState(isAnimated: true);
+                    dropZoneFightingthedragon.UpdateState(true);
                 }
             }
         }

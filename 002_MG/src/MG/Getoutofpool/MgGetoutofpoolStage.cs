@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Common.Audio;
 using DG.Tweening;
 using MG.Base;
-using StaticClasses.Singleton;
 using UnityEngine;
 using UnityEngine.UI;
 

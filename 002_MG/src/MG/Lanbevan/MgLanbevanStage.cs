@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using MG.Base;
-using MG.Base.Scripts;
-using MG.Base.TutorialDriver;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

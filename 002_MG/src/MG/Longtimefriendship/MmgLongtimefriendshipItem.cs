@@ -73,7 +73,7 @@ namespace MG.Longtimefriendship
             }
         }
         
-        public void SetSelectionLight(bool state, bool isWithAnimation, Action endFunction)
+        public void SetSelectionLight(bool state, bool isWithAnimation = false, Action endFunction = null)
         {
             if (_selectionLights != null && _selectionLights.Length > 0)
             {

@@ -1,4 +1,5 @@
 using System;
+using MG.Base;
 
 namespace MG.Mansionowner
 {

@@ -77,9 +77,9 @@ namespace MG.Messagedecoding
 				}
 			}
 
-			// In checkpoints mode, a drop outside every zone clears the assignment and the piece
+			// In withNullPositions mode, a drop outside every zone clears the assignment and the piece
 			// returns to its start. The other mode only moves it when a free zone was hit.
-			if (_mmgMessagedecodingStage.StartPositionMode == MmgMessagedecodingStage.StartPositionModeEnum.checkpoints)
+			if (_mmgMessagedecodingStage.StartPositionMode == MmgMessagedecodingStage.StartPositionModeEnum.withNullPositions)
 			{
 				_mmgMessagedecodingStage.RemoveDragObjectFromCurrentDropZone(this);
 				_mmgMessagedecodingStage.SetDragObjectOnDropZone(this, dropZone);
@@ -117,7 +117,7 @@ namespace MG.Messagedecoding
 			// piece's parent.
 			if(dropZone != null)
 				newLocalPosition = dropZone.transform.localPosition;
-			else if(_mmgMessagedecodingStage.StartPositionMode == MmgMessagedecodingStage.StartPositionModeEnum.checkpoints)
+			else if(_mmgMessagedecodingStage.StartPositionMode == MmgMessagedecodingStage.StartPositionModeEnum.withNullPositions)
 				newLocalPosition = _startLocalPosition;
 			else if (_mmgMessagedecodingStage.StartPositionMode ==
 			         MmgMessagedecodingStage.StartPositionModeEnum.withoutNullPositions)

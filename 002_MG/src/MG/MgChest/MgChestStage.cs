@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using DG.Tweening;
 using MG.Base;
 using UnityEngine;
@@ -93,6 +94,23 @@ namespace MG.MgChest
         public override bool CheckWin()
         {
             return player.currentCell == finalCell;
+        }
+
+        /// <summary>
+        /// Moves the player straight to the final cell, then completes the stage as a winning click
+        /// would.
+        /// </summary>
+        public override IEnumerator Skip(bool isChained)
+        {
+            player.transform.DOKill();
+            player.transform.DOMove(finalCell.transform.position, 0.2f);
+            player.currentCell = finalCell;
+            yield return new WaitForSeconds(0.2f);
+
+            if (CheckWin())
+            {
+                OnStageCompleted?.Invoke();
+            }
         }
 
         /// <summary>

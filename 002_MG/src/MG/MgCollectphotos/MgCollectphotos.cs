@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using MG.Base;
 using System.Collections;
-using Tango.ZoomAndEnhance;
 
 namespace MG.MgCollectphotos
 {

@@ -82,7 +82,7 @@ namespace MG.MgDifferenberdhouses
                 }
                 else
                 {
-                    Executor.Execute(_onComplete, resultAction: () =>
+                    Executor.Execute(_onComplete, onComplete: () =>
                     {
                         onComplete?.Invoke();
                     });
@@ -97,7 +97,7 @@ namespace MG.MgDifferenberdhouses
                     _shadow.SetActive(true);
                 }
                 // Any lower value restores the piece and plays the reset steps.
-                Executor.Execute(_resetSteps, resultAction: () =>
+                Executor.Execute(_resetSteps, onComplete: () =>
                 {
                     onComplete?.Invoke();
                 });
@@ -155,7 +155,7 @@ namespace MG.MgDifferenberdhouses
                 LockController.Instance.Lock(this);
                 gameObject.SetActive(false);
 
-                Executor.Execute(_onComplete, resultAction: () =>
+                Executor.Execute(_onComplete, onComplete: () =>
                 {
                     _value = 1;
                     OnChangeValue?.Invoke(this);

@@ -52,7 +52,7 @@ namespace MG.MgDifferenberdhouses
                 }
                 else
                 {
-                    Executor.Execute(_onComplete, resultAction: () =>
+                    Executor.Execute(_onComplete, onComplete: () =>
                     {
                         onComplete?.Invoke();
                     });
@@ -62,7 +62,7 @@ namespace MG.MgDifferenberdhouses
             {
                 // Reset resubscribes because Check unsubscribed on completion; resetting while
                 // still subscribed would add Check twice.
-                Executor.Execute(_resetSteps, resultAction: () =>
+                Executor.Execute(_resetSteps, onComplete: () =>
                 {
                     foreach (var item in _listenEvents)
                     {
@@ -113,7 +113,7 @@ namespace MG.MgDifferenberdhouses
                 item.OnChangeValue -= Check;
             }
             
-            Executor.Execute(_onComplete, resultAction: () =>
+            Executor.Execute(_onComplete, onComplete: () =>
             {
                 _value = 1;
                 OnChangeValue?.Invoke(this);

@@ -9,7 +9,8 @@ namespace MG.MgTraps
     /// <summary>
     /// Clickable area. Init must run before SetInput.
     /// </summary>
-    [RequireComponent(typeof(Image), typeof(PolygonCollider2D),typeof(UIRaycastHandlerCollider2D), typeof(PointerEnterHandler))]
+    [RequireComponent(typeof(Image), typeof(PolygonCollider2D))]
+    [RequireComponent(typeof(UIRaycastHandlerCollider2D), typeof(PointerEnterHandler))]
     public class DirectionButton : MonoBehaviour, IPointerClickHandler
     {
         public event Action<DirectionButton> OnMouseClick;

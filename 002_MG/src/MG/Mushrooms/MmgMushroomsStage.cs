@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
+using MG.Base;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using DG.Tweening;
 using MG.Base;
-using MG.Base.Scripts;
-using MG.Base.TutorialDriver;
 using UnityEngine;
 using UnityEngine.UI;
 

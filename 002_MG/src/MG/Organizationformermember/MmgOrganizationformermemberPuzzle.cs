@@ -85,7 +85,7 @@ namespace MG.Organizationformermember
             transform.SetAsLastSibling();
             _isInDrag = true;
             CursorManager.Instance.ShowCursor(CURSORTYPE.NULL);
-            _dragCoroutine = StartCoroutine(DragDropHelpMethods.DragCoroutine(UpdateDragPosition, drgType: DRAGTYPE.LAZYDRAG));
+            _dragCoroutine = StartCoroutine(DragDropHelpMethods.DragCoroutine(UpdateDragPosition, dragType: DRAGTYPE.LAZYDRAG));
             OnBeginDrag?.Invoke(this);
         }
 

@@ -10,6 +10,7 @@ namespace MG.PastTwo
         wind,
         deathTrigger,
         loot,
-        winTrigger
+        winTrigger,
+        turn
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Sirenix.OdinInspector;
 using UnityEngine;
+using Utilities;
 using Object = UnityEngine.Object;
 
 
@@ -83,9 +84,9 @@ namespace MG.Pursuit2
                     for (int i = 0; i < CustomCellDrawing.GetLength(0); i++)
                     {
                         MgPursuitTile tile = _activeTilePrefab;
-                        // Only Wall cells get the non-interactive prefab; every other type gets
+                        // Only Inactive cells get the non-interactive prefab; every other type gets
                         // the active one.
-                        if (CustomCellDrawing[i, j] == (int)Types.Wall)
+                        if (CustomCellDrawing[i, j] == (int)Types.Inactive)
                         {
                             tile = _tilePrefab;
                         }

@@ -83,7 +83,7 @@ namespace MG.Pursuit2
                         //Слишком короткий путь погонится в яму
                         for (int j = 0; j < size; ++j)
                         {
-                            if (_tilesMap[newWay[j].X][newWay[j].Y].Type == (int)Types.BadTerrain)
+                            if (_tilesMap[newWay[j].X][newWay[j].Y].Type == (int)Types.Hole)
                             {
                                 // A path through a pit wins outright and stops the search.
                                 isFindWay = true;
@@ -121,7 +121,7 @@ namespace MG.Pursuit2
 
             for (int i = 0; i < way.Count; ++i)
             {
-                if (_tilesMap[way[i].X][way[i].Y].Type == (int)Types.BadTerrain)
+                if (_tilesMap[way[i].X][way[i].Y].Type == (int)Types.Hole)
                 {
                       // (-1, -1) tells the caller the enemy will fall, matching the hidden marker
                       // used by Init.
@@ -149,7 +149,7 @@ namespace MG.Pursuit2
             gameObject.transform.DOLocalMove(newTile.transform.localPosition, time).SetEase(Ease.Linear).OnComplete(() =>
             {
                 // Landing on a pit ends the walk; remaining steps are not taken.
-                if (newTile.Type == (int)Types.BadTerrain)
+                if (newTile.Type == (int)Types.Hole)
                 {
                     OnFall?.Invoke(this);  
                     gameObject.GetComponent<CanvasGroup>().DOFade(0, 0.2f).OnComplete(() =>

@@ -357,12 +357,12 @@ namespace MG.Ridingahorse
         }
 
         /// <summary>
-        /// A SOCK hit always costs a life; any other type costs one only if its helper button was
+        /// A ROCK hit always costs a life; any other type costs one only if its helper button was
         /// not pushed since the last obstacle.
         /// </summary>
         private void OnIntersectObstacles(OBSTACLESTYPE type)
         {
-            if(type == OBSTACLESTYPE.SOCK)
+            if(type == OBSTACLESTYPE.ROCK)
             {
                 _currentLifesCount--;
                 PlayEvent(_failEvent);

@@ -1,5 +1,4 @@
 using System;
-using Base;
 using DG.Tweening;
 using MG.Base;
 using UnityEngine;

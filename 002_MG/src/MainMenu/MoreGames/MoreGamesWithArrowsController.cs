@@ -68,7 +68,7 @@ namespace MainMenu.MoreGames
                     // Items before the selected one go on the positive side and items after it on
                     // the negative side.
                     float addOffset = (i < _indexOfDefaultSelectedObject)?_sideObjectsOffsets:-_sideObjectsOffsets;
-                    if (_rotationType == ROTATIONTYPE.Horizontal)
+                    if (_rotationType == ROTATIONTYPE.HORIZONTAL)
                     {
                         _objectsTransforms[i].localPosition = new Vector2(_centerObjectPosition.x + addOffset, _centerObjectPosition.y);
                     }
@@ -100,7 +100,7 @@ namespace MainMenu.MoreGames
             // neighbours while moving.
             SetLayers();
             
-            if (_rotationType == ROTATIONTYPE.Horizontal)
+            if (_rotationType == ROTATIONTYPE.HORIZONTAL)
             {
                 _objectsTransforms[indexOfNewActiveObject].DOLocalMoveX(_centerObjectPosition.x, ANIM_DURATION);
                 _objectsTransforms[indexOfOldActiveObject].DOLocalMoveX(_centerObjectPosition.x + _sideObjectsOffsets * direction, ANIM_DURATION);

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SaveSystem;
-using SaveSystem.Migration.Edition;
-using SaveSystem.Migration.Version;
-using Log = Utilities.Log;
 
 namespace SaveSystem.Migration
 {
@@ -116,7 +113,7 @@ namespace SaveSystem.Migration
                 // state.
                 var list = new List<IVersionMigration>
                 {
-                    new Version.From_0_to_Actual(),
+                    new From_0_to_Actual(),
                 };
                 return list;
             }

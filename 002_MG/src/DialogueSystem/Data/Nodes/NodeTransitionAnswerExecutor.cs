@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DefaultNamespace;
 using DialogueSystem.Data.Nodes.Answers;
-using Localization;
 using UnityEngine;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;

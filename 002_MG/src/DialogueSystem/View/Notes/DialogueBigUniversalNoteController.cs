@@ -1,5 +1,4 @@
 using System;
-using Galrelio.Extensions;
 using Notes;
 using UnityEngine;
 

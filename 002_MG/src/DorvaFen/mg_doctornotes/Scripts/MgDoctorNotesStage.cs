@@ -184,7 +184,7 @@ namespace DorvaFen.mg_doctornotes.Scripts
                     element.GetPiece.gameObject.SetActive(false);
                     if (element.GetSlot != null)
                     {
-                        element.GetSlot.SetTextState(active: true);
+                        element.GetSlot.SetTextState(true);
                     }
                 }
 
@@ -213,11 +213,11 @@ namespace DorvaFen.mg_doctornotes.Scripts
                 // still listed as unplaced in the state.
                 bool isPieceActive = !CheckWin() && (_puzzlesGroups[i].GetSlot == null || _state.PiecesIndexes.Contains(i));
                 _puzzlesGroups[i].GetPiece.gameObject.SetActive(isPieceActive);
-                _puzzlesGroups[i].GetPiece.SetHighlightState(active: false);
+                _puzzlesGroups[i].GetPiece.SetHighlightState(false);
                 
                 if (_puzzlesGroups[i].GetSlot != null)
                 {
-                    _puzzlesGroups[i].GetSlot.SetTextState(active: isPieceActive == false);
+                    _puzzlesGroups[i].GetSlot.SetTextState(isPieceActive == false);
                 }
             }
         }

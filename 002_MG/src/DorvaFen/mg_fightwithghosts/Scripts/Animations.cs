@@ -3,7 +3,6 @@ using Sirenix.Serialization;
 using Spine;
 using Spine.Unity;
 using UnityEngine;
-using Utilities.Extension;
 using Animation = Spine.Animation;
 using AnimationState = Spine.AnimationState;
 

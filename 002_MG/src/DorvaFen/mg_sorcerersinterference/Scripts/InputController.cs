@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DorvaFen.Mg_matryoshkasortingriddle.Scripts;
 using DG.Tweening;
 using UnityEngine;
 

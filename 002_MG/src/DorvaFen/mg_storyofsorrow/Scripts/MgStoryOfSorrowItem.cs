@@ -1,5 +1,4 @@
 using DG.Tweening;
-using DorvaFen.Mg_matryoshkasortingriddle.Scripts;
 using System;
 using UnityEngine;
 

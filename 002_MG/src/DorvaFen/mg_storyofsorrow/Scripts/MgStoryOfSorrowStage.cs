@@ -1,5 +1,4 @@
 using DG.Tweening;
-using DorvaFen.Mg_matryoshkasortingriddle.Scripts;
 using MG.Base;
 using System;
 using System.Collections;

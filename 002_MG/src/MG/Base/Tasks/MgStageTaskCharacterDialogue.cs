@@ -89,7 +89,7 @@ namespace MG.Base.Tasks
                 var text = LocalizationSettings.StringDatabase
                     .GetTableEntry(line.SpeechText.TableReference, line.SpeechText.TableEntryReference)
                     .Entry.SharedEntry.Key;
-                InterfaceController.Instance.ShowBbtRequest(text, line.SpeechText.TableReference, true);
+                InterfaceController.Instance.ShowBbtRequest(text, line.SpeechText.TableReference.TableCollectionName, true);
 
                 // A line without a voice waits 2 seconds. A voiced line waits the clip length,
                 // e.g. 3.4 s for a 3.4 s clip.

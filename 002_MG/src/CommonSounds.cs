@@ -1,0 +1,46 @@
+/// <summary>
+/// Keys of the shared sounds; AudioPack pairs each with its clip and AudioSystem.FindClip looks
+/// them up. Action steps name them by string (Enum.TryParse).
+/// </summary>
+public enum CommonSounds
+{
+    achievement_hide,
+    achievement_show,
+    click_menu,
+    clk_collect,
+    flashback_click,
+    get_inv_sfx,
+    gives_object,
+    global_task,
+    go_now,
+    guidance,
+    hide_sfx,
+    hint,
+    hint_open,
+    ho_drag_start,
+    holist_sfx,
+    In_Zoom_CZ,
+    Out_Zoom_CZ,
+    logo_animation,
+    main_menu_env,
+    main_menu_music,
+    map_close,
+    map_open,
+    notes_pages_turn,
+    paperzoom,
+    paperzoom_out,
+    paperzoomout,
+    read_get_close,
+    read_get_open,
+    reset_mg,
+    skip_mg,
+    start_mmg,
+    take_item_from_inv,
+    TooltipHide,
+    TooltipShow,
+    win_ho,
+    win_mg,
+    wrong_apply,
+    zoom_in,
+    zoom_out
+}

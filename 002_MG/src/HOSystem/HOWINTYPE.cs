@@ -1,0 +1,12 @@
+namespace HOSystem
+{
+    /// <summary>
+    /// How a hidden-object scene ends: with the win dialog or straight to its OK outcome.
+    /// </summary>
+    public enum HOWINTYPE
+    {
+        Standart,
+        WithDialogWindow,
+        WithoutDialogWindow
+    }
+}

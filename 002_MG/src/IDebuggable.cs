@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks the scene objects that the debug tools (Cheater) may inspect.
+/// </summary>
+public interface IDebuggable
+{
+}

@@ -1,0 +1,41 @@
+/// <summary>
+/// What an ActionStep does. Executor keys its step table by these; IF, ELSEIF, ELSE and AND are
+/// the logic steps that pick the branch of a list. Scenes store the value as an int.
+/// </summary>
+public enum STEPTYPE
+{
+    ADDTOINVENTORY,
+    ADDMULTITOINVENTORY,
+    BLOCKLOCATION,
+    DELETEFROMINVENTORY,
+    GOTOLOCATION,
+    PLAYANIMATION,
+    PLAYSPINEANIMATION,
+    PLAYSOUND,
+    PUTONLOCATION,
+    REMOVEFROMLOCATION,
+    SAVEACTION,
+    SETINVICON,
+    SETINPUT,
+    SHOWBBT,
+    STARTDIALOGUE,
+    SHOWTUTORIAL,
+    SHOWNEWGLOBALTASK,
+    SHOWVIDEO,
+    AUTOGET,
+    CHANGETRAITS,
+    STOPSOUND,
+    FORCECLOSEZONE,
+    ZOOMCAMERA,
+    DIARYNOTE,
+    WAITFORSECONDS,
+    UNITYEVENT,
+    CHANGESTATICANIM,
+    SHOWCUTSCENE,
+    COMPLEXINVINTOGATE,
+    CHANGEINVENTORY,
+    IF,
+    ELSEIF,
+    ELSE,
+    AND
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// The AudioSystem channel ForcePlayAudio plays through.
+/// </summary>
+public enum SelectedAudioSource
+{
+    Effects,
+    Environment,
+    Music,
+    Voice
+}
