@@ -58,7 +58,7 @@ public class LocationController : AreaController, IDebuggable
                 new List<string>
                 {
                     "hint"
-                }, SetButtonMode.Override, withAnimation: true);
+                }, SetButtonMode.Override, buttonsState: true);
             // Called once up front so the saved collectibles flag is current, and the bonus room
             // offer appears at once if nothing is left.
             OnGetCollectible();
@@ -194,7 +194,7 @@ public class LocationController : AreaController, IDebuggable
                 new List<string>
                 {
                     "hint"
-                }, SetButtonMode.Override, withAnimation: true);
+                }, SetButtonMode.Override, buttonsState: true);
         }
 
        

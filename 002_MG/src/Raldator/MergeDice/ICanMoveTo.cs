@@ -1,0 +1,7 @@
+namespace Raldator.MergeDice
+{
+    public interface ICanMoveTo
+    {
+        bool IsMoving { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Raldator.MergeDice
+{
+    public interface IGameOverCheck
+    {
+        bool IsGameOver();
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Raldator.MergeDice
+{
+    public interface IGameTileFactory
+    {
+        GameTile Spawn(Vector3 position);
+    }
+}

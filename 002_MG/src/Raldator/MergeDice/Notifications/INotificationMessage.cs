@@ -1,0 +1,7 @@
+namespace Raldator.MergeDice.Notifications
+{
+    public interface INotificationMessage
+    {
+        string Content { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Raldator.MergeDice.Operations
+{
+    public interface ISelectionHandler
+    {
+        void HandleSelection(GameTile gameTile);
+    }
+}
