@@ -68,7 +68,7 @@ namespace UnityEngine
             if (typeof(Transform).IsAssignableFrom(type) && _transform.GetType() == type) return _transform;
             foreach (var a in type.GetCustomAttributes(true).Where(a => a.GetType().Name == "RequireComponent"))
                 foreach (var req in a.GetType().GetFields().Select(f => f.GetValue(a)).Concat(a.GetType().GetProperties().Select(p => p.GetValue(a))).OfType<Type>())
-                    if (req != type && GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
+                    if (req != type && typeof(Component).IsAssignableFrom(req) && GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
             var c = (Component)Activator.CreateInstance(type, true);
             Cloner.Defaults(c);
             Attach(c);
