@@ -1,8 +1,9 @@
 /// <summary>
 /// Characters whose traits and relationships CharactersInfoController keeps; a value's name is the
-/// character's CharacterController.Name. The repository holds no character data, so no names are
-/// listed yet.
+/// character's CharacterController.Name.
 /// </summary>
 public enum CHARACTERNAMES
 {
+    Player,
+    Companion
 }

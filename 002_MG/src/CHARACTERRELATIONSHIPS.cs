@@ -1,8 +1,9 @@
 /// <summary>
 /// Character relationships, keys of CharacterController.RelationshipsValues; their labels come
-/// from the CharactersInfoCreator.Relationships map. The repository holds no relationship data, so
-/// no names are listed yet.
+/// from the CharactersInfoCreator.Relationships map.
 /// </summary>
 public enum CHARACTERRELATIONSHIPS
 {
+    Friendship,
+    Trust
 }

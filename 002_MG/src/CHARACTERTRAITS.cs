@@ -1,7 +1,9 @@
 /// <summary>
 /// Character traits, keys of CharacterController.TraitsValues; their labels come from the
-/// CharactersInfoCreator.Traits map. The repository holds no trait data, so no names are listed yet.
+/// CharactersInfoCreator.Traits map.
 /// </summary>
 public enum CHARACTERTRAITS
 {
+    Courage,
+    Kindness
 }

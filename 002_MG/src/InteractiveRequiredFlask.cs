@@ -34,7 +34,7 @@ public class InteractiveRequiredFlask : InteractiveWithState<InteractiveRequired
     [SerializeField] private List<ActionStep> _wrongClickSteps;
     [SerializeField] private AudioClip _itemClickSound;
 
-    private int _currentClickGroupIndex;
+    private int _currentClickGroupIndex = -1;
 
     public override List<GameObject> GetHintObject()
     {

@@ -62,10 +62,26 @@ namespace StandIn
         }
         public static void RegisterScene(string name, Action builder) => RegisterScene(name, _ => builder());
 
+        /// <summary>Registers a prefab asset (an object that stays asleep, e.g. under an inactive holder) under its path, for Resources and Addressables.</summary>
+        public static void RegisterPrefab(string path, GameObject prefab) => Resources.prefabs[path] = prefab;
+
+        /// <summary>The player's window gains or loses focus: Application.isFocused, then OnApplicationFocus on every active object.</summary>
+        public static void SetFocus(bool focused)
+        {
+            Application.isFocused = focused;
+            foreach (var go in LiveObjects().Where(o => o.activeInHierarchy).ToArray()) SendMessageTo(go, "OnApplicationFocus", focused);
+        }
+
         public static void Start(Action buildBootScene) => Start("Boot", _ => buildBootScene());
         /// <summary>Runs BeforeSceneLoad hooks, loads the boot scene (Awake/OnEnable), then the other start-up hooks.</summary>
         public static void Start(string bootSceneName, Action<Scene> buildBootScene)
         {
+            // The Windows tools the game starts (reg) are stand-ins in windows/ beside the game: put them on PATH.
+            var tools = System.IO.Path.Combine(AppContext.BaseDirectory, "windows");
+            var path = Environment.GetEnvironmentVariable("PATH") ?? "";
+            if (!path.StartsWith(tools)) Environment.SetEnvironmentVariable("PATH", tools + System.IO.Path.PathSeparator + path);
+            // The native stand-ins (user32, winmm) read the C environment, which .NET's SetEnvironmentVariable leaves alone.
+            setenv("HOME", Environment.GetEnvironmentVariable("HOME"), 1);
             var hooks = FindHooks(buildBootScene.Method.DeclaringType?.Assembly);
             foreach (var h in hooks.Where(h => h.before)) Guard(() => h.method.Invoke(null, null));
             if (SceneManager.BuildIndex(bootSceneName) < 0) SceneManager.builders.Insert(0, (bootSceneName, buildBootScene));
@@ -74,6 +90,8 @@ namespace StandIn
             foreach (var h in hooks.Where(h => !h.before)) Guard(() => h.method.Invoke(null, null));
             Started = true;
         }
+
+        [System.Runtime.InteropServices.DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
 
         public static void Step(int frames)
         {

@@ -53,6 +53,8 @@ namespace UnityEngine
     public static class Resources
     {
         static readonly Dictionary<(string, Type), Object> cache = new Dictionary<(string, Type), Object>();
+        /// <summary>Prefabs (GameObject assets) the host registered by path: no prefab files ship here.</summary>
+        internal static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
         static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
@@ -60,6 +62,7 @@ namespace UnityEngine
         public static Object Load(string path, Type type)
         {
             if (cache.TryGetValue((path, type), out var hit) && hit) return hit;
+            if (type == typeof(GameObject) && prefabs.TryGetValue(path, out var prefab)) return prefab;
             var file = Path.Combine(Root, path + ".json");
             Object result = null;
             bool isData = !type.IsAbstract && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type);
@@ -91,7 +94,7 @@ namespace UnityEngine
             Engine.ops.Add(op);
             return op;
         }
-        internal static void ResetState() => cache.Clear();
+        internal static void ResetState() { cache.Clear(); prefabs.Clear(); }
     }
 
     public static class JsonUtility
@@ -177,6 +180,12 @@ namespace UnityEngine
                 var l = (IList)Activator.CreateInstance(t);
                 foreach (var x in items) l.Add(x);
                 return l;
+            }
+            // A [SerializeReference] value names its own class in "$type" (full name).
+            if (v.ValueKind == JsonValueKind.Object && v.TryGetProperty("$type", out var tn))
+            {
+                t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(tn.GetString())).First(x => x != null);
+                if (existing?.GetType() != t) existing = null;
             }
             var o = existing ?? Activator.CreateInstance(t, true);
             Fill(v, o);

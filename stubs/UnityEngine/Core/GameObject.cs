@@ -67,9 +67,11 @@ namespace UnityEngine
             if (type == typeof(Transform)) return _transform;
             if (typeof(Transform).IsAssignableFrom(type) && _transform.GetType() == type) return _transform;
             foreach (var a in type.GetCustomAttributes(true).Where(a => a.GetType().Name == "RequireComponent"))
-                foreach (var req in a.GetType().GetFields().Select(f => f.GetValue(a)).Concat(a.GetType().GetProperties().Select(p => p.GetValue(a))).OfType<Type>())
+                foreach (var req in a.GetType().GetFields().Select(f => f.GetValue(a)).Concat(a.GetType().GetProperties().Select(p => p.GetValue(a))).SelectMany(v => v as Type[] ?? new[] { v }).OfType<Type>())
                     if (req != type && typeof(Component).IsAssignableFrom(req) && GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
-            var c = (Component)Activator.CreateInstance(type, true);
+            // A component whose class declares only constructors with parameters is made without one, as the player does.
+            var c = (Component)(type.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type));
             Cloner.Defaults(c);
             Attach(c);
             c.StandInAwake();

@@ -184,7 +184,7 @@ namespace UnityEngine
                 var t = f.FieldType;
                 if (IsStub(f.DeclaringType) || f.GetValue(o) != null || f.GetCustomAttributes().Any(a => a.GetType().Name == "SerializeReference")) continue;
                 if (t == typeof(string)) f.SetValue(o, "");
-                else if (t.IsArray) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
+                else if (t.IsArray) f.SetValue(o, Array.CreateInstance(t.GetElementType(), new int[t.GetArrayRank()]));
                 else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(t));
                 else if (!t.IsAbstract && !t.IsValueType && !typeof(Object).IsAssignableFrom(t) && Serializable(t) && t.GetConstructor(Type.EmptyTypes) != null)
                 {

@@ -72,11 +72,11 @@ namespace DialogueSystem.Data.Nodes
         {
             Log.Info(Log.LogType.Developer, $"Selected answer {answerIndex}");
 
-            // The answer's own finish runs before the jump, and the buttons are removed only after
-            // the next node is requested.
+            // The answer's own finish runs before the jump, and the buttons are removed before the
+            // next node is requested, so an answers node that follows keeps its own buttons.
             answer.FinishAnswer();
-            OnNextNodeRequested(answer.NextDialogueNode);
             ClearButtons();
+            OnNextNodeRequested(answer.NextDialogueNode);
         }
 
         public void ClearButtons()

@@ -1,0 +1,808 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using InventorySaveSystem;
+using Map;
+using Notes;
+using StandIn;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using Xunit;
+
+/// <summary>Core gameplay jobs (JOBS.md rows 241..259): scene actions, locations, zones, inventory, map, diary, UI services.</summary>
+public class CoreGameplayTests : GameTest
+{
+    // ---- shared scene builders ----
+    static ActionStep Step(STEPTYPE type, GameObject obj = null, string s1 = null, string s2 = null, bool b = false) =>
+        new ActionStep { Steptype = type, Obj = obj, String1 = s1, String2 = s2, Bool = b };
+
+    static T Action<T>(string name, Transform parent, params ActionStep[] steps) where T : ActionList
+    {
+        var a = Scenes.Add<T>(name, parent);
+        a.gameObject.tag = Tags.ACTION;
+        a.ActionSteps = steps.ToList();
+        return a;
+    }
+
+    /// <summary>A location scene's controller; built first so it wakes before its events.</summary>
+    static LocationController Location(params GameObject[] events)
+    {
+        var loc = Scenes.Add<LocationController>("Location");
+        loc.AreaEvents.AddRange(events);
+        return loc;
+    }
+
+    static Sprite Art() => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+
+    static T Item<T>(string name) where T : InventoryObjectData
+    {
+        var item = ScriptableObject.CreateInstance<T>();
+        item.name = name;
+        if (item is DefaultInventoryObjectData simple) simple.ItemSprite = Art();
+        if (item is DefaultMultiInventoryObjectData multi) multi.Icons = new List<Sprite> { Art(), Art() };
+        if (item is DefaultComplexInventoryObjectData complex) complex.Icons = new List<Sprite> { Art(), Art() };
+        return item;
+    }
+
+    readonly Texture2D _arrow = new Texture2D(1, 1), _hand = new Texture2D(1, 1);
+    readonly DefaultInventoryObjectData _invKey = Item<DefaultInventoryObjectData>("inv_key"), _invRope = Item<DefaultInventoryObjectData>("inv_rope"),
+        _invLetter = Item<DefaultInventoryObjectData>("inv_letter");
+    readonly DefaultMultiInventoryObjectData _invMap = Item<DefaultMultiInventoryObjectData>("inv_map");
+    readonly DefaultComplexInventoryObjectData _invBox = Item<DefaultComplexInventoryObjectData>("inv_box");
+
+    /// <summary>
+    /// Boots with the boot scene's inventory prefabs and item database filled in (the game's assets), set when PlayerInfo
+    /// wakes, before the inventory and its loader do.
+    /// </summary>
+    void BootWithAssets(Action<Scene> firstScene, params (string, Action<Scene>)[] scenes)
+    {
+        TimeManager.Pause = false; // a new process starts unpaused
+        void Fill()
+        {
+            PlayerInfo.OnLoaded -= Fill;
+            var inventory = UnityEngine.Object.FindObjectOfType<Inventory>(true);
+            // Prefabs are active objects kept under an inactive holder, so they never wake but their copies do.
+            var root = Scenes.Obj("Prefabs", inventory.transform.parent.parent, false).transform;
+            GameObject Prefab(string name, Transform parent = null) => Scenes.Obj(name, parent ?? root);
+            T Slot<T>(string name) where T : IconControllerBase
+            {
+                var slot = Prefab(name);
+                slot.AddComponent<CanvasGroup>();
+                var icon = Scenes.Add<T>("Icon", slot.transform);
+                icon.gameObject.AddComponent<Image>();
+                icon.gameObject.AddComponent<BoxCollider2D>().enabled = false;
+                icon.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+                Scenes.Obj("Parts", icon.transform);
+                return icon;
+            }
+            var multi = Slot<MultiIconController>("MultiSlotPrefab");
+            Scenes.Set(multi, "_text", Scenes.Add<TMPro.TextMeshProUGUI>("Count", multi.transform).gameObject);
+            var complex = Slot<ComplexIconController>("ComplexSlotPrefab");
+            complex.gameObject.AddComponent<Animator>();
+            var part = Prefab("PartPrefab");
+            part.AddComponent<Image>();
+            part.SetActive(false);
+            var fly = Prefab("FlyingPrefab");
+            fly.AddComponent<Image>();
+            fly.AddComponent<ParticleSystem>();
+            fly.AddComponent<FlyAnimationCurve>();
+            Scenes.Set(inventory, "_slotPrefab", Slot<IconController>("SlotPrefab").transform.parent.gameObject);
+            Scenes.Set(inventory, "_multiSlotPrefab", multi.transform.parent.gameObject);
+            Scenes.Set(inventory, "_complexIconStatePrefab", part);
+            Scenes.Set(inventory, "_complexSlotPrefab", complex.transform.parent.gameObject);
+
+            // The box's inventory zone (an addressable prefab): the key goes into its lock. The zones' fader and close button.
+            var zone = Scenes.Add<InvZoneController>("inv_box", Prefab("Zones").transform);
+            zone.gameObject.AddComponent<CanvasGroup>();
+            var boxLock = Action<OnDropEvent>("use_key_box", zone.transform, Step(STEPTYPE.SAVEACTION, null, "use_key_box", "inv_box", true));
+            (boxLock.InvObj, boxLock.IsInZoneOrDialogue) = (_invKey, true);
+            boxLock.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+            boxLock.transform.position = new Vector3(-1, -2, 0);
+            zone.ActionsInZone.Add(boxLock.gameObject);
+            Engine.RegisterPrefab("inv_zones/inv_box.prefab", zone.gameObject);
+            var zones = UnityEngine.Object.FindObjectOfType<InvZonesInstancesController>(true).transform;
+            foreach (var name in new[] { "Fader", "Close" })
+            {
+                zones.Find(name).gameObject.AddComponent<Image>();
+                zones.Find(name).gameObject.AddComponent<Button>();
+            }
+
+            var ui = inventory.transform.parent.parent;
+            ui.Find("NotesBackScreen").gameObject.AddComponent<PointerEnterHandler>();
+            var message = ui.Find("MessageWindow").GetComponent<MessageWindowController>();
+            Scenes.Set(message, "_messageText", Scenes.Add<TMPro.TextMeshProUGUI>("Text", message.transform));
+            foreach (var f in new[] { "_okButton", "_yesButton", "_noButton" }) Scenes.Set(message, f, Scenes.Add<Button>(f, message.transform));
+
+            // The diary: one tab per diary, two pages each; the inventory tab has a clue note on its second page.
+            var diary = Scenes.Add<DiaryManager>("Diary", inventory.transform.parent.parent);
+            Button DiaryButton(string name, Transform parent) { var b = Scenes.Add<Button>(name, parent); b.gameObject.AddComponent<Image>(); return b; }
+            var diaryUI = Scenes.Obj("DiaryUI", diary.transform, false);
+            Scenes.Set(diary, "_diaryUI", diaryUI);
+            Scenes.Set(diary, "_diaryLayers", Enum.GetValues<DiaryName>().Select(name =>
+            {
+                var layer = Scenes.Add<DiaryLayer>(name.ToString(), diaryUI.transform, false);
+                foreach (var f in new[] { "_openButton", "_closeButton" }) Scenes.Set(layer, f, DiaryButton(name + f, diaryUI.transform));
+                foreach (var f in new[] { "_nextPage", "_previousPage" }) Scenes.Set(layer, f, DiaryButton(f, layer.transform));
+                layer.SetName = name;
+                layer.DiaryPages = Enumerable.Range(0, 2).Select(i => name == DiaryName.Conclusions && i == 1
+                    ? ConclusionsPage(layer.transform) : Scenes.Add<DiaryPage>("Page" + i, layer.transform, false)).ToList();
+                foreach (var page in layer.DiaryPages) Scenes.Set(page, "_winAction", Scenes.Obj("win_" + name + page.name, page.transform, false));
+                layer.SetObjects = new Dictionary<string, DiaryObject> { { "note_clue", new DiaryObject { setObject = Scenes.Obj("Clue", layer.DiaryPages[1].transform, false), setPage = 1 } } };
+                return layer;
+            }).ToList());
+            foreach (var f in new[] { "_diaryUIButton", "_diaryExitButton", "_diaryInventoryExitButton" }) Scenes.Set(diary, f, DiaryButton(f, diary.transform));
+            Scenes.Set(diary, "_diaryUiAnimator", diary.gameObject.AddComponent<Animator>());
+            Scenes.Set(diary, "_pickUpEffect", Prefab("PickUpEffect"));
+            Scenes.Set(diary, "_pageSwitchSound", new List<AudioClip> { AudioClip.Create("page", 4410, 1, 44100, false) });
+            Scenes.Set(inventory, "_flyingObjectPrefab", fly);
+            UnityEngine.Object.FindObjectOfType<InventoryLoader>(true).Database.Items.AddRange(new InventoryObjectData[] { _invKey, _invRope, _invMap, _invBox, _invLetter });
+
+            // The boot scene's cursor manager: a default arrow and a hand over things to take.
+            var cursors = Scenes.Add<CursorManager>("CursorManager");
+            Scenes.Set(cursors, "_nonAnimatedCursors", new Dictionary<CURSORTYPE, Texture2D> { { CURSORTYPE.DEFAULT, _arrow }, { CURSORTYPE.GET, _hand } });
+            Scenes.Set(cursors, "_arrowCursors", new Dictionary<CURSORTYPE, Texture2D>());
+            Scenes.Set(cursors, "_frameAnimatedCursors", new Dictionary<CURSORTYPE, List<Texture2D>>());
+            Scenes.Set(cursors, "_cursorsHotspots", Enum.GetValues<CURSORTYPE>().Where(c => c != CURSORTYPE.NULL).ToDictionary(c => c, _ => Vector2.zero));
+
+            // The map's first level holds rm_office and rm_hall; its button opens the map.
+            var map = UnityEngine.Object.FindObjectOfType<MapManager>(true);
+            var level = UnityEngine.Object.FindObjectOfType<MapLevel>(true);
+            Scenes.Set(level, "_back", Scenes.Add<Image>("Back", level.transform));
+            Scenes.Set(level, "_locations", new[] { "rm_office", "rm_hall" }.Select(scene =>
+            {
+                var location = Scenes.Add<MapLocation>(scene, level.transform);
+                var gate = Scenes.Add<PointerEventsHandler>("Gate", location.transform);
+                gate.gameObject.AddComponent<PointerEnterHandler>();
+                Scenes.Set(location, "_sceneID", scene);
+                Scenes.Set(location, "_gateToScene", gate);
+                Scenes.Set(location, "_playerImage", Scenes.Add<Image>("Player", location.transform));
+                Scenes.Set(location, "_statuses", Enum.GetValues<MapManager.LocationStatus>().Take(5).Select(status => Scenes.Set(Scenes.Set(
+                    new MapLocation.MapLocationStatus(), "_statusName", status), "_statusImage", Scenes.Obj(status.ToString(), location.transform))).ToArray());
+                return location;
+            }).ToArray());
+            Scenes.Set(UnityEngine.Object.FindObjectOfType<MapView>(true), "CurrentTaskText", Scenes.Add<TMPro.TextMeshProUGUI>("Task", level.transform.parent));
+            ((Button)typeof(MapManager).GetField("_mapButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(map))
+                .onClick.AddListener(map.OpenMap);
+            var tutorials = ScriptableObject.CreateInstance<TutorialContainer>();
+            foreach (var name in new[] { "InsideMapTutorial", "InsideDiarySystemTutorial" }) tutorials.Data.Add(Scenes.Add<TutorialController>(name, root).gameObject);
+            Scenes.Set(UnityEngine.Object.FindObjectOfType<TutorialCanvas>(true), "_container", tutorials);
+        }
+        PlayerInfo.OnLoaded += Fill;
+        Boot(firstScene, scenes);
+    }
+
+    /// <summary>A conclusions page with a right and a wrong finding to pick, and the conclusion they lead to.</summary>
+    static DiaryPage ConclusionsPage(Transform layer)
+    {
+        var page = Scenes.Add<DiaryInteractivePage>("Page1", layer, false);
+        Scenes.Set(page, "_setInteractives", new[] { "right", "wrong" }.Select(finding =>
+        {
+            var pick = Scenes.Add<DiaryInteractive>(finding, page.transform);
+            Scenes.Set(pick, "_isCorrect", finding == "right");
+            foreach (var f in new[] { "_correctImage", "_incorrectImage" }) Scenes.Set(pick, f, Scenes.Obj(f, pick.transform, false));
+            return pick;
+        }).ToList());
+        Scenes.Set(page, "_setConclusions", Scenes.Obj("Conclusion", page.transform, false));
+        Scenes.Set(page, "_pageKey", "conclusions_1");
+        return page;
+    }
+
+    /// <summary>Puts the pointer over a world position, as a screen point.</summary>
+    static void PointAt(Vector3 world) => Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(world);
+
+    static void Press()
+    {
+        Engine.PointerPressed = true;
+        Frames(2);
+        Engine.PointerPressed = false;
+        Frames();
+    }
+
+    GameObject _key, _door, _light;
+
+    /// <summary>rm_office: clicking the door takes the key away and turns on a light, whose own event needs the door's.</summary>
+    void OfficeWithDoor(Scene _)
+    {
+        var loc = Location();
+        _key = Scenes.Obj("key");
+        _light = Action<OnEnableEvent>("evt_light", null, Step(STEPTYPE.IF, null, "evt_door", "rm_office"), Step(STEPTYPE.SAVEACTION, null, "evt_light")).gameObject;
+        _light.SetActive(false);
+        _door = Action<OnClickEvent>("evt_door", null, Step(STEPTYPE.REMOVEFROMLOCATION, _key), Step(STEPTYPE.SAVEACTION, null, "evt_door"),
+            Step(STEPTYPE.PUTONLOCATION, _light)).gameObject;
+        _door.AddComponent<BoxCollider2D>();
+        loc.AreaEvents.AddRange(new[] { _door, _light });
+    }
+
+    // ---- 241 scene actions ----
+    [Fact]
+    public void Clicked_action_runs_its_steps_saves_its_event_and_is_replayed_on_reload()
+    {
+        Boot(OfficeWithDoor, ("rm_hall", _ => Location()));
+        Down(_door);
+        Until(() => PlayerInfo.Instance.IsEventDone("rm_office", "evt_light"), "the light event saved");
+        Assert.True(PlayerInfo.Instance.IsEventDone("rm_office", "evt_door"));
+        Assert.False(_key.activeSelf);
+        Assert.False(Executor.Instance.IsExecuteInProgress);
+
+        GoTo("rm_hall");
+        GoTo("rm_office");
+        Assert.False(_key.activeSelf);
+        Assert.True(_light.activeSelf);
+        Assert.False(_door.GetComponent<BoxCollider2D>().enabled);
+        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+    }
+
+    // ---- 244 inventory bar & item use ----
+    GameObject _lock, _use;
+    LocationController _location;
+
+    /// <summary>rm_office: clicking a key puts it in the inventory; dropping it on the lock opens it.</summary>
+    void OfficeWithKeyAndLock(Scene _)
+    {
+        var loc = _location = Location();
+        _key = Scenes.Obj("key");
+        var pick = Action<OnClickEvent>("evt_key", _key.transform, Step(STEPTYPE.ADDTOINVENTORY, _key), Step(STEPTYPE.SAVEACTION, null, "evt_key"));
+        pick.ActionSteps[0].InvObj = _invKey;
+        _lock = Scenes.Obj("lock");
+        var use = Action<OnDropEvent>("use_key", null, Step(STEPTYPE.REMOVEFROMLOCATION, _lock), Step(STEPTYPE.SAVEACTION, null, "use_key"));
+        use.InvObj = _invKey;
+        use.transform.position = new Vector3(3, 1, 0);
+        use.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+        _use = use.gameObject;
+        var rope = Action<OnDropEvent>("use_rope", null, Step(STEPTYPE.SAVEACTION, null, "use_rope"));
+        rope.InvObj = _invRope;
+        rope.transform.position = new Vector3(-3, 1, 0);
+        rope.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+        loc.AreaEvents.AddRange(new[] { pick.gameObject, _use, rope.gameObject });
+    }
+
+    void TakeKey()
+    {
+        Down(_key.transform.GetChild(0).gameObject);
+        Until(() => Inventory.Instance.FindObjectInInventory("inv_key") != null && !Executor.Instance.IsExecuteInProgress, "the key in the inventory");
+        Frames(200);
+    }
+
+    /// <summary>Picks the item's icon up from the bar, carries it over the target and clicks there.</summary>
+    static void UseItemOn(string item, GameObject target)
+    {
+        Down(Inventory.Instance.FindObjectInInventory(item));
+        PointAt(target.transform.position);
+        Frames(3);
+        Press();
+        Frames(60);
+    }
+
+    [Fact]
+    public void Item_taken_into_the_inventory_and_dropped_on_its_target_runs_the_target_and_leaves_the_bar()
+    {
+        BootWithAssets(OfficeWithKeyAndLock);
+        TakeKey();
+        Assert.False(_key.activeSelf);
+        Assert.True(PlayerInfo.Instance.IsEventDone("rm_office", "evt_key"));
+        Assert.Equal(1, SaverAdapter.GetInt(Inventory.Instance.CurrentInventoryName + "_Inventory_0"));
+
+        UseItemOn("inv_key", _use);
+        Assert.True(PlayerInfo.Instance.IsEventDone("rm_office", "use_key"));
+        Assert.False(_lock.activeSelf);
+        Assert.Null(Inventory.Instance.FindObjectInInventory("inv_key"));
+        Assert.Equal(0, SaverAdapter.GetInt(Inventory.Instance.CurrentInventoryName + "_Inventory_0"));
+        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+    }
+
+    [Fact]
+    public void Item_dropped_on_a_target_waiting_for_another_item_is_refused_and_flies_back()
+    {
+        BootWithAssets(OfficeWithKeyAndLock);
+        TakeKey();
+        var rope = GameObject.Find("use_rope");
+        UseItemOn("inv_key", rope);
+        Assert.False(PlayerInfo.Instance.IsEventDone("rm_office", "use_rope"));
+        Assert.True(rope.activeSelf);
+        var icon = Inventory.Instance.FindObjectInInventory("inv_key");
+        Assert.Equal("inv_key_slot", icon.transform.parent.name);
+        Assert.Equal(1, SaverAdapter.GetInt(Inventory.Instance.CurrentInventoryName + "_Inventory_0"));
+        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+    }
+
+    // ---- 247 inventory persistence ----
+    [Fact]
+    public void Inventory_taken_before_a_restart_is_rebuilt_from_the_save_and_the_taken_object_stays_gone()
+    {
+        BootWithAssets(OfficeWithKeyAndLock);
+        TakeKey();
+
+        BootWithAssets(OfficeWithKeyAndLock);
+        Assert.Equal(new[] { "inv_key" }, Inventory.Instance.InventoryList.Select(i => i.name));
+        Assert.Equal("inv_key_slot", Inventory.Instance.InventoryList[0].transform.parent.name);
+        Assert.False(_key.activeSelf);
+        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+    }
+
+    // ---- 242 locations & scene transitions ----
+    /// <summary>rm_office with a gate to rm_hall, and rm_hall with nothing to do.</summary>
+    void OfficeWithGate(Scene _)
+    {
+        Location();
+        var gate = Scenes.Add<GateToSceneController>("gate_hall");
+        gate.SceneName = "rm_hall";
+    }
+
+    [Fact]
+    public void Gate_click_loads_the_next_location_and_saves_it_as_the_current_scene()
+    {
+        BootWithAssets(OfficeWithGate, ("rm_hall", _ => Location()));
+        Down(GameObject.Find("gate_hall"));
+        Until(() => SceneTransition.Instance.CurrentSceneName == "rm_hall" && !SceneTransition.Instance.IsLoadingInProgress, "rm_hall loaded");
+        Assert.Equal("rm_hall", PlayerInfo.Instance.GetCurrentScene());
+        Assert.Equal("rm_hall", SaverAdapter.GetString(PlayerInfo.Instance.CurrentSceneKey));
+        Assert.Equal("rm_hall", LocationController.Current.AreaName);
+        Assert.False(SceneManager.GetSceneByName("rm_office").isLoaded);
+        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+    }
+
+    // ---- 249 map ----
+    static MapLocation OnMap(string scene) => MapManager.Instance.GetComponentsInChildren<MapLocation>(true).First(l => l.SceneID == scene);
+
+    /// <summary>In rm_hall, with tutorials skipped, opens the map from its button and clicks rm_office on it.</summary>
+    void TravelByMapFromHall(Action inHall = null)
+    {
+        BootWithAssets(OfficeWithGate, ("rm_hall", _ => Location()));
+        InterfaceController.Instance.Tutorials.SkipAll();
+        GoTo("rm_hall");
+        inHall?.Invoke();
+        Click(GameObject.Find("map"));
+        Until(() => OnMap("rm_office").isActiveAndEnabled && !LockController.Instance.IsLocked, "the map open");
+        Click(OnMap("rm_office").transform.Find("Gate").gameObject);
+        Frames(60);
+    }
+
+    [Fact]
+    public void Map_opened_from_its_button_takes_the_player_to_a_visited_location()
+    {
+        TravelByMapFromHall();
+        Until(() => SceneTransition.Instance.CurrentSceneName == "rm_office" && !SceneTransition.Instance.IsLoadingInProgress, "rm_office loaded");
+        Assert.False(MapManager.Instance.GetComponentInChildren<MapView>(true).IsOpened);
+        Assert.Equal("rm_office", MapManager.Instance.CurrentLocation);
+        Assert.Equal("rm_office", SaverAdapter.GetString("MapCurrentLocation"));
+        Assert.False(OnMap("rm_hall").IsStatusActive(MapManager.LocationStatus.Unexplored));
+        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+    }
+
+    [Fact]
+    public void Map_refuses_travel_to_a_blocked_location()
+    {
+        TravelByMapFromHall(() => MapManager.Instance.BlockAllLocations());
+        Assert.Equal("rm_hall", SceneTransition.Instance.CurrentSceneName);
+        Assert.True(SaverAdapter.GetBool("rm_office_tempBlockedLocations"));
+        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+    }
+
+    // ---- 243 zoom zones ----
+    GameObject _zoneGate, _zone;
+
+    /// <summary>rm_office with a gate to a desk close-up whose only action is opening a drawer.</summary>
+    void OfficeWithDeskZone(Scene _) => DeskZone(Location(), Action<OnClickEvent>("evt_drawer", null, Step(STEPTYPE.SAVEACTION, null, "evt_drawer")).gameObject);
+
+    /// <summary>A desk close-up holding the given actions (also area events), opened by a gate on the location.</summary>
+    ZZController DeskZone(LocationController loc, params GameObject[] actions)
+    {
+        var zone = Scenes.Add<ZZController>("zz_desk", null, false);
+        zone.gameObject.AddComponent<CanvasGroup>();
+        var fader = Scenes.Obj("zz_fader", null, false);
+        fader.AddComponent<Image>();
+        zone.Fader = fader;
+        fader.AddComponent<Button>();
+        foreach (var action in actions) action.transform.SetParent(zone.transform);
+        zone.ActionsInZone.AddRange(actions);
+        var gate = Scenes.Add<GateToZzController>("gate_desk");
+        gate.ZoomZone = zone.gameObject;
+        zone.Gate = gate.gameObject;
+        (_zone, _zoneGate) = (zone.gameObject, gate.gameObject);
+        loc.AreaEvents.AddRange(actions);
+        return zone;
+    }
+
+    void OpenDesk()
+    {
+        Down(_zoneGate);
+        Until(() => _zone.activeSelf && !LockController.Instance.IsLocked, "the zone open");
+    }
+
+    [Fact]
+    public void Zoom_zone_opened_by_its_gate_closes_and_hides_the_gate_once_its_last_action_is_done()
+    {
+        BootWithAssets(OfficeWithDeskZone, ("rm_hall", _ => Location()));
+        OpenDesk();
+        Assert.Same(_zone.GetComponent<ZZController>(), PlayerInfo.Instance.ActiveZone);
+
+        Down(_zone.transform.Find("evt_drawer").gameObject);
+        Until(() => !_zone.activeSelf, "the zone closed");
+        Assert.True(PlayerInfo.Instance.IsEventDone("rm_office", "evt_drawer"));
+        Assert.False(_zoneGate.activeSelf);
+        Assert.Null(PlayerInfo.Instance.ActiveZone);
+
+        GoTo("rm_hall");
+        GoTo("rm_office");
+        Assert.False(_zoneGate.activeSelf);
+        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+    }
+
+    // ---- 245 multi-part items ----
+    /// <summary>rm_office with the two halves of a map to take, and a frame to put the whole map in.</summary>
+    void OfficeWithMapHalves(Scene _)
+    {
+        var loc = Location();
+        for (int i = 0; i < 2; i++)
+        {
+            var half = Action<OnClickEvent>("evt_map" + i, null, Step(STEPTYPE.ADDMULTITOINVENTORY, null), Step(STEPTYPE.SAVEACTION, null, "evt_map" + i));
+            half.ActionSteps[0].Obj = half.gameObject;
+            half.ActionSteps[0].InvObj = _invMap;
+            half.ActionSteps[0].Int = i;
+            loc.AreaEvents.Add(half.gameObject);
+        }
+        var frame = Action<OnDropEvent>("use_map", null, Step(STEPTYPE.SAVEACTION, null, "use_map"));
+        frame.InvObj = _invMap;
+        frame.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+        frame.transform.position = new Vector3(2, 2, 0);
+        loc.AreaEvents.Add(frame.gameObject);
+    }
+
+    void TakeHalf(int i)
+    {
+        Down(GameObject.Find("evt_map" + i));
+        Until(() => !Executor.Instance.IsExecuteInProgress, "the half taken");
+        Frames(200);
+    }
+
+    [Fact]
+    public void Multi_part_item_can_be_used_only_once_all_its_parts_are_collected()
+    {
+        BootWithAssets(OfficeWithMapHalves);
+        var frame = GameObject.Find("use_map");
+        TakeHalf(0);
+        var icon = Inventory.Instance.FindObjectInInventory("inv_map");
+        Assert.Null(Inventory.Instance.FindCompleteObjectInInventory("inv_map"));
+        UseItemOn("inv_map", frame);
+        Assert.False(PlayerInfo.Instance.IsEventDone("rm_office", "use_map"));
+        Assert.Equal("inv_map_slot", icon.transform.parent.name);
+
+        TakeHalf(1);
+        Assert.Same(icon, Inventory.Instance.FindCompleteObjectInInventory("inv_map"));
+        UseItemOn("inv_map", frame);
+        Assert.True(PlayerInfo.Instance.IsEventDone("rm_office", "use_map"));
+        Assert.Empty(Inventory.Instance.InventoryList);
+        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+    }
+
+    // ---- 246 complex items & inventory zones ----
+    [Fact]
+    public void Complex_item_opens_its_zone_where_another_item_is_used_and_leaves_the_inventory_when_the_zone_is_done()
+    {
+        BootWithAssets(scene =>
+        {
+            OfficeWithKeyAndLock(scene);
+            var box = Action<OnClickEvent>("evt_box", null, Step(STEPTYPE.ADDTOINVENTORY), Step(STEPTYPE.SAVEACTION, null, "evt_box"));
+            (box.ActionSteps[0].Obj, box.ActionSteps[0].InvObj) = (box.gameObject, _invBox);
+            _location.AreaEvents.Add(box.gameObject);
+        });
+        TakeKey();
+        Down(GameObject.Find("evt_box"));
+        Until(() => InvZonesInstancesController.Instance.InvZones.Count == 1 && !Executor.Instance.IsExecuteInProgress, "the box's zone made");
+        Frames(200);
+        var zone = InvZonesInstancesController.Instance.InvZones[0];
+
+        Down(Inventory.Instance.FindObjectInInventory("inv_box"));
+        Until(() => zone.gameObject.activeSelf && !LockController.Instance.IsLocked, "the box's zone open");
+        UseItemOn("inv_key", zone.transform.Find("use_key_box").gameObject);
+        Until(() => !zone, "the zone gone");
+        Assert.True(PlayerInfo.Instance.IsEventDone("inv_box", "use_key_box"));
+        Assert.Empty(Inventory.Instance.InventoryList);
+        Assert.Null(PlayerInfo.Instance.ActiveZone);
+        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+    }
+
+    // ---- 250 diary ----
+    [Fact]
+    public void Diary_note_added_by_a_scene_action_opens_its_tab_up_to_the_note_page_and_no_further()
+    {
+        BootWithAssets(_ => Location().AreaEvents.Add(Action<OnClickEvent>("evt_clue", null,
+            Step(STEPTYPE.DIARYNOTE, null, "Inventory", "note_clue"), Step(STEPTYPE.SAVEACTION, null, "evt_clue")).gameObject));
+        InterfaceController.Instance.Tutorials.SkipAll();
+        Down(GameObject.Find("evt_clue"));
+        Until(() => PlayerInfo.Instance.IsEventDone("rm_office", "evt_clue"), "the clue event saved");
+        Assert.True(SaverAdapter.GetBool("diaryState"));
+        Assert.True(SaverAdapter.GetBool("Inventory"));
+        Assert.Equal(1, SaverAdapter.GetInt("Inventory_lastAvailablePage"));
+
+        var diary = DiaryManager.Instance.transform;
+        var tab = diary.Find("DiaryUI/Inventory");
+        Click(DiaryManager.Instance.DiaryUIButton);
+        Click(diary.Find("DiaryUI/Inventory_openButton"));
+        Assert.True(tab.gameObject.activeInHierarchy);
+        Click(tab.Find("_nextPage"));
+        Click(tab.Find("_nextPage"));
+        Frames();
+        Assert.True(tab.Find("Page1").gameObject.activeSelf);
+        Assert.True(tab.Find("Page1/Clue").gameObject.activeSelf);
+        Assert.False(tab.Find("Page0").gameObject.activeSelf);
+        Assert.False(GameObject.Find("map").GetComponent<Button>().interactable);
+        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+    }
+
+    // ---- 252 notes ----
+    /// <summary>rm_office's desk close-up holds a small letter; read big, it is taken into the inventory.</summary>
+    void OfficeWithLetter(Scene _)
+    {
+        var loc = Location();
+        var small = Scenes.Add<SmallUniversalNoteController>("nte_letter");
+        small.gameObject.AddComponent<CanvasGroup>();
+        small.gameObject.tag = Tags.NOTE;
+        var zone = DeskZone(loc, small.gameObject);
+        var big = Scenes.Add<BigUniversalNoteController>("big_letter", zone.transform, false);
+        var get = Action<OnEnableEvent>("evt_get_letter", zone.transform, Step(STEPTYPE.ADDTOINVENTORY, big.gameObject), Step(STEPTYPE.SAVEACTION, null, "evt_get_letter"));
+        get.ActionSteps[0].InvObj = _invLetter;
+        get.gameObject.SetActive(false);
+        Scenes.Set(big, "_convertToGetAfterReading", true);
+        Scenes.Set(big, "_onNoteGetAction", get);
+        Scenes.Set(small, "_bigNote", big);
+        loc.AreaEvents.Add(get.gameObject);
+    }
+
+    [Fact]
+    public void Note_read_in_a_close_up_and_clicked_again_is_taken_into_the_inventory()
+    {
+        BootWithAssets(OfficeWithLetter);
+        OpenDesk();
+        Down(GameObject.Find("nte_letter"));
+        Until(() => PlayerInfo.Instance.ActiveNote && !LockController.Instance.IsLocked, "the letter read");
+        var big = PlayerInfo.Instance.ActiveNote;
+        Assert.Equal("big_letter", big.name);
+
+        Down(big.gameObject);
+        Until(() => PlayerInfo.Instance.IsEventDone("rm_office", "evt_get_letter") && !Executor.Instance.IsExecuteInProgress, "the letter taken");
+        Frames(200);
+        Assert.True(PlayerInfo.Instance.IsEventDone("rm_office", "nte_letter"));
+        Assert.NotNull(Inventory.Instance.FindObjectInInventory("inv_letter"));
+        Assert.Null(PlayerInfo.Instance.ActiveNote);
+        Assert.False(_zone.activeSelf);
+        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+    }
+
+    // ---- 253 captions ----
+    [Fact]
+    public void Caption_step_waits_for_the_click_that_dismisses_it()
+    {
+        BootWithAssets(_ => Location().AreaEvents.Add(Action<OnClickEvent>("evt_look", null,
+            Step(STEPTYPE.SHOWBBT, null, "bbt_office_dusty", null, true), Step(STEPTYPE.SAVEACTION, null, "evt_look")).gameObject));
+        var bbt = InterfaceController.Instance.BbtController;
+        Down(GameObject.Find("evt_look"));
+        Until(() => bbt.IsShown, "the caption shown");
+        Frames(30);
+        Assert.True(LockController.Instance.IsLocked);
+        Assert.False(PlayerInfo.Instance.IsEventDone("rm_office", "evt_look"));
+
+        Press();
+        Until(() => PlayerInfo.Instance.IsEventDone("rm_office", "evt_look") && !bbt.gameObject.activeSelf, "the caption dismissed");
+        Assert.False(bbt.IsShown);
+        Assert.False(LockController.Instance.IsLocked);
+        NoErrors();
+    }
+
+    // ---- 254 global task banner ----
+    [Fact]
+    public void Global_task_banner_slides_in_holds_while_hovered_and_a_skip_click_ends_its_step()
+    {
+        BootWithAssets(_ => Location().AreaEvents.Add(Action<OnClickEvent>("evt_task", null,
+            Step(STEPTYPE.SHOWNEWGLOBALTASK, null, "task_find_key", null, true), Step(STEPTYPE.SAVEACTION, null, "evt_task")).gameObject));
+        var banner = InterfaceController.Instance.GameTask;
+        Down(GameObject.Find("evt_task"));
+        Until(() => banner.gameObject.activeSelf, "the banner shown");
+        Assert.Equal("task_find_key", SaverAdapter.GetString("GlobalTask"));
+        ExecuteEvents.Execute(banner.gameObject, Pointer(banner.gameObject), ExecuteEvents.pointerEnterHandler);
+        Frames(600);
+        Assert.True(banner.gameObject.activeSelf);
+        Assert.False(PlayerInfo.Instance.IsEventDone("rm_office", "evt_task"));
+
+        Down(banner.transform.Find("Skip").gameObject);
+        Until(() => PlayerInfo.Instance.IsEventDone("rm_office", "evt_task"), "the task step done");
+        Assert.False(banner.gameObject.activeSelf);
+        NoErrors();
+    }
+
+    // ---- 255 UI request queue & message windows ----
+    [Fact]
+    public void Queued_interface_requests_run_in_turn_and_a_message_window_calls_back_its_answer()
+    {
+        BootWithAssets(_ => Location());
+        var ui = InterfaceController.Instance;
+        ui.ShowNewTaskRequest("task_find_key");
+        ui.ShowBbtRequest("bbt_office_dusty");
+        Frames(30);
+        Assert.True(ui.GameTask.gameObject.activeSelf);
+        Assert.False(ui.BbtController.IsShown);
+        Until(() => !ui.GameTask.gameObject.activeSelf, "the banner gone");
+        Until(() => ui.BbtController.IsShown, "the caption shown after it");
+
+        var answer = "";
+        ui.OpenMessageWindow("Leave?", false, () => answer = "yes", () => answer = "no");
+        Frames(30);
+        var window = GameObject.Find("MessageWindow");
+        Assert.False(window.transform.Find("_okButton").gameObject.activeSelf);
+        Click(window.transform.Find("_noButton"));
+        Assert.Equal("no", answer);
+        NoErrors();
+    }
+
+    // ---- 257 pause & game speed ----
+    [Fact]
+    public void Losing_focus_pauses_time_and_audio_and_regaining_it_restores_the_chosen_game_speed()
+    {
+        Image window = null;
+        BootWithAssets(_ =>
+        {
+            Location();
+            var pause = Scenes.Add<PauseWindow>("PauseWindow", Scenes.Obj("PauseCanvas").transform);
+            window = Scenes.Add<Image>("PauseMenu", pause.transform, false);
+            Scenes.Set(pause, "_pauseMenuWindow", window);
+        });
+        try
+        {
+            TimeManager.ActivateFastTimeMode();
+            Assert.Equal(2f, Time.timeScale);
+            Engine.SetFocus(false);
+            var time = Time.time;
+            Frames(10);
+            Assert.Equal(time, Time.time);
+            Assert.True(AudioListener.pause);
+            Assert.True(window.gameObject.activeSelf);
+
+            Engine.SetFocus(true);
+            Frames(2);
+            Assert.Equal(2f, Time.timeScale);
+            Assert.False(AudioListener.pause);
+            Assert.False(window.gameObject.activeSelf);
+            NoErrors();
+        }
+        finally
+        {
+            TimeManager.TimeScale = 1f;
+        }
+    }
+
+    // ---- 258 audio & music ----
+    [Fact]
+    public void Voice_played_by_a_scene_action_dims_the_looping_music_until_it_ends()
+    {
+        var music = AudioClip.Create("theme", 44100 * 20, 1, 44100, false);
+        var voice = AudioClip.Create("line", 44100 * 2, 1, 44100, false);
+        BootWithAssets(_ => Location().AreaEvents.Add(Action<OnClickEvent>("evt_radio", null, Step(STEPTYPE.PLAYSOUND, null, "Music", null, true),
+            Step(STEPTYPE.PLAYSOUND, null, "Voice"), Step(STEPTYPE.SAVEACTION, null, "evt_radio")).gameObject));
+        var steps = GameObject.Find("evt_radio").GetComponent<OnClickEvent>().ActionSteps;
+        (steps[0].Sound, steps[1].Sound) = (music, voice);
+        var audio = AudioSystem.Instance;
+        var musicSource = audio.transform.Find("Music").GetComponent<AudioSource>();
+        var voiceSource = audio.transform.Find("Voice").GetComponent<AudioSource>();
+
+        Down(GameObject.Find("evt_radio"));
+        Frames(70);
+        Assert.True(musicSource.isPlaying);
+        Assert.Same(music, musicSource.clip);
+        Assert.True(voiceSource.isPlaying);
+        Assert.Equal(audio.AudioMusicVolume / 2f, musicSource.volume, 2);
+
+        Until(() => !voiceSource.isPlaying, "the voice ended");
+        Frames(90);
+        Assert.True(musicSource.isPlaying);
+        Assert.Equal(audio.AudioMusicVolume, musicSource.volume, 2);
+        Assert.True(PlayerInfo.Instance.IsEventDone("rm_office", "evt_radio"));
+        NoErrors();
+    }
+
+    // ---- 259 custom cursors ----
+    [Fact]
+    public void Hovering_a_thing_to_take_shows_the_hand_cursor_but_a_disabled_button_keeps_the_arrow()
+    {
+        BootWithAssets(_ =>
+        {
+            Location();
+            Scenes.Add<PointerEnterHandler>("cup").CursorType = CURSORTYPE.GET;
+            var locked = Scenes.Add<Button>("locked");
+            locked.interactable = false;
+            locked.gameObject.AddComponent<PointerEnterHandler>().CursorType = CURSORTYPE.GET;
+        });
+        Frames();
+        Assert.Same(_arrow, Cursor.Texture);
+        void Hover(string name, bool enter)
+        {
+            if (enter) ExecuteEvents.Execute(GameObject.Find(name), Pointer(), ExecuteEvents.pointerEnterHandler);
+            else ExecuteEvents.Execute(GameObject.Find(name), Pointer(), ExecuteEvents.pointerExitHandler);
+        }
+        Hover("cup", true);
+        Assert.Same(_hand, Cursor.Texture);
+        Hover("cup", false);
+        Assert.Same(_arrow, Cursor.Texture);
+        Hover("locked", true);
+        Assert.Same(_arrow, Cursor.Texture);
+        NoErrors();
+    }
+
+    // ---- 256 torch & loupe masks ----
+    [Fact]
+    public void Torch_light_and_loupe_lens_follow_the_pointer_and_the_loupe_shifts_what_it_magnifies()
+    {
+        BootWithAssets(_ =>
+        {
+            Location();
+            var torch = Scenes.Add<TorchController>("torch");
+            Scenes.Set(torch, "_mask", Scenes.Obj("light_mask", torch.transform).transform);
+            Scenes.Set(torch, "_hideCursor", true);
+            var loupe = Scenes.Add<LoupeController>("loupe");
+            foreach (var f in new[] { "_loupe", "_mask", "_underMaskRoot" }) Scenes.Set(loupe, f, Scenes.Obj(f, loupe.transform).transform);
+        });
+        PointAt(new Vector3(2, 1, 0));
+        Frames(2);
+        static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, $"{actual} is not {expected}");
+        Near(new Vector3(2, 1, 0), GameObject.Find("light_mask").transform.position);
+        Assert.False(Cursor.visible);
+        var loupe = GameObject.Find("loupe").transform;
+        Near(new Vector3(2, 1, 0), loupe.Find("_loupe").position);
+        Near(new Vector3(-2, -1, 0), loupe.Find("_underMaskRoot").localPosition);
+        NoErrors();
+    }
+
+    // ---- 251 diary conclusions ----
+    [Fact]
+    public void Conclusions_page_keeps_the_diary_open_until_the_right_finding_is_picked()
+    {
+        BootWithAssets(_ => Location().AreaEvents.Add(Action<OnClickEvent>("evt_think", null,
+            Step(STEPTYPE.DIARYNOTE, null, "Conclusions", "note_clue"), Step(STEPTYPE.SAVEACTION, null, "evt_think")).gameObject));
+        InterfaceController.Instance.Tutorials.SkipAll();
+        Down(GameObject.Find("evt_think"));
+        var page = DiaryManager.Instance.transform.Find("DiaryUI/Conclusions/Page1");
+        Until(() => page.gameObject.activeInHierarchy, "the conclusions page shown");
+        Frames();
+        Assert.True(SaverAdapter.GetBool("Conclusions_Open"));
+        var exit = DiaryManager.Instance.transform.Find("_diaryExitButton");
+        Click(exit);
+        Assert.True(page.gameObject.activeInHierarchy);
+
+        Down(page.Find("wrong").gameObject);
+        Assert.True(page.Find("wrong/_incorrectImage").gameObject.activeSelf);
+        Assert.True(SaverAdapter.GetBool("conclusions_1_1"));
+        Assert.False(page.Find("Conclusion").gameObject.activeSelf);
+        Down(page.Find("right").gameObject);
+        Assert.True(page.Find("Conclusion").gameObject.activeSelf);
+        Assert.False(SaverAdapter.GetBool("Conclusions_Open"));
+        Click(exit);
+        Assert.False(page.gameObject.activeInHierarchy);
+        NoErrors();
+    }
+
+    // ---- 248 inventory item videos ----
+    [Fact]
+    public void Item_with_a_video_shows_the_video_in_place_of_its_icon_when_taken()
+    {
+        var clip = new VideoClip(2, 100, 100);
+        BootWithAssets(scene =>
+        {
+            OfficeWithKeyAndLock(scene);
+            var videos = Scenes.Add<InventoryVideo.InventoryVideoItemsManager>("InventoryVideos");
+            var prefab = Scenes.Add<InventoryVideo.InventoryVideoController>("VideoPrefab", Scenes.Obj("Prefabs", null, false).transform);
+            Scenes.Set(prefab, "_videoPlayer", prefab.gameObject.AddComponent<VideoPlayer>());
+            Scenes.Set(prefab, "_videoOutputImage", Scenes.Add<RawImage>("Output", prefab.transform));
+            Scenes.Set(videos, "_inventoryVideoControllerPrefab", prefab.gameObject);
+            Scenes.Set(videos, "_inventoryVideos", new[] { new InventoryVideo.InventoryVideoItemsManager.InventoryVideo { InvItem = _invKey, VideoClip = clip } });
+        });
+        TakeKey();
+        var icon = Inventory.Instance.FindObjectInInventory("inv_key");
+        Assert.False(icon.GetComponent<Image>().enabled);
+        var output = icon.transform.Find("Output");
+        Assert.NotNull(output.GetComponent<RawImage>().texture);
+        Assert.Same(clip, GameObject.Find("InventoryVideos").GetComponentInChildren<VideoPlayer>().clip);
+        NoErrors();
+    }
+}

@@ -1,0 +1,410 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Character;
+using Cutscenes;
+using DialogueSystem;
+using DialogueSystem.View;
+using HintSystem;
+using Map;
+using Notes;
+using SwithCharacter;
+using Сompanion;
+using UnityEngine.Localization.Components;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using VideoSystem;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>Dialogue, story and media jobs (JOBS.md rows 260 to 271).</summary>
+public class DialogueMediaTests : GameTest, IDisposable
+{
+    readonly List<string> _assets = new List<string>();
+    /// <summary>More events of the location (Location lists them after its own).</summary>
+    readonly List<GameObject> _events = new List<GameObject>();
+
+    /// <summary>A data asset (JSON) under the game's Resources, as Addressables/Resources find it; removed after the test.</summary>
+    void Asset(string key, string json)
+    {
+        var file = Path.Combine(AppContext.BaseDirectory, "Resources", key + ".json");
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, json.Replace('\'', '"'));
+        _assets.Add(file);
+    }
+
+    public new void Dispose()
+    {
+        base.Dispose();
+        foreach (var f in _assets) File.Delete(f);
+    }
+
+    /// <summary>
+    /// Boots into rm_office built as a location whose _areaEvents lists an inactive OnEnableEvent "name" running
+    /// steps and then saving its event; build adds the job's objects first. Returns the event object (enable it to trigger).
+    /// </summary>
+    GameObject Location(string name, Func<Transform, ActionStep[]> build)
+    {
+        GameObject ev = null;
+        Boot(scene =>
+        {
+            var steps = build(new GameObject("Job", typeof(RectTransform)).transform);
+            var location = Scenes.Add<LocationController>("Location");
+            foreach (var list in new[] { "_areaMmgs", "_areaMhos", "_locationCollectibles", "_areaInteractives" }) Scenes.Set(location, list, new List<GameObject>());
+            ev = Scenes.Obj(name, null, false);
+            ev.AddComponent<OnEnableEvent>().ActionSteps = steps.Append(new ActionStep { Steptype = STEPTYPE.SAVEACTION, String1 = name }).ToList();
+            Scenes.Set(location, "_areaEvents", _events.Prepend(ev).ToList());
+        });
+        return ev;
+    }
+
+    void Done(GameObject ev)
+    {
+        Until(() => PlayerInfo.Instance.IsEventDone(BootScene.FirstSceneStandartLevel, ev.name), ev.name + " done");
+        File.WriteAllLines("/tmp/dlg11.log", StandIn.Engine.Logs.Select(l => l.ToString()));
+        NoErrors();
+    }
+
+    static T Ui<T>(string name, Transform parent, bool active = true) where T : Component => Scenes.Add<T>(name, parent, active);
+
+    // ---- dialogue data: the JSON of a DialogueData asset under Dialogues/<location>/ ----
+    static string Of(string type, string body) => "{'$type':'DialogueSystem." + type + "'," + body + "}";
+    static string L(string key) => "{'m_TableReference':{'m_TableCollectionName':'Dialogue'},'m_TableEntryReference':{'m_Key':'" + key + "'}}";
+    static string Line(string key) => Of("Tasks.TaskSetTextLineData", "'CharacterName':'Ann','SpeechLine':" + L(key));
+    static string Node(string line, string transition, string dependencies = "") =>
+        "{'Tasks':[" + Line(line) + "],'Dependencies':[" + dependencies + "],'Transition':" + transition + "}";
+    static string Next(int node) => Of("Data.Nodes.NodeTransitionCommonData", "'NextNodeIndex':" + node);
+    static string Answers(params string[] answers) => Of("Data.Nodes.NodeTransitionAnswerData", "'Answers':[" + string.Join(",", answers) + "]");
+    static string Answer(string type, string key, int next, string more = "") =>
+        Of("Data.Nodes.Answers." + type, "'Text':" + L(key) + ",'NextDialogueNode':" + next + more);
+    static string Needs(string dependency, string body) => Of("Data.Nodes.Dependencies." + dependency, "'CharacterName':'Companion'," + body);
+    void Dialogue(string id, params string[] nodes) =>
+        Asset("Dialogues/" + BootScene.FirstSceneStandartLevel + "/" + id + ".asset", "{'StartNodeIndex':0,'Nodes':[" + string.Join(",", nodes) + "]}");
+
+    DialogueView _view;
+    T ViewPart<T>(string field) where T : class => (T)typeof(DialogueView).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_view);
+    Button Continue => ViewPart<Button>("_continueButton");
+    string Said => ViewPart<TMP_Text>("_npcText").text;
+    Button AnswerButton(int i) => ViewPart<RectTransform>("_answersRoot").Find("Answer" + i)?.GetComponent<Button>();
+
+    /// <summary>
+    /// Swaps the boot scene's DialogueManager for one whose view has every part its prefab holds (continue
+    /// button, answers, text line, characters); built with the location, so it loads the location's dialogues.
+    /// </summary>
+    void FullDialogueManager()
+    {
+        var parent = DialogueManager.Instance.transform.parent;
+        Object.DestroyImmediate(DialogueManager.Instance.gameObject);
+        var dialogue = Scenes.Add<DialogueManager>("DialogueManager", parent);
+        var view = _view = Scenes.Obj("DialogueView", dialogue.transform).AddComponent<DialogueView>();
+        var t = view.transform;
+        var notes = Ui<BigNotesBackscreenController>("NotesBackScreen", t);
+        notes.gameObject.AddComponent<Image>();
+        notes.gameObject.AddComponent<Button>();
+        var characters = Ui<CharactersContainer>("Characters", t);
+        Scenes.Set(characters, "_foregroundRoot", Scenes.Obj("Foreground", characters.transform).transform);
+        Scenes.Set(characters, "_backgroundRoot", Scenes.Obj("Background", characters.transform).transform);
+        var prefabs = Scenes.Obj("Prefabs", t, false).transform;
+        var answer = Ui<Button>("AnswerButton", prefabs);
+        answer.gameObject.AddComponent<LocalizeStringEvent>();
+        foreach (var (field, value) in new (string, object)[] { ("_notesBackScreen", notes), ("_charactersContainer", characters),
+            ("_canvasGroup", view.gameObject.AddComponent<CanvasGroup>()), ("_charactersPanel", Ui<CanvasGroup>("CharactersPanel", t)),
+            ("_backgroundImg", Ui<Image>("Background", t)), ("_backgroundDimmerImg", Ui<Image>("Dimmer", t)),
+            ("_dialoguePanel", Ui<CanvasGroup>("Panel", t)), ("_skipButton", Ui<Button>("Skip", t)), ("_continueButton", Ui<Button>("Continue", t, false)),
+            ("_menuButton", Ui<Button>("Menu", t)), ("_npcText", Ui<TextMeshProUGUI>("Text", t)), ("_characterPortraitImg", Ui<Image>("Portrait", t)),
+            ("_answersRoot", Ui<RectTransform>("Answers", t)), ("_answerButtonPrefab", answer) })
+            Scenes.Set(view, field, value);
+    }
+
+    /// <summary>rm_office with the full DialogueManager and an event whose STARTDIALOGUE step starts dialogue id; the event is enabled.</summary>
+    void StartDialogue(string id, Action<Transform> more = null) =>
+        DialogueLocation("dialogue_" + id, root => { more?.Invoke(root); return new[] { new ActionStep { Steptype = STEPTYPE.STARTDIALOGUE, String1 = id } }; }).SetActive(true);
+
+    GameObject DialogueLocation(string name, Func<Transform, ActionStep[]> build)
+    {
+        Asset("Localization/Dialogue", "{'hello':'Hello.','question':'Did you see him?','bye':'Thank you.','yes':'Yes','no':'No','again':'Be brave.','brave':'I will.','trusted':'Trust me.'}");
+        return Location(name, root => { FullDialogueManager(); return build(root); });
+    }
+
+    static DialogueState SavedDialogues => Newtonsoft.Json.JsonConvert.DeserializeObject<DialogueState>(SaverAdapter.GetString("Dialogues"));
+
+    /// <summary>The VideoController's outputs as its prefab holds them (the boot scene sets the player and skip button).</summary>
+    static VideoController VideoOutputs()
+    {
+        var v = VideoController.Instance;
+        var t = v.transform;
+        var subs = Ui<SubtitleDisplayer>("Subtitles", t);
+        Scenes.Set(subs, "_text", Ui<TextMeshProUGUI>("Sub1", subs.transform));
+        Scenes.Set(subs, "_text2", Ui<TextMeshProUGUI>("Sub2", subs.transform));
+        Scenes.Set(v, "_subtitlesDisplayer", subs);
+        Scenes.Set(v, "_canvasGroup", v.gameObject.AddComponent<CanvasGroup>());
+        Scenes.Set(v, "_videoOutputImage", Ui<RawImage>("Output", t, false));
+        Scenes.Set(v, "_subsPanel", Scenes.Obj("SubsPanel", t, false));
+        Scenes.Set(v, "_textOutput", subs.Text);
+        Scenes.Set(v, "_textOutput2", subs.Text2);
+        Scenes.Set(v, "_dummyVideoTextOutput", Ui<TextMeshProUGUI>("Dummy", t, false));
+        return v;
+    }
+
+    [Fact]
+    public void Video_request_plays_placeholder_with_subtitles_until_skipped()
+    {
+        Asset("VideoSettings/Intro/IntroClip.asset", "{'PlaceholderText':'Night falls','SkipIsOnInSec':1,'Subtitles':[{'StringKey':'intro_line','TimeWhenVisible':{'x':0,'y':5}}]}");
+        Asset("Localization/Voiceovers", "{'intro_line':'It was a dark night.'}");
+        Boot(_ => { });
+        var video = VideoOutputs();
+        var done = false;
+        InterfaceController.Instance.PlayVideoRequest("IntroClip", () => done = true, false);
+        var skip = (Button)typeof(VideoController).GetField("_skipButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(video);
+        Until(() => skip.gameObject.activeSelf, "the skip button");
+        Assert.True(video.IsPlaying);
+        Assert.Equal("It was a dark night.", video.GetComponentInChildren<SubtitleDisplayer>().Text.text);
+        Click(skip);
+        Until(() => done, "the video's callback");
+        Assert.False(video.IsPlaying);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Cutscene_from_its_step_shows_stages_and_skip_ends_it()
+    {
+        Asset("Localization/Voiceovers", "{'cut_1':'The house burns.','cut_2':'Ashes.'}");
+        CutsceneController cut = null;
+        Button skip = null;
+        TMP_Text text2 = null;
+        var ev = Location("cutscene_seen", root =>
+        {
+            cut = Ui<CutsceneController>("Cutscene", root, false);
+            skip = Ui<Button>("Skip", cut.transform);
+            text2 = Ui<TextMeshProUGUI>("Text2", cut.transform);
+            var wait = new CutsceneTasks();
+            Scenes.Set(wait, "_tasks", new ACutsceneTask[] { Scenes.Set(new CutsceneTaskWaitForSeconds(), "_duration", 1f) });
+            Scenes.Set(cut, "_stages", new[] { new CutsceneController.Stage { SubtitleKey = "cut_1", Duration = 2, Tasks = wait },
+                new CutsceneController.Stage { SubtitleKey = "cut_2", Duration = 30, Picture = Ui<CanvasGroup>("Picture", cut.transform) } });
+            Scenes.Set(cut, "_skipButton", skip);
+            Scenes.Set(cut, "_textOutput", Ui<TextMeshProUGUI>("Text", cut.transform));
+            Scenes.Set(cut, "_textOutput2", text2);
+            return new[] { new ActionStep { Steptype = STEPTYPE.SHOWCUTSCENE, Obj = cut.gameObject } };
+        });
+        ev.SetActive(true);
+        Until(() => text2.text == "The house burns.", "the first stage");
+        var picture = cut.transform.Find("Picture").GetComponent<CanvasGroup>();
+        Until(() => picture.alpha == 1, "the second stage's picture", 400);
+        Assert.Empty(StandIn.Engine.Logs.Where(l => l.Exception is NullReferenceException));
+        Assert.False(PlayerInfo.Instance.IsEventDone(BootScene.FirstSceneStandartLevel, ev.name));
+        Click(skip);
+        Done(ev);
+        Assert.False(cut.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void Dialogue_from_its_data_plays_nodes_and_answers_and_saves_completion()
+    {
+        Dialogue("Meeting", Node("hello", Next(1)),
+            Node("question", Answers(Answer("AnswerPlayerPrefs", "yes", 2, ",'SaveKey':'saw_him','Value':1"), Answer("AnswerDefault", "no", -1))),
+            Node("bye", Next(-1)));
+        var finished = false;
+        DialogueManagerWrapper.OnDialogueFinish += () => finished = true;
+        StartDialogue("Meeting");
+        Until(() => Said == "Ann: Hello." && Continue.gameObject.activeSelf, "the first line");
+        Assert.Equal(0, SavedDialogues.CurrentNodeIndex);
+        Click(Continue);
+        Until(() => AnswerButton(1) != null, "the answers");
+        Assert.Equal("Ann: Did you see him?", Said);
+        Click(AnswerButton(0));
+        Until(() => Said == "Ann: Thank you.", "the answer's node");
+        Assert.Equal(1, SaverAdapter.GetInt("saw_him"));
+        Click(Continue);
+        Until(() => finished, "the dialogue's end");
+        Assert.False(DialogueManager.Instance.IsDialogueActive);
+        Assert.True(SavedDialogues.IsCompleted(BootScene.FirstSceneStandartLevel, "Meeting"));
+        Assert.True(DialogueManager.Instance.IsDialogueActiveOrComplete("Meeting"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void Dialogue_answer_changes_a_trait_that_opens_a_gated_answer()
+    {
+        Dialogue("Courage", Node("question", Answers(Answer("AnswerWithAction", "yes", 1,
+                ",'Steps':[{'Steptype':'CHANGETRAITS','_string1':'Companion','_string2':'Courage','_int':2}]"))),
+            Node("again", Answers(Answer("AnswerDefault", "brave", -1, ",'Dependencies':[" + Needs("DependencyCharacterTrait", "'TraitName':'Courage','MinValue':2") + "]"),
+                Answer("AnswerDefault", "trusted", -1, ",'Dependencies':[" + Needs("DependencyCharacterRelationship", "'RelationshipName':'Trust','MinValue':1") + "]"))));
+        StartDialogue("Courage", root =>
+        {
+            var info = Scenes.Obj("CharactersInfo", root, false);
+            info.AddComponent<CharactersInfoCreator>();
+            var companion = new CharacterController { Name = "Companion" };
+            companion.TraitsValues[CHARACTERTRAITS.Courage] = 0;
+            companion.RelationshipsValues[CHARACTERRELATIONSHIPS.Trust] = 0;
+            Scenes.Set(info.AddComponent<CharactersInfoController>(), "_characters", new List<CharacterController> { companion });
+            Scenes.Set(info.GetComponent<CharactersInfoController>(), "_windowController", Ui<CharacterInfoWindowController>("Window", root, false));
+            info.SetActive(true);
+        });
+        Until(() => AnswerButton(0) != null, "the first answer");
+        Click(AnswerButton(0));
+        Until(() => Said == "Ann: Be brave.", "the second node");
+        Frames();
+        Assert.Equal(2, CharactersInfoController.Instance.GetValue(CHARACTERNAMES.Companion, CHARACTERTRAITS.Courage));
+        Assert.Contains("\"Courage\":2", SaverAdapter.GetString("charactersInfo"));
+        // Courage 2 opens the first answer; Trust 0 keeps the second one closed.
+        Assert.NotNull(AnswerButton(0));
+        Assert.Null(AnswerButton(1));
+        Click(AnswerButton(0));
+        Until(() => !DialogueManager.Instance.IsDialogueActive, "the dialogue's end");
+        NoErrors();
+    }
+
+    [Fact]
+    public void Companion_once_received_offers_the_dialogue_its_activator_brings()
+    {
+        Dialogue("Advice", Node("hello", Next(-1)));
+        СompanionController companion = null;
+        GameObject getter = null, adviser = null;
+        DialogueLocation("companion", root =>
+        {
+            companion = Ui<СompanionController>("Companion", root);
+            companion.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip("GetCompanion", 1));
+            Scenes.Set(companion, "_companionName", "Companion");
+            Scenes.Set(companion, "_namesWithThisCompanion", new List<string> { Inventory.Instance.CurrentInventoryName });
+            GameObject Activator(string name, CompanionActivationType type)
+            {
+                var a = Scenes.Obj(name, root, false);
+                Scenes.Set(a.AddComponent<CompanionActivator>(), "_type", type);
+                Scenes.Set(a.GetComponent<CompanionActivator>(), "_dialogueName", "Advice");
+                return a;
+            }
+            getter = Activator("GetCompanion", CompanionActivationType.getCompanion);
+            adviser = Activator("AdviceActivator", CompanionActivationType.newDialogue);
+            return new ActionStep[0];
+        });
+        Frames();
+        Assert.False(companion.gameObject.activeSelf); // not received yet
+        getter.SetActive(true);
+        Until(() => SaverAdapter.HasKey("CompanionReceived") && SaverAdapter.GetBool("GetCompanion_" + BootScene.FirstSceneStandartLevel), "the companion");
+        Assert.True(companion.gameObject.activeSelf);
+        Down(companion.gameObject); // nothing pending yet: only the "inactive" line is shown
+        Frames();
+        Assert.False(DialogueManager.Instance.IsDialogueActive);
+        adviser.SetActive(true);
+        Down(companion.gameObject);
+        Until(() => Said == "Ann: Hello.", "the companion's dialogue");
+        Assert.True(SaverAdapter.GetBool("AdviceActivator_" + BootScene.FirstSceneStandartLevel));
+        Click(Continue);
+        Until(() => SavedDialogues.IsCompleted(BootScene.FirstSceneStandartLevel, "Advice"), "the dialogue's end");
+        NoErrors();
+    }
+
+    [Fact]
+    public void Switching_the_playable_character_shows_the_avatar_swap_until_clicked()
+    {
+        Asset("Localization/CharacterWindow", "{'WindowHeader':'New hero','Companion':'Mary','MaryTalent':'Opens locks'}");
+        SwithCharacterWindow window = null;
+        var ev = Location("hero_switched", root =>
+        {
+            window = Ui<SwithCharacterWindow>("SwitchCharacter", root);
+            window.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip("Change", 1), new AnimationClip("Hide", 0.5f));
+            Scenes.Set(window, "_data", new List<CharacterAvatar> { new CharacterAvatar { Name = Inventory.Instance.CurrentInventoryName, Avatar = new Sprite() },
+                new CharacterAvatar { Name = "Companion", Avatar = new Sprite(), SpecialtiesKey = "MaryTalent" } });
+            foreach (var (field, value) in new (string, object)[] { ("_button", Ui<Button>("Close", window.transform)), ("_startPortrait", Ui<Image>("Start", window.transform)),
+                ("_endPortrait", Ui<Image>("End", window.transform)), ("_textHeader", Ui<TextMeshProUGUI>("Header", window.transform)),
+                ("_textName", Ui<TextMeshProUGUI>("Name", window.transform)), ("_textBottom", Ui<TextMeshProUGUI>("Bottom", window.transform)) })
+                Scenes.Set(window, field, value);
+            return new[] { new ActionStep { Steptype = STEPTYPE.CHANGEINVENTORY, String1 = "Companion" } };
+        });
+        Frames();
+        Assert.False(window.gameObject.activeSelf);
+        ev.SetActive(true);
+        Until(() => window.gameObject.activeSelf, "the switch window");
+        Assert.Equal("New hero Mary Opens locks", string.Join(" ", window.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text)));
+        Frames(90);
+        Assert.False(PlayerInfo.Instance.IsEventDone(BootScene.FirstSceneStandartLevel, ev.name));
+        Down(window.gameObject);
+        Done(ev);
+        Assert.False(window.gameObject.activeSelf);
+        Assert.Equal("Companion", SaverAdapter.GetString("current_inventory_name"));
+    }
+
+    [Fact]
+    public void Hint_with_nothing_to_do_here_offers_the_unexplored_location_and_goes_there()
+    {
+        Asset("Localization/Locations", "{'rm_hall':'Hall'}");
+        DialogGoToLocationController prompt = null;
+        Button go = null;
+        void AtBoot()
+        {
+            PlayerInfo.OnLoaded -= AtBoot;
+            var hint = Object.FindObjectOfType<HintController>(true);
+            ((List<HintBehaviour>)typeof(HintController).GetField("_hints", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hint)).Add(new LocationHandler());
+            prompt = hint.DialogGoToLocation;
+            prompt.gameObject.AddComponent<CanvasGroup>().alpha = 0;
+            prompt.LocationName = Ui<TextMeshProUGUI>("Name", prompt.transform);
+            prompt.LocationMiniBack = Ui<Image>("MiniBack", prompt.transform);
+            go = Ui<Button>("Go", prompt.transform);
+            go.onClick.AddListener(prompt.OnButtonClick);
+            var storage = Ui<MiniBackStorage>("MiniBacks", null);
+            Scenes.Set(storage, "_container", ScriptableObject.CreateInstance<MiniBackStorageContainer>());
+            var level = Object.FindObjectOfType<MapLevel>(true);
+            Scenes.Set(level, "_back", Ui<Image>("Back", level.transform));
+            Scenes.Set(level, "_locations", new[] { BootScene.FirstSceneStandartLevel, "rm_hall" }.Select(scene =>
+            {
+                var location = Ui<MapLocation>(scene, level.transform);
+                var gate = Ui<PointerEventsHandler>("Gate", location.transform);
+                gate.gameObject.AddComponent<PointerEnterHandler>();
+                Scenes.Set(location, "_sceneID", scene);
+                Scenes.Set(location, "_gateToScene", gate);
+                Scenes.Set(location, "_playerImage", Ui<Image>("Player", location.transform));
+                Scenes.Set(location, "_statuses", Enum.GetValues<MapManager.LocationStatus>().Take(5).Select(status => Scenes.Set(Scenes.Set(
+                    new MapLocation.MapLocationStatus(), "_statusName", status), "_statusImage", Scenes.Obj(status.ToString(), location.transform))).ToArray());
+                return location;
+            }).ToArray());
+        }
+        PlayerInfo.OnLoaded += AtBoot;
+        Boot(_ => Scenes.Add<LocationController>("Location"), ("rm_hall", _ => Scenes.Add<LocationController>("Location")));
+        MapManager.Instance.OnOpenLocationByScenario("rm_hall"); // as its gate does when it appears
+        InterfaceController.Instance.OnHintButton();
+        Until(() => prompt.GetComponent<CanvasGroup>().alpha == 1, "the go-to-location prompt");
+        Assert.Equal("Hall", prompt.LocationName.text);
+        Click(go);
+        Until(() => BootScene.CurrentSceneName == "rm_hall" && !BootScene.IsLoadingInProgress, "the hall");
+        Assert.False(prompt.gameObject.activeSelf);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Story_choice_takes_the_clicked_option_once_the_buttons_unlock()
+    {
+        ChoiceController choice = null;
+        var ev = Location("lied_to_police", root =>
+        {
+            var tutorials = ScriptableObject.CreateInstance<TutorialContainer>();
+            var tutorial = Ui<CanvasGroup>("ChoiceTutorial", Scenes.Obj("Prefabs", root, false).transform);
+            tutorial.gameObject.AddComponent<TutorialController>();
+            tutorials.Data.Add(tutorial.gameObject);
+            Scenes.Set(Object.FindObjectOfType<TutorialCanvas>(true), "_container", tutorials);
+            choice = Ui<ChoiceController>("choice_police", root, false);
+            _events.Add(choice.gameObject);
+            choice.CanvasGroup = choice.gameObject.AddComponent<CanvasGroup>();
+            choice.TimeLimit = 10;
+            choice.ProgressBars = new[] { "TruthButton", "LieButton" }.Select(b => Ui<Image>("Bar", Ui<Button>(b, choice.transform).transform)).ToList();
+            choice.Choiсes = new List<SerializableActionList> { new SerializableActionList { ActionSteps = new List<ActionStep>() },
+                new SerializableActionList { ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.SAVEACTION, String1 = "lied_to_police" } } } };
+            return new ActionStep[0];
+        });
+        choice.gameObject.SetActive(true);
+        var lie = choice.transform.Find("LieButton").GetComponent<Button>();
+        TutorialController tutorial = null;
+        Until(() => (tutorial = InterfaceController.Instance.Tutorials.GetComponentInChildren<TutorialController>()) != null, "the choice tutorial");
+        Click(lie); // locked while the tutorial is up
+        Frames();
+        Assert.False(SaverAdapter.HasKey("LieButton"));
+        Down(tutorial.gameObject);
+        Until(() => lie.interactable, "the choice buttons");
+        Click(lie);
+        Done(ev);
+        Assert.Equal(1, SaverAdapter.GetInt("LieButton"));
+        Until(() => !choice.gameObject.activeSelf, "the choice to close");
+        Assert.True(PlayerInfo.Instance.IsEventDone(choice.gameObject));
+    }
+}

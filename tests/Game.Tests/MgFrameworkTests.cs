@@ -1,0 +1,78 @@
+using System.Linq;
+using MG.Base;
+using MG.ClicksInTheRightOrder;
+using Newtonsoft.Json;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Row 240: the staged mini-game pipeline and the MG panel, on a two-stage click-in-order game.</summary>
+public class MgFrameworkTests : MgTest
+{
+    const string Name = "mg_framework";
+    MmgClicksInTheRightOrderObject[][] _pieces = new MmgClicksInTheRightOrderObject[2][];
+
+    void Play() => PlayMg(Name, _ =>
+    {
+        var mg = BuildMg<MgStagedManager>(Name);
+        for (int s = 0; s < 2; s++)
+        {
+            var stage = Stage<MmgClicksInTheRightOrderStage>(mg, "Stage" + s);
+            var pieces = _pieces[s] = new[] { "a", "b" }.Select(n => Piece<MmgClicksInTheRightOrderObject>(stage, n, typeof(CanvasGroup))).ToArray();
+            Scenes.Set(stage, "_clicksInTheRightOrder", pieces.Select(p => new MmgClicksInTheRightOrderStage.CorrectClick { ObjToClick = p, ActionSteps = new() }).ToArray());
+            Scenes.Set(stage, "_wrongClicks", Enumerable.Range(0, 3).Select(_ => new MmgClicksInTheRightOrderStage.WrongClick { ActionSteps = new() }).ToArray());
+        }
+    });
+
+    void ClickPieces(int stage, int count)
+    {
+        foreach (var p in _pieces[stage].Take(count)) { Click(p); Frames(3); }
+        Frames(10);
+    }
+
+    static int Clicks(int stage) => JsonConvert.DeserializeObject<MmgClicksInTheRightOrderStage.State>(SavedState(Name).GetSerializedStageState(stage)).ClicksCounter;
+
+    [Fact]
+    public void Staged_mg_won_through_both_stages()
+    {
+        Play();
+        Assert.True(InterfaceController.Instance.Panels.Mg.gameObject.activeSelf, "the MG panel is shown");
+        ClickPieces(0, 2);
+        Assert.Equal(1, SavedState(Name).CurrentStageIndex);
+        ClickPieces(1, 2);
+        AssertWon(Name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Mg_panel_reset_and_skip()
+    {
+        Play();
+        ClickPieces(0, 1);
+        Assert.Equal(1, Clicks(0));
+        MgReset.onClick.Invoke();
+        Frames(10);
+        Assert.Equal(0, Clicks(0));
+
+        Until(SkipHintTimerManager.IsSkipLoaded, "the skip charge", 20000);
+        Click(MgSkip);
+        Until(() => SavedState(Name).CurrentStageIndex == 1, "the skip of stage 1");
+        Assert.False(PlayerInfo.Instance.IsEventDone(Name, "win_" + Name));
+        NoErrors();
+    }
+
+    [Fact]
+    public void Half_played_state_restored()
+    {
+        Play();
+        ClickPieces(0, 2);
+        ClickPieces(1, 1);
+        GoTo(BootScene.FirstSceneStandartLevel);
+        GoTo(Name);
+        Frames(5);
+        Assert.Equal(1, SavedState(Name).CurrentStageIndex);
+        // The restored stage waits for its second piece.
+        Click(_pieces[1][1]);
+        AssertWon(Name);
+        NoErrors();
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MG.Base;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Base of the mini-game tests. Inside a scene builder, BuildMg builds a mini-game as its scene would: the scene's
+/// LocationController, the mini-game root named mgName with manager T, and its inactive win action "win_"+mgName
+/// (OnEnableEvent with a SAVEACTION step naming it) listed in the controller's _areaEvents; Stage/Piece add children.
+/// Objects wake after the builder returns, so fields set in it are in place as a scene file's are.
+/// PlayMg boots and lets the game load the scene named mgName; AssertWon checks what the game records on a win.
+/// </summary>
+public abstract class MgTest : GameTest
+{
+    /// <summary>Boots, then lets the game switch to the scene named mgName, which build fills.</summary>
+    protected void PlayMg(string mgName, Action<Scene> build) => PlayMg(mgName, build, null);
+
+    /// <summary>As PlayMg; savedStage, if given, is the first stage's state the player's save already holds (for games that start random).</summary>
+    protected void PlayMg(string mgName, Action<Scene> build, IMgStageState savedStage)
+    {
+        Boot(null, (mgName, build));
+        // Persistent objects the boot scene lacks (asked of the lead): the MG panel's reset button and info text, the
+        // MG tutorials (the player has skipped tutorials), ProgramAnimationsManager and CursorManager.
+        var tutorials = UnityEngine.Object.FindObjectOfType<TutorialCanvas>();
+        if (tutorials.Container == null)
+        {
+            var container = ScriptableObject.CreateInstance<TutorialContainer>();
+            Scenes.Set(container, "_data", new List<GameObject> { Scenes.Add<TutorialController>("MGinfoTutorial", tutorials.transform, false).gameObject,
+                Scenes.Add<TutorialController>("MGSkipResetTutorial", tutorials.transform, false).gameObject });
+            Scenes.Set(tutorials, "_container", container);
+            tutorials.SkipAll();
+        }
+        if (!ProgramAnimationsManager.Instance) Scenes.Add<ProgramAnimationsManager>("ProgramAnimationsManager");
+        if (!CursorManager.Instance)
+        {
+            var cursors = Scenes.Add<CursorManager>("CursorManager");
+            foreach (var (field, value) in new (string, object)[] { ("_arrowCursors", new Dictionary<CURSORTYPE, Texture2D>()),
+                ("_nonAnimatedCursors", new Dictionary<CURSORTYPE, Texture2D>()), ("_frameAnimatedCursors", new Dictionary<CURSORTYPE, List<Texture2D>>()),
+                ("_cursorsHotspots", new Dictionary<CURSORTYPE, Vector2>()) }) Scenes.Set(cursors, field, value);
+        }
+        var panel = InterfaceController.Instance.Panels.Mg;
+        if (!panel.transform.Find("mgReset"))
+        {
+            var reset = Scenes.Add<Button>("mgReset", panel.transform);
+            reset.gameObject.AddComponent<Image>();
+            Scenes.Set(panel, "_mgBtnReset", reset);
+            Scenes.Set(panel, "_mgInfo", Scenes.Add<TMPro.TextMeshProUGUI>("Info", panel.transform));
+        }
+        if (savedStage != null)
+        {
+            var state = new MgStagedState();
+            state.Initialize(1);
+            state.SerializeCurrentStageState(savedStage);
+            SaverAdapter.SetString(mgName, Newtonsoft.Json.JsonConvert.SerializeObject(state));
+        }
+        GoTo(mgName);
+        Frames(5);
+    }
+
+    /// <summary>The mini-game root "mgName" (under parent, if given) with manager T, its win action and the LocationController.</summary>
+    protected static T BuildMg<T>(string mgName, Transform parent = null) where T : MgManager
+    {
+        var win = Scenes.Obj("win_" + mgName, null, false);
+        var action = win.AddComponent<OnEnableEvent>();
+        action.ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.SAVEACTION, String1 = win.name } };
+        var mg = Scenes.Add<T>(mgName, parent);
+        mg.MgName = mgName;
+        mg.WinAction = win;
+        var location = Scenes.Add<LocationController>("LocationController");
+        location.transform.SetAsFirstSibling();
+        Scenes.Set(location, "_areaEvents", new List<GameObject> { win });
+        Scenes.Set(location, "_areaMmgs", new List<GameObject> { mg.gameObject });
+        return mg;
+    }
+
+    /// <summary>A child stage S of the staged mini-game mg, appended to its stage controllers.</summary>
+    protected static S Stage<S>(MgManager mg, string name = "Stage") where S : AMgStageControllerBase
+    {
+        var stage = Piece<S>(mg, name);
+        var field = (AMgStageControllerBase[])mg.GetType().GetProperty("StageControllers").GetValue(mg);
+        mg.GetType().GetProperty("StageControllers").SetValue(mg, (field ?? new AMgStageControllerBase[0]).Append(stage).ToArray());
+        return stage;
+    }
+
+    /// <summary>A child object of parent carrying component C (plus the extra component types given).</summary>
+    protected static C Piece<C>(Component parent, string name, params Type[] extra) where C : Component
+    {
+        var go = Scenes.Obj(name, parent.transform);
+        foreach (var t in extra) go.AddComponent(t);
+        var c = go.GetComponent<C>();
+        return c ? c : go.AddComponent<C>();
+    }
+
+    /// <summary>The MG panel's reset and skip buttons.</summary>
+    protected static Button MgReset => InterfaceController.Instance.Panels.Mg.transform.Find("mgReset").GetComponent<Button>();
+    protected static Button MgSkip => InterfaceController.Instance.Panels.Mg.MgBtnSkip;
+
+    /// <summary>The win event is done in PlayerInfo, the game is unlocked for replay and its state is saved under its name.</summary>
+    protected static void AssertWon(string mgName)
+    {
+        Until(() => PlayerInfo.Instance.IsEventDone(mgName, "win_" + mgName), "the win of " + mgName);
+        Assert.True(SaverAdapter.CommonPlayerGetBool("replay_unlocked_" + mgName));
+        Assert.True(SaverAdapter.HasKey(mgName), "no state saved under " + mgName);
+    }
+
+    /// <summary>The saved staged state of mgName (stage index, skip index, per-stage JSON).</summary>
+    protected static MgStagedState SavedState(string mgName) =>
+        Newtonsoft.Json.JsonConvert.DeserializeObject<MgStagedState>(SaverAdapter.GetString(mgName));
+}
