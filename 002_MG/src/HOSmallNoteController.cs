@@ -92,7 +92,8 @@ public class HOSmallNoteController : MonoBehaviour, IPointerDownHandler, IPointe
 
         public void OpenNote(bool isWithChangeFader = true)
         {
-                var bigNote = _bigNote.GetComponentInChildren<HOBigNoteController>();
+                // The big note's root is inactive while the note is closed (closing switches it off).
+                var bigNote = _bigNote.GetComponentInChildren<HOBigNoteController>(true);
                 bigNote.SmallNoteController = this;
                 bigNote.OpenNote(isWithChangeFader);
         }

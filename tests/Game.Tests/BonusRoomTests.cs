@@ -35,7 +35,6 @@ public class BonusRoomTests : MgTest, IDisposable
     protected BonusRoomController Room;
     protected Button Left, Select, Right, Yes, Ok;
     protected TextMeshProUGUI SelectText;
-    protected Image Back;
     protected readonly Dictionary<BONUSROOMPREVIEWID, PreViewController> Previews = new();
     protected readonly Dictionary<BONUSROOMMODE, GameObject> SubRooms = new();
     protected string Documents => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), Application.productName);
@@ -50,13 +49,13 @@ public class BonusRoomTests : MgTest, IDisposable
     }
 
     /// <summary>The bonus room as its scene holds it; subRooms adds the sub-room roots (inactive) under the given parent.</summary>
-    protected void BuildRoom(Action<Transform> subRooms = null, Action<BONUSROOMPREVIEWID, PreViewController> preview = null)
+    void BuildRoom(Action<Transform> subRooms)
     {
         var root = Scenes.Obj("BonusRoom").transform;
         var buttons = Scenes.Obj("PreviewButtons", root).transform;
         Left = Btn("left", buttons); Select = Btn("select", buttons); Right = Btn("right", buttons);
         SelectText = Scenes.Add<TextMeshProUGUI>("selectText", buttons);
-        Back = Scenes.Add<Image>("back", root);
+        var back = Scenes.Add<Image>("back", root);
         var types = new Dictionary<BONUSROOMPREVIEWID, Type>
         {
             [BONUSROOMPREVIEWID.EXPEDITION] = typeof(ExpeditionPreViewController), [BONUSROOMPREVIEWID.MUSIC] = typeof(MusicPreviewController),
@@ -68,7 +67,7 @@ public class BonusRoomTests : MgTest, IDisposable
         foreach (var (id, type) in types)
         {
             var p = (PreViewController)Scenes.Obj(id.ToString(), root, false).AddComponent(type);
-            foreach (var (f, v) in new (string, object)[] { ("_leftButton", Left), ("_selectButton", Select), ("_rightButton", Right), ("_selectButtonText", SelectText), ("_back", Back), ("_id", id) })
+            foreach (var (f, v) in new (string, object)[] { ("_leftButton", Left), ("_selectButton", Select), ("_rightButton", Right), ("_selectButtonText", SelectText), ("_back", back), ("_id", id) })
                 Scenes.Set(p, f, v);
             if (p is PuzzlesAndHOPsPreviewController)
             {
@@ -93,7 +92,6 @@ public class BonusRoomTests : MgTest, IDisposable
                 Scenes.Set(p, "_wallpaperImages", Enumerable.Range(0, 2).Select(i => new WallpaperPack { wallpaperPreview = new Texture2D(64, 36), wallpaperMain = new UnityEngine.AddressableAssets.AssetReferenceTexture2D("wallpapers/wallpaper" + i) }).ToList());
             if (p is ScreenSaverPreviewController)
                 Scenes.Set(p, "_screenSaverPack", new ScreenSaverPack { screenSaverPreview = new Texture2D(64, 36), screenSaverPath = "Assets/StreamingAssets/" + ScreenSaverFile });
-            preview?.Invoke(id, p);
             Previews[id] = p;
         }
         var modes = new BonusRoomModes { [BONUSROOMMODE.DEFAULT] = null };
@@ -133,7 +131,7 @@ public class BonusRoomTests : MgTest, IDisposable
     }
 
     /// <summary>Boots to the first scene, then goes to the bonus room as the main menu's Bonus button does.</summary>
-    protected void OpenRoom(Action<Transform> subRooms = null, Action<BONUSROOMPREVIEWID, PreViewController> preview = null, params (string, Action<UnityEngine.SceneManagement.Scene>)[] scenes)
+    protected void OpenRoom(Action<Transform> subRooms = null, params (string, Action<UnityEngine.SceneManagement.Scene>)[] scenes)
     {
         // Each test stands for a fresh player process: the last test's destroyed InterfaceController no longer hears
         // scene loads, and the room's static state is as at start.
@@ -143,7 +141,7 @@ public class BonusRoomTests : MgTest, IDisposable
         BonusRoomController.LoadingMode = BONUSROOMMODE.DEFAULT;
         // The player's home has a Documents folder, where the room saves its exports.
         Directory.CreateDirectory(Path.Combine(Home, "Documents"));
-        Boot(null, scenes.Append(("BonusRoom", _ => BuildRoom(subRooms, preview))).ToArray());
+        Boot(null, scenes.Append(("BonusRoom", _ => BuildRoom(subRooms))).ToArray());
         MessageButtons();
         // The boot scene's PlayerInfo lacks its prefab of the gate back to the bonus room, placed in replayed locations.
         var prefabs = Scenes.Obj("Prefabs", null, false);
@@ -157,8 +155,6 @@ public class BonusRoomTests : MgTest, IDisposable
         GoTo("BonusRoom");
         Frames(5);
     }
-
-    protected static void Dump() => File.WriteAllLines("/tmp/bonus13.log", StandIn.Engine.Logs.Select(l => l.ToString() + " " + l.Exception));
 
     [Fact]
     public void Hub_opens_previews_and_sub_rooms_and_exits_to_the_main_menu()
@@ -178,7 +174,6 @@ public class BonusRoomTests : MgTest, IDisposable
         Click(Field<Button>(Room, "_exit"));
         Until(() => BootScene.CurrentSceneName == "MainMenu" && !BootScene.IsLoadingInProgress, "the main menu");
         Assert.Equal(PlayerInfo.LevelMode.none, BonusRoomController.Mode);
-        Dump();
         NoErrors();
     }
 
@@ -200,7 +195,6 @@ public class BonusRoomTests : MgTest, IDisposable
         RoomButton("_music");
         var tracks = Field<MusicCollectionBonusRoom>(Previews[BONUSROOMPREVIEWID.MUSIC], "_musicCollection").MusicTracks;
         Click(tracks[1].SetSelectable);
-        Dump();
         Assert.Equal("clip1", AudioSystem.Instance.MusicSource.clip.name);
         Assert.True(AudioSystem.Instance.MusicSource.isPlaying);
         Assert.StartsWith("2/2", SelectText.text);
@@ -221,7 +215,6 @@ public class BonusRoomTests : MgTest, IDisposable
         Assert.False(Right.interactable);
         Assert.StartsWith("2/2", SelectText.text);
         SelectAndConfirm();
-        Dump();
         var png = Path.Combine(Documents, "wallpaper1.png");
         Assert.True(File.Exists(png));
         Assert.Equal(png, Registry(Home, "Wallpaper"));
@@ -234,7 +227,6 @@ public class BonusRoomTests : MgTest, IDisposable
         OpenRoom();
         RoomButton("_screenSaver");
         SelectAndConfirm();
-        Dump();
         Assert.False(Directory.Exists(Path.Combine(Home, ".registry")));
         var scr = Path.Combine(Application.streamingAssetsPath, ScreenSaverFile);
         Directory.CreateDirectory(Application.streamingAssetsPath);
@@ -323,7 +315,6 @@ public class BonusRoomTests : MgTest, IDisposable
         Click(Yes);
         Frames(30);
         Assert.Single(Directory.GetFiles(Documents, "*.png"));
-        Dump();
         NoErrors();
     }
 
@@ -365,7 +356,6 @@ public class BonusRoomTests : MgTest, IDisposable
         Enter(slots[0]);
         Frames(30);
         Assert.Equal(1f, popup.GetComponent<CanvasGroup>().alpha);
-        Dump();
         NoErrors();
     }
 
@@ -418,7 +408,6 @@ public class BonusRoomTests : MgTest, IDisposable
         Assert.NotEqual("", Field<TextMeshProUGUI>(popup, "_nameText").text);
         Assert.Equal(Vector3.one, popup.transform.localScale);
         Assert.True(Field<TextMeshProUGUI>(popup, "_descriptionText").gameObject.activeSelf);
-        Dump();
         NoErrors();
     }
 
@@ -449,7 +438,6 @@ public class BonusRoomTests : MgTest, IDisposable
         Until(() => BootScene.CurrentSceneName == "BonusRoom" && !BootScene.IsLoadingInProgress, "the bonus room");
         Frames(5);
         Assert.True(Previews[BONUSROOMPREVIEWID.EXPEDITION].gameObject.activeSelf);
-        Dump();
         NoErrors();
     }
 
@@ -486,7 +474,6 @@ public class BonusRoomTests : MgTest, IDisposable
         // The room reopens on the puzzles preview, showing the best time.
         Assert.True(Previews[BONUSROOMPREVIEWID.PUZZLES].gameObject.activeSelf);
         Assert.True(Field<GameObject>(Previews[BONUSROOMPREVIEWID.PUZZLES], "_bestTimeObject").activeSelf);
-        Dump();
         NoErrors();
     }
 }

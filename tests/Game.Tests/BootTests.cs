@@ -39,8 +39,8 @@ public class BootTests
             Assert.Equal(BootScene.FirstSceneStandartLevel, SaverAdapter.GetString(PlayerInfo.Instance.CurrentSceneKey));
             Assert.Equal(BootScene.FirstSceneStandartLevel, PlayerInfo.Instance.GetCurrentScene());
 
-            // Only CheckSoundDevices' winmm.dll call fails, as on any non-Windows player.
-            Assert.Empty(Engine.Logs.Where(l => l.Type != LogType.Log && l.Type != LogType.Warning && !(l.Exception is System.DllNotFoundException))
+            // No error or exception was logged on the way.
+            Assert.Empty(Engine.Logs.Where(l => l.Type != LogType.Log && l.Type != LogType.Warning)
                 .Select(l => l.ToString()));
         }
         finally

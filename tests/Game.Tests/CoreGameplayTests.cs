@@ -28,12 +28,7 @@ public class CoreGameplayTests : GameTest
     }
 
     /// <summary>A location scene's controller; built first so it wakes before its events.</summary>
-    static LocationController Location(params GameObject[] events)
-    {
-        var loc = Scenes.Add<LocationController>("Location");
-        loc.AreaEvents.AddRange(events);
-        return loc;
-    }
+    static LocationController Location() => Scenes.Add<LocationController>("Location");
 
     static Sprite Art() => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
 
@@ -54,8 +49,9 @@ public class CoreGameplayTests : GameTest
     readonly DefaultComplexInventoryObjectData _invBox = Item<DefaultComplexInventoryObjectData>("inv_box");
 
     /// <summary>
-    /// Boots with the boot scene's inventory prefabs and item database filled in (the game's assets), set when PlayerInfo
-    /// wakes, before the inventory and its loader do.
+    /// Boots with what the game's boot scene holds beyond host/'s: the inventory's prefabs and item database, an inventory
+    /// zone prefab, the diary, the cursor manager, the map's locations, the tutorials and the parts of the message window and
+    /// notes backscreen. They are set when PlayerInfo wakes, before the objects that read them.
     /// </summary>
     void BootWithAssets(Action<Scene> firstScene, params (string, Action<Scene>)[] scenes)
     {
@@ -93,6 +89,7 @@ public class CoreGameplayTests : GameTest
             Scenes.Set(inventory, "_multiSlotPrefab", multi.transform.parent.gameObject);
             Scenes.Set(inventory, "_complexIconStatePrefab", part);
             Scenes.Set(inventory, "_complexSlotPrefab", complex.transform.parent.gameObject);
+            Scenes.Set(inventory, "_flyingObjectPrefab", fly);
 
             // The box's inventory zone (an addressable prefab): the key goes into its lock. The zones' fader and close button.
             var zone = Scenes.Add<InvZoneController>("inv_box", Prefab("Zones").transform);
@@ -117,7 +114,7 @@ public class CoreGameplayTests : GameTest
             foreach (var f in new[] { "_okButton", "_yesButton", "_noButton" }) Scenes.Set(message, f, Scenes.Add<Button>(f, message.transform));
 
             // The diary: one tab per diary, two pages each; the inventory tab has a clue note on its second page.
-            var diary = Scenes.Add<DiaryManager>("Diary", inventory.transform.parent.parent);
+            var diary = Scenes.Add<DiaryManager>("Diary", ui);
             Button DiaryButton(string name, Transform parent) { var b = Scenes.Add<Button>(name, parent); b.gameObject.AddComponent<Image>(); return b; }
             var diaryUI = Scenes.Obj("DiaryUI", diary.transform, false);
             Scenes.Set(diary, "_diaryUI", diaryUI);
@@ -137,7 +134,6 @@ public class CoreGameplayTests : GameTest
             Scenes.Set(diary, "_diaryUiAnimator", diary.gameObject.AddComponent<Animator>());
             Scenes.Set(diary, "_pickUpEffect", Prefab("PickUpEffect"));
             Scenes.Set(diary, "_pageSwitchSound", new List<AudioClip> { AudioClip.Create("page", 4410, 1, 44100, false) });
-            Scenes.Set(inventory, "_flyingObjectPrefab", fly);
             UnityEngine.Object.FindObjectOfType<InventoryLoader>(true).Database.Items.AddRange(new InventoryObjectData[] { _invKey, _invRope, _invMap, _invBox, _invLetter });
 
             // The boot scene's cursor manager: a default arrow and a hand over things to take.
@@ -164,14 +160,14 @@ public class CoreGameplayTests : GameTest
                 return location;
             }).ToArray());
             Scenes.Set(UnityEngine.Object.FindObjectOfType<MapView>(true), "CurrentTaskText", Scenes.Add<TMPro.TextMeshProUGUI>("Task", level.transform.parent));
-            ((Button)typeof(MapManager).GetField("_mapButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(map))
-                .onClick.AddListener(map.OpenMap);
+            ui.Find("Buttons/map").GetComponent<Button>().onClick.AddListener(map.OpenMap);
             var tutorials = ScriptableObject.CreateInstance<TutorialContainer>();
             foreach (var name in new[] { "InsideMapTutorial", "InsideDiarySystemTutorial" }) tutorials.Data.Add(Scenes.Add<TutorialController>(name, root).gameObject);
             Scenes.Set(UnityEngine.Object.FindObjectOfType<TutorialCanvas>(true), "_container", tutorials);
         }
         PlayerInfo.OnLoaded += Fill;
-        Boot(firstScene, scenes);
+        try { Boot(firstScene, scenes); }
+        finally { PlayerInfo.OnLoaded -= Fill; }
     }
 
     /// <summary>A conclusions page with a right and a wrong finding to pick, and the conclusion they lead to.</summary>
@@ -203,15 +199,16 @@ public class CoreGameplayTests : GameTest
 
     GameObject _key, _door, _light;
 
-    /// <summary>rm_office: clicking the door takes the key away and turns on a light, whose own event needs the door's.</summary>
+    /// <summary>rm_office: clicking the door takes the key away, waits, turns on a light (whose own event needs the door's) and leaves for rm_hall.</summary>
     void OfficeWithDoor(Scene _)
     {
         var loc = Location();
         _key = Scenes.Obj("key");
         _light = Action<OnEnableEvent>("evt_light", null, Step(STEPTYPE.IF, null, "evt_door", "rm_office"), Step(STEPTYPE.SAVEACTION, null, "evt_light")).gameObject;
         _light.SetActive(false);
-        _door = Action<OnClickEvent>("evt_door", null, Step(STEPTYPE.REMOVEFROMLOCATION, _key), Step(STEPTYPE.SAVEACTION, null, "evt_door"),
-            Step(STEPTYPE.PUTONLOCATION, _light)).gameObject;
+        _door = Action<OnClickEvent>("evt_door", null, Step(STEPTYPE.REMOVEFROMLOCATION, _key), Step(STEPTYPE.WAITFORSECONDS, null, null, null, true),
+            Step(STEPTYPE.SAVEACTION, null, "evt_door"), Step(STEPTYPE.PUTONLOCATION, _light), Step(STEPTYPE.GOTOLOCATION, null, "rm_hall")).gameObject;
+        Scenes.Set(_door.GetComponent<OnClickEvent>().ActionSteps[1], "_float1", 0.5f);
         _door.AddComponent<BoxCollider2D>();
         loc.AreaEvents.AddRange(new[] { _door, _light });
     }
@@ -222,17 +219,19 @@ public class CoreGameplayTests : GameTest
     {
         Boot(OfficeWithDoor, ("rm_hall", _ => Location()));
         Down(_door);
-        Until(() => PlayerInfo.Instance.IsEventDone("rm_office", "evt_light"), "the light event saved");
-        Assert.True(PlayerInfo.Instance.IsEventDone("rm_office", "evt_door"));
+        Frames(10);
         Assert.False(_key.activeSelf);
-        Assert.False(Executor.Instance.IsExecuteInProgress);
+        Assert.True(LockController.Instance.IsLocked);
+        Assert.False(PlayerInfo.Instance.IsEventDone("rm_office", "evt_door"));
+        Until(() => SceneTransition.Instance.CurrentSceneName == "rm_hall" && !SceneTransition.Instance.IsLoadingInProgress, "rm_hall reached");
+        Assert.True(PlayerInfo.Instance.IsEventDone("rm_office", "evt_door"));
+        Assert.True(PlayerInfo.Instance.IsEventDone("rm_office", "evt_light"));
 
-        GoTo("rm_hall");
         GoTo("rm_office");
         Assert.False(_key.activeSelf);
         Assert.True(_light.activeSelf);
         Assert.False(_door.GetComponent<BoxCollider2D>().enabled);
-        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+        NoErrors();
     }
 
     // ---- 244 inventory bar & item use ----
@@ -290,7 +289,7 @@ public class CoreGameplayTests : GameTest
         Assert.False(_lock.activeSelf);
         Assert.Null(Inventory.Instance.FindObjectInInventory("inv_key"));
         Assert.Equal(0, SaverAdapter.GetInt(Inventory.Instance.CurrentInventoryName + "_Inventory_0"));
-        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+        NoErrors();
     }
 
     [Fact]
@@ -305,7 +304,7 @@ public class CoreGameplayTests : GameTest
         var icon = Inventory.Instance.FindObjectInInventory("inv_key");
         Assert.Equal("inv_key_slot", icon.transform.parent.name);
         Assert.Equal(1, SaverAdapter.GetInt(Inventory.Instance.CurrentInventoryName + "_Inventory_0"));
-        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+        NoErrors();
     }
 
     // ---- 247 inventory persistence ----
@@ -319,7 +318,7 @@ public class CoreGameplayTests : GameTest
         Assert.Equal(new[] { "inv_key" }, Inventory.Instance.InventoryList.Select(i => i.name));
         Assert.Equal("inv_key_slot", Inventory.Instance.InventoryList[0].transform.parent.name);
         Assert.False(_key.activeSelf);
-        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+        NoErrors();
     }
 
     // ---- 242 locations & scene transitions ----
@@ -341,7 +340,7 @@ public class CoreGameplayTests : GameTest
         Assert.Equal("rm_hall", SaverAdapter.GetString(PlayerInfo.Instance.CurrentSceneKey));
         Assert.Equal("rm_hall", LocationController.Current.AreaName);
         Assert.False(SceneManager.GetSceneByName("rm_office").isLoaded);
-        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+        NoErrors();
     }
 
     // ---- 249 map ----
@@ -369,7 +368,7 @@ public class CoreGameplayTests : GameTest
         Assert.Equal("rm_office", MapManager.Instance.CurrentLocation);
         Assert.Equal("rm_office", SaverAdapter.GetString("MapCurrentLocation"));
         Assert.False(OnMap("rm_hall").IsStatusActive(MapManager.LocationStatus.Unexplored));
-        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+        NoErrors();
     }
 
     [Fact]
@@ -378,7 +377,7 @@ public class CoreGameplayTests : GameTest
         TravelByMapFromHall(() => MapManager.Instance.BlockAllLocations());
         Assert.Equal("rm_hall", SceneTransition.Instance.CurrentSceneName);
         Assert.True(SaverAdapter.GetBool("rm_office_tempBlockedLocations"));
-        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+        NoErrors();
     }
 
     // ---- 243 zoom zones ----
@@ -428,7 +427,7 @@ public class CoreGameplayTests : GameTest
         GoTo("rm_hall");
         GoTo("rm_office");
         Assert.False(_zoneGate.activeSelf);
-        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+        NoErrors();
     }
 
     // ---- 245 multi-part items ----
@@ -475,7 +474,7 @@ public class CoreGameplayTests : GameTest
         UseItemOn("inv_map", frame);
         Assert.True(PlayerInfo.Instance.IsEventDone("rm_office", "use_map"));
         Assert.Empty(Inventory.Instance.InventoryList);
-        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+        NoErrors();
     }
 
     // ---- 246 complex items & inventory zones ----
@@ -502,7 +501,7 @@ public class CoreGameplayTests : GameTest
         Assert.True(PlayerInfo.Instance.IsEventDone("inv_box", "use_key_box"));
         Assert.Empty(Inventory.Instance.InventoryList);
         Assert.Null(PlayerInfo.Instance.ActiveZone);
-        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+        NoErrors();
     }
 
     // ---- 250 diary ----
@@ -530,7 +529,7 @@ public class CoreGameplayTests : GameTest
         Assert.True(tab.Find("Page1/Clue").gameObject.activeSelf);
         Assert.False(tab.Find("Page0").gameObject.activeSelf);
         Assert.False(GameObject.Find("map").GetComponent<Button>().interactable);
-        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+        NoErrors();
     }
 
     // ---- 252 notes ----
@@ -569,7 +568,7 @@ public class CoreGameplayTests : GameTest
         Assert.NotNull(Inventory.Instance.FindObjectInInventory("inv_letter"));
         Assert.Null(PlayerInfo.Instance.ActiveNote);
         Assert.False(_zone.activeSelf);
-        System.IO.File.AppendAllLines("/tmp/core3.log", Engine.Logs.Where(l => l.Type != LogType.Log && !(l.Exception is DllNotFoundException)).Select(l => l.ToString())); NoErrors();
+        NoErrors();
     }
 
     // ---- 253 captions ----

@@ -8,6 +8,7 @@ using DialogueSystem;
 using DialogueSystem.View;
 using HintSystem;
 using Map;
+using StandIn;
 using Notes;
 using SwithCharacter;
 using Сompanion;
@@ -30,6 +31,7 @@ public class DialogueMediaTests : GameTest, IDisposable
     void Asset(string key, string json)
     {
         var file = Path.Combine(AppContext.BaseDirectory, "Resources", key + ".json");
+        Assert.False(File.Exists(file), "the game ships " + key); // never overwrite the game's own data
         Directory.CreateDirectory(Path.GetDirectoryName(file));
         File.WriteAllText(file, json.Replace('\'', '"'));
         _assets.Add(file);
@@ -63,7 +65,6 @@ public class DialogueMediaTests : GameTest, IDisposable
     void Done(GameObject ev)
     {
         Until(() => PlayerInfo.Instance.IsEventDone(BootScene.FirstSceneStandartLevel, ev.name), ev.name + " done");
-        File.WriteAllLines("/tmp/dlg11.log", StandIn.Engine.Logs.Select(l => l.ToString()));
         NoErrors();
     }
 
@@ -73,8 +74,7 @@ public class DialogueMediaTests : GameTest, IDisposable
     static string Of(string type, string body) => "{'$type':'DialogueSystem." + type + "'," + body + "}";
     static string L(string key) => "{'m_TableReference':{'m_TableCollectionName':'Dialogue'},'m_TableEntryReference':{'m_Key':'" + key + "'}}";
     static string Line(string key) => Of("Tasks.TaskSetTextLineData", "'CharacterName':'Ann','SpeechLine':" + L(key));
-    static string Node(string line, string transition, string dependencies = "") =>
-        "{'Tasks':[" + Line(line) + "],'Dependencies':[" + dependencies + "],'Transition':" + transition + "}";
+    static string Node(string line, string transition) => "{'Tasks':[" + Line(line) + "],'Transition':" + transition + "}";
     static string Next(int node) => Of("Data.Nodes.NodeTransitionCommonData", "'NextNodeIndex':" + node);
     static string Answers(params string[] answers) => Of("Data.Nodes.NodeTransitionAnswerData", "'Answers':[" + string.Join(",", answers) + "]");
     static string Answer(string type, string key, int next, string more = "") =>
@@ -192,7 +192,6 @@ public class DialogueMediaTests : GameTest, IDisposable
         Until(() => text2.text == "The house burns.", "the first stage");
         var picture = cut.transform.Find("Picture").GetComponent<CanvasGroup>();
         Until(() => picture.alpha == 1, "the second stage's picture", 400);
-        Assert.Empty(StandIn.Engine.Logs.Where(l => l.Exception is NullReferenceException));
         Assert.False(PlayerInfo.Instance.IsEventDone(BootScene.FirstSceneStandartLevel, ev.name));
         Click(skip);
         Done(ev);
@@ -206,7 +205,8 @@ public class DialogueMediaTests : GameTest, IDisposable
             Node("question", Answers(Answer("AnswerPlayerPrefs", "yes", 2, ",'SaveKey':'saw_him','Value':1"), Answer("AnswerDefault", "no", -1))),
             Node("bye", Next(-1)));
         var finished = false;
-        DialogueManagerWrapper.OnDialogueFinish += () => finished = true;
+        Action onFinish = () => finished = true;
+        DialogueManagerWrapper.OnDialogueFinish += onFinish;
         StartDialogue("Meeting");
         Until(() => Said == "Ann: Hello." && Continue.gameObject.activeSelf, "the first line");
         Assert.Equal(0, SavedDialogues.CurrentNodeIndex);
@@ -218,6 +218,7 @@ public class DialogueMediaTests : GameTest, IDisposable
         Assert.Equal(1, SaverAdapter.GetInt("saw_him"));
         Click(Continue);
         Until(() => finished, "the dialogue's end");
+        DialogueManagerWrapper.OnDialogueFinish -= onFinish;
         Assert.False(DialogueManager.Instance.IsDialogueActive);
         Assert.True(SavedDialogues.IsCompleted(BootScene.FirstSceneStandartLevel, "Meeting"));
         Assert.True(DialogueManager.Instance.IsDialogueActiveOrComplete("Meeting"));
@@ -406,5 +407,150 @@ public class DialogueMediaTests : GameTest, IDisposable
         Assert.Equal(1, SaverAdapter.GetInt("LieButton"));
         Until(() => !choice.gameObject.activeSelf, "the choice to close");
         Assert.True(PlayerInfo.Instance.IsEventDone(choice.gameObject));
+    }
+
+    [Fact]
+    public void Flashback_plays_its_videos_click_by_click_once()
+    {
+        foreach (var clip in new[] { "Flash1", "Flash2" }) Asset("VideoSettings/Flashbacks/" + clip + ".asset", "{'PlaceholderText':'" + clip + "'}");
+        FlashbackController flashback = null;
+        var ev = Location("flashback_seen", root =>
+        {
+            flashback = Ui<FlashbackController>("Flashback", root, false);
+            Scenes.Set(flashback, "_videoKeys", new[] { "Flash1", "Flash2" });
+            Scenes.Set(flashback, "_back", Scenes.Obj("Back", root));
+            Scenes.Set(flashback, "_skipButton", Ui<Button>("Skip", flashback.transform));
+            return new ActionStep[0];
+        });
+        Scenes.Set(flashback, "_winObject", ev);
+        var video = VideoOutputs();
+        var text = (TMP_Text)typeof(VideoController).GetField("_dummyVideoTextOutput", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(video);
+        flashback.gameObject.SetActive(true);
+        foreach (var clip in new[] { "Flash1", "Flash2" })
+        {
+            Until(() => video.IsPlaying && text.text == clip, clip);
+            Click(flashback);
+        }
+        Done(ev);
+        Assert.True(SaverAdapter.GetBool("Flashback" + BootScene.FirstSceneStandartLevel));
+        Assert.False(video.IsPlaying);
+    }
+
+    [Fact]
+    public void Comic_advances_frame_by_frame_on_clicks_and_timers_then_wins()
+    {
+        Asset("Localization/Voiceovers", "{'comic_1':'The storm came.','comic_2':'We ran.'}");
+        ComicsController comic = null;
+        CanvasGroup second = null;
+        var ev = Location("comic_read", root =>
+        {
+            comic = Ui<ComicsController>("Comic", root, false);
+            comic.gameObject.AddComponent<CanvasGroup>();
+            ComicsTask Frame(string key, ComicsTaskType type, float time)
+            {
+                var frame = Ui<CanvasGroup>(key, comic.transform);
+                frame.alpha = 0;
+                return Scenes.Set(Scenes.Set(Scenes.Set(frame.gameObject.AddComponent<ComicsTask>(), "_subKey", key), "_type", type), "_time", time);
+            }
+            var target = Scenes.Obj("Target", comic.transform).transform;
+            target.position = new Vector3(100, 50, 0);
+            Scenes.Set(comic, "_frames", new List<ComicsTask> { Frame("comic_1", ComicsTaskType.position, 1), Frame("comic_2", ComicsTaskType.alpha, -1) });
+            Scenes.Set(comic, "_targets", new List<Transform> { target });
+            Scenes.Set(comic, "_subtitle", Ui<TextMeshProUGUI>("Subtitle", comic.transform));
+            Scenes.Set(comic, "_subtitleCanvasGroup", Ui<CanvasGroup>("SubtitlePanel", comic.transform));
+            second = comic.transform.Find("comic_2").GetComponent<CanvasGroup>();
+            return new ActionStep[0];
+        });
+        Scenes.Set(comic, "_winObject", ev);
+        var completed = false;
+        comic.OnComplete += () => completed = true;
+        comic.gameObject.SetActive(true);
+        Frames();
+        Click(comic);
+        Until(() => comic.transform.Find("comic_1").position == new Vector3(100, 50, 0), "the first frame's move");
+        Assert.Equal("The storm came.", comic.GetComponentInChildren<TextMeshProUGUI>().text);
+        Until(() => second.alpha == 1, "the second frame after the first one's time"); // its timer shows the next frame
+        Assert.Equal("We ran.", comic.GetComponentInChildren<TextMeshProUGUI>().text);
+        Frames(120);
+        Assert.False(completed); // the last frame waits for a click
+        Click(comic);
+        Done(ev);
+        Assert.True(completed);
+        Assert.False(comic.gameObject.activeSelf);
+        Assert.Equal(0, second.alpha);
+    }
+
+    [Fact]
+    public void Logos_show_in_turn_skip_on_release_then_menu_plays_the_edition_pre_intro()
+    {
+        Asset("VideoSettings/PreIntro/PreIntroCE.asset", "{'PlaceholderText':'Collectors edition','SkipIsOnInSec':0}");
+        LogoViewManager logos = null;
+        Boot(_ => { }, ("logos", _ =>
+        {
+            logos = Ui<LogoViewManager>("Logos", null);
+            logos.Fade = Ui<CanvasGroup>("Fade", logos.transform);
+            logos.Fade.alpha = 1;
+            logos._logos = new List<GameObject> { Scenes.Obj("Studio", logos.transform), Scenes.Obj("Publisher", logos.transform) };
+            logos._sound = new List<AudioClip> { null, null };
+            logos._time = new List<float> { 2 };
+        }));
+        GoTo("logos");
+        Until(() => logos._logos[0].activeSelf && logos.Fade.alpha == 0, "the first logo");
+        Engine.PointerPressed = true;
+        Frames();
+        Engine.PointerPressed = false; // released: the logo is skipped
+        Until(() => logos._logos[1].activeSelf, "the second logo", 120);
+        Assert.False(logos._logos[0].activeSelf);
+        Until(() => BootScene.CurrentSceneName == "MainMenu" && !BootScene.IsLoadingInProgress, "the main menu");
+
+        // The menu's Start plays the edition's pre-intro; its skip ends it at once.
+        var video = VideoOutputs();
+        var preintro = Ui<PreIntroPlayer>("PreIntro", null);
+        Scenes.Set(preintro, "_preintroCE", "PreIntroCE");
+        Scenes.Set(preintro, "_skipButton", Ui<Button>("Skip", preintro.transform));
+        var played = false;
+        preintro.PlayVideo(() => played = true);
+        var skip = (Button)typeof(VideoController).GetField("_skipButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(video);
+        Until(() => skip.gameObject.activeSelf && video.IsPlaying, "the pre-intro");
+        Click(skip);
+        Until(() => played, "the pre-intro's callback");
+        NoErrors();
+    }
+
+    [Fact]
+    public void Credits_swap_screens_and_close_back_to_the_game_then_outro_quits()
+    {
+        CreditsController credits = null;
+        CanvasGroup[] screens = null;
+        Button ok = null;
+        // A fresh process: no scene-load handlers left by interfaces of earlier boots in this test run.
+        typeof(SceneTransition).GetField("OnSceneLoaded", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, (Action<string>)(_ => { }));
+        Boot(_ => Scenes.Add<LocationController>("Location"), ("rm_credits", _ =>
+        {
+            credits = Ui<CreditsController>("Credits", null);
+            screens = new[] { Ui<CanvasGroup>("Team", credits.transform), Ui<CanvasGroup>("Thanks", credits.transform) };
+            var swap = Enum.ToObject(typeof(CreditsController).GetNestedType("CreditsType", System.Reflection.BindingFlags.NonPublic), 1);
+            foreach (var (field, value) in new (string, object)[] { ("_creditsType", swap), ("_buttonClose", Ui<Button>("Close", credits.transform)),
+                ("_buttonSwapClose", Ui<Button>("SwapClose", credits.transform)), ("_screens", screens), ("_waitTime", 1f) })
+                Scenes.Set(credits, field, value);
+        }), ("rm_outro", _ =>
+        {
+            var outro = Ui<OutroController>("Outro", null, false);
+            Scenes.Set(outro, "_buttonOk", ok = Ui<Button>("Ok", outro.transform));
+            outro.gameObject.SetActive(true);
+        }));
+        // As the options' Credits button does.
+        CreditsController.returnSceneName = BootScene.CurrentSceneName;
+        GoTo("rm_credits");
+        Until(() => screens[0].alpha == 1, "the first screen");
+        Until(() => screens[1].alpha == 1 && screens[0].alpha == 0, "the second screen");
+        Click(credits.transform.Find("SwapClose").gameObject);
+        Until(() => BootScene.CurrentSceneName == BootScene.FirstSceneStandartLevel && !BootScene.IsLoadingInProgress, "the return to the game");
+
+        GoTo("rm_outro");
+        Assert.False(Engine.QuitRequested);
+        Click(ok);
+        Assert.True(Engine.QuitRequested);
+        NoErrors();
     }
 }

@@ -58,9 +58,9 @@ public abstract class GameTest : IDisposable
         ExecuteEvents.Execute(target, data, ExecuteEvents.endDragHandler);
     }
 
-    /// <summary>No error or exception was logged, other than the Windows-only calls that fail on any non-Windows player.</summary>
+    /// <summary>No error or exception was logged.</summary>
     protected static void NoErrors() =>
-        Assert.Empty(Engine.Logs.Where(l => l.Type != LogType.Log && l.Type != LogType.Warning && !(l.Exception is DllNotFoundException))
+        Assert.Empty(Engine.Logs.Where(l => l.Type != LogType.Log && l.Type != LogType.Warning)
             .Select(l => l.ToString()));
 
     public void Dispose()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using HOSystem;
+using HOSystem.HoRitual;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -37,6 +38,8 @@ public class HOTests : GameTest
         return Stage(new HOStageWithItemPanel { TaskList = tasks.ToList() }, name);
     }
 
+    static GameObject[] Sprites(params string[] names) => names.Select(n => { var x = Item(n); x.AddComponent<SpriteRenderer>(); return x; }).ToArray();
+
     static HOTask Task(string name, params GameObject[] objects) => new HOTask(name) { ListTaskGameObjects = objects.ToList() };
 
     /// <summary>The win ActionList: saves its own name as done in the scene's event list.</summary>
@@ -56,14 +59,16 @@ public class HOTests : GameTest
     }
 
     /// <summary>Boots, then loads the ho_ scene that <paramref name="stages"/> fills (objects, then the stages of its HOController).</summary>
-    void PlayHo(Func<HOStageBase[]> stages, HOWINTYPE winType = HOWINTYPE.WithoutDialogWindow, Action more = null)
+    void PlayHo(Func<HOStageBase[]> stages, HOWINTYPE winType = HOWINTYPE.WithoutDialogWindow, Action more = null) => PlayHo<HOController>(stages, winType, more);
+
+    void PlayHo<T>(Func<HOStageBase[]> stages, HOWINTYPE winType = HOWINTYPE.WithoutDialogWindow, Action more = null) where T : HOController
     {
         Boot(null, (Ho, scene =>
         {
             WirePanels();
             _win = WinEvent("win_ho_test");
             Location(_win);
-            _ho = Scenes.Add<HOController>("HOController");
+            _ho = Scenes.Add<T>("HOController");
             _ho.WinObject = _win;
             _ho.WinType = winType;
             _ho.HOStages = stages().ToList();
@@ -90,15 +95,19 @@ public class HOTests : GameTest
         Scenes.Set(slot, "_icon", Scenes.Add<Image>("Icon", slot.transform));
         achievements.Slots.Add(slot);
         slot.Init();
-        var items = HOManager.Instance.ItemPanel;
+        // The item and task panels are the contents of the interface's "hoItemPanel" and "hoTaskPanel", which show them.
+        var panels = InterfaceController.Instance.Panels;
+        var items = HOManager.Instance.ItemPanel = panels.HoItem.gameObject.AddComponent<ItemPanelController>();
         Scenes.Set(items, "_itemsRoot", Scenes.Obj("Items", items.transform).transform);
         Scenes.Set(items, "_lockSpritePrefab", Scenes.Obj("Lock", items.transform, false));
         Scenes.Set(items, "_counterPrefab", Scenes.Add<TextMeshProUGUI>("Counter", items.transform, false).gameObject);
         items._arrowLeftButton = Scenes.Add<Button>("Left", items.transform);
         items._arrowRightButton = Scenes.Add<Button>("Right", items.transform);
-        var tasks = HOManager.Instance.TaskPanel;
-        Scenes.Set(tasks, "_labelsRoot", Scenes.Add<RectTransform>("Labels", tasks.transform));
-        Scenes.Set(tasks, "_labelPrefab", Scenes.Add<TextMeshProUGUI>("Label", tasks.transform, false).gameObject);
+        items.Init();
+        var tasks = HOManager.Instance.TaskPanel = panels.HoTask.gameObject.AddComponent<TaskPanelController>();
+        With(tasks, ("_labelsRoot", Scenes.Add<RectTransform>("Labels", tasks.transform)), ("_labelPrefab", Scenes.Add<TextMeshProUGUI>("Label", tasks.transform, false).gameObject),
+            ("_labelBig", Scenes.Add<TextMeshProUGUI>("Big", tasks.transform)));
+        tasks.Init();
         var mini = HOManager.Instance.MiniTaskPanel;
         mini.root.AddComponent<CanvasGroup>();
         With(mini, ("_labelsRoot", Scenes.Add<RectTransform>("Labels", mini.root.transform)), ("_labelPrefab", Scenes.Add<TextMeshProUGUI>("Label", mini.transform, false).gameObject),
@@ -164,6 +173,26 @@ public class HOTests : GameTest
         Frames(2);
         StandIn.Engine.PointerPressed = false;
         Frames();
+    }
+
+    /// <summary>A zone at (200, 100) that reports itself found when something is dropped on it.</summary>
+    static GameObject DropZone(string name)
+    {
+        var zone = Zone(name);
+        zone.transform.position = new Vector3(200, 100, 0);
+        zone.AddComponent<OnHOSpriteForceFoundClickEvent>();
+        return zone;
+    }
+
+    /// <summary>A draggable object whose drop on <paramref name="zone"/> finds the zone, as the scene wires DropEvent.</summary>
+    static GameObject Draggable(string name, GameObject zone, Transform parent = null)
+    {
+        var item = Zone(name);
+        if (parent) item.transform.SetParent(parent);
+        var drag = item.AddComponent<DraggableObject>();
+        drag.DropZone = zone;
+        drag.DropEvent.AddListener(zone.GetComponent<OnHOSpriteForceFoundClickEvent>().SpriteFound);
+        return item;
     }
 
     static int Saved => SaverAdapter.GetInt(Ho + "_0");
@@ -332,34 +361,46 @@ public class HOTests : GameTest
         return zone;
     }
 
-    [Fact] // 233
-    public void Mini_HO_in_a_zoom_zone_loads_when_the_zone_opens_and_wins_on_its_listed_items()
+    /// <summary>Boots to rm_office holding a zoom zone "zz_desk" with the mini HO "mini_desk" (stages and their objects from
+    /// <paramref name="stages"/>) that loads when the zone opens, opens the zone by its gate and waits until the mini HO is loaded.</summary>
+    MiniHOController PlayMini(Func<Transform, MiniHOStageBase[]> stages, Action more = null)
     {
         MiniHOController mini = null;
-        GameObject gate = null, cup = null, pen = null;
+        GameObject gate = null;
         Boot(scene =>
         {
             WirePanels();
             _win = WinEvent("win_mini_desk");
             var zone = ZoomZone("desk", out gate);
             mini = Scenes.Add<MiniHOController>("mini_desk", zone.transform);
-            cup = Item("cup", mini.transform); cup.AddComponent<Image>();
-            pen = Item("pen", mini.transform); pen.AddComponent<Image>();
             mini.WinObject = _win;
             mini.WinType = HOWINTYPE.WithoutDialogWindow;
             mini.miniPanelRoot = Scenes.Obj("PanelRoot", mini.transform).transform;
-            mini.Stages = new List<MiniHOStageBase> { new MiniHOStageWithTaskPanel { StageName = "s1", WinActionList = new List<ActionStep>(),
-                TaskList = new List<HOTask> { Task("cup", cup), Task("pen", pen) }, MarkList = new List<HOMark>() } };
+            mini.Stages = stages(mini.transform).ToList();
+            foreach (var stage in mini.Stages) stage.WinActionList = new List<ActionStep>();
             Scenes.Add<OnMiniHOLoadOnEnableEvent>("loader", zone.transform).MiniHOController = mini;
             zone.ActionsInZone.Add(mini.gameObject);
             Scenes.Set(Location(_win), "_areaMhos", new List<GameObject> { mini.gameObject });
+            more?.Invoke();
         });
         Frames(2);
         Assert.Null(HOManager.CurrentHO);
-
         Down(gate);
-        Until(() => HOManager.CurrentHO == mini, "the mini HO loaded");
-        Assert.True(cup.GetComponent<Image>().raycastTarget, Dump);
+        Until(() => HOManager.CurrentHO == mini && !LockController.Instance.IsLocked, "the mini HO loaded in the open zone");
+        return mini;
+    }
+
+    [Fact] // 233
+    public void Mini_HO_in_a_zoom_zone_loads_when_the_zone_opens_and_wins_on_its_listed_items()
+    {
+        GameObject cup = null, pen = null;
+        PlayMini(root =>
+        {
+            cup = Item("cup", root); cup.AddComponent<Image>();
+            pen = Item("pen", root); pen.AddComponent<Image>();
+            return new MiniHOStageBase[] { new MiniHOStageWithTaskPanel { StageName = "s1", TaskList = new List<HOTask> { Task("cup", cup), Task("pen", pen) }, MarkList = new List<HOMark>() } };
+        });
+        Assert.True(cup.GetComponent<Image>().raycastTarget);
         Assert.NotNull(Label("pen"));
         Down(cup);
         Down(pen);
@@ -404,13 +445,8 @@ public class HOTests : GameTest
         GameObject key = null, lockZone = null;
         PlayHo(() =>
         {
-            key = Zone("key");
-            lockZone = Zone("lock");
-            lockZone.transform.position = new Vector3(200, 100, 0);
-            lockZone.AddComponent<OnHOSpriteForceFoundClickEvent>();
-            var drag = key.AddComponent<DraggableObject>();
-            drag.DropZone = lockZone;
-            drag.DropEvent.AddListener(lockZone.GetComponent<OnHOSpriteForceFoundClickEvent>().SpriteFound);
+            lockZone = DropZone("lock");
+            key = Draggable("key", lockZone);
             var stage = Stage(new HOStageDragDrop { MarkList = new List<HOMark>(),
                 TaskList = { } }, "s1");
             stage.TaskList = new List<HOStageDragDrop.HOTaskDragDrop> { new HOStageDragDrop.HOTaskDragDrop("unlock") { DropItemGameObjects = key, DropZoneGameObjects = lockZone } };
@@ -436,7 +472,7 @@ public class HOTests : GameTest
         SpriteRenderer[] lights = null;
         PlayHo(() =>
         {
-            o = new[] { "a1", "a2", "b1", "b2" }.Select(n => Item(n)).ToArray();
+            o = Sprites("a1", "a2", "b1", "b2");
             lights = o.Select(x => Scenes.Add<SpriteRenderer>(x.name + "Light")).ToArray();
             HOPairTask Pair(string name, int i) => new HOPairTask(name) { Object1 = o[i], Light1 = lights[i].gameObject, Object2 = o[i + 1], Light2 = lights[i + 1].gameObject };
             return new HOStageBase[] { Stage(new HOStagePairSearch { PairTaskList = new List<HOPairTask> { Pair("a", 0), Pair("b", 2) } }) };
@@ -456,6 +492,300 @@ public class HOTests : GameTest
         Pick(3);
         Pick(2);
         Until(() => Won, "the win event");
+        Assert.True(Dump == "", Dump); NoErrors();
+    }
+
+    /// <summary>Pairs a (a1, a2) and b (b1, b2) in a pair search with covers: c1 covers a2, c2 covers b1, one open at a time.</summary>
+    (GameObject[] o, SpriteRenderer[] lights, CoverController[] covers) PlayCoveredPairs()
+    {
+        GameObject[] o = null;
+        SpriteRenderer[] lights = null;
+        CoverController[] covers = null;
+        PlayHo(() =>
+        {
+            o = Sprites("a1", "a2", "b1", "b2");
+            lights = o.Select(x => Scenes.Add<SpriteRenderer>(x.name + "Light")).ToArray();
+            covers = new[] { o[1], o[2] }.Select((x, i) =>
+            {
+                var cover = Zone("c" + (i + 1));
+                cover.AddComponent<Animator>();
+                return With(cover.AddComponent<CoverController>(), ("_lockedObjects", new List<GameObject> { x }));
+            }).ToArray();
+            var mechanic = Scenes.Set(Scenes.Set(new MarkMechanicCovers(), "_covers", covers.ToList()), "_coversOpenMax", 1);
+            HOPairTask Pair(string name, int i) => new HOPairTask(name) { Object1 = o[i], Light1 = lights[i].gameObject, Object2 = o[i + 1], Light2 = lights[i + 1].gameObject };
+            return new HOStageBase[] { Stage(new HOStagePairSearchWithCover { PairTaskList = new List<HOPairTask> { Pair("a", 0), Pair("b", 2) },
+                _additionalMechanics = new List<HOAdditionalMechanic> { mechanic } }) };
+        });
+        return (o, lights, covers);
+    }
+
+    static int OpenCovers => SaverAdapter.GetInt(Ho + "_ho_add_covers");
+
+    [Fact] // 224
+    public void Pair_search_with_covers_finds_pairs_whose_items_hide_under_covers()
+    {
+        var (o, _, covers) = PlayCoveredPairs();
+        void Pick(Component c) { Down(c.gameObject); Frames(30); }
+        void PickItem(int i) { Down(o[i]); Frames(30); }
+        Assert.False(Input(o[1])); // under c1
+        Assert.True(Input(o[0]));
+
+        Pick(covers[0]);
+        Assert.True(Input(o[1]));
+        PickItem(0);
+        PickItem(1);
+        Assert.Equal(1, Saved);
+        Pick(covers[1]);
+        PickItem(2);
+        PickItem(3);
+        Until(() => Won, "the win event");
+        Assert.Equal(-1, OpenCovers); // every cover open once the stage is won
+        Assert.True(Dump == "", Dump); NoErrors();
+    }
+
+    [Fact] // 237
+    public void Covers_open_at_most_the_allowed_number_and_closing_one_drops_the_item_picked_under_it()
+    {
+        var (o, lights, covers) = PlayCoveredPairs();
+        Down(covers[0].gameObject);
+        Assert.Equal(1, OpenCovers);
+        Down(o[1]);
+        Frames(30);
+        Assert.Equal(1f, lights[1].color.a);
+
+        Down(covers[1].gameObject); // a second cover closes the first and drops a2
+        Frames(30);
+        Assert.Equal(2, OpenCovers);
+        Assert.True(covers[0].GetComponent<Collider2D>().enabled);
+        Assert.False(Input(o[1]));
+        Assert.Equal(0f, lights[1].color.a);
+        Assert.True(Input(o[2]));
+        Assert.Equal(0, Saved);
+        Assert.True(Dump == "", Dump); NoErrors();
+    }
+
+    static GameObject MarkZone(string mark)
+    {
+        var zone = Zone(mark + "ClickZone");
+        zone.AddComponent<OnHOMarkExecuteClickEvent>().MarkName = mark;
+        return zone;
+    }
+
+    [Fact] // 222
+    public void Highlighted_words_stage_finds_its_words_objects_once_marks_open_them_in_turn()
+    {
+        GameObject bell = null, coin = null, lid = null, box = null;
+        PlayHo(() =>
+        {
+            bell = Item("bell"); coin = Item("coin");
+            lid = MarkZone("lid"); box = MarkZone("box");
+            var lidMark = Mark("lid", HOMARKTYPE.CLICKZONE_WITH_FEEDBACK);
+            lidMark.UnlockOtherMarks.Add("box");
+            return new HOStageBase[] { Stage(new HOStageHighlightedWords { TaskList = new List<HOTask> { Task("bell", bell), Task("coin", coin) },
+                MarkList = new List<HOMark> { lidMark, Mark("box", HOMARKTYPE.CLICKZONE_WITH_FEEDBACK, coin) } }) };
+        });
+        Assert.True(Input(lid));
+        Assert.False(Input(box)); // the box opens after the lid
+        Assert.False(Input(coin));
+
+        Down(lid);
+        Assert.True(Input(box));
+        Down(box);
+        Assert.True(Input(coin));
+        Down(bell);
+        Down(coin);
+        Until(() => Won, "the win event");
+        Assert.Equal(15, Saved);
+        Assert.True(Dump == "", Dump); NoErrors();
+    }
+
+    [Fact] // 227
+    public void Drop_from_item_panel_stage_takes_a_panel_item_dropped_on_its_scene_zone()
+    {
+        GameObject nail = null, hammer = null;
+        PlayHo(() =>
+        {
+            nail = DropZone("nail");
+            hammer = Draggable("hammerItemPanelObject", nail);
+            hammer.AddComponent<Image>();
+            return new HOStageBase[] { Stage(new HOStageDropFromItemPanel { MarkList = new List<HOMark>(), TaskList = new List<HOStageDropFromItemPanel.HOTaskDropFromItemPanel> {
+                new HOStageDropFromItemPanel.HOTaskDropFromItemPanel("hammer") { TaskZoneGameObjects = nail, ItemPanelGameObjects = hammer } } }) };
+        }, more: () => Scenes.Add<DraggableObjectsController>("DraggableObjects"));
+        Assert.Same(HOManager.Instance.ItemPanel.transform.Find("Items"), hammer.transform.parent);
+        Until(() => hammer.activeInHierarchy, "the item panel shown");
+        Assert.True(Input(hammer));
+
+        DragTo(hammer, nail.transform.position);
+        Assert.Equal(1, Saved);
+        Assert.False(Input(nail));
+        Until(() => Won, "the win event");
+        Assert.True(hammer == null); // taken out of the panel
+        Assert.True(Dump == "", Dump); NoErrors();
+    }
+
+    [Fact] // 228
+    public void Find_and_drop_stage_sends_a_found_item_to_the_panel_then_takes_it_dropped_on_its_target()
+    {
+        GameObject scissors = null, ribbon = null, panelItem = null;
+        PlayHo(() =>
+        {
+            scissors = Item("scissors");
+            ribbon = DropZone("ribbon");
+            panelItem = Draggable("scissorsItemPanelObject", ribbon);
+            panelItem.AddComponent<Image>();
+            return new HOStageBase[] { Stage(new HOStageFindAndDropFromItemPanel { MarkList = new List<HOMark>(), TaskList = new List<HOStageFindAndDropFromItemPanel.HOTaskFindAndDropFromItemPanel> {
+                new HOStageFindAndDropFromItemPanel.HOTaskFindAndDropFromItemPanel("cut") { FindGameObjects = scissors, TaskZoneGameObjects = ribbon, ItemPanelGameObjects = panelItem,
+                    LightAfterFindGameObject = Scenes.Obj("scissorsLight"), CompletedGameObjects = Scenes.Obj("ribbonCut") } } }) };
+        }, more: () => Scenes.Add<DraggableObjectsController>("DraggableObjects"));
+        Until(() => panelItem.activeInHierarchy, "the item panel shown");
+        Assert.False(Input(ribbon));
+        DragTo(panelItem, ribbon.transform.position); // the ribbon takes nothing before the scissors are found
+        Assert.Equal(0, Saved);
+
+        Down(scissors);
+        Until(() => Input(ribbon), "the ribbon ready for the found scissors");
+        Assert.Equal(1, Saved);
+        DragTo(panelItem, ribbon.transform.position);
+        Assert.Equal(3, Saved);
+        Until(() => Won, "the win event");
+        Assert.True(Dump == "", Dump); NoErrors();
+    }
+
+    [Fact] // 229
+    public void Mini_HO_drop_in_item_panel_takes_a_scene_item_dropped_on_its_panel_cell()
+    {
+        GameObject cell = null, stamp = null;
+        PlayMini(root =>
+        {
+            cell = DropZone("stampCell");
+            cell.AddComponent<Image>();
+            stamp = Draggable("stamp", cell, root);
+            return new MiniHOStageBase[] { new MiniHOStageDropInItemPanel { StageName = "s1", MarkList = new List<HOMark>(), TaskList = new List<MiniHOStageDropInItemPanel.HOTaskDropInItemPanel> {
+                new MiniHOStageDropInItemPanel.HOTaskDropInItemPanel("stamp") { DragItemGameObject = stamp, ItemPanelWithDropZoneGameObject = cell, CompletedGameObject = Scenes.Obj("stamped") } } } };
+        }, () => Scenes.Add<DraggableObjectsController>("DraggableObjects"));
+        Assert.Same(HOManager.Instance.MiniTaskPanel.root, cell.transform.parent.parent.gameObject);
+
+        DragTo(stamp, stamp.transform.position + new Vector3(500, 0, 0)); // dropped beside the panel: back in place
+        Assert.Equal(0, SaverAdapter.GetInt("mini_desk_0"));
+        DragTo(stamp, cell.transform.position);
+        Assert.Equal(1, SaverAdapter.GetInt("mini_desk_0"));
+        Until(() => Won, "the win event");
+        Assert.True(Dump == "", Dump); NoErrors();
+    }
+
+    [Fact] // 231
+    public void Swap_stage_swaps_picked_objects_until_each_stands_in_its_own_slot()
+    {
+        GameObject[] t = null;
+        PlayHo(() =>
+        {
+            t = Enumerable.Range(0, 3).Select(i => Zone("t" + i)).ToArray();
+            foreach (var x in t) { x.transform.position = new Vector3(100 * Array.IndexOf(t, x), 0, 0); x.AddComponent<OnClickExecuteUnityEvent>(); }
+            return new HOStageBase[] { Stage(new HOStageSwap { TaskList = new List<HOStageSwap.HOTaskSwap> {
+                new HOStageSwap.HOTaskSwap("a", 2) { TaskGameObject = t[0] }, new HOStageSwap.HOTaskSwap("b", 3) { TaskGameObject = t[1] },
+                new HOStageSwap.HOTaskSwap("c", 1) { TaskGameObject = t[2] } } }) };
+        });
+        void Pick(int i) { Down(t[i]); Frames(30); }
+        Assert.Equal(new Vector3(100, 0, 0), t[0].transform.position); // in slot 2 as saved by default
+
+        Pick(0);
+        Pick(0); // picked again: dropped, nothing moves
+        Pick(0);
+        Pick(1);
+        Assert.Equal(new Vector3(100, 0, 0), t[1].transform.position);
+        Assert.False(Input(t[1]));
+        Assert.True(Input(t[0]));
+        Pick(0);
+        Pick(2);
+        Until(() => Won, "the win event");
+        Assert.Equal(new Vector3(0, 0, 0), t[0].transform.position);
+        Assert.True(Dump == "", Dump); NoErrors();
+    }
+
+    static HoRitualHealthView Hearts(string name, int count)
+    {
+        var view = Scenes.Add<HoRitualHealthView>(name);
+        return With(view, ("_canvasGroup", view.gameObject.AddComponent<CanvasGroup>()),
+            ("_hearts", Enumerable.Range(0, count).Select(i => Scenes.Add<Image>("heart" + i, view.transform)).ToArray()));
+    }
+
+    [Fact] // 235
+    public void Ritual_duel_costs_a_heart_per_miss_attacks_on_each_whole_symbol_then_wins_the_timed_stage()
+    {
+        GameObject p1 = null, p2 = null, decoy = null, knife = null;
+        HoRitualHealthView player = null, enemy = null;
+        PlayHo<HoControllerCustomRitual>(() =>
+        {
+            (p1, p2, decoy, knife) = (Item("p1"), Item("p2"), Item("decoy"), Item("knife"));
+            (player, enemy) = (Hearts("player", 3), Hearts("enemy", 6));
+            var panel = Scenes.Add<HoRitualStage1ItemTaskPanel>("RitualPanel");
+            var symbolType = typeof(HoRitualStage1ItemTaskPanel).GetNestedType("TasksInSymbol", System.Reflection.BindingFlags.NonPublic);
+            var symbol = Activator.CreateInstance(symbolType);
+            symbolType.GetField("CanvasGroup").SetValue(symbol, Scenes.Add<CanvasGroup>("symbol", panel.transform));
+            symbolType.GetField("Tasks").SetValue(symbol, new[] { "t1", "t2" }.Select(n => With(Scenes.Add<HoRitualItemPanelView>(n, panel.transform), ("_addImg", Scenes.Add<Image>("add", panel.transform)))).ToArray());
+            var symbols = Array.CreateInstance(symbolType, 1);
+            symbols.SetValue(symbol, 0);
+            With(panel, ("_canvasGroup", panel.gameObject.AddComponent<CanvasGroup>()), ("_symbols", symbols));
+            var duel = Stage(new HoRitualStage1Controller(), "s1");
+            foreach (var (f, v) in new (string, object)[] { ("_receiveDamageActionList", new List<ActionStep>()), ("_attackActionList", new List<ActionStep>()), ("_failActionSteps", new List<ActionStep>()),
+                ("_playerHealthView", player), ("_enemyHealthView", enemy), ("_taskPanel", panel), ("_playerMaxHealth", 3), ("_misleadingTasks", new[] { decoy }),
+                ("_tasksBySymbol", new[] { new TasksBySymbol { Tasks = new[] { Task("t1", p1), Task("t2", p2) } } }) }) Scenes.Set(duel, f, v);
+            var timed = Stage(new HoRitualStage2Controller { TaskList = new List<HOTask> { Task("knife", knife) } }, "s2");
+            foreach (var (f, v) in new (string, object)[] { ("_timerGroup", Scenes.Add<CanvasGroup>("timer")), ("_timerTxt", Scenes.Add<TextMeshProUGUI>("timerText")), ("_enemyHealthView", enemy),
+                ("_timerSeconds", 60), ("_firstDeadlineSeconds", 30), ("_firstDeadlineActionList", new List<ActionStep>()), ("_finalDeadlineActionList", new List<ActionStep>()) }) Scenes.Set(timed, f, v);
+            return new HOStageBase[] { duel, timed };
+        });
+        Down(decoy);
+        Frames(5);
+        Assert.Equal(1, SaverAdapter.GetInt(Ho + "_misses"));
+        Assert.False(player.transform.Find("heart2").gameObject.activeSelf);
+        Down(p1);
+        Frames(5);
+        Down(p2);
+        Until(() => Input(knife), "the timed stage");
+        Assert.False(enemy.transform.Find("heart5").gameObject.activeSelf); // the symbol hit the enemy
+        Frames(70);
+        Assert.InRange(SaverAdapter.GetInt(Ho + "_timer"), 58, 60); // the countdown is saved
+        Down(knife);
+        Until(() => Won, "the win event");
+        Assert.True(Dump == "", Dump); NoErrors();
+    }
+
+    [Fact] // 239
+    public void HO_note_opens_its_big_note_turns_its_pages_and_holds_a_task_item()
+    {
+        HOSmallNoteController note = null;
+        GameObject big = null, body = null, page1 = null, ring = null;
+        PlayHo(() =>
+        {
+            note = Zone("note").AddComponent<HOSmallNoteController>();
+            big = Scenes.Obj("bigNote", null, false);
+            body = Zone("bigNoteBody");
+            body.transform.SetParent(big.transform);
+            page1 = Scenes.Obj("page1", body.transform);
+            var page2 = Scenes.Obj("page2", body.transform);
+            ring = Item("ring", page2.transform);
+            body.AddComponent<HOBigNoteController>().PagesList = new[] { page1, page2 }.Select(p => new HOBigNoteController.Page { GameObjectsOnPage = new List<GameObject> { p } }).ToList();
+            With(note, ("_bigNote", big), ("_bigNoteContainsHOTasks", true));
+            return new HOStageBase[] { ItemStage("s1", Task("ring", ring)) };
+        });
+        var panel = HOManager.Instance.ItemPanel;
+        Assert.True(panel.IsTaskLock("ring")); // in the closed note
+
+        Down(note.gameObject);
+        Until(() => big.activeSelf && !LockController.Instance.IsLocked, "the big note open");
+        Assert.Same(note, HOManager.CurrentOpenedNote);
+        Assert.False(panel.IsTaskLock("ring"));
+        Down(body);
+        Until(() => !page1.activeSelf, "the second page");
+        Down(body); // the last page holds a task: the note stays open and the click is a miss
+        Frames(30);
+        Assert.True(big.activeSelf);
+        Assert.True(SaverAdapter.GetBool(Ho + "_missclicked"));
+        Down(ring);
+        Until(() => Won, "the win event");
+        Assert.Null(HOManager.CurrentOpenedNote);
+        Until(() => !big.activeSelf, "the big note closed");
         Assert.True(Dump == "", Dump); NoErrors();
     }
 }

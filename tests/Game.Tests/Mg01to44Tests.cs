@@ -474,7 +474,7 @@ public class Mg01to44Tests : MgTest
     {
         var zone = Piece<T>(parent, name);
         zone.transform.position = position;
-        var box = zone.gameObject.AddComponent<BoxCollider2D>();
+        var box = zone as BoxCollider2D ?? zone.gameObject.AddComponent<BoxCollider2D>();
         (box.isTrigger, box.size) = (true, new Vector2(50, 50));
         return zone;
     }
@@ -788,6 +788,514 @@ public class Mg01to44Tests : MgTest
         Frames(30);
         Click(tiles[1]);
         Click(tiles[2]);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 11: Bloody altar ----
+    [Fact]
+    public void Row11_Bloodyaltar_figures_slide_together_obstacle_holds_one()
+    {
+        const string name = "mg_bloodyaltar";
+        Button right = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Bloodyaltar.MmgBloodyaltarStage>(name);
+            var corners = new[] { (0, 0), (300, 0), (0, 200), (300, 200) }.Select((c, i) => { var t = Piece<Transform>(stage, "Corner" + i); t.localPosition = new Vector3(c.Item1, c.Item2); return t; }).ToArray();
+            right = Btn(stage, "Right", () => stage.OnArrowClick("right"));
+            MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition At(int x, int y) => new MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition(x, y);
+            With(stage, ("_bottomLeftCorner", corners[0]), ("_bottomRightCorner", corners[1]), ("_topLeftCorner", corners[2]), ("_topRightCorner", corners[3]),
+                ("_rowsCount", 2), ("_columnsCount", 3), ("_figures", Many<Transform>(stage, "Figure", 2)), ("_obstacles", Many<Transform>(stage, "Obstacle", 1)),
+                ("_figuresStartPositions", new List<MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition> { At(0, 0), At(0, 1) }),
+                ("_destinations", new List<MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition> { At(1, 0), At(0, 1) }),
+                ("_obstaclesPositions", new List<MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition> { At(1, 1) }));
+        });
+        Click(right);   // the lower figure slides right, the upper one is held by the obstacle
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 7: Barbed wire ----
+    [Fact]
+    public void Row07_Barbedwire_wires_cut_in_order()
+    {
+        const string name = "mg_barbedwire";
+        var zones = new List<MG.BarbedWire.MmgBarbedwireClickZone>();
+        PlayMg(name, _ =>
+        {
+            zones.Clear();
+            var stage = One<MG.BarbedWire.MmgBarbedwireStage>(name);
+            var wires = Many<MG.BarbedWire.MmgBarbedwireWire>(stage, "Wire", 2);
+            foreach (var wire in wires)
+            {
+                var zone = Piece<MG.BarbedWire.MmgBarbedwireClickZone>(wire, "Zone", typeof(Image));
+                With(zone, ("completeGO", Scenes.Obj("Cut", zone.transform)));
+                var after = Scenes.Obj("AfterCut", wire.transform, false).AddComponent<OnEnableEvent>();
+                With(wire, ("clickZones", new[] { zone }), ("onEnableEventAfterComplete", after), ("_canvasGroup", wire.gameObject.AddComponent<CanvasGroup>()));
+                zones.Add(zone);
+            }
+            With(stage, ("Wires", wires.ToList()), ("canvasGroup", Piece<CanvasGroup>(stage, "Group")));
+        });
+        Click(zones[0].GetComponent<Button>());
+        Wait(0.3f);
+        Assert.False(zones[0].transform.parent.gameObject.activeSelf, "the cut wire is gone");
+        Click(zones[1].GetComponent<Button>());
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 14: Breaking the iron maiden ----
+    [Fact]
+    public void Row14_Breakingtheironmaiden_number_moves_token_to_finish()
+    {
+        const string name = "mg_breakingtheironmaiden";
+        MG.Breakingtheironmaiden.MmgBreakingtheironmaidenNumber two = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Breakingtheironmaiden.MmgBreakingtheironmaidenStage>(name);
+            var board = Piece<MG.Breakingtheironmaiden.MmgBreakingtheironmaidenScheme>(stage, "Board");
+            board.Scheme = new[,] { { MG.Breakingtheironmaiden.CellType.Start }, { MG.Breakingtheironmaiden.CellType.Right }, { MG.Breakingtheironmaiden.CellType.Finish } };
+            board.StartDirection = MG.Breakingtheironmaiden.CellType.Right;
+            (board.UpperLeftCorner, board.UpperRightCorner, board.BottomLeftCorner) = (Piece<Transform>(board, "UL"), Piece<Transform>(board, "UR"), Piece<Transform>(board, "BL"));
+            (board.UpperRightCorner.localPosition, board.BottomLeftCorner.localPosition) = (new Vector3(300, 0), new Vector3(0, -100));
+            var numbers = new[] { 1, 2 }.Select(n => new MG.Breakingtheironmaiden.MmgBreakingtheironmaidenStage.Number { NumberObject = Piece<MG.Breakingtheironmaiden.MmgBreakingtheironmaidenNumber>(stage, "Number" + n), Value = n, ArrowAngle = 90 * n }).ToArray();
+            two = numbers[1].NumberObject;
+            With(stage, ("_numbers", numbers), ("_arrow", Piece<Transform>(stage, "Arrow")), ("_movingObject", Piece<Transform>(stage, "Token")), ("_board", board));
+        });
+        Click(two);   // two cells along the path: the finish
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 8: Basement labyrinth ----
+    [Fact]
+    public void Row08_Basementlabyrinth_enemy_restarts_key_opens_door_to_exit()
+    {
+        const string name = "mg_basementlabyrinth";
+        Button down = null, right = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Basementlabyrinth.MgBasementlabyrinthStage>(name);
+            // Four cells in the top row (start, key, door, exit) and an enemy below the start.
+            var board = stage.GetComponent<MG.Basementlabyrinth.MgBasementlabyrinthScheme>();
+            board.Scheme = new bool[4, 2];
+            foreach (var (c, r) in new[] { (0, 0), (1, 0), (3, 0), (0, 1) }) board.Scheme[c, r] = true;
+            (board.Start, board.Finish) = (new MG.Basementlabyrinth.Position(), new MG.Basementlabyrinth.Position { Column = 3 });
+            (board.TopLeftCorner, board.TopRightCorner, board.BottomLeftCorner) = (Piece<Transform>(stage, "TL"), Piece<Transform>(stage, "TR"), Piece<Transform>(stage, "BL"));
+            (board.TopRightCorner.localPosition, board.BottomLeftCorner.localPosition) = (new Vector3(400, 0), new Vector3(0, -200));
+            var hero = Dragged<MG.Basementlabyrinth.MgBasementlabyrinthCharacter>(stage, "Hero");
+            var key = Zone<BoxCollider2D>(stage, "Key", new Vector3(150, -50));
+            var enemy = Zone<BoxCollider2D>(stage, "Enemy", new Vector3(50, -150));
+            down = Btn(stage, "Down", () => stage.OnArrowClick("DOWN"));
+            right = Btn(stage, "Right", () => stage.OnArrowClick("RIGHT"));
+            With(stage, ("_character", hero), ("_enemiesParentCanvasGroup", Piece<CanvasGroup>(stage, "Enemies")),
+                ("_keysAndDoors", new[] { new MG.Basementlabyrinth.KeyDoor { Key = key, CellBlockedByDoor = new MG.Basementlabyrinth.Position { Column = 2 }, StepsOnKeyFound = new(), StepsOnReset = new() } }),
+                ("_enemies", new[] { new MG.Basementlabyrinth.Enemy { EnemyColliders = new List<Collider2D> { enemy }, SpineAnimator = Piece<Spine.Unity.SkeletonGraphic>(enemy, "Spine"), ClipName = "walk" } }));
+        });
+        Click(down);   // onto the enemy: the maze restarts
+        Wait(0.6f);
+        Assert.Contains("\"CharPos\":[0,1]", StageJson(name));
+        Until(() => StageJson(name).Contains("\"CharPos\":[0,0]"), "the restart");
+        Frames(40);
+        foreach (var _ in Enumerable.Range(0, 3)) { Click(right); Wait(0.6f); }   // the key on the way opens the door
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 2: Alive and dead rings ----
+    [Fact]
+    public void Row02_Aliveanddead_tile_sent_in_once_the_centre_is_turned()
+    {
+        const string name = "mg_aliveanddead";
+        Button tile = null, rotate = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Aliveanddead.MgAliveanddeadStage>(name);
+            var t = Piece<MG.Aliveanddead.MgAliveanddeadTile>(stage, "Tile", typeof(Image), typeof(Button));
+            t.transform.localPosition = new Vector3(0, 200);
+            With(t, ("_centerWinAngle", 90));
+            tile = t.GetComponent<Button>();
+            tile.onClick.AddListener(() => stage.OnTileClick(t));
+            rotate = Btn(stage, "Rotate", () => stage.RotateCenter(1));
+            With(stage, ("_angleStep", 90), ("_centerObject", Piece<Transform>(stage, "Centre")), ("_tilesParent", stage.transform),
+                ("_layers", new[] { new MG.Aliveanddead.Layer { DistanceToMove = 100, Tiles = new[] { t } } }));
+        });
+        Click(tile);   // the centre does not face it yet: the tile comes back
+        Wait(0.7f);
+        Assert.Contains("\"Layers\":[[]]", StageJson(name));
+        Click(rotate);
+        Wait(0.4f);
+        Click(tile);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 5: Ardent fight ----
+    [Fact]
+    public void Row05_Ardentfight_bad_circle_through_restarts_then_tapping_bad_ones_wins()
+    {
+        const string name = "mg_ardentfight";
+        MG.Ardentfight.MgArdentfightCircleStage circles = null;
+        CanvasGroup fight = null;
+        UnityEngine.Random.InitState(3);
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Ardentfight.MgArdentfightStage>(name);
+            circles = Piece<MG.Ardentfight.MgArdentfightCircleStage>(stage, "Circles", typeof(CanvasGroup));
+            var prefabs = Scenes.Obj("Prefabs", stage.transform, false).transform;
+            var (good, bad) = (Piece<MG.Ardentfight.MgArdentfightCircle>(prefabs, "Good"), Piece<MG.Ardentfight.MgArdentfightCircle>(prefabs, "Bad"));
+            With(good, ("_isGood", true));
+            With(circles, ("_innerCircle", Scenes.Obj("Inner", circles.transform)), ("_spawnDelay", 1f), ("_maxRadius", 300f), ("_scales", Many<Image>(circles, "Scale", 3)),
+                ("_setCircles", new[] { good, bad }), ("_goodCirclesPercent", 50), ("_goodCirclesCount", 1));
+            fight = Piece<CanvasGroup>(stage, "Fight");
+            MG.Ardentfight.MgArdentfightStage.BattleEvent[] Events() => new[] { new MG.Ardentfight.MgArdentfightStage.BattleEvent { actionSteps = new() } };
+            With(stage, ("_ourMaxHp", 1f), ("_ourScale", Piece<Image>(stage, "Ours")), ("_enemyScale", Piece<Image>(stage, "Enemy")), ("_circleStages", new[] { circles }),
+                ("_canvasGroup", fight), ("_onCircleStageWin", Events()), ("_onBadCircleClick", Events()));
+        });
+        // Untouched, a bad circle reaches the centre: the last hit point is lost and the fight restarts.
+        Until(() => fight.alpha < 1, "the restart after a bad circle got through");
+        Until(() =>
+        {
+            foreach (var c in circles.GetComponentsInChildren<MG.Ardentfight.MgArdentfightCircle>()) if (c.name.StartsWith("Bad")) Down(c.gameObject);
+            return Won(name);
+        }, "the win, tapping every bad circle", 6000);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 19: Chess burglary plan ----
+    [Fact]
+    public void Row19_Chess_wrong_cell_restarts_then_right_cell_wins()
+    {
+        const string name = "mg_chess";
+        MG.Chessburglaryplan.ChessFigurine piece = null;
+        Cell[] cells = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Chessburglaryplan.ChessburglaryplanContoller>(name);
+            cells = Enumerable.Range(0, 2).Select(i =>
+            {
+                var cell = Piece<Cell>(stage, "Cell" + i, typeof(BoxCollider2D));
+                cell.transform.position = new Vector3(0, 100 * (i + 1));
+                return With(cell, ("_add", Piece<SpriteRenderer>(cell, "Add")), ("_position", cell.transform));
+            }).ToArray();
+            var line = new Utilities.ListWrapper<Cell>();
+            foreach (var c in cells) line.Add(c);
+            piece = Piece<MG.Chessburglaryplan.ChessFigurine>(stage, "Rook", typeof(BoxCollider2D));
+            With(piece, ("_sprite", Piece<SpriteRenderer>(piece, "Sprite")), ("_shadow", Piece<SpriteRenderer>(piece, "Shadow")),
+                ("_move", new List<Utilities.ListWrapper<Cell>> { line }), ("_rightMove", cells[1]));
+            With(stage, ("_figurines", new List<MG.Chessburglaryplan.ChessFigurine> { piece }), ("_map", cells.ToList()));
+        });
+        Click(piece);
+        Wait(0.4f);
+        Click(cells[0]);   // one cell short of the planned square: the plan restarts
+        Until(() => piece.transform.position != Vector3.zero, "the move");
+        Until(() => piece.transform.position == Vector3.zero && !LockController.Instance.IsLocked, "the piece back at its start");
+        Click(piece);
+        Wait(0.4f);
+        Click(cells[1]);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 9: Battle with ghosts near arch ----
+    [Fact]
+    public void Row09_Battlewithghosts_tile_clicked_when_the_rings_meet()
+    {
+        const string name = "mg_battlewithghosts";
+        Transform inner = null, outer = null;
+        Button tile = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Battlewithghostsneararch.MgBattlewithghostsneararchStage>(name);
+            stage.gameObject.AddComponent<CanvasGroup>();
+            var lap = Piece<MG.Battlewithghostsneararch.MgBattlewithghostsneararchLap>(stage, "Lap", typeof(CanvasGroup));
+            (inner, outer) = (Piece<Transform>(lap, "Inner"), Piece<Transform>(lap, "Outer"));
+            var ghost = Piece<Image>(outer, "Ghost");
+            Piece<Image>(ghost, "Shine");
+            Piece<Image>(ghost, "Wrong");
+            Piece<Image>(Piece<Transform>(inner, "Mark"), "Pair");
+            tile = ghost.gameObject.AddComponent<Button>();
+            tile.onClick.AddListener(() => lap.OnItemClick(ghost));
+            With(lap, ("_innerCircle", inner), ("_outerCircle", outer));
+            With(stage, ("_fullCircleTime", 4f), ("_laps", new[] { lap }));
+        });
+        Until(() => Mathf.Abs(Mathf.DeltaAngle(inner.localEulerAngles.z, outer.localEulerAngles.z)) < 5, "the rings meeting");
+        Click(tile);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 4: On the boat ----
+    [Fact]
+    public void Row04_Ontheboat_crash_sinks_boat_then_lane_change_passes_barrier()
+    {
+        const string name = "mg_ontheboat";
+        Button right = null;
+        CanvasGroup black = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Applymakeup.MgOntheboatStage>(name);
+            var prefabs = Scenes.Obj("Prefabs", stage.transform, false).transform;
+            right = Piece<Button>(stage, "Right", typeof(Image));
+            black = Piece<CanvasGroup>(stage, "Black");
+            black.alpha = 0;
+            With(stage, ("_backRootGameObject", Scenes.Obj("Back", stage.transform)), ("_blackScreen", black), ("_forestPrefabs", new[] { Piece<Image>(prefabs, "Tree").gameObject }),
+                ("_barriersList", new List<MG.Applymakeup.MgOntheboatStage.Barrier> { new MG.Applymakeup.MgOntheboatStage.Barrier { BarrierPrefab = Piece<Image>(prefabs, "Rock").gameObject, PosHeight = 3, PosWidth = 1 } }),
+                ("_forestFrequency", 5f), ("_moveFrontSpeed", 2f), ("_fieldHeight", 6f), ("_startPlayerHealth", 1), ("_barriersRoot", Piece<Transform>(stage, "Barriers")),
+                ("_buttonLeft", Piece<Button>(stage, "Left", typeof(Image))), ("_buttonRight", right), ("_healthIndicators", new List<Image> { Piece<Image>(stage, "Life") }),
+                ("_badHealthScreen", Piece<CanvasGroup>(stage, "Hurt")), ("_wayFillIndicator", Piece<Image>(stage, "Way")), ("_wayPlayerMovableIndicator", Piece<Transform>(stage, "Boat")));
+        });
+        // Staying in the middle lane, the boat hits the rock, loses its only life and the run restarts.
+        Until(() => black.alpha > 0.9f, "the restart");
+        Until(() => black.alpha == 0, "the restarted run");
+        Click(right);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 3: Apply make-up ----
+    [Fact]
+    public void Row03_Applymakeup_item_from_menu_dragged_onto_face()
+    {
+        const string name = "mg_applymakeup";
+        MG.Applymakeup.MmgApplymakeupDropDownMenu menu = null;
+        MG.Applymakeup.DragObjectApplymakeup brush = null;
+        MG.Applymakeup.DropZoneApplymakeup cheek = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Applymakeup.MmgApplymakeupStage>(name);
+            menu = Piece<MG.Applymakeup.MmgApplymakeupDropDownMenu>(stage, "Menu");
+            var items = Piece<CanvasGroup>(menu, "Items");
+            brush = Dragged<MG.Applymakeup.DragObjectApplymakeup>(items, "Brush");
+            cheek = Zone<MG.Applymakeup.DropZoneApplymakeup>(stage, "Cheek", new Vector3(3, 2));
+            With(brush, ("_dropZone", cheek));
+            With(menu, ("_movableObjectsCanvasGroup", items), ("_movableObjects", new[] { brush.gameObject }));
+            With(stage, ("_dragObjectApplymakeups", new List<MG.Applymakeup.DragObjectApplymakeup> { brush }), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
+        });
+        Down(menu.gameObject);   // the menu slides out
+        Wait(0.5f);
+        Assert.Equal(100f, brush.transform.localPosition.x, 3);
+        DropOn(brush.gameObject, cheek);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 10: Battle with trickster ----
+    [Fact]
+    public void Row10_Battlewithtrickster_losing_move_restarts_then_capture_wins()
+    {
+        const string name = "mg_battlewithtrickster";
+        Transform board = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Battlewithtrickster.MmgBattlewithtricksterStage>(name);
+            board = Piece<Transform>(stage, "Board");
+            var prefabs = Scenes.Obj("Prefabs", stage.transform).transform;
+            GameObject Icon(string n) => Piece<Image>(prefabs, n).gameObject;
+            MG.Battlewithtrickster.MmgBattlewithtricksterStage.IntArray Row(params int[] cells) => new MG.Battlewithtrickster.MmgBattlewithtricksterStage.IntArray(cells);
+            // One row of five: the player's piece at the left end, the trickster's at the right; the trickster moves first.
+            With(stage, ("_fieldWidth", 5), ("_fieldHeight", 1), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")),
+                ("_cellRoot", Piece<PointerEventsHandler>(board, "Cell", typeof(Image)).gameObject), ("_playerIcon", Icon("Player")), ("_enemyIcon", Icon("Enemy")),
+                ("_selectedIcon", Icon("Selected")), ("_select1", Icon("Select1")), ("_select2", Icon("Select2")), ("_selectEnemy", Icon("SelectEnemy")),
+                ("_playerScoreText", Piece<TextMeshProUGUI>(stage, "PlayerScore")), ("_enemyScoreText", Piece<TextMeshProUGUI>(stage, "EnemyScore")),
+                ("_defaultState", new[] { Row(1, 0, 0, 0, 2) }), ("_winState", new[] { Row(1, 1, 1, 1, 1) }));
+        });
+        GameObject Cell(int column) => board.GetComponentsInChildren<PointerEventsHandler>().Where(c => c.name.EndsWith("(Clone)")).ElementAt(column).gameObject;
+        void PlayerMove(int from, int to)
+        {
+            Until(() => StageJson(name).Contains("\"MoveState\":1") && !LockController.Instance.IsLocked, "the player's turn");
+            Click(Cell(from));
+            Click(Cell(to));
+        }
+        PlayerMove(0, 1);   // the trickster fills the row next and takes the player's pieces: the battle restarts
+        Until(() => StageJson(name).Contains("[1,2,2,2,2]"), "the trickster's capture");
+        Until(() => StageJson(name).Contains("[1,0,0,2,2]"), "the restart and the trickster's first move");
+        PlayerMove(0, 2);   // a jump that captures and leaves the trickster no move
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 34: Door breaking circuit ----
+    [Fact]
+    public void Row34_Doorbreaking_piece_turned_into_circuit_then_wire_end_snapped()
+    {
+        const string name = "mg_doorbreaking";
+        MG.Doorbreaking.MmgDoorbreakingRotatingObject piece = null;
+        MG.Doorbreaking.MmgDoorbreakingDragObject wireEnd = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Doorbreaking.MmgDoorbreakingStage>(name);
+            MG.Doorbreaking.MmgDoorbreakingSignObject Sign(Component parent, string n, Vector3 at, MG.Doorbreaking.Sign sign)
+            {
+                var o = Piece<MG.Doorbreaking.MmgDoorbreakingSignObject>(parent, n, typeof(BoxCollider2D));
+                (o.transform.localPosition, o.GetComponent<BoxCollider2D>().size) = (at, new Vector2(40, 40));
+                return With(o, ("_sign", sign), ("_highlighter", Scenes.Obj("Highlight", o.transform)));
+            }
+            // The source terminal, a piece whose terminal meets it once turned, the door's terminal far off.
+            var begin = Sign(stage, "Begin", new Vector3(-60, 0), MG.Doorbreaking.Sign.Plus);
+            begin.gameObject.AddComponent<Rigidbody2D>();
+            piece = Piece<MG.Doorbreaking.MmgDoorbreakingRotatingObject>(stage, "Piece");
+            var terminal = Sign(piece, "Terminal", new Vector3(-30, 0), MG.Doorbreaking.Sign.Minus);
+            var wire = Piece<MG.Doorbreaking.MmgDoorbreakingWire>(stage, "Wire");
+            With(wire, ("_point0", wire.transform), ("_point1", wire.transform), ("_point2", wire.transform), ("_point3", wire.transform));
+            wireEnd = Piece<MG.Doorbreaking.MmgDoorbreakingDragObject>(stage, "WireEnd", typeof(BoxCollider2D), typeof(Rigidbody2D));
+            (wireEnd.transform.localPosition, wireEnd.GetComponent<BoxCollider2D>().size) = (new Vector3(300, -300), new Vector2(40, 40));
+            With(wireEnd, ("_sign", MG.Doorbreaking.Sign.Plus), ("_highlighter", Scenes.Obj("Highlight", wireEnd.transform)), ("_wire", wire),
+                ("_connections", new[] { piece }), ("_angles", new[] { 0 }), ("_positions", new[] { new Vector2(-30, 30) }));
+            With(stage, ("_dragObjects", new[] { wireEnd }), ("_beginSignObject", begin), ("_endSignObject", Sign(stage, "End", new Vector3(1000, 1000), MG.Doorbreaking.Sign.Minus)),
+                ("_rotatingObjectsInfo", new[] { new MG.Doorbreaking.MmgDoorbreakingStage.RotatingObjectsInfo { RotatingObject = piece, RotatingObjectAdd = Piece<Image>(piece, "Add"),
+                    StartAngle = 120, SignObjects = new[] { terminal } } }),
+                ("_endGreenLamp", Piece<Image>(stage, "Green")), ("_endRedLamp", Piece<Image>(stage, "Red")), ("_connectionVfx", Scenes.Obj("Vfx", stage.transform, false)));
+        });
+        Click(piece);   // turned by a third, its terminal meets the source
+        Wait(0.7f);
+        Down(wireEnd.gameObject);
+        StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(new Vector3(-30, 30));
+        Frames(3);
+        StandIn.Engine.PointerPressed = true;
+        Frames(1);
+        StandIn.Engine.PointerPressed = false;
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 30: Defense dots ----
+    [Fact]
+    public void Row30_Defense_dots_picked_and_dropped_into_the_symbol()
+    {
+        const string name = "mg_defense";
+        MG.Defense.MgDefenseDotController[] dots = null;
+        PlayMg(name, _ =>
+        {
+            var mg = BuildMg<MG.Defense.MgDefense>(name);
+            var (topLeft, bottomRight) = (Piece<Transform>(mg, "TopLeft"), Piece<Transform>(mg, "BottomRight"));
+            bottomRight.position = new Vector3(400, -100);   // one row of four cells
+            dots = Many<MG.Defense.MgDefenseDotController>(mg, "Dot", 2, typeof(BoxCollider2D));
+            foreach (var d in dots) With(d, ("_mgManager", mg));
+            // The symbol: the first dot left of the second, on the same row.
+            var symbol = ScriptableObject.CreateInstance<MG.Defense.WinPositions>();
+            symbol.Combinations = new() { new() { new() { new() { MG.Defense.DOTPOSITION.LEFT, MG.Defense.DOTPOSITION.EQUAL } }, new() { new() { MG.Defense.DOTPOSITION.RIGHT, MG.Defense.DOTPOSITION.EQUAL } } } };
+            With(mg, ("_topLeftCorner", topLeft), ("_bottomRightCorner", bottomRight), ("_rowsCounter", 1), ("_columnsCounter", 4), ("_dots", dots.Select(d => d.transform).ToList()),
+                ("_symbols", new List<SpriteRenderer> { Piece<SpriteRenderer>(mg, "Symbol") }), ("_symbolsLights", new List<SpriteRenderer> { Piece<SpriteRenderer>(mg, "Light") }),
+                ("_progressBar", Piece<RectMask2D>(mg, "Progress")), ("_stagesWinActions", new List<MG.Defense.StageWinSteps> { new MG.Defense.StageWinSteps { Steps = new() } }),
+                ("_winPositions", symbol));
+        });
+        // The dots start on random cells: the player moves them until the symbol forms.
+        for (int move = 0; move < 3 && !Won(name); move++)
+        {
+            var cells = Newtonsoft.Json.Linq.JObject.Parse(SaverAdapter.GetString(name))["State"].ToObject<int[]>();
+            var (dot, cell) = cells[0] != 0 && cells[1] != 0 ? (0, 0) : (1, Enumerable.Range(0, 4).Last(c => !cells.Contains(c)));
+            Down(dots[dot].gameObject);   // picked up, it follows the pointer
+            StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(new Vector3(50 + 100 * cell, -50));
+            Frames(3);
+            Down(dots[dot].gameObject);   // dropped on the cell
+            Until(() => !LockController.Instance.IsLocked, "the dot settling");
+            Frames(5);
+        }
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 18: Dice merge chain (Raldator MergeDice) ----
+    [Fact]
+    public void Row18_Chain_three_dice_dragged_over_and_merged()
+    {
+        const string name = "mg_chain";
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Chain.MgChainStageController>(name);
+            var manager = Piece<Raldator.MergeDice.GameManager>(stage, "Dice");
+            // The board: a camera canvas with a row of three cells.
+            var board = new GameObject("Board", typeof(RectTransform)).transform;
+            board.SetParent(manager.transform, false);
+            var canvas = board.gameObject.AddComponent<Canvas>();
+            (canvas.renderMode, canvas.worldCamera) = (RenderMode.ScreenSpaceCamera, CameraController.Instance.Camera);
+            var grid = board.gameObject.AddComponent<Raldator.MergeDice.GameGrid>();
+            With(grid, ("_raycaster", board.gameObject.AddComponent<GraphicRaycaster>()), ("width", 3), ("height", 1), ("cellSize", 100f));
+            var factory = Piece<Raldator.MergeDice.GameTileFactory>(manager, "Factory");
+            With(factory, ("_parent", board));
+            var gameBoard = board.gameObject.AddComponent<Raldator.MergeDice.GameBoard>();
+            With(gameBoard, ("_grid", grid), ("_tileFactory", factory), ("_canvasGroup", board.gameObject.AddComponent<CanvasGroup>()));
+            var line = Piece<Raldator.MergeDice.SelectionLineRenderer>(manager, "Line", typeof(LineRenderer));
+            With(line, ("lineRenderer", line.GetComponent<LineRenderer>()));
+            var mode = Piece<Raldator.MergeDice.DiceGameMode>(manager, "Mode");
+            With(mode, ("_gameBoard", gameBoard), ("_lineRenderer", line));
+            With(manager, ("_tileFactory", factory), ("_gameTileManager", Piece<Raldator.MergeDice.GameTileManager>(manager, "Tiles")), ("_gameMode", mode),
+                ("_sfxPlayer", Piece<Raldator.MergeDice.SFXPlayer>(manager, "Sfx")));
+            // The die: every new one starts at the first level.
+            var die = new GameObject("Die", typeof(RectTransform));
+            die.transform.SetParent(Scenes.Obj("Prefabs", stage.transform, false).transform, false);
+            ((RectTransform)die.transform).sizeDelta = new Vector2(100, 100);
+            var image = die.AddComponent<Image>();
+            die.AddComponent<Raldator.MergeDice.DiceGameTile>();
+            With(die.AddComponent<Raldator.MergeDice.DiceLevelBehaviour>(), ("_levels", new List<Raldator.MergeDice.DiceLevel> { new() { Color = Color.white }, new() { Color = Color.red } }), ("_graphic", image));
+            With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_gameManager", manager), ("_gameTilePrefab", die.GetComponent<Raldator.MergeDice.GameTile>()),
+                ("_diceGoals", Nested(typeof(MG.Chain.MgChainStageController), "DiceGoal", new[] { ("Level", (object)0), ("Count", 3), ("View", With(Piece<MG.Chain.MgChainGoalView>(stage, "Goal"), ("_txtCounter", Piece<TextMeshProUGUI>(stage, "Counter")))) })));
+        });
+        Frames(10);
+        // Press on the first die and drag over the other two, then release.
+        StandIn.Engine.PointerPressed = true;
+        foreach (var x in new[] { -100, 0, 100 })
+        {
+            StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(new Vector3(x, 0));
+            Frames(2);
+        }
+        StandIn.Engine.PointerPressed = false;
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 23: Connections (notes) ----
+    [Fact]
+    public void Row23_Connections_two_notes_chosen_and_connected()
+    {
+        const string name = "mg_connections";
+        GateToZzController gate = null;
+        MmgConnectionsSmallNoteController[] notes = null;
+        Button[] choose = null;
+        Button find = null;
+        PlayMg(name, _ =>
+        {
+            // The game sits in a zoom zone of the location, opened through its gate.
+            var zone = Scenes.Obj("zz_connections", null, false);
+            zone.AddComponent<CanvasGroup>();
+            var zz = zone.AddComponent<ZZController>();
+            var fader = Scenes.Obj("Fader", null, false);
+            fader.AddComponent<Image>();
+            fader.AddComponent<Button>();
+            gate = Scenes.Add<GateToZzController>("Gate");
+            gate.ZoomZone = zone;
+            var mg = BuildMg<MgStagedManager>(name, zone.transform);
+            mg.tag = Tags.ACTION;
+            With(zz, ("_gate", gate.gameObject), ("_fader", fader), ("_actionsInZone", new List<GameObject> { mg.gameObject }));
+            var stage = Stage<MG.Connections.MmgConnectionsStage>(mg);
+            choose = new Button[2];
+            notes = Enumerable.Range(0, 2).Select(i =>
+            {
+                var big = Piece<MmgConnectionsBigNoteController>(stage, "BigNote" + i);
+                var chooseButton = Btn(big, "Choose", big.ChooseNote);
+                choose[i] = chooseButton;
+                With(big, ("_chooseButton", chooseButton.gameObject), ("_removeButton", Btn(big, "Remove", big.RemoveNote).gameObject));
+                big.gameObject.SetActive(false);
+                var small = Piece<MmgConnectionsSmallNoteController>(stage, "Note" + i);
+                return With(small, ("_bigNote", big), ("_checkMarkObject", Scenes.Obj("Check", small.transform, false)));
+            }).ToArray();
+            find = Piece<Button>(stage, "Find", typeof(Image));
+            With(stage, ("_notes_1", new[] { 0 }), ("_notes_2", new[] { 1 }), ("_notes", notes), ("_conclusions", new[] { Piece<CanvasGroup>(stage, "Conclusion") }),
+                ("_findConnectionsButton", find), ("_inquiryCoordinates", new[] { new Vector2(-100, 0), new Vector2(100, 0) }));
+        });
+        Down(gate.gameObject);
+        Wait(0.6f);
+        for (int i = 0; i < 2; i++)
+        {
+            Down(notes[i].gameObject);   // the note opens; the player chooses it for the inquiry
+            Wait(0.5f);
+            Click(choose[i]);
+            Wait(0.5f);
+        }
+        Assert.True(find.interactable, "two notes chosen");
+        Click(find);
         AssertWon(name);
         NoErrors();
     }

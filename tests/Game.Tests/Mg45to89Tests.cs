@@ -45,15 +45,15 @@ public class Mg45to89Tests : MgTest
     /// <summary>Presses each target (pointer down), letting the game's animations end between presses.</summary>
     static void DownAll(params Component[] targets)
     {
-        foreach (var t in targets) { Down(t.gameObject); Frames(90); }
+        for (int i = 0; i < targets.Length; i++) { if (i > 0) Frames(90); Down(targets[i].gameObject); }
     }
 
     static Button Btn(Component parent, string name) => Piece<Button>(parent, name, typeof(Image));
 
-    /// <summary>Clicks each target, letting the game's 0.3–1 s animations end between clicks as a player would.</summary>
+    /// <summary>Clicks each target, letting the game's 0.3–1.5 s animations end between clicks as a player would.</summary>
     static void ClickAll(params Component[] targets)
     {
-        foreach (var t in targets) { Click(t); Frames(90); }
+        for (int i = 0; i < targets.Length; i++) { if (i > 0) Frames(90); Click(targets[i]); }
     }
 
     static void Won(string mg)
@@ -226,7 +226,6 @@ public class Mg45to89Tests : MgTest
         PointerAt(new Vector3(x, 0));
         Frames(3);
         Down(_gas.gameObject);
-        Frames(60);
     }
 
     [Fact]
@@ -243,6 +242,7 @@ public class Mg45to89Tests : MgTest
     {
         PlayGastrap(3);
         DropGas(1);
+        Frames(60);
         var map = Newtonsoft.Json.JsonConvert.DeserializeObject<MG.Gastrap.MgGastrapStage.State>(SavedState("mg_gastrap").GetSerializedCurrentStageState()).Map;
         Assert.All(map, column => Assert.True(column[0]));
         Assert.Equal(new Vector3(0, -3), _gas.transform.position);
@@ -392,7 +392,7 @@ public class Mg45to89Tests : MgTest
     {
         PlayStars();
         ClickAll(_stars[0], _stars[2]);
-        Frames(60);
+        Frames(120);
         var state = Newtonsoft.Json.JsonConvert.DeserializeObject<MG.Intosecondstory.MgIntosecondstoryStage.State>(SavedState("mg_intosecondstory").GetSerializedCurrentStageState());
         Assert.Empty(state.Relations);
         Assert.Empty(_stars[0].transform.parent.parent.Find("lines").Cast<Transform>());
@@ -636,7 +636,7 @@ public class Mg45to89Tests : MgTest
     {
         PlayCards();
         ClickAll(_hand[0][1].GetChild(0));
-        Frames(120);
+        Frames(210);
         Assert.Equal(1, _hand[0][1].childCount);
         var state = Newtonsoft.Json.JsonConvert.DeserializeObject<MG.MayorsCatEscaped.MgMayorsCatEscaped.State>(SavedState("mg_mayorscatescaped").GetSerializedCurrentStageState());
         Assert.DoesNotContain(true, state.CardsInHandSelected);
@@ -719,7 +719,7 @@ public class Mg45to89Tests : MgTest
     {
         PlayHammers();
         ClickAll(_chestCells[2]);
-        Frames(60);
+        Frames(150);
         Assert.False(_chestPlayer.transform.Find("killed").gameObject.activeSelf);
         Assert.Equal(new Vector3(5, 5), _chestPlayer.transform.localPosition);
         Assert.False(PlayerInfo.Instance.IsEventDone("mg_chest", "win_mg_chest"));
@@ -843,17 +843,473 @@ public class Mg45to89Tests : MgTest
             var listener = With(Piece<MG.MgDifferenberdhouses.ListenerEventUI>(stage, "listener"),
                 ("_listen", new List<MG.MgDifferenberdhouses.ListenEvent> { new MG.MgDifferenberdhouses.ListenEvent { Event = drop, Value = 1 } }));
             With(stage, ("_eventObjects", new List<MonoBehaviour> { drop, listener }));
+            foreach (var h in new Component[] { drop, target }) With(h.GetComponent<Utilities.UIRaycastHandlerCollider2D>(), ("_autoDestroyCollider", false)); // they keep their colliders for the drop
         });
-        PointerAt(drop.transform.position);
-        Down(drop.gameObject);
-        PointerAt(new Vector3(3, 0));
-        Frames(3);
-        var ints = (List<GameObject>)typeof(DragObjectBase).GetField("_intersections", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(drop);
-        System.IO.File.WriteAllText("/tmp/mg5dbg2", $"{drop.transform.position} {ints?.Count} {drop.transform.parent} {drop.GetComponent<PolygonCollider2D>()?.enabled} {UnityEngine.Object.FindObjectOfType<DropZoneUI>()?.GetComponent<PolygonCollider2D>()?.isTrigger}");
-        Press();
-        Frames(30);
-        System.IO.File.WriteAllText("/tmp/mg5dbg", $"{drop.gameObject.activeSelf} {drop.transform.position} {SaverAdapter.GetString("mg_differenberdhouses")} {drop.transform.parent.Find("target").position}");
+        PickDrop(drop, new Vector3(3, 0));
         Won("mg_differenberdhouses");
+        Clean();
+    }
+
+    // ---- 76 Game of greats ----
+    MG.MgGameofgreats.Figurine _figurine;
+    MG.MgGameofgreats.Cell[] _greatCells;
+
+    /// <summary>A figurine on cell 0 that can move along cells 1 and 2; its prescribed move is to cell 1.</summary>
+    void PlayGreats() => PlayMg("mg_gameofgreats", _ =>
+    {
+        var stage = Staged<MG.MgGameofgreats.MgGameofgreatsController>("mg_gameofgreats");
+        _greatCells = Enumerable.Range(0, 3).Select(i => Piece<MG.MgGameofgreats.Cell>(stage, "cell" + i, typeof(RectTransform))).ToArray();
+        foreach (var c in _greatCells) With(c, ("_arrow", Piece<Image>(c, "arrow", typeof(RectTransform))));
+        _figurine = Piece<MG.MgGameofgreats.Figurine>(_greatCells[0], "figurine", typeof(RectTransform));
+        With(_figurine.GetComponent<Utilities.UIRaycastHandlerCollider2D>(), ("_autoDestroyCollider", false));
+        var moves = new Utilities.ListWrapper<MG.MgGameofgreats.Cell>();
+        moves.Add(_greatCells[1]);
+        moves.Add(_greatCells[2]);
+        With(_figurine, ("_move", new List<Utilities.ListWrapper<MG.MgGameofgreats.Cell>> { moves }), ("_startCell", _greatCells[0]), ("_rightMove", _greatCells[1]));
+        With(stage, ("_figurines", new List<MG.MgGameofgreats.Figurine> { _figurine }), ("_rightMoves", new List<MG.MgGameofgreats.Figurine> { _figurine }),
+            ("_map", _greatCells.ToList()), ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
+    });
+
+    [Fact]
+    public void Gameofgreats_making_the_prescribed_move_wins()
+    {
+        PlayGreats();
+        ClickAll(_figurine, _greatCells[1]);
+        Won("mg_gameofgreats");
+        Clean();
+    }
+
+    [Fact]
+    public void Gameofgreats_a_move_off_the_sequence_fails_and_puts_the_figurine_back()
+    {
+        PlayGreats();
+        ClickAll(_figurine, _greatCells[2]);
+        Frames(150);
+        Assert.Same(_greatCells[0].transform, _figurine.transform.parent);
+        Assert.False(PlayerInfo.Instance.IsEventDone("mg_gameofgreats", "win_mg_gameofgreats"));
+        Clean();
+    }
+
+    // ---- 77 Ghoul battle ----
+    PointerEventsHandler[] _ghoulPoints;
+
+    /// <summary>Three points on a ring, each linked to its neighbours.</summary>
+    void PlayGhoul() => PlayMg("mg_ghoulbattle", _ =>
+    {
+        var stage = Staged<MG.MgGhoulbattle.MgGhoulbattleController>("mg_ghoulbattle");
+        stage.gameObject.AddComponent<CanvasGroup>();
+        _ghoulPoints = Enumerable.Range(0, 3).Select(i => Piece<PointerEventsHandler>(stage, "point" + i)).ToArray();
+        With(stage, ("_points", _ghoulPoints.ToList()), ("_lines", Enumerable.Range(0, 3).Select(i => Piece<Image>(stage, "line" + i)).ToList()),
+            ("_selected", Piece<Image>(stage, "selected").gameObject), ("_failObject", Scenes.Obj("fail", stage.transform, false)));
+    });
+
+    [Fact]
+    public void Ghoulbattle_closing_the_loop_through_neighbouring_points_wins()
+    {
+        PlayGhoul();
+        ClickAll(_ghoulPoints[0], _ghoulPoints[1], _ghoulPoints[2], _ghoulPoints[0]);
+        Won("mg_ghoulbattle");
+        Clean();
+    }
+
+    [Fact]
+    public void Ghoulbattle_tapping_a_point_not_next_to_the_last_fails_and_clears_the_loop()
+    {
+        PlayGhoul();
+        ClickAll(_ghoulPoints[0], _ghoulPoints[0]);
+        Frames(60);
+        Assert.True(_ghoulPoints[0].transform.parent.Find("fail").gameObject.activeSelf);
+        var state = Newtonsoft.Json.JsonConvert.DeserializeObject<MG.MgGhoulbattle.MgGhoulbattleController.State>(SavedState("mg_ghoulbattle").GetSerializedCurrentStageState());
+        Assert.Empty(state.Selected);
+        Clean();
+    }
+
+    // ---- 78 Hexagons ----
+    [Fact]
+    public void Hexagons_moving_a_tile_next_to_its_partner_satisfies_both_links_and_wins()
+    {
+        MG.MgHexagons.HexagonElementController[] cells = null;
+        PlayMg("mg_hexagons", _ =>
+        {
+            var stage = Staged<MG.MgHexagons.MgHexagons>("mg_hexagons");
+            cells = Enumerable.Range(0, 4).Select(r =>
+            {
+                var c = Piece<MG.MgHexagons.HexagonElementController>(stage, "hex" + r);
+                c.transform.position = new Vector3(0, -2 * r);
+                var links = Enumerable.Range(0, 6).Select(k => Piece<MG.MgHexagons.HexagonConnectController>(c, "link" + k)).ToList();
+                foreach (var l in links) With(l, ("_light", Piece<Image>(l, "light")));
+                return With(c, ("_light", Piece<Image>(c, "light")), ("_connectionControllers", links));
+            }).ToArray();
+            var map = cells.Select(c => { var row = new Utilities.ListWrapper<MG.MgHexagons.HexagonElementController>(); row.Add(c); return row; }).ToList();
+            With(stage, ("_startPosition", new List<int> { 1, 0, 0, 1 }), ("_winPosition", new List<int> { 0, 1, 0, 1 }), ("_map", map),
+                ("_relations", new List<MG.MgHexagons.ConnectionsRelation> { new MG.MgHexagons.ConnectionsRelation { IsEven = false, Connection = new[] { 2, 0 }, Index = 4, Revers = 1 } }),
+                ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
+        });
+        Assert.False(cells[3].HasEnoughConnections());
+        PickDrop(cells[0], cells[1].transform.position);
+        Won("mg_hexagons");
+        Assert.True(cells[1].HasEnoughConnections() && cells[3].HasEnoughConnections());
+        Clean();
+    }
+
+    // ---- 79 In catalogue ----
+    [Fact]
+    public void Incatalogue_swapping_the_two_items_into_their_slots_wins()
+    {
+        MG.SecretInformation.MgSecretInformationSlot[] slots = null;
+        PlayMg("mg_incatalogue", _ =>
+        {
+            var stage = Staged<MG.MgInCatalogueStage.MgInCatalogueStage>("mg_incatalogue");
+            var pieces = Piece<Transform>(stage, "pieces");
+            var items = Enumerable.Range(0, 2).Select(i => Piece<MG.SecretInformation.MgSecretInformationItem>(pieces, "item" + i)).ToArray();
+            slots = Enumerable.Range(0, 2).Select(i =>
+            {
+                var slot = Piece<MG.SecretInformation.MgSecretInformationSlot>(stage, "slot" + i);
+                slot.transform.position = new Vector3(2 * i, 0);
+                var selection = With(slot.gameObject.AddComponent<MG.SelectionController>(), ("_selectionAdd", Piece<Image>(slot, "selection")));
+                return With(slot, ("_selectionController", selection), ("_targetItem", items[1 - i]));
+            }).ToArray();
+            With(stage, ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_items", items), ("_slots", slots), ("_swapRoot", Piece<Transform>(stage, "swap")), ("_piecesRoot", pieces));
+        });
+        ClickAll(slots);
+        Won("mg_incatalogue");
+        Clean();
+    }
+
+    // ---- 80 Secret passage ----
+    [Fact]
+    public void Secretpassage_tile_dropped_into_its_slot_completes_the_passage()
+    {
+        MG.MgSecretpassage.DragObject tile = null;
+        PlayMg("mg_secretpassage", _ =>
+        {
+            var stage = Staged<MG.MgSecretpassage.MgSecretpassage>("mg_secretpassage");
+            tile = Piece<MG.MgSecretpassage.DragObject>(stage, "tile", typeof(BoxCollider2D), typeof(Rigidbody2D));
+            tile.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            var slot = With(Piece<MG.MgSecretpassage.TileController>(stage, "slot", typeof(BoxCollider2D)), ("_right", tile));
+            slot.GetComponent<BoxCollider2D>().isTrigger = true;
+            slot.transform.position = new Vector3(3, 0);
+            With(stage, ("_tiles", new List<MG.MgSecretpassage.TileController> { slot }));
+        });
+        PickDrop(tile, new Vector3(3, 0));
+        Won("mg_secretpassage");
+        Clean();
+    }
+
+    // ---- 81 Traps ----
+    [Fact]
+    public void Traps_scrolling_the_reel_down_to_the_win_picture_wins()
+    {
+        MG.MgTraps.DirectionButton down = null;
+        PlayMg("mg_traps", _ =>
+        {
+            var stage = Staged<MG.MgTraps.MgTrapsController>("mg_traps");
+            var reel = Piece<MG.MgTraps.Scroller>(stage, "reel");
+            var buttons = new[] { "up", "down" }.Select(n => With(Piece<MG.MgTraps.DirectionButton>(reel, n, typeof(RectTransform)), ("_enableOnStart", true))).ToArray();
+            foreach (var b in buttons) With(b.GetComponent<Utilities.UIRaycastHandlerCollider2D>(), ("_autoDestroyCollider", false));
+            down = buttons[1];
+            var slider = Piece<Transform>(reel, "slider");
+            var bottom = Piece<Transform>(slider, "bottom");
+            bottom.localPosition = new Vector3(0, -2);
+            With(reel, ("_images", new List<Sprite> { null, null, null }), ("_upButton", buttons[0]), ("_downButton", down), ("_winIndex", 1),
+                ("_internalSettings", new MG.MgTraps.Scroller.InternalSettings { Slider = slider, Top = Piece<Transform>(slider, "top"), Bottom = bottom,
+                    PlaceHolders = Enumerable.Range(0, 4).Select(i => Piece<Image>(slider, "picture" + i)).ToArray() }));
+            With(stage, ("_scrollers", new[] { reel }));
+        });
+        ClickAll(down);
+        Won("mg_traps");
+        Clean();
+    }
+
+    // ---- 82 Missing people ----
+    [Fact]
+    public void Missingpeople_sliding_the_layer_so_the_figure_meets_its_place_wins()
+    {
+        Slider horizontal = null;
+        PlayMg("mg_missingpeople", _ =>
+        {
+            var stage = Staged<MG.Missingpeople.MmgMissingpeopleStage>("mg_missingpeople");
+            var layer = Piece<RectTransform>(stage, "layer");
+            var target = Piece<Transform>(stage, "place");
+            target.position = new Vector3(2, 0);
+            horizontal = Piece<Slider>(stage, "horizontal");
+            With(stage, ("_horizontalMovement", 4f), ("_verticalMovement", 4f), ("_completeDistance", 0.5f), ("_movingLayer", layer), ("_sliderHorizontal", horizontal),
+                ("_sliderVertical", Piece<Slider>(stage, "vertical")), ("_items", new List<MG.Missingpeople.MmgMissingpeopleStage.Item> { new MG.Missingpeople.MmgMissingpeopleStage.Item
+                    { ItemGameObject = Piece<Image>(layer, "figure").gameObject, TargetPlace = target, CompleteGameObject = Piece<Image>(stage, "found").gameObject } }));
+        });
+        horizontal.value = 0.5f;
+        Up(horizontal.gameObject);
+        Won("mg_missingpeople");
+        Clean();
+    }
+
+    // ---- 83 Accuracy ----
+    [Fact]
+    public void Accuracy_aiming_with_both_sliders_then_shooting_on_target_wins()
+    {
+        Slider[] sliders = null;
+        Transform aim = null;
+        PointerEventsHandler shoot = null;
+        PlayMg("mg_accuracy", _ =>
+        {
+            var stage = Staged<MG.MmgAccuracy.MmgAccuracy>("mg_accuracy");
+            aim = Piece<Transform>(stage, "aim");
+            var target = Piece<Transform>(stage, "target");
+            target.localPosition = new Vector3(200, 125);
+            sliders = new[] { Piece<Slider>(stage, "vertical"), Piece<Slider>(stage, "horizontal") };
+            shoot = Piece<PointerEventsHandler>(stage, "shoot");
+            With(stage, ("_aim", aim.gameObject), ("_target", target.gameObject), ("_sliderValues", new[] { 0, 0 }), ("_sliders", sliders),
+                ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_shootObj", shoot));
+        });
+        sliders[0].value = 0.5f;
+        // Moving one slider shakes the other axis a little, so the player nudges the slider until the aim rests on the target.
+        for (int i = 0; i < 20 && (Mathf.Abs(aim.localPosition.x - 200) >= 10 || Mathf.Abs(aim.localPosition.y - 125) >= 10); i++)
+        {
+            sliders[1].value = 0.5f + (i % 2) * 0.0001f;
+            Frames(40);
+        }
+        ClickAll(shoot);
+        Won("mg_accuracy");
+        Clean();
+    }
+
+    // ---- 84 New assignment ----
+    [Fact]
+    public void Newassignment_swapping_the_two_map_tiles_wins()
+    {
+        MG.MmgNewassignment.SwapObject swap = null;
+        PlayMg("mg_newassignment", _ =>
+        {
+            var stage = Staged<MG.MmgNewassignment.MmgNewassignment>("mg_newassignment");
+            var map = Piece<Transform>(stage, "map");
+            var tiles = Enumerable.Range(0, 2).Select(i => { var t = Piece<Image>(map, "tile" + i); t.transform.localPosition = new Vector3(0, -i); return new MG.MmgNewassignment.TileInfo { RightPosition = 1 - i, Sprite = t.gameObject }; }).ToArray();
+            swap = Piece<MG.MmgNewassignment.SwapObject>(stage, "swap");
+            With(swap, ("_topCellIndex", 0), ("_bottomCellIndex", 1), ("_up", Piece<Transform>(swap, "up").gameObject), ("_down", Piece<Transform>(swap, "down").gameObject));
+            With(stage, ("_tiles", tiles), ("_startTilesIndexes", new[] { 1, 0 }), ("_isCellReversed", new bool[2]), ("_swapObjects", new[] { swap }),
+                ("_tileParentObject", map.gameObject), ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
+        });
+        ClickAll(swap);
+        Won("mg_newassignment");
+        Clean();
+    }
+
+    // ---- 85 Mushrooms ----
+    PointerEventsHandler[] _dots;
+
+    /// <summary>Dots 0..3 with links 0-1, 1-2, 2-0 and 0-3; the walker starts on dot 0.</summary>
+    void PlayMushrooms() => PlayMg("mg_mushrooms", _ =>
+    {
+        var stage = Staged<MG.Mushrooms.MmgMushroomsStage>("mg_mushrooms");
+        _dots = Enumerable.Range(0, 4).Select(i => { var d = Piece<PointerEventsHandler>(stage, "dot" + i, typeof(Image)); d.transform.localPosition = new Vector3(i, i % 2); return d; }).ToArray();
+        var links = new[] { (0, 1), (1, 2), (2, 0), (0, 3) }.Select(l => new MG.Mushrooms.MmgMushroomsStage.Relation
+            { Dots = new[] { _dots[l.Item1], _dots[l.Item2] }, Line = Piece<MG.Mushrooms.MmgMushroomsLine>(stage, $"line{l.Item1}{l.Item2}") }).ToArray();
+        With(stage, ("_relations", links), ("_dots", _dots), ("_speed", 5f), ("_character", Piece<Transform>(stage, "walker")));
+    });
+
+    [Fact]
+    public void Mushrooms_walking_every_link_once_wins()
+    {
+        PlayMushrooms();
+        ClickAll(_dots[1], _dots[2], _dots[0], _dots[3]);
+        Won("mg_mushrooms");
+        Clean();
+    }
+
+    [Fact]
+    public void Mushrooms_walking_into_a_dead_end_with_links_left_fails_and_restarts_on_the_first_dot()
+    {
+        PlayMushrooms();
+        ClickAll(_dots[3]);
+        Frames(150);
+        var state = Newtonsoft.Json.JsonConvert.DeserializeObject<MG.Mushrooms.MmgMushroomsStage.State>(SavedState("mg_mushrooms").GetSerializedCurrentStageState());
+        Assert.Equal(0, state.CurrentDot);
+        Assert.DoesNotContain(true, state.CompleteRelations);
+        Assert.True(_dots[1].GetComponent<Image>().raycastTarget);
+        Clean();
+    }
+
+    // ---- 86 Negotiation ----
+    PointerEventsHandler[] _offers;
+    Image _scale;
+
+    /// <summary>One scale at level 1 of 2 that may overflow; offer 0 adds 2, offer 1 takes 1 away.</summary>
+    void PlayNegotiation() => PlayMg("mg_negotiation", _ =>
+    {
+        var stage = Staged<MG.Negotiation.MgNegotiationStage>("mg_negotiation");
+        _offers = Enumerable.Range(0, 2).Select(i => Piece<PointerEventsHandler>(stage, "offer" + i, typeof(Image), typeof(CanvasGroup))).ToArray();
+        var buttonType = typeof(MG.Negotiation.MgNegotiationStage).GetNestedType("Button", System.Reflection.BindingFlags.NonPublic);
+        var buttons = Array.CreateInstance(buttonType, 2);
+        for (int i = 0; i < 2; i++)
+        {
+            var b = Activator.CreateInstance(buttonType);
+            buttonType.GetField("Input").SetValue(b, _offers[i]);
+            buttonType.GetField("Relations").SetValue(b, new[] { i == 0 ? 2 : -1 });
+            buttons.SetValue(b, i);
+        }
+        var sparkles = Piece<Animator>(stage, "sparkles");
+        sparkles.runtimeAnimatorController = new RuntimeAnimatorController();
+        sparkles.gameObject.SetActive(false);
+        _scale = Piece<Image>(stage, "scale");
+        With(stage, ("_buttons", buttons), ("_scales", new[] { _scale }), ("_platform", Piece<Transform>(stage, "platform")),
+            ("_leftArrow", Piece<PointerEventsHandler>(stage, "left", typeof(Image))), ("_rightArrow", Piece<PointerEventsHandler>(stage, "right", typeof(Image))),
+            ("_scalesFillAmounts", new[] { 0f, 0.5f, 1f }), ("_overflowingScales", new[] { 0 }), ("_maxScalesValue", 2), ("_distanceBetweenButtons", 1f),
+            ("_visibleButtons", 2), ("_animationDuration", 0.3f), ("_failSparcles", sparkles.gameObject), ("_beginState", new[] { 1 }), ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
+    });
+
+    [Fact]
+    public void Negotiation_using_every_offer_without_overflowing_the_scale_wins()
+    {
+        PlayNegotiation();
+        ClickAll(_offers[1], _offers[0]);
+        Won("mg_negotiation");
+        Assert.Equal(1f, _scale.fillAmount);
+        Clean();
+    }
+
+    [Fact]
+    public void Negotiation_an_offer_overflowing_the_scale_fails_and_brings_the_offers_back()
+    {
+        PlayNegotiation();
+        ClickAll(_offers[0]);
+        Frames(150);
+        Assert.True(_offers[0].gameObject.activeSelf);
+        Assert.Equal(0.5f, _scale.fillAmount);
+        Assert.False(PlayerInfo.Instance.IsEventDone("mg_negotiation", "win_mg_negotiation"));
+        Clean();
+    }
+
+    // ---- 87 Negotiations ----
+    MG.Negotiations.MgNegotiationsAnswer[][] _answers;
+    Button _tryAgain;
+
+    /// <summary>Two dialogues of two answers each; the right answers are 0 then 1.</summary>
+    void PlayNegotiations() => PlayMg("mg_negotiations", _ =>
+    {
+        var stage = Staged<MG.Negotiations.MgNegotiationsStage>("mg_negotiations");
+        _answers = new MG.Negotiations.MgNegotiationsAnswer[2][];
+        var dialogues = Enumerable.Range(0, 2).Select(d =>
+        {
+            var dialogue = Piece<MG.Negotiations.MgNegotiationsDialogue>(stage, "dialogue" + d, typeof(CanvasGroup));
+            dialogue.answers = _answers[d] = Enumerable.Range(0, 2).Select(a => Piece<MG.Negotiations.MgNegotiationsAnswer>(dialogue, "answer" + a)).ToArray();
+            foreach (var a in dialogue.answers) a._hintCanvasGroup = Piece<CanvasGroup>(a, "hint");
+            return dialogue;
+        }).ToArray();
+        _tryAgain = Piece<Button>(stage, "tryAgain", typeof(Image), typeof(CanvasGroup));
+        With(stage, ("_dialogues", dialogues), ("_winAnswers", new[] { 0, 1 }), ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_tryAgainBtn", _tryAgain));
+    });
+
+    [Fact]
+    public void Negotiations_answering_each_dialogue_right_wins()
+    {
+        PlayNegotiations();
+        ClickAll(_answers[0][0], _answers[1][1]);
+        Won("mg_negotiations");
+        Clean();
+    }
+
+    [Fact]
+    public void Negotiations_a_wrong_answer_shows_its_hint_and_try_again_restarts_the_talk()
+    {
+        PlayNegotiations();
+        ClickAll(_answers[0][1], _answers[1][1]);
+        Assert.True(_answers[0][1]._hintCanvasGroup.gameObject.activeSelf);
+        Assert.False(_answers[1][1]._hintCanvasGroup.gameObject.activeSelf);
+        ClickAll(_tryAgain);
+        Frames(90);
+        var state = Newtonsoft.Json.JsonConvert.DeserializeObject<MG.Negotiations.MgNegotiationsStage.State>(SavedState("mg_negotiations").GetSerializedCurrentStageState());
+        Assert.Equal(0, state.CurDialogue);
+        Assert.True(_answers[0][0].gameObject.activeSelf);
+        Assert.False(PlayerInfo.Instance.IsEventDone("mg_negotiations", "win_mg_negotiations"));
+        Clean();
+    }
+
+    // ---- 88 Old arcade ----
+    [Fact]
+    public void Oldarcade_runner_jumping_the_obstacle_reaches_the_finish()
+    {
+        Button play = null, joystick = null;
+        Transform ground = null;
+        PlayMg("mg_oldarcade", _ =>
+        {
+            var stage = Staged<MG.Oldarcade.MmgOldarcadeStage>("mg_oldarcade");
+            RectTransform Tile(string name, Transform parent, float x) { var t = Piece<RectTransform>(parent, name); t.sizeDelta = new Vector2(1, 1); t.localPosition = new Vector3(x, 0); return t; }
+            ground = Piece<Transform>(stage, "ground");
+            var back = Piece<Transform>(stage, "back");
+            var obstacle = Piece<BoxCollider2D>(stage, "obstacle");
+            With(obstacle, ("isTrigger", true), ("size", new Vector2(0.2f, 0.2f)));
+            obstacle.gameObject.SetActive(false);
+            var runner = Piece<MG.Oldarcade.MmgOldarcadeCharacter>(stage, "runner", typeof(CanvasGroup), typeof(Rigidbody2D));
+            runner.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.2f, 0.2f);
+            runner.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            runner.transform.localPosition = new Vector3(-0.5f, 0);
+            play = Btn(stage, "play");
+            play.onClick.AddListener(stage.OnPlayButtonClick);
+            joystick = Btn(stage, "joystick");
+            joystick.onClick.AddListener(stage.OnJoystickClick);
+            With(stage, ("_character", runner), ("_parentForInstantiatedGroundTiles", ground), ("_parentForInstantiatedBackTiles", back),
+                ("_startGroundTile", Tile("start", ground, 0)), ("_finishGroundTile", Tile("finish", ground, 0)), ("_groundPrototype", Tile("tile", ground, 0)),
+                ("_movingBack", Tile("backTile", back, 0)), ("_obstaclesPrototypes", new[] { obstacle.gameObject }), ("_winImage", Piece<Image>(stage, "win")),
+                ("_joystickAnimator", joystick.gameObject.AddComponent<Animator>()), ("_playButtonAnimator", play.gameObject.AddComponent<Animator>()),
+                ("_numberOfGroundTiles", 3), ("_groundSpeed", 100f), ("_backSpeed", 100f), ("_minDistanceBetweenObstacles", 5f), ("_maxDistanceBetweenObstacles", 5f),
+                ("_jumpHeight", 2f), ("_jumpTime", 1.5f));
+        });
+        Click(play);
+        var hurdle = ground.GetComponentsInChildren<BoxCollider2D>().Single();
+        Until(() => hurdle.transform.position.x < -0.1f, "the obstacle to come close");
+        Click(joystick);
+        Won("mg_oldarcade");
+        Clean();
+    }
+
+    // ---- 89 Opening brother's door ----
+    [Fact]
+    public void Openingbrothersdoor_turning_a_dial_turns_its_connected_dial_into_the_win_angles()
+    {
+        MG.Openingbrothersdoor.MmgOpeningbrothersdoorObject[] dials = null;
+        PlayMg("mg_openingbrothersdoor", _ =>
+        {
+            var stage = Staged<MG.Openingbrothersdoor.MmgOpeningbrothersdoorStage>("mg_openingbrothersdoor");
+            dials = Enumerable.Range(0, 2).Select(i => Piece<MG.Openingbrothersdoor.MmgOpeningbrothersdoorObject>(stage, "dial" + i)).ToArray();
+            With(stage, ("_objectsInfo", new[] {
+                new MG.Openingbrothersdoor.MmgOpeningbrothersdoorStage.RotatingObjectInfo { RotatingObject = dials[0], StartAngle = 0, WinAngle = 180, ConnectedObjects = new[] { dials[1] } },
+                new MG.Openingbrothersdoor.MmgOpeningbrothersdoorStage.RotatingObjectInfo { RotatingObject = dials[1], StartAngle = 90, WinAngle = 270, ConnectedObjects = new MG.Openingbrothersdoor.MmgOpeningbrothersdoorObject[0] } }));
+        });
+        ClickAll(dials[0], dials[0]);
+        Won("mg_openingbrothersdoor");
+        Assert.Equal(270f, dials[1].transform.localEulerAngles.z, 1);
+        Clean();
+    }
+
+    // ---- 49 Fixing generator ----
+    [Fact]
+    public void Fixinggenerator_connector_dragged_into_place_lights_the_path_to_the_end()
+    {
+        MG.Fixinggenerator.MgFixinggeneratorDragable second = null;
+        PlayMg("mg_fixinggenerator", _ =>
+        {
+            var stage = Staged<MG.Fixinggenerator.MgFixinggeneratorStage>("mg_fixinggenerator");
+            // Two connectors on line 0: the first links contacts 0-1 on the right side, the second (at rest) links 1-2 only from its lower slot.
+            var connectors = Enumerable.Range(0, 2).Select(c =>
+            {
+                var d = Piece<MG.Fixinggenerator.MgFixinggeneratorDragable>(stage, "connector" + c, typeof(Image));
+                var slots = Enumerable.Range(0, 2).Select(k => { var t = Piece<Transform>(stage, $"slot{c}{k}"); t.position = new Vector3(2 * c, -k); return t; }).ToArray();
+                return new MG.Fixinggenerator.DragableProperties { isRightSide = c == 0, LineNum = 0, Positions = slots, Relation = new[] { 1, 0 }, Dragable = d };
+            }).ToArray();
+            second = connectors[1].Dragable;
+            var lights = Enumerable.Range(0, 3).Select(k => { var l = Piece<MG.Fixinggenerator.MgFixinggeneratorLight>(stage, "light" + k); return With(l, ("_correct", Piece<CanvasGroup>(l, "on")), ("_unCorrect", Piece<CanvasGroup>(l, "off"))); }).ToArray();
+            With(stage, ("_dragables", connectors), ("_connections", new MG.Fixinggenerator.StaticConnectionProprties[0]), ("_beginNum", 0), ("_endNum", 2), ("_rowsCount", 3),
+                ("_skipPosition", new[] { 0, 1 }), ("_lightColumns", new[] { new MG.Fixinggenerator.MgFixinggeneratorStage.LightColumn { Column = lights } }));
+        });
+        // A real drag: the press starts it, the pointer moves down to the lower slot, the release drops it there.
+        PointerAt(second.transform.position);
+        StandIn.Engine.PointerPressed = true;
+        Down(second.gameObject);
+        PointerAt(new Vector3(2, -1));
+        Frames(3);
+        StandIn.Engine.PointerPressed = false;
+        Frames(3);
+        Won("mg_fixinggenerator");
+        Assert.Equal(1f, second.transform.parent.Find("light2/on").GetComponent<CanvasGroup>().alpha);
         Clean();
     }
 }

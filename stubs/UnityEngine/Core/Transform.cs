@@ -60,7 +60,13 @@ namespace UnityEngine
         public Vector3 localPosition { get => LocalPos; set => LocalPos = value; }
         public Quaternion localRotation { get => lr; set => lr = value; }
         public Vector3 localScale { get => ls; set => ls = value; }
-        public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
+        // Angles set here read back as set (within 0..360) while the rotation is unchanged, not as recomputed from the quaternion.
+        (Quaternion q, Vector3 e) eulerHint;
+        public Vector3 localEulerAngles
+        {
+            get => lr.x == eulerHint.q.x && lr.y == eulerHint.q.y && lr.z == eulerHint.q.z && lr.w == eulerHint.q.w ? eulerHint.e : lr.eulerAngles;
+            set { lr = Quaternion.Euler(value); eulerHint = (lr, new Vector3(Mathf.Repeat(value.x, 360f), Mathf.Repeat(value.y, 360f), Mathf.Repeat(value.z, 360f))); }
+        }
         public Vector3 position
         {
             get => _parent == null ? LocalPos : _parent.TransformPoint(LocalPos);

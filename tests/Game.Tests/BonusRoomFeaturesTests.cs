@@ -1,0 +1,311 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ProjectsFeatures.CF;
+using ProjectsFeatures.Crossroads;
+using ProjectsFeatures.DetectivesUnited.ParallaxBackground;
+using ProjectsFeatures.IHH;
+using StandIn;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>Rows 303-311: the project features and the developer tools, each in the first scene as its scene holds it.</summary>
+public class BonusRoomFeaturesTests : GameTest
+{
+    const string Office = BootScene.FirstSceneStandartLevel;
+
+    static LocationController Location(params GameObject[] events)
+    {
+        var loc = Scenes.Add<LocationController>("Location");
+        loc.AreaEvents.AddRange(events);
+        return loc;
+    }
+
+    [Fact]
+    public void Timer_event_keeps_its_countdown_across_visits_and_runs_its_steps_at_zero()
+    {
+        Boot(_ =>
+        {
+            var go = Scenes.Obj("timer_door", null, false);
+            Location(go);
+            var timer = go.AddComponent<OnTimerEvent>();
+            timer.ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.SAVEACTION, String1 = go.name } };
+            Scenes.Set(timer, "_timerId", 7);
+            Scenes.Set(timer, "_durationSec", 3);
+            Scenes.Set(timer, "_timerTxt", Scenes.Add<TextMeshProUGUI>("Text", go.transform));
+            go.SetActive(true);
+        }, ("rm_hall", _ => Location()));
+        Frames(30);
+        GoTo("rm_hall");
+        // Left part-way through (the transition included): the rest is kept.
+        Assert.InRange(SaverAdapter.GetFloat("timer_evt_7"), 1f, 2.5f);
+        Assert.False(PlayerInfo.Instance.IsEventDone(Office, "timer_door"));
+        GoTo(Office);
+        Until(() => PlayerInfo.Instance.IsEventDone(Office, "timer_door"), "the timer's steps", 150);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Parallax_layers_follow_the_pointer_by_their_factor()
+    {
+        Transform near = null, far = null;
+        Boot(_ =>
+        {
+            Location();
+            var parallax = Scenes.Add<ParallaxBackground>("Parallax");
+            near = Scenes.Obj("near", parallax.transform).transform;
+            far = Scenes.Obj("far", parallax.transform).transform;
+            far.position = new Vector3(0, 2, 0);
+            ParallaxLevel Level(Transform t, float factor) => Scenes.Set(Scenes.Set(new ParallaxLevel(), "_transform", t), "_factorScale", factor);
+            Scenes.Set(parallax, "_levels", new[] { Level(near, 0.02f), Level(far, 0.01f) });
+            Scenes.Set(parallax, "_changeDirection", ChangeDirection.X);
+        });
+        Engine.PointerPosition = new Vector2(Screen.width / 2f + 100, Screen.height / 2f + 50);
+        Frames(2);
+        Assert.Equal(new Vector3(2, 0, 0), near.position);
+        Assert.Equal(new Vector3(1, 2, 0), far.position);
+        NoErrors();
+    }
+
+    /// <summary>Boots with a developer tool of type T on an object of the first scene; runs a few frames.</summary>
+    T Tool<T>(Action<T> setup = null) where T : Component
+    {
+        T tool = null;
+        Boot(_ =>
+        {
+            Location();
+            tool = Scenes.Add<T>(typeof(T).Name);
+            setup?.Invoke(tool);
+        });
+        Frames(3);
+        return tool;
+    }
+
+    [Fact]
+    public void Cheat_panel_removes_itself_on_start()
+    {
+        Tool<Cheater.CheaterController>();
+        Assert.Null(GameObject.Find(nameof(Cheater.CheaterController)));
+        NoErrors();
+    }
+
+    [Fact]
+    public void Remote_console_only_logs_that_it_is_disabled()
+    {
+        Tool<FlyingWormConsole3.ConsoleProRemoteServer>();
+        Assert.Contains(Engine.Logs, l => l.Message.StartsWith("Console Pro Remote Server is disabled in release mode"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void Debug_console_spawner_spawns_nothing()
+    {
+        Tool<DebugConsoleSpawner>();
+        var before = Object.FindObjectsOfType<GameObject>(true).Length;
+        Frames(30);
+        Assert.NotNull(Object.FindObjectOfType<DebugConsoleSpawner>());
+        Assert.Equal(before, Object.FindObjectsOfType<GameObject>(true).Length);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Raycast_debugger_logs_what_lies_under_a_released_pointer()
+    {
+        Tool<RaycastDebugger>(_ =>
+        {
+            var box = Scenes.Add<BoxCollider2D>("Lamp");
+            box.size = new Vector2(2, 2);
+            box.gameObject.AddComponent<SpriteRenderer>().sortingOrder = 4;
+            var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
+            var image = Scenes.Add<Image>("Button", canvas.transform);
+            image.rectTransform.sizeDelta = new Vector2(100, 100);
+            image.rectTransform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+        });
+        Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(Vector3.zero);
+        Engine.PointerPressed = true;
+        Frames(1);
+        Engine.PointerPressed = false;
+        Frames(1);
+        var log = Assert.Single(Engine.Logs, l => l.Message.StartsWith("RaycastDebugger:")).Message;
+        Assert.Contains("Button with canvas order 0", log);
+        Assert.Contains("Lamp with sprite order 4", log);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Final_question_debug_button_toggles_its_common_key()
+    {
+        var button = Tool<Button>(b =>
+        {
+            b.gameObject.AddComponent<Image>();
+            b.gameObject.AddComponent<MgPlayersfinalQuestionDebugButton>().SaveKey = "playersfinal_answer_3";
+        });
+        Click(button);
+        Assert.Equal(1, SaverAdapter.CommonPlayerGetInt("playersfinal_answer_3"));
+        Assert.Equal(Color.green, button.GetComponent<Image>().color);
+        Click(button);
+        Assert.False(SaverAdapter.CommonPlayerHasKey("playersfinal_answer_3"));
+        Assert.Equal(Color.red, button.GetComponent<Image>().color);
+        NoErrors();
+    }
+
+    static Button Btn(string name, Transform parent)
+    {
+        var b = Scenes.Add<Button>(name, parent);
+        b.gameObject.AddComponent<Image>();
+        return b;
+    }
+
+    [Fact]
+    public void Phone_tasks_done_one_by_one_win_the_phone_interactive()
+    {
+        Button phone = null, shot = null;
+        Boot(_ =>
+        {
+            var win = Scenes.Obj("win_phone", null, false);
+            win.AddComponent<OnEnableEvent>().ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.SAVEACTION, String1 = win.name } };
+            Location(win);
+            // The interface's phone button, and the tutorial the camera shows first (the player skips tutorials).
+            var buttons = Object.FindObjectOfType<ButtonsViewController>();
+            phone = Btn("phone", buttons.transform);
+            buttons.Init();
+            var tutorials = ScriptableObject.CreateInstance<TutorialContainer>();
+            tutorials.Data.Add(Scenes.Add<TutorialController>("IHHPhotoTutorial", buttons.transform.parent).gameObject);
+            Scenes.Set(InterfaceController.Instance.Tutorials, "_container", tutorials);
+            InterfaceController.Instance.Tutorials.SkipAll();
+
+            var view = Scenes.Add<IHHPhoneView>("PhoneView");
+            var screens = new Dictionary<string, Type>
+            {
+                ["_homeScreen"] = typeof(IHHPhoneHomeScreenView), ["_comparisonView"] = typeof(IHHPhoneComparisonView), ["_photographyView"] = typeof(IHHPhonePhotographyView),
+                ["_recordingView"] = typeof(IHHPhoneRecordingView), ["_messagesView"] = typeof(IHHPhoneMessagesView), ["_contactsView"] = typeof(IHHPhoneContactsView),
+                ["_dialogueCallView"] = typeof(IHHPhoneDialogueCallView),
+            };
+            foreach (var (field, type) in screens) Scenes.Set(view, field, Scenes.Obj(field, view.transform, false).AddComponent(type));
+            Scenes.Set(view.GetComponentInChildren<IHHPhoneHomeScreenView>(true), "_messagesButton", Btn("messages", view.transform));
+            Scenes.Set(view.GetComponentInChildren<IHHPhoneRecordingView>(true), "_recordButton", Btn("record", view.transform));
+            var camera = view.GetComponentInChildren<IHHPhonePhotographyView>(true);
+            Scenes.Set(camera, "_shotButton", shot = Btn("shot", camera.transform));
+            Scenes.Set(camera, "_phoneTransform", Scenes.Obj("Phone", camera.transform).transform);
+            Scenes.Set(camera, "_tutorialId", "IHHPhotoTutorial");
+            Scenes.Set(view, "_phoneCanvasGroup", view.gameObject.AddComponent<CanvasGroup>());
+            Scenes.Set(view, "_backButton", Btn("back", view.transform));
+            Scenes.Set(view, "_backLocker", Scenes.Obj("BackLocker", view.transform));
+
+            var manager = Scenes.Add<IHHPhoneManager>("PhoneManager");
+            Scenes.Set(manager, "_phoneView", view);
+            Scenes.Set(manager, "_phoneButton", phone);
+            Scenes.Set(manager, "_fxObject", Scenes.Obj("Fx", manager.transform, false));
+            Scenes.Set(manager, "_recordingIcon", Scenes.Obj("Recording", manager.transform, false));
+            foreach (var f in new[] { "_activatePhoneSfx", "_openPhoneSfx", "_openPhonePhotoSfx", "_closePhoneSfx" }) Scenes.Set(manager, f, AudioClip.Create(f, 441, 1, 44100, false));
+            Scenes.Set(Scenes.Add<IHHPhoneStateSetter>("PhoneOn"), "_state", IHHPhoneManager.ButtonState.Default);
+
+            var interactive = Scenes.Add<IHHPhoneInteractive>("PhoneInteractive", null, false);
+            Scenes.Set(interactive, "_winAction", win);
+            Scenes.Set(interactive, "_tasks", new[]
+            {
+                new IHHPhoneManager.Task { Id = "answer", Type = IHHPhoneManager.ActionType.ClickPhoneButton },
+                new IHHPhoneManager.Task { Id = "photo_door", Type = IHHPhoneManager.ActionType.Photography, Transform = win.transform },
+            });
+        });
+        // A scene event shows the phone button, then the phone interactive is enabled.
+        Object.FindObjectOfType<IHHPhoneStateSetter>().SetState();
+        Object.FindObjectOfType<IHHPhoneInteractive>(true).gameObject.SetActive(true);
+        Frames(5);
+        Assert.True(phone.gameObject.activeInHierarchy);
+        Click(phone);
+        Frames(5);
+        Assert.Contains("answer", SaverAdapter.GetString("phone_state"));
+        Assert.False(shot.gameObject.activeInHierarchy);
+        Click(phone);
+        Frames(5);
+        Assert.True(shot.gameObject.activeInHierarchy, "the camera is open");
+        Click(shot);
+        Until(() => PlayerInfo.Instance.IsEventDone(Office, "win_phone"), "the phone interactive's win");
+        Assert.Contains("photo_door", SaverAdapter.GetString("phone_state"));
+        NoErrors();
+    }
+
+    static T Item<T>(string name) where T : InventoryObjectData
+    {
+        var item = ScriptableObject.CreateInstance<T>();
+        item.name = name;
+        var art = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        if (item is DefaultInventoryObjectData simple) simple.ItemSprite = art;
+        if (item is DefaultComplexInventoryObjectData complex) complex.Icons = new List<Sprite> { art };
+        return item;
+    }
+
+    [Fact]
+    public void Special_complex_item_swaps_with_its_original_in_the_first_slot()
+    {
+        var knife = Item<DefaultInventoryObjectData>("inv_knife");
+        var rope = Item<DefaultInventoryObjectData>("inv_rope");
+        var special = Item<DefaultComplexInventoryObjectData>("inv_knife_special");
+        // The inventory's slot prefabs, item database and the special item's zone (the game's assets), set before the inventory wakes.
+        void Fill()
+        {
+            PlayerInfo.OnLoaded -= Fill;
+            var inventory = Object.FindObjectOfType<Inventory>(true);
+            var root = Scenes.Obj("Prefabs", inventory.transform.parent.parent, false).transform;
+            GameObject Slot<T>(string name) where T : IconControllerBase
+            {
+                var slot = Scenes.Obj(name, root);
+                slot.AddComponent<CanvasGroup>();
+                var icon = Scenes.Add<T>("Icon", slot.transform);
+                icon.gameObject.AddComponent<Image>();
+                icon.gameObject.AddComponent<BoxCollider2D>().enabled = false;
+                icon.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+                icon.gameObject.AddComponent<Animator>();
+                Scenes.Obj("Parts", icon.transform);
+                return slot;
+            }
+            var part = Scenes.Obj("PartPrefab", root, false);
+            part.AddComponent<Image>();
+            Scenes.Set(inventory, "_slotPrefab", Slot<IconController>("SlotPrefab"));
+            Scenes.Set(inventory, "_complexSlotPrefab", Slot<ComplexIconController>("ComplexSlotPrefab"));
+            Scenes.Set(inventory, "_complexIconStatePrefab", part);
+            var zone = Scenes.Add<InvZoneController>(special.name, root);
+            zone.gameObject.AddComponent<CanvasGroup>();
+            Engine.RegisterPrefab("inv_zones/" + special.name + ".prefab", zone.gameObject);
+            var zones = Object.FindObjectOfType<InvZonesInstancesController>(true).transform;
+            foreach (var name in new[] { "Fader", "Close" })
+            {
+                zones.Find(name).gameObject.AddComponent<Image>();
+                zones.Find(name).gameObject.AddComponent<Button>();
+            }
+            Object.FindObjectOfType<InventorySaveSystem.InventoryLoader>(true).Database.Items.AddRange(new InventoryObjectData[] { rope, knife, special });
+        }
+        PlayerInfo.OnLoaded += Fill;
+        Boot(_ =>
+        {
+            Location();
+            var controller = Scenes.Add<SpecialComplexItemController>("SpecialComplexItem");
+            Scenes.Set(controller, "_specialComplexInv", special);
+            Scenes.Set(controller, "_originalInv", knife);
+            Scenes.Set(controller, "_highlightPrefab", Scenes.Obj("Highlight", controller.transform, false));
+            Scenes.Add<SpecialComplexItemActivator>("Activator");
+        });
+        Inventory.Instance.AddItemToInventory(rope);
+        Inventory.Instance.AddItemToInventory(knife);
+        Frames(5);
+        // The original is moved to the first slot.
+        Assert.Equal(0, Inventory.Instance.FindObjectInInventory(knife.name).transform.parent.GetSiblingIndex());
+        // A scene event turns it into its special version, in the first slot, highlighted.
+        Object.FindObjectOfType<SpecialComplexItemActivator>().Activate();
+        Frames(5);
+        Assert.Null(Inventory.Instance.FindObjectInInventory(knife.name));
+        var item = Inventory.Instance.FindObjectInInventory(special.name);
+        Assert.Equal(0, item.transform.parent.GetSiblingIndex());
+        Assert.NotNull(item.transform.Find("Highlight(Clone)"));
+        Assert.True(Inventory.Instance.IsItemInInventorySave(special.name));
+        Assert.False(Inventory.Instance.IsItemInInventorySave(knife.name));
+        Object.FindObjectOfType<SpecialComplexItemActivator>().Deactivate();
+        Frames(5);
+        Assert.Equal(0, Inventory.Instance.FindObjectInInventory(knife.name).transform.parent.GetSiblingIndex());
+        NoErrors();
+    }
+}

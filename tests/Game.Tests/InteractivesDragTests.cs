@@ -1,0 +1,644 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Interactive.Butterflies;
+using Interactives;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Events;
+using InteractivesLibrary.InteractiveClicks;
+using InteractivesLibrary.InteractiveGaze.Scripts;
+using InteractivesLibrary.InteractiveCode;
+using InteractivesLibrary.InteractiveCorrectCode.Scripts;
+using Interactive.Swapper;
+using Interactive.Connector;
+using Interactive.DragAndClick;
+using Interactive.DragAndHold;
+using Interactive.Scales;
+using Interactive.Shooting;
+using StandIn;
+using TMPro;
+using Interactive.TextVariants;
+using Interactives.DragDropToSlot;
+using InteractivesLibrary.InteractiveDialogueDragDrop.Scripts;
+using InteractivesLibrary.InteractiveDragWithWires;
+using InteractivesLibrary.InteractiveSkullsOnSuitcase.Scripts;
+using InteractivesLibrary.InteractiveThinkingOver.Scripts;
+using Interacitve.MoveSliders;
+using DialogueSystem.Data.Nodes.Answers;
+using Interactive.Phone;
+using Interacitve;
+using Interacitve.BasicSwapperThroughAlpha;
+using Interacitve.Breackingng;
+using Xunit;
+
+/// <summary>Interactives, rows 202-218 (drag, hold, slider, lens and camera families); helpers in InteractivesTests.cs.</summary>
+public partial class InteractivesTests
+{
+    [Fact] // row 202
+    public void Drag_and_click_tool_pressed_over_every_area_wins()
+    {
+        BoxCollider2D[] areas = null;
+        var it = Play<InteractiveDragAndClick>((d, t) =>
+        {
+            Cursors();
+            Scenes.Set(d, "_dragObject", Scenes.Add<BoxCollider2D>("tool", t, false).transform);
+            Scenes.Set(d, "_areasToClick", areas = new[] { At<BoxCollider2D>("area0", t, 3), At<BoxCollider2D>("area1", t, -3) });
+            Scenes.Set(d, "onEnableWithWinSteps", AreaEvents(t, 2));
+        });
+        PressAt(new Vector3(0, 3));
+        Assert.False(SaverAdapter.HasKey(it.name));
+        PressAt(areas[0].transform.position);
+        Assert.False(areas[0].enabled);
+        PressAt(areas[1].transform.position);
+        Assert.Equal(new[] { 1, 1 }, Won(it)["AreasState"].ToObject<int[]>());
+    }
+
+    [Fact] // row 203
+    public void Drag_and_hold_lens_held_over_every_area_wins()
+    {
+        InteractiveDragAndHoldArea[] areas = null;
+        TextMeshProUGUI counter = null;
+        var it = Play<InteractiveDragAndHold>((d, t) =>
+        {
+            Cursors();
+            var mask = Ui<Image>("mask", t);
+            Scenes.Set(d, "_mask", mask);
+            var lens = Scenes.Add<CircleCollider2D>("lens", mask.transform, false);
+            lens.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            Scenes.Set(d, "_dragObject", lens.transform);
+            Scenes.Set(d, "_shadowObject", Scenes.Obj("shadow", mask.transform).transform);
+            Scenes.Set(d, "_counterText", counter = Scenes.Add<TextMeshProUGUI>("counter", t));
+            Scenes.Set(d, "_areasToHold", areas = new[] { 3f, -3f }.Select(x =>
+            {
+                var a = At<InteractiveDragAndHoldArea>("area" + x, t, x);
+                a.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+                Ui<Image>("reveal", a.transform);
+                return a;
+            }).ToArray());
+            Scenes.Set(d, "_onEnableEvents", AreaEvents(t, 2));
+            Scenes.Set(d, "_greenIndicators", new GameObject[0]);
+            Scenes.Set(d, "_distanceFromAreasForGreenIndicators", new float[0]);
+            Scenes.Set(d, "_waitOverZoneTime", 0.5f);
+        });
+        void Hover(float x, int frames) => PointTo(new Vector3(x, 0), frames);
+        Hover(3, 10); Hover(0, 40);
+        Assert.Equal("0/2", counter.text);
+        Hover(3, 45);
+        Assert.Equal("1/2", counter.text);
+        Hover(-3, 45);
+        Assert.Equal("2/2", counter.text);
+        Assert.Equal(new[] { 1, 1 }, Won(it)["AreasState"].ToObject<int[]>());
+    }
+
+    [Fact] // row 204
+    public void Scales_balanced_by_a_weight_dragged_onto_a_pan_win()
+    {
+        Transform weight = null, home = null;
+        var it = Play<InteractiveScales>((s, t) =>
+        {
+            Cursors();
+            Scale Pan(string name, float x, float initial) => new Scale { InitialWeight = initial, DropCollider = At<BoxCollider2D>(name, t, x) };
+            Scenes.Set(s, "_crossBar", Scenes.Obj("crossBar", t).transform);
+            Scenes.Set(s, "_leftScale", Pan("left", -3, 0));
+            Scenes.Set(s, "_rightScale", Pan("right", 3, 4));
+            home = Scenes.Obj("home", t).transform;
+            weight = Ui<BoxCollider2D>("weight", home).transform;
+            Focus(weight.gameObject);
+            weight.gameObject.AddComponent<Button>().onClick.AddListener(() => s.OnWeightClick(weight));
+            Scenes.Set(s, "_weights", new[] { new Weight { Collider = weight.GetComponent<Collider2D>(), Value = 4, Shadow = Scenes.Obj("shadow", t),
+                InitialParent = home, LeftScaleParent = Scenes.Obj("leftSlot", t).transform, RightScaleParent = Scenes.Obj("rightSlot", t).transform } });
+            Scenes.Set(s, "_dragLayer", Scenes.Obj("dragLayer", t).transform);
+            Scenes.Set(s, "_stepsDuringScalesMovement", Steps());
+        });
+        Frames(40);
+        Click(weight); PressAt(new Vector3(0, 5));
+        Assert.Same(home, weight.parent);
+        Click(weight); PressAt(new Vector3(-3, 0));
+        Assert.Equal("leftSlot", weight.parent.name);
+        Assert.Equal(new[] { 1 }, Won(it)["WeightsState"].ToObject<int[]>());
+    }
+
+    [Fact] // row 205
+    public void Shooting_sight_fired_at_every_area_wins()
+    {
+        BoxCollider2D[] areas = null;
+        PointerEventsHandler backscreen = null;
+        var it = Play<InteractiveShooting>((s, t) =>
+        {
+            Cursors();
+            Scenes.Set(s, "_dragObject", Scenes.Add<BoxCollider2D>("sight", t, false).transform);
+            backscreen = Ui<PointerEventsHandler>("backscreen", t);
+            backscreen.OnMouseEnter += _ => s.OnEnterOnBackscreen();
+            backscreen.OnMouseExit += _ => s.OnExitFromBackscreen();
+            Scenes.Set(s, "_dragBackscreen", backscreen.gameObject);
+            Scenes.Set(s, "_bottomDragObject", Scenes.Add<Rigidbody2D>("crossbow", t));
+            Scenes.Set(s, "_areasToClick", areas = new[] { At<BoxCollider2D>("target0", t, 3), At<BoxCollider2D>("target1", t, -3) });
+            Scenes.Set(s, "onEnableWithWinSteps", AreaEvents(t, 2));
+        });
+        UnityEngine.EventSystems.ExecuteEvents.Execute(backscreen.gameObject, Pointer(backscreen.gameObject), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
+        PressAt(new Vector3(0, 3));
+        PressAt(areas[0].transform.position);
+        Assert.Equal(new[] { 1, 0 }, State(it)["AreasState"].ToObject<int[]>());
+        PressAt(areas[1].transform.position);
+        Assert.Equal(new[] { 1, 1 }, Won(it)["AreasState"].ToObject<int[]>());
+        Assert.False(backscreen.gameObject.activeSelf);
+    }
+
+    [Fact] // row 206
+    public void Text_variants_right_word_picked_for_every_field_wins_and_a_wrong_word_runs_wrong_steps()
+    {
+        GameObject blur = null;
+        var variants = new GameObject[2];
+        int wrong = 0;
+        var it = Play<InteractiveTextVariants>((v, t) =>
+        {
+            blur = Btn("blur", t, () => v.OnBlurredTextClick(0));
+            Focus(blur);
+            var parent = Scenes.Obj("variants", t).transform;
+            for (int i = 0; i < 2; i++)
+            {
+                int k = i;
+                variants[i] = Btn("variant" + i, parent, () => v.OnVariantClick(k));
+                Scenes.Add<TextMeshProUGUI>("text", variants[i].transform).text = "word" + i;
+            }
+            Scenes.Set(v, "_interactiveFields", new[] { new InteractiveTextVariant { BlurImage = blur.GetComponent<Image>(),
+                TextField = Scenes.Add<TextMeshProUGUI>("field", t), VariantsParent = parent, WinIndex = 1 } });
+            Scenes.Set(v, "_wrongAnswerSteps", Steps(Ev(() => wrong++)));
+        });
+        Frames();
+        foreach (var i in new[] { 0, 1 }) { Click(blur); Frames(30); Click(variants[i]); Frames(40); }
+        Assert.Equal(1, wrong);
+        Assert.Equal("word1", it.transform.Find("field").GetComponent<TextMeshProUGUI>().text);
+        Assert.Equal(new[] { 1 }, Won(it)["Variants"].ToObject<int[]>());
+    }
+
+    [Fact] // row 207
+    public void Drag_drop_items_dropped_on_their_slots_win_and_a_drop_beside_returns_home()
+    {
+        var items = new InteractiveDragDropItem[2];
+        var it = Play<InteractiveDragDrop>((d, t) =>
+        {
+            Scenes.Set(d, "_canvasGroup", d.gameObject.AddComponent<CanvasGroup>());
+            var slots = new InteractiveDragDrop.DropSlot[2];
+            for (int i = 0; i < 2; i++)
+            {
+                var slot = Ui<Image>("slot" + i, t).rectTransform;
+                slot.position = new Vector3(3, 3 * i);
+                slot.sizeDelta = new Vector2(2, 2);
+                items[i] = Ui<InteractiveDragDropItem>("item" + i, t);
+                var rect = (RectTransform)items[i].transform;
+                rect.position = new Vector3(-3, 3 * i);
+                rect.sizeDelta = new Vector2(2, 2);
+                Scenes.Set(items[i], "_itemRect", rect);
+                Scenes.Set(items[i], "_targetRect", slot);
+                Scenes.Set(items[i], "_highlightFx", Ui<Image>("fx", rect));
+                slots[i] = new InteractiveDragDrop.DropSlot { Slot = slot, Item = items[i] };
+            }
+            Scenes.Set(d, "_items", items);
+            Scenes.Set(d, "_slots", slots);
+        });
+        void DragTo(int i, Vector3 to) { PointTo(items[i].transform.position, 1); Down(it.gameObject); PressAt(to); Frames(30); }
+        DragTo(0, new Vector3(0, -3));
+        Assert.Equal(-3, items[0].transform.position.x, 3);
+        DragTo(0, new Vector3(3, 0));
+        DragTo(1, new Vector3(3, 3));
+        Assert.True(items[1].IsCorrect);
+        Won(it, false);
+    }
+
+    [Fact] // row 207
+    public void Puzzle_pieces_dropped_on_their_own_slots_win_and_a_wrong_slot_sends_a_piece_back()
+    {
+        var pieces = new DragObjectPuzzle[2];
+        var it = Play<InteractivePuzzle>((p, t) =>
+        {
+            var slots = new DropZonePuzzle[2];
+            for (int i = 0; i < 2; i++)
+            {
+                pieces[i] = Ui<DragObjectPuzzle>("piece" + i, t);
+                pieces[i].gameObject.AddComponent<BoxCollider2D>();
+                pieces[i].gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+                Scenes.Set(pieces[i], "_startCoordinates", new Vector3(-3, 3 * i));
+                slots[i] = At<DropZonePuzzle>("slot" + i, t, 3);
+                slots[i].transform.position = new Vector3(3, 3 * i);
+                slots[i].gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+                slots[i].ActionSteps = Steps();
+                Scenes.Set(slots[i], "_objectToWaitingFor", pieces[i]);
+                Scenes.Set(slots[i], "_puzzleController", p);
+            }
+            Scenes.Set(p, "_puzzlePices", pieces.ToList());
+            Scenes.Set(p, "_puzzleSlots", slots.ToList());
+            Cursors();
+        });
+        void DragTo(int i, float y) { Down(pieces[i].gameObject); PressAt(new Vector3(3, y)); Frames(); }
+        DragTo(0, 3);
+        Assert.Equal(new Vector3(-3, 0), pieces[0].transform.localPosition);
+        DragTo(0, 0);
+        Assert.False(pieces[0].enabled);
+        DragTo(1, 3);
+        Won(it, false);
+    }
+
+    [Fact] // row 208
+    public void Sequential_drag_and_drop_stages_completed_in_turn_win_and_a_wrong_drop_runs_wrong_steps()
+    {
+        var pieces = new DragObjectSequentialPuzzle[2];
+        var stages = new SequentialDragAndDropStage[2];
+        int wrong = 0;
+        var it = Play<InteractiveSequentialDragAndDrop>((q, t) =>
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                stages[i] = Scenes.Add<SequentialDragAndDropStage>("stage" + i, t, false);
+                pieces[i] = Ui<DragObjectSequentialPuzzle>("piece", stages[i].transform);
+                pieces[i].gameObject.AddComponent<BoxCollider2D>();
+                pieces[i].gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+                Focus(pieces[i].gameObject);
+                Scenes.Set(pieces[i], "_startCoordinates", new Vector3(-3, 0));
+                Scenes.Set(pieces[i], "_stageParent", stages[i]);
+                var slot = At<DropZoneSequentialPuzzle>("slot", stages[i].transform, 3);
+                slot.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+                slot.ActionSteps = Steps();
+                Scenes.Set(slot, "_objectToWaitingFor", pieces[i]);
+                Scenes.Set(slot, "_stageOfDropZone", stages[i]);
+                Scenes.Set(stages[i], "_stageNumber", i + 1);
+                Scenes.Set(stages[i], "_puzzlePiece", pieces[i]);
+                Scenes.Set(stages[i], "_puzzleSlot", slot);
+            }
+            Scenes.Set(q, "_interactiveStages", stages.ToList());
+            Scenes.Set(q, "_wrongDragSteps", Steps(Ev(() => wrong++)));
+            Cursors();
+        });
+        void DragTo(int i, float x) { Down(pieces[i].gameObject); PressAt(new Vector3(x, 0)); Frames(); }
+        DragTo(0, 0);
+        Assert.Equal(1, wrong);
+        Assert.Equal(-3, pieces[0].transform.localPosition.x, 3);
+        DragTo(0, 3);
+        Assert.Equal(1, (int)State(it)["CurrentStage"]);
+        Assert.True(stages[1].gameObject.activeSelf && !stages[0].gameObject.activeSelf);
+        DragTo(1, 3);
+        Assert.Equal(new[] { true, true }, Won(it)["StagesState"].ToObject<bool[]>());
+    }
+
+    [Fact] // row 209
+    public void Dialogue_drag_drop_turns_filled_in_turn_win()
+    {
+        var turns = new Turn[2];
+        var it = Play<InteractiveDialogueDragDrop>((d, t) =>
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                var item = DialogueLine(t, "turn" + i, out var group);
+                turns[i] = new Turn { Items = new[] { item }, Slots = new[] { new DropSlot { Slot = item.TargetRect, Item = item } }, ItemsGroup = group, CharacterLines = new List<CharacterLine>() };
+            }
+            Scenes.Set(d, "_turns", turns);
+            Scenes.Set(d, "_wrongDragSteps", Steps());
+        });
+        Assert.False(turns[1].ItemsGroup.gameObject.activeSelf);
+        for (int i = 0; i < 2; i++) DragCard(it.gameObject);
+        Assert.True(turns[1].Items[0].ItemInfo.IsCorrect);
+        Assert.Equal(2, (int)Won(it)["CurrentTurn"]);
+    }
+
+    /// <summary>A turn's group with one dialogue card at (-3, 0) and its slot at (3, 0).</summary>
+    static InteractiveDialogueDragDropItem DialogueLine(Transform t, string name, out CanvasGroup group)
+    {
+        group = Scenes.Add<CanvasGroup>(name, t);
+        var slot = Ui<Image>("slot", group.transform).rectTransform;
+        slot.position = new Vector3(3, 0);
+        slot.sizeDelta = new Vector2(2, 2);
+        var item = Ui<InteractiveDialogueDragDropItem>("line", group.transform);
+        var rect = (RectTransform)item.transform;
+        rect.position = new Vector3(-3, 0);
+        rect.sizeDelta = new Vector2(2, 2);
+        item.ItemInfo = new ItemInfo { StartPosition = new ItemPosition { XPos = -3 }, CurrentPosition = new ItemPosition { XPos = -3 } };
+        foreach (var (f, v) in new (string, object)[] { ("_incorrectLight", Ui<Image>("wrong", rect)), ("_highLight", Ui<Image>("light", rect)),
+            ("_itemRect", rect), ("_targetRect", slot), ("_pointerEnter", Focus(item.gameObject)) }) Scenes.Set(item, f, v);
+        return item;
+    }
+
+    static void DragCard(GameObject interactive) { PointTo(new Vector3(-3, 0), 1); Down(interactive); PressAt(new Vector3(3, 0)); Frames(30); }
+
+    [Fact] // row 209
+    public void Dialogue_drag_drop_with_steps_runs_the_turn_steps_then_wins()
+    {
+        int steps = 0;
+        var it = Play<InteractiveDialogueDragDropWithSteps>((d, t) =>
+        {
+            var item = DialogueLine(t, "turn", out var group);
+            var turn = new TurnWithSteps();
+            foreach (var (f, v) in new (string, object)[] { ("_items", new[] { item }), ("_slots", new[] { new DropSlot { Slot = item.TargetRect, Item = item } }),
+                ("_itemsGroup", group), ("_actionSteps", Steps(Ev(() => steps++))) }) Scenes.Set(turn, f, v);
+            Scenes.Set(d, "_turns", new[] { turn });
+            Scenes.Set(d, "_wrongDragSteps", Steps());
+        });
+        DragCard(it.gameObject);
+        Assert.Equal(1, steps);
+        Assert.Equal(1, (int)Won(it)["CurrentTurn"]);
+    }
+
+    [Fact] // row 210
+    public void Drag_wires_dots_dropped_on_their_zones_win_and_a_drop_off_zone_returns_the_dot()
+    {
+        var dots = new InteractiveDragWithWiresDot[2];
+        Transform[] zones = null;
+        var it = Play<InteractiveDragWithWires>((w, t) =>
+        {
+            zones = new[] { (-3, 1), (-3, -1), (3, 1), (3, -1) }.Select((p, i) => { var z = Scenes.Obj("zone" + i, t).transform; z.localPosition = new Vector3(p.Item1, p.Item2); return z; }).ToArray();
+            for (int i = 0; i < 2; i++)
+            {
+                dots[i] = Ui<InteractiveDragWithWiresDot>("dot" + i, t);
+                Scenes.Set(dots[i], "_shadow", Scenes.Obj("shadow", dots[i].transform));
+                Scenes.Set(dots[i], "_lines", new InteractiveDragWithWiresLine[0]);
+            }
+            var corner = new[] { -10, 10 }.Select(c => { var x = Scenes.Obj("corner" + c, t).transform; x.localPosition = new Vector3(c, -c); return x; }).ToArray();
+            foreach (var (f, v) in new (string, object)[] { ("_distanceToDrop", 1), ("_dots", dots), ("_allDropZones", zones), ("_lines", new InteractiveDragWithWiresLine[0]),
+                ("_dropZonesForEveryDot", Enumerable.Range(0, 2).Select(_ => new InteractiveDragWithWires.DropZones { DropZonesT = zones.ToList() }).ToArray()),
+                ("_dotWinObjects", new[] { Scenes.Obj("win0", t, false), Scenes.Obj("win1", t, false) }), ("_defaultState", zones.Take(2).ToArray()),
+                ("_winState", zones.Skip(2).ToArray()), ("_topLeftCorner", corner[0]), ("_bottomRightCorner", corner[1]) }) Scenes.Set(w, f, v);
+        });
+        void Move(int dot, Vector3 to) { Down(dots[dot].gameObject); PointTo(to, 2); Down(dots[dot].gameObject); Frames(60); }
+        Move(0, new Vector3(0, 4));
+        Assert.Equal(zones[0].position, dots[0].transform.position);
+        Move(0, zones[2].position);
+        Assert.True(it.transform.Find("win0").gameObject.activeSelf);
+        Move(1, zones[3].position);
+        Assert.Equal(new[] { 2, 3 }, Won(it)["Positions"].ToObject<int[]>());
+    }
+
+    [Fact] // row 211
+    public void Skulls_on_suitcase_piece_turned_so_neighbours_match_wins()
+    {
+        var pieces = new InteractiveSkullsOnSuitcasePiece[3];
+        var it = Play<InteractiveSkullsOnSuitcase>((k, t) =>
+        {
+            var ids = new[] { new[] { 0, 2 }, new int[0], new[] { 1, 3 } };
+            Scenes.Set(k, "_pieceGroups", Enumerable.Range(0, 3).Select(i =>
+            {
+                pieces[i] = Ui<InteractiveSkullsOnSuitcasePiece>("piece" + i, t);
+                Scenes.Set(pieces[i], "_transforms", new[] { Scenes.Obj("left", pieces[i].transform).transform, Scenes.Obj("right", pieces[i].transform).transform });
+                var g = new PieceGroup();
+                Scenes.Set(g, "_piece", pieces[i]);
+                return Scenes.Set(g, "_pieceInfo", new PieceInfo { CorrectItemIds = ids[i] });
+            }).ToArray());
+            Scenes.Set(k, "_items", Enumerable.Range(0, 4).Select(i => Scenes.Obj("skull" + i, t)).ToArray());
+        });
+        Click(pieces[1]); Frames(50);
+        Assert.Equal(180, Mathf.RoundToInt(pieces[1].transform.eulerAngles.z));
+        var infos = Won(it)["PieceInfos"];
+        Assert.Equal(new[] { 0, 2 }, new[] { (int)infos[0]["CurrentLeftItemId"], (int)infos[0]["CurrentRightItemId"] });
+    }
+
+    [Fact] // row 212
+    public void Thinking_over_items_placed_then_swapped_into_order_win()
+    {
+        var clicks = new InteractiveThinkingOverClickItem[2];
+        var swaps = new InteractiveThinkingOverSwapItem[2];
+        var it = Play<InteractiveThinkingOver>((o, t) =>
+        {
+            var clickTurn = Scenes.Add<CanvasGroup>("clickTurn", t, false);
+            var swapTurn = Scenes.Add<CanvasGroup>("swapTurn", t, false);
+            Scenes.Set(o, "_clickSwapDependencies", Enumerable.Range(0, 2).Select(i =>
+            {
+                clicks[i] = Ui<InteractiveThinkingOverClickItem>("click" + i, clickTurn.transform);
+                Scenes.Set(clicks[i], "_image", clicks[i].GetComponent<Image>());
+                var slot = Ui<Image>("slot" + i, clickTurn.transform);
+                slot.rectTransform.sizeDelta = new Vector2(1, 1);
+                swaps[i] = Scenes.Add<InteractiveThinkingOverSwapItem>("swap" + i, swapTurn.transform);
+                swaps[i].transform.position = new Vector3(2 * i, 0);
+                var back = Ui<Image>("back", swaps[i].transform).rectTransform;
+                back.sizeDelta = new Vector2(1, 1);
+                foreach (var (f, v) in new (string, object)[] { ("_emptyGraphic", swaps[i].gameObject.AddComponent<EmptyGraphic>()), ("_text", Scenes.Add<TextMeshProUGUI>("text", swaps[i].transform, false)),
+                    ("_itemOnBack", back), ("_item", Scenes.Obj("item", swaps[i].transform).transform), ("_itemEndPosition", Scenes.Obj("end", swaps[i].transform).transform),
+                    ("_textBack", Ui<Image>("textBack", swaps[i].transform)) }) Scenes.Set(swaps[i], f, v);
+                var click = new ClickDependency();
+                Scenes.Set(click, "_clickItem", clicks[i]);
+                Scenes.Set(click, "_slot", slot);
+                var swap = new SwapDependency();
+                Scenes.Set(swap, "_swapItem", swaps[i]);
+                Scenes.Set(swap, "_correctIndex", 1 - i);
+                var dep = new ClickSwapDependency();
+                Scenes.Set(dep, "_clickDependency", click);
+                return Scenes.Set(dep, "_swapDependency", swap);
+            }).ToArray());
+            Scenes.Set(o, "_clickTurn", clickTurn);
+            Scenes.Set(o, "_swapTurn", swapTurn);
+            Scenes.Set(o, "_swapTurnStartSteps", Steps());
+        });
+        Click(clicks[0]); Click(clicks[1]);
+        Assert.Equal(1, (int)State(it)["CurrentTurn"]);
+        Frames(200);
+        Assert.True(swaps[0].gameObject.activeInHierarchy);
+        Click(swaps[0]); Click(swaps[1]); Frames(130);
+        Assert.Equal(2f, swaps[0].transform.position.x, 3);
+        Assert.Equal(new[] { 0, 1 }, Won(it)["PlacedClickItemIndexes"].ToObject<int[]>());
+    }
+
+    [Fact] // row 213
+    public void Move_sliders_released_near_their_values_snap_and_win()
+    {
+        var sliders = new InteractiveMoveSlidersSlider[2];
+        Transform dial = null;
+        var it = Play<InteractiveMoveSliders>((m, t) =>
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                sliders[i] = Scenes.Add<InteractiveMoveSlidersSlider>("slider" + i, t);
+                Scenes.Set(sliders[i], "_slider", sliders[i].gameObject.AddComponent<Slider>());
+                Scenes.Set(sliders[i], "_sliderCanvasGroup", sliders[i].gameObject.AddComponent<CanvasGroup>());
+                Scenes.Set(sliders[i], "_winValue", 0.5f + 0.3f * i);
+            }
+            var item = new InteractiveMoveSliders.MovableItems();
+            Scenes.Set(item, "_dependsOnSlider", sliders[0]);
+            Scenes.Set(item, "_itemTransform", dial = Scenes.Obj("dial", t).transform);
+            Scenes.Set(m, "_sliders", sliders);
+            Scenes.Set(m, "_movableItems", new[] { item });
+        });
+        void Slide(int i, float value) { Down(sliders[i].gameObject); sliders[i].Slider.value = value; Up(sliders[i].gameObject); }
+        Slide(0, 0.47f);
+        Assert.Equal(0.5f, sliders[0].Slider.value);
+        Assert.Equal(0, Mathf.RoundToInt(dial.eulerAngles.z));
+        Assert.False(sliders[0].SliderCanvasGroup.blocksRaycasts);
+        Slide(1, 0.6f);
+        Assert.Equal(0.6f, State(it)["Values"][1].ToObject<float>(), 3);
+        Slide(1, 0.82f);
+        Assert.Equal(new[] { 0.5f, 0.8f }, Won(it)["Values"].ToObject<float[]>());
+    }
+
+    [Fact] // row 214
+    public void Required_flask_items_picked_and_put_on_their_positions_win_after_a_restored_state_and_a_wrong_position()
+    {
+        var items = new Button[2];
+        var positions = new Button[2];
+        int wrong = 0;
+        var it = Play<InteractiveRequiredFlask>((f, t) =>
+        {
+            Scenes.Set(f, "_clickGroups", Enumerable.Range(0, 2).Select(i =>
+            {
+                items[i] = Ui<Button>("flask" + i, t);
+                positions[i] = Ui<Button>("position" + i, t);
+                positions[i].image = positions[i].GetComponent<Image>();
+                var g = new ClickGroup();
+                foreach (var (n, v) in new (string, object)[] { ("_item", items[i]), ("_itemFocus", Scenes.Obj("focus", items[i].transform, false)),
+                    ("_correctPositionIndex", i), ("_correctClickSteps", Steps()) }) Scenes.Set(g, n, v);
+                return g;
+            }).ToArray());
+            Scenes.Set(f, "_positions", positions);
+            Scenes.Set(f, "_wrongClickSteps", Steps(Ev(() => wrong++)));
+        }, "{\"SetGroupsIndices\":[1]}");
+        Assert.False(items[1].gameObject.activeSelf);
+        Click(positions[0]);
+        Assert.Equal(new[] { 1 }, State(it)["SetGroupsIndices"].ToObject<int[]>());
+        Click(items[0]); Click(positions[1]); Frames();
+        Assert.Equal(1, wrong);
+        Click(items[0]);
+        Assert.True(items[0].transform.Find("focus").gameObject.activeSelf);
+        Click(positions[0]);
+        Assert.Equal(new[] { 1, 0 }, Won(it)["SetGroupsIndices"].ToObject<int[]>());
+    }
+
+    [Fact] // row 215
+    public void Lens_opened_from_its_icon_wins_when_targets_are_clicked_in_task_order()
+    {
+        InteractiveLensButton[] buttons = null;
+        LensController lens = null;
+        GameObject activator = null;
+        var it = Play<InteractiveLens>((l, t) =>
+        {
+            l.gameObject.AddComponent<CanvasGroup>();
+            buttons = Enumerable.Range(0, 2).Select(i =>
+            {
+                var b = Ui<InteractiveLensButton>("target" + i, t);
+                Scenes.Set(b, "_rightAdd", Ui<Image>("right", b.transform));
+                return Scenes.Set(b, "_wrongAdd", Ui<Image>("wrong", b.transform));
+            }).ToArray();
+            Scenes.Set(l, "_allTasks", buttons.ToList());
+            Scenes.Set(l, "_rightTasks", buttons.Reverse().Select(b => new InteractiveLensStruct { Button = b }).ToList());
+            lens = Ui<LensController>("Lens", new GameObject("LensCanvas", typeof(RectTransform)).transform);
+            lens.gameObject.AddComponent<CanvasGroup>();
+            Focus(lens.gameObject);
+            var cursor = Scenes.Add<CanvasGroup>("cursor", lens.transform);
+            foreach (var (n, v) in new (string, object)[] { ("_locker", Ui<PointerEventsHandler>("locker", lens.transform)), ("_masks", new List<MaskClickHandler>()),
+                ("_icon", lens.GetComponent<Image>()), ("_lens", Ui<Image>("glass", lens.transform)), ("_task", Ui<Image>("task", lens.transform)),
+                ("_lensRoot", Scenes.Obj("lensRoot", lens.transform).transform), ("_panelRoot", Scenes.Obj("panel", lens.transform).transform),
+                ("_cursorRoot", cursor.transform), ("_iconBack", Scenes.Obj("iconBack", lens.transform).transform), ("_iconRoot", lens.transform) }) Scenes.Set(lens, n, v);
+            // The lens tutorial the game's tutorial container holds (the boot scene's has none), skipped by the player.
+            var tutorials = InterfaceController.Instance.Tutorials;
+            var container = ScriptableObject.CreateInstance<TutorialContainer>();
+            Scenes.Set(container, "_data", new List<GameObject> { Scenes.Add<TutorialController>("LensTutorial", tutorials.transform, false).gameObject });
+            Scenes.Set(tutorials, "_container", container);
+            tutorials.SkipAll();
+            activator = Scenes.Obj("LensActivator", t.parent, false);
+            Scenes.Set(activator.AddComponent<LensActivator>(), "_type", LensEventType.interactive);
+            Scenes.Set(activator.GetComponent<LensActivator>(), "_interactive", l);
+        }, enable: false);
+        activator.SetActive(true);
+        Frames();
+        Assert.False(activator.activeSelf);
+        Down(lens.gameObject);
+        Until(() => it.gameObject.activeSelf, "the lens puzzle opening");
+        Assert.Same(it, PlayerInfo.Instance.ActiveInteractive);
+        Down(buttons[0].gameObject); Frames();
+        Assert.False(SaverAdapter.HasKey(it.name));
+        Down(buttons[1].gameObject); Frames();
+        Assert.Equal(1, SaverAdapter.GetInt(it.name));
+        Down(buttons[0].gameObject);
+        Won(it, false);
+        Assert.Equal(2, SaverAdapter.GetInt(it.name));
+        Until(() => !it.gameObject.activeSelf, "the lens closing");
+        // The lens leaves the static events it joined, as on quitting, so later tests do not reach it.
+        UnityEngine.Object.Destroy(lens.gameObject);
+        Frames();
+    }
+
+    [Fact] // row 216
+    public void Camera_panned_onto_the_target_and_clicked_wins()
+    {
+        GameObject button = null, target = null, shot = null;
+        var it = Play<CameraInteractive>((c, t) =>
+        {
+            var manager = CameraManager.Instance; // on the boot scene's camera
+            button = Btn("cameraButton", t, () => manager.OnStartInteractive());
+            Scenes.Set(manager, "_cameraButton", button);
+            shot = Btn("shot", t, () => c.OnCameraClick());
+            var box = At<BoxCollider2D>("target", t, 5);
+            box.size = new Vector2(4, 4);
+            (target = box.gameObject).SetActive(false);
+            var start = Scenes.Add<OnEnableEvent>("start", t, false);
+            start.ActionSteps = Steps(Ev(() => c.StartInteractive()));
+            foreach (var (n, v) in new (string, object)[] { ("_targetObject", target), ("_back", Scenes.Obj("back", t)), ("_focusImage", Scenes.Obj("focus", t)),
+                ("_focusImageTriggered", Scenes.Obj("focused", t, false)), ("_startObject", start.gameObject), ("_winSpineAnim", Scenes.Obj("winAnim", t)) }) Scenes.Set(c, n, v);
+        });
+        Frames();
+        Click(button); Frames();
+        Assert.True(target.activeSelf);
+        Click(shot);
+        Assert.False(_win.activeSelf);
+        var start = Engine.PointerPosition;
+        Engine.PointerPosition = start + new Vector2(1, 0);
+        Until(() => it.transform.Find("focused").gameObject.activeSelf, "the target in focus", 60);
+        Engine.PointerPosition = start;
+        Click(shot);
+        Won(it, false);
+    }
+
+    [Fact] // row 216
+    public void Camera_wi_panned_onto_the_target_and_clicked_once_wins()
+    {
+        GameObject button = null, target = null;
+        CameraWICanvas canvas = null;
+        var it = Play<CameraWIInteractive>((c, t) =>
+        {
+            var manager = Scenes.Add<CameraWIManager>("CameraWIManager");
+            button = Btn("cameraButton", manager.transform, () => manager.OnStartInteractive());
+            Scenes.Set(manager, "_cameraButton", button);
+            Scenes.Set(manager, "_cameraBlocked", Scenes.Obj("blocked", manager.transform));
+            var box = At<BoxCollider2D>("target", t, 5);
+            box.size = new Vector2(4, 4);
+            (target = box.gameObject).SetActive(false);
+            var start = Scenes.Add<OnEnableEvent>("start", t, false);
+            start.ActionSteps = Steps(Ev(() => c.StartInteractive()));
+            canvas = Ui<CameraWICanvas>("canvas", t);
+            foreach (var (n, v) in new (string, object)[] { ("_targetObject", target), ("_focusImage", Scenes.Obj("focus", t)), ("_moveTime", 0.01f),
+                ("_focusImageTriggered", Scenes.Obj("focused", t, false)), ("_startObject", start.gameObject), ("_winSpineAnim", Scenes.Obj("winAnim", t)), ("_canvas", canvas) })
+                Scenes.Set(c, n, v);
+        });
+        Frames();
+        Click(button); Frames();
+        Assert.True(target.activeSelf);
+        Click(canvas); Frames(30);
+        Assert.False(_win.activeSelf);
+        var start = Engine.PointerPosition;
+        Engine.PointerPosition = start + new Vector2(1, 0);
+        Until(() => it.transform.Find("focused").gameObject.activeSelf, "the target in focus", 60);
+        Engine.PointerPosition = start;
+        Click(canvas);
+        Won(it, false);
+        Assert.True(SaverAdapter.GetBool(BootScene.FirstSceneStandartLevel + "_camera_interactive"));
+    }
+
+    [Fact] // row 217
+    public void Dialogue_interactive_answers_shift_bars_and_the_finish_enables_the_win_action()
+    {
+        var it = Play<DialogueInteractive>((d, t) =>
+        {
+            d.gameObject.AddComponent<CanvasGroup>();
+            Scenes.Set(d, "_dialogName", "dlg_talk");
+            Scenes.Set(d, "_defaultState", new List<int> { 1, 1, 1, 1 });
+            Scenes.Set(d, "_scales", Enumerable.Range(0, 4).Select(i => Scenes.Set(Scenes.Add<DialogueInteractiveScale>("bar" + i, t), "_images",
+                Enumerable.Range(0, 3).Select(j => Ui<Image>("cell" + j, t)).ToList())).ToList());
+            Scenes.Set(d, "_winActionOnEnable", _win);
+            Scenes.Set(d, "_failActionOnEnable", Scenes.Obj("fail", t, false));
+            Scenes.Set(d, "_maxValue", 3);
+        });
+        Frames();
+        new AnswerPlayerPrefs { SaveKey = "dlg_talk_interactive_3", Value = 5 }.FinishAnswer();
+        it.UpdateState();
+        Assert.Equal("{\"State\":[1,1,3,1]}", SaverAdapter.GetString("dlg_talk_interactive"));
+        it.FinishInteractive();
+        Assert.False(it.transform.Find("fail").gameObject.activeSelf);
+        Won(it, false);
+    }
+}
