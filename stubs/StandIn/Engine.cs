@@ -141,6 +141,9 @@ namespace StandIn
         /// <summary>Drops the whole world: objects, scenes, builders, PlayerPrefs memory, time, logs; raises Resetting.</summary>
         public static void Reset()
         {
+            // As a closing player does: every live object is disabled and destroyed (OnDisable/OnDestroy) first.
+            Suspend = 0;
+            foreach (var go in objects.Where(o => !o.destroyed && o.transform._parent == null).ToArray()) Guard(() => DestroyNow(go));
             if (Resetting != null) foreach (Action a in Resetting.GetInvocationList()) Guard(a);
             foreach (var c in comps.ToArray()) { c.destroyed = true; Guard(c.StandInDestroyed); }
             foreach (var o in objects) { o.destroyed = true; foreach (var c in o.comps) c.destroyed = true; }

@@ -256,6 +256,10 @@ public class BonusRoomTests : MgTest, IDisposable
         Until(() => BootScene.LoadedScenes.Last() == BootScene.Name, "the initialization scene");
         Assert.Equal(PlayerInfo.LevelMode.bonus, PlayerInfo.CurrentLevelMode);
         Assert.True(PlayerInfo.Instance.IsStoryMode);
+        // Initializator then opens the bonus chapter's first scene.
+        Until(() => BootScene.LoadedScenes.Last() == PlayerInfo.Instance.FirstSceneBonusLevel && BootScene.Reached(), "the bonus chapter's first scene");
+        Assert.Equal("rm_bonus", BootScene.CurrentSceneName);
+        NoErrors();
     }
 
     static void Enter(Component c) => UnityEngine.EventSystems.ExecuteEvents.Execute(c.gameObject, Pointer(c.gameObject), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);

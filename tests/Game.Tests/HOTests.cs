@@ -27,7 +27,7 @@ public class HOTests : GameTest
     {
         var go = Scenes.Obj(name, parent);
         go.AddComponent<BoxCollider2D>();
-        go.AddComponent<OnHOSpriteFoundClickEvent>().disableAfterFoundObjects = new List<GameObject>();
+        go.AddComponent<OnHOSpriteFoundClickEvent>();
         return go;
     }
 
@@ -50,13 +50,7 @@ public class HOTests : GameTest
         return win;
     }
 
-    static LocationController Location(params GameObject[] events)
-    {
-        var location = Scenes.Add<LocationController>("Location");
-        foreach (var f in new[] { "_areaMmgs", "_areaMhos", "_areaInteractives", "_locationCollectibles" }) Scenes.Set(location, f, new List<GameObject>());
-        Scenes.Set(location, "_areaEvents", events.ToList());
-        return location;
-    }
+    static LocationController Location(params GameObject[] events) => Scenes.Set(Scenes.Add<LocationController>("Location"), "_areaEvents", events.ToList());
 
     /// <summary>Boots, then loads the ho_ scene that <paramref name="stages"/> fills (objects, then the stages of its HOController).</summary>
     void PlayHo(Func<HOStageBase[]> stages, HOWINTYPE winType = HOWINTYPE.WithoutDialogWindow, Action more = null) => PlayHo<HOController>(stages, winType, more);
@@ -66,20 +60,22 @@ public class HOTests : GameTest
         Boot(null, (Ho, scene =>
         {
             WirePanels();
+            more?.Invoke();
             _win = WinEvent("win_ho_test");
             Location(_win);
             _ho = Scenes.Add<T>("HOController");
             _ho.WinObject = _win;
             _ho.WinType = winType;
             _ho.HOStages = stages().ToList();
-            more?.Invoke();
         }));
         GoTo(Ho);
         Frames(2);
     }
 
-    /// <summary>Persistent parts the boot scene lacks (asked of the lead): the HOManager panels' serialized parts,
-    /// the tutorials (the player has skipped them) and ProgramAnimationsManager.</summary>
+    /// <summary>Persistent parts the boot scene lacks (asked of the lead), added while the HO's scene loads:
+    /// ProgramAnimationsManager, the tutorials (the player has skipped them), an achievement slot, the item and task
+    /// panels on "hoItemPanel"/"hoTaskPanel" and the parts of every HOManager panel, the miss-click effect's Animator,
+    /// the find particles and the win dialog's icon and OK button.</summary>
     static void WirePanels()
     {
         if (!ProgramAnimationsManager.Instance) Scenes.Add<ProgramAnimationsManager>("ProgramAnimationsManager");
@@ -123,7 +119,6 @@ public class HOTests : GameTest
         Scenes.Set(dialog, "_buttons", new[] { ok });
     }
 
-    static string Dump => string.Join("\n", StandIn.Engine.Logs.Where(l => l.Type != LogType.Log && l.Type != LogType.Warning && !(l.Exception is DllNotFoundException)).Select(l => l.ToString() + l.Exception?.StackTrace));
     bool Won => PlayerInfo.Instance.IsEventDone(_win);
     static bool ReplayUnlocked => SaverAdapter.CommonPlayerGetBool("replay_unlocked_" + Ho);
 
@@ -140,7 +135,7 @@ public class HOTests : GameTest
         Assert.False(b.GetComponent<Collider2D>().enabled); // the second stage waits for the first
 
         Down(a);
-        Until(() => b.GetComponent<Collider2D>().enabled, "the second stage" + Dump);
+        Until(() => b.GetComponent<Collider2D>().enabled, "the second stage");
         Assert.Equal(1, SaverAdapter.GetInt(Ho + "_0"));
         Down(b);
         Until(() => HOManager.Instance.DialogWin.gameObject.activeSelf, "the win dialog");
@@ -150,7 +145,7 @@ public class HOTests : GameTest
         Click(HOManager.Instance.DialogWin.transform.Find("Ok"));
         Until(() => Won, "the win event");
         Assert.Null(HOManager.CurrentHO);
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     static GameObject Zone(string name)
@@ -229,7 +224,7 @@ public class HOTests : GameTest
         Down(cup);
         Until(() => Won, "the win event");
         Assert.True(ReplayUnlocked);
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     static GameObject Label(string task) => HOManager.Instance.FindObjectsByName(task + "LabelText");
@@ -263,7 +258,7 @@ public class HOTests : GameTest
         Down(last[1]);
         Until(() => Won, "the win event");
         Assert.Equal((1 << 15) - 1, Saved);
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     static T With<T>(T c, params (string field, object value)[] fields) where T : Component
@@ -282,7 +277,7 @@ public class HOTests : GameTest
     }
 
     static T UStage<T>(string name, Transform parent, params (string, object)[] fields) where T : AUniversalHOStageBase =>
-        With(With(Scenes.Add<T>(name, parent), ("_stageName", name), ("_winEffectsList", new AdditionalHideEffectsList())), fields);
+        With(With(Scenes.Add<T>(name, parent), ("_stageName", name)), fields);
 
     static UniversalHOStageClassicTask UTask(string name, Transform parent, params AUniversalHOStageClassicEvent[] events)
     {
@@ -322,7 +317,7 @@ public class HOTests : GameTest
         {
             var s1 = UStage<UniversalHOStageClassic>("s1", root);
             key = Part<UniversalHOStageClassicEventClickObject>("key");
-            lamp = With(Part<UniversalHOStageClassicEventDragDropObject>("lamp"), ("_disableWhileDraggingObjects", new GameObject[0]));
+            lamp = Part<UniversalHOStageClassicEventDragDropObject>("lamp");
             hook = Part<UniversalHOStageClassicEventDragDropZone>("hook");
             hook.transform.position = new Vector3(300, 200, 0);
             var click = With(Scenes.Add<UniversalHOStageClassicEventClick>("keyEvent", s1.transform), ("_clickObject", key),
@@ -332,7 +327,7 @@ public class HOTests : GameTest
             button = Scenes.Add<Button>("ring");
             return new AUniversalHOStageBase[] { s1, UStage<UniversalHOStageTemplate>("s2", root, ("_button", button)) };
         });
-        Assert.True(ho == HOManager.CurrentHO, Dump);
+        Assert.Same(ho, HOManager.CurrentHO);
         Assert.False(Input(lamp.gameObject)); // the lamp waits for the key
 
         Down(key.gameObject);
@@ -344,7 +339,7 @@ public class HOTests : GameTest
         Click(button);
         Until(() => Won, "the win event");
         Assert.True(SaverAdapter.CommonPlayerGetBool("replay_unlocked_ho_uni"));
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     /// <summary>A zoom zone "zz_name" (inactive) opened by its gate "gate_name".</summary>
@@ -407,7 +402,7 @@ public class HOTests : GameTest
         Until(() => Won, "the win event");
         Assert.Equal(3, SaverAdapter.GetInt("mini_desk_0"));
         Assert.Null(HOManager.CurrentHO);
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     [Fact] // 238
@@ -436,7 +431,7 @@ public class HOTests : GameTest
         Assert.Equal(2, SaverAdapter.CommonPlayerGetInt(Ho + "_receivedcoins")); // 3 without a miss
         Assert.False(SaverAdapter.HasKey(Ho + "_missclickcount"));
         Assert.False(SaverAdapter.CommonPlayerHasKey("Achievement_" + (int)ACHIEVEMENTTYPE.NOMISSCLICKHO));
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     [Fact] // 225
@@ -448,8 +443,7 @@ public class HOTests : GameTest
             lockZone = DropZone("lock");
             key = Draggable("key", lockZone);
             var stage = Stage(new HOStageDragDrop { MarkList = new List<HOMark>(),
-                TaskList = { } }, "s1");
-            stage.TaskList = new List<HOStageDragDrop.HOTaskDragDrop> { new HOStageDragDrop.HOTaskDragDrop("unlock") { DropItemGameObjects = key, DropZoneGameObjects = lockZone } };
+                TaskList = new List<HOStageDragDrop.HOTaskDragDrop> { new HOStageDragDrop.HOTaskDragDrop("unlock") { DropItemGameObjects = key, DropZoneGameObjects = lockZone } } });
             Scenes.Set(stage, "_panelMode", HOStageDragDrop.PanelMode.TaskPanel);
             return new HOStageBase[] { stage };
         }, more: () => Scenes.Add<DraggableObjectsController>("DraggableObjects"));
@@ -462,7 +456,7 @@ public class HOTests : GameTest
         Assert.False(Input(key));
         Assert.Equal(1, Saved);
         Until(() => Won, "the win event");
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     [Fact] // 223
@@ -492,7 +486,7 @@ public class HOTests : GameTest
         Pick(3);
         Pick(2);
         Until(() => Won, "the win event");
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     /// <summary>Pairs a (a1, a2) and b (b1, b2) in a pair search with covers: c1 covers a2, c2 covers b1, one open at a time.</summary>
@@ -540,7 +534,7 @@ public class HOTests : GameTest
         PickItem(3);
         Until(() => Won, "the win event");
         Assert.Equal(-1, OpenCovers); // every cover open once the stage is won
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     [Fact] // 237
@@ -561,7 +555,7 @@ public class HOTests : GameTest
         Assert.Equal(0f, lights[1].color.a);
         Assert.True(Input(o[2]));
         Assert.Equal(0, Saved);
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     static GameObject MarkZone(string mark)
@@ -596,7 +590,7 @@ public class HOTests : GameTest
         Down(coin);
         Until(() => Won, "the win event");
         Assert.Equal(15, Saved);
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     [Fact] // 227
@@ -620,7 +614,7 @@ public class HOTests : GameTest
         Assert.False(Input(nail));
         Until(() => Won, "the win event");
         Assert.True(hammer == null); // taken out of the panel
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     [Fact] // 228
@@ -648,7 +642,7 @@ public class HOTests : GameTest
         DragTo(panelItem, ribbon.transform.position);
         Assert.Equal(3, Saved);
         Until(() => Won, "the win event");
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     [Fact] // 229
@@ -670,7 +664,7 @@ public class HOTests : GameTest
         DragTo(stamp, cell.transform.position);
         Assert.Equal(1, SaverAdapter.GetInt("mini_desk_0"));
         Until(() => Won, "the win event");
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     [Fact] // 231
@@ -699,7 +693,7 @@ public class HOTests : GameTest
         Pick(2);
         Until(() => Won, "the win event");
         Assert.Equal(new Vector3(0, 0, 0), t[0].transform.position);
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     static HoRitualHealthView Hearts(string name, int count)
@@ -748,7 +742,7 @@ public class HOTests : GameTest
         Assert.InRange(SaverAdapter.GetInt(Ho + "_timer"), 58, 60); // the countdown is saved
         Down(knife);
         Until(() => Won, "the win event");
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
     }
 
     [Fact] // 239
@@ -775,9 +769,9 @@ public class HOTests : GameTest
         Down(note.gameObject);
         Until(() => big.activeSelf && !LockController.Instance.IsLocked, "the big note open");
         Assert.Same(note, HOManager.CurrentOpenedNote);
-        Assert.False(panel.IsTaskLock("ring"));
         Down(body);
         Until(() => !page1.activeSelf, "the second page");
+        Assert.False(panel.IsTaskLock("ring")); // shown on the second page
         Down(body); // the last page holds a task: the note stays open and the click is a miss
         Frames(30);
         Assert.True(big.activeSelf);
@@ -786,6 +780,223 @@ public class HOTests : GameTest
         Until(() => Won, "the win event");
         Assert.Null(HOManager.CurrentOpenedNote);
         Until(() => !big.activeSelf, "the big note closed");
-        Assert.True(Dump == "", Dump); NoErrors();
+        NoErrors();
+    }
+
+    [Fact] // 236
+    public void Tab_pages_show_one_page_at_a_time_and_the_hint_points_to_the_tab_holding_an_item()
+    {
+        GameObject tab2 = null, page2 = null, vase = null;
+        PlayHo(() =>
+        {
+            var tabs = Scenes.Add<HOPagesTabs>("Tabs");
+            var page1 = Scenes.Obj("page1", tabs.transform);
+            page2 = Scenes.Obj("page2", tabs.transform);
+            tab2 = Zone("tab2");
+            vase = Item("vase", page2.transform);
+            tabs.Pages = new[] { new HOPagesTabs.PageForTabs { PageGameObjects = new[] { page1 }, Button = Zone("tab1") },
+                new HOPagesTabs.PageForTabs { PageGameObjects = new[] { page2 }, Button = tab2 } };
+            var stage = ItemStage("s1", Task("vase", vase));
+            stage.PageComponent = tabs;
+            return new HOStageBase[] { stage };
+        });
+        Assert.False(page2.activeSelf);
+        Assert.True(HOManager.Instance.ItemPanel.IsTaskLock("vase"));
+        Assert.Equal(new[] { tab2 }, HOManager.CurrentHO.GetHintInfo()); // the hint shows the tab to open
+
+        Down(tab2);
+        Assert.True(page2.activeSelf);
+        Assert.False(HOManager.Instance.ItemPanel.IsTaskLock("vase"));
+        Down(vase);
+        Until(() => Won, "the win event");
+        NoErrors();
+    }
+
+    [Fact] // 226
+    public void Correlate_stage_marks_a_wrong_zone_with_a_cross_and_takes_each_item_in_its_own_zone()
+    {
+        GameObject a = null, b = null, za = null, zb = null;
+        SpriteRenderer crossB = null;
+        PlayHo(() =>
+        {
+            (a, b, za, zb) = (Zone("a"), Zone("b"), Zone("za"), Zone("zb"));
+            (za.transform.position, zb.transform.position) = (new Vector3(200, 0, 0), new Vector3(-200, 0, 0));
+            a.AddComponent<DraggableObjectForStageCorrelate>();
+            b.AddComponent<DraggableObjectForStageCorrelate>();
+            crossB = Scenes.Add<SpriteRenderer>("crossB");
+            return new HOStageBase[] { Stage(new HOStageCorrelate { TaskList = new List<HOStageCorrelate.HOTaskDragDrop> {
+                new HOStageCorrelate.HOTaskDragDrop("a") { DropItemGameObjects = a, DropZoneGameObjects = za },
+                new HOStageCorrelate.HOTaskDragDrop("b") { DropItemGameObjects = b, DropZoneGameObjects = zb, WrongGameObjects = crossB.gameObject } } }) };
+        }, more: () => Scenes.Add<DraggableObjectsController>("DraggableObjects"));
+        Assert.False(crossB.enabled);
+
+        DragTo(a, zb.transform.position);
+        Frames(10);
+        Assert.True(crossB.enabled); // a stands in b's zone
+        Assert.Equal(2, Saved); // a's zone index + 1, in a's bits
+        DragTo(a, za.transform.position);
+        Frames(10);
+        Assert.False(crossB.enabled);
+        Assert.Equal(za.transform.position, a.transform.position);
+        Assert.False(Input(a));
+        DragTo(b, zb.transform.position);
+        Until(() => Won, "the win event");
+        NoErrors();
+    }
+
+    [Fact] // 230
+    public void Slots_panel_stage_opens_a_slot_item_once_its_listed_objects_are_found_and_takes_it_on_its_zone()
+    {
+        GameObject cup = null, leaf = null, teapot = null, stove = null, slot1 = null;
+        SpriteRenderer cupIcon = null;
+        PlayHo(() =>
+        {
+            (cup, leaf) = (Item("cup"), Item("leaf"));
+            stove = DropZone("stove");
+            var panel = Scenes.Obj("slotsPanel", InterfaceController.Instance.transform);
+            slot1 = Scenes.Obj("slot1", panel.transform);
+            teapot = Draggable("teapot", stove, panel.transform);
+            cupIcon = Scenes.Add<SpriteRenderer>("cupIcon", slot1.transform);
+            var tea = new HOStageSlotsInPanel2.HOTaskSlotsInPanel2("tea", new List<HOStageSlotsInPanel2.HOSubtask> {
+                new HOStageSlotsInPanel2.HOSubtask("cup") { ListTaskGameObjects = { cup }, IconInPanelGameObjects = cupIcon.gameObject },
+                new HOStageSlotsInPanel2.HOSubtask("leaf") { ListTaskGameObjects = { leaf }, IconInPanelGameObjects = Scenes.Obj("leafIcon", slot1.transform) } })
+                { PanelSlot1 = slot1, PanelSlot2 = Scenes.Obj("slot2", panel.transform), ItemInPanelGameObjects = teapot, DropZoneForItemInPanelGameObjects = stove,
+                  CompletedForItemInPanelGameObjects = Scenes.Obj("tea") };
+            foreach (var sub in tea.SubtaskList) sub.ListTaskGameObjects.RemoveAt(0);
+            return new HOStageBase[] { Scenes.Set(Stage(new HOStageSlotsInPanel2 { TaskList = new List<HOStageSlotsInPanel2.HOTaskSlotsInPanel2> { tea }, MarkList = new List<HOMark>() }),
+                "_customPanelObject", panel) };
+        }, more: () => Scenes.Add<DraggableObjectsController>("DraggableObjects"));
+        Assert.False(Input(stove)); // the stove waits for the cup and the leaf
+
+        Down(cup);
+        Frames(60);
+        Assert.False(cupIcon.enabled);
+        Down(leaf);
+        Until(() => Input(stove), "the teapot usable");
+        Assert.Equal(-125f, slot1.transform.localPosition.y); // the found slot slides down
+        DragTo(teapot, stove.transform.position);
+        Until(() => Won, "the win event");
+        Assert.Equal(7, Saved);
+        NoErrors();
+    }
+
+    /// <summary>The boot scene's DialogueManager rebuilt with every part its view prefab holds (asked of the lead).</summary>
+    static void FullDialogueView()
+    {
+        var parent = DialogueSystem.DialogueManager.Instance.transform.parent;
+        UnityEngine.Object.DestroyImmediate(DialogueSystem.DialogueManager.Instance.gameObject);
+        var view = Scenes.Obj("DialogueView", Scenes.Add<DialogueSystem.DialogueManager>("DialogueManager", parent).transform).AddComponent<DialogueSystem.View.DialogueView>();
+        var t = view.transform;
+        var notes = Scenes.Add<Notes.BigNotesBackscreenController>("NotesBackScreen", t);
+        notes.gameObject.AddComponent<Image>();
+        notes.gameObject.AddComponent<Button>();
+        var characters = Scenes.Add<Character.CharactersContainer>("Characters", t);
+        With(characters, ("_foregroundRoot", Scenes.Obj("Foreground", characters.transform).transform), ("_backgroundRoot", Scenes.Obj("Background", characters.transform).transform));
+        With(view, ("_notesBackScreen", notes), ("_charactersContainer", characters), ("_canvasGroup", view.gameObject.AddComponent<CanvasGroup>()),
+            ("_charactersPanel", Scenes.Add<CanvasGroup>("CharactersPanel", t)), ("_backgroundImg", Scenes.Add<Image>("Background", t)), ("_backgroundDimmerImg", Scenes.Add<Image>("Dimmer", t)),
+            ("_dialoguePanel", Scenes.Add<CanvasGroup>("Panel", t)), ("_skipButton", Scenes.Add<Button>("Skip", t)), ("_continueButton", Scenes.Add<Button>("Continue", t, false)),
+            ("_menuButton", Scenes.Add<Button>("Menu", t)), ("_npcText", Scenes.Add<TextMeshProUGUI>("Text", t)), ("_characterPortraitImg", Scenes.Add<Image>("Portrait", t)),
+            ("_answersRoot", Scenes.Add<RectTransform>("Answers", t)), ("_answerButtonPrefab", Scenes.Add<Button>("AnswerButton", t, false)));
+    }
+
+    [Fact] // 232
+    public void Dialogue_stage_runs_its_dialogue_and_the_dialogue_end_completes_the_stage()
+    {
+        var asset = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "Dialogues", Ho, "talk.asset.json");
+        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(asset));
+        System.IO.File.WriteAllText(asset, "{\"StartNodeIndex\":0,\"Nodes\":[{\"Tasks\":[],\"Dependencies\":[],\"Transition\":{\"$type\":\"DialogueSystem.Data.Nodes.NodeTransitionCommonData\",\"NextNodeIndex\":-1}}]}");
+        try
+        {
+            PlayHo(() => new HOStageBase[] { Scenes.Set(Stage(new HOStageDialogue()), "_dialogueName", "talk") }, more: FullDialogueView);
+            Until(() => DialogueSystem.DialogueManager.Instance.IsDialogueActive, "the dialogue");
+            Assert.Equal(0, Saved);
+
+            Click(DialogueSystem.DialogueManager.Instance.transform.Find("DialogueView/Skip"));
+            Until(() => Won, "the win event");
+            Assert.Equal(1, Saved);
+            Assert.True(DialogueSystem.DialogueManager.Instance.IsDialogueActiveOrComplete("talk"));
+            NoErrors();
+        }
+        finally { System.IO.File.Delete(asset); }
+    }
+
+    [Fact] // SMOKE-TEMP
+    public void Smoke_mini_find_and_drop()
+    {
+        GameObject gem = null, box = null, panelGem = null, lid = null;
+        PlayMini(root =>
+        {
+            gem = Item("gem", root);
+            box = DropZone("box"); box.transform.SetParent(root, true);
+            panelGem = Draggable("gemItemPanelObject", box, root);
+            lid = MarkZone("lid"); lid.transform.SetParent(root, true);
+            return new MiniHOStageBase[] { new MiniHOStageFindAndDropFromItemPanel { StageName = "s1", MarkList = new List<HOMark> { Mark("lid", HOMARKTYPE.DEFAULT, gem) },
+                TaskList = new List<MiniHOStageFindAndDropFromItemPanel.HOTaskFindAndDropFromItemPanel> { new MiniHOStageFindAndDropFromItemPanel.HOTaskFindAndDropFromItemPanel("gem") {
+                    FindGameObjects = gem, TaskZoneGameObjects = box, ItemPanelGameObjects = panelGem, LightAfterFindGameObject = Scenes.Obj("gemLight", root), CompletedGameObjects = Scenes.Obj("boxFull", root) } } } };
+        }, () => Scenes.Add<DraggableObjectsController>("DraggableObjects"));
+        Assert.False(Input(gem));
+        Assert.True(Input(lid));
+        Down(lid);
+        Assert.True(Input(gem));
+        Down(gem);
+        Until(() => Input(box), "box");
+        DragTo(panelGem, box.transform.position);
+        Until(() => Won, "the win event");
+        NoErrors();
+    }
+
+    [Fact] // SMOKE-TEMP
+    public void Smoke_mini_drag_drop()
+    {
+        GameObject key = null, lockZone = null;
+        PlayMini(root =>
+        {
+            lockZone = DropZone("lock"); lockZone.transform.SetParent(root, true);
+            key = Draggable("key", lockZone, root);
+            return new MiniHOStageBase[] { new MiniHOStageDragDrop { StageName = "s1", MarkList = new List<HOMark>(), TaskList = new List<MiniHOStageDragDrop.HOTaskDragDrop> {
+                new MiniHOStageDragDrop.HOTaskDragDrop("unlock") { DropItemGameObjects = key, DropZoneGameObjects = lockZone, CompletedGameObjects = Scenes.Obj("opened", root) } } } };
+        }, () => Scenes.Add<DraggableObjectsController>("DraggableObjects"));
+        DragTo(key, lockZone.transform.position);
+        Until(() => Won, "the win event");
+        NoErrors();
+    }
+
+    [Fact] // SMOKE-TEMP
+    public void Smoke_mini_drop_from_panel()
+    {
+        GameObject nail = null, hammer = null;
+        PlayMini(root =>
+        {
+            nail = DropZone("nail"); nail.transform.SetParent(root, true);
+            hammer = Draggable("hammerItemPanelObject", nail, root);
+            return new MiniHOStageBase[] { new MiniHOStageDropFromItemPanel { StageName = "s1", MarkList = new List<HOMark>(), TaskList = new List<MiniHOStageDropFromItemPanel.HOTaskDropFromItemPanel> {
+                new MiniHOStageDropFromItemPanel.HOTaskDropFromItemPanel("hammer") { TaskZoneGameObjects = nail, ItemPanelGameObjects = hammer, CompletedGameObjects = Scenes.Obj("nailed", root) } } } };
+        }, () => Scenes.Add<DraggableObjectsController>("DraggableObjects"));
+        DragTo(hammer, nail.transform.position);
+        Until(() => Won, "the win event");
+        NoErrors();
+    }
+
+    [Fact] // SMOKE-TEMP
+    public void Smoke_mini_pairs_and_words()
+    {
+        GameObject[] o = null;
+        PlayMini(root =>
+        {
+            o = Sprites("a1", "a2", "w");
+            foreach (var x in o) x.transform.SetParent(root, true);
+            var lights = o.Take(2).Select(x => Scenes.Add<SpriteRenderer>(x.name + "Light", root)).ToArray();
+            return new MiniHOStageBase[] {
+                new MiniHOStagePairSearch { StageName = "s1", PairTaskList = new List<HOPairTask> { new HOPairTask("a") { Object1 = o[0], Light1 = lights[0].gameObject, Object2 = o[1], Light2 = lights[1].gameObject } } },
+                new MiniHOStageHighlightedWords { StageName = "s2", TaskList = new List<HOTask> { Task("w", o[2]) }, MarkList = new List<HOMark>() } };
+        });
+        Down(o[0]); Frames(30); Down(o[1]);
+        Until(() => Input(o[2]) || o[2].GetComponent<Image>() != null, "words", 300);
+        Frames(60);
+        var before = SaverAdapter.GetInt("mini_desk_0");
+        Down(o[2]);
+        Frames(100);
+        Assert.True(Won, before + " " + SaverAdapter.GetInt("mini_desk_0") + " " + string.Join("\n", StandIn.Engine.Logs.Where(l => l.Type != LogType.Log).Select(l => l.ToString() + l.Exception?.StackTrace)));
+        NoErrors();
     }
 }

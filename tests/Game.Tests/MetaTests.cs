@@ -354,6 +354,20 @@ public class MetaTests : MetaTest
         NoErrors();
     }
 
+    [Fact]
+    public void PlayChoice_continue_reloads_the_boot_scene_and_resumes_the_saved_scene()
+    {
+        Boot(null, ("MainMenu", BuildMenu), ("rm_street", _ => { }));
+        GoTo("rm_street");
+        ToMenu();
+        Click(M.Play);
+        Frames(30);
+        Click(M.ContinueStandard);
+        Until(() => BootScene.LoadedScenes.Last() == "rm_street" && BootScene.Reached(), "the saved scene through the boot scene");
+        Assert.Contains(BootScene.Name, BootScene.LoadedScenes.SkipWhile(s => s != "MainMenu"));
+        NoErrors();
+    }
+
     // ---- 276 Saving / loading: a corrupted profile file is refused, then recreated ----
     [Fact]
     public void Save_corrupted_player_file_is_reported_and_recreated()

@@ -79,6 +79,10 @@ public class Mg90to133Tests : MgTest
         return c;
     }
 
+    /// <summary>The pointer enters the target, as hovering it would.</summary>
+    static void Enter(Component target) =>
+        UnityEngine.EventSystems.ExecuteEvents.Execute(target.gameObject, Pointer(target.gameObject), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
+
     static void Won(string mg)
     {
         try { AssertWon(mg); }
@@ -332,5 +336,381 @@ public class Mg90to133Tests : MgTest
         Frames(120);
         Won("mg_roadtoparis");
         Assert.Equal(new Vector3(4, 0, 0), pin.transform.localPosition);
+    }
+
+    // ---- 102 Road map ----
+    [Fact]
+    public void Roadmap_folding_the_inner_column_pair_and_row_pair_leaves_the_target_map()
+    {
+        PointerEventsHandler col = null, row = null;
+        Play("mg_roadmap", _ =>
+        {
+            var mg = BuildMg<MgStagedManager>("mg_roadmap");
+            var stage = (AMgStageControllerBase)Piece<Transform>(mg, "Stage").gameObject.AddComponent(typeof(MgStagedManager).Assembly.GetType("MG.RoadMap.MgRoadMapStageController"));
+            mg.StageControllers = new[] { stage };
+            var tiles = Enumerable.Range(0, 16).Select(i => Piece<Image>(stage, "tile" + i, typeof(RectTransform))).ToArray();
+            col = Piece<PointerEventsHandler>(stage, "col");
+            row = Piece<PointerEventsHandler>(stage, "row");
+            With(stage, ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_backgroundRoot", Piece<Transform>(stage, "bg")), ("_tilesRoot", Piece<Transform>(stage, "tiles")),
+                ("_moveFirstRoot", Piece<Transform>(stage, "first")), ("_moveSecondRoot", Piece<Transform>(stage, "second")), ("_selectorCursor", Piece<Transform>(stage, "cursor")),
+                ("_selectorRect", Piece<RectTransform>(stage, "selector")), ("_targetRemoveRows", new[] { 1, 2 }), ("_targetRemoveCols", new[] { 1, 2 }), ("_tiles", tiles),
+                ("_columnsCount", 4), ("_rowsHandlers", new[] { row }), ("_colsHandlers", new[] { col }), ("_failTasks", new MG.Base.Tasks.AMgStageTask[0]));
+        });
+        foreach (var handler in new[] { col, row }) { Enter(handler); Click(handler); Frames(60); }
+        Won("mg_roadmap");
+    }
+
+    // ---- 104 Runaway ----
+    [Fact]
+    public void Runaway_walk_past_an_enemy_is_stopped_and_the_safe_way_reaches_the_last_tree()
+    {
+        MG.Runaway.MgRunawayTree[] trees = null;
+        Transform character = null;
+        Play("mg_runaway", _ =>
+        {
+            var stage = Staged<MG.Runaway.MgRunawayStage>("mg_runaway");
+            var at = new[] { new Vector3(0, 0, 0), new Vector3(5, 0, 0), new Vector3(5, 5, 0) };
+            trees = at.Select((p, i) => With(Piece<MG.Runaway.MgRunawayTree>(stage, "tree" + i, typeof(Image)), ("_activeImage", Piece<CanvasGroup>(stage, "lit" + i)))).ToArray();
+            for (int i = 0; i < 3; i++) trees[i].transform.position = at[i];
+            var relation = typeof(MG.Runaway.MgRunawayStage).GetNestedType("TreeRelation", System.Reflection.BindingFlags.NonPublic);
+            var relations = Array.CreateInstance(relation, 3);
+            foreach (var (a, b, i) in new[] { (0, 2, 0), (0, 1, 1), (1, 2, 2) })
+            {
+                var r = Activator.CreateInstance(relation);
+                relation.GetField("TreeIds").SetValue(r, new[] { a, b });
+                relation.GetField("Waypoints").SetValue(r, new[] { trees[b].transform });
+                relations.SetValue(r, i);
+            }
+            var enemy = Piece<MG.Runaway.MgRunawayEnemy>(stage, "enemy", typeof(CanvasGroup));
+            var post = Piece<Transform>(stage, "post");
+            post.position = new Vector3(2.5f, 2.5f, 0);
+            With(enemy, ("_points", new[] { post, post }));
+            With(stage, ("_trees", trees), ("_relations", relations), ("_character", character = Piece<Transform>(stage, "character")), ("_characterSpeed", 5),
+                ("_enemies", new[] { enemy }), ("_dangerousDistance", 1f), ("_steps", new[] { Piece<Image>(stage, "left"), Piece<Image>(stage, "right") }),
+                ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
+        });
+        Down(trees[2].gameObject);
+        Frames(120);
+        Assert.Equal(Vector3.zero, character.position);
+        Assert.False(SaverAdapter.CommonPlayerGetBool("replay_unlocked_mg_runaway"));
+        foreach (var t in new[] { trees[1], trees[2] }) { Down(t.gameObject); Frames(120); }
+        Won("mg_runaway");
+    }
+
+    // ---- 105 Safe breaking ----
+    [Fact]
+    public void Safebreaking_turned_arrow_moves_the_dot_along_its_link_to_the_win_dot()
+    {
+        Button rotate = null, move = null;
+        Transform dot = null;
+        Play("mg_safebreaking", _ =>
+        {
+            var stage = Staged<MG.Safebreaking.MmgSafebreakingStage>("mg_safebreaking");
+            var dots = Enumerable.Range(0, 2).Select(i => Piece<MG.Safebreaking.MmgSafebreakingDot>(stage, "dot" + i)).ToArray();
+            dots[1].transform.localPosition = new Vector3(3, 0, 0);
+            With(dots[0], ("_directions", new[] { MG.Safebreaking.Direction.Right }), ("_dots", new[] { dots[1] }));
+            With(dots[1], ("_directions", new MG.Safebreaking.Direction[0]), ("_dots", new MG.Safebreaking.MmgSafebreakingDot[0]));
+            rotate = Btn(stage, "rotate");
+            move = Btn(stage, "move");
+            rotate.onClick.AddListener(() => stage.RotateDot(1));
+            move.onClick.AddListener(stage.MoveDot);
+            With(stage, ("_movingObj", dot = Piece<Image>(stage, "arrow").transform), ("_dots", dots), ("_startArrowDirection", MG.Safebreaking.Direction.Down),
+                ("_winDotIndex", 1), ("_winArrowDirection", MG.Safebreaking.Direction.Right), ("_buttons", new[] { rotate, move }));
+        });
+        ClickAll(move);
+        Assert.Equal(Vector3.zero, dot.localPosition);
+        ClickAll(rotate, move);
+        Won("mg_safebreaking");
+    }
+
+    // ---- 106 Sandstorm ghosts ----
+    /// <summary>Two hexagons turning 180 degrees a click: the first shows type 0 then 1, the second type 1 always; centre sticks of types 0 and 1.</summary>
+    Button[] Sandstorm()
+    {
+        Button[] hexes = null;
+        Play("mg_sandstormghosts", _ =>
+        {
+            var stage = Staged<MG.Sandstormghosts.MgSandstormghostsStage>("mg_sandstormghosts");
+            var centre = Piece<Transform>(stage, "centre");
+            hexes = new[] { new[] { 0, 1 }, new[] { 1, 1 } }.Select((types, i) =>
+            {
+                var hex = Piece<MG.Sandstormghosts.MgSandstormghostsHexagon>(stage, "hex" + i, typeof(Image), typeof(Button));
+                With(hex, ("_stick", Piece<Image>(hex, "stick").transform), ("_typesRotation", types));
+                hex.GetComponent<Button>().onClick.AddListener(() => stage.OnHexClick(hex));
+                return hex.GetComponent<Button>();
+            }).ToArray();
+            With(stage, ("_angleStep", 180), ("_hexagons", hexes.Select(h => h.GetComponent<MG.Sandstormghosts.MgSandstormghostsHexagon>()).ToArray()), ("_types", new[] { 0, 1 }),
+                ("_sticks", new[] { Piece<Image>(centre, "stick0"), Piece<Image>(centre, "stick1") }), ("_centerSticksParent", centre),
+                ("_onFailSteps", new List<ActionStep>()), ("_onWrongMoveSteps", new List<ActionStep>()));
+        });
+        return hexes;
+    }
+
+    [Fact]
+    public void Sandstormghosts_each_hexagon_sends_its_stick_to_an_empty_centre_slot_and_wins()
+    {
+        var hexes = Sandstorm();
+        ClickAll(hexes[0], hexes[1]);
+        Won("mg_sandstormghosts");
+    }
+
+    [Fact]
+    public void Sandstormghosts_using_every_hexagon_with_a_slot_left_empty_fails_and_restarts()
+    {
+        var hexes = Sandstorm();
+        ClickAll(hexes[1], hexes[0]);
+        Frames(60);
+        var state = Newtonsoft.Json.JsonConvert.DeserializeObject<MG.Sandstormghosts.MgSandstormghostsStage.State>(SavedState("mg_sandstormghosts").GetSerializedCurrentStageState());
+        Assert.Equal(new[] { false, false }, state.HexagonsState);
+        ClickAll(hexes[0], hexes[1]);
+        Won("mg_sandstormghosts");
+    }
+
+    // ---- 107 Break witch's protection ----
+    [Fact]
+    public void Breakwitchsprotection_moving_exactly_the_listed_hexagon_to_the_centre_wins()
+    {
+        Button hex = null;
+        Play("mg_breakwitchsprotection", _ =>
+        {
+            var stage = Staged<MG.Sandstormghosts.MgBreakWitchsProtectionStage>("mg_breakwitchsprotection");
+            stage.gameObject.AddComponent<CanvasGroup>();
+            var hexes = Enumerable.Range(0, 2).Select(i => With(Piece<MG.Sandstormghosts.MgBreakWitchsProtectionHexagon>(stage, "hex" + i, typeof(Image), typeof(Button)),
+                ("_startPos", new Vector2(3 * i + 3, 0)), ("_centerPos", Vector2.zero))).ToArray();
+            hex = hexes[0].GetComponent<Button>();
+            With(stage, ("_hexagons", hexes), ("_winHexagons", new[] { 0 }));
+        });
+        ClickAll(hex);
+        Won("mg_breakwitchsprotection");
+        Assert.Equal(Vector3.zero, hex.transform.localPosition);
+    }
+
+    // ---- 108 Scanning barrier ----
+    [Fact]
+    public void Scanningbarrier_launched_drone_scans_its_row_through_the_source_cell()
+    {
+        MG.Scanningbarrier.MgScanningbarrierButton button = null;
+        GameObject source = null;
+        Play("mg_scanningbarrier", _ =>
+        {
+            var stage = Staged<MG.Scanningbarrier.MgScanningbarrierStage>("mg_scanningbarrier");
+            button = With(Piece<MG.Scanningbarrier.MgScanningbarrierButton>(stage, "launch", typeof(Image)), ("_complited", Piece<CanvasGroup>(stage, "done")), ("_uncomplited", Piece<CanvasGroup>(stage, "todo")));
+            var enemy = Piece<Transform>(stage, "enemy");
+            enemy.position = new Vector3(0, 10, 0);
+            var sourceType = typeof(MG.Scanningbarrier.MgScanningbarrierStage).GetNestedType("Source", System.Reflection.BindingFlags.NonPublic);
+            var sources = Array.CreateInstance(sourceType, 1);
+            var s = Activator.CreateInstance(sourceType);
+            sourceType.GetField("SourceGO").SetValue(s, source = Scenes.Obj("source", stage.transform));
+            sourceType.GetField("Position").SetValue(s, new[] { 1, 0 });
+            sources.SetValue(s, 0);
+            With(stage, ("_buttons", new[] { button }), ("_ourDrones", new[] { Piece<Transform>(stage, "drone") }), ("_ourDroneSpeed", 5), ("_enemyDrones", new[] { enemy }),
+                ("_sources", sources), ("_pivot", Piece<Transform>(stage, "pivot")), ("_xOffset", 1f), ("_yOffset", 1f), ("_dangerousDistance", 0.5f), ("_droneAppearanceX", -1f),
+                ("_droneDisppearanceX", 3f), ("_columnsCount", 2), ("_greenTile", Scenes.Obj("green", stage.transform)), ("_redTile", Scenes.Obj("red", stage.transform)),
+                ("_tilesRoot", Piece<Transform>(stage, "tiles")), ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
+        });
+        Assert.False(source.activeSelf);
+        Down(button.gameObject);
+        Frames(120);
+        Won("mg_scanningbarrier");
+        Assert.True(source.activeSelf);
+    }
+
+    // ---- 109 Secret information ----
+    [Fact]
+    public void Secretinformation_picked_tile_swapped_into_the_other_slot_and_the_other_put_down_wins()
+    {
+        MG.SecretInformation.MgSecretInformationSlot[] slots = null;
+        Play("mg_secretinformation", _ =>
+        {
+            var stage = Staged<MG.SecretInformation.MgSecretInformationStage>("mg_secretinformation");
+            var pieces = Piece<Transform>(stage, "pieces");
+            var items = Enumerable.Range(0, 2).Select(i => Piece<MG.SecretInformation.MgSecretInformationItem>(pieces, "item" + i)).ToArray();
+            slots = Enumerable.Range(0, 2).Select(i => With(Piece<MG.SecretInformation.MgSecretInformationSlot>(stage, "slot" + i, typeof(MG.SelectionController)),
+                ("_targetItem", items[1 - i]))).ToArray();
+            foreach (var slot in slots) With(slot, ("_selectionController", With(slot.GetComponent<MG.SelectionController>(), ("_selectionAdd", Piece<Image>(slot, "glow")))));
+            slots[1].transform.position = new Vector3(3, 0, 0);
+            With(stage, ("_backgroundBtn", Btn(stage, "background")), ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_items", items), ("_slots", slots),
+                ("_rotateBtn", Btn(stage, "rotate")), ("_deltaRotation", 90f), ("_dragRoot", Piece<Transform>(stage, "drag")), ("_piecesRoot", pieces));
+        });
+        ClickAll(slots[0], slots[1], slots[0]);
+        Won("mg_secretinformation");
+    }
+
+    // ---- 110 Secret order ----
+    [Fact]
+    public void Secretorder_two_items_on_related_places_swap_into_order()
+    {
+        MG.Secretorder.MgSecretorderItem[] items = null;
+        Play("mg_secretorder", _ =>
+        {
+            var stage = Staged<MG.Secretorder.MgSecretorderStage>("mg_secretorder");
+            stage.gameObject.AddComponent<CanvasGroup>();
+            items = Enumerable.Range(0, 2).Select(i => With(Piece<MG.Secretorder.MgSecretorderItem>(stage, "item" + i), ("_additionalImage", Piece<Image>(stage, "glow" + i)))).ToArray();
+            items[1].transform.localPosition = new Vector3(3, 0, 0);
+            With(stage, ("_relations", new[] { new MG.Secretorder.MgSecretorderStage.Relation { WayPoint1 = Piece<Transform>(stage, "wp1"), WayPoint2 = Piece<Transform>(stage, "wp2"), First = 0, Second = 1 } }),
+                ("_items", items), ("_defaultState", new[] { 1, 0 }));
+        });
+        Assert.Equal(new Vector3(3, 0, 0), items[0].transform.localPosition);
+        ClickAll(items[0], items[1]);
+        Won("mg_secretorder");
+        Assert.True(items[0].transform.localPosition.magnitude < 0.01f);
+    }
+
+    // ---- 111 Secret signs ----
+    [Fact]
+    public void Secretsigns_hovering_a_cell_lights_its_related_cells_and_clicking_toggles_them_all()
+    {
+        List<MG.Secretsigns.MmgSecretsignsStage.Cell> cells = null;
+        Play("mg_secretsigns", _ =>
+        {
+            var stage = Staged<MG.Secretsigns.MmgSecretsignsStage>("mg_secretsigns");
+            cells = Enumerable.Range(0, 2).Select(i =>
+            {
+                var b = Btn(stage, "cell" + i);
+                var hover = b.gameObject.AddComponent<MmgSecretsignsPointerEnterExit>();
+                hover.onPointerEnter = new UnityEngine.Events.UnityEvent();
+                hover.onPointerExit = new UnityEngine.Events.UnityEvent();
+                return new MG.Secretsigns.MmgSecretsignsStage.Cell { Button = b, ActiveObject = Piece<Image>(b, "on").gameObject, InactiveObject = Piece<Image>(b, "off").gameObject,
+                    Light = Scenes.Obj("light", b.transform), relationIDs = i == 0 ? new[] { 1 } : new int[0] };
+            }).ToList();
+            With(stage, ("startState", new[] { false, false }), ("winState", new[] { true, true }), ("Cells", cells));
+        });
+        Enter(cells[0].Button);
+        Assert.True(cells[1].Light.activeSelf);
+        ClickAll(cells[0].Button);
+        Won("mg_secretsigns");
+        Assert.Equal(1f, cells[1].ActiveObject.GetComponent<Image>().color.a);
+    }
+
+    // ---- 112 Setting trap ----
+    [Fact]
+    public void Settingtrap_tapping_a_fallen_item_matching_the_task_fills_the_bar()
+    {
+        Button circle = null;
+        RectMask2D bar = null;
+        Play("mg_settingtrap", _ =>
+        {
+            var stage = Staged<MG.Settingtrap.MgSettingtrapStage>("mg_settingtrap");
+            var click = With(Piece<MG.Settingtrap.MgSettingtrapClickObject>(stage, "circle", typeof(Image), typeof(Button)),
+                ("_correctClickFocusImages", new Image[0]), ("_wrongClickFocusImages", new Image[0]));
+            circle = click.GetComponent<Button>();
+            circle.onClick.AddListener(click.OnClick);
+            var falling = With(Piece<MG.Settingtrap.MgSettingtrapFallingObject>(Scenes.Obj("prefabs", stage.transform, false).transform, "falling", typeof(CanvasGroup)),
+                ("_endPosition", new Vector2(0, -10)), ("_duration", 10f), ("_distanceFromStartToBecomeRemovable", 1f));
+            bar = Piece<RectMask2D>(stage, "bar");
+            bar.padding = new Vector4(0, 0, 0, 100);
+            With(stage, ("_taskImages", new[] { Piece<Image>(stage, "task") }), ("_clickCircles", new[] { click }), ("_numberOfNeededClicks", 1), ("_minTimeBetweenSpawning", 0.5f),
+                ("_progressBar", bar), ("_fallingObjectPrefabs", new[] { falling.gameObject }), ("_fallingObjectsParent", Piece<Transform>(stage, "sky")), ("_progressEvents", new MG.Settingtrap.MgSettingtrapStage.ProgressEvent[0]),
+                ("_stepsOnEachWrongClick", new List<ActionStep>()), ("_numberOfWrongClicks", 3));
+        });
+        Frames(120);
+        ClickAll(circle);
+        Won("mg_settingtrap");
+        Assert.Equal(0f, bar.padding.w);
+    }
+
+    // ---- 113 Shaman village ----
+    [Fact]
+    public void Shamanvillage_swapping_tokens_between_connected_rings_matches_their_types()
+    {
+        MG.Shamanvillage.MmgShamanvillageCircle[] tokens = null;
+        Play("mg_shamanvillage", _ =>
+        {
+            var stage = Staged<MG.Shamanvillage.MmgShamanvillageStage>("mg_shamanvillage");
+            var rings = Enumerable.Range(0, 2).Select(i => Piece<CanvasGroup>(stage, "ring" + i)).ToArray();
+            tokens = rings.Select(r =>
+            {
+                var t = Piece<MG.Shamanvillage.MmgShamanvillageCircle>(r, "token", typeof(PointerEnterHandler), typeof(Image));
+                t.GetComponent<PointerEnterHandler>().FocusObject = Piece<Image>(t, "focus").gameObject;
+                return With(t, ("_correctPlaceAdd", Scenes.Obj("ok", t.transform)));
+            }).ToArray();
+            With(stage, ("_bigCircleRotationStep", 90f), ("_bigCircles", Enumerable.Range(0, 2).Select(i => new MG.Shamanvillage.MmgShamanvillageStage.BigCircle
+                { CircleTransform = rings[i].transform, BigCircleType = i, SmallCircles = new[] { tokens[i] }, SmallCirclesTypes = new[] { 1 - i } }).ToArray()),
+                ("_connections", new[] { new MG.Shamanvillage.MmgShamanvillageStage.Connection { PointABigCircleIndex = 0, PointBBigCircleIndex = 1 } }));
+        });
+        foreach (var t in tokens) { Down(t.gameObject); Frames(60); }
+        Won("mg_shamanvillage");
+    }
+
+    // ---- 114 Ships ----
+    [Fact]
+    public void Ships_selected_ship_moves_to_a_lit_neighbour_dot_which_is_its_goal()
+    {
+        Button ship = null, goal = null;
+        Play("mg_ships", _ =>
+        {
+            var stage = Staged<MG.Ships.MmgShipsStage>("mg_ships");
+            var dots = Enumerable.Range(0, 2).Select(i => Piece<MG.Ships.MmgShipsDotController>(stage, "dot" + i, typeof(Image), typeof(Button))).ToArray();
+            dots[1].transform.localPosition = new Vector3(3, 0, 0);
+            for (int i = 0; i < 2; i++) With(dots[i], ("_adjacentDots", new[] { dots[1 - i] }));
+            var piece = With(Piece<MG.Ships.MmgShipsMovingObjController>(stage, "ship", typeof(PointerEnterHandler), typeof(Image), typeof(Button)),
+                ("_startPosition", dots[0]), ("_isWinObj", true), ("_winPosition", dots[1]));
+            piece.GetComponent<PointerEnterHandler>().FocusObject = Piece<Image>(piece, "focus").gameObject;
+            (ship = piece.GetComponent<Button>()).onClick.AddListener(() => stage.OnMovingObjClick(piece));
+            (goal = dots[1].GetComponent<Button>()).onClick.AddListener(() => stage.OnDotClick(dots[1]));
+            With(stage, ("_movingObjects", new[] { piece }), ("_rotatingObjects", new MG.Ships.MmgShipsRotatingObjController[0]), ("_dots", dots));
+        });
+        ClickAll(ship);
+        Assert.True(goal.GetComponent<Image>().raycastTarget);
+        ClickAll(goal);
+        Won("mg_ships");
+    }
+
+    // ---- 115 Signal to Dorian ----
+    [Fact]
+    public void Signaltodorian_click_rotates_three_pieces_and_the_ray_lands_on_the_board()
+    {
+        MG.Signaltodorian.MgSignaltodorianClickObject click = null;
+        Play("mg_signaltodorian", _ =>
+        {
+            var stage = Staged<MG.Signaltodorian.MgSignaltodorianStage>("mg_signaltodorian");
+            var board = Piece<BoxCollider2D>(stage, "board");
+            board.transform.localPosition = new Vector3(5, 0, 0);
+            var at = new[] { new Vector3(0, 0, 0), new Vector3(5, 0, 0), new Vector3(2.5f, 3, 0) };
+            var pieces = at.Select((p, i) =>
+            {
+                var cg = Piece<CanvasGroup>(stage, "piece" + i);
+                cg.transform.localPosition = p;
+                var rays = new MG.Signaltodorian.MgSignaltodorianLightRay[0];
+                if (i == 0)
+                {
+                    var ray = Piece<MG.Signaltodorian.MgSignaltodorianLightRay>(cg, "ray", typeof(BoxCollider2D), typeof(Image), typeof(Rigidbody2D));
+                    ray.GetComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
+                    rays = new[] { ray };
+                }
+                return new MG.Signaltodorian.MgSignaltodorianStage.MovingObject { Object = cg, LightRays = rays };
+            }).ToArray();
+            var clicks = Enumerable.Range(0, 2).Select(i => Piece<MG.Signaltodorian.MgSignaltodorianClickObject>(stage, "click" + i, typeof(CanvasGroup))).ToArray();
+            click = clicks[0];
+            With(stage, ("_boardCollider", board), ("_movingObjects", pieces.Take(2).ToArray()), ("_movingObjectInCenter", pieces[2]), ("_clickObjects", clicks));
+        });
+        Frames(10);
+        Assert.False(SaverAdapter.CommonPlayerGetBool("replay_unlocked_mg_signaltodorian"));
+        ClickAll(click);
+        Won("mg_signaltodorian");
+    }
+
+    // ---- 116 Skeleton arms ----
+    [Fact]
+    public void Skeletonarms_swapping_two_items_lights_both_slots_chains()
+    {
+        Button[] items = null;
+        Play("mg_skeletonarms", _ =>
+        {
+            var stage = Staged<MG.SkeletonArms.MmgSkeletonarmsStage>("mg_skeletonarms");
+            items = Enumerable.Range(0, 2).Select(i =>
+            {
+                var b = Piece<Button>(stage, "item" + i, typeof(Image), typeof(PointerEnterHandler));
+                b.GetComponent<PointerEnterHandler>().FocusObject = Piece<Image>(b, "focus").gameObject;
+                b.onClick.AddListener(() => stage.OnItemClick(b.GetComponent<Image>()));
+                return b;
+            }).ToArray();
+            var slots = Enumerable.Range(0, 2).Select(i => With(Piece<MG.SkeletonArms.MmgSkeletonarmsSlot>(stage, "slot" + i),
+                ("_connectedChains", new[] { With(Piece<MG.SkeletonArms.MmgSkeletonarmsChain>(stage, "chain" + i, typeof(Image)), ("_targetItems", new[] { items[1 - i].GetComponent<Image>() })) }))).ToArray();
+            With(stage, ("_items", items.Select(b => b.GetComponent<Image>()).ToArray()), ("_slots", slots));
+        });
+        ClickAll(items[0], items[1]);
+        Won("mg_skeletonarms");
+        Assert.Equal("slot1", items[0].transform.parent.name);
     }
 }

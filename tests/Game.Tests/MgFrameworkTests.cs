@@ -49,7 +49,7 @@ public class MgFrameworkTests : MgTest
         Play();
         ClickPieces(0, 1);
         Assert.Equal(1, Clicks(0));
-        MgReset.onClick.Invoke();
+        Click(MgReset);
         Frames(10);
         Assert.Equal(0, Clicks(0));
 

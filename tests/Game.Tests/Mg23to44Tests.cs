@@ -1,0 +1,688 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MG.Base;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Mini-games of JOBS.md rows 23..44 (Connections .. Final riddle); builders in Mg01to44Tests.cs.</summary>
+public partial class Mg01to44Tests : MgTest
+{
+    // ---- row 23: Connections (notes) ----
+    [Fact]
+    public void Row23_Connections_two_notes_chosen_and_connected()
+    {
+        const string name = "mg_connections";
+        GateToZzController gate = null;
+        MmgConnectionsSmallNoteController[] notes = null;
+        Button[] choose = null;
+        Button find = null;
+        PlayMg(name, _ =>
+        {
+            // The game sits in a zoom zone of the location, opened through its gate.
+            var zone = Scenes.Obj("zz_connections", null, false);
+            zone.AddComponent<CanvasGroup>();
+            var zz = zone.AddComponent<ZZController>();
+            var fader = Scenes.Obj("Fader", null, false);
+            fader.AddComponent<Image>();
+            fader.AddComponent<Button>();
+            gate = Scenes.Add<GateToZzController>("Gate");
+            gate.ZoomZone = zone;
+            var mg = BuildMg<MgStagedManager>(name, zone.transform);
+            mg.tag = Tags.ACTION;
+            With(zz, ("_gate", gate.gameObject), ("_fader", fader), ("_actionsInZone", new List<GameObject> { mg.gameObject }));
+            var stage = Stage<MG.Connections.MmgConnectionsStage>(mg);
+            choose = new Button[2];
+            notes = Enumerable.Range(0, 2).Select(i =>
+            {
+                var big = Piece<MmgConnectionsBigNoteController>(stage, "BigNote" + i);
+                var chooseButton = Btn(big, "Choose", big.ChooseNote);
+                choose[i] = chooseButton;
+                With(big, ("_chooseButton", chooseButton.gameObject), ("_removeButton", Btn(big, "Remove", big.RemoveNote).gameObject));
+                big.gameObject.SetActive(false);
+                var small = Piece<MmgConnectionsSmallNoteController>(stage, "Note" + i);
+                return With(small, ("_bigNote", big), ("_checkMarkObject", Scenes.Obj("Check", small.transform, false)));
+            }).ToArray();
+            find = Piece<Button>(stage, "Find", typeof(Image));
+            With(stage, ("_notes_1", new[] { 0 }), ("_notes_2", new[] { 1 }), ("_notes", notes), ("_conclusions", new[] { Piece<CanvasGroup>(stage, "Conclusion") }),
+                ("_findConnectionsButton", find), ("_inquiryCoordinates", new[] { new Vector2(-100, 0), new Vector2(100, 0) }));
+        });
+        Down(gate.gameObject);
+        Wait(0.6f);
+        for (int i = 0; i < 2; i++)
+        {
+            Down(notes[i].gameObject);   // the note opens; the player chooses it for the inquiry
+            Wait(0.5f);
+            Click(choose[i]);
+            Wait(0.5f);
+        }
+        Assert.True(find.interactable, "two notes chosen");
+        Click(find);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 24: Corners chips ----
+    [Fact]
+    public void Row24_Corners_chip_moved_into_its_corner()
+    {
+        const string name = "mg_corners";
+        PointerEventsHandler chip = null, left = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Corners.MmgCornersStage>(name);
+            var board = Piece<MG.Corners.MmgCornersScheme>(stage, "Board");
+            board.Scheme = new int[5, 5];
+            foreach (var (col, row) in new[] { (0, 0), (0, 1), (1, 0), (2, 1) }) board.Scheme[col, row] = 1;
+            (board.UpperLeftCorner, board.UpperRightCorner, board.BottomLeftCorner) = (Piece<Transform>(board, "UL"), Piece<Transform>(board, "UR"), Piece<Transform>(board, "BL"));
+            board.UpperRightCorner.localPosition = new Vector3(500, 0);
+            board.BottomLeftCorner.localPosition = new Vector3(0, -500);
+            var chips = Many<MG.Corners.MmgCornersChip>(stage, "Chip", 4);
+            foreach (var c in chips)
+            {
+                var handler = Piece<PointerEventsHandler>(c, "Chip", typeof(PointerEnterHandler));
+                var focus = Piece<Image>(handler, "Focus").gameObject;
+                handler.GetComponent<PointerEnterHandler>().FocusObject = focus;
+                focus.SetActive(false);
+                var arrows = Many<PointerEventsHandler>(c, "Arrow", 4);
+                With(c, ("_chipType", 1), ("_chip", handler), ("_arrows", arrows));
+                (chip, left) = (handler, arrows[3]);   // the last chip sits at column 2, row 1
+            }
+            With(stage, ("_chips", chips), ("_board", board));
+        });
+        Click(chip);
+        Assert.True(left.gameObject.activeSelf, "the free cell to the left is offered");
+        Click(left);
+        Wait(0.4f);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 25: Crest puzzle ----
+    [Fact]
+    public void Row25_Crest_pieces_of_a_type_swapped_into_place()
+    {
+        const string name = "mg_crest";
+        MG.Crest.MgCrestPuzzle[] pieces = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Crest.MgCrestStage>(name);
+            pieces = Many<MG.Crest.MgCrestPuzzle>(stage, "Piece", 2);
+            for (int i = 0; i < 2; i++)
+            {
+                pieces[i].transform.localPosition = new Vector3(i * 100, 0);
+                Piece<Image>(pieces[i], "Focus").gameObject.SetActive(false);
+            }
+            With(stage, ("_puzzleTypes", new[] { new MG.Crest.MgCrestStage.PuzzleType { WinOrder = pieces, DefaultOrder = pieces.Reverse().ToArray() } }));
+        });
+        Down(pieces[0].gameObject);
+        Down(pieces[1].gameObject);
+        Wait(0.6f);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 26: Criminal symbols ----
+    [Fact]
+    public void Row26_Criminalsymbols_figurine_slid_to_its_place()
+    {
+        const string name = "mg_criminalsymbols";
+        MG.Criminalsymbols.FigurineController figurine = null;
+        MG.Criminalsymbols.DirectionButton right = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Criminalsymbols.CriminalsymbolsController>(name);
+            var row = new Utilities.ListWrapper<GameObject>();
+            for (int x = 0; x < 3; x++) row.Add(Scenes.Obj("Cell" + x, stage.transform));
+            figurine = Piece<MG.Criminalsymbols.FigurineController>(stage, "Figurine", typeof(SpriteRenderer), typeof(BoxCollider2D));
+            var buttons = Many<MG.Criminalsymbols.DirectionButton>(stage, "Move", 4, typeof(SpriteRenderer), typeof(BoxCollider2D));
+            right = buttons[3];
+            With(figurine, ("_importantForWin", true), ("_winX", 2), ("_moveUp", buttons[0]), ("_moveDown", buttons[1]), ("_moveLeft", buttons[2]), ("_moveRight", right));
+            With(stage, ("_figurines", new[] { figurine }), ("_map", new List<Utilities.ListWrapper<GameObject>> { row }));
+        });
+        Click(figurine);
+        Assert.True(right.GetComponent<Collider2D>().enabled, "only the free direction is offered");
+        Click(right);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 27: Dark creatures ----
+    [Fact]
+    public void Row27_Darkcreatures_weapon_held_on_the_monsters_path()
+    {
+        const string name = "mg_darkcreatures";
+        Transform end = null, weapon = null;
+        StandIn.Engine.PointerPosition = new Vector2(300, 0);
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Darkcreatures.MgDarkcreaturesStage>(name);
+            var monsters = Piece<MG.Darkcreatures.MgDarkcreaturesMonstersController>(stage, "Monsters");
+            var prefabs = Scenes.Obj("Prefabs", stage.transform, false);
+            var monster = Piece<MG.Darkcreatures.MgDarkcreaturesMonster>(prefabs.transform, "Monster", typeof(CanvasGroup));
+            monster.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(100, 100);
+            var dragable = Piece<MG.Darkcreatures.MgDarkcreaturesDragable>(stage, "Weapon", typeof(CanvasGroup));
+            dragable.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(100, 100);
+            (end, weapon) = (Piece<Transform>(stage, "End"), dragable.transform);
+            end.position = 2 * CameraController.Instance.Camera.ScreenToWorldPoint(StandIn.Engine.PointerPosition);
+            With(monsters, ("_monsterPrefabs", new[] { monster }), ("_endPositions", new[] { end }), ("_spawnDelay", 10f), ("_speedOfMonsters", 1200f),
+                ("_minDistanceToDestroyable", 1f), ("_maxDistanceToDestroyable", 100000f));
+            With(stage, ("_destroyCountToWin", 1f), ("_scale", Piece<Image>(stage, "Scale")), ("_damageImages", Piece<CanvasGroup>(stage, "Damage")),
+                ("_monsterController", monsters), ("_dragable", dragable));
+        });
+        Assert.Equal(end.position / 2, weapon.position);   // the weapon follows the pointer, half way along the monsters' path
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 28: Debunker's past ----
+    [Fact]
+    public void Row28_Debunkerspast_row_shifted_restores_picture()
+    {
+        const string name = "mg_debunkerspast";
+        Button shift = null;
+        // The game starts shuffled at random; the player's save holds a picture one row shift from whole.
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Debunkerspast.MmgDebunkerspastStage>(name);
+            var grid = Piece<CanvasGroup>(stage, "Tiles");
+            var tiles = Many<Transform>(grid, "Tile", 4);
+            for (int i = 0; i < 4; i++) tiles[i].localPosition = new Vector3(i % 2 * 100, -(i / 2) * 100);
+            var arrow = Piece<MG.Debunkerspast.MmgDebunkerspastArrow>(stage, "RowArrow");
+            With(arrow, ("_direction", 1));
+            shift = arrow.gameObject.AddComponent<Button>();
+            shift.onClick.AddListener(() => stage.OnArrowClick(arrow));
+            With(stage, ("_numberOfRows", 2), ("_numberOfColumns", 2), ("_tiles", tiles), ("_onArrowClickSounds", new[] { AudioClip.Create("click", 1, 1, 44100, false) }));
+        }, new MG.Debunkerspast.MmgDebunkerspastStage.State { TileIndexes = new[] { 1, 0, 2, 3 } });
+        Click(shift);
+        Wait(0.5f);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 29: Deduction arrows ----
+    [Fact]
+    public void Row29_Deduction_arrow_drawn_between_circles()
+    {
+        const string name = "mg_deduction";
+        MG.Deduction.MgDeductionCircle[] circles = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Deduction.MgDeductionStage>(name);
+            circles = Many<MG.Deduction.MgDeductionCircle>(stage, "Circle", 2);
+            circles[1].transform.localPosition = new Vector3(200, 0);
+            var arrow = Piece<MG.Deduction.MgDeductionArrow>(stage, "Arrow");
+            arrow.gameObject.SetActive(false);
+            With(stage, ("_circles", circles), ("_arrows", new[] { arrow }));
+        });
+        Down(circles[0].gameObject);   // the arrow follows the pointer to the next circle
+        Frames(2);
+        UnityEngine.EventSystems.ExecuteEvents.Execute(circles[1].gameObject, Pointer(circles[1].gameObject), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
+        Down(circles[1].gameObject);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 30: Defense dots ----
+    [Fact]
+    public void Row30_Defense_dots_picked_and_dropped_into_the_symbol()
+    {
+        const string name = "mg_defense";
+        MG.Defense.MgDefenseDotController[] dots = null;
+        PlayMg(name, _ =>
+        {
+            var mg = BuildMg<MG.Defense.MgDefense>(name);
+            var (topLeft, bottomRight) = (Piece<Transform>(mg, "TopLeft"), Piece<Transform>(mg, "BottomRight"));
+            bottomRight.position = new Vector3(400, -100);   // one row of four cells
+            dots = Many<MG.Defense.MgDefenseDotController>(mg, "Dot", 2, typeof(BoxCollider2D));
+            foreach (var d in dots) With(d, ("_mgManager", mg));
+            // The symbol: the first dot left of the second, on the same row.
+            var symbol = ScriptableObject.CreateInstance<MG.Defense.WinPositions>();
+            symbol.Combinations = new() { new() { new() { new() { MG.Defense.DOTPOSITION.LEFT, MG.Defense.DOTPOSITION.EQUAL } }, new() { new() { MG.Defense.DOTPOSITION.RIGHT, MG.Defense.DOTPOSITION.EQUAL } } } };
+            With(mg, ("_topLeftCorner", topLeft), ("_bottomRightCorner", bottomRight), ("_rowsCounter", 1), ("_columnsCounter", 4), ("_dots", dots.Select(d => d.transform).ToList()),
+                ("_symbols", new List<SpriteRenderer> { Piece<SpriteRenderer>(mg, "Symbol") }), ("_symbolsLights", new List<SpriteRenderer> { Piece<SpriteRenderer>(mg, "Light") }),
+                ("_progressBar", Piece<RectMask2D>(mg, "Progress")), ("_stagesWinActions", new List<MG.Defense.StageWinSteps> { new MG.Defense.StageWinSteps { Steps = new() } }),
+                ("_winPositions", symbol));
+        });
+        // The dots start on random cells: the player moves them until the symbol forms.
+        for (int move = 0; move < 3 && !Won(name); move++)
+        {
+            var cells = Newtonsoft.Json.Linq.JObject.Parse(SaverAdapter.GetString(name))["State"].ToObject<int[]>();
+            var (dot, cell) = cells[0] != 0 && cells[1] != 0 ? (0, 0) : (1, Enumerable.Range(0, 4).Last(c => !cells.Contains(c)));
+            Down(dots[dot].gameObject);   // picked up, it follows the pointer
+            StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(new Vector3(50 + 100 * cell, -50));
+            Frames(3);
+            Down(dots[dot].gameObject);   // dropped on the cell
+            Until(() => !LockController.Instance.IsLocked, "the dot settling");
+            Frames(5);
+        }
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 31: Demonic ball ----
+    [Fact]
+    public void Row31_Demonicball_ball_dragged_into_its_slot()
+    {
+        const string name = "mg_demonicball";
+        MG.Demonicball.DragObjectDemonicball ball = null;
+        MG.Demonicball.DropZoneDemonicball zone = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Demonicball.MgDemonicballStage>(name);
+            ball = Dragged<MG.Demonicball.DragObjectDemonicball>(stage, "Ball");
+            zone = Zone<MG.Demonicball.DropZoneDemonicball>(stage, "Zone", new Vector3(3, 2));
+            var correct = Scenes.Obj("Correct", stage.transform, false);
+            With(stage, ("startState", new[] { -1 }), ("winState", new[] { 0 }), ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()),
+                ("dragObjectDemonicballs", new List<MG.Demonicball.DragObjectDemonicball> { ball }), ("dropZoneDemonicballs", new List<MG.Demonicball.DropZoneDemonicball> { zone }),
+                ("_slots", new[] { new MG.Demonicball.MgDemonicballStage.Slot { DropZones = new[] { zone }, CorrectIndicatorGameObjects = new[] { correct }, WrongIndicatorGameObjects = new GameObject[0] } }),
+                ("_correctDragObjectsSet", new[] { new MG.Demonicball.MgDemonicballStage.CorrectDragObjectsSet { DragObjects = new[] { ball } } }));
+        });
+        DropOn(ball.gameObject, zone);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 32: Direct ray mirrors ----
+    [Fact]
+    public void Row32_Directray_mirror_held_into_the_beam_reflects_it_to_the_finish()
+    {
+        const string name = "mg_directray";
+        MG.Directray.MirrorController mirror = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Directray.MmgDirectray>(name);
+            var ray = Piece<MG.Directray.Raycaster>(stage, "Ray");
+            With(ray, ("_reflections", 3), ("_length", 1000f), ("_layerDetection", (LayerMask)(1 << 8)));
+            mirror = Piece<MG.Directray.MirrorController>(stage, "Mirror", typeof(Image));
+            mirror.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(20, 20);
+            (mirror.tag, mirror.gameObject.layer) = ("Respawn", 8);   // mirrors and the finish sit on the beam's layer
+            var points = new[] { -100, -50, 50, 100 }.Select((x, i) => { var t = Piece<Transform>(stage, "Point" + i); t.localPosition = new Vector3(x, 100); return t; }).ToArray();
+            With(mirror, ("point0", points[0]), ("point1", points[1]), ("point2", points[2]), ("point3", points[3]), ("_winPositionT", 0.5f));
+            var finish = Piece<BoxCollider2D>(stage, "Finish");
+            (finish.size, finish.transform.localPosition, finish.tag, finish.gameObject.layer) = (new Vector2(20, 20), new Vector3(0, -100), "Finish", 8);
+            With(stage, ("_raycaster", ray), ("_mirrors", new List<MG.Directray.MirrorController> { mirror }));
+        });
+        StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(new Vector3(0, 100));
+        Down(mirror.gameObject);   // the held mirror follows the pointer along its track, over the beam
+        Frames(3);
+        Up(mirror.gameObject);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 33: Distracting machine ----
+    [Fact]
+    public void Row33_Distractingmachine_long_conductor_swapped_in_then_tested()
+    {
+        const string name = "mg_distractingmachine";
+        MG.Distractingmachine.SlotController[] slots = null;
+        Button test = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Distractingmachine.MgDistractingmachineController>(name);
+            stage.gameObject.AddComponent<CanvasGroup>();
+            T Conductor<T>(string n, float x, float width) where T : MG.Distractingmachine.ConductorBehaviour
+            {
+                var c = Piece<T>(stage, n);
+                c.transform.position = new Vector3(x, 0);
+                c.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(width, 20);
+                if (c is MG.Distractingmachine.TargetController t) With(t, ("_conductorImage", Piece<Image>(t, "Conductor")), ("_targetImage", Piece<Image>(t, "Target")));
+                return c;
+            }
+            var start = Conductor<MG.Distractingmachine.TargetController>("Start", 0, 40);
+            var target = Conductor<MG.Distractingmachine.TargetController>("Target", 200, 40);
+            slots = new[] { (100, 20f), (1000, 180f) }.Select((p, i) =>
+            {
+                var slot = Piece<MG.Distractingmachine.SlotController>(stage, "Slot" + i, typeof(Image));
+                slot.transform.position = new Vector3(p.Item1, 0);
+                var element = Conductor<MG.Distractingmachine.ElementData>("Element" + i, p.Item1, p.Item2);
+                element.transform.SetParent(slot.transform, true);
+                return With(slot, ("_currentElement", element), ("_add", Piece<Image>(slot, "Add")));
+            }).ToArray();
+            test = Btn(stage, "Test", stage.OnButtonPressed);
+            With(stage, ("_otherConductors", new List<MG.Distractingmachine.TargetController> { target }), ("_slots", slots.ToList()),
+                ("_startConductor", start), ("_swapLayer", Piece<Transform>(stage, "Swap")));
+        });
+        Click(slots[0]);
+        Wait(0.4f);
+        Click(slots[1]);   // the long conductor now bridges the start and the target
+        Wait(1.5f);
+        Click(test);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 34: Door breaking circuit ----
+    [Fact]
+    public void Row34_Doorbreaking_piece_turned_into_circuit_then_wire_end_snapped()
+    {
+        const string name = "mg_doorbreaking";
+        MG.Doorbreaking.MmgDoorbreakingRotatingObject piece = null;
+        MG.Doorbreaking.MmgDoorbreakingDragObject wireEnd = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Doorbreaking.MmgDoorbreakingStage>(name);
+            MG.Doorbreaking.MmgDoorbreakingSignObject Sign(Component parent, string n, Vector3 at, MG.Doorbreaking.Sign sign)
+            {
+                var o = Piece<MG.Doorbreaking.MmgDoorbreakingSignObject>(parent, n, typeof(BoxCollider2D));
+                (o.transform.localPosition, o.GetComponent<BoxCollider2D>().size) = (at, new Vector2(40, 40));
+                return With(o, ("_sign", sign), ("_highlighter", Scenes.Obj("Highlight", o.transform)));
+            }
+            // The source terminal, a piece whose terminal meets it once turned, the door's terminal far off.
+            var begin = Sign(stage, "Begin", new Vector3(-60, 0), MG.Doorbreaking.Sign.Plus);
+            begin.gameObject.AddComponent<Rigidbody2D>();
+            piece = Piece<MG.Doorbreaking.MmgDoorbreakingRotatingObject>(stage, "Piece");
+            var terminal = Sign(piece, "Terminal", new Vector3(-30, 0), MG.Doorbreaking.Sign.Minus);
+            var wire = Piece<MG.Doorbreaking.MmgDoorbreakingWire>(stage, "Wire");
+            With(wire, ("_point0", wire.transform), ("_point1", wire.transform), ("_point2", wire.transform), ("_point3", wire.transform));
+            wireEnd = Piece<MG.Doorbreaking.MmgDoorbreakingDragObject>(stage, "WireEnd", typeof(BoxCollider2D), typeof(Rigidbody2D));
+            (wireEnd.transform.localPosition, wireEnd.GetComponent<BoxCollider2D>().size) = (new Vector3(300, -300), new Vector2(40, 40));
+            With(wireEnd, ("_sign", MG.Doorbreaking.Sign.Plus), ("_highlighter", Scenes.Obj("Highlight", wireEnd.transform)), ("_wire", wire),
+                ("_connections", new[] { piece }), ("_angles", new[] { 0 }), ("_positions", new[] { new Vector2(-30, 30) }));
+            With(stage, ("_dragObjects", new[] { wireEnd }), ("_beginSignObject", begin), ("_endSignObject", Sign(stage, "End", new Vector3(1000, 1000), MG.Doorbreaking.Sign.Minus)),
+                ("_rotatingObjectsInfo", new[] { new MG.Doorbreaking.MmgDoorbreakingStage.RotatingObjectsInfo { RotatingObject = piece, RotatingObjectAdd = Piece<Image>(piece, "Add"),
+                    StartAngle = 120, SignObjects = new[] { terminal } } }),
+                ("_endGreenLamp", Piece<Image>(stage, "Green")), ("_endRedLamp", Piece<Image>(stage, "Red")), ("_connectionVfx", Scenes.Obj("Vfx", stage.transform, false)));
+        });
+        Click(piece);   // turned by a third, its terminal meets the source
+        Wait(0.7f);
+        Down(wireEnd.gameObject);
+        StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(new Vector3(-30, 30));
+        Frames(3);
+        StandIn.Engine.PointerPressed = true;
+        Frames(1);
+        StandIn.Engine.PointerPressed = false;
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 35: Drag with wires ----
+    [Fact]
+    public void Row35_DragWithWires_dot_picked_and_dropped_on_its_zone()
+    {
+        const string name = "mg_dragwithwires";
+        MG.DragWithWires.MmgDragWithWiresDot dot = null;
+        Transform target = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.DragWithWires.MmgDragWithWires>(name);
+            dot = Piece<MG.DragWithWires.MmgDragWithWiresDot>(stage, "Dot", typeof(Image));
+            With(dot, ("_shadow", Scenes.Obj("Shadow", dot.transform)));
+            var zones = Many<Transform>(stage, "Zone", 2);
+            target = zones[1];
+            target.position = new Vector3(300, 200);
+            var (topLeft, bottomRight) = (Piece<Transform>(stage, "TopLeft"), Piece<Transform>(stage, "BottomRight"));
+            (topLeft.position, bottomRight.position) = (new Vector3(-1000, 1000), new Vector3(1000, -1000));
+            With(stage, ("_dots", new[] { dot }), ("_allDropZones", zones), ("_defaultState", new[] { zones[0] }), ("_winState", new[] { target }),
+                ("_dropZonesForEveryDot", new[] { new MG.DragWithWires.MmgDragWithWires.DropZones { DropZonesT = zones.ToList() } }),
+                ("_dotWinObjects", new[] { Scenes.Obj("Win", stage.transform, false) }), ("_topLeftCorner", topLeft), ("_bottomRightCorner", bottomRight));
+        });
+        Down(dot.gameObject);   // picked up: it follows the pointer
+        StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(target.position);
+        Frames(3);
+        Down(dot.gameObject);   // dropped over its zone
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 36: Enigma deciphering gears ----
+    [Fact]
+    public void Row36_Enigmadeciphering_wire_pushes_gear_onto_win_cell()
+    {
+        const string name = "mg_enigmadeciphering";
+        Button push = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Enigmadeciphering.MgEnigmadecipheringStage>(name);
+            var gear = Piece<MG.Enigmadeciphering.MgEnigmadecipheringGear>(stage, "Gear");
+            With(gear, ("_correctPositionImage", Piece<Image>(gear, "Correct")));
+            var (topLeft, bottomRight) = (Piece<Transform>(stage, "TopLeft"), Piece<Transform>(stage, "BottomRight"));
+            bottomRight.localPosition = new Vector3(300, -100);
+            var data = Piece<MG.Enigmadeciphering.MgEnigmadecipheringButton>(stage, "PushRight");
+            With(data, ("_movementType", MG.Enigmadeciphering.MovementType.LeftToRight), ("_length", 3));
+            data.transform.localPosition = new Vector3(-20, -50);
+            push = data.gameObject.AddComponent<Button>();
+            push.onClick.AddListener(() => stage.OnButtonClick(data));
+            With(stage, ("_speed", 600f), ("_gears", new[] { gear }), ("_wire", Piece<Transform>(stage, "Wire")), ("_topLeftCorner", topLeft), ("_bottomRightCorner", bottomRight),
+                ("_rowsCounter", 1), ("_columnsCounter", 3), ("_canvasGroupForResetAndSkip", Piece<CanvasGroup>(stage, "Group")), ("_defaultState", new[] { 0 }), ("_winCellIndexes", new[] { 2 }));
+        });
+        Click(push);
+        AssertWon(name);
+        Assert.Equal(new Vector3(250, -50), UnityEngine.Object.FindObjectOfType<MG.Enigmadeciphering.MgEnigmadecipheringGear>().transform.position);
+        NoErrors();
+    }
+
+    // ---- row 37: Escape (sliding figurine) ----
+    [Fact]
+    public void Row37_Escape_out_of_moves_restarts_then_slide_to_exit()
+    {
+        const string name = "mg_escape";
+        MG.Criminalsymbols.DirectionButton[] moves = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Escape.EscapeController>(name);
+            Utilities.ListWrapper<MG.Escape.EventCell> Row(int y, int count)
+            {
+                var row = new Utilities.ListWrapper<MG.Escape.EventCell>();
+                for (int x = 0; x < 3; x++) row.Add(x < count ? Piece<MG.Escape.EventCell>(stage, $"Cell{x}{y}") : null);
+                return row;
+            }
+            var player = Piece<MG.Escape.FigurineController>(stage, "Player", typeof(BoxCollider2D));
+            moves = Many<MG.Criminalsymbols.DirectionButton>(stage, "Move", 4, typeof(SpriteRenderer), typeof(BoxCollider2D));
+            With(player, ("_winX", 2), ("_moveUp", moves[0]), ("_moveDown", moves[1]), ("_moveLeft", moves[2]), ("_moveRight", moves[3]),
+                ("_sprites", new List<SpriteRenderer> { Piece<SpriteRenderer>(player, "Sprite") }));
+            var counter = Piece<MG.Escape.Counter>(stage, "Counter");
+            With(counter, ("_start", 2), ("_text", Piece<TextMeshPro>(counter, "Text")));
+            With(stage, ("_player", player), ("_counter", counter), ("_mapp", new List<Utilities.ListWrapper<MG.Escape.EventCell>> { Row(0, 3), Row(1, 1) }));
+        });
+        Click(moves[1]);   // down and back up: the two moves are spent away from the exit
+        Wait(1.1f);
+        Click(moves[0]);
+        Wait(2);
+        Assert.Contains("\"FigurineInfo\":[0,0,0,2]", SavedState(name).GetSerializedStageState(0));
+        Click(moves[3]);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 38: Evidence slots ----
+    [Fact]
+    public void Row38_Evidence_items_dragged_into_slots_stage_by_stage()
+    {
+        const string name = "mg_evidence";
+        var pieces = new List<(MG.Evidence.DragObjectEvidence item, MG.Evidence.DropZoneEvidence zone)>();
+        PlayMg(name, _ =>
+        {
+            pieces.Clear();
+            var mg = BuildMg<MG.Evidence.MmgEvidenceManager>(name);
+            With(mg, ("_panelCanvasGroup", Piece<CanvasGroup>(mg, "Panel")));
+            for (int i = 0; i < 2; i++)
+            {
+                var stage = Stage<MG.Evidence.MmgEvidenceStage>(mg, "Stage" + i);
+                var item = Dragged<MG.Evidence.DragObjectEvidence>(stage, "Item");
+                var zone = Zone<MG.Evidence.DropZoneEvidence>(stage, "Slot", new Vector3(3 + i, 2));
+                With(zone, ("_currectLight", Scenes.Obj("Correct", zone.transform, false)));
+                With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("dragObjectEvidences", new List<MG.Evidence.DragObjectEvidence> { item }),
+                    ("dropZoneEvidences", new List<MG.Evidence.DropZoneEvidence> { zone }), ("startState", new[] { -1 }), ("winState", new[] { 0 }));
+                pieces.Add((item, zone));
+            }
+        });
+        DropOn(pieces[0].item.gameObject, pieces[0].zone);
+        Until(() => SavedState(name).CurrentStageIndex == 1, "the second stage");
+        Assert.True(pieces[0].zone.transform.Find("Correct").gameObject.activeSelf, "the slot lights up as correct");
+        DropOn(pieces[1].item.gameObject, pieces[1].zone);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 39: Fight (trace symbol) ----
+    [Fact]
+    public void Row39_Fight_symbol_traced_from_either_end_after_a_wrong_point()
+    {
+        const string name = "mg_fight";
+        Button[] points = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Fight.MmgFightStage>(name);
+            var controllers = Many<MG.Fight.PointController>(stage, "Point", 3, typeof(Image));
+            foreach (var c in controllers) With(c, ("_passedImage", Piece<Image>(c, "Passed").gameObject));
+            points = controllers.Select(c => c.GetComponent<Button>()).ToArray();
+            var strokes = Many<Image>(stage, "Stroke", 2).Select(i => i.gameObject).ToArray();
+            foreach (var st in strokes) st.SetActive(false);
+            With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_allPoints", controllers), ("_pointsInOrderToClick", controllers.ToArray()),
+                ("_strokesInOrderToAppear", strokes));
+        });
+        Click(points[1]);  // wrong: the symbol starts at an end; the stage restarts
+        Wait(1.5f);
+        Assert.Contains("\"NextPointId\":0", SavedState(name).GetSerializedStageState(0));
+        foreach (var p in points.Reverse()) { Click(p); Frames(15); }
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 40: Fight with raccoon ----
+    [Fact]
+    public void Row40_FightWithRaccoon_mistimed_press_loses_then_timed_attack_wins()
+    {
+        const string name = "mg_fightwithraccoon";
+        Button attack = null;
+        MG.FightWithRaccoon.MgFightWithRaccoonArrow arrow = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.FightWithRaccoon.MgFightWithRaccoonStage>(name);
+            MG.FightWithRaccoon.ActionGroup Group(bool isAttack)
+            {
+                var zone = Piece<Transform>(stage, isAttack ? "AttackZone" : "DefendZone");
+                var a = Piece<MG.FightWithRaccoon.MgFightWithRaccoonArrow>(zone, "Arrow");
+                a.transform.localPosition = new Vector3(-100, 0);
+                var target = Piece<Transform>(zone, "Target");
+                target.localPosition = new Vector3(100, 0);
+                With(a, ("_target", target));
+                if (isAttack) arrow = a;
+                var b = Piece<Button>(stage, isAttack ? "Attack" : "Defend", typeof(Image));
+                if (isAttack) attack = b;
+                return With(new MG.FightWithRaccoon.ActionGroup(), ("_isAttack", isAttack), ("_button", b), ("_arrow", a));
+            }
+            var names = new MG.FightWithRaccoon.AnimationNames();
+            object boxed = names;
+            foreach (var (f, v) in new[] { ("_static", "static"), ("_donalAttack", "attack"), ("_racoonAttackHit", "hit"), ("_racoonAttackMiss", "miss") }) Scenes.Set(boxed, f, v);
+            With(stage, ("_actionGroups", new[] { Group(true), Group(false) }), ("_healthBar", Piece<Image>(stage, "Health")), ("_main", Piece<Spine.Unity.SkeletonAnimation>(stage, "Fighters")),
+                ("_animationNames", (MG.FightWithRaccoon.AnimationNames)boxed), ("_maxHealth", 2f));
+        });
+        Click(attack);   // pressed before the arrow reaches the zone: the raccoon hits, health runs out, the fight restarts
+        Until(() => StageJson(name).Contains("\"Health\":0.0"), "the hit");
+        Until(() => StageJson(name).Contains("\"Health\":1.0"), "the restart");
+        Until(() => arrow.IsInZone(20f), "the arrow in the zone");
+        Click(attack);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 41: Fighting the dragon scales ----
+    [Fact]
+    public void Row41_Fightingthedragon_weight_dragged_onto_its_spring()
+    {
+        const string name = "mg_fightingthedragon";
+        MG.Fightingthedragon.DragObjectFightingthedragon weight = null;
+        MG.Fightingthedragon.DropZoneFightingthedragon pan = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Fightingthedragon.MmgFightingthedragonStage>(name);
+            weight = Dragged<MG.Fightingthedragon.DragObjectFightingthedragon>(stage, "Weight");
+            pan = Zone<MG.Fightingthedragon.DropZoneFightingthedragon>(stage, "Pan", new Vector3(3, 2));
+            With(stage, ("startState", new[] { -1 }), ("winState", new[] { 0 }), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")),
+                ("dragObjectFightingthedragons", new List<MG.Fightingthedragon.DragObjectFightingthedragon> { weight }),
+                ("dropZoneFightingthedragons", new List<MG.Fightingthedragon.DropZoneFightingthedragon> { pan }));
+        });
+        DropOn(weight.gameObject, pan);
+        AssertWon(name);
+        Assert.Equal(2f - 100f, pan.transform.localPosition.y, 3);   // the spring gives under the weight
+        NoErrors();
+    }
+
+    // ---- row 42: Fight with kelpie hexes ----
+    [Fact]
+    public void Row42_Fightwithkelpie_dead_end_restarts_then_token_reaches_target()
+    {
+        const string name = "mg_fightwithkelpie";
+        MG.Fightwithkelpie.MgFightwithkelpieHex[] hexes = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Fightwithkelpie.MgFightwithkelpieStage>(name);
+            stage.gameObject.AddComponent<CanvasGroup>();
+            // A row of hexes: dead end, start, two steps, the target, one beyond; neighbours' colliders overlap.
+            hexes = new[] { -0.8f, 0f, 0.8f, 1.6f, 2.4f }.Select((x, i) =>
+            {
+                var hex = Piece<MG.Fightwithkelpie.MgFightwithkelpieHex>(stage, "Hex" + i, typeof(Image), typeof(Button), typeof(PolygonCollider2D));
+                hex.transform.position = new Vector3(x, 0);
+                Piece<Image>(hex, "Sprite");
+                hex.GetComponent<Button>().onClick.AddListener(() => stage.OnHexClick(hex));
+                return hex;
+            }).ToArray();
+            var token = Piece<MG.Fightwithkelpie.MgFightwithkelpieMovingObject>(stage, "Token");
+            With(token, ("_indexOfSpriteLeftBehind", 1), ("_targetHex", hexes[3]), ("_defaultHex", hexes[1]));
+            With(stage, ("_redIndicator", Piece<Image>(stage, "Moves")), ("_numberOfMovesAllowed", 5), ("_changingSprites", new Sprite[2]),
+                ("_movingObjects", new[] { token }), ("_hexes", hexes), ("_redFilter", Piece<Image>(stage, "Red")), ("_blackFilter", Piece<Image>(stage, "Black")));
+        });
+        void Move(int from, int to) { Click(hexes[from].GetComponent<Button>()); Wait(0.4f); Click(hexes[to].GetComponent<Button>()); Wait(0.4f); }
+        Move(1, 0);   // into the dead end: no move is left, the fight restarts
+        Until(() => hexes[1].OccupyingObject != null && StageJson(name).Contains("\"ObjectsPositions\":[1],\"MovesCounter\":0"), "the token back at the start");
+        Move(1, 2);
+        Click(hexes[3].GetComponent<Button>());
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 43: Figures and shadows ----
+    [Fact]
+    public void Row43_Figures_swapped_into_win_order()
+    {
+        const string name = "mg_figures";
+        Button[] figures = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Figures.MmgFiguresStage>(name);
+            figures = Enumerable.Range(0, 2).Select(i =>
+            {
+                var f = Piece<Button>(stage, "Figure" + i, typeof(Image), typeof(PointerEnterHandler));
+                Piece<Image>(f, "Focus").gameObject.SetActive(false);
+                f.transform.localPosition = new Vector3(i * 100, 0);
+                f.onClick.AddListener(() => stage.OnFigureClick(f.transform));
+                return f;
+            }).ToArray();
+            With(stage, ("_figures", figures.Select(f => f.transform).ToArray()), ("_shadows", Many<Transform>(stage, "Shadow", 2)),
+                ("_winFiguresOrder", figures.Reverse().Select(f => f.transform).ToArray()));
+        });
+        Click(figures[0]);
+        Click(figures[1]);
+        Wait(0.6f);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 44: Final riddle ----
+    [Fact]
+    public void Row44_Finalriddle_pieces_rotated_home()
+    {
+        const string name = "mg_finalriddle";
+        MG.Finalriddle.MgFinalriddleItem[] items = null;
+        PlayMg(name, _ =>
+        {
+            var stage = One<MG.Finalriddle.MgFinalriddleStage>(name);
+            items = Many<MG.Finalriddle.MgFinalriddleItem>(stage, "Item", 3);
+            foreach (var i in items) With(i, ("_winGroup", Piece<CanvasGroup>(i, "Win")));
+            With(stage, ("_items", items), ("_longWays", Many<Transform>(stage, "Long", 3)), ("_circleWays", Many<Transform>(stage, "Circle", 3)),
+                ("_defaultState", new[] { 1, 2, 0 }));
+        });
+        Click(items[1]);   // slot 0 holds item 1: the three pieces rotate
+        Wait(1.2f);
+        Assert.False(Won(name));
+        Click(items[2]);
+        Wait(1.2f);
+        AssertWon(name);
+        NoErrors();
+    }
+}

@@ -1,0 +1,496 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MG.Base;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Mini-games of JOBS.md rows 166..194 (the loose Mg*/Mmg* files), each played to its win in its own scene.</summary>
+public class MgLooseTests : MgTest
+{
+    // ---- shared builders ----
+    static S With<S>(S c, params (string field, object value)[] fields)
+    {
+        foreach (var (f, v) in fields) Scenes.Set(c, f, v);
+        return c;
+    }
+
+    static T[] Many<T>(Component parent, string prefix, int count, params Type[] extra) where T : Component =>
+        Enumerable.Range(0, count).Select(i => Piece<T>(parent, prefix + i, extra)).ToArray();
+
+    /// <summary>PlayMg, plus the achievement pop-up slot the boot scene lacks (a quick win shows the one-minute achievement).</summary>
+    void Play(string mgName, Action<UnityEngine.SceneManagement.Scene> build)
+    {
+        PlayMg(mgName, build);
+        var achievements = UnityEngine.Object.FindObjectOfType<AchievementsViewController>();
+        var slot = Scenes.Add<AchievementsViewSlot>("Slot", achievements.transform);
+        foreach (var f in new[] { "_name", "_description" }) Scenes.Set(slot, f, Scenes.Add<TMPro.TextMeshProUGUI>(f, slot.transform));
+        Scenes.Set(slot, "_icon", Scenes.Add<Image>("Icon", slot.transform));
+        achievements.Slots.Add(slot);
+        slot.Init();
+    }
+
+    static void Dump() { foreach (var l in StandIn.Engine.Logs) if (l.Type != LogType.Log && l.Type != LogType.Warning) Console.WriteLine("DBG " + l); }
+
+    static void Wait(float seconds) => Frames((int)(seconds * 60) + 2);
+
+    static Button Btn(Component parent, string name, UnityEngine.Events.UnityAction action = null)
+    {
+        var b = Piece<Button>(parent, name, typeof(Image));
+        if (action != null) b.onClick.AddListener(action);
+        return b;
+    }
+
+    static void PointAt(Vector3 world) => StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(world);
+
+    /// <summary>Drags target with the pointer to world point to (pointer down, drag there, pointer up).</summary>
+    static void DragTo(GameObject target, Vector3 to)
+    {
+        PointAt(target.transform.position);
+        Down(target);
+        PointAt(to);
+        var data = Pointer(target, StandIn.Engine.PointerPosition);
+        ExecuteEvents.Execute(target, data, ExecuteEvents.dragHandler);
+        Frames();
+        Up(target, StandIn.Engine.PointerPosition);
+    }
+
+    // ---- row 166: Accident picture ----
+    [Fact]
+    public void Row166_AccidentPicture_questions_answered_then_piece_dragged_into_its_slot()
+    {
+        const string name = "mg_accidentpicture";
+        Button[] truths = null;
+        AccidentPicturePiece piece = null;
+        Play(name, _ =>
+        {
+            var mg = BuildMg<MgStagedManager>(name);
+            var first = Stage<AccidentPictureFirstStage>(mg, "First");
+            first.gameObject.AddComponent<Spine.Unity.SkeletonAnimation>();
+            var questions = Many<AccidentPictureQuestion>(first, "Question", 2);
+            truths = questions.Select(q =>
+            {
+                q.gameObject.SetActive(false);
+                var b = Btn(q, "True");
+                With(Piece<AccidentPictureAnswer>(q, "True"), ("setPictureQuestionManager", first), ("_setButton", b), ("_isTruth", true));
+                return b;
+            }).ToArray();
+            With(first, ("_questions", questions.ToList()), ("_fillImage", Piece<Image>(first, "Fill")), ("_setSkeletonAnimation", first.GetComponent<Spine.Unity.SkeletonAnimation>()));
+            var second = Stage<AccidentPictureSecondStage>(mg, "Second");
+            second.gameObject.SetActive(false);
+            piece = Piece<AccidentPicturePiece>(second, "Piece");
+            var slot = Piece<Transform>(second, "Slot");
+            slot.position = new Vector3(3, 0);
+            With(piece, ("_setStage", second), ("_setSlot", slot), ("_initialPoint", Piece<Transform>(second, "Start")), ("_distanceToSlot", 0.5f), ("_minOpenPosition", 0.1f));
+            With(second, ("_setPieces", new List<AccidentPicturePiece> { piece }));
+        });
+        foreach (var t in truths) { Click(t); Frames(5); }
+        Until(() => piece.gameObject.activeInHierarchy, "the second stage");
+        Frames(5);
+        DragTo(piece.gameObject, new Vector3(3, 0));
+        AssertWon(name);
+        NoErrors();
+    }
+
+    /// <summary>An object under parent at world position pos with a 2D box collider (a trigger with a kinematic body if moving).</summary>
+    static C Body<C>(Component parent, string name, Vector3 pos, bool moving = false) where C : Component
+    {
+        var c = Piece<C>(parent, name, typeof(BoxCollider2D));
+        c.transform.position = pos;
+        if (moving)
+        {
+            c.GetComponent<BoxCollider2D>().isTrigger = true;
+            c.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+        }
+        return c;
+    }
+
+    // ---- row 167: Dodging stones ----
+    [Fact]
+    public void Row167_DodgingStones_four_stones_shot_while_the_aim_is_on_a_target()
+    {
+        const string name = "mg_dodgingstones";
+        Button shoot = null;
+        Play(name, _ =>
+        {
+            var mg = BuildMg<MgDodgingStonesManager>(name);
+            var spawner = Piece<StoneSpawner>(mg, "Spawner");
+            var aimManager = Piece<AimManager>(mg, "AimManager");
+            var aim = Body<AimController>(mg, "Aim", Vector3.zero, true);
+            shoot = Btn(mg, "Shoot");
+            With(aim, ("_setStoneSpawner", spawner), ("_aimRenderer", aim.gameObject.AddComponent<SpriteRenderer>()), ("_shootButton", shoot));
+            var p1 = Piece<Transform>(mg, "P1"); p1.position = new Vector3(-5, 0);
+            var p2 = Piece<Transform>(mg, "P2"); p2.position = new Vector3(5, 0);
+            With(aimManager, ("_p1", p1), ("_p2", p2), ("_aimTransform", aim.transform), ("_aimController", aim),
+                ("_leftTarger", Body<AimTarget>(mg, "Left", p1.position).gameObject), ("_rightTarger", Body<AimTarget>(mg, "Right", p2.position).gameObject));
+            var stone = Piece<StoneMovement>(Scenes.Obj("Prefabs", mg.transform, false).transform, "Stone");
+            With(spawner, ("_stoneMovement", stone), ("_spawnPoint", Piece<Transform>(mg, "Spawn")), ("_floorPoint", Piece<Transform>(mg, "Floor")),
+                ("_stonePoint", Piece<Transform>(mg, "StonePoint")), ("_leftDodgePoint", p1), ("_rightDodgePoint", p2),
+                ("_damageImage", Piece<Image>(mg, "Damage")), ("_aimManager", aimManager), ("_mgDodgingStonesManager", mg));
+            With(mg, ("_fillScale", Piece<Image>(mg, "Fill")), ("_dodgeAim", aim.gameObject), ("_aimManager", aimManager), ("_stoneSpawner", spawner), ("_shootButton", shoot));
+        });
+        Until(() => InterfaceController.Instance.GetQueueSize() == 0, "the start caption");
+        StandIn.Engine.PointerPressed = true;   // the tap that starts the stones
+        Frames(2);
+        StandIn.Engine.PointerPressed = false;
+        for (int i = 0; i < 4; i++) { Wait(1.6f); Click(shoot); }
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 168: Escape trap (knots) ----
+    [Fact]
+    public void Row168_EscapeTrap_knot_moved_knot_permuted_three_knots_unwound()
+    {
+        const string name = "mg_escapetrap";
+        KnotElement element = null;
+        KnotPermutation permuted = null;
+        KnotMovement[] unwound = null;
+        Play(name, _ =>
+        {
+            var mg = BuildMg<MgEscapeTrapManager>(name);
+            T Stage<T>(string n) where T : EscapeTrapStage => With(Piece<T>(mg, n), ("mgInfo", ""), ("_escapeTrapManager", mg), ("stageChangeSprites", new List<SpriteRenderer>()));
+            var order = Stage<KnotOrderStage>("Order");
+            var a = Body<EscapeDropPoint>(order, "PointA", Vector3.zero);
+            a.IsBusy = true;
+            var b = Body<EscapeDropPoint>(order, "PointB", new Vector3(3, 0));
+            element = Body<KnotElement>(order, "Knot", Vector3.zero, true);
+            With(element, ("_intialDropPoint", a), ("_setDropPoint", a), ("_correctDropPoint", b), ("_knotOrderStage", order), ("_selectionRing", Scenes.Obj("Ring", element.transform)));
+            With(order, ("_knotBackground", Scenes.Obj("Background", order.transform)), ("_knotElements", new List<KnotElement> { element }),
+                ("_dropPoints", new List<EscapeDropPoint> { a, b }), ("_setLines", new List<LineRenderer>()));
+
+            var perm = Stage<KnotPermutationStage>("Permutation");
+            var paths = Many<PossibleKnotPaths>(perm, "Path", 2);
+            paths[1].transform.position = new Vector3(3, 0);
+            paths[0].PossiblePaths = new List<PossibleKnotPaths> { paths[1] };
+            paths[1].PossiblePaths = new List<PossibleKnotPaths> { paths[0] };
+            permuted = With(Piece<KnotPermutation>(perm, "Knot"), ("_initialPath", paths[0]), ("_currentPathPoint", paths[0]), ("_selectedPath", paths[1]),
+                ("permutationStage", perm), ("_highlight", Scenes.Obj("Highlight", perm.transform)));
+            With(perm, ("_stageKnots", new List<KnotPermutation> { permuted }), ("_stageSprites", new List<SpriteRenderer>()), ("_stagePaths", paths.ToList()));
+
+            var unwind = Stage<UnwindStage>("Unwind");
+            unwound = Enumerable.Range(0, 3).Select(i =>
+            {
+                var path = Body<MotionPath>(unwind, "Path" + i, new Vector3(1.5f, i * 5));
+                path.GetComponent<BoxCollider2D>().size = new Vector2(6, 2);
+                var segment = Body<PathSegment>(unwind, "Segment" + i, new Vector3(3, i * 5));
+                With(segment, ("_segmentSprite", segment.gameObject.AddComponent<SpriteRenderer>()), ("lastPath", true));
+                var knot = Body<KnotMovement>(unwind, "Knot" + i, new Vector3(0, i * 5));
+                var inner = Body<KnotInternalCollider>(knot, "Inner", knot.transform.position, true);
+                With(inner, ("_knotMovement", knot));
+                return With(knot, ("_currentRenderer", knot.gameObject.AddComponent<SpriteRenderer>()), ("_selectionRing", Scenes.Obj("Ring", knot.transform)),
+                    ("_knotCollider", knot.gameObject.AddComponent<CircleCollider2D>()), ("_knotInternalCollider", inner.gameObject.AddComponent<CircleCollider2D>()),
+                    ("_setMotionPath", path), ("_setSegments", new List<PathSegment> { segment }), ("_unwindStage", unwind), ("substageIndex", i));
+            }).ToArray();
+            With(unwind, ("_passedKnots", unwound.ToList()));
+            With(mg, ("_mgStages", new List<EscapeTrapStage> { order, perm, unwind }), ("stageChangeWaitTime", 0.5f));
+        });
+        PointAt(Vector3.zero);
+        Down(element.gameObject);           // pick the knot up, carry it to the free point, click to drop it
+        PointAt(new Vector3(3, 0));
+        Frames(3);
+        Down(element.gameObject);
+        Until(() => permuted.gameObject.activeInHierarchy, "the permutation stage");
+        Frames(2);
+        Down(permuted.gameObject);          // the knot moves to its free neighbour, its target
+        Until(() => unwound[0].gameObject.activeInHierarchy, "the unwind stage");
+        foreach (var knot in unwound)
+        {
+            PointAt(knot.transform.position);
+            Down(knot.gameObject);
+            PointAt(knot.transform.position + new Vector3(3, 0));
+            Frames(90);
+            Up(knot.gameObject);
+        }
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 169: New escape trap (points) ----
+    [Fact]
+    public void Row169_NewEscapeTrap_route_through_every_point_after_reaching_the_end_too_early()
+    {
+        const string name = "mg_newescapetrap";
+        EscapeTrapNewPoint[] points = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<NewEscapeTrapStage>(BuildMg<MgStagedManager>(name));
+            points = Many<EscapeTrapNewPoint>(stage, "Point", 3);
+            var cursor = Piece<EscapeTrapNewCursor>(stage, "Cursor");
+            With(cursor, ("_initialPoint", points[0]), ("_setPoint", points[0]));
+            for (int i = 0; i < 3; i++)
+            {
+                points[i].transform.position = new Vector3(i * 2, 0);
+                With(points[i], ("_isSet", i == 0), ("_isLast", i == 2), ("_setIcon", Scenes.Obj("Icon", points[i].transform, i == 0)), ("_setStage", stage),
+                    ("_setCursor", cursor), ("_setConnections", points.Skip(i + 1).ToList()));
+            }
+            With(stage, ("_setPoints", points.ToList()), ("_setCursor", cursor));
+        });
+        Down(points[2].gameObject);   // the end reached with a point left: the route starts over
+        Wait(1.5f);
+        Assert.False(points[2].IsSet);
+        Assert.Contains("lastPosition\\\":0", SaverAdapter.GetString(name));
+        Down(points[1].gameObject);
+        Wait(0.6f);
+        Down(points[2].gameObject);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 170: Rock-down fight ----
+    [Fact]
+    public void Row170_Fight_indicator_kept_centred_then_target_hit_as_it_crosses()
+    {
+        const string name = "mg_rockdownfight";
+        FirstStageFightController first = null;
+        Button left = null, right = null, hit = null;
+        Transform indicator = null, target = null;
+        Play(name, _ =>
+        {
+            CameraController.Instance.Camera.orthographicSize = 540;   // the game's pixel-sized world
+            var mg = BuildMg<MgStagedManager>(name);
+            var animation = Piece<FightSkeletalAnimation>(mg, "Fighters", typeof(Spine.Unity.SkeletonAnimation));
+            With(animation, ("_setAnimation", animation.GetComponent<Spine.Unity.SkeletonAnimation>()), ("_staticName", "idle"));
+            first = Stage<FirstStageFightController>(mg, "First");
+            var background = Piece<SpriteRenderer>(first, "Background");
+            background.size = new Vector2(1700, 1080);
+            indicator = Piece<Transform>(first, "Indicator");
+            left = Btn(first, "Left");
+            right = Btn(first, "Right");
+            With(first, ("_background", background), ("_indicatorHolder", indicator), ("_animation", animation), ("_moveLeft", left), ("_moveRight", right),
+                ("_timeFill", Piece<Image>(first, "Time")), ("_hitPoints", new[] { 0.5f }), ("_playerHitSounds", new List<AudioClip> { null }));
+            var second = Stage<SecondStageFightController>(mg, "Second");
+            second.gameObject.SetActive(false);
+            var point = Piece<Image>(second, "Target");
+            point.transform.position = new Vector3(0, 300);
+            target = point.transform;
+            hit = Btn(second, "ClickArea");
+            With(second, ("_targetPoint", point), ("_clickArea", hit), ("_animation", animation), ("_playerHitSounds", new List<AudioClip> { null }));
+        });
+        // stage 1: push the drifting indicator back toward the centre whenever it strays
+        for (int i = 0; i < 200 && first.gameObject.activeSelf; i++)
+        {
+            if (Mathf.Abs(indicator.position.x) > 60) Click(indicator.position.x > 0 ? left : right);
+            Frames(20);
+        }
+        Until(() => hit.gameObject.activeInHierarchy, "the second stage");
+        Click(hit);         // the target is still far from the centre: a miss
+        Frames(2);
+        Assert.DoesNotContain("\"HitCount\":1", SavedState(name).GetSerializedStageState(1) ?? "");
+        for (int i = 0; i < 3; i++)
+        {
+            Until(() => Mathf.Abs(target.position.y) < 80, "the target at the centre");
+            Click(hit);
+            Frames(40);
+        }
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 171: Acquaintance interrogation ----
+    [Fact]
+    public void Row171_Interrogation_every_suspect_questioned_with_truthful_answers()
+    {
+        const string name = "mg_acquaintanceinterrogation";
+        Button[] suspects = null;
+        Button[][] answers = null;
+        Play(name, _ =>
+        {
+            var mg = BuildMg<MGAcquaintanceInterrogationManager>(name);
+            var answer = Piece<AnswerManager>(mg, "Answer");
+            With(answer, ("_answerGroup", Piece<CanvasGroup>(answer, "Group")), ("_answerText", Piece<TMPro.TextMeshProUGUI>(answer, "Text")));
+            var infos = Many<SuspectInfo>(mg, "Suspect", 4);
+            answers = new Button[4][];
+            suspects = infos.Select((info, n) =>
+            {
+                var dialogue = Piece<SuspectDialogueManager>(mg, "Dialogue" + n);
+                dialogue.gameObject.SetActive(false);
+                var windows = Many<SuspectDialogue>(dialogue, "Window", 3);
+                answers[n] = windows.Select(w =>
+                {
+                    w.gameObject.SetActive(false);
+                    var b = Btn(w, "Truth");
+                    With(w, ("_dialogueLines", new List<SuspectDialogueLines> { With(b.gameObject.AddComponent<SuspectDialogueLines>(), ("_isTruth", true), ("_dialogueButton", b), ("_answerManager", answer)) }));
+                    return b;
+                }).ToArray();
+                With(dialogue, ("_suspectNumber", n), ("_suspectDialogues", windows.ToList()), ("_dialogueFrame", Scenes.Obj("Frame", mg.transform, false)), ("_interrogationManager", mg));
+                var button = Btn(info, "Button");
+                With(info, ("_suspectButton", button), ("_dialogueManager", dialogue), ("_suspectFillBar", Piece<Image>(info, "Bar")));
+                return button;
+            }).ToArray();
+            With(mg, ("_suspectInfos", infos.ToList()));
+        });
+        for (int n = 0; n < 4; n++)
+        {
+            Click(suspects[n]);
+            Frames(2);
+            foreach (var a in answers[n]) { Click(a); Frames(2); }
+            Wait(2.1f);
+        }
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 172: Antidote preparation (potions) ----
+    [Fact]
+    public void Row172_Potions_actions_done_in_order_after_an_out_of_order_one_resets()
+    {
+        const string name = "mg_antidotepreparation";
+        ClickZone[] actions = null;
+        Play(name, _ =>
+        {
+            var mg = BuildMg<MgPotions>(name);
+            var stage = Piece<MgAntidotepreparationPotionStage>(mg, "Potion", typeof(Animator));
+            stage.gameObject.SetActive(false);
+            actions = Many<ClickZone>(stage, "Action", 2);
+            foreach (var a in actions) a.ActionSteps = new List<ActionStep>();
+            With(stage, ("_winEvent", Scenes.Obj("StageWin", stage.transform, false)), ("_rightOrder", actions.Cast<ActionList>().ToList()),
+                ("_eventsAfterShouldCheck", new List<ActionList>()), ("_loseSteps", new List<ActionStep>()), ("_resetOnWrongAction", true));
+            With(mg, ("_stages", new List<MgStage> { stage }));
+        });
+        Down(actions[1].gameObject);    // the second action first: the stage resets
+        Frames(3);
+        Assert.Contains("\"Events\":[false,false]", SaverAdapter.GetString(name));
+        Down(actions[0].gameObject);
+        Frames(3);
+        Down(actions[1].gameObject);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 173: Club secrets wires ----
+    [Fact]
+    public void Row173_ClubSecrets_two_points_pressed_swap_the_wires_into_place()
+    {
+        const string name = "mg_clubsecrets";
+        ClubDropPoint[] points = null;
+        ClubWirePiece[] pieces = null;
+        Play(name, _ =>
+        {
+            var mg = BuildMg<MgClubSecretsManager>(name);
+            points = Many<ClubDropPoint>(mg, "Point", 2);
+            pieces = Many<ClubWirePiece>(mg, "Wire", 2);
+            for (int i = 0; i < 2; i++)
+            {
+                points[i].transform.position = pieces[1 - i].transform.position = new Vector3(i * 2, 0);
+                With(pieces[i], ("_correctToTheLeft", i == 1 ? pieces[0] : null), ("_correctToTheRight", i == 0 ? pieces[1] : null),
+                    ("_leftSparkEffect", Scenes.Obj("Left", pieces[i].transform, false)), ("_rightSparkEffect", Scenes.Obj("Right", pieces[i].transform, false)));
+                With(points[i], ("_mgClubSecrets", mg), ("_correctClubWirePiece", pieces[i]), ("_setClubWirePiece", pieces[1 - i]), ("_initialClubPiece", pieces[1 - i]));
+            }
+            With(mg, ("_clubWirePoints", points.ToList()), ("_clubWirePieces", pieces.ToList()));
+        });
+        Down(points[0].gameObject);
+        Frames(20);
+        Down(points[1].gameObject);
+        Wait(1);
+        Assert.True(pieces[0].transform.Find("Right").gameObject.activeSelf, "the joint sparks");
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 174: Clues research ----
+    [Fact]
+    public void Row174_Cluesresearch_trash_gathered_on_one_point_then_trace_revealed()
+    {
+        const string name = "mg_cluesresearch";
+        PointInMg middle = null;
+        TraceInMg trace = null;
+        Play(name, _ =>
+        {
+            var mg = BuildMg<MgCluesresearch>(name);
+            var stage = Piece<CluesresearchStage>(mg, "Stage");
+            var points = Enumerable.Range(1, 3).Select(col =>
+            {
+                var p = Body<PointInMg>(stage, "Point_1_" + col, new Vector3(col * 100, 0));
+                return With(p, ("_id", 10 + col), ("_cluesresearchStage", stage), ("_collider", p.GetComponent<BoxCollider2D>()));
+            }).ToArray();
+            middle = points[1];
+            trace = Body<TraceInMg>(stage, "Trace", Vector3.zero);
+            With(trace, ("_cluesresearchStage", stage), ("_collider", trace.GetComponent<BoxCollider2D>()), ("_addSelected", Scenes.Obj("Found", trace.transform, false)));
+            With(stage, ("_cluesresearch", mg), ("_traces", new[] { trace }), ("_points", points), ("_trashes", new[] { Scenes.Obj("Trash0", stage.transform), Scenes.Obj("Trash1", stage.transform) }),
+                ("_defaultTrashPoints", new[] { 11, 13 }));
+            With(mg, ("_cluesresearchStages", new List<CluesresearchStage> { stage }));
+        });
+        Assert.True(middle.GetComponent<Collider2D>().enabled, "the point between the two pieces is clickable");
+        Down(middle.gameObject);
+        Wait(1);
+        Assert.True(trace.GetComponent<Collider2D>().enabled, "the trace opens once the pieces share a point");
+        Down(trace.gameObject);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 175: Conversation with Donal ----
+    [Fact]
+    public void Row175_Donal_joy_questions_fill_joy_after_a_grief_question_fails_the_stage()
+    {
+        const string name = "mg_conversationwithdonal";
+        MgConversationWithDonalQuestion[] questions = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MgConversationWithDonalFirstStage>(BuildMg<MgStagedManager>(name));
+            MgConversationWithDonalIndicator Meter(string n, int bars)
+            {
+                var m = Piece<MgConversationWithDonalIndicator>(stage, n);
+                m.IndicatorBars = Many<SpriteRenderer>(m, "Bar", bars).ToList();
+                m.Reset();
+                return m;
+            }
+            questions = Many<MgConversationWithDonalQuestion>(stage, "Question", 2);
+            for (int i = 0; i < 2; i++) With(questions[i], ("_isJoy", i == 0), ("_textField", Piece<TMPro.TextMeshProUGUI>(questions[i], "Text")));
+            With(stage, ("_griefIndicator", Meter("Grief", 1)), ("_joyIndicator", Meter("Joy", 2)), ("_setCanvasGroup", Piece<CanvasGroup>(stage, "Questions")),
+                ("_setQuestions", questions.ToList()), ("_joyQuestions", new List<string> { "joy0", "joy1" }), ("_griefQuestions", new List<string> { "grief0", "grief1" }));
+        });
+        Down(questions[1].gameObject);  // a grief question fills grief: the stage fails and starts over
+        Wait(3);
+        Assert.Contains("selectedGriefQuestions\\\":[]", SaverAdapter.GetString(name));
+        for (int i = 0; i < 2; i++)
+        {
+            Down(questions.First(q => q.IsJoy).gameObject);
+            Wait(1.6f);
+        }
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 176: Dark tradition variants ----
+    [Fact]
+    public void Row176_Darktradition_variants_cycled_to_the_right_picture_in_each_scene()
+    {
+        const string name = "mg_darktradition";
+        MgDarktraditionVariantController[] objects = null;
+        Play(name, _ =>
+        {
+            var mg = BuildMg<MgDarktradition>(name);
+            objects = Enumerable.Range(0, 2).Select(n =>
+            {
+                var obj = Piece<MgDarktraditionVariantController>(Scenes.Obj("Scene" + n, mg.transform, false).transform, "Object", typeof(Image), typeof(Button));
+                obj.GetComponent<Button>().onClick.AddListener(() => mg.OnVariantClick(obj));
+                return With(obj, ("_sceneID", n), ("_objID", 0), ("_variants", new Sprite[2 - n]), ("_winVariantIndex", 1 - n));
+            }).ToArray();
+            var next = new UnityEngine.Events.UnityEvent();
+            next.AddListener(() => mg.SetCurrentSceneIndex(1));
+            With(mg, ("_winScenesIndexes", new List<int> { 1 }), ("_scenes", objects.Select(o => new MgDarktraditionScene { SceneObject = o.transform.parent.gameObject,
+                StepsOnSceneWin = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.UNITYEVENT, Event = next } }, Objects = new[] { o } }).ToList()));
+        });
+        foreach (var obj in new[] { objects[0], objects[0], objects[1] })
+        {
+            Click(obj);  // the object shows its next picture variant
+            Wait(0.7f);
+        }
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 177: Dummy mini-game (a placeholder: enabling it runs its win action, nothing else is recorded) ----
+    [Fact]
+    public void Row177_Dummy_enabled_runs_its_win_action()
+    {
+        const string name = "mg_dummy";
+        Play(name, _ => Scenes.Set(BuildMg<MgDummy>(name).WinAction.GetComponent<OnEnableEvent>(), "_isWaitingForLoad", true));  // it runs as the scene opens
+        Until(() => PlayerInfo.Instance.IsEventDone(name, "win_" + name), "the win of " + name);
+        NoErrors();
+    }
+}
