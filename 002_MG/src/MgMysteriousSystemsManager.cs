@@ -64,12 +64,14 @@ public class MgMysteriousSystemsManager : MgManager
 
     protected override void SetDefaultState()
     {
-        // Every slot starts at (0,0,0), so a new story game puts all knots at the world origin
-        // when LoadGame runs.
+        // Every slot starts at its knot's placement in the scene.
         _stateController.setPieces = new List<System.Numerics.Vector3>();
 
         for (int i = 0; i < _setKnots.Count; i++)
-            _stateController.setPieces.Add(new System.Numerics.Vector3());
+        {
+            var position = _setKnots[i].transform.position;
+            _stateController.setPieces.Add(new System.Numerics.Vector3(position.x, position.y, position.z));
+        }
     }
 
     protected override void LoadGame()

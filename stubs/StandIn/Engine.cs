@@ -31,7 +31,7 @@ namespace StandIn
         static readonly List<Component> startQueue = new List<Component>();
         static readonly List<LogEntry> logs = new List<LogEntry>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
-        static double time, unscaledTime;
+        static double time, unscaledTime, fixedTime;
         internal static int Suspend;
 
         internal sealed class Invocation { public MonoBehaviour owner; public string method; public double time; public float repeat; }
@@ -98,7 +98,7 @@ namespace StandIn
             for (int i = 0; i < frames; i++) Step();
         }
 
-        /// <summary>Runs one frame: Start, Update, invokes, coroutines, Tick, LateUpdate, end-of-frame coroutines, destroys, async operations.</summary>
+        /// <summary>Runs one frame: Start, FixedUpdate (each fixed step due), Update, invokes, coroutines, Tick, LateUpdate, end-of-frame coroutines, destroys, async operations.</summary>
         public static void Step()
         {
             float dt = DeltaTime, sdt = dt * Time.timeScale;
@@ -109,6 +109,13 @@ namespace StandIn
             Time.timeSinceLevelLoad += sdt;
 
             RunStarts();
+            // Fixed steps of Time.fixedDeltaTime catch up with game time; during them deltaTime reads the fixed step.
+            for (; fixedTime + Time.fixedDeltaTime <= time + 1e-6; fixedTime += Time.fixedDeltaTime)
+            {
+                Time.deltaTime = Time.fixedDeltaTime;
+                CallLoop(2);
+            }
+            Time.deltaTime = sdt;
             CallLoop(0);
             RunInvokes();
             RunCoroutines(false);
@@ -154,7 +161,7 @@ namespace StandIn
             PlayerPrefs.ResetState();
             Resources.ResetState();
             Application.ResetState();
-            time = unscaledTime = 0;
+            time = unscaledTime = fixedTime = 0;
             Time.frameCount = 0; Time.deltaTime = Time.unscaledDeltaTime = Time.time = Time.unscaledTime = Time.realtimeSinceStartup = Time.timeSinceLevelLoad = 0;
             Time.timeScale = 1; Time.fixedDeltaTime = 0.02f;
             DeltaTime = 1f / 60f;
@@ -303,7 +310,7 @@ namespace StandIn
         }
 
         static readonly Dictionary<Type, MethodInfo[]> loopMethods = new Dictionary<Type, MethodInfo[]>();
-        // Update (0) or LateUpdate (1) on every started, enabled MonoBehaviour of an active object.
+        // Update (0), LateUpdate (1) or FixedUpdate (2) on every started, enabled MonoBehaviour of an active object.
         static void CallLoop(int which)
         {
             foreach (var c in comps.ToArray())
@@ -311,7 +318,7 @@ namespace StandIn
                 if (!(c is MonoBehaviour) || !c.started || !c.enableRan || c.destroyed) continue;
                 var t = c.GetType();
                 if (!loopMethods.TryGetValue(t, out var ms))
-                    loopMethods[t] = ms = new[] { FindMethod(t, "Update", 0), FindMethod(t, "LateUpdate", 0) };
+                    loopMethods[t] = ms = new[] { FindMethod(t, "Update", 0), FindMethod(t, "LateUpdate", 0), FindMethod(t, "FixedUpdate", 0) };
                 if (ms[which] == null) continue;
                 try { ms[which].Invoke(c, null); }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, c); }

@@ -424,12 +424,19 @@ public class DialogueMediaTests : GameTest, IDisposable
         });
         Scenes.Set(flashback, "_winObject", ev);
         var video = VideoOutputs();
-        var text = (TMP_Text)typeof(VideoController).GetField("_dummyVideoTextOutput", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(video);
+        var player = video.GetComponent<UnityEngine.Video.VideoPlayer>();
+        var output = video.transform.Find("Output");
+        // the clips the video assets reference
+        var clips = new[] { "Flash1", "Flash2" }.Select(key => Resources.Load<VideoData>("VideoSettings/Flashbacks/" + key + ".asset").VideoClip = new UnityEngine.Video.VideoClip(2, 640, 360)).ToArray();
         flashback.gameObject.SetActive(true);
-        foreach (var clip in new[] { "Flash1", "Flash2" })
+        foreach (var clip in clips)
         {
-            Until(() => video.IsPlaying && text.text == clip, clip);
+            Until(() => player.clip == clip && player.time >= 2, "a clip at its loop point");
+            Frames(120);
+            Assert.False(player.isPlaying); // paused, its picture drifting, until clicked
+            Assert.True(output.localScale.x > 1);
             Click(flashback);
+            Assert.Equal(Vector3.one, output.localScale);
         }
         Done(ev);
         Assert.True(SaverAdapter.GetBool("Flashback" + BootScene.FirstSceneStandartLevel));
@@ -478,6 +485,51 @@ public class DialogueMediaTests : GameTest, IDisposable
         Assert.True(completed);
         Assert.False(comic.gameObject.activeSelf);
         Assert.Equal(0, second.alpha);
+    }
+
+    [Fact]
+    public void Comic_picked_in_the_replay_list_loads_by_address_plays_through_and_is_dropped()
+    {
+        Asset("Localization/Comics", "{'storm':'The Storm'}");
+        Shop.ItemsListWindow list = null;
+        Button open = null;
+        Boot(scene =>
+        {
+            var prefabs = Scenes.Obj("Prefabs", null, false).transform; // assets stay asleep
+            var comic = Ui<ComicsController>("StormComic", prefabs);
+            comic.gameObject.AddComponent<CanvasGroup>();
+            var frame = Ui<CanvasGroup>("Frame", comic.transform);
+            frame.alpha = 0;
+            Scenes.Set(comic, "_frames", new List<ComicsTask> { Scenes.Set(frame.gameObject.AddComponent<ComicsTask>(), "_type", ComicsTaskType.alpha) });
+            Scenes.Set(comic, "_subtitleCanvasGroup", Ui<CanvasGroup>("SubtitlePanel", comic.transform));
+            Scenes.Set(comic, "_winObject", Scenes.Obj("Seen", comic.transform, false));
+            Engine.RegisterPrefab("Comics/Storm", comic.gameObject);
+            var item = Ui<WI.Comics.ComicsReplayWindowItem>("Item", prefabs);
+            Scenes.Set(item, "_txtName", Ui<TextMeshProUGUI>("Name", item.transform));
+            Scenes.Set(item, "_playBtn", Ui<Button>("Play", item.transform));
+            list = Ui<Shop.ItemsListWindow>("ComicsList", null);
+            foreach (var (field, value) in new (string, object)[] { ("_canvasGroup", list.gameObject.AddComponent<CanvasGroup>()),
+                ("_lotsContainer", Ui<VerticalLayoutGroup>("Lots", list.transform)), ("_lotPrefab", item), ("_btnClose", Ui<Button>("Close", list.transform)) })
+                Scenes.Set(list, field, value);
+            var replay = Scenes.Set(Ui<WI.Comics.ComicsReplayController>("ComicsReplay", null), "_listWindow", list);
+            Scenes.Set(replay, "_comicsDatas", new[] { new WI.Comics.ComicsReplayController.ComicsData { Id = "storm",
+                AssetReference = new UnityEngine.AddressableAssets.AssetReferenceGameObject("Comics/Storm") } });
+            open = Ui<Button>("ComicsButton", null);
+            open.onClick.AddListener(replay.Show); // the menu button's listener
+        });
+        Click(open);
+        var entry = list.GetComponentInChildren<WI.Comics.ComicsReplayWindowItem>();
+        Assert.Equal("The Storm", entry.GetComponentInChildren<TMP_Text>().text);
+        Click(entry.transform.Find("Play"));
+        var played = Object.FindObjectOfType<ComicsController>(); // the instance, not the asleep asset
+        Assert.True(played.gameObject.activeInHierarchy);
+        var shown = played.GetComponentInChildren<ComicsTask>().GetComponent<CanvasGroup>();
+        Frames();
+        Click(played);
+        Until(() => shown.alpha == 1, "the comic's frame");
+        Click(played);
+        Until(() => !played, "the played comic to be destroyed");
+        NoErrors();
     }
 
     [Fact]

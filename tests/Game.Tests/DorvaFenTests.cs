@@ -404,6 +404,11 @@ public class DorvaFenTests : MgTest
     static void LazyDrop(Component piece, Component target)
     {
         Click(piece);
+        DropOn(target);
+    }
+
+    static void DropOn(Component target)
+    {
         Frames(2);
         UnityEngine.EventSystems.ExecuteEvents.Execute(target.gameObject, Pointer(target.gameObject), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
         StandIn.Engine.PointerPressed = true;
@@ -568,7 +573,6 @@ public class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    static string Helpers2() => Utilities.Helpers.GetMouseWorldPosition2D().ToString();
     static void PointAt(Vector3 world) => StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(world);
 
     // ---- row 156: Breaking lock 2 ----
@@ -577,8 +581,6 @@ public class DorvaFenTests : MgTest
     {
         const string name = "mg_breakinglock2";
         PointerEventsHandler hairpin = null;
-        var saved = new DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage.State { CorrectAngles = new() { 45 },
-            CellsXPositions = new() { new DorvaFen.mmg_breakinglock2.Scripts.CellPosition() } };
         PlayMg(name, s =>
         {
             var stage = One<DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage>(name);
@@ -586,19 +588,309 @@ public class DorvaFenTests : MgTest
             With(stage, ("_hairClip", hairpin), ("_cells", new[] { Piece<Transform>(stage, "Cell") }), ("_brooch", Piece<Transform>(stage, "Brooch")), ("_boltez", Piece<Transform>(stage, "Boltez")),
                 ("_well", Piece<Transform>(stage, "Well")), ("_hairClipGroup", Piece<CanvasGroup>(stage, "HairGroup")), ("_arrows", Piece<CanvasGroup>(stage, "Arrows")),
                 ("_cellsGroup", Piece<CanvasGroup>(stage, "Cells")), ("_cellsMoving", new AudioClip[1]));
-        }, saved);
-        PointAt(new Vector3(3, 3));   // 45 degrees from the hairpin
+        });
+        var angle = Newtonsoft.Json.JsonConvert.DeserializeObject<DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage.State>(SavedState(name).GetSerializedStageState(0)).CorrectAngles[0] * Mathf.Deg2Rad;
+        PointAt(new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * 3);   // the cell's angle, seen from the hairpin
         Click(hairpin);
-        var st0 = hairpin.transform.parent.GetComponent<DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage>();
-        st0.GetType().GetMethod("RotateHairClip", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).Invoke(st0, new object[] { new Vector2(3, 3) });
-        var before = hairpin.transform.eulerAngles.z;
-        hairpin.transform.Rotate(Vector3.forward, 4.5f);
-        System.IO.File.WriteAllText("/tmp/mg7/y.txt", before + " " + hairpin.transform.eulerAngles.z + " " + Mathf.Atan2(3, 3) + " " + string.Join(",", ((System.Collections.IEnumerable)typeof(LockController).GetField("_lockerObjects", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(LockController.Instance)).Cast<object>()));
+        Wait(6f);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    /// <summary>A drag of target sending the given deltas as drag events, then its end.</summary>
+    static void DragBy(GameObject target, params Vector2[] deltas)
+    {
+        var data = Pointer(target);
+        data.pointerDrag = target;
+        UnityEngine.EventSystems.ExecuteEvents.Execute(target, data, UnityEngine.EventSystems.ExecuteEvents.beginDragHandler);
+        foreach (var d in deltas)
+        {
+            data.delta = d;
+            data.position += d;
+            UnityEngine.EventSystems.ExecuteEvents.Execute(target, data, UnityEngine.EventSystems.ExecuteEvents.dragHandler);
+            Frames();
+        }
+        UnityEngine.EventSystems.ExecuteEvents.Execute(target, data, UnityEngine.EventSystems.ExecuteEvents.endDragHandler);
+    }
+
+    // ---- row 159: Improve altar ----
+    [Fact]
+    public void Row159_ImproveAltar_figure_slid_to_its_corner()
+    {
+        const string name = "mg_improvealtar";
+        DorvaFen.mmg_improvealtar.Scripts.Figure figure = null;
+        PlayMg(name, s =>
+        {
+            var stage = One<DorvaFen.mmg_improvealtar.Scripts.MmgImproveAltarStageController>(name);
+            var corners = Many<DorvaFen.mmg_improvealtar.Scripts.Corner>(stage, "Corner", 2);
+            corners[1].transform.localPosition = new Vector3(100, 0);
+            var blue = DorvaFen.mmg_improvealtar.Scripts.FigureType.Blue;
+            var none = DorvaFen.mmg_improvealtar.Scripts.FigureType.None;
+            With(corners[0], ("_cornerInfo", new DorvaFen.mmg_improvealtar.Scripts.CornerInfo { StartFigureType = blue, CorrectFigureType = none }), ("_endCorners", new List<DorvaFen.mmg_improvealtar.Scripts.Corner> { corners[1] }));
+            With(corners[1], ("_cornerInfo", new DorvaFen.mmg_improvealtar.Scripts.CornerInfo { StartFigureType = none, CorrectFigureType = blue }), ("_endCorners", new List<DorvaFen.mmg_improvealtar.Scripts.Corner> { corners[0] }));
+            figure = With(Piece<DorvaFen.mmg_improvealtar.Scripts.Figure>(stage, "Figure"), ("_particle", Piece<ParticleSystem>(stage, "Particle")), ("_outline", Scenes.Obj("Outline", stage.transform, false)), ("_figureType", blue));
+            With(stage, ("_figures", With(Piece<DorvaFen.mmg_improvealtar.Scripts.FiguresController>(stage, "Figures"), ("_corners", corners.ToList()),
+                ("_figures", new List<DorvaFen.mmg_improvealtar.Scripts.Figure> { figure }), ("_speed", 1f))), ("_crystal", Piece<CanvasGroup>(stage, "Crystal")));
+        });
+        DragBy(figure.gameObject, new Vector2(20, 0), new Vector2(20, 0));
         Wait(1f);
-        var st = hairpin.transform.parent.GetComponent<DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage>();
-        System.IO.File.WriteAllText("/tmp/mg7/x.txt", hairpin.transform.eulerAngles.z + " " + Time.fixedDeltaTime + " " + Helpers2() + " " + st.GetType().GetField("_dragCoroutine", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(st) + " " + hairpin.transform.position + " " + Mathf.DeltaAngle(0, 45) + " " + Quaternion.AngleAxis(4.5f, Vector3.forward).eulerAngles + " " + st.GetType().GetField("_rotationSpeed", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(st));
-        Wait(5f);
-        Dump();
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 161: Proof (phone pages) ----
+    [Fact]
+    public void Row161_Proof_page_turned_and_clues_dropped_into_slots()
+    {
+        const string name = "mg_proof";
+        DorvaFen.mmg_proof.Scripts.PuzzleGroup[] groups = null;
+        PlayMg(name, s =>
+        {
+            var stage = One<DorvaFen.mmg_proof.Scripts.MmgProofStage>(name);
+            groups = Enumerable.Range(0, 2).Select(i => With(new DorvaFen.mmg_proof.Scripts.PuzzleGroup(),
+                ("_button", With(Piece<DorvaFen.mmg_proof.Scripts.MmgProofPhoneButton>(stage, "Button" + i), ("_add", Piece<Image>(stage, "Add" + i)))),
+                ("_piece", With(Piece<DorvaFen.mmg_proof.Scripts.MmgProofPiece>(stage, "Piece" + i), ("_image", Piece<Image>(stage, "PieceImage" + i)))),
+                ("_slot", With(Piece<DorvaFen.mmg_proof.Scripts.MmgProofSlot>(stage, "Slot" + i), ("_item", Piece<Image>(stage, "Item" + i)))),
+                ("_page", Piece<CanvasGroup>(stage, "Page" + i)))).ToArray();
+            With(stage, ("_puzzleGroups", groups), ("_phone", Piece<CanvasGroup>(stage, "Phone")));
+        });
+        Click(groups[1].GetButton);
+        Wait(1f);
+        Assert.True(groups[1].GetPage.gameObject.activeSelf);
+        foreach (var g in groups.Reverse()) LazyDrop(g.GetPiece, g.GetSlot);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 162: Restore paintings ----
+    [Fact]
+    public void Row162_RestorePaintings_fragment_dropped_on_an_occupied_frame_swaps()
+    {
+        const string name = "mg_restorepaintings";
+        DorvaFen.mmg_restorepaintings.Scripts.SwapContainer[] frames = null;
+        PlayMg(name, s =>
+        {
+            var stage = One<DorvaFen.mmg_restorepaintings.Scripts.MmgRestorePaintingsStage>(name);
+            frames = Enumerable.Range(0, 2).Select(i => new DorvaFen.mmg_restorepaintings.Scripts.SwapContainer { CorrectIndex = 1 - i,
+                SwapItem = With(Piece<DorvaFen.mmg_restorepaintings.Scripts.MmgRestorePaintingSwapItem>(stage, "Fragment" + i), ("_image", Piece<Image>(stage, "FragmentImage" + i))),
+                Container = With(Piece<DorvaFen.mmg_restorepaintings.Scripts.MmgRestorePaintingsContainer>(stage, "Frame" + i), ("_swapItemBase", Piece<Transform>(stage, "Base" + i)),
+                    ("_painting", Piece<Image>(stage, "Painting" + i))) }).ToArray();
+            With(stage, ("_swapContainers", frames), ("_tempParent", stage.transform), ("_paintings", Piece<CanvasGroup>(stage, "Paintings")));
+        });
+        LazyDrop(frames[0].SwapItem, frames[1].Container);   // the fragment there is picked up in exchange
+        DropOn(frames[0].Container);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 145: Interim result notebook ----
+    [Fact]
+    public void Row145_InterimResult_page_turned_and_photo_dropped_in_its_slot()
+    {
+        const string name = "mg_interimresult";
+        DorvaFen.mg_interimresult.Scripts.MgInterimResultPiece photo = null;
+        DorvaFen.mg_interimresult.Scripts.MgInterimResultSlot slot = null;
+        Button right = null;
+        CanvasGroup[] pages = null;
+        PlayMg(name, s =>
+        {
+            var stage = One<DorvaFen.mg_interimresult.Scripts.MgInterimResultStage>(name);
+            var ui = new GameObject("Notebook", typeof(RectTransform));
+            ui.transform.SetParent(stage.transform, false);
+            var scroll = Piece<ScrollRect>(ui.transform, "Scroll");
+            var content = Scenes.Obj("Content", Scenes.Obj("Viewport", scroll.transform).transform).GetComponent<RectTransform>();
+            scroll.content = content;
+            photo = With(Piece<DorvaFen.mg_interimresult.Scripts.MgInterimResultPiece>(content, "Photo"), ("_image", Piece<Image>(content, "PhotoImage")));
+            slot = With(Piece<DorvaFen.mg_interimresult.Scripts.MgInterimResultSlot>(ui.transform, "Slot"), ("_text", Piece<TMPro.TextMeshProUGUI>(ui.transform, "Text")));
+            pages = Many<CanvasGroup>(ui.transform, "Page", 2);
+            With(stage, ("_puzzlesGroups", new[] { With(new DorvaFen.mg_interimresult.Scripts.PuzzlesGroups(), ("_piece", photo), ("_slot", slot)) }), ("_pages", pages),
+                ("_photoScroll", scroll), ("_slider", Piece<Slider>(ui.transform, "Slider")), ("_upButton", Piece<Button>(ui.transform, "Up")), ("_downButton", Piece<Button>(ui.transform, "Down")),
+                ("_leftButton", Piece<Button>(ui.transform, "Left")), ("_rightButton", right = Piece<Button>(ui.transform, "Right")),
+                ("_verticalLayout", content.gameObject.AddComponent<VerticalLayoutGroup>()), ("_noteBook", ui.AddComponent<CanvasGroup>()));
+        });
+        Click(right);
+        Wait(1f);
+        Assert.True(pages[1].gameObject.activeSelf);
+        LazyDrop(photo, slot);
+        Wait(0.5f);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 154: To koalas maze (two stages) ----
+    static (DorvaFen.mg_tokoalas.Scripts.MgToKoalasMovingCharacter, Transform, DorvaFen.mg_tokoalas.Scripts.MgToKoalasCross) Maze<S>(MgManager mg, string stageName, float y, bool withCross)
+        where S : AMgStageControllerBase
+    {
+        var stage = Stage<S>(mg, stageName);
+        var start = Piece<Transform>(stage, "Start");
+        start.position = new Vector3(0, y);
+        var end = Piece<BoxCollider2D>(stage, "End", typeof(DorvaFen.mg_tokoalas.Scripts.MgToKoalasMazeEnd));
+        end.isTrigger = true;
+        end.size = Vector2.one * 0.5f;
+        end.transform.position = new Vector3(3, y);
+        var body = Piece<Rigidbody2D>(stage, "Character", typeof(CircleCollider2D));
+        body.bodyType = RigidbodyType2D.Kinematic;
+        body.GetComponent<CircleCollider2D>().radius = 0.1f;
+        var character = With(body.gameObject.AddComponent<DorvaFen.mg_tokoalas.Scripts.MgToKoalasMovingCharacter>(), ("_rigidbody", body), ("_image", Piece<Image>(stage, "Image")));
+        var crosses = new List<DorvaFen.mg_tokoalas.Scripts.MgToKoalasCross>();
+        if (withCross)
+        {
+            var box = Piece<BoxCollider2D>(stage, "Cross");
+            box.isTrigger = true;
+            box.transform.position = new Vector3(1.5f, y);
+            crosses.Add(With(box.gameObject.AddComponent<DorvaFen.mg_tokoalas.Scripts.MgToKoalasCross>(), ("_crossAngle", new DorvaFen.mg_tokoalas.Scripts.CrossAngle()), ("_collider", box)));
+        }
+        With(stage, ("_character", character), ("_crossesGroup", Piece<CanvasGroup>(stage, "Crosses")), ("_mazeStart", start), ("_mazeEnd", end.transform), ("_crosses", crosses));
+        if (stage is DorvaFen.mg_tokoalas.Scripts.MgToKoalasFirstStage) With(stage, ("_maze", Piece<CanvasGroup>(stage, "Maze")));
+        return (character, end.transform, crosses.FirstOrDefault());
+    }
+
+    static void DragTo(Component character, Vector3 world)
+    {
+        var data = Pointer(character.gameObject, CameraController.Instance.Camera.WorldToScreenPoint(world));
+        UnityEngine.EventSystems.ExecuteEvents.Execute(character.gameObject, data, UnityEngine.EventSystems.ExecuteEvents.dragHandler);
+        Wait(1f);
+        UnityEngine.EventSystems.ExecuteEvents.Execute(character.gameObject, data, UnityEngine.EventSystems.ExecuteEvents.endDragHandler);
+    }
+
+    [Fact]
+    public void Row154_ToKoalas_character_led_through_a_crossing_to_the_end_twice()
+    {
+        const string name = "mg_tokoalas";
+        (DorvaFen.mg_tokoalas.Scripts.MgToKoalasMovingCharacter character, Transform end, DorvaFen.mg_tokoalas.Scripts.MgToKoalasCross cross) first = default, second = default;
+        PlayMg(name, s =>
+        {
+            var mg = BuildMg<MgStagedManager>(name);
+            first = Maze<DorvaFen.mg_tokoalas.Scripts.MgToKoalasFirstStage>(mg, "Stage1", 0, true);
+            second = Maze<DorvaFen.mg_tokoalas.Scripts.MgToKoalasSecondStage>(mg, "Stage2", 5, false);
+        });
+        DragTo(first.character, first.end.position);
+        Assert.Equal(90, first.cross.GetCrossAngle.CurrentAngle);   // the crossing turned as the character went through
+        Wait(1f);
+        DragTo(second.character, second.end.position);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    /// <summary>A UI root (RectTransform) under parent, so the objects built under it are UI objects.</summary>
+    static Transform Ui(Component parent, string name)
+    {
+        var ui = new GameObject(name, typeof(RectTransform));
+        ui.transform.SetParent(parent.transform, false);
+        return ui.transform;
+    }
+
+    static T Trigger<T>(Transform parent, string name, Vector3 position) where T : Collider2D
+    {
+        var c = Piece<T>(parent, name);
+        c.isTrigger = true;
+        c.transform.position = position;
+        return c;
+    }
+
+    // ---- row 136: Castle scheme ----
+    [Fact]
+    public void Row136_CastleScheme_piece_slides_through_a_free_slot_to_the_wall()
+    {
+        const string name = "mg_castlescheme";
+        DorvaFen.mg_castlescheme.Scripts.MgCastleSchemePiece piece = null;
+        PlayMg(name, s =>
+        {
+            var stage = One<DorvaFen.mg_castlescheme.Scripts.MgCastleSchemeStage>(name);
+            var ui = Ui(stage, "Scheme");
+            var slots = new[] { 0f, 2f }.Select((x, i) => Trigger<BoxCollider2D>(ui, "Slot" + i, new Vector3(x, 0)).gameObject.AddComponent<DorvaFen.mg_castlescheme.Scripts.MgCastleSchemeSlot>()).ToArray();
+            Trigger<BoxCollider2D>(ui, "Wall", new Vector3(3.5f, 0));
+            var add = Piece<Image>(ui, "Add");
+            add.rectTransform.sizeDelta = Vector2.one * 0.5f;   // the scheme's scale: slots 2 units apart
+            piece = With(Piece<DorvaFen.mg_castlescheme.Scripts.MgCastleSchemePiece>(ui, "Piece", typeof(CircleCollider2D), typeof(Rigidbody2D)), ("_add", add));
+            piece.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            piece.GetComponent<CircleCollider2D>().radius = 0.1f;
+            With(stage, ("_pieceGroups", new[] { With(new DorvaFen.mg_castlescheme.Scripts.PieceGroup(), ("_piece", piece), ("_correctSlotId", 1)) }), ("_slots", slots),
+                ("_slotsGroup", Piece<CanvasGroup>(stage, "Slots")), ("_pieceMovementSpeed", 6f));
+        });
+        PointAt(Vector3.zero);
+        Click(piece);
+        Frames(2);
+        PointAt(new Vector3(2, 0));   // flicked to the right
+        StandIn.Engine.PointerPressed = true;
+        Frames(2);
+        StandIn.Engine.PointerPressed = false;
+        Wait(1f);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 137: Coin distribution ----
+    [Fact]
+    public void Row137_CoinDistribution_sliders_aim_at_the_target_and_the_throw_hits()
+    {
+        const string name = "mg_coindistribution";
+        Slider[] sliders = null;
+        PointerEventsHandler back = null;
+        PlayMg(name, s =>
+        {
+            var stage = One<DorvaFen.mg_coindistribution.Scripts.MgCoinDistributionStage>(name);
+            var ui = Ui(stage, "Field");
+            back = Piece<PointerEventsHandler>(ui, "Back");
+            ((RectTransform)back.transform).sizeDelta = Vector2.one * 400;
+            var aimImage = Piece<Image>(ui, "AimImage");
+            aimImage.rectTransform.sizeDelta = Vector2.one * 20;
+            sliders = Many<Slider>(ui, "Slider", 3);
+            var target = With(new DorvaFen.mg_coindistribution.Scripts.TargetGroup { EndSteps = new() }, ("Target", Piece<Transform>(ui, "Target")), ("_windDirection", 1));
+            With(stage, ("_sliders", sliders), ("_aim", With(Piece<DorvaFen.mg_coindistribution.Scripts.MgCoinDistributionAim>(ui, "Aim"), ("_image", aimImage))), ("_targetGroups", new[] { target }),
+                ("_backInput", back), ("_stageGroup", Piece<CanvasGroup>(stage, "Group")), ("_windBarFill", Piece<Image>(Ui(stage, "WindBar"), "Fill")),
+                ("_windAnimations", new[] { new DorvaFen.mg_coindistribution.Scripts.WindAnimations { RightWindAnimations = new(), LeftWindAnimations = new() } }));
+        });
+        sliders[0].value = 0.5f;   // up to the target's height
+        sliders[1].value = 0.5f;   // across to it
+        Click(back);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 138: Constance's story (two stages: story, then swaps) ----
+    static (PointerEventsHandler next, DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItem[] items) StoryStage<S>(MgManager mg, string stageName, object animationNames)
+        where S : AMgStageControllerBase
+    {
+        var stage = Stage<S>(mg, stageName);
+        var swap = With(Piece<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapController>(stage, "Swap"), ("_tempParent", stage.transform), ("_wrongZone", Piece<PointerEventsHandler>(stage, "WrongZone")));
+        var containers = Many<DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryContainer>(stage, "Container", 2);
+        var items = containers.Select(c => With(Piece<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItem>(c, "Picture"), ("_pointerEnterHandler", Piece<PointerEnterHandler>(c, "Enter")),
+            ("_swapItemInfo", new DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItemInfo()), ("_outLine", Scenes.Obj("Outline", c.transform)), ("_light", Scenes.Obj("Light", c.transform)),
+            ("_correctOutLine", Scenes.Obj("CorrectOutline", c.transform, false)), ("_correctLight", Scenes.Obj("CorrectLight", c.transform, false)), ("_clickLight", Scenes.Obj("Click", c.transform, false)))).ToArray();
+        for (int i = 0; i < 2; i++) With(containers[i], ("_swapItem", items[i]));
+        var next = Piece<PointerEventsHandler>(stage, "Next");
+        var dialogue = With(Piece<DorvaFen.mg_constancesstory.Scripts.DialogueTranscription>(stage, "Transcription"), ("_textField", Piece<TMPro.TextMeshProUGUI>(stage, "Text")),
+            ("_nextDialogueLineButton", next), ("_previousDialogueLineButton", Piece<PointerEventsHandler>(stage, "Previous")), ("_nextDialogueLineButtonLight", Scenes.Obj("NextLight", stage.transform, false)),
+            ("_dialogues", new List<DorvaFen.mg_constancesstory.Scripts.Dialogue> { With(new DorvaFen.mg_constancesstory.Scripts.Dialogue(), ("_audioClips", new List<AudioClip>()), ("_localizationKeys", new List<string> { "line" })) }));
+        animationNames.GetType().GetField("ConstanceLipSyncs").SetValue(animationNames, new[] { "lipsync" });
+        With(stage, ("_swapElements", Piece<CanvasGroup>(stage, "SwapElements")), ("_dialoguePanel", Piece<CanvasGroup>(stage, "DialoguePanel")), ("_swapController", swap),
+            ("_containersInfo", containers.Select((c, i) => new DorvaFen.mg_constancesstory.Scripts.ContainersInfo { Container = c, CorrectContainer = containers[1 - i] }).ToList()),
+            (typeof(S) == typeof(DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryFirstStage) ? "_firstStageAnimationNames" : "_secondStageAnimationNames", animationNames),
+            ("_main", Piece<Spine.Unity.SkeletonAnimation>(stage, "Constance")), ("_dialogueTranscription", dialogue));
+        return (next, items);
+    }
+
+    [Fact]
+    public void Row138_ConstancesStory_story_heard_then_pictures_swapped_twice()
+    {
+        const string name = "mg_constancesstory";
+        (PointerEventsHandler next, DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItem[] items)[] stages = null;
+        PlayMg(name, s =>
+        {
+            var mg = BuildMg<DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryStagedManager>(name);
+            stages = new[] { StoryStage<DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryFirstStage>(mg, "Stage1", new DorvaFen.mg_constancesstory.Scripts.FirstStageAnimationNames()),
+                StoryStage<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySecondStage>(mg, "Stage2", new DorvaFen.mg_constancesstory.Scripts.SecondStageAnimationNames()) };
+            With(stages[1].next.transform.parent.GetComponent<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySecondStage>(), ("_onEnableEvent", mg.WinAction.GetComponent<OnEnableEvent>()));
+        });
+        foreach (var (next, items) in stages)
+        {
+            Click(next);          // the story's last line: on to the pictures
+            Wait(2f);
+            Click(items[0]);
+            Click(items[1]);
+            Wait(2f);
+        }
         AssertWon(name);
         NoErrors();
     }

@@ -125,6 +125,42 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
+    // ---- 48 Fish maze ----
+    [Fact]
+    public void Fishmaze_turning_the_flap_drops_the_fish_onto_the_goal_then_the_exit()
+    {
+        MG.Fishmaze.MmgFishmazeButton flapButton = null;
+        Transform fish = null, goal = null;
+        PlayMg("mg_fishmaze", _ =>
+        {
+            var stage = Staged<MG.Fishmaze.MmgFishmazeStage>("mg_fishmaze");
+            var maze = Piece<Transform>(stage, "maze");
+            // The fish falls onto a flap hinged at (-1, 1.5); turned down by 90 degrees the flap hangs clear of the fish's line,
+            // which runs through the goal at (0, 0) to the exit at (0, -3).
+            var fishCtrl = Piece<MG.Fishmaze.MmgFishmazeFishController>(maze, "fish", typeof(Rigidbody2D), typeof(CircleCollider2D));
+            (fish = fishCtrl.transform).localPosition = new Vector3(0, 3);
+            var flap = Piece<MG.Fishmaze.MmgFishmazeObstaclesController>(maze, "flap", typeof(Rigidbody2D), typeof(BoxCollider2D));
+            flap.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            flap.transform.localPosition = new Vector3(-1, 1.5f);
+            (flap.GetComponent<BoxCollider2D>().offset, flap.GetComponent<BoxCollider2D>().size) = (new Vector2(1, 0), new Vector2(2.5f, 0.2f));
+            var goalCollider = Piece<CircleCollider2D>(maze, "goal");
+            (goal, goalCollider.radius) = (goalCollider.transform, 0.3f);
+            var exit = Piece<BoxCollider2D>(maze, "exit");
+            exit.transform.localPosition = new Vector3(0, -3);
+            var buttons = new[] { "up", "down", "flapButton" }.Select(n => Piece<MG.Fishmaze.MmgFishmazeButton>(stage, n, typeof(CanvasGroup))).ToArray();
+            flapButton = buttons[2];
+            With(stage, ("_maze", maze), ("_fish", fishCtrl), ("_obstacles", new[] { flap }), ("_startObstaclesAngles", new[] { 0 }), ("_exit", exit), ("_collectible", goalCollider),
+                ("_startPlayerPosition", new Vector2(0, 3)), ("_obstaclesButtons", new[] { flapButton }), ("_mazeButtonUp", buttons[0]), ("_mazeButtonDown", buttons[1]),
+                ("_obstaclesRotationSounds", new AudioClip[0]));
+        });
+        Frames(60);
+        Assert.Equal(2.1f, fish.localPosition.y, 2);   // resting on the flap
+        Click(flapButton);
+        AssertWon("mg_fishmaze");
+        Assert.Equal(fish, goal.parent);   // the goal rides with the fish
+        NoErrors();
+    }
+
     // ---- 49 Fixing generator ----
     [Fact]
     public void Fixinggenerator_connector_dragged_into_place_lights_the_path_to_the_end()

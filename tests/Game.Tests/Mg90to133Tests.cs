@@ -676,6 +676,7 @@ public class Mg90to133Tests : MgTest
                 {
                     var ray = Piece<MG.Signaltodorian.MgSignaltodorianLightRay>(cg, "ray", typeof(BoxCollider2D), typeof(Image), typeof(Rigidbody2D));
                     ray.GetComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
+                    ray.GetComponent<Rigidbody2D>().gravityScale = 0;
                     rays = new[] { ray };
                 }
                 return new MG.Signaltodorian.MgSignaltodorianStage.MovingObject { Object = cg, LightRays = rays };
@@ -712,5 +713,237 @@ public class Mg90to133Tests : MgTest
         ClickAll(items[0], items[1]);
         Won("mg_skeletonarms");
         Assert.Equal("slot1", items[0].transform.parent.name);
+    }
+
+    // ---- 117 Snake catch ----
+    /// <summary>A 5x5 hex map: the figurine at 12, a lose cell at 11 (its first way out), a win cell at 13, a free cell at 6, obstacles elsewhere.</summary>
+    MG.Snakecatch.CellController[] Snakecatch()
+    {
+        MG.Snakecatch.CellController[] map = null;
+        Play("mg_snakecatch", _ =>
+        {
+            var stage = Staged<MG.Snakecatch.SnakecatchController>("mg_snakecatch");
+            var types = new Dictionary<int, MG.Snakecatch.cellType> { [6] = MG.Snakecatch.cellType.empty, [11] = MG.Snakecatch.cellType.lose, [12] = MG.Snakecatch.cellType.figurine, [13] = MG.Snakecatch.cellType.win };
+            map = Enumerable.Range(0, 25).Select(i =>
+            {
+                if (!types.ContainsKey(i)) return With(Piece<MG.Snakecatch.CellController>(stage, "cell" + i), ("_type", MG.Snakecatch.cellType.obstacle));
+                var cell = With(Piece<MG.Snakecatch.ActiveCellController>(stage, "cell" + i, typeof(Animator), typeof(BoxCollider2D)), ("_type", types[i]), ("_clickSounds", new List<AudioClip>()),
+                    ("_enterFirurineAnimationName", "enter"), ("_exitFirurineAnimationName", "exit"), ("_blockCellAnimationName", "block"));
+                cell.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip("enter", 0.2f), new AnimationClip("exit", 0.2f), new AnimationClip("block", 0.2f));
+                return (MG.Snakecatch.CellController)cell;
+            }).ToArray();
+            With(stage, ("_columns", 5), ("_rows", 5), ("_winCells", new List<MG.Snakecatch.ActiveCellController> { (MG.Snakecatch.ActiveCellController)map[13] }),
+                ("_loseCells", new List<MG.Snakecatch.CellController> { map[11] }), ("_map", map));
+        });
+        return map;
+    }
+
+    [Fact]
+    public void Snakecatch_blocking_the_way_to_the_lose_cell_sends_the_figurine_to_the_win_cell()
+    {
+        var map = Snakecatch();
+        ClickAll(map[11]);
+        Won("mg_snakecatch");
+    }
+
+    [Fact]
+    public void Snakecatch_leaving_the_lose_way_open_lets_the_figurine_out_and_the_map_restarts()
+    {
+        var map = Snakecatch();
+        ClickAll(map[6]);
+        Frames(60);
+        Assert.Equal(MG.Snakecatch.cellType.figurine, map[12].Type);
+        Assert.Equal(MG.Snakecatch.cellType.empty, map[6].Type);
+        ClickAll(map[11]);
+        Won("mg_snakecatch");
+    }
+
+    // ---- 118 Snatchy notes ----
+    [Fact]
+    public void Snatchynotes_piece_turned_upright_and_dragged_onto_its_slot_wins()
+    {
+        MG.SnatchyNote.DragObjectPuzzleMG piece = null;
+        Play("mg_snatchynotes", _ =>
+        {
+            var stage = Staged<MG.SnatchyNote.MmgSnatchyNotesStage>("mg_snatchynotes");
+            piece = With(Body<MG.SnatchyNote.DragObjectPuzzleMG>(stage, "piece", typeof(Image)), ("clickSounds", new List<AudioClip>()), ("startRotation", 270f));
+            var slot = With(Zone<MG.SnatchyNote.DropZonePuzzleMG>(stage, "slot", new Vector3(3, 2, 0)), ("_objectToWaitingFor", piece));
+            stage.PuzzlePieces = new List<MG.SnatchyNote.DragObjectPuzzleMG> { piece };
+            stage.PuzzleSlots = new List<MG.SnatchyNote.DropZonePuzzleMG> { slot };
+            stage.canvasGroup = stage.gameObject.AddComponent<CanvasGroup>();
+        });
+        Down(piece.gameObject);
+        Up(piece.gameObject);
+        Assert.Equal(0f, piece.transform.localEulerAngles.z, 1);
+        PointerAt(new Vector3(3, 2, 0));
+        Down(piece.gameObject);
+        Drag(piece.gameObject, default, default);
+        Frames(30);
+        Won("mg_snatchynotes");
+    }
+
+    // ---- 119 Staff complaints ----
+    [Fact]
+    public void Staffcomplaints_only_a_tile_beside_the_gap_slides_into_it()
+    {
+        Button[] tiles = null;
+        Play("mg_staffcomplaints", _ =>
+        {
+            var stage = Staged<MG.Staffcomplaints.MmgStaffcomplaintsStage>("mg_staffcomplaints");
+            var board = Piece<CanvasGroup>(stage, "board");
+            var at = new[] { new Vector3(0, 1, 0), new Vector3(1, 1, 0), new Vector3(0, 0, 0) };
+            tiles = at.Select((p, i) =>
+            {
+                var b = Btn(board, "tile" + i);
+                b.transform.localPosition = p;
+                b.onClick.AddListener(() => stage.OnTileClick(b.transform));
+                return b;
+            }).ToArray();
+            With(stage, ("_numberOfRows", 2), ("_numberOfColumns", 2), ("_tiles", tiles.Select(t => t.transform).ToArray()), ("_emptySlotIndex", 3),
+                ("_winSlotIndexes", new[] { 0, 1, 3 }), ("_tileMoveAudios", new List<AudioClip>()));
+        });
+        ClickAll(tiles[0]);
+        Assert.Equal(new Vector3(0, 1, 0), tiles[0].transform.localPosition);
+        ClickAll(tiles[2]);
+        Won("mg_staffcomplaints");
+        Assert.Equal(new Vector3(1, 0, 0), tiles[2].transform.localPosition);
+    }
+
+    // ---- 120 Starting mechanism ----
+    [Fact]
+    public void Startingmechanism_turning_the_maze_brings_the_exit_under_the_ball_which_falls_onto_it()
+    {
+        Button turn = null;
+        Play("mg_startingmechanism", _ =>
+        {
+            var stage = Staged<MG.StartingMechanism.MmgStartingMechanismStage>("mg_startingmechanism");
+            var maze = Piece<Transform>(stage, "maze");
+            var exit = Piece<BoxCollider2D>(maze, "exit");
+            exit.transform.localPosition = new Vector3(2, 0, 0);
+            var ball = Piece<MG.StartingMechanism.MmgStartingMechanismBall>(stage, "ball", typeof(CircleCollider2D), typeof(Rigidbody2D));
+            ball.GetComponent<Rigidbody2D>().constraints = RigidbodyConstraints2D.FreezeAll;
+            turn = Btn(stage, "turn");
+            turn.onClick.AddListener(() => stage.RotateTheMaze(-1));
+            With(stage, ("_maze", maze), ("_ball", ball), ("_holes", new MG.StartingMechanism.MmgStartingMechanismHole[0]), ("_exitCollider", exit));
+        });
+        ClickAll(turn);
+        Won("mg_startingmechanism");
+    }
+
+    // ---- 121 Stash ----
+    [Fact]
+    public void Stash_swapped_items_and_one_turned_by_its_slot_button_win()
+    {
+        MG.Stash.MmgStashSlot[] slots = null;
+        Play("mg_stash", _ =>
+        {
+            var stage = Staged<MG.Stash.MmgStashStage>("mg_stash");
+            var items = Enumerable.Range(0, 2).Select(i => Piece<Image>(stage, "item" + i).transform).ToArray();
+            slots = Enumerable.Range(0, 2).Select(i =>
+            {
+                var slot = Piece<MG.Stash.MmgStashSlot>(stage, "slot" + i);
+                slot.transform.localPosition = new Vector3(3 * i, 0, 0);
+                return With(slot, ("_targetItem", items[1 - i]), ("_targetRotation", 90f * i), ("_rotateBtn", Btn(slot, "rotate")), ("_deltaRotation", 90f), ("_selectionAdd", Piece<Image>(slot, "glow")));
+            }).ToArray();
+            With(stage, ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_items", items), ("_slots", slots));
+        });
+        ClickAll(slots[0], slots[1]);
+        Assert.False(SaverAdapter.CommonPlayerGetBool("replay_unlocked_mg_stash"));
+        ClickAll(slots[1].transform.Find("rotate"));
+        Won("mg_stash");
+    }
+
+    // ---- 122 Study legends ----
+    [Fact]
+    public void Studylegends_piece_dropped_on_its_map_cell_fills_the_cell()
+    {
+        MG.Studylegends.PuzzlePiece piece = null;
+        Play("mg_studylegends", _ =>
+        {
+            var stage = Staged<MG.Studylegends.StudylegendsController>("mg_studylegends");
+            stage.gameObject.AddComponent<CanvasGroup>();
+            piece = Piece<MG.Studylegends.PuzzlePiece>(stage, "piece", typeof(CanvasGroup), typeof(PolygonCollider2D), typeof(Rigidbody2D));
+            piece.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            var cell = Piece<MG.Studylegends.PuzzleCell>(stage, "cell", typeof(PolygonCollider2D));
+            cell.GetComponent<PolygonCollider2D>().isTrigger = true;
+            cell.transform.position = new Vector3(3, 2, 0);
+            With(cell, ("_image", Piece<Image>(cell, "image")), ("_piece", piece));
+            With(piece, ("_dropZone", cell));
+            With(stage, ("_cellsObjects", new List<MonoBehaviour> { cell }));
+        });
+        PickDrop(piece, new Vector3(3, 2, 0));
+        Won("mg_studylegends");
+        Assert.False(piece.gameObject.activeSelf);
+    }
+
+    // ---- 123 Subdue ghoul ----
+    [Fact]
+    public void Subdueghoul_slider_set_to_the_target_frequency_matches_the_wave()
+    {
+        Slider slider = null;
+        Play("mg_subdueghoul", _ =>
+        {
+            var stage = Staged<MG.SubdueGhoul.MgSubdueGhoul>("mg_subdueghoul");
+            slider = Piece<Slider>(stage, "slider");
+            MG.SubdueGhoul.SinewaveLine Line(string name) => With(Piece<MG.SubdueGhoul.SinewaveLine>(stage, name, typeof(LineRenderer)), ("_length", 1f), ("_pointsPerLength", 0.1f));
+            With(stage, ("_parameters", new[] { new MG.SubdueGhoul.MgSubdueGhoul.ParameterData { MinMax = new Vector2(0, 5), Target = 2, ValueErrorRange = 0.1f,
+                Control = With(Piece<MG.SubdueGhoul.ValueSliderControl>(stage, "control"), ("_slider", slider)) } }), ("_sineWaveRenderer", Line("wave")), ("_sineWaveTargetRenderer", Line("target")));
+        });
+        slider.value = 1;
+        Frames(30);
+        Assert.False(SaverAdapter.CommonPlayerGetBool("replay_unlocked_mg_subdueghoul"));
+        slider.value = 2;
+        Frames(60);
+        Won("mg_subdueghoul");
+    }
+
+    // ---- 124 Tarot cards ----
+    [Fact]
+    public void Tarotcards_wrong_card_turns_the_wheel_and_cards_in_the_shown_order_win()
+    {
+        Button[] cards = null;
+        Transform wheel = null;
+        Play("mg_tarotcards", _ =>
+        {
+            var stage = Staged<MG.Tarotcards.MgTarotcardsStage>("mg_tarotcards");
+            cards = Enumerable.Range(0, 2).Select(i =>
+            {
+                var card = With(Piece<MG.Tarotcards.MgTarotcardsSmallCard>(stage, "card" + i, typeof(Image), typeof(Button)), ("_bigCardSpriteIndex", i), ("_cap", Piece<Image>(stage, "cap" + i)));
+                card.GetComponent<Button>().onClick.AddListener(() => stage.OnSmallCardClick(card));
+                return card.GetComponent<Button>();
+            }).ToArray();
+            With(stage, ("_bigCard", With(Piece<MG.Tarotcards.MgTarotcardsBigCard>(stage, "big", typeof(Image)), ("_sprites", new Sprite[2]))), ("_smallCards", cards.Select(c => c.GetComponent<MG.Tarotcards.MgTarotcardsSmallCard>()).ToArray()),
+                ("_rotatingGroups", new[] { wheel = Piece<Transform>(stage, "wheel") }), ("_rotationStep", 90f));
+        });
+        ClickAll(cards[1]);
+        Frames(60);
+        Assert.Equal(90f, wheel.localEulerAngles.z, 1);
+        Assert.Equal(1f, cards[1].transform.parent.Find("cap1").GetComponent<Image>().color.a);
+        ClickAll(cards[0], cards[1]);
+        Won("mg_tarotcards");
+    }
+
+    // ---- 125 Team's things ----
+    [Fact]
+    public void Teamsthings_pieces_slid_through_the_centre_swap_their_ring_places()
+    {
+        Button[] pieces = null;
+        Play("mg_teamsthings", _ =>
+        {
+            var stage = Staged<MG.Teamsthings.MmgTeamsthingsStage>("mg_teamsthings");
+            pieces = Enumerable.Range(0, 2).Select(i =>
+            {
+                var b = Piece<Button>(stage, "piece" + i, typeof(CanvasGroup), typeof(Image));
+                b.transform.localPosition = new Vector3(4 * i - 2, 2, 0);
+                Piece<Image>(b, "focus");
+                b.onClick.AddListener(() => stage.OnObjectClick(b.transform));
+                return b;
+            }).ToArray();
+            With(stage, ("_objectsToMove", pieces.Select(p => p.transform).ToArray()), ("_winState", new[] { pieces[1].transform, pieces[0].transform }),
+                ("_centerPosition", Piece<Transform>(stage, "centre")));
+        });
+        ClickAll(pieces[0], pieces[1], pieces[0]);
+        Won("mg_teamsthings");
+        Assert.Equal(new Vector3(2, 2, 0), pieces[0].transform.localPosition);
     }
 }

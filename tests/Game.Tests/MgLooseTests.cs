@@ -57,6 +57,20 @@ public class MgLooseTests : MgTest
         Up(target, StandIn.Engine.PointerPosition);
     }
 
+    /// <summary>Click-pick/drop: a press on target picks it up, the pointer moves to world point to, the next press drops it.</summary>
+    static void PickAndDrop(GameObject target, Vector3 to)
+    {
+        PointAt(target.transform.position);
+        Down(target);
+        Frames(2);
+        PointAt(to);
+        Frames(2);
+        StandIn.Engine.PointerPressed = true;
+        Frames(2);
+        StandIn.Engine.PointerPressed = false;
+        Frames();
+    }
+
     // ---- row 166: Accident picture ----
     [Fact]
     public void Row166_AccidentPicture_questions_answered_then_piece_dragged_into_its_slot()
@@ -491,6 +505,357 @@ public class MgLooseTests : MgTest
         const string name = "mg_dummy";
         Play(name, _ => Scenes.Set(BuildMg<MgDummy>(name).WinAction.GetComponent<OnEnableEvent>(), "_isWaitingForLoad", true));  // it runs as the scene opens
         Until(() => PlayerInfo.Instance.IsEventDone(name, "win_" + name), "the win of " + name);
+        NoErrors();
+    }
+
+    // ---- row 178: Ghost fight (match-3) ----
+    [Fact]
+    public void Row178_GhostFight_matches_of_the_players_kind_fill_the_attack_bar()
+    {
+        const string name = "mg_ghostfight";
+        Board board = null;
+        Play(name, _ =>
+        {
+            UnityEngine.Random.InitState(7);
+            var mg = BuildMg<MgGhostFightManager>(name);
+            var prefabs = Scenes.Obj("Prefabs", mg.transform, false).transform;
+            board = Piece<Board>(mg, "Board");
+            GhostFightPanel Panel(string n, int type)
+            {
+                var panel = Piece<GhostFightPanel>(mg, n);
+                var row = Piece<GhostFightRow>(panel, "Row");
+                row.Row = Piece<Image>(row, "Fill");
+                row.Type = (PieceType)type;
+                panel.Rows = new List<GhostFightRow> { row };
+                return panel;
+            }
+            With(board, ("_tilePrefab", Piece<Tile>(prefabs, "Tile", typeof(BoxCollider2D))), ("_piecePrefabs", Enumerable.Range(0, 3).Select(t =>
+                With(Piece<GamePiece>(prefabs, "Piece" + t), ("_setPieceType", (PieceType)t), ("_particles", Piece<ParticleSystem>(prefabs.Find("Piece" + t), "Burst")))).ToArray()));
+            With(mg, ("_enemyPanel", Panel("Enemy", 1)), ("_playerPanel", Panel("Player", 0)), ("_match3Board", board),
+                ("_playerParticle", Piece<ParticleSystem>(mg, "PlayerVfx")), ("_enemyParticle", Piece<ParticleSystem>(mg, "EnemyVfx")));
+        });
+        for (int move = 0; move < 40 && !PlayerInfo.Instance.IsEventDone(name, "win_" + name); move++)
+        {
+            var (from, to) = Match3Move(board);
+            Down(from.gameObject);
+            ExecuteEvents.Execute(to.gameObject, Pointer(to.gameObject), ExecuteEvents.pointerEnterHandler);
+            Up(from.gameObject);
+            Wait(3);
+        }
+        AssertWon(name);
+        NoErrors();
+    }
+
+    /// <summary>A swap of two neighbouring tiles that makes a line of three, one of kind 0 if there is one, as a player would pick.</summary>
+    static (Tile, Tile) Match3Move(Board board)
+    {
+        var pieces = board.GetComponentsInChildren<GamePiece>();
+        int w = pieces.Max(p => p.XIndex) + 1, h = pieces.Max(p => p.YIndex) + 1;
+        var grid = new int[w, h];
+        foreach (var p in pieces) grid[p.XIndex, p.YIndex] = (int)p.SetPieceType;
+        int At(int x, int y) => x < 0 || y < 0 || x >= w || y >= h ? -1 : grid[x, y];
+        int Line(int x, int y)  // the kind of a line of three through (x, y), or -1
+        {
+            int t = grid[x, y];
+            for (int d = 0; d < 2; d++)
+            {
+                int dx = 1 - d, dy = d, n = 1;
+                for (int k = 1; At(x + dx * k, y + dy * k) == t; k++) n++;
+                for (int k = 1; At(x - dx * k, y - dy * k) == t; k++) n++;
+                if (n >= 3) return t;
+            }
+            return -1;
+        }
+        var tiles = board.GetComponentsInChildren<Tile>();
+        Tile T(int x, int y) => tiles.First(t => t.XIndex == x && t.YIndex == y);
+        (Tile, Tile) best = default;
+        for (int x = 0; x < w; x++)
+            for (int y = 0; y < h; y++)
+                foreach (var (x2, y2) in new[] { (x + 1, y), (x, y + 1) })
+                {
+                    if (At(x2, y2) < 0) continue;
+                    (grid[x, y], grid[x2, y2]) = (grid[x2, y2], grid[x, y]);
+                    int a = Line(x, y), b = Line(x2, y2);
+                    (grid[x, y], grid[x2, y2]) = (grid[x2, y2], grid[x, y]);
+                    if (a == 0 || b == 0) return (T(x, y), T(x2, y2));
+                    if ((a >= 0 || b >= 0) && best.Item1 == null) best = (T(x, y), T(x2, y2));
+                }
+        return best;
+    }
+
+    // ---- row 179: Light power lines ----
+    [Fact]
+    public void Row179_LightPower_lines_placed_so_each_cell_has_its_count_after_removing_a_wrong_one()
+    {
+        const string name = "mg_lightpower";
+        MgLightPowerCell[] cells = null;
+        MgLightPowerLine[] lines = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MgLightPowerStage>(BuildMg<MgStagedManager>(name));
+            cells = Many<MgLightPowerCell>(stage, "Cell", 3);
+            for (int i = 0; i < 3; i++)
+            {
+                cells[i].transform.position = new Vector3(i * 100, 0);
+                GameObject Mark(string n) => Scenes.Obj(n, cells[i].transform, false);
+                With(cells[i], ("_maxLineCount", i == 1 ? 2 : 1), ("_add", Mark("Add")), ("_right", Mark("Right")), ("_overcup", Mark("Over")), ("_dots", new[] { Mark("Dot0"), Mark("Dot1") }));
+            }
+            lines = Many<MgLightPowerLine>(stage, "Line", 2, typeof(RectTransform), typeof(Image));
+            With(stage, ("_cells", cells), ("_lines", lines), ("_winConnections", new[] { new Vector2(0, 1), new Vector2(1, 2) }), ("_winSteps", new List<ActionStep>()),
+                ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
+        });
+        Wait(0.6f);
+        Click(cells[0]);
+        Click(cells[2]);   // a line the end cells allow but the middle one is left without
+        Assert.True(lines[0].gameObject.activeSelf);
+        Click(lines[0]);   // clicking the line removes it
+        Assert.False(lines[0].gameObject.activeSelf);
+        foreach (var c in new[] { 0, 1, 1, 2 }) Click(cells[c]);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 180: Memories spiral ----
+    [Fact]
+    public void Row180_Memories_pieces_dropped_in_the_order_that_spirals_them_home_after_a_wrong_order()
+    {
+        const string name = "mg_memories";
+        MemoryPiece[] pieces = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MgMemoriesStage>(BuildMg<MgStagedManager>(name));
+            var points = Many<Transform>(stage, "Point", 3);
+            for (int i = 0; i < 3; i++) points[i].position = new Vector3(i * 200, 0);
+            var layer = Piece<Transform>(stage, "Pieces");
+            pieces = Many<MemoryPiece>(layer, "Memory", 2, typeof(Image));
+            for (int i = 0; i < 2; i++) pieces[i].transform.position = new Vector3(i * 200, 500);
+            With(stage, ("_isWithWaypoints", false), ("_points", points), ("_memoryPieces", pieces), ("_dragLayer", Piece<Transform>(stage, "Drag")), ("_piecesLayer", layer));
+        });
+        foreach (var i in new[] { 0, 1 }) { PickAndDrop(pieces[i].gameObject, Vector3.zero); Wait(0.5f); }  // the first dropped ends outermost: wrong order
+        Wait(2);
+        Assert.Contains("[-1,-1]", SaverAdapter.GetString(name));
+        foreach (var i in new[] { 1, 0 }) { PickAndDrop(pieces[i].gameObject, Vector3.zero); Wait(0.5f); }
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 181: Milverton's fears ----
+    [Fact]
+    public void Row181_MilvertonsFears_piece_picked_up_and_dropped_on_its_point_swaps_the_occupant()
+    {
+        const string name = "mg_milvertonsfears";
+        MgMilvertonsFearsPiece piece = null;
+        MgMilvertonsFearsPoint[] points = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MgMilvertonsFearsFirstStage>(BuildMg<MgStagedManager>(name));
+            points = Many<MgMilvertonsFearsPoint>(stage, "Point", 2);
+            var pieces = Many<MgMilvertonsFearsPiece>(stage, "Piece", 2);
+            for (int i = 0; i < 2; i++)
+            {
+                points[i].transform.position = pieces[1 - i].transform.position = new Vector3(i * 3, 0);
+                With(pieces[i], ("_currentPoint", points[1 - i]), ("_correctPoint", points[i]), ("_minPlaceDistance", 0.5f));
+            }
+            piece = pieces[0];
+            With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_dragPieceRoot", Piece<Transform>(stage, "Drag")), ("_setPieces", pieces), ("_setPoints", points));
+        });
+        PointAt(piece.transform.position);
+        Down(piece.gameObject);          // picked up: it follows the pointer
+        PointAt(points[0].transform.position);
+        Frames(2);
+        Down(piece.gameObject);          // dropped on its point; the piece there takes the freed one
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 182: Mysterious systems (untangle) ----
+    [Fact]
+    public void Row182_MysteriousSystems_knot_moved_until_no_ropes_cross()
+    {
+        const string name = "mg_mysterioussystems";
+        MysteriousKnot knot = null;
+        Play(name, _ =>
+        {
+            var mg = BuildMg<MgMysteriousSystemsManager>(name);
+            var knots = Many<MysteriousKnot>(mg, "Knot", 4);
+            var at = new[] { new Vector3(0, 0), new Vector3(2, 2), new Vector3(0, 2), new Vector3(2, 0) };
+            for (int i = 0; i < 4; i++)
+            {
+                knots[i].transform.position = at[i];
+                With(knots[i], ("_mysteriousSystems", mg), ("_setDropPoint", Piece<MysteriousDropPoint>(mg, "Drop" + i)), ("_correctPoint", knots[i].transform),
+                    ("_knotRenderer", knots[i].gameObject.AddComponent<SpriteRenderer>()), ("_setSounds", new List<AudioClip> { null }));
+            }
+            knot = knots[1];
+            var lines = Enumerable.Range(0, 2).Select(i => With(Piece<MysteriousLineLogic>(mg, "Rope" + i, typeof(LineRenderer)),
+                ("_lineStart", knots[i * 2].transform), ("_lineEnd", knots[i * 2 + 1].transform))).ToList();
+            foreach (var l in lines) l.SetRenderer = l.GetComponent<LineRenderer>();
+            With(mg, ("_setLines", lines), ("_setKnots", knots.ToList()), ("_visualLines", new List<LineRenderer>()), ("_connectionKnot", Piece<SpriteRenderer>(mg, "Connection")),
+                ("_ropeGreenMaterial", new Material((Shader)null)), ("_ropeRedMaterial", new Material((Shader)null)));
+        });
+        Wait(3);
+        Assert.False(PlayerInfo.Instance.IsEventDone(name, "win_" + name), "the ropes start crossed");
+        PointAt(knot.transform.position);
+        Down(knot.gameObject);            // picked up
+        PointAt(new Vector3(1, -2));
+        Frames(3);
+        Down(knot.gameObject);            // dropped where its rope crosses no other
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 183: Pursuit (rotating pieces) ----
+    [Fact]
+    public void Row183_Pursuit_selected_piece_rotated_back_to_position_zero()
+    {
+        const string name = "mg_pursuit";
+        Button piece = null, rotate = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<global::MgPursuitStage>(BuildMg<MgStagedManager>(name));
+            var puzzle = Piece<MgPursuitPuzzle>(stage, "Puzzle");
+            With(puzzle, ("_add", Scenes.Obj("Add", puzzle.transform, false)));
+            piece = Btn(puzzle, "Select", () => stage.SelectPuzzle(0));
+            rotate = Btn(stage, "Rotate", stage.RotatePuzzle);
+            With(stage, ("_puzzles", new[] { puzzle }), ("_startRotations", new[] { 2 }), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_progressBarCell", Piece<Image>(stage, "Progress")),
+                ("_path", Piece<Image>(stage, "Path")), ("_puzzleField", Scenes.Obj("Field", stage.transform)), ("_fader", Piece<CanvasGroup>(stage, "Fader")));
+        });
+        Wait(0.6f);
+        Click(piece);
+        Click(rotate);     // position 2 turns on to 0
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 184: Release (blades) ----
+    [Fact]
+    public void Row184_Release_rows_slid_so_both_blades_drop_together_after_an_uneven_drop_fails()
+    {
+        const string name = "mg_release";
+        MgReleaseBoard board = null;
+        MgReleaseAxe blade = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MgReleaseFirstStage>(BuildMg<MgStagedManager>(name));
+            var prefabs = Scenes.Obj("Prefabs", stage.transform, false).transform;
+            var pack = Piece<MgReleaseButtonPack>(prefabs, "Buttons");
+            With(pack, ("_leftButton", Btn(pack, "Left")), ("_rightButton", Btn(pack, "Right")));
+            var row = Piece<MgReleaseRow>(prefabs, "Row");
+            row.Blocks = new List<MgReleaseBlock>();
+            board = Piece<MgReleaseBoard>(stage, "Board");
+            board.CustomCellDrawing = new bool[4, 2];
+            board.CustomCellDrawing[0, 0] = board.CustomCellDrawing[1, 0] = board.CustomCellDrawing[1, 1] = true;
+            With(board, ("_pivot", Piece<Transform>(stage, "Pivot")), ("_setBlockPrefab", Piece<MgReleaseBlock>(prefabs, "Block")), ("_setRowPrefab", row),
+                ("_setButtonPackPrefab", pack), ("_buttonCanvas", Piece<Canvas>(stage, "ButtonCanvas")), ("_scaler", 1f), ("_rows", 2), ("_columns", 4),
+                ("_blockRows", new List<MgReleaseRow>()), ("_spawnedBlocks", new List<MgReleaseBlock>()));
+            var axes = Many<MgReleaseAxe>(stage, "Blade", 2);
+            for (int i = 0; i < 2; i++)
+            {
+                axes[i].transform.position = new Vector3(i, 1);
+                With(axes[i], ("_setStage", stage), ("_setBoard", board), ("x", i), ("y", -1));
+            }
+            blade = axes[0];
+            With(stage, ("_setBoard", board), ("_setAxes", axes.ToList()));
+        });
+        void Right(int row) { Click(board.BlockRows[row].SetButtonPack.RightButton); Wait(2.2f); }
+        Click(board.BlockRows[0].SetButtonPack.RightButton);
+        Wait(1.2f); // the top row slid away: one blade falls to the bottom, the other stops on the lower block
+        Assert.Equal(1, blade.Y);
+        Wait(3);    // the stage failed and restarts: the blades are back above the board
+        Assert.Equal(-1, blade.Y);
+        Right(1);
+        Right(0);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 185: Shooting crossbow ----
+    [Fact]
+    public void Row185_Shooting_slider_aims_the_crossbow_at_the_target_and_a_click_shoots()
+    {
+        const string name = "mg_shooting";
+        Slider height = null;
+        MgShootingAim aim = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MgShootingStage>(BuildMg<MgStagedManager>(name));
+            aim = Body<MgShootingAim>(stage, "Aim", Vector3.zero, true);
+            aim.gameObject.AddComponent<Image>();
+            With(aim, ("_aimSprites", new Sprite[3]));
+            var target = Scenes.Obj("Target", stage.transform);
+            With(Body<MgShootingTarget>(target.transform, "Mark", new Vector3(0, 50)), ("type", TargetType.green));
+            var sliders = Many<Slider>(stage, "Slider", 3);
+            height = sliders[1];
+            With(stage, ("_aim", aim), ("_crossbow", Scenes.Obj("Crossbow", stage.transform)), ("_aimRotate", Scenes.Obj("AimRotate", stage.transform)),
+                ("_arrow", Scenes.Obj("Arrow", stage.transform)), ("_targets", new[] { target }), ("_sliderValues", new[] { 0.5f, 0.5f, 0.5f }), ("_sliders", sliders),
+                ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
+        });
+        Wait(0.6f);
+        height.value = 1;       // the height slider lowers the aim onto the target
+        Wait(0.6f);
+        Click(aim);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 186: Shrew story rings ----
+    [Fact]
+    public void Row186_Shrewstory_ring_held_and_turned_turns_its_linked_ring_too()
+    {
+        const string name = "mg_shrewstory";
+        MgShrewstoryCircle ring = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MgShrewstoryStage>(BuildMg<MgStagedManager>(name));
+            var rings = Many<MgShrewstoryCircle>(stage, "Ring", 2);
+            With(rings[0], ("_connectedCircles", new[] { rings[1] }), ("_correctZ", 90f), ("_epsilonDifference", 5f), ("_isInverted", true));
+            With(rings[1], ("_connectedCircles", new MgShrewstoryCircle[0]), ("_correctZ", 270f), ("_epsilonDifference", 5f));
+            ring = rings[0];
+            With(stage, ("_setCircles", rings), ("_isLastStage", true));
+        });
+        PointAt(new Vector3(1, 0));
+        StandIn.Engine.PointerPressed = true;
+        Down(ring.gameObject);
+        Frames(2);
+        PointAt(new Vector3(0, 1));       // a quarter turn round the ring's centre
+        Frames(2);
+        StandIn.Engine.PointerPressed = false;
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 187: Video tiles (rows/columns) ----
+    [Fact]
+    public void Row187_Video_tile_dragged_sideways_shifts_its_column_into_place()
+    {
+        const string name = "mg_video";
+        MgVideoPiece tile = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MgVideoStage>(BuildMg<MgStagedManager>(name));
+            var manager = Piece<MgVideoPieceManager>(stage, "Pieces");
+            var prefabs = Scenes.Obj("Prefabs", stage.transform, false).transform;
+            var tiles = Many<MgVideoPiece>(manager, "Tile", 2);
+            for (int i = 0; i < 2; i++)
+            {
+                tiles[i].transform.position = new Vector3(i * 10, 0);
+                tiles[i].InitialPosition = new MgVideoPiecePosition { PieceX = i };
+                tiles[i].CurrentPosition = new MgVideoPiecePosition { PieceX = i };
+                tiles[i].CorrectPosition = new MgVideoPiecePosition { PieceX = 1 - i };
+                With(tiles[i], ("_pieceImage", tiles[i].gameObject.AddComponent<SpriteRenderer>()));
+            }
+            tile = tiles[0];
+            manager.VideoPieces = tiles.ToList();
+            With(manager, ("_mgVideoStage", stage), ("_sizeXScaler", 10f), ("_sizeYScaler", 10f), ("_minMoveDelta", 1f), ("_rowSelection", Scenes.Obj("Row", prefabs)),
+                ("_columnSelection", Scenes.Obj("Column", prefabs)), ("_rowPoints", new List<Vector3> { Vector3.zero }), ("_columnPoints", new List<Vector3> { Vector3.zero, new Vector3(10, 0) }),
+                ("_swapSounds", new AudioClip[0]));
+            With(stage, ("_videoPieceManager", manager));
+        });
+        PointAt(tile.transform.position);
+        Down(tile.gameObject);
+        PointAt(new Vector3(10, 0));    // dragged sideways: its column follows and the other tile gives way
+        Frames(3);
+        Up(tile.gameObject);
+        AssertWon(name);
         NoErrors();
     }
 }

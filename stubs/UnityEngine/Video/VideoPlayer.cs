@@ -25,11 +25,13 @@ namespace UnityEngine.Video
         static readonly List<VideoPlayer> all = new List<VideoPlayer>();
         static bool hooked;
         VideoClip _clip;
+        bool _starting = true; // enabled, or given a clip, since the last tick: playOnAwake starts it then
 
         public event EventHandler loopPointReached;
         public event EventHandler prepareCompleted;
 
-        public VideoClip clip { get => _clip; set { _clip = value; isPrepared = false; isPlaying = false; time = 0; } }
+        public VideoClip clip { get => _clip; set { _clip = value; isPrepared = false; isPlaying = false; time = 0; _starting = true; } }
+        public bool playOnAwake { get; set; } = true;
         public string url { get; set; }
         public VideoSource source { get; set; } = VideoSource.VideoClip;
         public VideoRenderMode renderMode { get; set; } = VideoRenderMode.CameraFarPlane;
@@ -66,7 +68,10 @@ namespace UnityEngine.Video
         {
             foreach (var v in all.ToArray())
             {
-                if (!v.isPlaying || !v.enabled || !v.gameObject.activeInHierarchy) continue;
+                if (!v.enabled || !v.gameObject.activeInHierarchy) { v._starting = true; continue; }
+                if (v._starting && v.playOnAwake && v._clip != null) v.Play();
+                v._starting = false;
+                if (!v.isPlaying) continue;
                 v.time += Time.unscaledDeltaTime;
                 if (v.time < v.length) continue;
                 if (v.isLooping) v.time = v.length > 0 ? v.time % v.length : 0;
