@@ -863,7 +863,7 @@ public class DorvaFenTests : MgTest
         var dialogue = With(Piece<DorvaFen.mg_constancesstory.Scripts.DialogueTranscription>(stage, "Transcription"), ("_textField", Piece<TMPro.TextMeshProUGUI>(stage, "Text")),
             ("_nextDialogueLineButton", next), ("_previousDialogueLineButton", Piece<PointerEventsHandler>(stage, "Previous")), ("_nextDialogueLineButtonLight", Scenes.Obj("NextLight", stage.transform, false)),
             ("_dialogues", new List<DorvaFen.mg_constancesstory.Scripts.Dialogue> { With(new DorvaFen.mg_constancesstory.Scripts.Dialogue(), ("_audioClips", new List<AudioClip>()), ("_localizationKeys", new List<string> { "line" })) }));
-        animationNames.GetType().GetField("ConstanceLipSyncs").SetValue(animationNames, new[] { "lipsync" });
+        foreach (var f in animationNames.GetType().GetFields()) f.SetValue(animationNames, f.FieldType == typeof(string) ? f.Name : new[] { "lipsync" });
         With(stage, ("_swapElements", Piece<CanvasGroup>(stage, "SwapElements")), ("_dialoguePanel", Piece<CanvasGroup>(stage, "DialoguePanel")), ("_swapController", swap),
             ("_containersInfo", containers.Select((c, i) => new DorvaFen.mg_constancesstory.Scripts.ContainersInfo { Container = c, CorrectContainer = containers[1 - i] }).ToList()),
             (typeof(S) == typeof(DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryFirstStage) ? "_firstStageAnimationNames" : "_secondStageAnimationNames", animationNames),
@@ -891,6 +891,62 @@ public class DorvaFenTests : MgTest
             Click(items[1]);
             Wait(2f);
         }
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 139: Doctor's notes ----
+    [Fact]
+    public void Row139_DoctorNotes_note_placed_then_the_last_page_turned()
+    {
+        const string name = "mg_doctornotes";
+        DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesPiece piece = null;
+        DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesSlot slot = null;
+        Button right = null;
+        PlayMg(name, s =>
+        {
+            var stage = One<DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesStage>(name);
+            piece = With(Piece<DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesPiece>(stage, "Piece"), ("_image", Piece<Image>(stage, "PieceImage")));
+            slot = With(Piece<DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesSlot>(stage, "Slot"), ("_text", Piece<TMPro.TextMeshProUGUI>(stage, "Text")));
+            var group = With(new DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesStage.PuzzlesGroups(), ("_piece", piece), ("_slot", slot));
+            With(stage, ("_puzzlesGroups", new[] { group }), ("_pages", Many<CanvasGroup>(stage, "Page", 2)), ("_leftButton", Piece<Button>(stage, "Left")), ("_rightButton", right = Piece<Button>(stage, "Right")),
+                ("_pagesAnimation", Enumerable.Range(0, 2).Select(_ => new DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesStage.PageAnimation { ForwardSteps = new(), BackSteps = new() }).ToArray()),
+                ("_noteBook", Piece<CanvasGroup>(stage, "Notebook")), ("_isClickStage", true));
+        });
+        Assert.False(right.interactable);   // the last page opens once every note is placed
+        LazyDrop(piece, slot);
+        Click(right);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 140: Dog assembling ----
+    [Fact]
+    public void Row140_DogAssembling_bone_turned_upright_and_dropped_on_the_skeleton()
+    {
+        const string name = "mg_dogassembling";
+        DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingPuzzlePiece bone = null;
+        DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingBaseZone zone = null;
+        Button right = null;
+        PlayMg(name, s =>
+        {
+            var stage = One<DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingStage>(name);
+            var holder = Piece<Transform>(stage, "BoneHolder");
+            bone = With(Piece<DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingPuzzlePiece>(holder, "Bone", typeof(PointerEnterHandler)),
+                ("_puzzlePieceInfo", new DorvaFen.mg_dogassembling.Scripts.PuzzlePieceInfo()), ("_image", Piece<Image>(holder, "Image")), ("_parent", holder));
+            zone = Piece<DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingBaseZone>(stage, "Zone");
+            var main = Piece<Spine.Unity.SkeletonAnimation>(stage, "Dog");
+            main.gameObject.SetActive(false);
+            With(stage, ("_puzzleGroup", Piece<CanvasGroup>(stage, "Puzzle")), ("_dog", Piece<CanvasGroup>(stage, "DogGroup")), ("_collar", Piece<Image>(stage, "Collar")),
+                ("_boneDependencies", new[] { new DorvaFen.mg_dogassembling.Scripts.BoneDependency { PuzzlePiece = bone, Bone = Piece<Image>(stage, "Skeleton"), Zone = zone } }),
+                ("_leftButton", Piece<Button>(stage, "Left")), ("_rightButton", right = Piece<Button>(stage, "Right")), ("_main", main), ("_startAnim", "start"));
+        });
+        for (int i = 0; i < 6 && bone.GetPuzzlePieceInfo.CurrentAngle != 0; i++)
+        {
+            Click(right);   // every piece turns 60 degrees
+            Wait(0.6f);
+        }
+        LazyDrop(bone, zone);
         AssertWon(name);
         NoErrors();
     }

@@ -946,4 +946,170 @@ public class Mg90to133Tests : MgTest
         Won("mg_teamsthings");
         Assert.Equal(new Vector3(2, 2, 0), pieces[0].transform.localPosition);
     }
+
+    // ---- 126 Toad on leaves ----
+    /// <summary>One row of leaves: the start, a plain leaf, the end.</summary>
+    MG.Toadonleaves.MmgToadonleavesTile[] Toad()
+    {
+        MG.Toadonleaves.MmgToadonleavesTile[] tiles = null;
+        Play("mg_toadonleaves", _ =>
+        {
+            var stage = Staged<MG.Toadonleaves.MmgToadonleavesStage>("mg_toadonleaves");
+            stage.gameObject.AddComponent<CanvasGroup>();
+            var board = Piece<MG.Toadonleaves.MmgToadonleavesBoard>(stage, "board");
+            tiles = new[] { 2, 0, 1 }.Select((type, x) =>
+            {
+                var t = Piece<MG.Toadonleaves.MmgToadonleavesTile>(board, "leaf" + x, typeof(CanvasGroup));
+                t.Type = type; t.X = x;
+                t.transform.localPosition = new Vector3(x, 0, 0);
+                return t;
+            }).ToArray();
+            With(board, ("_pivot", Piece<Transform>(board, "pivot")), ("_offset", 1f), ("_rowsCount", 1), ("_columnsCount", 3), ("_tiles", tiles.ToList()));
+            With(stage, ("_board", board), ("_character", Piece<CanvasGroup>(stage, "toad")));
+        });
+        return tiles;
+    }
+
+    [Fact]
+    public void Toadonleaves_hopping_over_every_leaf_to_the_end_wins()
+    {
+        var leaves = Toad();
+        ClickAll(leaves[1], leaves[2]);
+        Won("mg_toadonleaves");
+    }
+
+    [Fact]
+    public void Toadonleaves_stranded_on_a_leaf_with_no_leaf_in_reach_fails_and_the_pond_restarts()
+    {
+        var leaves = Toad();
+        ClickAll(leaves[2], leaves[1]);
+        Frames(120);
+        Assert.True(leaves[0].gameObject.activeSelf && leaves[2].gameObject.activeSelf);
+        Assert.Equal(Vector3.zero, leaves[0].transform.parent.parent.Find("toad").localPosition);
+        ClickAll(leaves[1], leaves[2]);
+        Won("mg_toadonleaves");
+    }
+
+    // ---- 132 Who's next ----
+    [Fact]
+    public void Whosnext_piece_dropped_on_its_target_wins()
+    {
+        PuzzleImage piece = null;
+        Play("mg_whosnext", _ =>
+        {
+            var stage = Staged<MG.WhosNext.MgWhosNextPuzzleStage>("mg_whosnext");
+            var loose = Piece<CanvasGroup>(stage, "loose");
+            piece = Piece<PuzzleImage>(loose, "piece", typeof(Image), typeof(BoxCollider2D));
+            var target = Piece<BoxCollider2D>(stage, "target");
+            target.transform.position = new Vector3(3, 2, 0);
+            With(piece, ("_targetCollider", target));
+            With(stage, ("_puzzles", new[] { piece }), ("_puzzlesGroup", loose), ("_puzzlesInPlaceGroup", Piece<CanvasGroup>(stage, "placed")));
+        });
+        PickDrop(piece, new Vector3(3, 2, 0));
+        Won("mg_whosnext");
+    }
+
+    // ---- 133 Evil pumpkins ----
+    [Fact]
+    public void Evilpumpkins_lighting_the_candle_a_pumpkin_needs_wins()
+    {
+        Button candle = null;
+        Play("mg_evilpumpkins", _ =>
+        {
+            var stage = Staged<MG.MmgEvilPumpkinsStageController>("mg_evilpumpkins");
+            var toggle = With(Piece<MG.MmgEvilPumpkinsToggle>(stage, "candle", typeof(Image), typeof(Button)), ("Light", Scenes.Obj("flame", stage.transform, false)));
+            candle = toggle.GetComponent<Button>();
+            var pumpkin = With(Piece<MG.MmgEvilPumpkinsPumkin>(stage, "pumpkin"), ("_addLight", Piece<Image>(stage, "glow")), ("toggles", new List<MG.MmgEvilPumpkinsToggle> { toggle }),
+                ("activeTogglesCountToWin", 1));
+            With(stage, ("Candles", new List<MG.MmgEvilPumpkinsToggle> { toggle }), ("Pumpkins", new List<MG.MmgEvilPumpkinsPumkin> { pumpkin }),
+                ("canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
+        });
+        ClickAll(candle);
+        Won("mg_evilpumpkins");
+        Assert.True(candle.transform.parent.Find("flame").gameObject.activeSelf);
+    }
+
+    // ---- 130 Trip ----
+    [Fact]
+    public void Trip_piece_slides_right_until_the_board_edge_onto_the_finish()
+    {
+        PointerEventsHandler[] arrows = null;
+        Play("mg_trip", _ =>
+        {
+            var stage = Staged<MG.Trip.MmgTripStage>("mg_trip");
+            var board = Piece<MG.Trip.MmgTripScheme>(stage, "board");
+            board.Scheme = new MG.Trip.CellType[3, 1] { { MG.Trip.CellType.Start }, { MG.Trip.CellType.Empty }, { MG.Trip.CellType.Finish } };
+            Transform Corner(string name, float x, float y) { var t = Piece<Transform>(board, name); t.localPosition = new Vector3(x, y, 0); return t; }
+            board.UpperLeftCorner = Corner("ul", 0, 1); board.BottomLeftCorner = Corner("bl", 0, 0); board.UpperRightCorner = Corner("ur", 3, 1); board.BottomRightCorner = Corner("br", 3, 0);
+            var piece = Piece<MG.Trip.MmgTripObject>(stage, "piece", typeof(CanvasGroup));
+            var parent = Piece<Transform>(piece, "arrows");
+            arrows = Enumerable.Range(0, 4).Select(i => Piece<PointerEventsHandler>(parent, "arrow" + i)).ToArray();
+            With(piece, ("_arrows", arrows));
+            With(stage, ("_movingObject", piece), ("_board", board), ("_arrowsParent", parent));
+        });
+        Assert.False(arrows[3].gameObject.activeSelf);
+        ClickAll(arrows[1]);
+        Won("mg_trip");
+        Assert.Equal(new Vector3(2.5f, 0.5f, 0), arrows[1].transform.parent.parent.localPosition);
+    }
+
+    // ---- 131 Video chronicle ----
+    [Fact]
+    public void Videochronicle_lever_switches_the_layer_and_swapping_two_tiles_wins()
+    {
+        MG.Videochronicle.MgVideochronicleItem[] tiles = null;
+        PointerEventsHandler lever = null;
+        Image second = null;
+        Play("mg_videochronicle", _ =>
+        {
+            var stage = Staged<MG.Videochronicle.MgVideochronicleStage>("mg_videochronicle");
+            var grid = Piece<Transform>(stage, "grid");
+            tiles = Enumerable.Range(0, 2).Select(i =>
+            {
+                var t = Piece<MG.Videochronicle.MgVideochronicleItem>(grid, "tile" + i, typeof(PointerEnterHandler));
+                t.transform.localPosition = new Vector3(3 * i, 0, 0);
+                return With(t, ("_index", 1 - i), ("_selectionAdd", Piece<Image>(t, "glow")), ("_image", Piece<Image>(t, "image")), ("_pointerEnterHandler", t.GetComponent<PointerEnterHandler>()));
+            }).ToArray();
+            With(stage, ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_tiles", tiles), ("_gridRoot", grid), ("_swapRoot", Piece<Transform>(stage, "swap")),
+                ("_firstLayer", new[] { Piece<Image>(stage, "first") }), ("_secondLayer", new[] { second = Piece<Image>(stage, "second") }), ("_lever", lever = Piece<PointerEventsHandler>(stage, "lever")),
+                ("_blockSpotsOnFirstLayer", new int[0]), ("_blockSpotsOnSecondLayer", new int[0]), ("_stageCompleteSteps", new List<ActionStep>()),
+                ("_onLeverDown", new List<ActionStep>()), ("_onLeverUp", new List<ActionStep>()));
+        });
+        ClickAll(lever);
+        Assert.Equal(1f, second.color.a);
+        ClickAll(tiles[0], tiles[1]);
+        Won("mg_videochronicle");
+    }
+
+    // ---- 93 Paul's trips ----
+    [Fact]
+    public void Paultrips_dots_listed_then_the_wrong_address_struck_then_the_right_one_found()
+    {
+        MG.PaulTrips.MgPaulTripsDot[] dots = null;
+        MG.PaulTrips.MgPaulTripsNotetext[] notes = null;
+        Play("mg_paultrips", _ =>
+        {
+            var mg = BuildMg<MgStagedManager>("mg_paultrips");
+            var s1 = Stage<MG.PaulTrips.MgPaulTripsStage1>(mg, "Stage1");
+            var s2 = Stage<MG.PaulTrips.MgPaulTripsStage2>(mg, "Stage2");
+            var s3 = Stage<MG.PaulTrips.MgPaulTripsStage3>(mg, "Stage3");
+            var addresses = new[] { "Rue Royale", "Rue Blanche" };
+            dots = Enumerable.Range(0, 2).Select(i => With(Piece<MG.PaulTrips.MgPaulTripsDot>(s1, "dot" + i, typeof(CanvasGroup)), ("_disabledDotImage", Piece<Image>(s1, "off" + i)))).ToArray();
+            notes = Enumerable.Range(0, 2).Select(i => With(Piece<MG.PaulTrips.MgPaulTripsNotetext>(s1, "note" + i, typeof(TMPro.TextMeshProUGUI), typeof(CanvasGroup)),
+                ("_strikeLine", Piece<Image>(s1, "strike" + i)), ("_selectCircle", Piece<Image>(s1, "circle" + i)))).ToArray();
+            With(s1, ("_map", Piece<Transform>(s1, "map")), ("_dots", dots), ("_addresses", addresses), ("_noteTexts", notes), ("_leftArrow", Btn(s1, "left")),
+                ("_upArrow", Btn(s1, "up")), ("_rightArrow", Btn(s1, "right")), ("_downArrow", Btn(s1, "down")));
+            With(s2, ("_addressesToStrike", new[] { addresses[0] }), ("_noteTexts", notes));
+            With(s3, ("_dots", dots), ("_addresses", addresses), ("_noteTexts", notes), ("_addressesLeftAfterPreviousStages", new[] { addresses[1] }),
+                ("_localizationKeysFromNotesTable", new[] { "note_blanche" }), ("_addressToFind", addresses[1]));
+        });
+        foreach (var d in dots) { Down(d.gameObject); Frames(60); }
+        Assert.Equal("2) Rue Blanche", notes[1].TextMeshPro.text);
+        Down(notes[0].gameObject);
+        Frames(120);
+        Assert.Equal(1f, notes[0].transform.parent.Find("strike0").GetComponent<Image>().fillAmount);
+        Down(dots[1].gameObject);
+        Frames(60);
+        Won("mg_paultrips");
+    }
 }

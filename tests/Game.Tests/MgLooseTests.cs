@@ -858,4 +858,215 @@ public class MgLooseTests : MgTest
         AssertWon(name);
         NoErrors();
     }
+
+    // ---- row 188: Mike's stuff swap ----
+    [Fact]
+    public void Row188_MikesStuff_pieces_sharing_colour_or_shape_swapped_into_their_slots()
+    {
+        const string name = "mg_mikesstuff";
+        MikePieceSlots[] slots = null;
+        MikePiece[] pieces = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MikesStuffStage>(BuildMg<MgStagedManager>(name));
+            var manager = With(Piece<MikesPieceManager>(stage, "Manager"), ("_mikesStuffStage", stage));
+            var looks = new[] { (0, 0), (1, 1), (1, 0) };   // (colour, shape) of pieces 0..2
+            pieces = Many<MikePiece>(stage, "Piece", 3);
+            slots = Many<MikePieceSlots>(stage, "Slot", 3);
+            var held = new[] { 2, 0, 1 };
+            for (int i = 0; i < 3; i++)
+            {
+                With(pieces[i], ("_mainImage", pieces[i].gameObject.AddComponent<SpriteRenderer>()), ("_setColor", (MikePieceColor)looks[i].Item1),
+                    ("_setType", (MikePieceType)looks[i].Item2), ("_highlightRing", Piece<SpriteRenderer>(pieces[i], "Ring")));
+                slots[i].transform.position = pieces[held[i]].transform.position = new Vector3(i * 2, 0);
+                With(slots[i], ("_mikesPieceManager", manager), ("_heldPiece", pieces[held[i]]), ("_correctPiece", pieces[i]), ("_initialPiece", pieces[held[i]]),
+                    ("_setColor", (MikePieceColor)looks[i].Item1), ("_setType", (MikePieceType)looks[i].Item2));
+            }
+            With(stage, ("_pieceSlots", slots.ToList()), ("_mikePieces", pieces.ToList()));
+        });
+        void Swap(int a, int b) { Down(slots[a].gameObject); Down(slots[b].gameObject); Wait(1.1f); }
+        Swap(1, 2);     // differing in both colour and shape: refused
+        Assert.Same(pieces[0], slots[1].HeldPiece);
+        Swap(0, 1);
+        Swap(1, 2);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 189: Breaking lock (bars) ----
+    [Fact]
+    public void Row189_Breakinglock_bar_dragged_until_the_target_covers_the_win_point()
+    {
+        const string name = "mg_breakinglock";
+        MmgBreakinglockObject bar = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MmgBreakinglockStage>(BuildMg<MgStagedManager>(name));
+            bar = Body<MmgBreakinglockObject>(stage, "Bar", Vector3.zero);
+            var body = bar.gameObject.AddComponent<Rigidbody2D>();
+            body.bodyType = RigidbodyType2D.Kinematic;
+            body.gravityScale = 0;
+            var win = Scenes.Obj("WinPoint", stage.transform);
+            win.transform.localPosition = new Vector3(3, 0);
+            With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_objects", new[] { bar }), ("_target", bar), ("_winPosition", win));
+        });
+        Wait(0.6f);
+        PointAt(new Vector3(3, 0));
+        Down(bar.gameObject);     // the bar follows the pointer along its axis
+        Wait(2);
+        Up(bar.gameObject);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 190: Enchantment (sun/moon) ----
+    [Fact]
+    public void Row190_Enchantment_steps_in_order_with_the_moon_step_under_the_moon()
+    {
+        const string name = "mg_enchantment";
+        ClickZone[] steps = null;
+        Button light = null;
+        Play(name, _ =>
+        {
+            var mg = BuildMg<MmgEnchantment>(name);
+            steps = Many<ClickZone>(mg, "Step", 2);
+            for (int i = 0; i < 2; i++)
+            {
+                int index = i;
+                var save = new UnityEngine.Events.UnityEvent();
+                save.AddListener(() => mg.Save(index));
+                steps[i].ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.UNITYEVENT, Event = save } };
+            }
+            light = Btn(mg, "Light", mg.ChangeLight);
+            With(mg, ("_rightStructOrder", new List<MmgEnchantmentData> { new MmgEnchantmentData { Actions = steps[0] },
+                new MmgEnchantmentData { Actions = steps[1], DependsOnLight = true, IsSun = false } }),
+                ("animator", mg.gameObject.AddComponent<Animator>()), ("_sun", new List<ActionStep>()), ("_moon", new List<ActionStep>()), ("_loseSteps", new List<ActionStep>()));
+        });
+        Down(steps[0].gameObject);
+        Down(steps[1].gameObject);   // the moon step under the sun: the enchantment starts over
+        Frames(3);
+        Assert.Contains("\"Events\":[false,false]", SaverAdapter.GetString(name));
+        Down(steps[0].gameObject);
+        Click(light);                // the moon rises
+        Down(steps[1].gameObject);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 191: Evil princess weapons ----
+    [Fact]
+    public void Row191_EvilPrincess_weapons_placed_in_their_zones_then_the_lever_beats_the_enemies()
+    {
+        const string name = "mg_evilprincess";
+        MmgEvilPrincessDraggableObject[] weapons = null;
+        MmgEvilPrincessDropZone[] zones = null;
+        Button lever = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MmgEvilPrincessStage>(BuildMg<MgStagedManager>(name));
+            weapons = Enumerable.Range(0, 2).Select(i => Body<MmgEvilPrincessDraggableObject>(Scenes.Obj("Rack" + i, stage.transform).transform, "Weapon", new Vector3(0, i * 3), true)).ToArray();
+            zones = Enumerable.Range(0, 2).Select(i =>
+            {
+                var z = Body<MmgEvilPrincessDropZone>(stage, "Zone" + i, new Vector3(5, i * 3));
+                z._correctSteps = new List<ActionStep>();
+                z._wrongSteps = new List<ActionStep>();
+                return z;
+            }).ToArray();
+            lever = Btn(stage, "Lever");
+            With(stage, ("_draggableObjects", weapons), ("_dropZones", zones), ("_weapons", Many<CanvasGroup>(stage, "WeaponView", 2)), ("_enemies", Many<CanvasGroup>(stage, "Enemy", 2)),
+                ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_winSelection", new[] { 1, 2 }), ("_leverBtn", lever),
+                ("_onLeverClickSteps", new List<ActionStep>()), ("_onLeverClickEndSteps", new List<ActionStep>()));
+        });
+        Wait(0.6f);
+        for (int i = 0; i < 2; i++) PickAndDrop(weapons[i].gameObject, zones[i].transform.position);
+        Assert.Same(zones[1].transform, weapons[1].transform.parent);
+        Click(lever);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 192: Game with ghosts (shell game) ----
+    [Fact]
+    public void Row192_GameWithGhosts_correct_card_found_after_the_shuffle_then_the_final_card()
+    {
+        const string name = "mg_gamewithghosts";
+        MmgGameWithGhostsManager manager = null;
+        MmgGameWithGhostsCard correct = null;
+        MmgGameWithGhostsFinalCard final = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MmgGameWithGhostsStage>(BuildMg<MgStagedManager>(name));
+            stage.MaxStages = 2;
+            var indicator = Piece<MmgGameWithGhostStageIndicator>(stage, "Indicator");
+            With(indicator, ("_checkMarks", Many<Image>(indicator, "Mark", 2).ToList()));
+            manager = Piece<MmgGameWithGhostsManager>(stage, "Table");
+            var top = Piece<Transform>(manager, "Top");
+            var cards = Many<MmgGameWithGhostsCard>(manager, "Card", 2, typeof(Image));
+            for (int i = 0; i < 2; i++)
+            {
+                cards[i].transform.localPosition = new Vector3(i * 200, 0);
+                With(cards[i], ("_topLayer", top), ("_setRenderer", cards[i].GetComponent<Image>()), ("_isCorrect", i == 0));
+            }
+            correct = cards[0];
+            MmgGameWithGhostsHand Hand(string n) { var h = Piece<MmgGameWithGhostsHand>(manager, n); return With(h, ("_setHandOpen", Scenes.Obj("Open", h.transform)), ("_setHandClosed", Scenes.Obj("Closed", h.transform))); }
+            final = With(Piece<MmgGameWithGhostsFinalCard>(manager, "FinalCard"), ("_setManager", manager));
+            final.gameObject.SetActive(false);
+            With(manager, ("_setStageManager", stage), ("_lHand", Hand("LeftHand")), ("_rHand", Hand("RightHand")), ("_correctCard", correct), ("_finalCard", final),
+                ("_swapTime", 0.3f), ("_setCards", cards.ToList()), ("_shuffleAudio", new List<AudioClip> { null }));
+            With(stage, ("_stageIndicator", indicator));
+        });
+        Until(() => !manager.CardsLocked, "the shuffle");
+        Down(correct.gameObject);
+        Until(() => final.gameObject.activeSelf && !manager.CardsLocked, "the final round");
+        Down(final.gameObject);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 193: Main characters swap ----
+    [Fact]
+    public void Row193_MainCharacters_two_figures_clicked_swap_places()
+    {
+        const string name = "mg_maincharacters";
+        MmgMainCharactersFigure[] figures = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MmgMainCharactersStage>(BuildMg<MgStagedManager>(name));
+            figures = Many<MmgMainCharactersFigure>(stage, "Figure", 2);
+            foreach (var f in figures) With(f, ("_addObj", Scenes.Obj("Add", f.transform, false)));
+            With(stage, ("_figures", figures), ("_winPositions", new[] { 1, 0 }), ("_startPositions", new[] { 0, 1 }), ("_points", new[] { Vector2.zero, new Vector2(100, 0) }),
+                ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
+        });
+        Click(figures[0]);
+        Click(figures[1]);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 194: Terrible toys hearts ----
+    [Fact]
+    public void Row194_TerribleToys_heart_taken_swapped_and_placed_in_the_right_slots()
+    {
+        const string name = "mg_terribletoys";
+        MmgTerribleToysSlot[] slots = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MmgTerribleToysFirstStage>(BuildMg<MgStagedManager>(name));
+            var hearts = Piece<Transform>(stage, "Hearts");
+            var set = Many<MmgTerribleToysHeart>(hearts, "Heart", 2);
+            foreach (var h in set) With(h, ("_highlightImage", Piece<Image>(h, "Highlight")));
+            slots = Many<MmgTerribleToysSlot>(stage, "Slot", 2);
+            for (int i = 0; i < 2; i++)
+            {
+                slots[i].transform.localPosition = set[i].transform.localPosition = new Vector3(i * 100, 0);
+                With(slots[i], ("_setHeart", set[i]), ("_initialHeart", set[i]), ("_correctHeart", set[1 - i]));
+            }
+            With(stage, ("_heartSlots", slots.ToList()), ("_setHearts", set.ToList()), ("_hearts", hearts));
+        });
+        Down(slots[0].gameObject);   // take the heart
+        Down(slots[1].gameObject);   // put it here and take this one
+        Down(slots[0].gameObject);   // put that one in the emptied slot
+        AssertWon(name);
+        NoErrors();
+    }
 }

@@ -181,6 +181,7 @@ namespace DorvaFen.mg_dogassembling.Scripts
                 // pieces are laid out.
                 LockController.Instance.Lock(this);
                 _main.gameObject.SetActive(true);
+                _startAnimation = _main.Skeleton.Data.FindAnimation(_startAnim);
                 
                 foreach (var item in _boneDependencies)
                 {
