@@ -30,8 +30,6 @@ public class DorvaFenTests : MgTest
         return b;
     }
 
-    static void Dump() => System.IO.File.WriteAllLines("/tmp/mg7/log.txt", StandIn.Engine.Logs.Select(l => l.ToString() + " " + l.Exception));
-
     // ---- row 134: Album 7 rotation ----
     [Fact]
     public void Row134_AlbumSeven_piece_rotated_upright()
@@ -407,10 +405,11 @@ public class DorvaFenTests : MgTest
         DropOn(target);
     }
 
-    static void DropOn(Component target)
+    static void DropOn(Component target, int hoverFrames = 0)
     {
         Frames(2);
         UnityEngine.EventSystems.ExecuteEvents.Execute(target.gameObject, Pointer(target.gameObject), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
+        Frames(hoverFrames);
         StandIn.Engine.PointerPressed = true;
         Frames(2);
         StandIn.Engine.PointerPressed = false;
@@ -571,6 +570,17 @@ public class DorvaFenTests : MgTest
         Click(ring);
         AssertWon(name);
         NoErrors();
+    }
+
+    /// <summary>The pop-up slot the boot scene's achievements view lacks (asked of the lead, as the other mini-game helpers do).</summary>
+    static void AchievementSlot()
+    {
+        var view = UnityEngine.Object.FindObjectOfType<AchievementsViewController>();
+        var slot = Scenes.Add<AchievementsViewSlot>("Slot", view.transform);
+        foreach (var f in new[] { "_name", "_description" }) Scenes.Set(slot, f, Scenes.Add<TMPro.TextMeshProUGUI>(f, slot.transform));
+        Scenes.Set(slot, "_icon", Scenes.Add<Image>("Icon", slot.transform));
+        view.Slots.Add(slot);
+        slot.Init();
     }
 
     static void PointAt(Vector3 world) => StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(world);
@@ -947,6 +957,131 @@ public class DorvaFenTests : MgTest
             Wait(0.6f);
         }
         LazyDrop(bone, zone);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 143: Final battle units ----
+    [Fact]
+    public void Row143_FinalBattle_swordsman_placed_in_reach_of_the_enemy_defeats_it()
+    {
+        const string name = "mg_finalbattle";
+        DorvaFen.mg_finalbattle.Scripts.MgFinalBattleSwordsman swordsman = null;
+        DorvaFen.mg_finalbattle.Scripts.MgFinalBattleBaseZone sea = null;
+        PlayMg(name, s =>
+        {
+            var stage = One<DorvaFen.mg_finalbattle.Scripts.MgFinalBattleStage>(name);
+            sea = With(Piece<DorvaFen.mg_finalbattle.Scripts.MgFinalBattleBaseZone>(stage, "Sea"), ("BaseZoneInfo", new DorvaFen.mg_finalbattle.Scripts.BaseZoneInfo()));
+            sea.transform.position = new Vector3(2, 0);
+            var enemy = Piece<DorvaFen.mg_finalbattle.Scripts.MgFinalBattleEnemyUnit>(stage, "Enemy", typeof(BoxCollider2D), typeof(Rigidbody2D));
+            enemy.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            enemy.transform.position = new Vector3(3, 0);
+            With(enemy, ("EnemyUnitInfo", new DorvaFen.mg_finalbattle.Scripts.EnemyUnitInfo { StartHealthPoints = 5 }), ("_deathIcon", Piece<Image>(stage, "Death")), ("_health", Piece<TMPro.TextMeshProUGUI>(stage, "Health")));
+            swordsman = Piece<DorvaFen.mg_finalbattle.Scripts.MgFinalBattleSwordsman>(stage, "Swordsman");
+            var range = Scenes.Obj("Zone", swordsman.transform, false);   // the swordsman's reach, shown while it is over a zone
+            range.AddComponent<Image>();
+            var reach = range.AddComponent<CircleCollider2D>();
+            reach.isTrigger = true;
+            reach.radius = 1;
+            With(swordsman, ("PlayerUnitInfo", new DorvaFen.mg_finalbattle.Scripts.PlayerUnitInfo { AttackValue = 5 }), ("_zoneNormal", range.GetComponent<Image>()), ("_zoneRed", Piece<Image>(swordsman, "Red")),
+                ("_zoneCollider", reach), ("_pointerEnterHandler", Piece<PointerEnterHandler>(swordsman, "Enter")), ("_image", Piece<Image>(swordsman, "Image")));
+            With(stage, ("_playerUnits", new DorvaFen.mg_finalbattle.Scripts.MgFinalBattlePlayerUnit[] { swordsman }), ("_enemyUnits", new[] { enemy }), ("_allZones", new[] { sea }),
+                ("_shipZones", new DorvaFen.mg_finalbattle.Scripts.MgFinalBattleBaseZone[0]), ("_gameGroup", Piece<CanvasGroup>(stage, "Game")), ("_rules", Piece<CanvasGroup>(stage, "Rules")),
+                ("_showRules", Piece<Button>(stage, "ShowRules")), ("_hideRules", Piece<Button>(stage, "HideRules")));
+        });
+        Click(swordsman);
+        PointAt(sea.transform.position);
+        DropOn(sea, 3);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 135: Card fight ----
+    [Fact]
+    public void Row135_CardFight_higher_card_played_on_a_zone_scores_the_winning_point()
+    {
+        const string name = "mg_cardfight";
+        DorvaFen.mg_cardfight.Scripts.MgCardFightPlayerHand hand = null;
+        DorvaFen.mg_cardfight.Scripts.MgCardFightBaseZone zone = null;
+        DorvaFen.mg_cardfight.Scripts.CardSettings Card(int value, DorvaFen.mg_cardfight.Scripts.CardType type = default) => new() { Value = value, SpriteIndex = value, CardType = type };
+        var saved = new DorvaFen.mg_cardfight.Scripts.MgCardFightStage.State { IsCardDistributed = true, DeckCardSettings = new() { Card(7), Card(8) },   // a game already dealt
+            PlayerHandCardSettings = new() { Card(14) }, EnemyHandCardSettings = new() { Card(10, DorvaFen.mg_cardfight.Scripts.CardType.Enemy) },
+            BaseZoneInfos = new() { new() { BaseValue = 6, PlayedCardSettings = new() } } };
+        PlayMg(name, s =>
+        {
+            var stage = One<DorvaFen.mg_cardfight.Scripts.MgCardFightStage>(name);
+            var table = Ui(stage, "Table");
+            var prefab = Piece<DorvaFen.mg_cardfight.Scripts.MgCardFightCard>(Scenes.Obj("Prefabs", table, false).transform, "Card");
+            With(prefab, ("CardSettings", new DorvaFen.mg_cardfight.Scripts.CardSettings()), ("_image", Piece<Image>(prefab, "Image")), ("_pointerEnterHandler", Piece<PointerEnterHandler>(prefab, "Enter")),
+                ("_rectTransform", prefab.transform), ("_focusObject", Scenes.Obj("Focus", prefab.transform, false)));
+            zone = Piece<DorvaFen.mg_cardfight.Scripts.MgCardFightBaseZone>(table, "Zone");
+            With(zone, ("_playerBase", Piece<Transform>(zone, "PlayerBase")), ("_enemyBase", Piece<Transform>(zone, "EnemyBase")), ("_playerPointText", Piece<TMPro.TextMeshProUGUI>(zone, "PlayerPoint")),
+                ("_enemyPointText", Piece<TMPro.TextMeshProUGUI>(zone, "EnemyPoint")), ("_tempParent", table));
+            hand = Piece<DorvaFen.mg_cardfight.Scripts.MgCardFightPlayerHand>(table, "PlayerHand");
+            var battle = With(Piece<DorvaFen.mg_cardfight.Scripts.MgCardFightBattleManager>(stage, "Battle"), ("_cardPrefab", prefab), ("_cards", new List<Sprite>(new Sprite[36])),
+                ("_playerHand", hand), ("_enemyHand", Piece<DorvaFen.mg_cardfight.Scripts.MgCardFightEnemyHand>(table, "EnemyHand")), ("_baseZones", new List<DorvaFen.mg_cardfight.Scripts.MgCardFightBaseZone> { zone }),
+                ("_deck", Piece<PointerEventsHandler>(table, "Deck", typeof(PointerEnterHandler))), ("_deckAdd", Piece<Image>(table, "DeckAdd")), ("_deckSpawn", Piece<Transform>(table, "DeckSpawn")),
+                ("_playerScoreText", Piece<TMPro.TextMeshProUGUI>(table, "PlayerScore")), ("_enemyScoreText", Piece<TMPro.TextMeshProUGUI>(table, "EnemyScore")));
+            With(stage, ("_maxScore", 1), ("_battleManager", battle), ("_gameGroup", Piece<CanvasGroup>(stage, "Game")), ("_scoreTable", Piece<CanvasGroup>(stage, "Score")),
+                ("_main", Piece<Spine.Unity.SkeletonAnimation>(stage, "Dealer")));
+        }, saved);
+        AchievementSlot();   // a quick win earns this game's one-minute achievement
+        UnityEngine.EventSystems.ExecuteEvents.Execute(zone.gameObject, Pointer(zone.gameObject), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
+        Drag(hand._cards[0].gameObject, Vector2.zero, new Vector2(100, 100));
+        Wait(3f);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 141: Fight with ghosts (chain shooter) ----
+    [Fact]
+    public void Row141_FightWithGhosts_shot_into_a_same_coloured_pair_of_the_chain_defeats_the_ghost()
+    {
+        const string name = "mg_fightwithghosts";
+        DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController game = null;
+        Transform gun = null;
+        PointerEventsHandler input = null;
+        PlayMg(name, s =>
+        {
+            var stage = One<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsStage>(name);
+            var ball = Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBall>(Scenes.Obj("Prefabs", stage.transform, false).transform, "Ball", typeof(CircleCollider2D), typeof(Rigidbody2D));
+            ball.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            ball.BallSize = 1;
+            With(ball, ("_circleCollider", ball.GetComponent<CircleCollider2D>()), ("_ball", Piece<Image>(ball, "Image")));
+            var spawn = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsSpawnController>(stage, "Spawn"), ("_ball", ball));
+            var points = new[] { -7f, -2f, 2f, 7f }.Select((x, i) => { var p = Piece<Transform>(stage, "Point" + i); p.position = new Vector3(x, 2); return p; }).ToList();
+            var path = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.PathController>(stage, "Path"), ("_pathContainers", new List<DorvaFen.mg_fightwithghosts.Scripts.PathContainer> {
+                With(new DorvaFen.mg_fightwithghosts.Scripts.PathContainer(), ("_controlPoints", points)) }));
+            gun = Piece<Transform>(stage, "Gun");
+            gun.position = new Vector3(0, -3);
+            var shooting = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBallShootingController>(stage, "Shooting"), ("_distanceToTravel", 150), ("_spawnController", spawn),
+                ("_gundEndTransform", gun), ("_inputArea", input = Piece<PointerEventsHandler>(stage, "Input")), ("_light", Piece<Image>(stage, "Light").gameObject),
+                ("_arrow", Piece<Image>(stage, "Arrow").gameObject), ("_arrowLight", Piece<Image>(stage, "ArrowLight")));
+            game = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController>(stage, "Game"), ("_timeMoveToIndexPath", 2f), ("_gapBetweenBallsSize", 0.05f),
+                ("_pathController", path), ("_spawnController", spawn), ("_shootingController", shooting));
+            var ghost = Piece<Spine.Unity.SkeletonAnimation>(stage, "Ghost");
+            With(stage, ("_turns", new List<DorvaFen.mg_fightwithghosts.Scripts.Turn> { new() { CanvasGroup = Piece<CanvasGroup>(stage, "Turn"), HealthPoints = 1,
+                    SkeletonAnimations = new() { new() { Skeleton = ghost } } } }), ("_maxPlayerShotCount", 20), ("_gameController", game), ("_shootingController", shooting),
+                ("_balls", Piece<CanvasGroup>(stage, "Balls")), ("_progressBarHpFills", new[] { Scenes.Obj("Hp", stage.transform) }), ("_progressBarTotalHps", new[] { Piece<Image>(stage, "Total") }),
+                ("_dangerScreen", Scenes.Obj("Danger", stage.transform, false)), ("_attackSounds", new List<AudioClip> { null }),
+                ("_animations", new List<DorvaFen.mg_fightwithghosts.Scripts.Animations> { new() { Skeleton = ghost, Static = "static", Attack = "attack", EndAnimation = "end" } }));
+        });
+        var chainField = typeof(DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController).GetField("_balls", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Wait(4f);   // the chain rolls in (it reaches the path's end after 28 s)
+        for (int shot = 0; shot < 12 && !PlayerInfo.Instance.IsEventDone(name, "win_" + name); shot++)
+        {
+            // The player sees the ball in the gun and the chain's colours: aim at a ball of that colour, best one with a same-coloured neighbour
+            // (a hit), else one alone (the shot joins it, making a pair); with none, shoot away to get the next colour.
+            var colour = gun.GetComponentInChildren<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBall>().GetColor;
+            var chain = (List<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBall>)chainField.GetValue(game);
+            bool Same(int i) => i >= 0 && i < chain.Count && chain[i].GetColor == colour;
+            var target = Enumerable.Range(0, chain.Count).Where(Same).OrderByDescending(i => Same(i - 1) || Same(i + 1)).Cast<int?>().FirstOrDefault();
+            PointAt(target == null ? new Vector3(0, -10) : chain[target.Value].transform.position + new Vector3(0.25f, 0));
+            Frames(2);
+            Click(input);
+            Frames(10);
+            Until(() => PlayerInfo.Instance.IsEventDone(name, "win_" + name) || gun.GetComponentInChildren<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBall>(), "the next ball");
+        }
         AssertWon(name);
         NoErrors();
     }

@@ -85,12 +85,6 @@ public class HOTests : GameTest
             .Select(n => Scenes.Add<TutorialController>(n, tutorials.transform, false).gameObject).ToList());
         Scenes.Set(tutorials, "_container", container);
         tutorials.SkipAll();
-        var achievements = UnityEngine.Object.FindObjectOfType<AchievementsViewController>();
-        var slot = Scenes.Add<AchievementsViewSlot>("Slot", achievements.transform);
-        foreach (var f in new[] { "_name", "_description" }) Scenes.Set(slot, f, Scenes.Add<TextMeshProUGUI>(f, slot.transform));
-        Scenes.Set(slot, "_icon", Scenes.Add<Image>("Icon", slot.transform));
-        achievements.Slots.Add(slot);
-        slot.Init();
         // The item and task panels are the contents of the interface's "hoItemPanel" and "hoTaskPanel", which show them.
         var panels = InterfaceController.Instance.Panels;
         var items = HOManager.Instance.ItemPanel = panels.HoItem.gameObject.AddComponent<ItemPanelController>();

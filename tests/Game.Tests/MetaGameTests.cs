@@ -12,16 +12,11 @@ using Xunit;
 /// <summary>In-game meta jobs: achievements, tutorials, collectibles, hints, skip, cat's eye, coins, shop, export, office and album.</summary>
 public class MetaGameTests : MetaTest
 {
-    /// <summary>The interface parts the boot scene leaves empty: an achievement popup slot, the achievements asset's
-    /// entries, and the tutorials asset holding the achievements tutorial.</summary>
+    /// <summary>The interface parts the boot scene leaves empty: the achievements asset's entries, and the tutorials
+    /// asset holding the achievements tutorial. Returns the boot scene's achievement popup slot.</summary>
     protected static GameObject WireAchievements(params string[] moreTutorials)
     {
-        var view = Object.FindObjectOfType<AchievementsViewController>();
-        var slot = Scenes.Add<AchievementsViewSlot>("Slot", view.transform);
-        foreach (var f in new[] { "_name", "_description" }) Scenes.Set(slot, f, Txt(f, slot.transform));
-        Scenes.Set(slot, "_icon", Scenes.Add<Image>("Icon", slot.transform));
-        view.Slots.Add(slot);
-        slot.Init();
+        var slot = Object.FindObjectOfType<AchievementsViewController>().Slots[0].gameObject;
         AchievementsController.Instance.Container.Data = System.Enum.GetValues(typeof(ACHIEVEMENTTYPE)).Cast<ACHIEVEMENTTYPE>().Select(t =>
         {
             var data = ScriptableObject.CreateInstance<AchievementData>();
@@ -34,7 +29,7 @@ public class MetaGameTests : MetaTest
         var container = ScriptableObject.CreateInstance<TutorialContainer>();
         Scenes.Set(container, "_data", moreTutorials.Select(n => Scenes.Add<TutorialController>(n, tutorials.transform, false).gameObject).Prepend(tutorial.gameObject).ToList());
         Scenes.Set(tutorials, "_container", container);
-        return slot.gameObject;
+        return slot;
     }
 
     /// <summary>rm_office with a trophy button wired (as in the inspector) to InterfaceButtonOptions.GiveAchievement(NOMISSCLICKHO).</summary>

@@ -1,0 +1,467 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MG.Base;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Mini-games of JOBS.md rows 180..194 (the loose Mg*/Mmg* files); builders in MgLooseTests.cs.</summary>
+public partial class MgLooseTests
+{
+    // ---- row 180: Memories spiral ----
+    [Fact]
+    public void Row180_Memories_pieces_dropped_in_the_order_that_spirals_them_home_after_a_wrong_order()
+    {
+        const string name = "mg_memories";
+        MemoryPiece[] pieces = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MgMemoriesStage>(BuildMg<MgStagedManager>(name));
+            var points = Many<Transform>(stage, "Point", 3);
+            for (int i = 0; i < 3; i++) points[i].position = new Vector3(i * 200, 0);
+            var layer = Piece<Transform>(stage, "Pieces");
+            pieces = Many<MemoryPiece>(layer, "Memory", 2, typeof(Image));
+            for (int i = 0; i < 2; i++) pieces[i].transform.position = new Vector3(i * 200, 500);
+            With(stage, ("_isWithWaypoints", false), ("_points", points), ("_memoryPieces", pieces), ("_dragLayer", Piece<Transform>(stage, "Drag")), ("_piecesLayer", layer));
+        });
+        foreach (var i in new[] { 0, 1 }) { PickAndDrop(pieces[i].gameObject, Vector3.zero); Wait(0.5f); }  // the first dropped ends outermost: wrong order
+        Wait(2);
+        Assert.Contains("[-1,-1]", SaverAdapter.GetString(name));
+        foreach (var i in new[] { 1, 0 }) { PickAndDrop(pieces[i].gameObject, Vector3.zero); Wait(0.5f); }
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 181: Milverton's fears ----
+    [Fact]
+    public void Row181_MilvertonsFears_piece_picked_up_and_dropped_on_its_point_swaps_the_occupant()
+    {
+        const string name = "mg_milvertonsfears";
+        MgMilvertonsFearsPiece piece = null;
+        MgMilvertonsFearsPoint[] points = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MgMilvertonsFearsFirstStage>(BuildMg<MgStagedManager>(name));
+            points = Many<MgMilvertonsFearsPoint>(stage, "Point", 2);
+            var pieces = Many<MgMilvertonsFearsPiece>(stage, "Piece", 2);
+            for (int i = 0; i < 2; i++)
+            {
+                points[i].transform.position = pieces[1 - i].transform.position = new Vector3(i * 3, 0);
+                With(pieces[i], ("_currentPoint", points[1 - i]), ("_correctPoint", points[i]), ("_minPlaceDistance", 0.5f));
+            }
+            piece = pieces[0];
+            With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_dragPieceRoot", Piece<Transform>(stage, "Drag")), ("_setPieces", pieces), ("_setPoints", points));
+        });
+        PointAt(piece.transform.position);
+        Down(piece.gameObject);          // picked up: it follows the pointer
+        PointAt(points[0].transform.position);
+        Frames(2);
+        Down(piece.gameObject);          // dropped on its point; the piece there takes the freed one
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 182: Mysterious systems (untangle) ----
+    [Fact]
+    public void Row182_MysteriousSystems_knot_moved_until_no_ropes_cross()
+    {
+        const string name = "mg_mysterioussystems";
+        MysteriousKnot knot = null;
+        Play(name, _ =>
+        {
+            var mg = BuildMg<MgMysteriousSystemsManager>(name);
+            var knots = Many<MysteriousKnot>(mg, "Knot", 4);
+            var at = new[] { new Vector3(0, 0), new Vector3(2, 2), new Vector3(0, 2), new Vector3(2, 0) };
+            for (int i = 0; i < 4; i++)
+            {
+                knots[i].transform.position = at[i];
+                With(knots[i], ("_mysteriousSystems", mg), ("_setDropPoint", Piece<MysteriousDropPoint>(mg, "Drop" + i)), ("_correctPoint", knots[i].transform),
+                    ("_knotRenderer", knots[i].gameObject.AddComponent<SpriteRenderer>()), ("_setSounds", new List<AudioClip> { null }));
+            }
+            knot = knots[1];
+            var lines = Enumerable.Range(0, 2).Select(i => With(Piece<MysteriousLineLogic>(mg, "Rope" + i, typeof(LineRenderer)),
+                ("_lineStart", knots[i * 2].transform), ("_lineEnd", knots[i * 2 + 1].transform))).ToList();
+            foreach (var l in lines) l.SetRenderer = l.GetComponent<LineRenderer>();
+            With(mg, ("_setLines", lines), ("_setKnots", knots.ToList()), ("_visualLines", new List<LineRenderer>()), ("_connectionKnot", Piece<SpriteRenderer>(mg, "Connection")),
+                ("_ropeGreenMaterial", new Material((Shader)null)), ("_ropeRedMaterial", new Material((Shader)null)));
+        });
+        Wait(3);
+        Assert.False(PlayerInfo.Instance.IsEventDone(name, "win_" + name), "the ropes start crossed");
+        PointAt(knot.transform.position);
+        Down(knot.gameObject);            // picked up
+        PointAt(new Vector3(1, -2));
+        Frames(3);
+        Down(knot.gameObject);            // dropped where its rope crosses no other
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 183: Pursuit (rotating pieces) ----
+    [Fact]
+    public void Row183_Pursuit_selected_piece_rotated_back_to_position_zero()
+    {
+        const string name = "mg_pursuit";
+        Button piece = null, rotate = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<global::MgPursuitStage>(BuildMg<MgStagedManager>(name));
+            var puzzle = Piece<MgPursuitPuzzle>(stage, "Puzzle");
+            With(puzzle, ("_add", Scenes.Obj("Add", puzzle.transform, false)));
+            piece = Btn(puzzle, "Select", () => stage.SelectPuzzle(0));
+            rotate = Btn(stage, "Rotate", stage.RotatePuzzle);
+            With(stage, ("_puzzles", new[] { puzzle }), ("_startRotations", new[] { 2 }), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_progressBarCell", Piece<Image>(stage, "Progress")),
+                ("_path", Piece<Image>(stage, "Path")), ("_puzzleField", Scenes.Obj("Field", stage.transform)), ("_fader", Piece<CanvasGroup>(stage, "Fader")));
+        });
+        Wait(0.6f);
+        Click(piece);
+        Click(rotate);     // position 2 turns on to 0
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 184: Release (blades) ----
+    [Fact]
+    public void Row184_Release_rows_slid_so_both_blades_drop_together_after_an_uneven_drop_fails()
+    {
+        const string name = "mg_release";
+        MgReleaseBoard board = null;
+        MgReleaseAxe blade = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MgReleaseFirstStage>(BuildMg<MgStagedManager>(name));
+            var prefabs = Scenes.Obj("Prefabs", stage.transform, false).transform;
+            var pack = Piece<MgReleaseButtonPack>(prefabs, "Buttons");
+            With(pack, ("_leftButton", Btn(pack, "Left")), ("_rightButton", Btn(pack, "Right")));
+            var row = Piece<MgReleaseRow>(prefabs, "Row");
+            row.Blocks = new List<MgReleaseBlock>();
+            board = Piece<MgReleaseBoard>(stage, "Board");
+            board.CustomCellDrawing = new bool[4, 2];
+            board.CustomCellDrawing[0, 0] = board.CustomCellDrawing[1, 0] = board.CustomCellDrawing[1, 1] = true;
+            With(board, ("_pivot", Piece<Transform>(stage, "Pivot")), ("_setBlockPrefab", Piece<MgReleaseBlock>(prefabs, "Block")), ("_setRowPrefab", row),
+                ("_setButtonPackPrefab", pack), ("_buttonCanvas", Piece<Canvas>(stage, "ButtonCanvas")), ("_scaler", 1f), ("_rows", 2), ("_columns", 4),
+                ("_blockRows", new List<MgReleaseRow>()), ("_spawnedBlocks", new List<MgReleaseBlock>()));
+            var axes = Many<MgReleaseAxe>(stage, "Blade", 2);
+            for (int i = 0; i < 2; i++)
+            {
+                axes[i].transform.position = new Vector3(i, 1);
+                With(axes[i], ("_setStage", stage), ("_setBoard", board), ("x", i), ("y", -1));
+            }
+            blade = axes[0];
+            With(stage, ("_setBoard", board), ("_setAxes", axes.ToList()));
+        });
+        void Right(int row) { Click(board.BlockRows[row].SetButtonPack.RightButton); Wait(2.2f); }
+        Click(board.BlockRows[0].SetButtonPack.RightButton);
+        Wait(1.2f); // the top row slid away: one blade falls to the bottom, the other stops on the lower block
+        Assert.Equal(1, blade.Y);
+        Wait(3);    // the stage failed and restarts: the blades are back above the board
+        Assert.Equal(-1, blade.Y);
+        Right(1);
+        Right(0);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 185: Shooting crossbow ----
+    [Fact]
+    public void Row185_Shooting_slider_aims_the_crossbow_at_the_target_and_a_click_shoots()
+    {
+        const string name = "mg_shooting";
+        Slider height = null;
+        MgShootingAim aim = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MgShootingStage>(BuildMg<MgStagedManager>(name));
+            aim = Body<MgShootingAim>(stage, "Aim", Vector3.zero, true);
+            aim.gameObject.AddComponent<Image>();
+            With(aim, ("_aimSprites", new Sprite[3]));
+            var target = Scenes.Obj("Target", stage.transform);
+            With(Body<MgShootingTarget>(target.transform, "Mark", new Vector3(0, 50)), ("type", TargetType.green));
+            var sliders = Many<Slider>(stage, "Slider", 3);
+            height = sliders[1];
+            With(stage, ("_aim", aim), ("_crossbow", Scenes.Obj("Crossbow", stage.transform)), ("_aimRotate", Scenes.Obj("AimRotate", stage.transform)),
+                ("_arrow", Scenes.Obj("Arrow", stage.transform)), ("_targets", new[] { target }), ("_sliderValues", new[] { 0.5f, 0.5f, 0.5f }), ("_sliders", sliders),
+                ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
+        });
+        Wait(0.6f);
+        height.value = 1;       // the height slider lowers the aim onto the target
+        Wait(0.6f);
+        Click(aim);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 186: Shrew story rings ----
+    [Fact]
+    public void Row186_Shrewstory_ring_held_and_turned_turns_its_linked_ring_too()
+    {
+        const string name = "mg_shrewstory";
+        MgShrewstoryCircle ring = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MgShrewstoryStage>(BuildMg<MgStagedManager>(name));
+            var rings = Many<MgShrewstoryCircle>(stage, "Ring", 2);
+            With(rings[0], ("_connectedCircles", new[] { rings[1] }), ("_correctZ", 90f), ("_epsilonDifference", 5f), ("_isInverted", true));
+            With(rings[1], ("_connectedCircles", new MgShrewstoryCircle[0]), ("_correctZ", 270f), ("_epsilonDifference", 5f));
+            ring = rings[0];
+            With(stage, ("_setCircles", rings), ("_isLastStage", true));
+        });
+        PointAt(new Vector3(1, 0));
+        StandIn.Engine.PointerPressed = true;
+        Down(ring.gameObject);
+        Frames(2);
+        PointAt(new Vector3(0, 1));       // a quarter turn round the ring's centre
+        Frames(2);
+        StandIn.Engine.PointerPressed = false;
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 187: Video tiles (rows/columns) ----
+    [Fact]
+    public void Row187_Video_tile_dragged_sideways_shifts_its_column_into_place()
+    {
+        const string name = "mg_video";
+        MgVideoPiece tile = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MgVideoStage>(BuildMg<MgStagedManager>(name));
+            var manager = Piece<MgVideoPieceManager>(stage, "Pieces");
+            var prefabs = Scenes.Obj("Prefabs", stage.transform, false).transform;
+            var tiles = Many<MgVideoPiece>(manager, "Tile", 2);
+            for (int i = 0; i < 2; i++)
+            {
+                tiles[i].transform.position = new Vector3(i * 10, 0);
+                tiles[i].InitialPosition = new MgVideoPiecePosition { PieceX = i };
+                tiles[i].CurrentPosition = new MgVideoPiecePosition { PieceX = i };
+                tiles[i].CorrectPosition = new MgVideoPiecePosition { PieceX = 1 - i };
+                With(tiles[i], ("_pieceImage", tiles[i].gameObject.AddComponent<SpriteRenderer>()));
+            }
+            tile = tiles[0];
+            manager.VideoPieces = tiles.ToList();
+            With(manager, ("_mgVideoStage", stage), ("_sizeXScaler", 10f), ("_sizeYScaler", 10f), ("_minMoveDelta", 1f), ("_rowSelection", Scenes.Obj("Row", prefabs)),
+                ("_columnSelection", Scenes.Obj("Column", prefabs)), ("_rowPoints", new List<Vector3> { Vector3.zero }), ("_columnPoints", new List<Vector3> { Vector3.zero, new Vector3(10, 0) }),
+                ("_swapSounds", new AudioClip[0]));
+            With(stage, ("_videoPieceManager", manager));
+        });
+        PointAt(tile.transform.position);
+        Down(tile.gameObject);
+        PointAt(new Vector3(10, 0));    // dragged sideways: its column follows and the other tile gives way
+        Frames(3);
+        Up(tile.gameObject);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 188: Mike's stuff swap ----
+    [Fact]
+    public void Row188_MikesStuff_pieces_sharing_colour_or_shape_swapped_into_their_slots()
+    {
+        const string name = "mg_mikesstuff";
+        MikePieceSlots[] slots = null;
+        MikePiece[] pieces = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MikesStuffStage>(BuildMg<MgStagedManager>(name));
+            var manager = With(Piece<MikesPieceManager>(stage, "Manager"), ("_mikesStuffStage", stage));
+            var looks = new[] { (0, 0), (1, 1), (1, 0) };   // (colour, shape) of pieces 0..2
+            pieces = Many<MikePiece>(stage, "Piece", 3);
+            slots = Many<MikePieceSlots>(stage, "Slot", 3);
+            var held = new[] { 2, 0, 1 };
+            for (int i = 0; i < 3; i++)
+            {
+                With(pieces[i], ("_mainImage", pieces[i].gameObject.AddComponent<SpriteRenderer>()), ("_setColor", (MikePieceColor)looks[i].Item1),
+                    ("_setType", (MikePieceType)looks[i].Item2), ("_highlightRing", Piece<SpriteRenderer>(pieces[i], "Ring")));
+                slots[i].transform.position = pieces[held[i]].transform.position = new Vector3(i * 2, 0);
+                With(slots[i], ("_mikesPieceManager", manager), ("_heldPiece", pieces[held[i]]), ("_correctPiece", pieces[i]), ("_initialPiece", pieces[held[i]]),
+                    ("_setColor", (MikePieceColor)looks[i].Item1), ("_setType", (MikePieceType)looks[i].Item2));
+            }
+            With(stage, ("_pieceSlots", slots.ToList()), ("_mikePieces", pieces.ToList()));
+        });
+        void Swap(int a, int b) { Down(slots[a].gameObject); Down(slots[b].gameObject); Wait(1.1f); }
+        Swap(1, 2);     // differing in both colour and shape: refused
+        Assert.Same(pieces[0], slots[1].HeldPiece);
+        Swap(0, 1);
+        Swap(1, 2);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 189: Breaking lock (bars) ----
+    [Fact]
+    public void Row189_Breakinglock_bar_dragged_until_the_target_covers_the_win_point()
+    {
+        const string name = "mg_breakinglock";
+        MmgBreakinglockObject bar = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MmgBreakinglockStage>(BuildMg<MgStagedManager>(name));
+            bar = Body<MmgBreakinglockObject>(stage, "Bar", Vector3.zero);
+            var body = bar.gameObject.AddComponent<Rigidbody2D>();
+            body.bodyType = RigidbodyType2D.Kinematic;
+            body.gravityScale = 0;
+            var win = Scenes.Obj("WinPoint", stage.transform);
+            win.transform.localPosition = new Vector3(3, 0);
+            With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_objects", new[] { bar }), ("_target", bar), ("_winPosition", win));
+        });
+        Wait(0.6f);
+        PointAt(new Vector3(3, 0));
+        Down(bar.gameObject);     // the bar follows the pointer along its axis
+        Wait(2);
+        Up(bar.gameObject);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 190: Enchantment (sun/moon) ----
+    [Fact]
+    public void Row190_Enchantment_steps_in_order_with_the_moon_step_under_the_moon()
+    {
+        const string name = "mg_enchantment";
+        ClickZone[] steps = null;
+        Button light = null;
+        Play(name, _ =>
+        {
+            var mg = BuildMg<MmgEnchantment>(name);
+            steps = Many<ClickZone>(mg, "Step", 2);
+            for (int i = 0; i < 2; i++)
+            {
+                int index = i;
+                var save = new UnityEngine.Events.UnityEvent();
+                save.AddListener(() => mg.Save(index));
+                steps[i].ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.UNITYEVENT, Event = save } };
+            }
+            light = Btn(mg, "Light", mg.ChangeLight);
+            With(mg, ("_rightStructOrder", new List<MmgEnchantmentData> { new MmgEnchantmentData { Actions = steps[0] },
+                new MmgEnchantmentData { Actions = steps[1], DependsOnLight = true, IsSun = false } }),
+                ("animator", mg.gameObject.AddComponent<Animator>()), ("_sun", new List<ActionStep>()), ("_moon", new List<ActionStep>()), ("_loseSteps", new List<ActionStep>()));
+        });
+        Down(steps[0].gameObject);
+        Down(steps[1].gameObject);   // the moon step under the sun: the enchantment starts over
+        Frames(3);
+        Assert.Contains("\"Events\":[false,false]", SaverAdapter.GetString(name));
+        Down(steps[0].gameObject);
+        Click(light);                // the moon rises
+        Down(steps[1].gameObject);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 191: Evil princess weapons ----
+    [Fact]
+    public void Row191_EvilPrincess_weapons_placed_in_their_zones_then_the_lever_beats_the_enemies()
+    {
+        const string name = "mg_evilprincess";
+        MmgEvilPrincessDraggableObject[] weapons = null;
+        MmgEvilPrincessDropZone[] zones = null;
+        Button lever = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MmgEvilPrincessStage>(BuildMg<MgStagedManager>(name));
+            weapons = Enumerable.Range(0, 2).Select(i => Body<MmgEvilPrincessDraggableObject>(Scenes.Obj("Rack" + i, stage.transform).transform, "Weapon", new Vector3(0, i * 3), true)).ToArray();
+            zones = Enumerable.Range(0, 2).Select(i =>
+            {
+                var z = Body<MmgEvilPrincessDropZone>(stage, "Zone" + i, new Vector3(5, i * 3));
+                z._correctSteps = new List<ActionStep>();
+                z._wrongSteps = new List<ActionStep>();
+                return z;
+            }).ToArray();
+            lever = Btn(stage, "Lever");
+            With(stage, ("_draggableObjects", weapons), ("_dropZones", zones), ("_weapons", Many<CanvasGroup>(stage, "WeaponView", 2)), ("_enemies", Many<CanvasGroup>(stage, "Enemy", 2)),
+                ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_winSelection", new[] { 1, 2 }), ("_leverBtn", lever),
+                ("_onLeverClickSteps", new List<ActionStep>()), ("_onLeverClickEndSteps", new List<ActionStep>()));
+        });
+        Wait(0.6f);
+        for (int i = 0; i < 2; i++) PickAndDrop(weapons[i].gameObject, zones[i].transform.position);
+        Assert.Same(zones[1].transform, weapons[1].transform.parent);
+        Click(lever);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 192: Game with ghosts (shell game) ----
+    [Fact]
+    public void Row192_GameWithGhosts_correct_card_found_after_the_shuffle_then_the_final_card()
+    {
+        const string name = "mg_gamewithghosts";
+        MmgGameWithGhostsManager manager = null;
+        MmgGameWithGhostsCard correct = null;
+        MmgGameWithGhostsFinalCard final = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MmgGameWithGhostsStage>(BuildMg<MgStagedManager>(name));
+            stage.MaxStages = 2;
+            var indicator = Piece<MmgGameWithGhostStageIndicator>(stage, "Indicator");
+            With(indicator, ("_checkMarks", Many<Image>(indicator, "Mark", 2).ToList()));
+            manager = Piece<MmgGameWithGhostsManager>(stage, "Table");
+            var top = Piece<Transform>(manager, "Top");
+            var cards = Many<MmgGameWithGhostsCard>(manager, "Card", 2, typeof(Image));
+            for (int i = 0; i < 2; i++)
+            {
+                cards[i].transform.localPosition = new Vector3(i * 200, 0);
+                With(cards[i], ("_topLayer", top), ("_setRenderer", cards[i].GetComponent<Image>()), ("_isCorrect", i == 0));
+            }
+            correct = cards[0];
+            MmgGameWithGhostsHand Hand(string n) { var h = Piece<MmgGameWithGhostsHand>(manager, n); return With(h, ("_setHandOpen", Scenes.Obj("Open", h.transform)), ("_setHandClosed", Scenes.Obj("Closed", h.transform))); }
+            final = With(Piece<MmgGameWithGhostsFinalCard>(manager, "FinalCard"), ("_setManager", manager));
+            final.gameObject.SetActive(false);
+            With(manager, ("_setStageManager", stage), ("_lHand", Hand("LeftHand")), ("_rHand", Hand("RightHand")), ("_correctCard", correct), ("_finalCard", final),
+                ("_swapTime", 0.3f), ("_setCards", cards.ToList()), ("_shuffleAudio", new List<AudioClip> { null }));
+            With(stage, ("_stageIndicator", indicator));
+        });
+        Until(() => !manager.CardsLocked, "the shuffle");
+        Down(correct.gameObject);
+        Until(() => final.gameObject.activeSelf && !manager.CardsLocked, "the final round");
+        Down(final.gameObject);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 193: Main characters swap ----
+    [Fact]
+    public void Row193_MainCharacters_two_figures_clicked_swap_places()
+    {
+        const string name = "mg_maincharacters";
+        MmgMainCharactersFigure[] figures = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MmgMainCharactersStage>(BuildMg<MgStagedManager>(name));
+            figures = Many<MmgMainCharactersFigure>(stage, "Figure", 2);
+            foreach (var f in figures) With(f, ("_addObj", Scenes.Obj("Add", f.transform, false)));
+            With(stage, ("_figures", figures), ("_winPositions", new[] { 1, 0 }), ("_startPositions", new[] { 0, 1 }), ("_points", new[] { Vector2.zero, new Vector2(100, 0) }),
+                ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
+        });
+        Click(figures[0]);
+        Click(figures[1]);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 194: Terrible toys hearts ----
+    [Fact]
+    public void Row194_TerribleToys_heart_taken_swapped_and_placed_in_the_right_slots()
+    {
+        const string name = "mg_terribletoys";
+        MmgTerribleToysSlot[] slots = null;
+        Play(name, _ =>
+        {
+            var stage = Stage<MmgTerribleToysFirstStage>(BuildMg<MgStagedManager>(name));
+            var hearts = Piece<Transform>(stage, "Hearts");
+            var set = Many<MmgTerribleToysHeart>(hearts, "Heart", 2);
+            foreach (var h in set) With(h, ("_highlightImage", Piece<Image>(h, "Highlight")));
+            slots = Many<MmgTerribleToysSlot>(stage, "Slot", 2);
+            for (int i = 0; i < 2; i++)
+            {
+                slots[i].transform.localPosition = set[i].transform.localPosition = new Vector3(i * 100, 0);
+                With(slots[i], ("_setHeart", set[i]), ("_initialHeart", set[i]), ("_correctHeart", set[1 - i]));
+            }
+            With(stage, ("_heartSlots", slots.ToList()), ("_setHearts", set.ToList()), ("_hearts", hearts));
+        });
+        Down(slots[0].gameObject);   // take the heart
+        Down(slots[1].gameObject);   // put it here and take this one
+        Down(slots[0].gameObject);   // put that one in the emptied slot
+        AssertWon(name);
+        NoErrors();
+    }
+}
