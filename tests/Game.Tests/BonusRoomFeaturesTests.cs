@@ -152,21 +152,13 @@ public class BonusRoomFeaturesTests : GameTest
         NoErrors();
     }
 
-    static Button Btn(string name, Transform parent)
-    {
-        var b = Scenes.Add<Button>(name, parent);
-        b.gameObject.AddComponent<Image>();
-        return b;
-    }
-
     [Fact]
     public void Phone_tasks_done_one_by_one_win_the_phone_interactive()
     {
         Button phone = null, shot = null;
         Boot(_ =>
         {
-            var win = Scenes.Obj("win_phone", null, false);
-            win.AddComponent<OnEnableEvent>().ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.SAVEACTION, String1 = win.name } };
+            var win = WinEvent("win_phone");
             Location(win);
             // The interface's phone button, and the tutorial the camera shows first (the player skips tutorials).
             var buttons = Object.FindObjectOfType<ButtonsViewController>();
@@ -271,12 +263,6 @@ public class BonusRoomFeaturesTests : GameTest
             var zone = Scenes.Add<InvZoneController>(special.name, root);
             zone.gameObject.AddComponent<CanvasGroup>();
             Engine.RegisterPrefab("inv_zones/" + special.name + ".prefab", zone.gameObject);
-            var zones = Object.FindObjectOfType<InvZonesInstancesController>(true).transform;
-            foreach (var name in new[] { "Fader", "Close" })
-            {
-                zones.Find(name).gameObject.AddComponent<Image>();
-                zones.Find(name).gameObject.AddComponent<Button>();
-            }
             Object.FindObjectOfType<InventorySaveSystem.InventoryLoader>(true).Database.Items.AddRange(new InventoryObjectData[] { rope, knife, special });
         }
         PlayerInfo.OnLoaded += Fill;

@@ -14,24 +14,8 @@ using Object = UnityEngine.Object;
 /// Rows 293-302: the bonus room scene "BonusRoom" (hub, previews sharing one set of arrow/select buttons, sub-rooms)
 /// reached from the first scene as the main menu's Bonus button reaches it.
 /// </summary>
-public class BonusRoomTests : MgTest, IDisposable
+public class BonusRoomTests : MgTest
 {
-    readonly List<string> _assets = new();
-
-    /// <summary>An asset of the scene (a ScriptableObject loaded by key), as a JSON file under the game's Resources.</summary>
-    protected void Asset(string key, string json)
-    {
-        var file = Path.Combine(AppContext.BaseDirectory, "Resources", key + ".json");
-        File.WriteAllText(file, json);
-        _assets.Add(file);
-    }
-
-    void IDisposable.Dispose()
-    {
-        foreach (var file in _assets) File.Delete(file);
-        Dispose();
-    }
-
     protected BonusRoomController Room;
     protected Button Left, Select, Right, Yes, Ok;
     protected TextMeshProUGUI SelectText;
@@ -40,13 +24,6 @@ public class BonusRoomTests : MgTest, IDisposable
     protected string Documents => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), Application.productName);
 
     protected const string ScreenSaverFile = "bonus13.scr";
-
-    protected static Button Btn(string name, Transform parent, bool active = true)
-    {
-        var b = Scenes.Add<Button>(name, parent, active);
-        b.gameObject.AddComponent<Image>();
-        return b;
-    }
 
     /// <summary>The bonus room as its scene holds it; subRooms adds the sub-room roots (inactive) under the given parent.</summary>
     void BuildRoom(Action<Transform> subRooms)
@@ -98,11 +75,6 @@ public class BonusRoomTests : MgTest, IDisposable
         SubRooms.Clear();
         subRooms?.Invoke(root);
         foreach (var (mode, obj) in SubRooms) modes[mode] = obj;
-        // The cursor manager the game keeps across scenes (the boot scene lacks it), with no cursor art.
-        var cursors = Scenes.Add<CursorManager>("CursorManager");
-        foreach (var f in new[] { "_arrowCursors", "_nonAnimatedCursors", "_cursorsHotspots" })
-            Scenes.Set(cursors, f, Activator.CreateInstance(typeof(CursorManager).GetField(f, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).FieldType));
-        Scenes.Set(cursors, "_frameAnimatedCursors", new Dictionary<CURSORTYPE, List<Texture2D>>());
         Room = Scenes.Add<BonusRoomController>("BonusRoomController", root);
         Scenes.Set(Room, "_preView", Previews.Values.ToList());
         Scenes.Set(Room, "_prefabs", modes);
@@ -121,15 +93,6 @@ public class BonusRoomTests : MgTest, IDisposable
 
     protected void RoomButton(string name) { Click(Field<Button>(Room, name)); Frames(60); }
 
-    /// <summary>The boot scene's message window gets the ok/yes/no buttons its prefab has.</summary>
-    protected void MessageButtons()
-    {
-        var window = Object.FindObjectOfType<MessageWindowController>(true);
-        Scenes.Set(window, "_messageText", Scenes.Add<TextMeshProUGUI>("Text", window.transform));
-        foreach (var (f, b) in new[] { ("_okButton", Ok = Btn("ok", window.transform)), ("_yesButton", Yes = Btn("yes", window.transform)), ("_noButton", Btn("no", window.transform)) })
-            Scenes.Set(window, f, b);
-    }
-
     /// <summary>Boots to the first scene, then goes to the bonus room as the main menu's Bonus button does.</summary>
     protected void OpenRoom(Action<Transform> subRooms = null, params (string, Action<UnityEngine.SceneManagement.Scene>)[] scenes)
     {
@@ -142,7 +105,8 @@ public class BonusRoomTests : MgTest, IDisposable
         // The player's home has a Documents folder, where the room saves its exports.
         Directory.CreateDirectory(Path.Combine(Home, "Documents"));
         Boot(null, scenes.Append(("BonusRoom", _ => BuildRoom(subRooms))).ToArray());
-        MessageButtons();
+        var window = Object.FindObjectOfType<MessageWindowController>(true).transform; // the boot scene's message window
+        (Ok, Yes) = (window.Find("Ok").GetComponent<Button>(), window.Find("Yes").GetComponent<Button>());
         // The boot scene's PlayerInfo lacks its prefab of the gate back to the bonus room, placed in replayed locations.
         var prefabs = Scenes.Obj("Prefabs", null, false);
         Object.DontDestroyOnLoad(prefabs);
@@ -263,7 +227,6 @@ public class BonusRoomTests : MgTest, IDisposable
     }
 
     static void Enter(Component c) => UnityEngine.EventSystems.ExecuteEvents.Execute(c.gameObject, Pointer(c.gameObject), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
-    static void PointerAt(Vector3 world) => StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(world);
 
     [Fact]
     public void Secret_room_piece_placed_only_on_its_slot_then_wallpaper_saved()
@@ -303,7 +266,7 @@ public class BonusRoomTests : MgTest, IDisposable
         void DragPiece1(Vector3 to)
         {
             Click(icons.GetChild(1));
-            PointerAt(to);
+            PointAt(to);
             Frames(2);
             Click(board);
             Frames(2);
@@ -459,9 +422,6 @@ public class BonusRoomTests : MgTest, IDisposable
             Scenes.Set(stage, "_clicksInTheRightOrder", new[] { new MmgClicksInTheRightOrderStage.CorrectClick { ObjToClick = piece, ActionSteps = new() } });
             Scenes.Set(stage, "_wrongClicks", new MmgClicksInTheRightOrderStage.WrongClick[0]);
         }));
-        var panel = InterfaceController.Instance.Panels.Mg;
-        Scenes.Set(panel, "_mgBtnReset", Btn("mgReset", panel.transform));
-        Scenes.Set(panel, "_mgInfo", Scenes.Add<TextMeshProUGUI>("Info", panel.transform));
         // Won once in the story: unlocked for replay.
         SaverAdapter.CommonPlayerSetBool("replay_unlocked_" + name, true);
         RoomButton("_puzzles");

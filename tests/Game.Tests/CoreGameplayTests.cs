@@ -50,8 +50,7 @@ public class CoreGameplayTests : GameTest
 
     /// <summary>
     /// Boots with what the game's boot scene holds beyond host/'s: the inventory's prefabs and item database, an inventory
-    /// zone prefab, the diary, the cursor manager, the map's locations, the tutorials and the parts of the message window and
-    /// notes backscreen. They are set when PlayerInfo wakes, before the objects that read them.
+    /// zone prefab, the diary, the cursor textures, the map's locations, the tutorials and the notes backscreen's pointer handler. They are set when PlayerInfo wakes, before the objects that read them.
     /// </summary>
     void BootWithAssets(Action<Scene> firstScene, params (string, Action<Scene>)[] scenes)
     {
@@ -91,7 +90,7 @@ public class CoreGameplayTests : GameTest
             Scenes.Set(inventory, "_complexSlotPrefab", complex.transform.parent.gameObject);
             Scenes.Set(inventory, "_flyingObjectPrefab", fly);
 
-            // The box's inventory zone (an addressable prefab): the key goes into its lock. The zones' fader and close button.
+            // The box's inventory zone (an addressable prefab): the key goes into its lock.
             var zone = Scenes.Add<InvZoneController>("inv_box", Prefab("Zones").transform);
             zone.gameObject.AddComponent<CanvasGroup>();
             var boxLock = Action<OnDropEvent>("use_key_box", zone.transform, Step(STEPTYPE.SAVEACTION, null, "use_key_box", "inv_box", true));
@@ -100,18 +99,9 @@ public class CoreGameplayTests : GameTest
             boxLock.transform.position = new Vector3(-1, -2, 0);
             zone.ActionsInZone.Add(boxLock.gameObject);
             Engine.RegisterPrefab("inv_zones/inv_box.prefab", zone.gameObject);
-            var zones = UnityEngine.Object.FindObjectOfType<InvZonesInstancesController>(true).transform;
-            foreach (var name in new[] { "Fader", "Close" })
-            {
-                zones.Find(name).gameObject.AddComponent<Image>();
-                zones.Find(name).gameObject.AddComponent<Button>();
-            }
 
             var ui = inventory.transform.parent.parent;
             ui.Find("NotesBackScreen").gameObject.AddComponent<PointerEnterHandler>();
-            var message = ui.Find("MessageWindow").GetComponent<MessageWindowController>();
-            Scenes.Set(message, "_messageText", Scenes.Add<TMPro.TextMeshProUGUI>("Text", message.transform));
-            foreach (var f in new[] { "_okButton", "_yesButton", "_noButton" }) Scenes.Set(message, f, Scenes.Add<Button>(f, message.transform));
 
             // The diary: one tab per diary, two pages each; the inventory tab has a clue note on its second page.
             var diary = Scenes.Add<DiaryManager>("Diary", ui);
@@ -137,28 +127,11 @@ public class CoreGameplayTests : GameTest
             UnityEngine.Object.FindObjectOfType<InventoryLoader>(true).Database.Items.AddRange(new InventoryObjectData[] { _invKey, _invRope, _invMap, _invBox, _invLetter });
 
             // The boot scene's cursor manager: a default arrow and a hand over things to take.
-            var cursors = Scenes.Add<CursorManager>("CursorManager");
-            Scenes.Set(cursors, "_nonAnimatedCursors", new Dictionary<CURSORTYPE, Texture2D> { { CURSORTYPE.DEFAULT, _arrow }, { CURSORTYPE.GET, _hand } });
-            Scenes.Set(cursors, "_arrowCursors", new Dictionary<CURSORTYPE, Texture2D>());
-            Scenes.Set(cursors, "_frameAnimatedCursors", new Dictionary<CURSORTYPE, List<Texture2D>>());
-            Scenes.Set(cursors, "_cursorsHotspots", Enum.GetValues<CURSORTYPE>().Where(c => c != CURSORTYPE.NULL).ToDictionary(c => c, _ => Vector2.zero));
+            Scenes.Set(UnityEngine.Object.FindObjectOfType<CursorManager>(), "_nonAnimatedCursors", new Dictionary<CURSORTYPE, Texture2D> { { CURSORTYPE.DEFAULT, _arrow }, { CURSORTYPE.GET, _hand } });
 
             // The map's first level holds rm_office and rm_hall; its button opens the map.
             var map = UnityEngine.Object.FindObjectOfType<MapManager>(true);
-            var level = UnityEngine.Object.FindObjectOfType<MapLevel>(true);
-            Scenes.Set(level, "_back", Scenes.Add<Image>("Back", level.transform));
-            Scenes.Set(level, "_locations", new[] { "rm_office", "rm_hall" }.Select(scene =>
-            {
-                var location = Scenes.Add<MapLocation>(scene, level.transform);
-                var gate = Scenes.Add<PointerEventsHandler>("Gate", location.transform);
-                gate.gameObject.AddComponent<PointerEnterHandler>();
-                Scenes.Set(location, "_sceneID", scene);
-                Scenes.Set(location, "_gateToScene", gate);
-                Scenes.Set(location, "_playerImage", Scenes.Add<Image>("Player", location.transform));
-                Scenes.Set(location, "_statuses", Enum.GetValues<MapManager.LocationStatus>().Take(5).Select(status => Scenes.Set(Scenes.Set(
-                    new MapLocation.MapLocationStatus(), "_statusName", status), "_statusImage", Scenes.Obj(status.ToString(), location.transform))).ToArray());
-                return location;
-            }).ToArray());
+            var level = MapLocations("rm_office", "rm_hall");
             Scenes.Set(UnityEngine.Object.FindObjectOfType<MapView>(true), "CurrentTaskText", Scenes.Add<TMPro.TextMeshProUGUI>("Task", level.transform.parent));
             ui.Find("Buttons/map").GetComponent<Button>().onClick.AddListener(map.OpenMap);
             var tutorials = ScriptableObject.CreateInstance<TutorialContainer>();
@@ -185,9 +158,6 @@ public class CoreGameplayTests : GameTest
         Scenes.Set(page, "_pageKey", "conclusions_1");
         return page;
     }
-
-    /// <summary>Puts the pointer over a world position, as a screen point.</summary>
-    static void PointAt(Vector3 world) => Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(world);
 
     static void Press()
     {
@@ -630,8 +600,8 @@ public class CoreGameplayTests : GameTest
         ui.OpenMessageWindow("Leave?", false, () => answer = "yes", () => answer = "no");
         Frames(30);
         var window = GameObject.Find("MessageWindow");
-        Assert.False(window.transform.Find("_okButton").gameObject.activeSelf);
-        Click(window.transform.Find("_noButton"));
+        Assert.False(window.transform.Find("Ok").gameObject.activeSelf);
+        Click(window.transform.Find("No"));
         Assert.Equal("no", answer);
         NoErrors();
     }

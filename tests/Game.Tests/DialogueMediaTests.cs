@@ -21,26 +21,16 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>Dialogue, story and media jobs (JOBS.md rows 260 to 271).</summary>
-public class DialogueMediaTests : GameTest, IDisposable
+public class DialogueMediaTests : GameTest
 {
-    readonly List<string> _assets = new List<string>();
     /// <summary>More events of the location (Location lists them after its own).</summary>
     readonly List<GameObject> _events = new List<GameObject>();
 
-    /// <summary>A data asset (JSON) under the game's Resources, as Addressables/Resources find it; removed after the test.</summary>
-    void Asset(string key, string json)
+    /// <summary>A data asset as Asset writes it, in JSON with single quotes; never overwrites the game's own data.</summary>
+    new void Asset(string key, string json)
     {
-        var file = Path.Combine(AppContext.BaseDirectory, "Resources", key + ".json");
-        Assert.False(File.Exists(file), "the game ships " + key); // never overwrite the game's own data
-        Directory.CreateDirectory(Path.GetDirectoryName(file));
-        File.WriteAllText(file, json.Replace('\'', '"'));
-        _assets.Add(file);
-    }
-
-    public new void Dispose()
-    {
-        base.Dispose();
-        foreach (var f in _assets) File.Delete(f);
+        Assert.False(File.Exists(Path.Combine(AppContext.BaseDirectory, "Resources", key + ".json")), "the game ships " + key);
+        base.Asset(key, json.Replace('\'', '"'));
     }
 
     /// <summary>
@@ -83,70 +73,23 @@ public class DialogueMediaTests : GameTest, IDisposable
     void Dialogue(string id, params string[] nodes) =>
         Asset("Dialogues/" + BootScene.FirstSceneStandartLevel + "/" + id + ".asset", "{'StartNodeIndex':0,'Nodes':[" + string.Join(",", nodes) + "]}");
 
-    DialogueView _view;
+    static DialogueView _view => DialogueManager.Instance.GetComponentInChildren<DialogueView>(true);
     T ViewPart<T>(string field) where T : class => (T)typeof(DialogueView).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_view);
     Button Continue => ViewPart<Button>("_continueButton");
     string Said => ViewPart<TMP_Text>("_npcText").text;
     Button AnswerButton(int i) => ViewPart<RectTransform>("_answersRoot").Find("Answer" + i)?.GetComponent<Button>();
 
-    /// <summary>
-    /// Swaps the boot scene's DialogueManager for one whose view has every part its prefab holds (continue
-    /// button, answers, text line, characters); built with the location, so it loads the location's dialogues.
-    /// </summary>
-    void FullDialogueManager()
-    {
-        var parent = DialogueManager.Instance.transform.parent;
-        Object.DestroyImmediate(DialogueManager.Instance.gameObject);
-        var dialogue = Scenes.Add<DialogueManager>("DialogueManager", parent);
-        var view = _view = Scenes.Obj("DialogueView", dialogue.transform).AddComponent<DialogueView>();
-        var t = view.transform;
-        var notes = Ui<BigNotesBackscreenController>("NotesBackScreen", t);
-        notes.gameObject.AddComponent<Image>();
-        notes.gameObject.AddComponent<Button>();
-        var characters = Ui<CharactersContainer>("Characters", t);
-        Scenes.Set(characters, "_foregroundRoot", Scenes.Obj("Foreground", characters.transform).transform);
-        Scenes.Set(characters, "_backgroundRoot", Scenes.Obj("Background", characters.transform).transform);
-        var prefabs = Scenes.Obj("Prefabs", t, false).transform;
-        var answer = Ui<Button>("AnswerButton", prefabs);
-        answer.gameObject.AddComponent<LocalizeStringEvent>();
-        foreach (var (field, value) in new (string, object)[] { ("_notesBackScreen", notes), ("_charactersContainer", characters),
-            ("_canvasGroup", view.gameObject.AddComponent<CanvasGroup>()), ("_charactersPanel", Ui<CanvasGroup>("CharactersPanel", t)),
-            ("_backgroundImg", Ui<Image>("Background", t)), ("_backgroundDimmerImg", Ui<Image>("Dimmer", t)),
-            ("_dialoguePanel", Ui<CanvasGroup>("Panel", t)), ("_skipButton", Ui<Button>("Skip", t)), ("_continueButton", Ui<Button>("Continue", t, false)),
-            ("_menuButton", Ui<Button>("Menu", t)), ("_npcText", Ui<TextMeshProUGUI>("Text", t)), ("_characterPortraitImg", Ui<Image>("Portrait", t)),
-            ("_answersRoot", Ui<RectTransform>("Answers", t)), ("_answerButtonPrefab", answer) })
-            Scenes.Set(view, field, value);
-    }
-
-    /// <summary>rm_office with the full DialogueManager and an event whose STARTDIALOGUE step starts dialogue id; the event is enabled.</summary>
+    /// <summary>rm_office with an event whose STARTDIALOGUE step starts dialogue id; the event is enabled.</summary>
     void StartDialogue(string id, Action<Transform> more = null) =>
         DialogueLocation("dialogue_" + id, root => { more?.Invoke(root); return new[] { new ActionStep { Steptype = STEPTYPE.STARTDIALOGUE, String1 = id } }; }).SetActive(true);
 
     GameObject DialogueLocation(string name, Func<Transform, ActionStep[]> build)
     {
         Asset("Localization/Dialogue", "{'hello':'Hello.','question':'Did you see him?','bye':'Thank you.','yes':'Yes','no':'No','again':'Be brave.','brave':'I will.','trusted':'Trust me.'}");
-        return Location(name, root => { FullDialogueManager(); return build(root); });
+        return Location(name, build);
     }
 
     static DialogueState SavedDialogues => Newtonsoft.Json.JsonConvert.DeserializeObject<DialogueState>(SaverAdapter.GetString("Dialogues"));
-
-    /// <summary>The VideoController's outputs as its prefab holds them (the boot scene sets the player and skip button).</summary>
-    static VideoController VideoOutputs()
-    {
-        var v = VideoController.Instance;
-        var t = v.transform;
-        var subs = Ui<SubtitleDisplayer>("Subtitles", t);
-        Scenes.Set(subs, "_text", Ui<TextMeshProUGUI>("Sub1", subs.transform));
-        Scenes.Set(subs, "_text2", Ui<TextMeshProUGUI>("Sub2", subs.transform));
-        Scenes.Set(v, "_subtitlesDisplayer", subs);
-        Scenes.Set(v, "_canvasGroup", v.gameObject.AddComponent<CanvasGroup>());
-        Scenes.Set(v, "_videoOutputImage", Ui<RawImage>("Output", t, false));
-        Scenes.Set(v, "_subsPanel", Scenes.Obj("SubsPanel", t, false));
-        Scenes.Set(v, "_textOutput", subs.Text);
-        Scenes.Set(v, "_textOutput2", subs.Text2);
-        Scenes.Set(v, "_dummyVideoTextOutput", Ui<TextMeshProUGUI>("Dummy", t, false));
-        return v;
-    }
 
     [Fact]
     public void Video_request_plays_placeholder_with_subtitles_until_skipped()
@@ -154,7 +97,7 @@ public class DialogueMediaTests : GameTest, IDisposable
         Asset("VideoSettings/Intro/IntroClip.asset", "{'PlaceholderText':'Night falls','SkipIsOnInSec':1,'Subtitles':[{'StringKey':'intro_line','TimeWhenVisible':{'x':0,'y':5}}]}");
         Asset("Localization/Voiceovers", "{'intro_line':'It was a dark night.'}");
         Boot(_ => { });
-        var video = VideoOutputs();
+        var video = VideoController.Instance;
         var done = false;
         InterfaceController.Instance.PlayVideoRequest("IntroClip", () => done = true, false);
         var skip = (Button)typeof(VideoController).GetField("_skipButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(video);
@@ -346,20 +289,7 @@ public class DialogueMediaTests : GameTest, IDisposable
             go.onClick.AddListener(prompt.OnButtonClick);
             var storage = Ui<MiniBackStorage>("MiniBacks", null);
             Scenes.Set(storage, "_container", ScriptableObject.CreateInstance<MiniBackStorageContainer>());
-            var level = Object.FindObjectOfType<MapLevel>(true);
-            Scenes.Set(level, "_back", Ui<Image>("Back", level.transform));
-            Scenes.Set(level, "_locations", new[] { BootScene.FirstSceneStandartLevel, "rm_hall" }.Select(scene =>
-            {
-                var location = Ui<MapLocation>(scene, level.transform);
-                var gate = Ui<PointerEventsHandler>("Gate", location.transform);
-                gate.gameObject.AddComponent<PointerEnterHandler>();
-                Scenes.Set(location, "_sceneID", scene);
-                Scenes.Set(location, "_gateToScene", gate);
-                Scenes.Set(location, "_playerImage", Ui<Image>("Player", location.transform));
-                Scenes.Set(location, "_statuses", Enum.GetValues<MapManager.LocationStatus>().Take(5).Select(status => Scenes.Set(Scenes.Set(
-                    new MapLocation.MapLocationStatus(), "_statusName", status), "_statusImage", Scenes.Obj(status.ToString(), location.transform))).ToArray());
-                return location;
-            }).ToArray());
+            MapLocations(BootScene.FirstSceneStandartLevel, "rm_hall");
         }
         PlayerInfo.OnLoaded += AtBoot;
         Boot(_ => Scenes.Add<LocationController>("Location"), ("rm_hall", _ => Scenes.Add<LocationController>("Location")));
@@ -423,7 +353,7 @@ public class DialogueMediaTests : GameTest, IDisposable
             return new ActionStep[0];
         });
         Scenes.Set(flashback, "_winObject", ev);
-        var video = VideoOutputs();
+        var video = VideoController.Instance;
         var player = video.GetComponent<UnityEngine.Video.VideoPlayer>();
         var output = video.transform.Find("Output");
         // the clips the video assets reference
@@ -556,7 +486,7 @@ public class DialogueMediaTests : GameTest, IDisposable
         Until(() => BootScene.CurrentSceneName == "MainMenu" && !BootScene.IsLoadingInProgress, "the main menu");
 
         // The menu's Start plays the edition's pre-intro; its skip ends it at once.
-        var video = VideoOutputs();
+        var video = VideoController.Instance;
         var preintro = Ui<PreIntroPlayer>("PreIntro", null);
         Scenes.Set(preintro, "_preintroCE", "PreIntroCE");
         Scenes.Set(preintro, "_skipButton", Ui<Button>("Skip", preintro.transform));

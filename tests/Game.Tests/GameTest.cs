@@ -39,6 +39,32 @@ public abstract class GameTest : IDisposable
     protected static PointerEventData Pointer(GameObject target = null, Vector2 position = default) =>
         new PointerEventData(EventSystem.current) { position = position, pointerPress = target };
 
+    /// <summary>Sets the (private) fields of c, as a scene file does; returns c.</summary>
+    protected static T With<T>(T c, params (string field, object value)[] fields)
+    {
+        foreach (var (f, v) in fields) Scenes.Set(c, f, v);
+        return c;
+    }
+
+    /// <summary>An inactive win ActionList (OnEnableEvent) whose SAVEACTION step saves its own name as done in the scene's event list.</summary>
+    protected static GameObject WinEvent(string name)
+    {
+        var win = Scenes.Obj(name, null, false);
+        win.AddComponent<OnEnableEvent>().ActionSteps = new System.Collections.Generic.List<ActionStep> { new ActionStep { Steptype = STEPTYPE.SAVEACTION, String1 = name } };
+        return win;
+    }
+
+    /// <summary>A UI button (with its Image) under parent.</summary>
+    protected static UnityEngine.UI.Button Btn(string name, Transform parent, bool active = true)
+    {
+        var b = Scenes.Add<UnityEngine.UI.Button>(name, parent, active);
+        b.gameObject.AddComponent<UnityEngine.UI.Image>();
+        return b;
+    }
+
+    /// <summary>Moves the pointer over a world point, as the mouse would.</summary>
+    protected static void PointAt(Vector3 world) => Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(world);
+
     protected static void Click(GameObject target) => ExecuteEvents.Execute(target, Pointer(target), ExecuteEvents.pointerClickHandler);
     protected static void Click(Component target) => Click(target.gameObject);
 
@@ -58,14 +84,45 @@ public abstract class GameTest : IDisposable
         ExecuteEvents.Execute(target, data, ExecuteEvents.endDragHandler);
     }
 
+    /// <summary>Fills the boot scene's map level with a location for each scene: its gate, player image and five statuses.</summary>
+    protected static Map.MapLevel MapLocations(params string[] scenes)
+    {
+        var level = UnityEngine.Object.FindObjectOfType<Map.MapLevel>(true);
+        Scenes.Set(level, "_locations", scenes.Select(scene =>
+        {
+            var location = Scenes.Add<Map.MapLocation>(scene, level.transform);
+            var gate = Scenes.Add<PointerEventsHandler>("Gate", location.transform);
+            gate.gameObject.AddComponent<PointerEnterHandler>();
+            Scenes.Set(location, "_sceneID", scene);
+            Scenes.Set(location, "_gateToScene", gate);
+            Scenes.Set(location, "_playerImage", Scenes.Add<UnityEngine.UI.Image>("Player", location.transform));
+            Scenes.Set(location, "_statuses", Enum.GetValues<Map.MapManager.LocationStatus>().Take(5).Select(status => Scenes.Set(Scenes.Set(
+                new Map.MapLocation.MapLocationStatus(), "_statusName", status), "_statusImage", Scenes.Obj(status.ToString(), location.transform))).ToArray());
+            return location;
+        }).ToArray());
+        return level;
+    }
+
     /// <summary>No error or exception was logged.</summary>
     protected static void NoErrors() =>
         Assert.Empty(Engine.Logs.Where(l => l.Type != LogType.Log && l.Type != LogType.Warning)
             .Select(l => l.ToString()));
 
+    readonly System.Collections.Generic.List<string> _assets = new();
+
+    /// <summary>A data asset (JSON) under the game's Resources, as Addressables/Resources find it by key; removed after the test.</summary>
+    protected void Asset(string key, string json)
+    {
+        var file = Path.Combine(AppContext.BaseDirectory, "Resources", key + ".json");
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, json);
+        _assets.Add(file);
+    }
+
     public void Dispose()
     {
         Engine.Reset();
+        foreach (var file in _assets) File.Delete(file);
         Directory.Delete(Home, true);
     }
 }

@@ -42,14 +42,6 @@ public class HOTests : GameTest
 
     static HOTask Task(string name, params GameObject[] objects) => new HOTask(name) { ListTaskGameObjects = objects.ToList() };
 
-    /// <summary>The win ActionList: saves its own name as done in the scene's event list.</summary>
-    static GameObject WinEvent(string name)
-    {
-        var win = Scenes.Obj(name, null, false);
-        win.AddComponent<OnEnableEvent>().ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.SAVEACTION, String1 = name } };
-        return win;
-    }
-
     static LocationController Location(params GameObject[] events) => Scenes.Set(Scenes.Add<LocationController>("Location"), "_areaEvents", events.ToList());
 
     /// <summary>Boots, then loads the ho_ scene that <paramref name="stages"/> fills (objects, then the stages of its HOController).</summary>
@@ -59,7 +51,7 @@ public class HOTests : GameTest
     {
         Boot(null, (Ho, scene =>
         {
-            WirePanels();
+            SkippedTutorials();
             more?.Invoke();
             _win = WinEvent("win_ho_test");
             Location(_win);
@@ -72,45 +64,15 @@ public class HOTests : GameTest
         Frames(2);
     }
 
-    /// <summary>Persistent parts the boot scene lacks (asked of the lead), added while the HO's scene loads:
-    /// ProgramAnimationsManager, the tutorials (the player has skipped them), an achievement slot, the item and task
-    /// panels on "hoItemPanel"/"hoTaskPanel" and the parts of every HOManager panel, the miss-click effect's Animator,
-    /// the find particles and the win dialog's icon and OK button.</summary>
-    static void WirePanels()
+    /// <summary>The tutorials the boot scene lacks (asked of the lead), added while the HO's scene loads; the player has skipped them.</summary>
+    static void SkippedTutorials()
     {
-        if (!ProgramAnimationsManager.Instance) Scenes.Add<ProgramAnimationsManager>("ProgramAnimationsManager");
         var tutorials = UnityEngine.Object.FindObjectOfType<TutorialCanvas>();
         var container = ScriptableObject.CreateInstance<TutorialContainer>();
         Scenes.Set(container, "_data", new[] { "HOTaskListTutorial", "HOhintTutorial", "MGinfoTutorial", "MGSkipResetTutorial" }
             .Select(n => Scenes.Add<TutorialController>(n, tutorials.transform, false).gameObject).ToList());
         Scenes.Set(tutorials, "_container", container);
         tutorials.SkipAll();
-        // The item and task panels are the contents of the interface's "hoItemPanel" and "hoTaskPanel", which show them.
-        var panels = InterfaceController.Instance.Panels;
-        var items = HOManager.Instance.ItemPanel = panels.HoItem.gameObject.AddComponent<ItemPanelController>();
-        Scenes.Set(items, "_itemsRoot", Scenes.Obj("Items", items.transform).transform);
-        Scenes.Set(items, "_lockSpritePrefab", Scenes.Obj("Lock", items.transform, false));
-        Scenes.Set(items, "_counterPrefab", Scenes.Add<TextMeshProUGUI>("Counter", items.transform, false).gameObject);
-        items._arrowLeftButton = Scenes.Add<Button>("Left", items.transform);
-        items._arrowRightButton = Scenes.Add<Button>("Right", items.transform);
-        items.Init();
-        var tasks = HOManager.Instance.TaskPanel = panels.HoTask.gameObject.AddComponent<TaskPanelController>();
-        With(tasks, ("_labelsRoot", Scenes.Add<RectTransform>("Labels", tasks.transform)), ("_labelPrefab", Scenes.Add<TextMeshProUGUI>("Label", tasks.transform, false).gameObject),
-            ("_labelBig", Scenes.Add<TextMeshProUGUI>("Big", tasks.transform)));
-        tasks.Init();
-        var mini = HOManager.Instance.MiniTaskPanel;
-        mini.root.AddComponent<CanvasGroup>();
-        With(mini, ("_labelsRoot", Scenes.Add<RectTransform>("Labels", mini.root.transform)), ("_labelPrefab", Scenes.Add<TextMeshProUGUI>("Label", mini.transform, false).gameObject),
-            ("_lockSpritePrefab", Scenes.Obj("Lock", mini.transform, false)), ("_counterPrefab", Scenes.Add<TextMeshProUGUI>("Counter", mini.transform, false).gameObject));
-        HOManager.Instance.MissclickPrefab.AddComponent<Animator>();
-        HOMissClickManager.Init();
-        HOManager.Instance.FindParticlePrefab = Scenes.Add<ParticleSystem>("FindParticles", HOManager.Instance.transform, false).gameObject;
-        var dialog = HOManager.Instance.DialogWin;
-        dialog.gameObject.AddComponent<CanvasGroup>();
-        var ok = Scenes.Add<Button>("Ok", dialog.transform);
-        ok.onClick.AddListener(dialog.PressOkButton);
-        Scenes.Set(dialog, "WinItemIconImage", Scenes.Add<Image>("Icon", dialog.transform));
-        Scenes.Set(dialog, "_buttons", new[] { ok });
     }
 
     bool Won => PlayerInfo.Instance.IsEventDone(_win);
@@ -255,12 +217,6 @@ public class HOTests : GameTest
         NoErrors();
     }
 
-    static T With<T>(T c, params (string field, object value)[] fields) where T : Component
-    {
-        foreach (var (field, value) in fields) Scenes.Set(c, field, value);
-        return c;
-    }
-
     /// <summary>A scene part of a universal HO: a UI object with a collider and a canvas group.</summary>
     static T Part<T>(string name, Transform parent = null) where T : Component
     {
@@ -286,7 +242,7 @@ public class HOTests : GameTest
         UniversalHOController ho = null;
         Boot(scene =>
         {
-            WirePanels();
+            SkippedTutorials();
             Scenes.Add<DraggableObjectsController>("DraggableObjects");
             _win = WinEvent("win_ho_uni");
             ho = Scenes.Add<UniversalHOController>("ho_uni");
@@ -358,7 +314,7 @@ public class HOTests : GameTest
         GameObject gate = null;
         Boot(scene =>
         {
-            WirePanels();
+            SkippedTutorials();
             _win = WinEvent("win_mini_desk");
             var zone = ZoomZone("desk", out gate);
             mini = Scenes.Add<MiniHOController>("mini_desk", zone.transform);
@@ -874,43 +830,18 @@ public class HOTests : GameTest
         NoErrors();
     }
 
-    /// <summary>The boot scene's DialogueManager rebuilt with every part its view prefab holds (asked of the lead).</summary>
-    static void FullDialogueView()
-    {
-        var parent = DialogueSystem.DialogueManager.Instance.transform.parent;
-        UnityEngine.Object.DestroyImmediate(DialogueSystem.DialogueManager.Instance.gameObject);
-        var view = Scenes.Obj("DialogueView", Scenes.Add<DialogueSystem.DialogueManager>("DialogueManager", parent).transform).AddComponent<DialogueSystem.View.DialogueView>();
-        var t = view.transform;
-        var notes = Scenes.Add<Notes.BigNotesBackscreenController>("NotesBackScreen", t);
-        notes.gameObject.AddComponent<Image>();
-        notes.gameObject.AddComponent<Button>();
-        var characters = Scenes.Add<Character.CharactersContainer>("Characters", t);
-        With(characters, ("_foregroundRoot", Scenes.Obj("Foreground", characters.transform).transform), ("_backgroundRoot", Scenes.Obj("Background", characters.transform).transform));
-        With(view, ("_notesBackScreen", notes), ("_charactersContainer", characters), ("_canvasGroup", view.gameObject.AddComponent<CanvasGroup>()),
-            ("_charactersPanel", Scenes.Add<CanvasGroup>("CharactersPanel", t)), ("_backgroundImg", Scenes.Add<Image>("Background", t)), ("_backgroundDimmerImg", Scenes.Add<Image>("Dimmer", t)),
-            ("_dialoguePanel", Scenes.Add<CanvasGroup>("Panel", t)), ("_skipButton", Scenes.Add<Button>("Skip", t)), ("_continueButton", Scenes.Add<Button>("Continue", t, false)),
-            ("_menuButton", Scenes.Add<Button>("Menu", t)), ("_npcText", Scenes.Add<TextMeshProUGUI>("Text", t)), ("_characterPortraitImg", Scenes.Add<Image>("Portrait", t)),
-            ("_answersRoot", Scenes.Add<RectTransform>("Answers", t)), ("_answerButtonPrefab", Scenes.Add<Button>("AnswerButton", t, false)));
-    }
-
     [Fact] // 232
     public void Dialogue_stage_runs_its_dialogue_and_the_dialogue_end_completes_the_stage()
     {
-        var asset = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "Dialogues", Ho, "talk.asset.json");
-        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(asset));
-        System.IO.File.WriteAllText(asset, "{\"StartNodeIndex\":0,\"Nodes\":[{\"Tasks\":[],\"Dependencies\":[],\"Transition\":{\"$type\":\"DialogueSystem.Data.Nodes.NodeTransitionCommonData\",\"NextNodeIndex\":-1}}]}");
-        try
-        {
-            PlayHo(() => new HOStageBase[] { Scenes.Set(Stage(new HOStageDialogue()), "_dialogueName", "talk") }, more: FullDialogueView);
-            Until(() => DialogueSystem.DialogueManager.Instance.IsDialogueActive, "the dialogue");
-            Assert.Equal(0, Saved);
+        Asset("Dialogues/" + Ho + "/talk.asset", "{\"StartNodeIndex\":0,\"Nodes\":[{\"Tasks\":[],\"Dependencies\":[],\"Transition\":{\"$type\":\"DialogueSystem.Data.Nodes.NodeTransitionCommonData\",\"NextNodeIndex\":-1}}]}");
+        PlayHo(() => new HOStageBase[] { Scenes.Set(Stage(new HOStageDialogue()), "_dialogueName", "talk") });
+        Until(() => DialogueSystem.DialogueManager.Instance.IsDialogueActive, "the dialogue");
+        Assert.Equal(0, Saved);
 
-            Click(DialogueSystem.DialogueManager.Instance.transform.Find("DialogueView/Skip"));
-            Until(() => Won, "the win event");
-            Assert.Equal(1, Saved);
-            Assert.True(DialogueSystem.DialogueManager.Instance.IsDialogueActiveOrComplete("talk"));
-            NoErrors();
-        }
-        finally { System.IO.File.Delete(asset); }
+        Click(DialogueSystem.DialogueManager.Instance.transform.Find("DialogueView/Skip"));
+        Until(() => Won, "the win event");
+        Assert.Equal(1, Saved);
+        Assert.True(DialogueSystem.DialogueManager.Instance.IsDialogueActiveOrComplete("talk"));
+        NoErrors();
     }
 }

@@ -42,7 +42,6 @@ public partial class InteractivesTests
         BoxCollider2D[] areas = null;
         var it = Play<InteractiveDragAndClick>((d, t) =>
         {
-            Cursors();
             Scenes.Set(d, "_dragObject", Scenes.Add<BoxCollider2D>("tool", t, false).transform);
             Scenes.Set(d, "_areasToClick", areas = new[] { At<BoxCollider2D>("area0", t, 3), At<BoxCollider2D>("area1", t, -3) });
             Scenes.Set(d, "onEnableWithWinSteps", AreaEvents(t, 2));
@@ -62,7 +61,6 @@ public partial class InteractivesTests
         TextMeshProUGUI counter = null;
         var it = Play<InteractiveDragAndHold>((d, t) =>
         {
-            Cursors();
             var mask = Ui<Image>("mask", t);
             Scenes.Set(d, "_mask", mask);
             var lens = Scenes.Add<CircleCollider2D>("lens", mask.transform, false);
@@ -98,7 +96,6 @@ public partial class InteractivesTests
         Transform weight = null, home = null;
         var it = Play<InteractiveScales>((s, t) =>
         {
-            Cursors();
             Scale Pan(string name, float x, float initial) => new Scale { InitialWeight = initial, DropCollider = At<BoxCollider2D>(name, t, x) };
             Scenes.Set(s, "_crossBar", Scenes.Obj("crossBar", t).transform);
             Scenes.Set(s, "_leftScale", Pan("left", -3, 0));
@@ -127,7 +124,6 @@ public partial class InteractivesTests
         PointerEventsHandler backscreen = null;
         var it = Play<InteractiveShooting>((s, t) =>
         {
-            Cursors();
             Scenes.Set(s, "_dragObject", Scenes.Add<BoxCollider2D>("sight", t, false).transform);
             backscreen = Ui<PointerEventsHandler>("backscreen", t);
             backscreen.OnMouseEnter += _ => s.OnEnterOnBackscreen();
@@ -230,7 +226,6 @@ public partial class InteractivesTests
             }
             Scenes.Set(p, "_puzzlePices", pieces.ToList());
             Scenes.Set(p, "_puzzleSlots", slots.ToList());
-            Cursors();
         });
         void DragTo(int i, float y) { Down(pieces[i].gameObject); PressAt(new Vector3(3, y)); Frames(); }
         DragTo(0, 3);
@@ -269,7 +264,6 @@ public partial class InteractivesTests
             }
             Scenes.Set(q, "_interactiveStages", stages.ToList());
             Scenes.Set(q, "_wrongDragSteps", Steps(Ev(() => wrong++)));
-            Cursors();
         });
         void DragTo(int i, float x) { Down(pieces[i].gameObject); PressAt(new Vector3(x, 0)); Frames(); }
         DragTo(0, 0);

@@ -120,15 +120,6 @@ public partial class InteractivesTests : GameTest
         return peh;
     }
 
-    /// <summary>The cursor manager a drag interactive reads (the game's start scene carries one; its cursor art is not in the repo).</summary>
-    static void Cursors()
-    {
-        var cm = Scenes.Add<CursorManager>("CursorManager");
-        foreach (var f in new[] { "_arrowCursors", "_nonAnimatedCursors" }) Scenes.Set(cm, f, new Dictionary<CURSORTYPE, Texture2D>());
-        Scenes.Set(cm, "_cursorsHotspots", new Dictionary<CURSORTYPE, Vector2>());
-        Scenes.Set(cm, "_frameAnimatedCursors", new Dictionary<CURSORTYPE, List<Texture2D>>());
-    }
-
     /// <summary>Moves the pointer over a world point, runs a frame, then presses and releases it.</summary>
     static void PressAt(Vector3 world)
     {
@@ -360,7 +351,6 @@ public partial class InteractivesTests : GameTest
         var zones = new GameObject[2];
         var it = Play<InteractiveCodeLock>((c, t) =>
         {
-            if (!ProgramAnimationsManager.Instance) Scenes.Add<ProgramAnimationsManager>("ProgramAnimationsManager");
             Scenes.Set(c, "_buttonsOfLock", Enumerable.Range(0, 2).Select(i => new InteractiveCodeLock.ButtonOfLock { ClickZone = zones[i] = Ui<Image>("dial" + i, t).gameObject,
                 StatesGameObject = Enumerable.Range(0, 3).Select(j => Ui<Image>("state" + j, zones[i].transform).gameObject).ToArray(), WinValue = i + 1 }).ToList());
         });
@@ -518,7 +508,6 @@ public partial class InteractivesTests : GameTest
         InteractiveBasicSwapperThroughAlpha.Item[] items = null;
         var it = Play<InteractiveBasicSwapperThroughAlpha>((a, t) =>
         {
-            if (!ProgramAnimationsManager.Instance) Scenes.Add<ProgramAnimationsManager>("ProgramAnimationsManager");
             var positions = Enumerable.Range(0, 2).Select(i =>
             {
                 var p = new InteractiveBasicSwapperThroughAlpha.PositionButton();

@@ -334,8 +334,7 @@ public class MetaGameTests : MetaTest
         Boot(null, (ho, scene =>
         {
             Scenes.Add<WIGetMoneyManager>("WIGetMoneyManager");
-            var win = Scenes.Obj("win_" + ho, null, false);
-            win.AddComponent<OnEnableEvent>().ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.SAVEACTION, String1 = win.name } };
+            var win = WinEvent("win_" + ho);
             var location = Scenes.Add<LocationController>("Location");
             foreach (var f in new[] { "_areaMmgs", "_areaMhos", "_areaInteractives", "_locationCollectibles" }) Scenes.Set(location, f, new List<GameObject>());
             Scenes.Set(location, "_areaEvents", new List<GameObject> { win });
@@ -354,13 +353,6 @@ public class MetaGameTests : MetaTest
         }));
         WireAchievements("HOTaskListTutorial", "HOhintTutorial");
         InterfaceController.Instance.Tutorials.SkipAll(); // the player skipped the tutorials
-        if (!ProgramAnimationsManager.Instance) Scenes.Add<ProgramAnimationsManager>("ProgramAnimationsManager");
-        var items = HOSystem.HOManager.Instance.ItemPanel;
-        Scenes.Set(items, "_itemsRoot", Scenes.Obj("Items", items.transform).transform);
-        Scenes.Set(items, "_lockSpritePrefab", Scenes.Obj("Lock", items.transform, false));
-        Scenes.Set(items, "_counterPrefab", Txt("Counter", items.transform).gameObject);
-        items._arrowLeftButton = Btn("Left", items.transform);
-        items._arrowRightButton = Btn("Right", items.transform);
         GoTo(ho);
         Frames(2);
         Down(empty);

@@ -45,12 +45,6 @@ public abstract class MetaTest : GameTest, System.IDisposable
     }
 
     // ---- shared builders ----
-    protected static Button Btn(string name, Transform parent, bool active = true)
-    {
-        var b = Scenes.Add<Button>(name, parent, active);
-        b.gameObject.AddComponent<Image>();
-        return b;
-    }
 
     protected static TextMeshProUGUI Txt(string name, Transform parent) => Scenes.Add<TextMeshProUGUI>(name, parent);
 

@@ -11,31 +11,9 @@ using Xunit;
 /// builders and rows 1..22 here, rows 23..44 in Mg23to44Tests.cs.</summary>
 public partial class Mg01to44Tests : MgTest
 {
-    /// <summary>A staged mini-game mgName with one stage S.</summary>
-    static S One<S>(string mgName) where S : AMgStageControllerBase => Stage<S>(BuildMg<MgStagedManager>(mgName));
-
-    static S With<S>(S c, params (string field, object value)[] fields)
-    {
-        foreach (var (f, v) in fields) Scenes.Set(c, f, v);
-        return c;
-    }
-
-    static T[] Many<T>(Component parent, string prefix, int count, params Type[] extra) where T : Component =>
-        Enumerable.Range(0, count).Select(i => Piece<T>(parent, prefix + i, extra)).ToArray();
-
     static bool Won(string mgName) => PlayerInfo.Instance.IsEventDone(mgName, "win_" + mgName);
 
     static string StageJson(string mgName, int stage = 0) => SavedState(mgName).GetSerializedStageState(stage);
-
-    static void Wait(float seconds) => Frames((int)(seconds * 60) + 2);
-
-    /// <summary>A button under parent whose click calls action, as a scene's persistent onClick listener does.</summary>
-    static Button Btn(Component parent, string name, UnityEngine.Events.UnityAction action)
-    {
-        var b = Piece<Button>(parent, name, typeof(Image));
-        b.onClick.AddListener(action);
-        return b;
-    }
 
     /// <summary>An array of the (private) serializable class nested in owner, one element per field set.</summary>
     static Array Nested(Type owner, string type, params (string field, object value)[][] elements)
@@ -118,7 +96,7 @@ public partial class Mg01to44Tests : MgTest
         Button tile = null, rotate = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Aliveanddead.MgAliveanddeadStage>(name);
+            var stage = Staged<MG.Aliveanddead.MgAliveanddeadStage>(name);
             var t = Piece<MG.Aliveanddead.MgAliveanddeadTile>(stage, "Tile", typeof(Image), typeof(Button));
             t.transform.localPosition = new Vector3(0, 200);
             With(t, ("_centerWinAngle", 90));
@@ -148,7 +126,7 @@ public partial class Mg01to44Tests : MgTest
         MG.Applymakeup.DropZoneApplymakeup cheek = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Applymakeup.MmgApplymakeupStage>(name);
+            var stage = Staged<MG.Applymakeup.MmgApplymakeupStage>(name);
             menu = Piece<MG.Applymakeup.MmgApplymakeupDropDownMenu>(stage, "Menu");
             var items = Piece<CanvasGroup>(menu, "Items");
             brush = Dragged<MG.Applymakeup.DragObjectApplymakeup>(items, "Brush");
@@ -174,7 +152,7 @@ public partial class Mg01to44Tests : MgTest
         CanvasGroup black = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Applymakeup.MgOntheboatStage>(name);
+            var stage = Staged<MG.Applymakeup.MgOntheboatStage>(name);
             var prefabs = Scenes.Obj("Prefabs", stage.transform, false).transform;
             right = Piece<Button>(stage, "Right", typeof(Image));
             black = Piece<CanvasGroup>(stage, "Black");
@@ -203,7 +181,7 @@ public partial class Mg01to44Tests : MgTest
         UnityEngine.Random.InitState(3);
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Ardentfight.MgArdentfightStage>(name);
+            var stage = Staged<MG.Ardentfight.MgArdentfightStage>(name);
             circles = Piece<MG.Ardentfight.MgArdentfightCircleStage>(stage, "Circles", typeof(CanvasGroup));
             var prefabs = Scenes.Obj("Prefabs", stage.transform, false).transform;
             var (good, bad) = (Piece<MG.Ardentfight.MgArdentfightCircle>(prefabs, "Good"), Piece<MG.Ardentfight.MgArdentfightCircle>(prefabs, "Bad"));
@@ -234,7 +212,7 @@ public partial class Mg01to44Tests : MgTest
         Button[] buttons = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Authordream.MmgAuthordreamStage>(name);
+            var stage = Staged<MG.Authordream.MmgAuthordreamStage>(name);
             var letters = Many<Transform>(stage, "Letter", 2);
             foreach (var l in letters) Piece<TextMeshProUGUI>(l, "Text");
             buttons = new[] { "A", "B" }.Select(t =>
@@ -265,7 +243,7 @@ public partial class Mg01to44Tests : MgTest
         PlayMg(name, _ =>
         {
             zones.Clear();
-            var stage = One<MG.BarbedWire.MmgBarbedwireStage>(name);
+            var stage = Staged<MG.BarbedWire.MmgBarbedwireStage>(name);
             var wires = Many<MG.BarbedWire.MmgBarbedwireWire>(stage, "Wire", 2);
             foreach (var wire in wires)
             {
@@ -293,7 +271,7 @@ public partial class Mg01to44Tests : MgTest
         Button down = null, right = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Basementlabyrinth.MgBasementlabyrinthStage>(name);
+            var stage = Staged<MG.Basementlabyrinth.MgBasementlabyrinthStage>(name);
             // Four cells in the top row (start, key, door, exit) and an enemy below the start.
             var board = stage.GetComponent<MG.Basementlabyrinth.MgBasementlabyrinthScheme>();
             board.Scheme = new bool[4, 2];
@@ -329,7 +307,7 @@ public partial class Mg01to44Tests : MgTest
         Button tile = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Battlewithghostsneararch.MgBattlewithghostsneararchStage>(name);
+            var stage = Staged<MG.Battlewithghostsneararch.MgBattlewithghostsneararchStage>(name);
             stage.gameObject.AddComponent<CanvasGroup>();
             var lap = Piece<MG.Battlewithghostsneararch.MgBattlewithghostsneararchLap>(stage, "Lap", typeof(CanvasGroup));
             (inner, outer) = (Piece<Transform>(lap, "Inner"), Piece<Transform>(lap, "Outer"));
@@ -356,7 +334,7 @@ public partial class Mg01to44Tests : MgTest
         Transform board = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Battlewithtrickster.MmgBattlewithtricksterStage>(name);
+            var stage = Staged<MG.Battlewithtrickster.MmgBattlewithtricksterStage>(name);
             board = Piece<Transform>(stage, "Board");
             var prefabs = Scenes.Obj("Prefabs", stage.transform).transform;
             GameObject Icon(string n) => Piece<Image>(prefabs, n).gameObject;
@@ -391,7 +369,7 @@ public partial class Mg01to44Tests : MgTest
         Button right = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Bloodyaltar.MmgBloodyaltarStage>(name);
+            var stage = Staged<MG.Bloodyaltar.MmgBloodyaltarStage>(name);
             var corners = new[] { (0, 0), (300, 0), (0, 200), (300, 200) }.Select((c, i) => { var t = Piece<Transform>(stage, "Corner" + i); t.localPosition = new Vector3(c.Item1, c.Item2); return t; }).ToArray();
             right = Btn(stage, "Right", () => stage.OnArrowClick("right"));
             MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition At(int x, int y) => new MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition(x, y);
@@ -414,7 +392,7 @@ public partial class Mg01to44Tests : MgTest
         MG.BookShelf.SwapObject[] books = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.BookShelf.BookShelfController>(name);
+            var stage = Staged<MG.BookShelf.BookShelfController>(name);
             books = Many<MG.BookShelf.SwapObject>(stage, "Book", 2);
             for (int i = 0; i < 2; i++)
             {
@@ -439,7 +417,7 @@ public partial class Mg01to44Tests : MgTest
         Button left = null, touch = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Breakinglock3.MmgBreakinglock3Stage>(name);
+            var stage = Staged<MG.Breakinglock3.MmgBreakinglock3Stage>(name);
             left = Btn(stage, "Left", () => stage.MovePicklock(-1));
             touch = Btn(stage, "Touch", stage.TryLockpart);
             With(stage, ("_picklock", Piece<Transform>(stage, "Picklock")), ("_picklockPositions", new[] { Vector2.zero, Vector2.right }),
@@ -462,7 +440,7 @@ public partial class Mg01to44Tests : MgTest
         MG.Breakingtheironmaiden.MmgBreakingtheironmaidenNumber two = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Breakingtheironmaiden.MmgBreakingtheironmaidenStage>(name);
+            var stage = Staged<MG.Breakingtheironmaiden.MmgBreakingtheironmaidenStage>(name);
             var board = Piece<MG.Breakingtheironmaiden.MmgBreakingtheironmaidenScheme>(stage, "Board");
             board.Scheme = new[,] { { MG.Breakingtheironmaiden.CellType.Start }, { MG.Breakingtheironmaiden.CellType.Right }, { MG.Breakingtheironmaiden.CellType.Finish } };
             board.StartDirection = MG.Breakingtheironmaiden.CellType.Right;
@@ -485,7 +463,7 @@ public partial class Mg01to44Tests : MgTest
         Button stone = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Bridgecrossing.MgBridgecrossingStage>(name);
+            var stage = Staged<MG.Bridgecrossing.MgBridgecrossingStage>(name);
             var stones = Many<MG.Bridgecrossing.MgBridgecrossingStone>(stage, "Stone", 2);
             for (int i = 0; i < 2; i++)
             {
@@ -511,7 +489,7 @@ public partial class Mg01to44Tests : MgTest
         MG.CCTVRecording.MgCCTVRecordingItem[] tiles = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.CCTVRecording.MgCCTVRecordingStage>(name);
+            var stage = Staged<MG.CCTVRecording.MgCCTVRecordingStage>(name);
             tiles = Many<MG.CCTVRecording.MgCCTVRecordingItem>(stage, "Tile", 2);
             for (int i = 0; i < 2; i++)
             {
@@ -537,7 +515,7 @@ public partial class Mg01to44Tests : MgTest
         PointerEventsHandler up = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Cctvcameras.MmgCctvcamerasStage>(name);
+            var stage = Staged<MG.Cctvcameras.MmgCctvcamerasStage>(name);
             up = Piece<PointerEventsHandler>(stage, "Up");
             With(stage, ("startState", new[] { 0 }), ("winState", new[] { 1 }), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")),
                 ("cellVariablesInfos", Nested(typeof(MG.Cctvcameras.MmgCctvcamerasStage), "CellVariables",
@@ -556,7 +534,7 @@ public partial class Mg01to44Tests : MgTest
         const string name = "mg_chain";
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Chain.MgChainStageController>(name);
+            var stage = Staged<MG.Chain.MgChainStageController>(name);
             var manager = Piece<Raldator.MergeDice.GameManager>(stage, "Dice");
             // The board: a camera canvas with a row of three cells.
             var board = new GameObject("Board", typeof(RectTransform)).transform;
@@ -607,7 +585,7 @@ public partial class Mg01to44Tests : MgTest
         Cell[] cells = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Chessburglaryplan.ChessburglaryplanContoller>(name);
+            var stage = Staged<MG.Chessburglaryplan.ChessburglaryplanContoller>(name);
             cells = Enumerable.Range(0, 2).Select(i =>
             {
                 var cell = Piece<Cell>(stage, "Cell" + i, typeof(BoxCollider2D));
@@ -641,7 +619,7 @@ public partial class Mg01to44Tests : MgTest
         MG.Cleansingsnakesandyourself.ClickObjectCleansingsnakesandyourself[] objects = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Cleansingsnakesandyourself.MmgCleansingsnakesandyourselfStage>(name);
+            var stage = Staged<MG.Cleansingsnakesandyourself.MmgCleansingsnakesandyourselfStage>(name);
             objects = Many<MG.Cleansingsnakesandyourself.ClickObjectCleansingsnakesandyourself>(stage, "Object", 2);
             With(objects[0], ("_blockClickObjects", new List<MG.Cleansingsnakesandyourself.ClickObjectCleansingsnakesandyourself> { objects[1] }));
             With(stage, ("_clickObjectCleansingsnakesandyourselfs", objects.ToList()));
@@ -663,7 +641,7 @@ public partial class Mg01to44Tests : MgTest
         MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderObject[] pieces = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage>(name);
+            var stage = Staged<MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage>(name);
             pieces = Many<MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderObject>(stage, "Piece", 2, typeof(CanvasGroup));
             With(stage, ("_clicksInTheRightOrder", pieces.Select(p => new MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage.CorrectClick { ObjToClick = p, ActionSteps = new() }).ToArray()),
                 ("_wrongClicks", Enumerable.Range(0, 3).Select(_ => new MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage.WrongClick { ActionSteps = new() }).ToArray()));
@@ -688,7 +666,7 @@ public partial class Mg01to44Tests : MgTest
         Button inner = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Clueslocation.MgClueslocationStage>(name);
+            var stage = Staged<MG.Clueslocation.MgClueslocationStage>(name);
             var tiles = Many<MG.Clueslocation.MgClueslocationTile>(stage, "Tile", 2, typeof(Image));
             With(tiles[0], ("_isWinTile", true), ("_winAdd", Scenes.Obj("WinAdd", tiles[0].transform, false)));
             var outside = tiles[1];

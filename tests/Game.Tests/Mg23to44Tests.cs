@@ -72,7 +72,7 @@ public partial class Mg01to44Tests : MgTest
         PointerEventsHandler chip = null, left = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Corners.MmgCornersStage>(name);
+            var stage = Staged<MG.Corners.MmgCornersStage>(name);
             var board = Piece<MG.Corners.MmgCornersScheme>(stage, "Board");
             board.Scheme = new int[5, 5];
             foreach (var (col, row) in new[] { (0, 0), (0, 1), (1, 0), (2, 1) }) board.Scheme[col, row] = 1;
@@ -108,7 +108,7 @@ public partial class Mg01to44Tests : MgTest
         MG.Crest.MgCrestPuzzle[] pieces = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Crest.MgCrestStage>(name);
+            var stage = Staged<MG.Crest.MgCrestStage>(name);
             pieces = Many<MG.Crest.MgCrestPuzzle>(stage, "Piece", 2);
             for (int i = 0; i < 2; i++)
             {
@@ -133,7 +133,7 @@ public partial class Mg01to44Tests : MgTest
         MG.Criminalsymbols.DirectionButton right = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Criminalsymbols.CriminalsymbolsController>(name);
+            var stage = Staged<MG.Criminalsymbols.CriminalsymbolsController>(name);
             var row = new Utilities.ListWrapper<GameObject>();
             for (int x = 0; x < 3; x++) row.Add(Scenes.Obj("Cell" + x, stage.transform));
             figurine = Piece<MG.Criminalsymbols.FigurineController>(stage, "Figurine", typeof(SpriteRenderer), typeof(BoxCollider2D));
@@ -158,7 +158,7 @@ public partial class Mg01to44Tests : MgTest
         StandIn.Engine.PointerPosition = new Vector2(300, 0);
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Darkcreatures.MgDarkcreaturesStage>(name);
+            var stage = Staged<MG.Darkcreatures.MgDarkcreaturesStage>(name);
             var monsters = Piece<MG.Darkcreatures.MgDarkcreaturesMonstersController>(stage, "Monsters");
             var prefabs = Scenes.Obj("Prefabs", stage.transform, false);
             var monster = Piece<MG.Darkcreatures.MgDarkcreaturesMonster>(prefabs.transform, "Monster", typeof(CanvasGroup));
@@ -186,7 +186,7 @@ public partial class Mg01to44Tests : MgTest
         // The game starts shuffled at random; the player's save holds a picture one row shift from whole.
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Debunkerspast.MmgDebunkerspastStage>(name);
+            var stage = Staged<MG.Debunkerspast.MmgDebunkerspastStage>(name);
             var grid = Piece<CanvasGroup>(stage, "Tiles");
             var tiles = Many<Transform>(grid, "Tile", 4);
             for (int i = 0; i < 4; i++) tiles[i].localPosition = new Vector3(i % 2 * 100, -(i / 2) * 100);
@@ -210,7 +210,7 @@ public partial class Mg01to44Tests : MgTest
         MG.Deduction.MgDeductionCircle[] circles = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Deduction.MgDeductionStage>(name);
+            var stage = Staged<MG.Deduction.MgDeductionStage>(name);
             circles = Many<MG.Deduction.MgDeductionCircle>(stage, "Circle", 2);
             circles[1].transform.localPosition = new Vector3(200, 0);
             var arrow = Piece<MG.Deduction.MgDeductionArrow>(stage, "Arrow");
@@ -271,7 +271,7 @@ public partial class Mg01to44Tests : MgTest
         MG.Demonicball.DropZoneDemonicball zone = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Demonicball.MgDemonicballStage>(name);
+            var stage = Staged<MG.Demonicball.MgDemonicballStage>(name);
             ball = Dragged<MG.Demonicball.DragObjectDemonicball>(stage, "Ball");
             zone = Zone<MG.Demonicball.DropZoneDemonicball>(stage, "Zone", new Vector3(3, 2));
             var correct = Scenes.Obj("Correct", stage.transform, false);
@@ -293,7 +293,7 @@ public partial class Mg01to44Tests : MgTest
         MG.Directray.MirrorController mirror = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Directray.MmgDirectray>(name);
+            var stage = Staged<MG.Directray.MmgDirectray>(name);
             var ray = Piece<MG.Directray.Raycaster>(stage, "Ray");
             With(ray, ("_reflections", 3), ("_length", 1000f), ("_layerDetection", (LayerMask)(1 << 8)));
             mirror = Piece<MG.Directray.MirrorController>(stage, "Mirror", typeof(Image));
@@ -322,7 +322,7 @@ public partial class Mg01to44Tests : MgTest
         Button test = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Distractingmachine.MgDistractingmachineController>(name);
+            var stage = Staged<MG.Distractingmachine.MgDistractingmachineController>(name);
             stage.gameObject.AddComponent<CanvasGroup>();
             T Conductor<T>(string n, float x, float width) where T : MG.Distractingmachine.ConductorBehaviour
             {
@@ -364,7 +364,7 @@ public partial class Mg01to44Tests : MgTest
         MG.Doorbreaking.MmgDoorbreakingDragObject wireEnd = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Doorbreaking.MmgDoorbreakingStage>(name);
+            var stage = Staged<MG.Doorbreaking.MmgDoorbreakingStage>(name);
             MG.Doorbreaking.MmgDoorbreakingSignObject Sign(Component parent, string n, Vector3 at, MG.Doorbreaking.Sign sign)
             {
                 var o = Piece<MG.Doorbreaking.MmgDoorbreakingSignObject>(parent, n, typeof(BoxCollider2D));
@@ -408,7 +408,7 @@ public partial class Mg01to44Tests : MgTest
         Transform target = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.DragWithWires.MmgDragWithWires>(name);
+            var stage = Staged<MG.DragWithWires.MmgDragWithWires>(name);
             dot = Piece<MG.DragWithWires.MmgDragWithWiresDot>(stage, "Dot", typeof(Image));
             With(dot, ("_shadow", Scenes.Obj("Shadow", dot.transform)));
             var zones = Many<Transform>(stage, "Zone", 2);
@@ -436,7 +436,7 @@ public partial class Mg01to44Tests : MgTest
         Button push = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Enigmadeciphering.MgEnigmadecipheringStage>(name);
+            var stage = Staged<MG.Enigmadeciphering.MgEnigmadecipheringStage>(name);
             var gear = Piece<MG.Enigmadeciphering.MgEnigmadecipheringGear>(stage, "Gear");
             With(gear, ("_correctPositionImage", Piece<Image>(gear, "Correct")));
             var (topLeft, bottomRight) = (Piece<Transform>(stage, "TopLeft"), Piece<Transform>(stage, "BottomRight"));
@@ -463,7 +463,7 @@ public partial class Mg01to44Tests : MgTest
         MG.Criminalsymbols.DirectionButton[] moves = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Escape.EscapeController>(name);
+            var stage = Staged<MG.Escape.EscapeController>(name);
             Utilities.ListWrapper<MG.Escape.EventCell> Row(int y, int count)
             {
                 var row = new Utilities.ListWrapper<MG.Escape.EventCell>();
@@ -526,7 +526,7 @@ public partial class Mg01to44Tests : MgTest
         Button[] points = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Fight.MmgFightStage>(name);
+            var stage = Staged<MG.Fight.MmgFightStage>(name);
             var controllers = Many<MG.Fight.PointController>(stage, "Point", 3, typeof(Image));
             foreach (var c in controllers) With(c, ("_passedImage", Piece<Image>(c, "Passed").gameObject));
             points = controllers.Select(c => c.GetComponent<Button>()).ToArray();
@@ -552,7 +552,7 @@ public partial class Mg01to44Tests : MgTest
         MG.FightWithRaccoon.MgFightWithRaccoonArrow arrow = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.FightWithRaccoon.MgFightWithRaccoonStage>(name);
+            var stage = Staged<MG.FightWithRaccoon.MgFightWithRaccoonStage>(name);
             MG.FightWithRaccoon.ActionGroup Group(bool isAttack)
             {
                 var zone = Piece<Transform>(stage, isAttack ? "AttackZone" : "DefendZone");
@@ -590,7 +590,7 @@ public partial class Mg01to44Tests : MgTest
         MG.Fightingthedragon.DropZoneFightingthedragon pan = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Fightingthedragon.MmgFightingthedragonStage>(name);
+            var stage = Staged<MG.Fightingthedragon.MmgFightingthedragonStage>(name);
             weight = Dragged<MG.Fightingthedragon.DragObjectFightingthedragon>(stage, "Weight");
             pan = Zone<MG.Fightingthedragon.DropZoneFightingthedragon>(stage, "Pan", new Vector3(3, 2));
             With(stage, ("startState", new[] { -1 }), ("winState", new[] { 0 }), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")),
@@ -611,7 +611,7 @@ public partial class Mg01to44Tests : MgTest
         MG.Fightwithkelpie.MgFightwithkelpieHex[] hexes = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Fightwithkelpie.MgFightwithkelpieStage>(name);
+            var stage = Staged<MG.Fightwithkelpie.MgFightwithkelpieStage>(name);
             stage.gameObject.AddComponent<CanvasGroup>();
             // A row of hexes: dead end, start, two steps, the target, one beyond; neighbours' colliders overlap.
             hexes = new[] { -0.8f, 0f, 0.8f, 1.6f, 2.4f }.Select((x, i) =>
@@ -644,7 +644,7 @@ public partial class Mg01to44Tests : MgTest
         Button[] figures = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Figures.MmgFiguresStage>(name);
+            var stage = Staged<MG.Figures.MmgFiguresStage>(name);
             figures = Enumerable.Range(0, 2).Select(i =>
             {
                 var f = Piece<Button>(stage, "Figure" + i, typeof(Image), typeof(PointerEnterHandler));
@@ -671,7 +671,7 @@ public partial class Mg01to44Tests : MgTest
         MG.Finalriddle.MgFinalriddleItem[] items = null;
         PlayMg(name, _ =>
         {
-            var stage = One<MG.Finalriddle.MgFinalriddleStage>(name);
+            var stage = Staged<MG.Finalriddle.MgFinalriddleStage>(name);
             items = Many<MG.Finalriddle.MgFinalriddleItem>(stage, "Item", 3);
             foreach (var i in items) With(i, ("_winGroup", Piece<CanvasGroup>(i, "Win")));
             With(stage, ("_items", items), ("_longWays", Many<Transform>(stage, "Long", 3)), ("_circleWays", Many<Transform>(stage, "Circle", 3)),

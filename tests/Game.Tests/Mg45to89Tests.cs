@@ -10,33 +10,12 @@ using Xunit;
 public partial class Mg45to89Tests : MgTest
 {
     // ---- shared builders ----
-    static T With<T>(T c, params (string field, object value)[] fields) where T : Component
-    {
-        foreach (var (f, v) in fields) Scenes.Set(c, f, v);
-        return c;
-    }
-
-    /// <summary>A staged mini-game (manager MgStagedManager) with its first stage S.</summary>
-    static S Staged<S>(string mgName) where S : AMgStageControllerBase => Stage<S>(BuildMg<MgStagedManager>(mgName));
-
-    /// <summary>Moves the pointer over a world point, as the mouse would.</summary>
-    static void PointerAt(Vector3 world) => StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(world);
-
-    /// <summary>A real press of the pointer (pressed for one frame, then released), as a click-to-drop game reads it.</summary>
-    static void Press()
-    {
-        StandIn.Engine.PointerPressed = true;
-        Frames(1);
-        StandIn.Engine.PointerPressed = false;
-        Frames(1);
-    }
-
     /// <summary>Click-pick the piece up, move the pointer to the target and click again to drop it.</summary>
     static void PickDrop(Component piece, Vector3 to)
     {
-        PointerAt(piece.transform.position);
+        PointAt(piece.transform.position);
         Down(piece.gameObject);
-        PointerAt(to);
+        PointAt(to);
         Frames(3);
         Press();
         Frames(30);
@@ -47,8 +26,6 @@ public partial class Mg45to89Tests : MgTest
     {
         for (int i = 0; i < targets.Length; i++) { if (i > 0) Frames(90); Down(targets[i].gameObject); }
     }
-
-    static Button Btn(Component parent, string name) => Piece<Button>(parent, name, typeof(Image));
 
     /// <summary>Clicks each target, letting the game's 0.3–1.5 s animations end between clicks as a player would.</summary>
     static void ClickAll(params Component[] targets)
@@ -182,10 +159,10 @@ public partial class Mg45to89Tests : MgTest
                 ("_skipPosition", new[] { 0, 1 }), ("_lightColumns", new[] { new MG.Fixinggenerator.MgFixinggeneratorStage.LightColumn { Column = lights } }));
         });
         // A real drag: the press starts it, the pointer moves down to the lower slot, the release drops it there.
-        PointerAt(second.transform.position);
+        PointAt(second.transform.position);
         StandIn.Engine.PointerPressed = true;
         Down(second.gameObject);
-        PointerAt(new Vector3(2, -1));
+        PointAt(new Vector3(2, -1));
         Frames(3);
         StandIn.Engine.PointerPressed = false;
         Frames(3);
@@ -277,9 +254,9 @@ public partial class Mg45to89Tests : MgTest
     /// <summary>Click to pick the piece up, move the pointer to column x, click to drop it.</summary>
     void DropGas(int x)
     {
-        PointerAt(_gas.transform.position);
+        PointAt(_gas.transform.position);
         Down(_gas.gameObject);
-        PointerAt(new Vector3(x, 0));
+        PointAt(new Vector3(x, 0));
         Frames(3);
         Down(_gas.gameObject);
     }
@@ -327,9 +304,9 @@ public partial class Mg45to89Tests : MgTest
     /// <summary>Presses on the item, then moves the pointer through the given points, a few frames each.</summary>
     static void DragThrough(Component item, params Vector3[] points)
     {
-        PointerAt(item.transform.position);
+        PointAt(item.transform.position);
         Down(item.gameObject);
-        foreach (var p in points) { PointerAt(p); Frames(5); }
+        foreach (var p in points) { PointAt(p); Frames(5); }
     }
 
     [Fact]
@@ -547,9 +524,9 @@ public partial class Mg45to89Tests : MgTest
             With(stage, ("_partsInWinOrder", small.Select((b, i) => new MG.Lanbevan.MgLanbevanStage.Part { SmallPart = b, BigPart = Piece<Transform>(stage, "big" + i) }).ToArray()),
                 ("_rope", rope), ("_miniParts", Piece<Transform>(stage, "mini")), ("_yValues", new MG.Lanbevan.MgLanbevanStage.YValues { MinRopeY = 0, MaxRopeY = 2, MinMiniPartsY = 0, MaxMiniPartsY = 4 }));
         });
-        PointerAt(rope.transform.position);
+        PointAt(rope.transform.position);
         Down(rope.gameObject);
-        PointerAt(rope.transform.position + new Vector3(0, 3));
+        PointAt(rope.transform.position + new Vector3(0, 3));
         Frames(3);
         Up(rope.gameObject);
         Assert.Equal(0f, rope.transform.parent.Find("mini").localPosition.y, 2);
@@ -614,7 +591,7 @@ public partial class Mg45to89Tests : MgTest
             With(follower, ("_leader", pin));
             With(stage, ("_triggers", new List<GameObject> { trigger.gameObject }), ("_pin", pin), ("_follower", follower), ("_time", 5f));
         });
-        PointerAt(new Vector3(2, 0));
+        PointAt(new Vector3(2, 0));
         Until(() => follower.InTrigger, "the follower in the trigger");
         Click(pin);
         AssertWon("mg_lock");

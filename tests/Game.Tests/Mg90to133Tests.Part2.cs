@@ -15,7 +15,7 @@ public partial class Mg90to133Tests
     {
         Button circle = null;
         RectMask2D bar = null;
-        Play("mg_settingtrap", _ =>
+        PlayMg("mg_settingtrap", _ =>
         {
             var stage = Staged<MG.Settingtrap.MgSettingtrapStage>("mg_settingtrap");
             var click = With(Piece<MG.Settingtrap.MgSettingtrapClickObject>(stage, "circle", typeof(Image), typeof(Button)),
@@ -41,7 +41,7 @@ public partial class Mg90to133Tests
     public void Shamanvillage_swapping_tokens_between_connected_rings_matches_their_types()
     {
         MG.Shamanvillage.MmgShamanvillageCircle[] tokens = null;
-        Play("mg_shamanvillage", _ =>
+        PlayMg("mg_shamanvillage", _ =>
         {
             var stage = Staged<MG.Shamanvillage.MmgShamanvillageStage>("mg_shamanvillage");
             var rings = Enumerable.Range(0, 2).Select(i => Piece<CanvasGroup>(stage, "ring" + i)).ToArray();
@@ -64,7 +64,7 @@ public partial class Mg90to133Tests
     public void Ships_selected_ship_moves_to_a_lit_neighbour_dot_which_is_its_goal()
     {
         Button ship = null, goal = null;
-        Play("mg_ships", _ =>
+        PlayMg("mg_ships", _ =>
         {
             var stage = Staged<MG.Ships.MmgShipsStage>("mg_ships");
             var dots = Enumerable.Range(0, 2).Select(i => Piece<MG.Ships.MmgShipsDotController>(stage, "dot" + i, typeof(Image), typeof(Button))).ToArray();
@@ -88,7 +88,7 @@ public partial class Mg90to133Tests
     public void Signaltodorian_click_rotates_three_pieces_and_the_ray_lands_on_the_board()
     {
         MG.Signaltodorian.MgSignaltodorianClickObject click = null;
-        Play("mg_signaltodorian", _ =>
+        PlayMg("mg_signaltodorian", _ =>
         {
             var stage = Staged<MG.Signaltodorian.MgSignaltodorianStage>("mg_signaltodorian");
             var board = Piece<BoxCollider2D>(stage, "board");
@@ -123,7 +123,7 @@ public partial class Mg90to133Tests
     public void Skeletonarms_swapping_two_items_lights_both_slots_chains()
     {
         Button[] items = null;
-        Play("mg_skeletonarms", _ =>
+        PlayMg("mg_skeletonarms", _ =>
         {
             var stage = Staged<MG.SkeletonArms.MmgSkeletonarmsStage>("mg_skeletonarms");
             items = Enumerable.Range(0, 2).Select(i =>
@@ -147,7 +147,7 @@ public partial class Mg90to133Tests
     MG.Snakecatch.CellController[] Snakecatch()
     {
         MG.Snakecatch.CellController[] map = null;
-        Play("mg_snakecatch", _ =>
+        PlayMg("mg_snakecatch", _ =>
         {
             var stage = Staged<MG.Snakecatch.SnakecatchController>("mg_snakecatch");
             var types = new Dictionary<int, MG.Snakecatch.cellType> { [6] = MG.Snakecatch.cellType.empty, [11] = MG.Snakecatch.cellType.lose, [12] = MG.Snakecatch.cellType.figurine, [13] = MG.Snakecatch.cellType.win };
@@ -190,7 +190,7 @@ public partial class Mg90to133Tests
     public void Snatchynotes_piece_turned_upright_and_dragged_onto_its_slot_wins()
     {
         MG.SnatchyNote.DragObjectPuzzleMG piece = null;
-        Play("mg_snatchynotes", _ =>
+        PlayMg("mg_snatchynotes", _ =>
         {
             var stage = Staged<MG.SnatchyNote.MmgSnatchyNotesStage>("mg_snatchynotes");
             piece = With(Body<MG.SnatchyNote.DragObjectPuzzleMG>(stage, "piece", typeof(Image)), ("clickSounds", new List<AudioClip>()), ("startRotation", 270f));
@@ -202,7 +202,7 @@ public partial class Mg90to133Tests
         Down(piece.gameObject);
         Up(piece.gameObject);
         Assert.Equal(0f, piece.transform.localEulerAngles.z, 1);
-        PointerAt(new Vector3(3, 2, 0));
+        PointAt(new Vector3(3, 2, 0));
         Down(piece.gameObject);
         Drag(piece.gameObject, default, default);
         Frames(30);
@@ -214,7 +214,7 @@ public partial class Mg90to133Tests
     public void Staffcomplaints_only_a_tile_beside_the_gap_slides_into_it()
     {
         Button[] tiles = null;
-        Play("mg_staffcomplaints", _ =>
+        PlayMg("mg_staffcomplaints", _ =>
         {
             var stage = Staged<MG.Staffcomplaints.MmgStaffcomplaintsStage>("mg_staffcomplaints");
             var board = Piece<CanvasGroup>(stage, "board");
@@ -241,7 +241,7 @@ public partial class Mg90to133Tests
     public void Startingmechanism_turning_the_maze_brings_the_exit_under_the_ball_which_falls_onto_it()
     {
         Button turn = null;
-        Play("mg_startingmechanism", _ =>
+        PlayMg("mg_startingmechanism", _ =>
         {
             var stage = Staged<MG.StartingMechanism.MmgStartingMechanismStage>("mg_startingmechanism");
             var maze = Piece<Transform>(stage, "maze");
@@ -262,7 +262,7 @@ public partial class Mg90to133Tests
     public void Stash_swapped_items_and_one_turned_by_its_slot_button_win()
     {
         MG.Stash.MmgStashSlot[] slots = null;
-        Play("mg_stash", _ =>
+        PlayMg("mg_stash", _ =>
         {
             var stage = Staged<MG.Stash.MmgStashStage>("mg_stash");
             var items = Enumerable.Range(0, 2).Select(i => Piece<Image>(stage, "item" + i).transform).ToArray();
@@ -285,7 +285,7 @@ public partial class Mg90to133Tests
     public void Studylegends_piece_dropped_on_its_map_cell_fills_the_cell()
     {
         MG.Studylegends.PuzzlePiece piece = null;
-        Play("mg_studylegends", _ =>
+        PlayMg("mg_studylegends", _ =>
         {
             var stage = Staged<MG.Studylegends.StudylegendsController>("mg_studylegends");
             stage.gameObject.AddComponent<CanvasGroup>();
@@ -308,7 +308,7 @@ public partial class Mg90to133Tests
     public void Subdueghoul_slider_set_to_the_target_frequency_matches_the_wave()
     {
         Slider slider = null;
-        Play("mg_subdueghoul", _ =>
+        PlayMg("mg_subdueghoul", _ =>
         {
             var stage = Staged<MG.SubdueGhoul.MgSubdueGhoul>("mg_subdueghoul");
             slider = Piece<Slider>(stage, "slider");
@@ -330,7 +330,7 @@ public partial class Mg90to133Tests
     {
         Button[] cards = null;
         Transform wheel = null;
-        Play("mg_tarotcards", _ =>
+        PlayMg("mg_tarotcards", _ =>
         {
             var stage = Staged<MG.Tarotcards.MgTarotcardsStage>("mg_tarotcards");
             cards = Enumerable.Range(0, 2).Select(i =>
@@ -355,7 +355,7 @@ public partial class Mg90to133Tests
     public void Teamsthings_pieces_slid_through_the_centre_swap_their_ring_places()
     {
         Button[] pieces = null;
-        Play("mg_teamsthings", _ =>
+        PlayMg("mg_teamsthings", _ =>
         {
             var stage = Staged<MG.Teamsthings.MmgTeamsthingsStage>("mg_teamsthings");
             pieces = Enumerable.Range(0, 2).Select(i =>
@@ -379,7 +379,7 @@ public partial class Mg90to133Tests
     MG.Toadonleaves.MmgToadonleavesTile[] Toad()
     {
         MG.Toadonleaves.MmgToadonleavesTile[] tiles = null;
-        Play("mg_toadonleaves", _ =>
+        PlayMg("mg_toadonleaves", _ =>
         {
             var stage = Staged<MG.Toadonleaves.MmgToadonleavesStage>("mg_toadonleaves");
             stage.gameObject.AddComponent<CanvasGroup>();
@@ -422,7 +422,7 @@ public partial class Mg90to133Tests
     public void Whosnext_piece_dropped_on_its_target_wins()
     {
         PuzzleImage piece = null;
-        Play("mg_whosnext", _ =>
+        PlayMg("mg_whosnext", _ =>
         {
             var stage = Staged<MG.WhosNext.MgWhosNextPuzzleStage>("mg_whosnext");
             var loose = Piece<CanvasGroup>(stage, "loose");
@@ -441,7 +441,7 @@ public partial class Mg90to133Tests
     public void Evilpumpkins_lighting_the_candle_a_pumpkin_needs_wins()
     {
         Button candle = null;
-        Play("mg_evilpumpkins", _ =>
+        PlayMg("mg_evilpumpkins", _ =>
         {
             var stage = Staged<MG.MmgEvilPumpkinsStageController>("mg_evilpumpkins");
             var toggle = With(Piece<MG.MmgEvilPumpkinsToggle>(stage, "candle", typeof(Image), typeof(Button)), ("Light", Scenes.Obj("flame", stage.transform, false)));
@@ -461,7 +461,7 @@ public partial class Mg90to133Tests
     public void Trip_piece_slides_right_until_the_board_edge_onto_the_finish()
     {
         PointerEventsHandler[] arrows = null;
-        Play("mg_trip", _ =>
+        PlayMg("mg_trip", _ =>
         {
             var stage = Staged<MG.Trip.MmgTripStage>("mg_trip");
             var board = Piece<MG.Trip.MmgTripScheme>(stage, "board");
@@ -487,7 +487,7 @@ public partial class Mg90to133Tests
         MG.Videochronicle.MgVideochronicleItem[] tiles = null;
         PointerEventsHandler lever = null;
         Image second = null;
-        Play("mg_videochronicle", _ =>
+        PlayMg("mg_videochronicle", _ =>
         {
             var stage = Staged<MG.Videochronicle.MgVideochronicleStage>("mg_videochronicle");
             var grid = Piece<Transform>(stage, "grid");
@@ -514,7 +514,7 @@ public partial class Mg90to133Tests
     {
         MG.PaulTrips.MgPaulTripsDot[] dots = null;
         MG.PaulTrips.MgPaulTripsNotetext[] notes = null;
-        Play("mg_paultrips", _ =>
+        PlayMg("mg_paultrips", _ =>
         {
             var mg = BuildMg<MgStagedManager>("mg_paultrips");
             var s1 = Stage<MG.PaulTrips.MgPaulTripsStage1>(mg, "Stage1");
@@ -545,7 +545,7 @@ public partial class Mg90to133Tests
     PointerEventsHandler[] Ride()
     {
         PointerEventsHandler start = null, lower = null;
-        Play("mg_ridingahorse", _ =>
+        PlayMg("mg_ridingahorse", _ =>
         {
             var stage = Staged<MG.Ridingahorse.MgRidingahorseStage>("mg_ridingahorse");
             var background = Piece<Transform>(stage, "background");
@@ -602,7 +602,7 @@ public partial class Mg90to133Tests
     {
         MG.Tracker.MgTrackerDragableWithEyes eye = null;
         Transform image = null;
-        Play("mg_tracker", _ =>
+        PlayMg("mg_tracker", _ =>
         {
             var stage = Staged<MG.Tracker.MgTrackerStage>("mg_tracker");
             Transform At(string name, float x, float y) { var t = Piece<Transform>(stage, name); t.position = new Vector3(x, y, 0); return t; }
@@ -617,11 +617,11 @@ public partial class Mg90to133Tests
                 ("_winValues", new[] { 1f }), ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
         });
         Assert.Equal(-100f, image.localPosition.x, 1);
-        PointerAt(eye.transform.position);
+        PointAt(eye.transform.position);
         StandIn.Engine.PointerPressed = true;
         Frames(1);
         Down(eye.gameObject);
-        PointerAt(new Vector3(0.02f, 1, 0));
+        PointAt(new Vector3(0.02f, 1, 0));
         Frames(5);
         StandIn.Engine.PointerPressed = false;
         Frames(30);
@@ -635,7 +635,7 @@ public partial class Mg90to133Tests
     Component[] Trespasser(float enemyX)
     {
         Component[] parts = null;
-        Play("mg_trespasser", _ =>
+        PlayMg("mg_trespasser", _ =>
         {
             var stage = Staged<MG.Trespasser.MgTrespasserStage>("mg_trespasser");
             Transform At(string name, float x, float y) { var t = Piece<Transform>(stage, name); t.position = new Vector3(x, y, 0); return t; }
@@ -668,7 +668,7 @@ public partial class Mg90to133Tests
         Frames(30);
         for (int floor = 0; floor < 4; floor++)
         {
-            PointerAt(p[0].transform.position);
+            PointAt(p[0].transform.position);
             Down(p[0].gameObject);
             Frames(3);
             StandIn.Engine.PointerPressed = true;
@@ -697,7 +697,7 @@ public partial class Mg90to133Tests
         MG.TracesExamination.MgTracesExaminationStage1Item trace = null;
         MG.TracesExamination.MgTracesExaminationStage2Controller s2 = null;
         PointerEventsHandler[] bubbles = null;
-        Play("mg_tracesexamination", _ =>
+        PlayMg("mg_tracesexamination", _ =>
         {
             var mg = BuildMg<MgStagedManager>("mg_tracesexamination");
             var s1 = Stage<MG.TracesExamination.MgTracesExaminationStage1Controller>(mg, "Stage1");
@@ -714,9 +714,9 @@ public partial class Mg90to133Tests
                 ("_arrows", Enumerable.Range(0, 2).Select(i => Piece<MG.TracesExamination.DraggableArrowUI>(s3, "arrow" + i, typeof(RectTransform), typeof(CanvasGroup))).ToArray()), ("_bubbles", bubbles));
         });
         ClickAll(trace);
-        PointerAt(new Vector3(-3, 0, 0));
+        PointAt(new Vector3(-3, 0, 0));
         Down(s2.gameObject);
-        PointerAt(new Vector3(3, 2, 0));
+        PointAt(new Vector3(3, 2, 0));
         Frames(3);
         StandIn.Engine.PointerPressed = true;
         Frames(1);
@@ -733,7 +733,7 @@ public partial class Mg90to133Tests
     Component[] PastTwo()
     {
         Component[] parts = null;
-        Play("mg_pasttwo", _ =>
+        PlayMg("mg_pasttwo", _ =>
         {
             var stage = Staged<MG.PastTwo.MgPastTwoController>("mg_pasttwo");
             var figure = With(Piece<MG.PastTwo.Figurine>(stage, "figure", typeof(BoxCollider2D), typeof(Rigidbody2D)), ("_direction", MG.PastTwo.Direction.left), ("_walkSpeed", 2));
@@ -763,7 +763,7 @@ public partial class Mg90to133Tests
     {
         var p = PastTwo();
         Click(p[2]);
-        PointerAt(p[1].transform.position);
+        PointAt(p[1].transform.position);
         Frames(3);
         StandIn.Engine.PointerPressed = true;
         Frames(1);
@@ -788,7 +788,7 @@ public partial class Mg90to133Tests
     MG.Pursuit2.MgPursuitActiveTile[] Pursuit()
     {
         MG.Pursuit2.MgPursuitActiveTile[] tiles = null;
-        Play("mg_pursuit2", _ =>
+        PlayMg("mg_pursuit2", _ =>
         {
             var stage = Staged<MG.Pursuit2.MgPursuitStage>("mg_pursuit2");
             var map = Piece<MG.Pursuit2.MgPursuitMapController>(stage, "map");

@@ -10,43 +10,18 @@ using Xunit;
 public partial class Mg90to133Tests : MgTest
 {
     // ---- shared builders ----
-    static T With<T>(T c, params (string field, object value)[] fields) where T : Component
-    {
-        foreach (var (f, v) in fields) Scenes.Set(c, f, v);
-        return c;
-    }
-
-    /// <summary>A staged mini-game (manager MgStagedManager) with its first stage S.</summary>
-    static S Staged<S>(string mgName) where S : AMgStageControllerBase => Stage<S>(BuildMg<MgStagedManager>(mgName));
-
-    static Button Btn(Component parent, string name) => Piece<Button>(parent, name, typeof(Image));
-
     /// <summary>Clicks each target, letting the game's animations end between clicks as a player would.</summary>
     static void ClickAll(params Component[] targets)
     {
         foreach (var t in targets) { Click(t); Frames(90); }
     }
 
-    void Play(string mgName, Action<UnityEngine.SceneManagement.Scene> build, IMgStageState saved = null) => PlayMg(mgName, build, saved);
-
-    /// <summary>Moves the pointer over a world point, as the mouse would.</summary>
-    static void PointerAt(Vector3 world) => StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(world);
-
-    /// <summary>A real press of the pointer (pressed for one frame, then released), as a click-to-drop game reads it.</summary>
-    static void Press()
-    {
-        StandIn.Engine.PointerPressed = true;
-        Frames(1);
-        StandIn.Engine.PointerPressed = false;
-        Frames(1);
-    }
-
     /// <summary>Presses the piece to pick it up, moves the pointer to the world point and presses again to drop it there.</summary>
     static void PickDrop(Component piece, Vector3 to)
     {
-        PointerAt(piece.transform.position);
+        PointAt(piece.transform.position);
         Down(piece.gameObject);
-        PointerAt(to);
+        PointAt(to);
         Frames(3);
         Press();
         Frames(60);
@@ -86,7 +61,7 @@ public partial class Mg90to133Tests : MgTest
     public void Opensafe_dragging_a_slider_pulls_its_linked_slider_and_both_land_on_the_win_values()
     {
         MG.Opensafe.MmgOpensafeSlider[] s = null;
-        Play("mg_opensafe", _ =>
+        PlayMg("mg_opensafe", _ =>
         {
             var stage = Staged<MG.Opensafe.MmgOpensafeStage>("mg_opensafe");
             s = Enumerable.Range(0, 2).Select(i => Piece<MG.Opensafe.MmgOpensafeSlider>(stage, "slider" + i, typeof(Slider))).ToArray();
@@ -107,7 +82,7 @@ public partial class Mg90to133Tests : MgTest
     {
         MG.Organizationformermember.MmgOrganizationformermemberPuzzle piece = null;
         Button rotate = null, background = null;
-        Play("mg_organizationformermember", _ =>
+        PlayMg("mg_organizationformermember", _ =>
         {
             var stage = Staged<MG.Organizationformermember.MmgOrganizationformermemberStage>("mg_organizationformermember");
             var loose = Piece<CanvasGroup>(stage, "loose");
@@ -120,7 +95,7 @@ public partial class Mg90to133Tests : MgTest
         });
         Down(piece.gameObject);
         ClickAll(rotate);
-        PointerAt(new Vector3(3, 2, 0));
+        PointAt(new Vector3(3, 2, 0));
         Frames(3);
         ClickAll(background);
         Won("mg_organizationformermember");
@@ -131,7 +106,7 @@ public partial class Mg90to133Tests : MgTest
     public void Paulsstory_piece_dropped_on_its_target_wins()
     {
         MgPaulsstoryPuzzle piece = null;
-        Play("mg_paulsstory", _ =>
+        PlayMg("mg_paulsstory", _ =>
         {
             var stage = Staged<MG.Paulsstory.MgPaulsstoryStage>("mg_paulsstory");
             var loose = Piece<CanvasGroup>(stage, "loose");
@@ -151,7 +126,7 @@ public partial class Mg90to133Tests : MgTest
     public void Penetration_arrow_raises_the_stick_until_its_hole_meets_the_bar()
     {
         Button up = null;
-        Play("mg_penetration", _ =>
+        PlayMg("mg_penetration", _ =>
         {
             var stage = Staged<MG.Penetration.MmgPenetrationStage>("mg_penetration");
             var stick = Piece<BoxCollider2D>(stage, "stick");
@@ -174,7 +149,7 @@ public partial class Mg90to133Tests : MgTest
     MG.Performingritual.MgPerformingritualCrystal[] Ritual()
     {
         MG.Performingritual.MgPerformingritualCrystal[] c = null;
-        Play("mg_performingritual", _ =>
+        PlayMg("mg_performingritual", _ =>
         {
             var stage = Stage<MG.Performingritual.MgPerformingritualStage>(BuildMg<MG.Performingritual.MgPerformingritualStagedManager>("mg_performingritual"));
             c = Enumerable.Range(0, 3).Select(i => Piece<MG.Performingritual.MgPerformingritualCrystal>(stage, "crystal" + i, typeof(Button), typeof(Image))).ToArray();
@@ -216,7 +191,7 @@ public partial class Mg90to133Tests : MgTest
     public void Playersfinal_only_answers_earned_earlier_are_open_and_choosing_one_wins()
     {
         Button[] answers = null;
-        Play("mg_playersfinal", _ =>
+        PlayMg("mg_playersfinal", _ =>
         {
             SaverAdapter.CommonPlayerSetInt("met_dorian", 1);
             var stage = Staged<MG.Playersfinal.MgPlayersfinalQuestionStage>("mg_playersfinal");
@@ -235,7 +210,7 @@ public partial class Mg90to133Tests : MgTest
     MG.Poweroflight.MgPoweroflightTile[,] Poweroflight()
     {
         var tiles = new MG.Poweroflight.MgPoweroflightTile[3, 2];
-        Play("mg_poweroflight", _ =>
+        PlayMg("mg_poweroflight", _ =>
         {
             var stage = Staged<MG.Poweroflight.MgPoweroflightStage>("mg_poweroflight");
             stage.gameObject.AddComponent<CanvasGroup>();
@@ -291,7 +266,7 @@ public partial class Mg90to133Tests : MgTest
     public void Road2_piece_dragged_from_the_tray_into_its_road_slot_wins()
     {
         MG.Road2.DragObjectRoad2 piece = null;
-        Play("mg_road2", _ =>
+        PlayMg("mg_road2", _ =>
         {
             var stage = Staged<MG.Road2.MmgRoad2Stage>("mg_road2");
             piece = Body<MG.Road2.DragObjectRoad2>(stage, "piece", typeof(Image));
@@ -311,7 +286,7 @@ public partial class Mg90to133Tests : MgTest
     public void Roadtoparis_pressed_pin_moves_to_the_free_linked_point_which_is_its_place()
     {
         MG.RoadToParis.MmgRoadToParisPin pin = null;
-        Play("mg_roadtoparis", _ =>
+        PlayMg("mg_roadtoparis", _ =>
         {
             var stage = Staged<MG.RoadToParis.MmgRoadToParisStage>("mg_roadtoparis");
             var paths = Enumerable.Range(0, 2).Select(i => Piece<MG.RoadToParis.MmgRoadToParisPath>(stage, "point" + i)).ToArray();
@@ -333,7 +308,7 @@ public partial class Mg90to133Tests : MgTest
     public void Roadmap_folding_the_inner_column_pair_and_row_pair_leaves_the_target_map()
     {
         PointerEventsHandler col = null, row = null;
-        Play("mg_roadmap", _ =>
+        PlayMg("mg_roadmap", _ =>
         {
             var mg = BuildMg<MgStagedManager>("mg_roadmap");
             var stage = (AMgStageControllerBase)Piece<Transform>(mg, "Stage").gameObject.AddComponent(typeof(MgStagedManager).Assembly.GetType("MG.RoadMap.MgRoadMapStageController"));
@@ -356,7 +331,7 @@ public partial class Mg90to133Tests : MgTest
     {
         MG.Runaway.MgRunawayTree[] trees = null;
         Transform character = null;
-        Play("mg_runaway", _ =>
+        PlayMg("mg_runaway", _ =>
         {
             var stage = Staged<MG.Runaway.MgRunawayStage>("mg_runaway");
             var at = new[] { new Vector3(0, 0, 0), new Vector3(5, 0, 0), new Vector3(5, 5, 0) };
@@ -393,7 +368,7 @@ public partial class Mg90to133Tests : MgTest
     {
         Button rotate = null, move = null;
         Transform dot = null;
-        Play("mg_safebreaking", _ =>
+        PlayMg("mg_safebreaking", _ =>
         {
             var stage = Staged<MG.Safebreaking.MmgSafebreakingStage>("mg_safebreaking");
             var dots = Enumerable.Range(0, 2).Select(i => Piece<MG.Safebreaking.MmgSafebreakingDot>(stage, "dot" + i)).ToArray();
@@ -418,7 +393,7 @@ public partial class Mg90to133Tests : MgTest
     Button[] Sandstorm()
     {
         Button[] hexes = null;
-        Play("mg_sandstormghosts", _ =>
+        PlayMg("mg_sandstormghosts", _ =>
         {
             var stage = Staged<MG.Sandstormghosts.MgSandstormghostsStage>("mg_sandstormghosts");
             var centre = Piece<Transform>(stage, "centre");
@@ -461,7 +436,7 @@ public partial class Mg90to133Tests : MgTest
     public void Breakwitchsprotection_moving_exactly_the_listed_hexagon_to_the_centre_wins()
     {
         Button hex = null;
-        Play("mg_breakwitchsprotection", _ =>
+        PlayMg("mg_breakwitchsprotection", _ =>
         {
             var stage = Staged<MG.Sandstormghosts.MgBreakWitchsProtectionStage>("mg_breakwitchsprotection");
             stage.gameObject.AddComponent<CanvasGroup>();
@@ -481,7 +456,7 @@ public partial class Mg90to133Tests : MgTest
     {
         MG.Scanningbarrier.MgScanningbarrierButton button = null;
         GameObject source = null;
-        Play("mg_scanningbarrier", _ =>
+        PlayMg("mg_scanningbarrier", _ =>
         {
             var stage = Staged<MG.Scanningbarrier.MgScanningbarrierStage>("mg_scanningbarrier");
             button = With(Piece<MG.Scanningbarrier.MgScanningbarrierButton>(stage, "launch", typeof(Image)), ("_complited", Piece<CanvasGroup>(stage, "done")), ("_uncomplited", Piece<CanvasGroup>(stage, "todo")));
@@ -510,7 +485,7 @@ public partial class Mg90to133Tests : MgTest
     public void Secretinformation_picked_tile_swapped_into_the_other_slot_and_the_other_put_down_wins()
     {
         MG.SecretInformation.MgSecretInformationSlot[] slots = null;
-        Play("mg_secretinformation", _ =>
+        PlayMg("mg_secretinformation", _ =>
         {
             var stage = Staged<MG.SecretInformation.MgSecretInformationStage>("mg_secretinformation");
             var pieces = Piece<Transform>(stage, "pieces");
@@ -531,7 +506,7 @@ public partial class Mg90to133Tests : MgTest
     public void Secretorder_two_items_on_related_places_swap_into_order()
     {
         MG.Secretorder.MgSecretorderItem[] items = null;
-        Play("mg_secretorder", _ =>
+        PlayMg("mg_secretorder", _ =>
         {
             var stage = Staged<MG.Secretorder.MgSecretorderStage>("mg_secretorder");
             stage.gameObject.AddComponent<CanvasGroup>();
@@ -551,7 +526,7 @@ public partial class Mg90to133Tests : MgTest
     public void Secretsigns_hovering_a_cell_lights_its_related_cells_and_clicking_toggles_them_all()
     {
         List<MG.Secretsigns.MmgSecretsignsStage.Cell> cells = null;
-        Play("mg_secretsigns", _ =>
+        PlayMg("mg_secretsigns", _ =>
         {
             var stage = Staged<MG.Secretsigns.MmgSecretsignsStage>("mg_secretsigns");
             cells = Enumerable.Range(0, 2).Select(i =>

@@ -11,28 +11,6 @@ using Xunit;
 public partial class MgLooseTests : MgTest
 {
     // ---- shared builders ----
-    static S With<S>(S c, params (string field, object value)[] fields)
-    {
-        foreach (var (f, v) in fields) Scenes.Set(c, f, v);
-        return c;
-    }
-
-    static T[] Many<T>(Component parent, string prefix, int count, params Type[] extra) where T : Component =>
-        Enumerable.Range(0, count).Select(i => Piece<T>(parent, prefix + i, extra)).ToArray();
-
-    void Play(string mgName, Action<UnityEngine.SceneManagement.Scene> build) => PlayMg(mgName, build);
-
-    static void Wait(float seconds) => Frames((int)(seconds * 60) + 2);
-
-    static Button Btn(Component parent, string name, UnityEngine.Events.UnityAction action = null)
-    {
-        var b = Piece<Button>(parent, name, typeof(Image));
-        if (action != null) b.onClick.AddListener(action);
-        return b;
-    }
-
-    static void PointAt(Vector3 world) => StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(world);
-
     /// <summary>Drags target with the pointer to world point to (pointer down, drag there, pointer up).</summary>
     static void DragTo(GameObject target, Vector3 to)
     {
@@ -66,7 +44,7 @@ public partial class MgLooseTests : MgTest
         const string name = "mg_accidentpicture";
         Button[] truths = null;
         AccidentPicturePiece piece = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var mg = BuildMg<MgStagedManager>(name);
             var first = Stage<AccidentPictureFirstStage>(mg, "First");
@@ -115,7 +93,7 @@ public partial class MgLooseTests : MgTest
     {
         const string name = "mg_dodgingstones";
         Button shoot = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var mg = BuildMg<MgDodgingStonesManager>(name);
             var spawner = Piece<StoneSpawner>(mg, "Spawner");
@@ -150,7 +128,7 @@ public partial class MgLooseTests : MgTest
         KnotElement element = null;
         KnotPermutation permuted = null;
         KnotMovement[] unwound = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var mg = BuildMg<MgEscapeTrapManager>(name);
             T Stage<T>(string n) where T : EscapeTrapStage => With(Piece<T>(mg, n), ("mgInfo", ""), ("_escapeTrapManager", mg), ("stageChangeSprites", new List<SpriteRenderer>()));
@@ -216,7 +194,7 @@ public partial class MgLooseTests : MgTest
     {
         const string name = "mg_newescapetrap";
         EscapeTrapNewPoint[] points = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<NewEscapeTrapStage>(BuildMg<MgStagedManager>(name));
             points = Many<EscapeTrapNewPoint>(stage, "Point", 3);
@@ -249,7 +227,7 @@ public partial class MgLooseTests : MgTest
         FirstStageFightController first = null;
         Button left = null, right = null, hit = null;
         Transform indicator = null, target = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             CameraController.Instance.Camera.orthographicSize = 540;   // the game's pixel-sized world
             var mg = BuildMg<MgStagedManager>(name);
@@ -298,7 +276,7 @@ public partial class MgLooseTests : MgTest
         const string name = "mg_acquaintanceinterrogation";
         Button[] suspects = null;
         Button[][] answers = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var mg = BuildMg<MGAcquaintanceInterrogationManager>(name);
             var answer = Piece<AnswerManager>(mg, "Answer");
@@ -342,7 +320,7 @@ public partial class MgLooseTests : MgTest
         const string name = "mg_antidotepreparation";
         ClickZone[] actions = null;
         HexagonElementController[] cells = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var mg = BuildMg<MgPotions>(name);
             var stage = Piece<MgAntidotepreparationPotionStage>(mg, "Potion", typeof(Animator));
@@ -392,7 +370,7 @@ public partial class MgLooseTests : MgTest
         const string name = "mg_clubsecrets";
         ClubDropPoint[] points = null;
         ClubWirePiece[] pieces = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var mg = BuildMg<MgClubSecretsManager>(name);
             points = Many<ClubDropPoint>(mg, "Point", 2);
@@ -422,7 +400,7 @@ public partial class MgLooseTests : MgTest
         const string name = "mg_cluesresearch";
         PointInMg middle = null;
         TraceInMg trace = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var mg = BuildMg<MgCluesresearch>(name);
             var stage = Piece<CluesresearchStage>(mg, "Stage");
@@ -453,7 +431,7 @@ public partial class MgLooseTests : MgTest
     {
         const string name = "mg_conversationwithdonal";
         MgConversationWithDonalQuestion[] questions = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<MgConversationWithDonalFirstStage>(BuildMg<MgStagedManager>(name));
             MgConversationWithDonalIndicator Meter(string n, int bars)
@@ -486,7 +464,7 @@ public partial class MgLooseTests : MgTest
     {
         const string name = "mg_darktradition";
         MgDarktraditionVariantController[] objects = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var mg = BuildMg<MgDarktradition>(name);
             objects = Enumerable.Range(0, 2).Select(n =>
@@ -514,7 +492,7 @@ public partial class MgLooseTests : MgTest
     public void Row177_Dummy_enabled_runs_its_win_action()
     {
         const string name = "mg_dummy";
-        Play(name, _ => Scenes.Set(BuildMg<MgDummy>(name).WinAction.GetComponent<OnEnableEvent>(), "_isWaitingForLoad", true));  // it runs as the scene opens
+        PlayMg(name, _ => Scenes.Set(BuildMg<MgDummy>(name).WinAction.GetComponent<OnEnableEvent>(), "_isWaitingForLoad", true));  // it runs as the scene opens
         Until(() => PlayerInfo.Instance.IsEventDone(name, "win_" + name), "the win of " + name);
         NoErrors();
     }
@@ -525,7 +503,7 @@ public partial class MgLooseTests : MgTest
     {
         const string name = "mg_ghostfight";
         Board board = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             UnityEngine.Random.InitState(7);
             var mg = BuildMg<MgGhostFightManager>(name);
@@ -601,7 +579,7 @@ public partial class MgLooseTests : MgTest
         const string name = "mg_lightpower";
         MgLightPowerCell[] cells = null;
         MgLightPowerLine[] lines = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<MgLightPowerStage>(BuildMg<MgStagedManager>(name));
             cells = Many<MgLightPowerCell>(stage, "Cell", 3);

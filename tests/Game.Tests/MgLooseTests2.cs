@@ -16,7 +16,7 @@ public partial class MgLooseTests
     {
         const string name = "mg_memories";
         MemoryPiece[] pieces = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<MgMemoriesStage>(BuildMg<MgStagedManager>(name));
             var points = Many<Transform>(stage, "Point", 3);
@@ -41,7 +41,7 @@ public partial class MgLooseTests
         const string name = "mg_milvertonsfears";
         MgMilvertonsFearsPiece piece = null;
         MgMilvertonsFearsPoint[] points = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<MgMilvertonsFearsFirstStage>(BuildMg<MgStagedManager>(name));
             points = Many<MgMilvertonsFearsPoint>(stage, "Point", 2);
@@ -69,7 +69,7 @@ public partial class MgLooseTests
     {
         const string name = "mg_mysterioussystems";
         MysteriousKnot knot = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var mg = BuildMg<MgMysteriousSystemsManager>(name);
             var knots = Many<MysteriousKnot>(mg, "Knot", 4);
@@ -104,7 +104,7 @@ public partial class MgLooseTests
     {
         const string name = "mg_pursuit";
         Button piece = null, rotate = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<global::MgPursuitStage>(BuildMg<MgStagedManager>(name));
             var puzzle = Piece<MgPursuitPuzzle>(stage, "Puzzle");
@@ -128,7 +128,7 @@ public partial class MgLooseTests
         const string name = "mg_release";
         MgReleaseBoard board = null;
         MgReleaseAxe blade = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<MgReleaseFirstStage>(BuildMg<MgStagedManager>(name));
             var prefabs = Scenes.Obj("Prefabs", stage.transform, false).transform;
@@ -170,7 +170,7 @@ public partial class MgLooseTests
         const string name = "mg_shooting";
         Slider height = null;
         MgShootingAim aim = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<MgShootingStage>(BuildMg<MgStagedManager>(name));
             aim = Body<MgShootingAim>(stage, "Aim", Vector3.zero, true);
@@ -198,7 +198,7 @@ public partial class MgLooseTests
     {
         const string name = "mg_shrewstory";
         MgShrewstoryCircle ring = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<MgShrewstoryStage>(BuildMg<MgStagedManager>(name));
             var rings = Many<MgShrewstoryCircle>(stage, "Ring", 2);
@@ -224,7 +224,7 @@ public partial class MgLooseTests
     {
         const string name = "mg_video";
         MgVideoPiece tile = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<MgVideoStage>(BuildMg<MgStagedManager>(name));
             var manager = Piece<MgVideoPieceManager>(stage, "Pieces");
@@ -261,7 +261,7 @@ public partial class MgLooseTests
         const string name = "mg_mikesstuff";
         MikePieceSlots[] slots = null;
         MikePiece[] pieces = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<MikesStuffStage>(BuildMg<MgStagedManager>(name));
             var manager = With(Piece<MikesPieceManager>(stage, "Manager"), ("_mikesStuffStage", stage));
@@ -294,7 +294,7 @@ public partial class MgLooseTests
     {
         const string name = "mg_breakinglock";
         MmgBreakinglockObject bar = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<MmgBreakinglockStage>(BuildMg<MgStagedManager>(name));
             bar = Body<MmgBreakinglockObject>(stage, "Bar", Vector3.zero);
@@ -321,7 +321,7 @@ public partial class MgLooseTests
         const string name = "mg_enchantment";
         ClickZone[] steps = null;
         Button light = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var mg = BuildMg<MmgEnchantment>(name);
             steps = Many<ClickZone>(mg, "Step", 2);
@@ -356,7 +356,7 @@ public partial class MgLooseTests
         MmgEvilPrincessDraggableObject[] weapons = null;
         MmgEvilPrincessDropZone[] zones = null;
         Button lever = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<MmgEvilPrincessStage>(BuildMg<MgStagedManager>(name));
             weapons = Enumerable.Range(0, 2).Select(i => Body<MmgEvilPrincessDraggableObject>(Scenes.Obj("Rack" + i, stage.transform).transform, "Weapon", new Vector3(0, i * 3), true)).ToArray();
@@ -388,7 +388,7 @@ public partial class MgLooseTests
         MmgGameWithGhostsManager manager = null;
         MmgGameWithGhostsCard correct = null;
         MmgGameWithGhostsFinalCard final = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<MmgGameWithGhostsStage>(BuildMg<MgStagedManager>(name));
             stage.MaxStages = 2;
@@ -424,7 +424,7 @@ public partial class MgLooseTests
     {
         const string name = "mg_maincharacters";
         MmgMainCharactersFigure[] figures = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<MmgMainCharactersStage>(BuildMg<MgStagedManager>(name));
             figures = Many<MmgMainCharactersFigure>(stage, "Figure", 2);
@@ -444,7 +444,7 @@ public partial class MgLooseTests
     {
         const string name = "mg_terribletoys";
         MmgTerribleToysSlot[] slots = null;
-        Play(name, _ =>
+        PlayMg(name, _ =>
         {
             var stage = Stage<MmgTerribleToysFirstStage>(BuildMg<MgStagedManager>(name));
             var hearts = Piece<Transform>(stage, "Hearts");

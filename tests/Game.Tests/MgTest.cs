@@ -23,8 +23,7 @@ public abstract class MgTest : GameTest
     protected void PlayMg(string mgName, Action<Scene> build, IMgStageState savedStage)
     {
         Boot(null, (mgName, build));
-        // Persistent objects the boot scene lacks (asked of the lead): the MG panel's reset button and info text, the
-        // MG tutorials (the player has skipped tutorials), ProgramAnimationsManager and CursorManager.
+        // The MG tutorials the boot scene lacks (asked of the lead); the player has skipped tutorials.
         var tutorials = UnityEngine.Object.FindObjectOfType<TutorialCanvas>();
         if (tutorials.Container == null)
         {
@@ -33,22 +32,6 @@ public abstract class MgTest : GameTest
                 Scenes.Add<TutorialController>("MGSkipResetTutorial", tutorials.transform, false).gameObject });
             Scenes.Set(tutorials, "_container", container);
             tutorials.SkipAll();
-        }
-        if (!ProgramAnimationsManager.Instance) Scenes.Add<ProgramAnimationsManager>("ProgramAnimationsManager");
-        if (!CursorManager.Instance)
-        {
-            var cursors = Scenes.Add<CursorManager>("CursorManager");
-            foreach (var (field, value) in new (string, object)[] { ("_arrowCursors", new Dictionary<CURSORTYPE, Texture2D>()),
-                ("_nonAnimatedCursors", new Dictionary<CURSORTYPE, Texture2D>()), ("_frameAnimatedCursors", new Dictionary<CURSORTYPE, List<Texture2D>>()),
-                ("_cursorsHotspots", new Dictionary<CURSORTYPE, Vector2>()) }) Scenes.Set(cursors, field, value);
-        }
-        var panel = InterfaceController.Instance.Panels.Mg;
-        if (!panel.transform.Find("mgReset"))
-        {
-            var reset = Scenes.Add<Button>("mgReset", panel.transform);
-            reset.gameObject.AddComponent<Image>();
-            Scenes.Set(panel, "_mgBtnReset", reset);
-            Scenes.Set(panel, "_mgInfo", Scenes.Add<TMPro.TextMeshProUGUI>("Info", panel.transform));
         }
         if (savedStage != null)
         {
@@ -64,9 +47,7 @@ public abstract class MgTest : GameTest
     /// <summary>The mini-game root "mgName" (under parent, if given) with manager T, its win action and the LocationController.</summary>
     protected static T BuildMg<T>(string mgName, Transform parent = null) where T : MgManager
     {
-        var win = Scenes.Obj("win_" + mgName, null, false);
-        var action = win.AddComponent<OnEnableEvent>();
-        action.ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.SAVEACTION, String1 = win.name } };
+        var win = WinEvent("win_" + mgName);
         var mg = Scenes.Add<T>(mgName, parent);
         mg.MgName = mgName;
         mg.WinAction = win;
@@ -93,6 +74,32 @@ public abstract class MgTest : GameTest
         foreach (var t in extra) go.AddComponent(t);
         var c = go.GetComponent<C>();
         return c ? c : go.AddComponent<C>();
+    }
+
+    /// <summary>A staged mini-game mgName (manager MgStagedManager) with its first stage S.</summary>
+    protected static S Staged<S>(string mgName) where S : AMgStageControllerBase => Stage<S>(BuildMg<MgStagedManager>(mgName));
+
+    /// <summary>count pieces T under parent, named prefix0, prefix1...</summary>
+    protected static T[] Many<T>(Component parent, string prefix, int count, params Type[] extra) where T : Component =>
+        Enumerable.Range(0, count).Select(i => Piece<T>(parent, prefix + i, extra)).ToArray();
+
+    /// <summary>A button under parent whose click calls action (if given), as a scene's persistent onClick listener does.</summary>
+    protected static Button Btn(Component parent, string name, UnityEngine.Events.UnityAction action = null)
+    {
+        var b = Piece<Button>(parent, name, typeof(Image));
+        if (action != null) b.onClick.AddListener(action);
+        return b;
+    }
+
+    protected static void Wait(float seconds) => Frames((int)(seconds * 60) + 2);
+
+    /// <summary>A real press of the pointer (pressed for one frame, then released), as a click-to-drop game reads it.</summary>
+    protected static void Press()
+    {
+        StandIn.Engine.PointerPressed = true;
+        Frames(1);
+        StandIn.Engine.PointerPressed = false;
+        Frames(1);
     }
 
     /// <summary>The MG panel's reset and skip buttons.</summary>

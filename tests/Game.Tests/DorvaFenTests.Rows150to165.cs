@@ -1,0 +1,491 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MG.Base;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>DorvaFen mini-games, rows 150..165.</summary>
+public partial class DorvaFenTests : MgTest
+{
+    // ---- row 150: Marksmanship (cracks stage, then branching targets) ----
+    static MgMarksmenshipTarget Target(Component parent, string name, bool correct, params MgMarksmenshipTarget[] children) =>
+        With(Piece<MgMarksmenshipTarget>(parent, name, typeof(Image)), ("_isCorrect", correct), ("_childTargets", children), ("_image", null));
+
+    static MgMarksmenshipTarget[] Marksmanship(string name)
+    {
+        var mg = BuildMg<MgStagedManager>(name);
+        var first = Stage<MgMarksmanshipFirstStage>(mg, "Stage1");
+        var bomb = With(Piece<MgMarksmenshipBomb>(first, "Bomb"), ("_fullBomb", Scenes.Obj("Full", first.transform)), ("_emptyBomb", Scenes.Obj("Empty", first.transform, false)));
+        var target = Target(first, "Target", true);
+        var crack = With(Piece<MgMarksmenshipCrack>(first, "Crack"), ("_crackTarget", target));
+        crack.gameObject.SetActive(false);
+        With(first, ("_crackCount", 1), ("_setBombs", new List<MgMarksmenshipBomb> { bomb }), ("_setCracks", new List<MgMarksmenshipCrack> { crack }),
+            ("_setTargets", new List<MgMarksmenshipTarget> { target }), ("_bombStepsContainers", new[] { new BombsStepsContainer { Steps = new() } }),
+            ("_correctActionSteps", new List<ActionStep>()), ("_wrongActionSteps", new List<ActionStep>()));
+        var second = Stage<DorvaFen.mg_marksmanship.Scripts.MgMarksmanshipMultipleWaysStage>(mg, "Stage2");
+        var good = Target(second, "Good", true);
+        var bad = Target(second, "Bad", false);
+        var fork = Target(second, "Fork", false, good, bad);
+        With(second, ("_targets", new[] { fork, good, bad }), ("_onClickSteps", new List<ActionStep>()), ("_wrongClickSteps", new List<ActionStep>()));
+        foreach (var t in new[] { target, fork, good, bad }) With(t, ("_image", t.GetComponent<Image>()));
+        return new[] { target, fork, good, bad };
+    }
+
+    [Fact]
+    public void Row150_Marksmanship_crack_shot_then_the_right_branch()
+    {
+        const string name = "mg_marksmanship";
+        MgMarksmenshipTarget[] targets = null;
+        PlayMg(name, s => targets = Marksmanship(name));
+        foreach (var t in targets.Take(3))
+        {
+            Click(t);
+            Wait(0.5f);
+        }
+        AssertWon(name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Row150_Marksmanship_a_wrong_branch_fails_and_closes_the_branches()
+    {
+        const string name = "mg_marksmanship";
+        MgMarksmenshipTarget[] targets = null;
+        PlayMg(name, s => targets = Marksmanship(name));
+        Click(targets[0]);
+        Wait(0.5f);
+        Click(targets[1]);
+        Assert.True(targets[3].gameObject.activeSelf);
+        Click(targets[3]);
+        Wait(0.5f);
+        Assert.False(targets[3].gameObject.activeSelf);   // reset: the branches are closed, the fork open again
+        Assert.True(targets[1].GetComponent<Image>().raycastTarget);
+        Assert.Equal(1, SavedState(name).CurrentStageIndex);
+        Assert.False(PlayerInfo.Instance.IsEventDone(name, "win_" + name));
+        NoErrors();
+    }
+
+    // ---- row 151: Road from branches ----
+    [Fact]
+    public void Row151_RoadFromBranches_piece_put_into_its_gap()
+    {
+        const string name = "mg_roadfrombranches";
+        DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem pick = null, patch = null;
+        PlayMg(name, _ =>
+        {
+            var stage = Staged<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesStage>(name);
+            DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem Item(string n, DorvaFen.mg_roadfrombranches.Scripts.ItemType type) =>
+                With(Piece<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem>(stage, n), ("_pointerEnterHandler", Piece<PointerEnterHandler>(stage, n + "Enter")),
+                    ("_itemInfo", new DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItemInfo()), ("_fade", Scenes.Obj(n + "Fade", stage.transform)),
+                    ("_outline", Scenes.Obj(n + "Outline", stage.transform, false)), ("_pickImage", Scenes.Obj(n + "Image", stage.transform)), ("_itemType", type));
+            pick = Item("Pick", DorvaFen.mg_roadfrombranches.Scripts.ItemType.Pick);
+            patch = Item("Patch", DorvaFen.mg_roadfrombranches.Scripts.ItemType.Patch);
+            With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_pickController", Piece<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesPickController>(stage, "Picker")),
+                ("_itemsInfo", new List<DorvaFen.mg_roadfrombranches.Scripts.ItemsInfo> { new() { PickItem = pick, PatchItem = patch } }));
+        });
+        Click(pick);
+        Click(patch);
+        Wait(0.5f);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 152: Sorcerer's interference ----
+    [Fact]
+    public void Row152_SorcerersInterference_hands_sequence_repeated()
+    {
+        const string name = "mg_sorcerersinterference";
+        PointerEventsHandler left = null;
+        PlayMg(name, s =>
+        {
+            var stage = Staged<DorvaFen.mg_sorcerersinterference.Scripts.SorcerersInterferenceStage>(name);
+            left = Piece<PointerEventsHandler>(stage, "Left", typeof(DorvaFen.mg_sorcerersinterference.Scripts.Arrow));
+            var input = With(new DorvaFen.mg_sorcerersinterference.Scripts.InputController(), ("_arrows", new List<PointerEventsHandler> { left }));
+            var prefabs = Scenes.Obj("Prefabs", stage.transform, false);
+            var cell = Piece<DorvaFen.mg_sorcerersinterference.Scripts.Cell>(prefabs.transform, "Cell");
+            With(cell, ("_answerArrow", Scenes.Obj("Answer", cell.transform)));
+            var cells = With(Piece<DorvaFen.mg_sorcerersinterference.Scripts.AnswerCellChanger>(stage, "Cells"), ("_cell", cell));
+            var answers = With(new DorvaFen.mg_sorcerersinterference.Scripts.AnswerSelectionController(), ("_input", input), ("_answerCellChanger", cells),
+                ("_turns", new List<DorvaFen.mg_sorcerersinterference.Scripts.Turn> { With(new DorvaFen.mg_sorcerersinterference.Scripts.Turn(),
+                    ("_turnSequence", new List<DorvaFen.mg_sorcerersinterference.Scripts.ArrowType> { DorvaFen.mg_sorcerersinterference.Scripts.ArrowType.Left })) }),
+                ("_arrows", new List<DorvaFen.mg_sorcerersinterference.Scripts.ClickArrow> { new() { Arrow = Piece<Image>(stage, "LeftImage"), ArrowHighlight = Piece<Image>(stage, "LeftLit") } }));
+            object names = new DorvaFen.mg_sorcerersinterference.Scripts.AnimationNames();
+            foreach (var f in names.GetType().GetFields()) f.SetValue(names, f.Name);
+            With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_progressBar", Piece<Slider>(stage, "Progress")), ("_answerSelection", answers),
+                ("animationNames", names), ("_finalActionSteps", new List<ActionStep>()));
+            foreach (var f in new[] { "_main", "_handLeft", "_handRight", "_handLeftDown", "_handRightDown" })
+                With(stage, (f, Piece<Spine.Unity.SkeletonAnimation>(stage, f)));
+        });
+        Wait(0.5f);
+        Click(left);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 153: Story of sorrow ----
+    static DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot[] StoryOfSorrow(string name, out DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem item)
+    {
+        var stage = Staged<DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowStage>(name);
+        item = With(Piece<DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem>(stage, "Item"), ("_emptyGraphic", Piece<EmptyGraphic>(stage, "Graphic")));
+        var slots = Many<DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot>(stage, "Slot", 2);
+        foreach (var slot in slots) With(slot, ("_slot", Piece<Image>(slot, "Image")), ("_wrongLight", Piece<Image>(slot, "Wrong")));
+        With(stage, ("_groups", new[] { With(new DorvaFen.mg_storyofsorrow.Scripts.Group(), ("_item", item)) }), ("_slots", slots),
+            ("_items", Piece<CanvasGroup>(stage, "Items")), ("_wrongPlacement", new List<ActionStep>()), ("_baseZone", Piece<DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot>(stage, "Base")));
+        return slots;
+    }
+
+    [Fact]
+    public void Row153_StoryOfSorrow_item_dropped_in_its_slot()
+    {
+        const string name = "mg_storyofsorrow";
+        DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot[] slots = null;
+        DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem item = null;
+        PlayMg(name, s => slots = StoryOfSorrow(name, out item));
+        LazyDrop(item, slots[0]);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Row153_StoryOfSorrow_wrong_final_layout_fails_and_returns_the_items()
+    {
+        const string name = "mg_storyofsorrow";
+        DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot[] slots = null;
+        DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem item = null;
+        PlayMg(name, s => slots = StoryOfSorrow(name, out item));
+        LazyDrop(item, slots[1]);
+        Assert.True(slots[1].transform.Find("Wrong").gameObject.activeSelf);
+        Wait(1.5f);
+        Assert.Equal(-1, item.ItemInfo.CurrentSlotId);   // reset: back out of the slots
+        Assert.False(slots[1].transform.Find("Wrong").gameObject.activeSelf);
+        Assert.False(PlayerInfo.Instance.IsEventDone(name, "win_" + name));
+        NoErrors();
+    }
+
+    // ---- row 154: To koalas maze (two stages) ----
+    static (DorvaFen.mg_tokoalas.Scripts.MgToKoalasMovingCharacter, Transform, DorvaFen.mg_tokoalas.Scripts.MgToKoalasCross) Maze<S>(MgManager mg, string stageName, float y, bool withCross)
+        where S : AMgStageControllerBase
+    {
+        var stage = Stage<S>(mg, stageName);
+        var start = Piece<Transform>(stage, "Start");
+        start.position = new Vector3(0, y);
+        var end = Piece<BoxCollider2D>(stage, "End", typeof(DorvaFen.mg_tokoalas.Scripts.MgToKoalasMazeEnd));
+        end.isTrigger = true;
+        end.size = Vector2.one * 0.5f;
+        end.transform.position = new Vector3(3, y);
+        var body = Piece<Rigidbody2D>(stage, "Character", typeof(CircleCollider2D));
+        body.bodyType = RigidbodyType2D.Kinematic;
+        body.GetComponent<CircleCollider2D>().radius = 0.1f;
+        var character = With(body.gameObject.AddComponent<DorvaFen.mg_tokoalas.Scripts.MgToKoalasMovingCharacter>(), ("_rigidbody", body), ("_image", Piece<Image>(stage, "Image")));
+        var crosses = new List<DorvaFen.mg_tokoalas.Scripts.MgToKoalasCross>();
+        if (withCross)
+        {
+            var box = Piece<BoxCollider2D>(stage, "Cross");
+            box.isTrigger = true;
+            box.transform.position = new Vector3(1.5f, y);
+            crosses.Add(With(box.gameObject.AddComponent<DorvaFen.mg_tokoalas.Scripts.MgToKoalasCross>(), ("_crossAngle", new DorvaFen.mg_tokoalas.Scripts.CrossAngle()), ("_collider", box)));
+        }
+        With(stage, ("_character", character), ("_crossesGroup", Piece<CanvasGroup>(stage, "Crosses")), ("_mazeStart", start), ("_mazeEnd", end.transform), ("_crosses", crosses));
+        if (stage is DorvaFen.mg_tokoalas.Scripts.MgToKoalasFirstStage) With(stage, ("_maze", Piece<CanvasGroup>(stage, "Maze")));
+        return (character, end.transform, crosses.FirstOrDefault());
+    }
+
+    static void DragTo(Component character, Vector3 world)
+    {
+        var data = Pointer(character.gameObject, CameraController.Instance.Camera.WorldToScreenPoint(world));
+        UnityEngine.EventSystems.ExecuteEvents.Execute(character.gameObject, data, UnityEngine.EventSystems.ExecuteEvents.dragHandler);
+        Wait(1f);
+        UnityEngine.EventSystems.ExecuteEvents.Execute(character.gameObject, data, UnityEngine.EventSystems.ExecuteEvents.endDragHandler);
+    }
+
+    [Fact]
+    public void Row154_ToKoalas_character_led_through_a_crossing_to_the_end_twice()
+    {
+        const string name = "mg_tokoalas";
+        (DorvaFen.mg_tokoalas.Scripts.MgToKoalasMovingCharacter character, Transform end, DorvaFen.mg_tokoalas.Scripts.MgToKoalasCross cross) first = default, second = default;
+        PlayMg(name, s =>
+        {
+            var mg = BuildMg<MgStagedManager>(name);
+            first = Maze<DorvaFen.mg_tokoalas.Scripts.MgToKoalasFirstStage>(mg, "Stage1", 0, true);
+            second = Maze<DorvaFen.mg_tokoalas.Scripts.MgToKoalasSecondStage>(mg, "Stage2", 5, false);
+        });
+        DragTo(first.character, first.end.position);
+        Assert.Equal(90, first.cross.GetCrossAngle.CurrentAngle);   // the crossing turned as the character went through
+        Wait(1f);
+        DragTo(second.character, second.end.position);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 155: Unknown villain rings ----
+    [Fact]
+    public void Row155_UnknownVillain_dialogue_then_ring_clicked()
+    {
+        const string name = "mg_unknownvillain";
+        DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainContainer ring = null;
+        PlayMg(name, s =>
+        {
+            var mg = BuildMg<MgStagedManager>(name);
+            var stage = Stage<DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainStage>(mg);
+            ring = With(Piece<DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainContainer>(stage, "Ring"), ("_correctLight", Scenes.Obj("Correct", stage.transform, false)),
+                ("_wrongLight", Scenes.Obj("Wrong", stage.transform, false)), ("_innerCircle", Scenes.Obj("Inner", stage.transform)), ("_outerCircle", Scenes.Obj("Outer", stage.transform)),
+                ("_pointerEnterHandler", Piece<PointerEnterHandler>(stage, "Enter")));
+            var line = With(new DorvaFen.mg_unknownvillain.Scripts.CharacterLine(), ("_lineVoice", AudioClip.Create("line", 100, 1, 1000, false)), ("_lineBbT", "line"));
+            var dialogue = With(new DorvaFen.mg_unknownvillain.Scripts.DialogueSequence(), ("_charactersLines", new List<DorvaFen.mg_unknownvillain.Scripts.CharacterLine> { line }));
+            var turn = With(new DorvaFen.mg_unknownvillain.Scripts.Turn(), ("_turnSequence", new List<DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainContainer> { ring }),
+                ("_dialogueSequences", new List<DorvaFen.mg_unknownvillain.Scripts.DialogueSequence> { dialogue }), ("_containersPack", Piece<CanvasGroup>(stage, "Pack")), ("_correctAnswersCount", 1));
+            With(stage, ("_selectionController", new DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainSelectionController()), ("_turns", new List<DorvaFen.mg_unknownvillain.Scripts.Turn> { turn }),
+                ("_screens", Piece<CanvasGroup>(stage, "Screens")), ("_manager", mg));
+        });
+        Wait(0.5f);
+        Click(ring);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 156: Breaking lock 2 ----
+    [Fact]
+    public void Row156_BreakingLock2_hairpin_turned_to_the_cell_angle()
+    {
+        const string name = "mg_breakinglock2";
+        PointerEventsHandler hairpin = null;
+        PlayMg(name, s =>
+        {
+            var stage = Staged<DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage>(name);
+            hairpin = Piece<PointerEventsHandler>(stage, "Hairpin");
+            With(stage, ("_hairClip", hairpin), ("_cells", new[] { Piece<Transform>(stage, "Cell") }), ("_brooch", Piece<Transform>(stage, "Brooch")), ("_boltez", Piece<Transform>(stage, "Boltez")),
+                ("_well", Piece<Transform>(stage, "Well")), ("_hairClipGroup", Piece<CanvasGroup>(stage, "HairGroup")), ("_arrows", Piece<CanvasGroup>(stage, "Arrows")),
+                ("_cellsGroup", Piece<CanvasGroup>(stage, "Cells")), ("_cellsMoving", new AudioClip[1]));
+        });
+        var angle = Newtonsoft.Json.JsonConvert.DeserializeObject<DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage.State>(SavedState(name).GetSerializedStageState(0)).CorrectAngles[0] * Mathf.Deg2Rad;
+        PointAt(new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * 3);   // the cell's angle, seen from the hairpin
+        Click(hairpin);
+        Wait(6f);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 157: Bypass trap ----
+    static DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem[] BypassTrap(string name)
+    {
+        var stage = Staged<DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapStage>(name);
+        var holes = Many<DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem>(stage, "Hole", 2);
+        for (int i = 0; i < 2; i++)
+            With(holes[i], ("_isCorrect", i == 1), ("_spike", Piece<Image>(holes[i], "Spike")), ("_holeActive", Piece<Image>(holes[i], "Active")),
+                ("_spikeTopPosition", Piece<Transform>(holes[i], "Top")), ("_emptyGraphic", Piece<EmptyGraphic>(holes[i], "Graphic")));
+        With(stage, ("_clickItems", holes), ("_dangerScreen", Piece<Image>(stage, "Danger")), ("_back", Piece<Image>(stage, "Back")));
+        return holes;
+    }
+
+    [Fact]
+    public void Row157_BypassTrap_safe_hole_clicked()
+    {
+        const string name = "mg_bypasstrap";
+        DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem[] holes = null;
+        PlayMg(name, _ => holes = BypassTrap(name));
+        Click(holes[1]);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Row157_BypassTrap_wrong_hole_fires_spikes_and_resets()
+    {
+        const string name = "mg_bypasstrap";
+        DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem[] holes = null;
+        PlayMg(name, _ => holes = BypassTrap(name));
+        Click(holes[0]);
+        Wait(0.3f);
+        Assert.False(holes[1].transform.Find("Active").gameObject.activeSelf);   // the spikes are out
+        Wait(2.5f);
+        Assert.True(holes[1].transform.Find("Active").gameObject.activeSelf);    // reset: holes open again
+        Assert.False(PlayerInfo.Instance.IsEventDone(name, "win_" + name));
+        Assert.False(LockController.Instance.IsLocked);
+        Click(holes[1]);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 158: Curiosities swap ----
+    [Fact]
+    public void Row158_Curiosities_pieces_swapped_into_their_places()
+    {
+        const string name = "mg_curiosities";
+        DorvaFen.mmg_curiosities.Scripts.Slot[] slots = null;
+        PlayMg(name, _ =>
+        {
+            var stage = Staged<DorvaFen.mmg_curiosities.Scripts.MmgCuriositiesStage>(name);
+            var pieces = Many<DorvaFen.mmg_curiosities.Scripts.Piece>(stage, "Piece", 2);
+            slots = Many<DorvaFen.mmg_curiosities.Scripts.Slot>(stage, "Slot", 2);
+            for (int i = 0; i < 2; i++)
+            {
+                With(pieces[i], ("_xIndex", i));
+                With(slots[i], ("_xIndex", i), ("_heldPiece", pieces[1 - i]), ("_initialPiece", pieces[1 - i]), ("_correctPiece", pieces[i]));
+            }
+            With(stage, ("_setSlots", slots.ToList()), ("_setPieces", pieces.ToList()), ("_setPieceManager", With(Piece<DorvaFen.mmg_curiosities.Scripts.PieceManager>(stage, "Manager"),
+                ("_frontLayer", stage.transform), ("_pieceLayer", stage.transform))));
+        });
+        Down(slots[0].gameObject);
+        Down(slots[1].gameObject);
+        Wait(1.2f);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 159: Improve altar ----
+    [Fact]
+    public void Row159_ImproveAltar_figure_slid_to_its_corner()
+    {
+        const string name = "mg_improvealtar";
+        DorvaFen.mmg_improvealtar.Scripts.Figure figure = null;
+        PlayMg(name, s =>
+        {
+            var stage = Staged<DorvaFen.mmg_improvealtar.Scripts.MmgImproveAltarStageController>(name);
+            var corners = Many<DorvaFen.mmg_improvealtar.Scripts.Corner>(stage, "Corner", 2);
+            corners[1].transform.localPosition = new Vector3(100, 0);
+            var blue = DorvaFen.mmg_improvealtar.Scripts.FigureType.Blue;
+            var none = DorvaFen.mmg_improvealtar.Scripts.FigureType.None;
+            With(corners[0], ("_cornerInfo", new DorvaFen.mmg_improvealtar.Scripts.CornerInfo { StartFigureType = blue, CorrectFigureType = none }), ("_endCorners", new List<DorvaFen.mmg_improvealtar.Scripts.Corner> { corners[1] }));
+            With(corners[1], ("_cornerInfo", new DorvaFen.mmg_improvealtar.Scripts.CornerInfo { StartFigureType = none, CorrectFigureType = blue }), ("_endCorners", new List<DorvaFen.mmg_improvealtar.Scripts.Corner> { corners[0] }));
+            figure = With(Piece<DorvaFen.mmg_improvealtar.Scripts.Figure>(stage, "Figure"), ("_particle", Piece<ParticleSystem>(stage, "Particle")), ("_outline", Scenes.Obj("Outline", stage.transform, false)), ("_figureType", blue));
+            With(stage, ("_figures", With(Piece<DorvaFen.mmg_improvealtar.Scripts.FiguresController>(stage, "Figures"), ("_corners", corners.ToList()),
+                ("_figures", new List<DorvaFen.mmg_improvealtar.Scripts.Figure> { figure }), ("_speed", 1f))), ("_crystal", Piece<CanvasGroup>(stage, "Crystal")));
+        });
+        DragBy(figure.gameObject, new Vector2(20, 0), new Vector2(20, 0));
+        Wait(1f);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 160: Portal setup lenses ----
+    [Fact]
+    public void Row160_PortalSetup_lens_turned_to_pass_the_light()
+    {
+        const string name = "mg_portalsetup";
+        DorvaFen.mmg_portalsetup.Scripts.MmgPortalSetupLens lens = null;
+        PlayMg(name, _ =>
+        {
+            var stage = Staged<DorvaFen.mmg_portalsetup.Scripts.MmgPortalSetupStage>(name);
+            lens = With(Piece<DorvaFen.mmg_portalsetup.Scripts.MmgPortalSetupLens>(stage, "Lens"), ("_rotationPoint", Piece<Transform>(stage, "Point")),
+                ("_rayGroups", new DorvaFen.mmg_portalsetup.Scripts.RayGroup[0]));
+            With(stage, ("_rotationAngle", 90), ("_lensSequence", new[] { With(new DorvaFen.mmg_portalsetup.Scripts.LensGroup(), ("_lens", lens), ("_correctAngle", 90)) }));
+        });
+        Click(lens);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 161: Proof (phone pages) ----
+    [Fact]
+    public void Row161_Proof_page_turned_and_clues_dropped_into_slots()
+    {
+        const string name = "mg_proof";
+        DorvaFen.mmg_proof.Scripts.PuzzleGroup[] groups = null;
+        PlayMg(name, s =>
+        {
+            var stage = Staged<DorvaFen.mmg_proof.Scripts.MmgProofStage>(name);
+            groups = Enumerable.Range(0, 2).Select(i => With(new DorvaFen.mmg_proof.Scripts.PuzzleGroup(),
+                ("_button", With(Piece<DorvaFen.mmg_proof.Scripts.MmgProofPhoneButton>(stage, "Button" + i), ("_add", Piece<Image>(stage, "Add" + i)))),
+                ("_piece", With(Piece<DorvaFen.mmg_proof.Scripts.MmgProofPiece>(stage, "Piece" + i), ("_image", Piece<Image>(stage, "PieceImage" + i)))),
+                ("_slot", With(Piece<DorvaFen.mmg_proof.Scripts.MmgProofSlot>(stage, "Slot" + i), ("_item", Piece<Image>(stage, "Item" + i)))),
+                ("_page", Piece<CanvasGroup>(stage, "Page" + i)))).ToArray();
+            With(stage, ("_puzzleGroups", groups), ("_phone", Piece<CanvasGroup>(stage, "Phone")));
+        });
+        Click(groups[1].GetButton);
+        Wait(1f);
+        Assert.True(groups[1].GetPage.gameObject.activeSelf);
+        foreach (var g in groups.Reverse()) LazyDrop(g.GetPiece, g.GetSlot);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 162: Restore paintings ----
+    [Fact]
+    public void Row162_RestorePaintings_fragment_dropped_on_an_occupied_frame_swaps()
+    {
+        const string name = "mg_restorepaintings";
+        DorvaFen.mmg_restorepaintings.Scripts.SwapContainer[] frames = null;
+        PlayMg(name, s =>
+        {
+            var stage = Staged<DorvaFen.mmg_restorepaintings.Scripts.MmgRestorePaintingsStage>(name);
+            frames = Enumerable.Range(0, 2).Select(i => new DorvaFen.mmg_restorepaintings.Scripts.SwapContainer { CorrectIndex = 1 - i,
+                SwapItem = With(Piece<DorvaFen.mmg_restorepaintings.Scripts.MmgRestorePaintingSwapItem>(stage, "Fragment" + i), ("_image", Piece<Image>(stage, "FragmentImage" + i))),
+                Container = With(Piece<DorvaFen.mmg_restorepaintings.Scripts.MmgRestorePaintingsContainer>(stage, "Frame" + i), ("_swapItemBase", Piece<Transform>(stage, "Base" + i)),
+                    ("_painting", Piece<Image>(stage, "Painting" + i))) }).ToArray();
+            With(stage, ("_swapContainers", frames), ("_tempParent", stage.transform), ("_paintings", Piece<CanvasGroup>(stage, "Paintings")));
+        });
+        LazyDrop(frames[0].SwapItem, frames[1].Container);   // the fragment there is picked up in exchange
+        DropOn(frames[0].Container);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 163: Suitcase lock swap ----
+    [Fact]
+    public void Row163_SuitcaseLock_items_swapped_into_place()
+    {
+        const string name = "mg_suitcaselock";
+        DorvaFen.mmg_suitcaselock.Scripts.MmgSuitcaseLockSwapItem[] items = null;
+        PlayMg(name, _ =>
+        {
+            var stage = Staged<DorvaFen.mmg_suitcaselock.Scripts.MmgSuitcaseLockStage>(name);
+            var containers = Enumerable.Range(0, 2).Select(i => Scenes.Obj("Container" + i, stage.transform)).ToArray();
+            items = containers.Select(c => With(Piece<DorvaFen.mmg_suitcaselock.Scripts.MmgSuitcaseLockSwapItem>(c.transform, "Item"),
+                ("_image", Piece<Image>(c.transform, "Image")), ("_info", new DorvaFen.mmg_suitcaselock.Scripts.SwapItemInfo()),
+                ("_correctLight", Scenes.Obj("Correct", c.transform, false)), ("_highLight", Scenes.Obj("High", c.transform, false)))).ToArray();
+            With(stage, ("_swapItemsGroup", Piece<CanvasGroup>(stage, "Group")), ("_swapItemContainers", Enumerable.Range(0, 2).Select(i =>
+                new DorvaFen.mmg_suitcaselock.Scripts.SwapItemContainer { Container = containers[i], CorrectIndex = 1 - i }).Select((c, i) => With(c, ("_swapItem", items[i]))).ToArray()));
+        });
+        Click(items[0]);
+        Click(items[1]);
+        Wait(1f);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 164: Sun rays lenses ----
+    [Fact]
+    public void Row164_Sunrays_lens_turned_to_light_the_flower()
+    {
+        const string name = "mg_sunrays";
+        DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens lens = null;
+        PlayMg(name, _ =>
+        {
+            var stage = Staged<DorvaFen.mmg_sunrays.Scripts.MmgSunraysStage>(name);
+            lens = With(Piece<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens>(stage, "Lens"), ("_rotationPoint", Piece<Transform>(stage, "Point")),
+                ("_lensInfo", new DorvaFen.mmg_sunrays.Scripts.MmgSunraysLensInfo()), ("_lensRotations", new List<DorvaFen.mmg_sunrays.Scripts.LensRotation>()));
+            var rotation = With(Piece<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLensRotationController>(stage, "Rotation"),
+                ("_lensConditions", new List<DorvaFen.mmg_sunrays.Scripts.LensCondition>()), ("_turnSequences", new List<DorvaFen.mmg_sunrays.Scripts.TurnSequence> {
+                    new() { Lens = lens, CorrectAngles = new() { 90 }, FlowerDim = Piece<CanvasGroup>(stage, "Dim"), FlowerLit = Piece<CanvasGroup>(stage, "Lit") } }));
+            With(stage, ("_rotationController", rotation), ("_lenses", new List<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens> { lens }));
+        });
+        Click(lens);
+        Wait(1f);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    // ---- row 165: Theremin playing ----
+    [Fact]
+    public void Row165_Theremin_arrow_sequence_repeated()
+    {
+        const string name = "mg_thereminplaying";
+        DorvaFen.mmg_thereminplaying.Scripts.MmgThereminPlayingArrow[] arrows = null;
+        PlayMg(name, _ =>
+        {
+            var stage = Staged<DorvaFen.mmg_thereminplaying.Scripts.MmgThereminPlayingStage>(name);
+            arrows = Many<DorvaFen.mmg_thereminplaying.Scripts.MmgThereminPlayingArrow>(stage, "Arrow", 2);
+            for (int i = 0; i < 2; i++) With(arrows[i], ("_arrowType", (DorvaFen.mmg_thereminplaying.Scripts.ArrowType)i), ("_wrongArrow", Scenes.Obj("Wrong" + i, stage.transform, false)));
+            With(stage, ("_clickArrows", arrows.ToList()), ("_arrows", new List<GameObject> { Scenes.Obj("Shown0", stage.transform, false), Scenes.Obj("Shown1", stage.transform, false) }),
+                ("_arrowSequence", new List<DorvaFen.mmg_thereminplaying.Scripts.ArrowType> { DorvaFen.mmg_thereminplaying.Scripts.ArrowType.Right, DorvaFen.mmg_thereminplaying.Scripts.ArrowType.Left }),
+                ("_clickArrowsGroup", Piece<CanvasGroup>(stage, "Group")), ("_finalMelody", AudioClip.Create("melody", 100, 1, 1000, false)));
+        });
+        Click(arrows[1]);
+        Wait(0.5f);
+        Click(arrows[0]);
+        AssertWon(name);
+        NoErrors();
+    }
+}
