@@ -372,14 +372,8 @@ public partial class Mg45to89Tests
         {
             var stage = Staged<MG.MgInCatalogueStage.MgInCatalogueStage>("mg_incatalogue");
             var pieces = Piece<Transform>(stage, "pieces");
-            var items = Enumerable.Range(0, 2).Select(i => Piece<MG.SecretInformation.MgSecretInformationItem>(pieces, "item" + i)).ToArray();
-            slots = Enumerable.Range(0, 2).Select(i =>
-            {
-                var slot = Piece<MG.SecretInformation.MgSecretInformationSlot>(stage, "slot" + i);
-                slot.transform.position = new Vector3(2 * i, 0);
-                var selection = With(slot.gameObject.AddComponent<MG.SelectionController>(), ("_selectionAdd", Piece<Image>(slot, "selection")));
-                return With(slot, ("_selectionController", selection), ("_targetItem", items[1 - i]));
-            }).ToArray();
+            MG.SecretInformation.MgSecretInformationItem[] items;
+            (items, slots) = SwapPieces(stage, pieces);
             With(stage, ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_items", items), ("_slots", slots), ("_swapRoot", Piece<Transform>(stage, "swap")), ("_piecesRoot", pieces));
         });
         ClickAll(slots);

@@ -489,11 +489,8 @@ public partial class Mg90to133Tests : MgTest
         {
             var stage = Staged<MG.SecretInformation.MgSecretInformationStage>("mg_secretinformation");
             var pieces = Piece<Transform>(stage, "pieces");
-            var items = Enumerable.Range(0, 2).Select(i => Piece<MG.SecretInformation.MgSecretInformationItem>(pieces, "item" + i)).ToArray();
-            slots = Enumerable.Range(0, 2).Select(i => With(Piece<MG.SecretInformation.MgSecretInformationSlot>(stage, "slot" + i, typeof(MG.SelectionController)),
-                ("_targetItem", items[1 - i]))).ToArray();
-            foreach (var slot in slots) With(slot, ("_selectionController", With(slot.GetComponent<MG.SelectionController>(), ("_selectionAdd", Piece<Image>(slot, "glow")))));
-            slots[1].transform.position = new Vector3(3, 0, 0);
+            MG.SecretInformation.MgSecretInformationItem[] items;
+            (items, slots) = SwapPieces(stage, pieces);
             With(stage, ("_backgroundBtn", Btn(stage, "background")), ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_items", items), ("_slots", slots),
                 ("_rotateBtn", Btn(stage, "rotate")), ("_deltaRotation", 90f), ("_dragRoot", Piece<Transform>(stage, "drag")), ("_piecesRoot", pieces));
         });

@@ -79,6 +79,18 @@ public abstract class MgTest : GameTest
     /// <summary>A staged mini-game mgName (manager MgStagedManager) with its first stage S.</summary>
     protected static S Staged<S>(string mgName) where S : AMgStageControllerBase => Stage<S>(BuildMg<MgStagedManager>(mgName));
 
+    /// <summary>The swap pieces of the Secret information family: two items under pieces, and two slots (x = 0 and 3),
+    /// each with its selection glow and targeting the other slot's item.</summary>
+    protected static (MG.SecretInformation.MgSecretInformationItem[] items, MG.SecretInformation.MgSecretInformationSlot[] slots) SwapPieces(Component stage, Transform pieces)
+    {
+        var items = Enumerable.Range(0, 2).Select(i => Piece<MG.SecretInformation.MgSecretInformationItem>(pieces, "item" + i)).ToArray();
+        var slots = Enumerable.Range(0, 2).Select(i => With(Piece<MG.SecretInformation.MgSecretInformationSlot>(stage, "slot" + i, typeof(MG.SelectionController)),
+            ("_targetItem", items[1 - i]))).ToArray();
+        foreach (var slot in slots) With(slot, ("_selectionController", With(slot.GetComponent<MG.SelectionController>(), ("_selectionAdd", Piece<Image>(slot, "glow")))));
+        slots[1].transform.position = new Vector3(3, 0, 0);
+        return (items, slots);
+    }
+
     /// <summary>count pieces T under parent, named prefix0, prefix1...</summary>
     protected static T[] Many<T>(Component parent, string prefix, int count, params Type[] extra) where T : Component =>
         Enumerable.Range(0, count).Select(i => Piece<T>(parent, prefix + i, extra)).ToArray();
