@@ -728,17 +728,19 @@ public partial class Mg90to133Tests
     }
 
     // ---- 92 Past two ----
-    /// <summary>The figure walks right from x 0 at 2 a second; the tile in the slot at x 5 holds a death trap, the one at x 10 the exit.
-    /// Tile colliders sit 3 above the path so only the traps meet the figure.</summary>
+    /// <summary>The figure falls from x 0 onto the ground under gravity and walks right along it at 2 a second; the tile in the slot at x 5
+    /// holds a death trap, the one at x 10 the exit. Tile colliders sit 3 above the path so only the traps meet the figure: Figurine reads an
+    /// Obstacle off every trigger it enters (a scene keeps it off the tiles by layer, and the stand-in has no layer matrix).</summary>
     Component[] PastTwo()
     {
         Component[] parts = null;
         PlayMg("mg_pasttwo", _ =>
         {
             var stage = Staged<MG.PastTwo.MgPastTwoController>("mg_pasttwo");
-            var figure = With(Piece<MG.PastTwo.Figurine>(stage, "figure", typeof(BoxCollider2D), typeof(Rigidbody2D)), ("_direction", MG.PastTwo.Direction.left), ("_walkSpeed", 2));
+            var figure = With(Piece<MG.PastTwo.Figurine>(stage, "figure", typeof(BoxCollider2D), typeof(Rigidbody2D)), ("_direction", MG.PastTwo.Direction.left), ("_walkSpeed", 2), ("_gravity", 5));
             figure.GetComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
-            figure.GetComponent<Rigidbody2D>().gravityScale = 0;
+            var ground = Piece<BoxCollider2D>(stage, "ground");
+            (ground.transform.position, ground.size) = (new Vector3(5, -1, 0), new Vector2(20, 1));
             figure._animation = new MG.PastTwo.PlyerAnimationsNames { walk = "walk", fall = "fall", win = "win", death = "death", animator = Piece<Spine.Unity.SkeletonAnimation>(figure, "skeleton") };
             var slots = new[] { 5f, 10f }.Select((x, i) => { var t = Piece<Transform>(stage, "slot" + i); t.position = new Vector3(x, 0, 0); return t; }).ToList();
             var tiles = new[] { MG.PastTwo.ObstacleType.deathTrigger, MG.PastTwo.ObstacleType.winTrigger }.Select((type, i) =>
