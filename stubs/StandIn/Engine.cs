@@ -218,12 +218,16 @@ namespace StandIn
                 Call(c, "OnEnable");
                 if (!c.started && !c.startQueued) { c.startQueued = true; startQueue.Add(c); }
             }
-            else if (!run && c.enableRan)
-            {
-                c.enableRan = false;
-                Call(c, "OnDisable");
-            }
+            else if (!run && c.enableRan) Disable(c);
             if (!active && c is MonoBehaviour mb) StopCoroutines(mb, _ => true);
+        }
+
+        // A component stops running: OnDisable, and a 2D collider leaves the pairs it was in.
+        static void Disable(Component c)
+        {
+            c.enableRan = false;
+            Call(c, "OnDisable");
+            if (c is Collider2D collider) Physics2D.Left(collider);
         }
 
         static void RunStarts()
@@ -261,7 +265,7 @@ namespace StandIn
             if (obj is GameObject go)
             {
                 var all = go.InChildren(true).ToList();
-                foreach (var c in all) if (c.enableRan) { c.enableRan = false; Call(c, "OnDisable"); }
+                foreach (var c in all) if (c.enableRan) Disable(c);
                 foreach (var c in all) DestroyComponent(c);
                 foreach (var t in go.transform.GetComponentsInChildren<Transform>(true)) t.gameObject.destroyed = true;
                 go.transform._parent?.children.Remove(go.transform);
@@ -269,7 +273,7 @@ namespace StandIn
             else if (obj is Transform) Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
             else if (obj is Component c)
             {
-                if (c.enableRan) { c.enableRan = false; Call(c, "OnDisable"); }
+                if (c.enableRan) Disable(c);
                 DestroyComponent(c);
                 c.gameObject.comps.Remove(c);
             }

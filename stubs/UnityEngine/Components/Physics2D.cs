@@ -283,10 +283,25 @@ namespace UnityEngine
                     if (!shapes[i].Overlaps(shapes[j])) continue;
                     now[a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a)] = trigger;
                 }
+            var gone = contacts.Where(kv => !now.ContainsKey(kv.Key)).ToArray();
             var old = contacts;
             contacts = now;
-            foreach (var kv in now) Send(kv.Key, kv.Value, old.ContainsKey(kv.Key) ? "Stay" : "Enter");
-            foreach (var kv in old) if (!now.ContainsKey(kv.Key)) Send(kv.Key, kv.Value, "Exit");
+            foreach (var kv in now.ToArray()) if (contacts.ContainsKey(kv.Key)) Send(kv.Key, kv.Value, old.ContainsKey(kv.Key) ? "Stay" : "Enter");
+            foreach (var kv in gone) Send(kv.Key, kv.Value, "Exit");
+        }
+
+        /// <summary>A collider stops (disabled, its object deactivated or destroyed): each pair it was in closes at once with its exit,
+        /// sent to the other side and to the stopping collider's own object, whose handlers release what it touched.</summary>
+        internal static void Left(Collider2D collider)
+        {
+            foreach (var kv in contacts.Where(kv => kv.Key.Item1 == collider || kv.Key.Item2 == collider).ToArray())
+            {
+                contacts.Remove(kv.Key);
+                var other = kv.Key.Item1 == collider ? kv.Key.Item2 : kv.Key.Item1;
+                var method = (kv.Value ? "OnTrigger" : "OnCollision") + "Exit2D";
+                SendTo(collider, other, method, kv.Value, true);
+                SendTo(other, collider, method, kv.Value);
+            }
         }
 
         static void Send((Collider2D a, Collider2D b) pair, bool trigger, string phase)
@@ -296,9 +311,9 @@ namespace UnityEngine
             SendTo(pair.b, pair.a, method, trigger);
         }
 
-        static void SendTo(Collider2D self, Collider2D other, string method, bool trigger)
+        static void SendTo(Collider2D self, Collider2D other, string method, bool trigger, bool stopping = false)
         {
-            if (!self || other is null || !self.gameObject.activeInHierarchy) return;
+            if (!self || other is null || !stopping && !self.gameObject.activeInHierarchy) return;
             object arg = trigger ? other : new Collision2D(other);
             Engine.SendMessageTo(self.gameObject, method, arg);
             var body = self.attachedRigidbody;
