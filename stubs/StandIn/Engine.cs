@@ -41,6 +41,9 @@ namespace StandIn
         public static float DeltaTime { get; set; } = 1f / 60f;
         public static Vector2 PointerPosition { get; set; }
         public static bool PointerPressed { get; set; }
+        internal static readonly HashSet<string> pressedActions = new HashSet<string>();
+        /// <summary>Presses the input action of that name (e.g. "AltEnter") for one frame: the next one, or the one running.</summary>
+        public static void PressAction(string name) => pressedActions.Add(name);
         public static IReadOnlyList<LogEntry> Logs => logs;
         public static event Action<LogEntry> Logged;
         public static IReadOnlyList<string> OpenedUrls => Application.openedUrls;
@@ -98,7 +101,8 @@ namespace StandIn
             for (int i = 0; i < frames; i++) Step();
         }
 
-        /// <summary>Runs one frame: Start, FixedUpdate (each fixed step due), Update, invokes, coroutines, Tick, LateUpdate, end-of-frame coroutines, destroys, async operations.</summary>
+        /// <summary>Runs one frame: Start, FixedUpdate (each fixed step due), Update, invokes, coroutines, Tick, LateUpdate, end-of-frame coroutines
+        /// (then the pressed actions are let go), destroys, async operations.</summary>
         public static void Step()
         {
             float dt = DeltaTime, sdt = dt * Time.timeScale;
@@ -122,6 +126,7 @@ namespace StandIn
             if (Tick != null) foreach (Action a in Tick.GetInvocationList()) Guard(a);
             CallLoop(1);
             RunCoroutines(true);
+            pressedActions.Clear();
             FlushDestroys();
             bool blocked = false;
             foreach (var op in ops.ToArray())
@@ -165,7 +170,7 @@ namespace StandIn
             Time.frameCount = 0; Time.deltaTime = Time.unscaledDeltaTime = Time.time = Time.unscaledTime = Time.realtimeSinceStartup = Time.timeSinceLevelLoad = 0;
             Time.timeScale = 1; Time.fixedDeltaTime = 0.02f;
             DeltaTime = 1f / 60f;
-            PointerPosition = default; PointerPressed = false;
+            PointerPosition = default; PointerPressed = false; pressedActions.Clear();
             Started = false;
         }
 

@@ -410,7 +410,7 @@ public class MetaTests : MetaTest
 
     // ---- 283 Settings / options ----
     [Fact]
-    public void Options_volume_and_widescreen_saved_on_ok()
+    public void Options_volume_and_widescreen_saved_on_ok_and_alt_enter_leaves_full_screen()
     {
         BootToMenu();
         Click(M.Options);
@@ -425,6 +425,10 @@ public class MetaTests : MetaTest
         Assert.Equal(80L, common["_MusicVolume"]);
         Assert.Equal(0b1101L, common["_OtherOptions"]); // fullscreen, custom icons, effects; no widescreen
         Assert.Equal(0.8f, AudioSystem.Instance.MusicSource.volume);
+        StandIn.Engine.PressAction("AltEnter");
+        Frames(1);
+        Assert.False(Screen.fullScreen);
+        Assert.Equal(0b1100L, Common()["_OtherOptions"]);
         NoErrors();
     }
 
