@@ -22,40 +22,36 @@ namespace TMPro
 
     public abstract class TMP_Text : MaskableGraphic
     {
-        // Estimated glyph advance and line height, as fractions of the font size.
-        const float CharWidth = 0.5f, LineHeight = 1.2f;
-
-        [SerializeField] protected string m_text = "";
-        [SerializeField] float m_fontSize = 36f;
-        [SerializeField] Vector4 m_margin;
-        [SerializeField] TMP_FontAsset m_fontAsset;
-        [NonSerialized] TMP_TextInfo m_textInfo;
+        [SerializeField] string _text = "";
+        [SerializeField] Vector4 _margin;
+        [SerializeField] TMP_FontAsset _font;
+        [NonSerialized] TMP_TextInfo _textInfo;
 
         public virtual string text
         {
-            get => m_text;
-            set { if (m_text == value) return; m_text = value; havePropertiesChanged = true; }
+            get => _text;
+            set { if (_text == value) return; _text = value; havePropertiesChanged = true; }
         }
 
         public float alpha { get => color.a; set { var c = color; c.a = value; color = c; } }
-        public float fontSize { get => m_fontSize; set { m_fontSize = value; havePropertiesChanged = true; } }
-        public Vector4 margin { get => m_margin; set { m_margin = value; havePropertiesChanged = true; } }
-        public TMP_FontAsset font { get => m_fontAsset; set { m_fontAsset = value; havePropertiesChanged = true; } }
+        public Vector4 margin { get => _margin; set { _margin = value; havePropertiesChanged = true; } }
+        public TMP_FontAsset font { get => _font; set { _font = value; havePropertiesChanged = true; } }
         public bool havePropertiesChanged { get; set; }
 
-        public TMP_TextInfo textInfo => m_textInfo ??= new TMP_TextInfo();
+        public TMP_TextInfo textInfo => _textInfo ??= new TMP_TextInfo();
 
         // Shown text: rich-text tags removed, lines split at '\n'.
-        string[] Lines => Regex.Replace(m_text ?? "", "<[^>]*>", "").Split('\n');
+        string[] Lines => Regex.Replace(_text ?? "", "<[^>]*>", "").Split('\n');
 
+        /// <summary>Estimated with a glyph one unit wide and a line one unit high, plus the margins.</summary>
         public float preferredWidth
         {
-            get { int longest = 0; foreach (var l in Lines) longest = Math.Max(longest, l.Length); return longest * m_fontSize * CharWidth + m_margin.x + m_margin.z; }
+            get { int longest = 0; foreach (var l in Lines) longest = Math.Max(longest, l.Length); return longest + _margin.x + _margin.z; }
         }
 
-        public float preferredHeight => Lines.Length * m_fontSize * LineHeight + m_margin.y + m_margin.w;
+        public float preferredHeight => Lines.Length + _margin.y + _margin.w;
 
-        /// <summary>Rebuilds textInfo: one quad (four vertices) a visible character, laid out line by line from the origin.</summary>
+        /// <summary>Rebuilds textInfo: one unit quad (four vertices) a visible character, laid out line by line from the origin.</summary>
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
         {
             var info = textInfo;
@@ -65,10 +61,8 @@ namespace TMPro
                 for (int col = 0; col < lines[row].Length; col++)
                 {
                     if (char.IsWhiteSpace(lines[row][col])) continue;
-                    float x = col * m_fontSize * CharWidth, y = -row * m_fontSize * LineHeight;
-                    float w = m_fontSize * CharWidth, h = m_fontSize;
-                    verts.Add(new Vector3(x, y, 0)); verts.Add(new Vector3(x, y + h, 0));
-                    verts.Add(new Vector3(x + w, y + h, 0)); verts.Add(new Vector3(x + w, y, 0));
+                    verts.Add(new Vector3(col, -row, 0)); verts.Add(new Vector3(col, 1 - row, 0));
+                    verts.Add(new Vector3(col + 1, 1 - row, 0)); verts.Add(new Vector3(col + 1, -row, 0));
                 }
             info.characterCount = verts.Count / 4;
             info.meshInfo = new[] { new TMP_MeshInfo { vertices = verts.ToArray() } };
@@ -86,15 +80,15 @@ namespace TMPro
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
-        [SerializeField] string m_Text = "";
-        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        [SerializeField] string _text = "";
+        [SerializeField] OnChangeEvent _onValueChanged = new OnChangeEvent();
 
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public OnChangeEvent onValueChanged { get => _onValueChanged; set => _onValueChanged = value; }
 
         public string text
         {
-            get => m_Text;
-            set { value ??= ""; if (m_Text == value) return; m_Text = value; m_OnValueChanged.Invoke(value); }
+            get => _text;
+            set { value ??= ""; if (_text == value) return; _text = value; _onValueChanged.Invoke(value); }
         }
     }
 }

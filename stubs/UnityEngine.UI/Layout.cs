@@ -12,8 +12,8 @@ namespace UnityEngine.UI
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
-        [SerializeField] float m_Spacing;
-        public float spacing { get => m_Spacing; set => m_Spacing = value; }
+        [SerializeField] float _spacing;
+        public float spacing { get => _spacing; set => _spacing = value; }
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -22,15 +22,15 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour
     {
-        [SerializeField] RectTransform m_Content;
-        [SerializeField] RectTransform m_Viewport;
-        public RectTransform content { get => m_Content; set => m_Content = value; }
-        public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
+        [SerializeField] RectTransform _content;
+        [SerializeField] RectTransform _viewport;
+        public RectTransform content { get => _content; set => _content = value; }
+        public RectTransform viewport { get => _viewport; set => _viewport = value; }
     }
 
     public class RectMask2D : UIBehaviour
     {
-        [SerializeField] Vector4 m_Padding;
-        public Vector4 padding { get => m_Padding; set => m_Padding = value; }
+        [SerializeField] Vector4 _padding;
+        public Vector4 padding { get => _padding; set => _padding = value; }
     }
 }

@@ -62,7 +62,7 @@ public class DialogueMediaTests : GameTest
 
     // ---- dialogue data: the JSON of a DialogueData asset under Dialogues/<location>/ ----
     static string Of(string type, string body) => "{'$type':'DialogueSystem." + type + "'," + body + "}";
-    static string L(string key) => "{'m_TableReference':{'m_TableCollectionName':'Dialogue'},'m_TableEntryReference':{'m_Key':'" + key + "'}}";
+    static string L(string key) => "{'_table':{'_name':'Dialogue'},'_entry':{'_key':'" + key + "'}}";
     static string Line(string key) => Of("Tasks.TaskSetTextLineData", "'CharacterName':'Ann','SpeechLine':" + L(key));
     static string Node(string line, string transition) => "{'Tasks':[" + Line(line) + "],'Transition':" + transition + "}";
     static string Next(int node) => Of("Data.Nodes.NodeTransitionCommonData", "'NextNodeIndex':" + node);

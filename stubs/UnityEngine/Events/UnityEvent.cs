@@ -14,15 +14,15 @@ namespace UnityEngine.Events
     {
         // Persistent calls are the ones a scene wires (the inspector's list); they run first and
         // RemoveAllListeners leaves them alone. Runtime listeners are not carried into clones.
-        [SerializeField] List<Object> m_PersistentTargets = new List<Object>();
-        [SerializeField] List<Delegate> m_PersistentCalls = new List<Delegate>();
-        [NonSerialized] List<Delegate> m_Calls;
+        [SerializeField] List<Object> _sceneTargets = new List<Object>();
+        [SerializeField] List<Delegate> _sceneCalls = new List<Delegate>();
+        [NonSerialized] List<Delegate> _calls;
 
-        List<Delegate> Calls => m_Calls ??= new List<Delegate>();
+        List<Delegate> Calls => _calls ??= new List<Delegate>();
 
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
-        public Object GetPersistentTarget(int index) => m_PersistentTargets[index];
-        public string GetPersistentMethodName(int index) => m_PersistentCalls[index].Method.Name;
+        public int GetPersistentEventCount() => _sceneCalls.Count;
+        public Object GetPersistentTarget(int index) => _sceneTargets[index];
+        public string GetPersistentMethodName(int index) => _sceneCalls[index].Method.Name;
         public void RemoveAllListeners() => Calls.Clear();
 
         protected void AddCall(Delegate call) => Calls.Add(call);
@@ -33,14 +33,14 @@ namespace UnityEngine.Events
 
         protected void AddPersistentCall(Delegate call, Object target)
         {
-            m_PersistentTargets.Add(target != null ? target : call.Target as Object);
-            m_PersistentCalls.Add(call);
+            _sceneTargets.Add(target != null ? target : call.Target as Object);
+            _sceneCalls.Add(call);
         }
 
         // Runs the calls listed when the invoke starts, in order; a failing call is logged and the rest still run.
         protected void InvokeCalls<TDelegate>(Action<TDelegate> run) where TDelegate : Delegate
         {
-            var calls = new List<Delegate>(m_PersistentCalls);
+            var calls = new List<Delegate>(_sceneCalls);
             calls.AddRange(Calls);
             foreach (var call in calls)
             {

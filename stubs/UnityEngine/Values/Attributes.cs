@@ -23,7 +23,13 @@ namespace UnityEngine
 
     /// <summary>Components that must sit on the same GameObject as the marked one.</summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
-    public sealed class RequireComponent : Attribute { public readonly Type[] types; public RequireComponent(params Type[] types) { this.types = types ?? Type.EmptyTypes; } }
+    public sealed class RequireComponent : Attribute
+    {
+        public readonly Type[] types;
+        public RequireComponent(Type type) { types = new[] { type }; }
+        public RequireComponent(Type type, Type second) { types = new[] { type, second }; }
+        public RequireComponent(Type type, Type second, Type third) { types = new[] { type, second, third }; }
+    }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }

@@ -6,36 +6,36 @@ namespace UnityEngine
     [Serializable]
     public struct Keyframe
     {
-        [SerializeField] float m_Time, m_Value, m_InTangent, m_OutTangent;
+        [SerializeField] float _time, _value, _inTangent, _outTangent;
         public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
         public Keyframe(float time, float value, float inTangent, float outTangent)
-        { m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent; }
+        { _time = time; _value = value; _inTangent = inTangent; _outTangent = outTangent; }
 
-        public float time { get => m_Time; set => m_Time = value; }
-        public float value { get => m_Value; set => m_Value = value; }
-        public float inTangent { get => m_InTangent; set => m_InTangent = value; }
-        public float outTangent { get => m_OutTangent; set => m_OutTangent = value; }
+        public float time { get => _time; set => _time = value; }
+        public float value { get => _value; set => _value = value; }
+        public float inTangent { get => _inTangent; set => _inTangent = value; }
+        public float outTangent { get => _outTangent; set => _outTangent = value; }
     }
 
     [Serializable]
     public class AnimationCurve
     {
-        [SerializeField] Keyframe[] m_Curve;
+        [SerializeField] Keyframe[] _keys;
 
         public AnimationCurve() : this(new Keyframe[0]) { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
         public Keyframe[] keys
         {
-            get => (Keyframe[])(m_Curve ?? Array.Empty<Keyframe>()).Clone();
-            set { m_Curve = (Keyframe[])(value ?? Array.Empty<Keyframe>()).Clone(); Array.Sort(m_Curve, (a, b) => a.time.CompareTo(b.time)); }
+            get => (Keyframe[])(_keys ?? Array.Empty<Keyframe>()).Clone();
+            set { _keys = (Keyframe[])(value ?? Array.Empty<Keyframe>()).Clone(); Array.Sort(_keys, (a, b) => a.time.CompareTo(b.time)); }
         }
-        public int length => m_Curve?.Length ?? 0;
+        public int length => _keys?.Length ?? 0;
 
         /// <summary>Cubic Hermite interpolation between the two keys around time; clamped outside the keys.</summary>
         public float Evaluate(float time)
         {
-            var k = m_Curve;
+            var k = _keys;
             if (k == null || k.Length == 0) return 0f;
             if (time <= k[0].time) return k[0].value;
             if (time >= k[k.Length - 1].time) return k[k.Length - 1].value;
@@ -70,18 +70,18 @@ namespace UnityEngine
     [Serializable]
     public class Gradient
     {
-        [SerializeField] GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-        [SerializeField] GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
+        [SerializeField] GradientColorKey[] _colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
+        [SerializeField] GradientAlphaKey[] _alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
         public GradientColorKey[] colorKeys
         {
-            get => (GradientColorKey[])m_ColorKeys.Clone();
-            set { m_ColorKeys = (GradientColorKey[])(value ?? Array.Empty<GradientColorKey>()).Clone(); Array.Sort(m_ColorKeys, (a, b) => a.time.CompareTo(b.time)); }
+            get => (GradientColorKey[])_colorKeys.Clone();
+            set { _colorKeys = (GradientColorKey[])(value ?? Array.Empty<GradientColorKey>()).Clone(); Array.Sort(_colorKeys, (a, b) => a.time.CompareTo(b.time)); }
         }
         public GradientAlphaKey[] alphaKeys
         {
-            get => (GradientAlphaKey[])m_AlphaKeys.Clone();
-            set { m_AlphaKeys = (GradientAlphaKey[])(value ?? Array.Empty<GradientAlphaKey>()).Clone(); Array.Sort(m_AlphaKeys, (a, b) => a.time.CompareTo(b.time)); }
+            get => (GradientAlphaKey[])_alphaKeys.Clone();
+            set { _alphaKeys = (GradientAlphaKey[])(value ?? Array.Empty<GradientAlphaKey>()).Clone(); Array.Sort(_alphaKeys, (a, b) => a.time.CompareTo(b.time)); }
         }
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
@@ -90,23 +90,23 @@ namespace UnityEngine
         public Color Evaluate(float time)
         {
             var c = Color.white; float a = 1f;
-            int n = m_ColorKeys.Length;
+            int n = _colorKeys.Length;
             if (n > 0)
             {
                 int i = 0;
-                while (i < n && m_ColorKeys[i].time < time) i++;
-                if (i == 0) c = m_ColorKeys[0].color;
-                else if (i == n) c = m_ColorKeys[n - 1].color;
-                else { var p = m_ColorKeys[i - 1]; var q = m_ColorKeys[i]; c = Color.Lerp(p.color, q.color, Mathf.InverseLerp(p.time, q.time, time)); }
+                while (i < n && _colorKeys[i].time < time) i++;
+                if (i == 0) c = _colorKeys[0].color;
+                else if (i == n) c = _colorKeys[n - 1].color;
+                else { var p = _colorKeys[i - 1]; var q = _colorKeys[i]; c = Color.Lerp(p.color, q.color, Mathf.InverseLerp(p.time, q.time, time)); }
             }
-            n = m_AlphaKeys.Length;
+            n = _alphaKeys.Length;
             if (n > 0)
             {
                 int i = 0;
-                while (i < n && m_AlphaKeys[i].time < time) i++;
-                if (i == 0) a = m_AlphaKeys[0].alpha;
-                else if (i == n) a = m_AlphaKeys[n - 1].alpha;
-                else { var p = m_AlphaKeys[i - 1]; var q = m_AlphaKeys[i]; a = Mathf.Lerp(p.alpha, q.alpha, Mathf.InverseLerp(p.time, q.time, time)); }
+                while (i < n && _alphaKeys[i].time < time) i++;
+                if (i == 0) a = _alphaKeys[0].alpha;
+                else if (i == n) a = _alphaKeys[n - 1].alpha;
+                else { var p = _alphaKeys[i - 1]; var q = _alphaKeys[i]; a = Mathf.Lerp(p.alpha, q.alpha, Mathf.InverseLerp(p.time, q.time, time)); }
             }
             c.a = a;
             return c;
