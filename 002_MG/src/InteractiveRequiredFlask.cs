@@ -82,9 +82,7 @@ public class InteractiveRequiredFlask : InteractiveWithState<InteractiveRequired
         {
             _clickGroups[index].GetItem.gameObject.SetActive(false);
 
-            // Uses the group index as a position index, so this assumes group i's position is at
-            // index i in the positions array.
-            _positions[index].image.raycastTarget = false;
+            _positions[_clickGroups[index].GetCorrectPositionIndex].image.raycastTarget = false;
 
             // Replays the stored correct-click steps instantly to restore the placed look.
             Executor.Load(_clickGroups[index].GetCorrectClickSteps, null);

@@ -462,35 +462,40 @@ public partial class InteractivesTests
     }
 
     [Fact] // row 214
-    public void Required_flask_items_picked_and_put_on_their_positions_win_after_a_restored_state_and_a_wrong_position()
+    public void Required_flask_items_put_on_their_positions_win_after_a_trip_away_and_a_wrong_position()
     {
-        var items = new Button[2];
-        var positions = new Button[2];
+        var items = new Button[3];
+        var positions = new Button[3];
+        var correct = new[] { 2, 0, 1 };
         int wrong = 0;
-        var it = Play<InteractiveRequiredFlask>((f, t) =>
+        Play<InteractiveRequiredFlask>((f, t) =>
         {
-            Scenes.Set(f, "_clickGroups", Enumerable.Range(0, 2).Select(i =>
+            Scenes.Set(f, "_clickGroups", Enumerable.Range(0, 3).Select(i =>
             {
                 items[i] = Ui<Button>("flask" + i, t);
                 positions[i] = Ui<Button>("position" + i, t);
                 positions[i].image = positions[i].GetComponent<Image>();
                 var g = new ClickGroup();
                 foreach (var (n, v) in new (string, object)[] { ("_item", items[i]), ("_itemFocus", Scenes.Obj("focus", items[i].transform, false)),
-                    ("_correctPositionIndex", i), ("_correctClickSteps", Steps()) }) Scenes.Set(g, n, v);
+                    ("_correctPositionIndex", correct[i]), ("_correctClickSteps", Steps()) }) Scenes.Set(g, n, v);
                 return g;
             }).ToArray());
             Scenes.Set(f, "_positions", positions);
             Scenes.Set(f, "_wrongClickSteps", Steps(Ev(() => wrong++)));
-        }, "{\"SetGroupsIndices\":[1]}");
-        Assert.False(items[1].gameObject.activeSelf);
-        Click(positions[0]);
-        Assert.Equal(new[] { 1 }, State(it)["SetGroupsIndices"].ToObject<int[]>());
-        Click(items[0]); Click(positions[1]); Frames();
+        });
+        Click(items[0]); Click(positions[2]); Frames();
+        GoTo("rm_hall");
+        GoTo(BootScene.FirstSceneStandartLevel);
+        var it = UnityEngine.Object.FindObjectOfType<InteractiveRequiredFlask>(true);
+        it.gameObject.SetActive(true); Frames();
+        Assert.False(items[0].gameObject.activeSelf);
+        Assert.Equal(new[] { true, true, false }, positions.Select(p => p.image.raycastTarget));
+        Click(items[1]); Click(positions[1]); Frames();
         Assert.Equal(1, wrong);
-        Click(items[0]);
-        Assert.True(items[0].transform.Find("focus").gameObject.activeSelf);
-        Click(positions[0]);
-        Assert.Equal(new[] { 1, 0 }, Won(it)["SetGroupsIndices"].ToObject<int[]>());
+        Click(items[1]);
+        Assert.True(items[1].transform.Find("focus").gameObject.activeSelf);
+        Click(positions[0]); Click(items[2]); Click(positions[1]);
+        Assert.Equal(new[] { 0, 1, 2 }, Won(it)["SetGroupsIndices"].ToObject<int[]>());
     }
 
     [Fact] // row 215
