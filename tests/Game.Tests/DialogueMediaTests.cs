@@ -92,20 +92,25 @@ public class DialogueMediaTests : GameTest
     static DialogueState SavedDialogues => Newtonsoft.Json.JsonConvert.DeserializeObject<DialogueState>(SaverAdapter.GetString("Dialogues"));
 
     [Fact]
-    public void Video_request_plays_placeholder_with_subtitles_until_skipped()
+    public void Video_request_plays_a_clip_to_its_end_then_a_placeholder_with_subtitles_until_skipped()
     {
-        Asset("VideoSettings/Intro/IntroClip.asset", "{'PlaceholderText':'Night falls','SkipIsOnInSec':1,'Subtitles':[{'StringKey':'intro_line','TimeWhenVisible':{'x':0,'y':5}}]}");
-        Asset("Localization/Voiceovers", "{'intro_line':'It was a dark night.'}");
+        Asset("VideoSettings/Intro/OpeningClip.asset", "{'Subtitles':[{'StringKey':'opening_line','TimeWhenVisible':{'x':0,'y':7}}]}");
+        Asset("VideoSettings/Intro/IntroClip.asset", "{'PlaceholderText':'Night falls','SkipIsOnInSec':1,'Subtitles':[{'StringKey':'intro_line','TimeWhenVisible':{'x':0,'y':9}}]}");
+        Asset("Localization/Voiceovers", "{'opening_line':'Rain.','intro_line':'It was a dark night.'}");
         Boot(_ => { });
         var video = VideoController.Instance;
-        var done = false;
-        InterfaceController.Instance.PlayVideoRequest("IntroClip", () => done = true, false);
+        Resources.Load<VideoData>("VideoSettings/Intro/OpeningClip.asset").VideoClip = new UnityEngine.Video.VideoClip(2, 640, 360);
+        var done = 0;
+        InterfaceController.Instance.PlayVideoRequest("OpeningClip", () => done++, false);
+        Until(() => done == 1, "the clip's end");
+        InterfaceController.Instance.PlayVideoRequest("IntroClip", () => done++, false);
         var skip = (Button)typeof(VideoController).GetField("_skipButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(video);
         Until(() => skip.gameObject.activeSelf, "the skip button");
+        Frames(300); // 5 s in, past the end of the first clip's subtitle
         Assert.True(video.IsPlaying);
         Assert.Equal("It was a dark night.", video.GetComponentInChildren<SubtitleDisplayer>().Text.text);
         Click(skip);
-        Until(() => done, "the video's callback");
+        Until(() => done == 2, "the video's callback");
         Assert.False(video.IsPlaying);
         NoErrors();
     }

@@ -41,6 +41,7 @@ namespace VideoSystem
 
         private Action _currentVideoOnComplete;
         private VideoPlayer.EventHandler _currentVideoOnFinish;
+        private Coroutine _subtitlesRun;
         
         private Dictionary<string, string> _videos;
 
@@ -323,6 +324,11 @@ namespace VideoSystem
                 _videoPlayer.loopPointReached -= OnVideoComplete;
             }
             
+            if (_subtitlesRun != null)
+            {
+                StopCoroutine(_subtitlesRun);
+            }
+
             _blockerImage.gameObject.SetActive(false);
 
             _canvasGroup.DOFade(0, 0.5f).OnComplete(() =>
@@ -408,7 +414,7 @@ namespace VideoSystem
             _subtitlesDisplayer.Text.text = "";
             _subtitlesDisplayer.Text2.text = "";
 
-            StartCoroutine(_subtitlesDisplayer.Begin(subtitles, "Voiceovers"));
+            _subtitlesRun = StartCoroutine(_subtitlesDisplayer.Begin(subtitles, "Voiceovers"));
         }
 
         /// <summary>
