@@ -393,17 +393,23 @@ public partial class Mg01to44Tests : MgTest
         PlayMg(name, _ =>
         {
             var stage = Staged<MG.BookShelf.BookShelfController>(name);
-            books = Many<MG.BookShelf.SwapObject>(stage, "Book", 2);
-            for (int i = 0; i < 2; i++)
+            books = Many<MG.BookShelf.SwapObject>(stage, "Book", 3);
+            for (int i = 0; i < 3; i++)
             {
                 books[i].transform.localPosition = new Vector3(i * 50, 0);
                 With(books[i], ("_rightPosition", i), ("_currentPosition", i), ("_fade", Piece<CanvasGroup>(books[i], "Fade")), ("_add", Scenes.Obj("Add", books[i].transform, false)));
             }
-            With(stage, ("_objects", books.ToList()), ("_startObjectsIndexes", new[] { 1, 0 }), ("_objectsParent", stage.transform), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
+            With(stage, ("_objects", books.ToList()), ("_startObjectsIndexes", new[] { 1, 2, 0 }), ("_objectsParent", stage.transform), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
         Click(books[0]);
         Wait(0.4f);
+        Assert.False(LockController.Instance.IsLocked); // the book's click lock is released after each move
         Click(books[1]);
+        Wait(1);
+        Assert.False(LockController.Instance.IsLocked);
+        Click(books[1]);
+        Wait(0.4f);
+        Click(books[2]);
         Wait(1);
         AssertWon(name);
         NoErrors();

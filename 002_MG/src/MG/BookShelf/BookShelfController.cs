@@ -131,13 +131,13 @@ namespace MG.BookShelf
             {
                 _selectedObject = obj;
                 obj.Add.SetActive(true);
-                obj.transform.DOScale(1.1f, 0.3f).OnComplete(() => { LockController.Instance.UnLock(this); });
+                obj.transform.DOScale(1.1f, 0.3f).OnComplete(() => { LockController.Instance.UnLock(obj); });
             }
             else
             {
                 if (_selectedObject == obj)
                 {
-                    obj.transform.DOScale(1f, 0.3f).OnComplete(() => { LockController.Instance.UnLock(this); });
+                    obj.transform.DOScale(1f, 0.3f).OnComplete(() => { LockController.Instance.UnLock(obj); });
                     obj.Add.SetActive(false);
                     _selectedObject = null;
                 }
@@ -173,7 +173,7 @@ namespace MG.BookShelf
                             _selectedObject.Fade.DOFade(1, 0.3f).OnComplete(() =>
                             {
                                 _selectedObject = null;
-                                LockController.Instance.UnLock(this);
+                                LockController.Instance.UnLock(obj);
                             });
                             Sort();
                             OnStateUpdate?.Invoke(_state);
@@ -182,7 +182,7 @@ namespace MG.BookShelf
                                 OnStageCompleted?.Invoke();
                             }
 
-                            LockController.Instance.UnLock(this);
+                            LockController.Instance.UnLock(obj);
                         });
                     });
                 }
