@@ -136,10 +136,11 @@ public class TutorialController : UIController, IPointerDownHandler
     {
         LockController.Instance.Lock(this);
         // The overlay finishes without showing when a fade is already running, when it is already
-        // read, or when any target is inactive; onComplete still runs in all these cases.
+        // read, or when any target is inactive; onComplete, or else the stored callback, still
+        // runs in all these cases.
         if (_isCoroutineRunning || InterfaceController.Instance.Tutorials.IsTutorialRead(gameObject) || _objectToShow.Find((x) => !x.activeSelf) != null)
         {
-            onComplete?.Invoke();
+            (onComplete ?? _onComplete)?.Invoke();
             SetTutorialDone();
             gameObject.SetActive(false);
             LockController.Instance.UnLock(this);

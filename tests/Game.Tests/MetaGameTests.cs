@@ -26,6 +26,7 @@ public class MetaGameTests : MetaTest
         var tutorials = Object.FindObjectOfType<TutorialCanvas>();
         var tutorial = Group<TutorialController>("AchievementsTutorial", tutorials.transform, false);
         Scenes.Set(Scenes.Set(tutorial, "_targets", new List<TutorialTarget>()), "_back", tutorial.transform);
+        tutorial.GetComponent<CanvasGroup>().alpha = 0; // it fades in
         var container = ScriptableObject.CreateInstance<TutorialContainer>();
         Scenes.Set(container, "_data", moreTutorials.Select(n => Scenes.Add<TutorialController>(n, tutorials.transform, false).gameObject).Prepend(tutorial.gameObject).ToList());
         Scenes.Set(tutorials, "_container", container);
@@ -133,11 +134,12 @@ public class MetaGameTests : MetaTest
         Frames(5);
         var shown = tutorials.GetComponentsInChildren<TutorialController>().Single();
         Assert.Equal("AchievementsTutorial(Clone)", shown.name);
-        ExecuteEvents.Execute(shown.gameObject, Pointer(shown.gameObject), ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.Execute(shown.gameObject, Pointer(shown.gameObject), ExecuteEvents.pointerDownHandler); // still fading in
         Frames(60);
         Assert.Equal(1, SaverAdapter.GetInt("SeenTutorials", 0, PlayerInfo.LevelMode.standart));
         Assert.True(tutorials.IsTutorialRead("AchievementsTutorial"));
         Assert.Empty(tutorials.GetComponentsInChildren<TutorialController>());
+        Assert.False(InterfaceController.Instance.IsRequestPerforming());
         NoErrors();
     }
 
