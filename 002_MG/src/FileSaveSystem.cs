@@ -179,13 +179,13 @@ public static class FileSaveSystem
         return fileStream;
     }
     /// <summary>
-    /// clip.samples counts frames per channel, so this buffer holds clip.samples values. Each float
-    /// in -1..1 is scaled to a 16-bit value, e.g. 0.5 becomes 16383, written as 2 bytes in platform
-    /// byte order.
+    /// clip.samples counts frames per channel, so this buffer holds clip.samples * clip.channels
+    /// values. Each float in -1..1 is scaled to a 16-bit value, e.g. 0.5 becomes 16383, written as
+    /// 2 bytes in platform byte order.
     /// </summary>
     private static void ConvertAndWrite(FileStream fileStream, AudioClip clip)
     {
-        var samples = new float[clip.samples];
+        var samples = new float[clip.samples * clip.channels];
         clip.GetData(samples, 0);
         Int16[] intData = new Int16[samples.Length];
         //converting in 2 float[] steps to Int16[], //then Int16[] to Byte[]

@@ -63,7 +63,7 @@ public class BonusRoomTests : MgTest
                     return Scenes.Set(Scenes.Set(Scenes.Set(track, "_trackName", name), "_setSelectable", play), "_payButtonImage", play.GetComponent<Image>());
                 }).ToList();
                 Scenes.Set(p, "_musicCollection", collection);
-                Scenes.Set(p, "_audioClips", Enumerable.Range(0, 2).Select(i => AudioClip.Create("clip" + i, 100 * (i + 1), 1, 1000, false)).ToList());
+                Scenes.Set(p, "_audioClips", Enumerable.Range(0, 2).Select(i => AudioClip.Create("clip" + i, 100 * (i + 1), 2, 1000, false)).ToList());
             }
             if (p is WallpaperPreviewController)
                 Scenes.Set(p, "_wallpaperImages", Enumerable.Range(0, 2).Select(i => new WallpaperPack { wallpaperPreview = new Texture2D(64, 36), wallpaperMain = new UnityEngine.AddressableAssets.AssetReferenceTexture2D("wallpapers/wallpaper" + i) }).ToList());
@@ -163,10 +163,10 @@ public class BonusRoomTests : MgTest
         Assert.True(AudioSystem.Instance.MusicSource.isPlaying);
         Assert.StartsWith("2/2", SelectText.text);
         SelectAndConfirm();
-        // The clip is written as 16-bit PCM with a 44-byte RIFF header, named after the track.
+        // The stereo clip is written as 16-bit PCM, both channels, with a 44-byte RIFF header, named after the track.
         var bytes = File.ReadAllBytes(Path.Combine(Documents, "Track 1.mp3"));
         Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
-        Assert.Equal(44 + 200 * 2, bytes.Length);
+        Assert.Equal(44 + 200 * 2 * 2, bytes.Length);
         NoErrors();
     }
 
