@@ -88,8 +88,9 @@ public class LocationController : AreaController, IDebuggable
             _videoFader.SetActive(false);
         }
 
-        // The bonus room gate is placed at the world origin in both expedition and replay modes.
-        Instantiate(PlayerInfo.Instance.BonusRoomGate, new Vector3(0f, 0f, 0f), Quaternion.identity);
+        // The bonus room gate is placed at the world origin in both expedition and replay modes,
+        // under this location so it stays in its scene rather than the active (outgoing) one.
+        Instantiate(PlayerInfo.Instance.BonusRoomGate, new Vector3(0f, 0f, 0f), Quaternion.identity, transform);
 
         if (_executeForExpedition.Count > 0)
         {
@@ -145,7 +146,7 @@ public class LocationController : AreaController, IDebuggable
             }
         }
 
-        Instantiate(PlayerInfo.Instance.BonusRoomGate, new Vector3(0f, 0f, 0f), Quaternion.identity);
+        Instantiate(PlayerInfo.Instance.BonusRoomGate, new Vector3(0f, 0f, 0f), Quaternion.identity, transform);
 
         _isLoading = false;
         SaveEventList();

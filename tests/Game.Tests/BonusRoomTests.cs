@@ -91,6 +91,9 @@ public class BonusRoomTests : MgTest
         throw new MissingFieldException(name);
     }
 
+    /// <summary>The gate back to the bonus room that the game placed in the scene named scene.</summary>
+    static GameObject GateIn(string scene) => Object.FindObjectsOfType<GateBackToBonusRoomController>().Single(g => g.gameObject.scene.name == scene).gameObject;
+
     protected void RoomButton(string name) { Click(Field<Button>(Room, name)); Frames(60); }
 
     /// <summary>Boots to the first scene, then goes to the bonus room as the main menu's Bonus button does.</summary>
@@ -382,7 +385,12 @@ public class BonusRoomTests : MgTest
     public void Expedition_refused_while_locked_then_revisits_the_chosen_location()
     {
         Asset("ExpeditionContainer", "{\"_previewsList\":[{\"Name\":\"rm_office\"},{\"Name\":\"rm_street\"}],\"_previewsBonusList\":[{\"Name\":\"rm_bonus\"}]}");
-        OpenRoom(scenes: ("rm_street", _ => Scenes.Set(Scenes.Add<LocationController>("LocationController"), "_locationCollectibles", new List<GameObject>())));
+        OpenRoom(scenes: ("rm_street", _ =>
+        {
+            var collectible = Scenes.Add<CollectiblesPuzzlesController>("Collectible");
+            (collectible.Type, collectible.TotalNumberOfItems) = ("Collectibles", 1);
+            Scenes.Set(Scenes.Add<LocationController>("LocationController"), "_locationCollectibles", new List<GameObject> { collectible.gameObject });
+        }));
         RoomButton("_expidition");
         Assert.StartsWith("1/3", SelectText.text);
         Assert.False(Left.interactable);
@@ -399,9 +407,9 @@ public class BonusRoomTests : MgTest
         Until(() => BootScene.CurrentSceneName == "rm_street" && !BootScene.IsLoadingInProgress, "the location");
         Assert.Equal(PlayerInfo.LevelMode.expedition, PlayerInfo.CurrentLevelMode);
         Assert.Equal("rm_street", SaverAdapter.GetString("expeditionScene"));
-        // No collectible is left there: the game offers the way back to the room's expedition preview.
+        // A collectible is left there; the game's gate leads back to the room's expedition preview.
         Frames(30);
-        Click(Ok);
+        Down(GateIn("rm_street"));
         Until(() => BootScene.CurrentSceneName == "BonusRoom" && !BootScene.IsLoadingInProgress, "the bonus room");
         Frames(5);
         Assert.True(Previews[BONUSROOMPREVIEWID.EXPEDITION].gameObject.activeSelf);
@@ -428,6 +436,10 @@ public class BonusRoomTests : MgTest
         Click(Select);
         Until(() => BootScene.CurrentSceneName == name && !BootScene.IsLoadingInProgress, "the replayed mini-game");
         Assert.Equal(PlayerInfo.LevelMode.replayMG, PlayerInfo.CurrentLevelMode);
+        // The game's gate back to the room asks first; the player stays.
+        Down(GateIn(name));
+        Frames(30);
+        Click(Ok.transform.parent.Find("No"));
         Frames(150);
         Click(piece);
         Frames(30);
