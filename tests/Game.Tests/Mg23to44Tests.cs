@@ -204,24 +204,27 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 29: Deduction arrows ----
     [Fact]
-    public void Row29_Deduction_arrow_drawn_between_circles()
+    public void Row29_Deduction_arrow_drawn_down_between_circles()
     {
         const string name = "mg_deduction";
         MG.Deduction.MgDeductionCircle[] circles = null;
+        MG.Deduction.MgDeductionArrow arrow = null;
         PlayMg(name, _ =>
         {
             var stage = Staged<MG.Deduction.MgDeductionStage>(name);
             circles = Many<MG.Deduction.MgDeductionCircle>(stage, "Circle", 2);
-            circles[1].transform.localPosition = new Vector3(200, 0);
-            var arrow = Piece<MG.Deduction.MgDeductionArrow>(stage, "Arrow");
+            circles[1].transform.localPosition = new Vector3(0, -200);
+            arrow = Piece<MG.Deduction.MgDeductionArrow>(stage, "Arrow");
             arrow.gameObject.SetActive(false);
             With(stage, ("_circles", circles), ("_arrows", new[] { arrow }));
         });
         Down(circles[0].gameObject);   // the arrow follows the pointer to the next circle
         Frames(2);
         UnityEngine.EventSystems.ExecuteEvents.Execute(circles[1].gameObject, Pointer(circles[1].gameObject), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
+        Frames(2);   // the arrow snaps to the hovered circle
         Down(circles[1].gameObject);
         AssertWon(name);
+        Assert.Equal(270, Mathf.RoundToInt(arrow.transform.eulerAngles.z)); // pointing down at the second circle
         NoErrors();
     }
 
