@@ -10,5 +10,6 @@ public enum EditionType
     DemoEdition,
     SurveyEdition,
     StradlerEdition,
-    Museum
+    Museum,
+    CASUAL
 }

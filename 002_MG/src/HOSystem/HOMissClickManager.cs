@@ -48,8 +48,10 @@ namespace HOSystem
                 if(HOManager.CurrentHO is HOController || (HOManager.CurrentHO is UniversalHOController && (HOManager.CurrentHO as UniversalHOController).GetHOType == UniversalHOController.HOType.HO))
                 {
                     string missclickKey = HOManager.CurrentHO.HOName + "_missclicked";
-                    // The flag is written once per search name, and never while the BbtController is shown.
-                    if (!InterfaceController.Instance.BbtController.IsShown && 
+                    // The flag is written once per search name, and never in the CASUAL edition or
+                    // while the BbtController is shown.
+                    if (EditionManager.Instance.CurrentEdition != EditionType.CASUAL && 
+                        !InterfaceController.Instance.BbtController.IsShown && 
                         !SaverAdapter.GetBool(missclickKey))
                         SaverAdapter.SetBool(missclickKey, true);
 
