@@ -88,7 +88,7 @@ namespace HOSystem
 					};
 					list.Add(item);
 				}
-				HOManager.Instance.MiniTaskPanel.LoadTaskPanel(_miniHOController.HOName, list, true, true);
+				HOManager.Instance.MiniTaskPanel.LoadTaskPanel(_miniHOController.HOName, list);
 			}
 			else if (_panelMode == PanelMode.MiniItemPanel)
 			{

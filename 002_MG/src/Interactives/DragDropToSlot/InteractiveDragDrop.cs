@@ -63,8 +63,7 @@ namespace Interactives.DragDropToSlot
                 _dragDropHandler.AddItem(item,
                     item.ItemRect,
                     item.TargetRect,
-                    item.StartPosition,
-                    true);
+                    item.StartPosition);
             }
 
             _canvasGroup.DOFade(1, 0.25f);

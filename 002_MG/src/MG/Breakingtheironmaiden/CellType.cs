@@ -1,8 +1,8 @@
 namespace MG.Breakingtheironmaiden
 {
     /// <summary>
-    /// Follows the scheme editor's cycling order; Unavailable is zero, so unset cells are unavailable.
-    /// The four directions mark where a cell sends the player.
+    /// Follows the scheme editor's cycling order; Unavailable is zero, the value of unset cells.
+    /// Only Empty cells block the player. The four directions mark where a cell sends the player.
     /// </summary>
     public enum CellType
     {

@@ -107,10 +107,7 @@ namespace MG.MgChest
             player.currentCell = finalCell;
             yield return new WaitForSeconds(0.2f);
 
-            if (CheckWin())
-            {
-                OnStageCompleted?.Invoke();
-            }
+            OnStageCompleted?.Invoke();
         }
 
         /// <summary>
