@@ -63,7 +63,7 @@ public class BonusRoomTests : MgTest
                     return Scenes.Set(Scenes.Set(Scenes.Set(track, "_trackName", name), "_setSelectable", play), "_payButtonImage", play.GetComponent<Image>());
                 }).ToList();
                 Scenes.Set(p, "_musicCollection", collection);
-                Scenes.Set(p, "_audioClips", Enumerable.Range(0, 2).Select(i => AudioClip.Create("clip" + i, 100 * (i + 1), 1, 1000, false)).ToList());
+                Scenes.Set(p, "_audioClips", Enumerable.Range(0, 2).Select(i => AudioClip.Create("clip" + i, 100 * (i + 1), 2, 1000, false)).ToList());
             }
             if (p is WallpaperPreviewController)
                 Scenes.Set(p, "_wallpaperImages", Enumerable.Range(0, 2).Select(i => new WallpaperPack { wallpaperPreview = new Texture2D(64, 36), wallpaperMain = new UnityEngine.AddressableAssets.AssetReferenceTexture2D("wallpapers/wallpaper" + i) }).ToList());
@@ -90,6 +90,9 @@ public class BonusRoomTests : MgTest
                 return (T)f.GetValue(obj);
         throw new MissingFieldException(name);
     }
+
+    /// <summary>The gate back to the bonus room that the game placed in the scene named scene.</summary>
+    static GameObject GateIn(string scene) => Object.FindObjectsOfType<GateBackToBonusRoomController>().Single(g => g.gameObject.scene.name == scene).gameObject;
 
     protected void RoomButton(string name) { Click(Field<Button>(Room, name)); Frames(60); }
 
@@ -163,10 +166,10 @@ public class BonusRoomTests : MgTest
         Assert.True(AudioSystem.Instance.MusicSource.isPlaying);
         Assert.StartsWith("2/2", SelectText.text);
         SelectAndConfirm();
-        // The clip is written as 16-bit PCM with a 44-byte RIFF header, named after the track.
+        // The stereo clip is written as 16-bit PCM, both channels, with a 44-byte RIFF header, named after the track.
         var bytes = File.ReadAllBytes(Path.Combine(Documents, "Track 1.mp3"));
         Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
-        Assert.Equal(44 + 200 * 2, bytes.Length);
+        Assert.Equal(44 + 200 * 2 * 2, bytes.Length);
         NoErrors();
     }
 
@@ -382,7 +385,12 @@ public class BonusRoomTests : MgTest
     public void Expedition_refused_while_locked_then_revisits_the_chosen_location()
     {
         Asset("ExpeditionContainer", "{\"_previewsList\":[{\"Name\":\"rm_office\"},{\"Name\":\"rm_street\"}],\"_previewsBonusList\":[{\"Name\":\"rm_bonus\"}]}");
-        OpenRoom(scenes: ("rm_street", _ => Scenes.Set(Scenes.Add<LocationController>("LocationController"), "_locationCollectibles", new List<GameObject>())));
+        OpenRoom(scenes: ("rm_street", _ =>
+        {
+            var collectible = Scenes.Add<CollectiblesPuzzlesController>("Collectible");
+            (collectible.Type, collectible.TotalNumberOfItems) = ("Collectibles", 1);
+            Scenes.Set(Scenes.Add<LocationController>("LocationController"), "_locationCollectibles", new List<GameObject> { collectible.gameObject });
+        }));
         RoomButton("_expidition");
         Assert.StartsWith("1/3", SelectText.text);
         Assert.False(Left.interactable);
@@ -399,9 +407,9 @@ public class BonusRoomTests : MgTest
         Until(() => BootScene.CurrentSceneName == "rm_street" && !BootScene.IsLoadingInProgress, "the location");
         Assert.Equal(PlayerInfo.LevelMode.expedition, PlayerInfo.CurrentLevelMode);
         Assert.Equal("rm_street", SaverAdapter.GetString("expeditionScene"));
-        // No collectible is left there: the game offers the way back to the room's expedition preview.
+        // A collectible is left there; the game's gate leads back to the room's expedition preview.
         Frames(30);
-        Click(Ok);
+        Down(GateIn("rm_street"));
         Until(() => BootScene.CurrentSceneName == "BonusRoom" && !BootScene.IsLoadingInProgress, "the bonus room");
         Frames(5);
         Assert.True(Previews[BONUSROOMPREVIEWID.EXPEDITION].gameObject.activeSelf);
@@ -428,6 +436,10 @@ public class BonusRoomTests : MgTest
         Click(Select);
         Until(() => BootScene.CurrentSceneName == name && !BootScene.IsLoadingInProgress, "the replayed mini-game");
         Assert.Equal(PlayerInfo.LevelMode.replayMG, PlayerInfo.CurrentLevelMode);
+        // The game's gate back to the room asks first; the player stays.
+        Down(GateIn(name));
+        Frames(30);
+        Click(Ok.transform.parent.Find("No"));
         Frames(150);
         Click(piece);
         Frames(30);
