@@ -155,46 +155,11 @@ public class BonusRoomFeaturesTests : GameTest
     [Fact]
     public void Phone_tasks_done_one_by_one_win_the_phone_interactive()
     {
-        Button phone = null, shot = null;
         Boot(_ =>
         {
             var win = WinEvent("win_phone");
             Location(win);
-            // The interface's phone button, and the tutorial the camera shows first (the player skips tutorials).
-            var buttons = Object.FindObjectOfType<ButtonsViewController>();
-            phone = Btn("phone", buttons.transform);
-            buttons.Init();
-            var tutorials = ScriptableObject.CreateInstance<TutorialContainer>();
-            tutorials.Data.Add(Scenes.Add<TutorialController>("IHHPhotoTutorial", buttons.transform.parent).gameObject);
-            Scenes.Set(InterfaceController.Instance.Tutorials, "_container", tutorials);
-            InterfaceController.Instance.Tutorials.SkipAll();
-
-            var view = Scenes.Add<IHHPhoneView>("PhoneView");
-            var screens = new Dictionary<string, Type>
-            {
-                ["_homeScreen"] = typeof(IHHPhoneHomeScreenView), ["_comparisonView"] = typeof(IHHPhoneComparisonView), ["_photographyView"] = typeof(IHHPhonePhotographyView),
-                ["_recordingView"] = typeof(IHHPhoneRecordingView), ["_messagesView"] = typeof(IHHPhoneMessagesView), ["_contactsView"] = typeof(IHHPhoneContactsView),
-                ["_dialogueCallView"] = typeof(IHHPhoneDialogueCallView),
-            };
-            foreach (var (field, type) in screens) Scenes.Set(view, field, Scenes.Obj(field, view.transform, false).AddComponent(type));
-            Scenes.Set(view.GetComponentInChildren<IHHPhoneHomeScreenView>(true), "_messagesButton", Btn("messages", view.transform));
-            Scenes.Set(view.GetComponentInChildren<IHHPhoneRecordingView>(true), "_recordButton", Btn("record", view.transform));
-            var camera = view.GetComponentInChildren<IHHPhonePhotographyView>(true);
-            Scenes.Set(camera, "_shotButton", shot = Btn("shot", camera.transform));
-            Scenes.Set(camera, "_phoneTransform", Scenes.Obj("Phone", camera.transform).transform);
-            Scenes.Set(camera, "_tutorialId", "IHHPhotoTutorial");
-            Scenes.Set(view, "_phoneCanvasGroup", view.gameObject.AddComponent<CanvasGroup>());
-            Scenes.Set(view, "_backButton", Btn("back", view.transform));
-            Scenes.Set(view, "_backLocker", Scenes.Obj("BackLocker", view.transform));
-
-            var manager = Scenes.Add<IHHPhoneManager>("PhoneManager");
-            Scenes.Set(manager, "_phoneView", view);
-            Scenes.Set(manager, "_phoneButton", phone);
-            Scenes.Set(manager, "_fxObject", Scenes.Obj("Fx", manager.transform, false));
-            Scenes.Set(manager, "_recordingIcon", Scenes.Obj("Recording", manager.transform, false));
-            foreach (var f in new[] { "_activatePhoneSfx", "_openPhoneSfx", "_openPhonePhotoSfx", "_closePhoneSfx" }) Scenes.Set(manager, f, AudioClip.Create(f, 441, 1, 44100, false));
             Scenes.Set(Scenes.Add<IHHPhoneStateSetter>("PhoneOn"), "_state", IHHPhoneManager.ButtonState.Default);
-
             var interactive = Scenes.Add<IHHPhoneInteractive>("PhoneInteractive", null, false);
             Scenes.Set(interactive, "_winAction", win);
             Scenes.Set(interactive, "_tasks", new[]
@@ -203,18 +168,21 @@ public class BonusRoomFeaturesTests : GameTest
                 new IHHPhoneManager.Task { Id = "photo_door", Type = IHHPhoneManager.ActionType.Photography, Transform = win.transform },
             });
         });
+        TutorialsOff();
+        var phone = InterfaceController.Instance.GetButton("phone");
+        var shot = InterfaceController.Instance.transform.Find("PhoneView/Photography/Shot").gameObject;
         // A scene event shows the phone button, then the phone interactive is enabled.
         Object.FindObjectOfType<IHHPhoneStateSetter>().SetState();
         Object.FindObjectOfType<IHHPhoneInteractive>(true).gameObject.SetActive(true);
         Frames(5);
-        Assert.True(phone.gameObject.activeInHierarchy);
+        Assert.True(phone.activeInHierarchy);
         Click(phone);
         Frames(5);
         Assert.Contains("answer", SaverAdapter.GetString("phone_state"));
-        Assert.False(shot.gameObject.activeInHierarchy);
+        Assert.False(shot.activeInHierarchy);
         Click(phone);
         Frames(5);
-        Assert.True(shot.gameObject.activeInHierarchy, "the camera is open");
+        Assert.True(shot.activeInHierarchy, "the camera is open");
         Click(shot);
         Until(() => PlayerInfo.Instance.IsEventDone(Office, "win_phone"), "the phone interactive's win");
         Assert.Contains("photo_door", SaverAdapter.GetString("phone_state"));

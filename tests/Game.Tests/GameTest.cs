@@ -84,6 +84,19 @@ public abstract class GameTest : IDisposable
         ExecuteEvents.Execute(target, data, ExecuteEvents.endDragHandler);
     }
 
+    /// <summary>
+    /// The game starts with tutorials on (the casual mode's default); this player turns them off as the options let them:
+    /// the settings button, then the game mode's custom mode with its Tutorial toggle off.
+    /// </summary>
+    protected static void TutorialsOff()
+    {
+        var options = Settings.Instance.GetComponentInChildren<OptionsScript>(true).transform;
+        Click(InterfaceController.Instance.GetButton("SettingsButton"));
+        foreach (var control in new[] { "OptionsRoot/GameMode", "GameMode/Mode3", "CustomMode/TutorialToggle", "CustomMode/Ok", "GameMode/Ok", "OptionsRoot/Ok" })
+            Click(options.Find(control).gameObject);
+        Until(() => !options.gameObject.activeSelf, "the options closed");
+    }
+
     /// <summary>Fills the boot scene's map level with a location for each scene: its gate, player image and five statuses.</summary>
     protected static Map.MapLevel MapLocations(params string[] scenes)
     {

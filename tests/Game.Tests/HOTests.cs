@@ -51,7 +51,6 @@ public class HOTests : GameTest
     {
         Boot(null, (Ho, scene =>
         {
-            SkippedTutorials();
             more?.Invoke();
             _win = WinEvent("win_ho_test");
             Location(_win);
@@ -60,19 +59,9 @@ public class HOTests : GameTest
             _ho.WinType = winType;
             _ho.HOStages = stages().ToList();
         }));
+        TutorialsOff();
         GoTo(Ho);
         Frames(2);
-    }
-
-    /// <summary>The tutorials the boot scene lacks (asked of the lead), added while the HO's scene loads; the player has skipped them.</summary>
-    static void SkippedTutorials()
-    {
-        var tutorials = UnityEngine.Object.FindObjectOfType<TutorialCanvas>();
-        var container = ScriptableObject.CreateInstance<TutorialContainer>();
-        Scenes.Set(container, "_data", new[] { "HOTaskListTutorial", "HOhintTutorial", "MGinfoTutorial", "MGSkipResetTutorial" }
-            .Select(n => Scenes.Add<TutorialController>(n, tutorials.transform, false).gameObject).ToList());
-        Scenes.Set(tutorials, "_container", container);
-        tutorials.SkipAll();
     }
 
     bool Won => PlayerInfo.Instance.IsEventDone(_win);
@@ -242,7 +231,6 @@ public class HOTests : GameTest
         UniversalHOController ho = null;
         Boot(scene =>
         {
-            SkippedTutorials();
             Scenes.Add<DraggableObjectsController>("DraggableObjects");
             _win = WinEvent("win_ho_uni");
             ho = Scenes.Add<UniversalHOController>("ho_uni");
@@ -314,7 +302,6 @@ public class HOTests : GameTest
         GameObject gate = null;
         Boot(scene =>
         {
-            SkippedTutorials();
             _win = WinEvent("win_mini_desk");
             var zone = ZoomZone("desk", out gate);
             mini = Scenes.Add<MiniHOController>("mini_desk", zone.transform);

@@ -23,16 +23,7 @@ public abstract class MgTest : GameTest
     protected void PlayMg(string mgName, Action<Scene> build, IMgStageState savedStage)
     {
         Boot(null, (mgName, build));
-        // The MG tutorials the boot scene lacks (asked of the lead); the player has skipped tutorials.
-        var tutorials = UnityEngine.Object.FindObjectOfType<TutorialCanvas>();
-        if (tutorials.Container == null)
-        {
-            var container = ScriptableObject.CreateInstance<TutorialContainer>();
-            Scenes.Set(container, "_data", new List<GameObject> { Scenes.Add<TutorialController>("MGinfoTutorial", tutorials.transform, false).gameObject,
-                Scenes.Add<TutorialController>("MGSkipResetTutorial", tutorials.transform, false).gameObject });
-            Scenes.Set(tutorials, "_container", container);
-            tutorials.SkipAll();
-        }
+        TutorialsOff();
         if (savedStage != null)
         {
             var state = new MgStagedState();
