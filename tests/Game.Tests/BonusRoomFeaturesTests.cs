@@ -205,30 +205,13 @@ public class BonusRoomFeaturesTests : GameTest
         var knife = Item<DefaultInventoryObjectData>("inv_knife");
         var rope = Item<DefaultInventoryObjectData>("inv_rope");
         var special = Item<DefaultComplexInventoryObjectData>("inv_knife_special");
-        // The inventory's slot prefabs, item database and the special item's zone (the game's assets), set before the inventory wakes.
+        // The items' database entries and the special item's zone (an asset, kept across scenes), set before the inventory wakes.
         void Fill()
         {
             PlayerInfo.OnLoaded -= Fill;
-            var inventory = Object.FindObjectOfType<Inventory>(true);
-            var root = Scenes.Obj("Prefabs", inventory.transform.parent.parent, false).transform;
-            GameObject Slot<T>(string name) where T : IconControllerBase
-            {
-                var slot = Scenes.Obj(name, root);
-                slot.AddComponent<CanvasGroup>();
-                var icon = Scenes.Add<T>("Icon", slot.transform);
-                icon.gameObject.AddComponent<Image>();
-                icon.gameObject.AddComponent<BoxCollider2D>().enabled = false;
-                icon.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-                icon.gameObject.AddComponent<Animator>();
-                Scenes.Obj("Parts", icon.transform);
-                return slot;
-            }
-            var part = Scenes.Obj("PartPrefab", root, false);
-            part.AddComponent<Image>();
-            Scenes.Set(inventory, "_slotPrefab", Slot<IconController>("SlotPrefab"));
-            Scenes.Set(inventory, "_complexSlotPrefab", Slot<ComplexIconController>("ComplexSlotPrefab"));
-            Scenes.Set(inventory, "_complexIconStatePrefab", part);
-            var zone = Scenes.Add<InvZoneController>(special.name, root);
+            var assets = Scenes.Obj("Assets", null, false);
+            Object.DontDestroyOnLoad(assets);
+            var zone = Scenes.Add<InvZoneController>(special.name, assets.transform);
             zone.gameObject.AddComponent<CanvasGroup>();
             Engine.RegisterPrefab("inv_zones/" + special.name + ".prefab", zone.gameObject);
             Object.FindObjectOfType<InventorySaveSystem.InventoryLoader>(true).Database.Items.AddRange(new InventoryObjectData[] { rope, knife, special });

@@ -42,15 +42,14 @@ public class CoreGameplayTests : GameTest
         return item;
     }
 
-    readonly Texture2D _arrow = new Texture2D(1, 1), _hand = new Texture2D(1, 1);
     readonly DefaultInventoryObjectData _invKey = Item<DefaultInventoryObjectData>("inv_key"), _invRope = Item<DefaultInventoryObjectData>("inv_rope"),
         _invLetter = Item<DefaultInventoryObjectData>("inv_letter");
     readonly DefaultMultiInventoryObjectData _invMap = Item<DefaultMultiInventoryObjectData>("inv_map");
     readonly DefaultComplexInventoryObjectData _invBox = Item<DefaultComplexInventoryObjectData>("inv_box");
 
     /// <summary>
-    /// Boots with what the game's boot scene holds beyond host/'s: the inventory's prefabs and item database, an inventory
-    /// zone prefab, the diary, the cursor textures, the map's locations, the tutorials and the notes backscreen's pointer handler. They are set when PlayerInfo wakes, before the objects that read them.
+    /// Boots with the data of the scenes the tests build: their items in the inventory's database, the box's inventory zone
+    /// (an addressable prefab) and the map's locations rm_office and rm_hall, set when PlayerInfo wakes, before the objects that read them.
     /// </summary>
     void BootWithAssets(Action<Scene> firstScene, params (string, Action<Scene>)[] scenes)
     {
@@ -58,40 +57,11 @@ public class CoreGameplayTests : GameTest
         void Fill()
         {
             PlayerInfo.OnLoaded -= Fill;
-            var inventory = UnityEngine.Object.FindObjectOfType<Inventory>(true);
-            // Prefabs are active objects kept under an inactive holder, so they never wake but their copies do.
-            var root = Scenes.Obj("Prefabs", inventory.transform.parent.parent, false).transform;
-            GameObject Prefab(string name, Transform parent = null) => Scenes.Obj(name, parent ?? root);
-            T Slot<T>(string name) where T : IconControllerBase
-            {
-                var slot = Prefab(name);
-                slot.AddComponent<CanvasGroup>();
-                var icon = Scenes.Add<T>("Icon", slot.transform);
-                icon.gameObject.AddComponent<Image>();
-                icon.gameObject.AddComponent<BoxCollider2D>().enabled = false;
-                icon.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-                Scenes.Obj("Parts", icon.transform);
-                return icon;
-            }
-            var multi = Slot<MultiIconController>("MultiSlotPrefab");
-            Scenes.Set(multi, "_text", Scenes.Add<TMPro.TextMeshProUGUI>("Count", multi.transform).gameObject);
-            var complex = Slot<ComplexIconController>("ComplexSlotPrefab");
-            complex.gameObject.AddComponent<Animator>();
-            var part = Prefab("PartPrefab");
-            part.AddComponent<Image>();
-            part.SetActive(false);
-            var fly = Prefab("FlyingPrefab");
-            fly.AddComponent<Image>();
-            fly.AddComponent<ParticleSystem>();
-            fly.AddComponent<FlyAnimationCurve>();
-            Scenes.Set(inventory, "_slotPrefab", Slot<IconController>("SlotPrefab").transform.parent.gameObject);
-            Scenes.Set(inventory, "_multiSlotPrefab", multi.transform.parent.gameObject);
-            Scenes.Set(inventory, "_complexIconStatePrefab", part);
-            Scenes.Set(inventory, "_complexSlotPrefab", complex.transform.parent.gameObject);
-            Scenes.Set(inventory, "_flyingObjectPrefab", fly);
-
-            // The box's inventory zone (an addressable prefab): the key goes into its lock.
-            var zone = Scenes.Add<InvZoneController>("inv_box", Prefab("Zones").transform);
+            UnityEngine.Object.FindObjectOfType<InventoryLoader>(true).Database.Items.AddRange(new InventoryObjectData[] { _invKey, _invRope, _invMap, _invBox, _invLetter });
+            // The box's inventory zone (an asset, kept across scenes and never woken): the key goes into its lock.
+            var assets = Scenes.Obj("Assets", null, false);
+            UnityEngine.Object.DontDestroyOnLoad(assets);
+            var zone = Scenes.Add<InvZoneController>("inv_box", assets.transform);
             zone.gameObject.AddComponent<CanvasGroup>();
             var boxLock = Action<OnDropEvent>("use_key_box", zone.transform, Step(STEPTYPE.SAVEACTION, null, "use_key_box", "inv_box", true));
             (boxLock.InvObj, boxLock.IsInZoneOrDialogue) = (_invKey, true);
@@ -99,64 +69,11 @@ public class CoreGameplayTests : GameTest
             boxLock.transform.position = new Vector3(-1, -2, 0);
             zone.ActionsInZone.Add(boxLock.gameObject);
             Engine.RegisterPrefab("inv_zones/inv_box.prefab", zone.gameObject);
-
-            var ui = inventory.transform.parent.parent;
-            ui.Find("NotesBackScreen").gameObject.AddComponent<PointerEnterHandler>();
-
-            // The diary: one tab per diary, two pages each; the inventory tab has a clue note on its second page.
-            var diary = Scenes.Add<DiaryManager>("Diary", ui);
-            Button DiaryButton(string name, Transform parent) { var b = Scenes.Add<Button>(name, parent); b.gameObject.AddComponent<Image>(); return b; }
-            var diaryUI = Scenes.Obj("DiaryUI", diary.transform, false);
-            Scenes.Set(diary, "_diaryUI", diaryUI);
-            Scenes.Set(diary, "_diaryLayers", Enum.GetValues<DiaryName>().Select(name =>
-            {
-                var layer = Scenes.Add<DiaryLayer>(name.ToString(), diaryUI.transform, false);
-                foreach (var f in new[] { "_openButton", "_closeButton" }) Scenes.Set(layer, f, DiaryButton(name + f, diaryUI.transform));
-                foreach (var f in new[] { "_nextPage", "_previousPage" }) Scenes.Set(layer, f, DiaryButton(f, layer.transform));
-                layer.SetName = name;
-                layer.DiaryPages = Enumerable.Range(0, 2).Select(i => name == DiaryName.Conclusions && i == 1
-                    ? ConclusionsPage(layer.transform) : Scenes.Add<DiaryPage>("Page" + i, layer.transform, false)).ToList();
-                foreach (var page in layer.DiaryPages) Scenes.Set(page, "_winAction", Scenes.Obj("win_" + name + page.name, page.transform, false));
-                layer.SetObjects = new Dictionary<string, DiaryObject> { { "note_clue", new DiaryObject { setObject = Scenes.Obj("Clue", layer.DiaryPages[1].transform, false), setPage = 1 } } };
-                return layer;
-            }).ToList());
-            foreach (var f in new[] { "_diaryUIButton", "_diaryExitButton", "_diaryInventoryExitButton" }) Scenes.Set(diary, f, DiaryButton(f, diary.transform));
-            Scenes.Set(diary, "_diaryUiAnimator", diary.gameObject.AddComponent<Animator>());
-            Scenes.Set(diary, "_pickUpEffect", Prefab("PickUpEffect"));
-            Scenes.Set(diary, "_pageSwitchSound", new List<AudioClip> { AudioClip.Create("page", 4410, 1, 44100, false) });
-            UnityEngine.Object.FindObjectOfType<InventoryLoader>(true).Database.Items.AddRange(new InventoryObjectData[] { _invKey, _invRope, _invMap, _invBox, _invLetter });
-
-            // The boot scene's cursor manager: a default arrow and a hand over things to take.
-            Scenes.Set(UnityEngine.Object.FindObjectOfType<CursorManager>(), "_nonAnimatedCursors", new Dictionary<CURSORTYPE, Texture2D> { { CURSORTYPE.DEFAULT, _arrow }, { CURSORTYPE.GET, _hand } });
-
-            // The map's first level holds rm_office and rm_hall; its button opens the map.
-            var map = UnityEngine.Object.FindObjectOfType<MapManager>(true);
-            var level = MapLocations("rm_office", "rm_hall");
-            Scenes.Set(UnityEngine.Object.FindObjectOfType<MapView>(true), "CurrentTaskText", Scenes.Add<TMPro.TextMeshProUGUI>("Task", level.transform.parent));
-            ui.Find("Buttons/map").GetComponent<Button>().onClick.AddListener(map.OpenMap);
-            var tutorials = ScriptableObject.CreateInstance<TutorialContainer>();
-            foreach (var name in new[] { "InsideMapTutorial", "InsideDiarySystemTutorial" }) tutorials.Data.Add(Scenes.Add<TutorialController>(name, root).gameObject);
-            Scenes.Set(UnityEngine.Object.FindObjectOfType<TutorialCanvas>(true), "_container", tutorials);
+            MapLocations("rm_office", "rm_hall");
         }
         PlayerInfo.OnLoaded += Fill;
         try { Boot(firstScene, scenes); }
         finally { PlayerInfo.OnLoaded -= Fill; }
-    }
-
-    /// <summary>A conclusions page with a right and a wrong finding to pick, and the conclusion they lead to.</summary>
-    static DiaryPage ConclusionsPage(Transform layer)
-    {
-        var page = Scenes.Add<DiaryInteractivePage>("Page1", layer, false);
-        Scenes.Set(page, "_setInteractives", new[] { "right", "wrong" }.Select(finding =>
-        {
-            var pick = Scenes.Add<DiaryInteractive>(finding, page.transform);
-            Scenes.Set(pick, "_isCorrect", finding == "right");
-            foreach (var f in new[] { "_correctImage", "_incorrectImage" }) Scenes.Set(pick, f, Scenes.Obj(f, pick.transform, false));
-            return pick;
-        }).ToList());
-        Scenes.Set(page, "_setConclusions", Scenes.Obj("Conclusion", page.transform, false));
-        Scenes.Set(page, "_pageKey", "conclusions_1");
-        return page;
     }
 
     static void Press()
@@ -320,7 +237,7 @@ public class CoreGameplayTests : GameTest
     void TravelByMapFromHall(Action inHall = null)
     {
         BootWithAssets(OfficeWithGate, ("rm_hall", _ => Location()));
-        InterfaceController.Instance.Tutorials.SkipAll();
+        TutorialsOff();
         GoTo("rm_hall");
         inHall?.Invoke();
         Click(GameObject.Find("map"));
@@ -479,8 +396,8 @@ public class CoreGameplayTests : GameTest
     public void Diary_note_added_by_a_scene_action_opens_its_tab_up_to_the_note_page_and_no_further()
     {
         BootWithAssets(_ => Location().AreaEvents.Add(Action<OnClickEvent>("evt_clue", null,
-            Step(STEPTYPE.DIARYNOTE, null, "Inventory", "note_clue"), Step(STEPTYPE.SAVEACTION, null, "evt_clue")).gameObject));
-        InterfaceController.Instance.Tutorials.SkipAll();
+            Step(STEPTYPE.DIARYNOTE, null, "Inventory", "note1"), Step(STEPTYPE.SAVEACTION, null, "evt_clue")).gameObject));
+        TutorialsOff();
         Down(GameObject.Find("evt_clue"));
         Until(() => PlayerInfo.Instance.IsEventDone("rm_office", "evt_clue"), "the clue event saved");
         Assert.True(SaverAdapter.GetBool("diaryState"));
@@ -490,13 +407,13 @@ public class CoreGameplayTests : GameTest
         var diary = DiaryManager.Instance.transform;
         var tab = diary.Find("DiaryUI/Inventory");
         Click(DiaryManager.Instance.DiaryUIButton);
-        Click(diary.Find("DiaryUI/Inventory_openButton"));
+        Click(diary.Find("DiaryUI/InventoryOpen"));
         Assert.True(tab.gameObject.activeInHierarchy);
-        Click(tab.Find("_nextPage"));
-        Click(tab.Find("_nextPage"));
+        Click(tab.Find("Next"));
+        Click(tab.Find("Next"));
         Frames();
         Assert.True(tab.Find("Page1").gameObject.activeSelf);
-        Assert.True(tab.Find("Page1/Clue").gameObject.activeSelf);
+        Assert.True(tab.Find("Page1/note1").gameObject.activeSelf);
         Assert.False(tab.Find("Page0").gameObject.activeSelf);
         Assert.False(GameObject.Find("map").GetComponent<Button>().interactable);
         NoErrors();
@@ -684,6 +601,9 @@ public class CoreGameplayTests : GameTest
             locked.gameObject.AddComponent<PointerEnterHandler>().CursorType = CURSORTYPE.GET;
         });
         Frames();
+        // The boot scene's cursors: the default arrow, and a hand over things to take.
+        var cursors = (Dictionary<CURSORTYPE, Texture2D>)typeof(CursorManager).GetField("_nonAnimatedCursors", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(CursorManager.Instance);
+        var (_arrow, _hand) = (cursors[CURSORTYPE.DEFAULT], cursors[CURSORTYPE.GET]);
         Assert.Same(_arrow, Cursor.Texture);
         void Hover(string name, bool enter)
         {
@@ -728,19 +648,19 @@ public class CoreGameplayTests : GameTest
     public void Conclusions_page_keeps_the_diary_open_until_the_right_finding_is_picked()
     {
         BootWithAssets(_ => Location().AreaEvents.Add(Action<OnClickEvent>("evt_think", null,
-            Step(STEPTYPE.DIARYNOTE, null, "Conclusions", "note_clue"), Step(STEPTYPE.SAVEACTION, null, "evt_think")).gameObject));
-        InterfaceController.Instance.Tutorials.SkipAll();
+            Step(STEPTYPE.DIARYNOTE, null, "Conclusions", "note1"), Step(STEPTYPE.SAVEACTION, null, "evt_think")).gameObject));
+        TutorialsOff();
         Down(GameObject.Find("evt_think"));
         var page = DiaryManager.Instance.transform.Find("DiaryUI/Conclusions/Page1");
         Until(() => page.gameObject.activeInHierarchy, "the conclusions page shown");
         Frames();
         Assert.True(SaverAdapter.GetBool("Conclusions_Open"));
-        var exit = DiaryManager.Instance.transform.Find("_diaryExitButton");
+        var exit = DiaryManager.Instance.transform.Find("Exit");
         Click(exit);
         Assert.True(page.gameObject.activeInHierarchy);
 
         Down(page.Find("wrong").gameObject);
-        Assert.True(page.Find("wrong/_incorrectImage").gameObject.activeSelf);
+        Assert.True(page.Find("wrong/Incorrect").gameObject.activeSelf);
         Assert.True(SaverAdapter.GetBool("conclusions_1_1"));
         Assert.False(page.Find("Conclusion").gameObject.activeSelf);
         Down(page.Find("right").gameObject);

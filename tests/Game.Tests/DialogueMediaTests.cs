@@ -274,30 +274,19 @@ public class DialogueMediaTests : GameTest
     public void Hint_with_nothing_to_do_here_offers_the_unexplored_location_and_goes_there()
     {
         Asset("Localization/Locations", "{'rm_hall':'Hall'}");
-        DialogGoToLocationController prompt = null;
-        Button go = null;
         void AtBoot()
         {
             PlayerInfo.OnLoaded -= AtBoot;
-            var hint = Object.FindObjectOfType<HintController>(true);
-            ((List<HintBehaviour>)typeof(HintController).GetField("_hints", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hint)).Add(new LocationHandler());
-            prompt = hint.DialogGoToLocation;
-            prompt.gameObject.AddComponent<CanvasGroup>().alpha = 0;
-            prompt.LocationName = Ui<TextMeshProUGUI>("Name", prompt.transform);
-            prompt.LocationMiniBack = Ui<Image>("MiniBack", prompt.transform);
-            go = Ui<Button>("Go", prompt.transform);
-            go.onClick.AddListener(prompt.OnButtonClick);
-            var storage = Ui<MiniBackStorage>("MiniBacks", null);
-            Scenes.Set(storage, "_container", ScriptableObject.CreateInstance<MiniBackStorageContainer>());
             MapLocations(BootScene.FirstSceneStandartLevel, "rm_hall");
         }
         PlayerInfo.OnLoaded += AtBoot;
         Boot(_ => Scenes.Add<LocationController>("Location"), ("rm_hall", _ => Scenes.Add<LocationController>("Location")));
         MapManager.Instance.OnOpenLocationByScenario("rm_hall"); // as its gate does when it appears
-        InterfaceController.Instance.OnHintButton();
+        var prompt = HintController.Instance.DialogGoToLocation;
+        Click(InterfaceController.Instance.GetButton("hint"));
         Until(() => prompt.GetComponent<CanvasGroup>().alpha == 1, "the go-to-location prompt");
         Assert.Equal("Hall", prompt.LocationName.text);
-        Click(go);
+        Click(prompt.transform.Find("Go"));
         Until(() => BootScene.CurrentSceneName == "rm_hall" && !BootScene.IsLoadingInProgress, "the hall");
         Assert.False(prompt.gameObject.activeSelf);
         NoErrors();
@@ -309,11 +298,6 @@ public class DialogueMediaTests : GameTest
         ChoiceController choice = null;
         var ev = Location("lied_to_police", root =>
         {
-            var tutorials = ScriptableObject.CreateInstance<TutorialContainer>();
-            var tutorial = Ui<CanvasGroup>("ChoiceTutorial", Scenes.Obj("Prefabs", root, false).transform);
-            tutorial.gameObject.AddComponent<TutorialController>();
-            tutorials.Data.Add(tutorial.gameObject);
-            Scenes.Set(Object.FindObjectOfType<TutorialCanvas>(true), "_container", tutorials);
             choice = Ui<ChoiceController>("choice_police", root, false);
             _events.Add(choice.gameObject);
             choice.CanvasGroup = choice.gameObject.AddComponent<CanvasGroup>();
@@ -327,6 +311,7 @@ public class DialogueMediaTests : GameTest
         var lie = choice.transform.Find("LieButton").GetComponent<Button>();
         TutorialController tutorial = null;
         Until(() => (tutorial = InterfaceController.Instance.Tutorials.GetComponentInChildren<TutorialController>()) != null, "the choice tutorial");
+        Until(() => tutorial.GetComponent<CanvasGroup>().alpha >= 1 && !LockController.Instance.IsLocked, "the tutorial shown");
         Click(lie); // locked while the tutorial is up
         Frames();
         Assert.False(SaverAdapter.HasKey("LieButton"));

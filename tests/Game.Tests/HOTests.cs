@@ -790,7 +790,7 @@ public class HOTests : GameTest
         {
             (cup, leaf) = (Item("cup"), Item("leaf"));
             stove = DropZone("stove");
-            var panel = Scenes.Obj("slotsPanel", InterfaceController.Instance.transform);
+            var panel = Scenes.Obj("slotsPanel", new GameObject("PanelCanvas", typeof(RectTransform), typeof(Canvas)).transform);
             slot1 = Scenes.Obj("slot1", panel.transform);
             teapot = Draggable("teapot", stove, panel.transform);
             cupIcon = Scenes.Add<SpriteRenderer>("cupIcon", slot1.transform);

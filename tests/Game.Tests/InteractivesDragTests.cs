@@ -518,16 +518,11 @@ public partial class InteractivesTests
                 ("_icon", lens.GetComponent<Image>()), ("_lens", Ui<Image>("glass", lens.transform)), ("_task", Ui<Image>("task", lens.transform)),
                 ("_lensRoot", Scenes.Obj("lensRoot", lens.transform).transform), ("_panelRoot", Scenes.Obj("panel", lens.transform).transform),
                 ("_cursorRoot", cursor.transform), ("_iconBack", Scenes.Obj("iconBack", lens.transform).transform), ("_iconRoot", lens.transform) }) Scenes.Set(lens, n, v);
-            // The lens tutorial the game's tutorial container holds (the boot scene's has none), skipped by the player.
-            var tutorials = InterfaceController.Instance.Tutorials;
-            var container = ScriptableObject.CreateInstance<TutorialContainer>();
-            Scenes.Set(container, "_data", new List<GameObject> { Scenes.Add<TutorialController>("LensTutorial", tutorials.transform, false).gameObject });
-            Scenes.Set(tutorials, "_container", container);
-            tutorials.SkipAll();
             activator = Scenes.Obj("LensActivator", t.parent, false);
             Scenes.Set(activator.AddComponent<LensActivator>(), "_type", LensEventType.interactive);
             Scenes.Set(activator.GetComponent<LensActivator>(), "_interactive", l);
         }, enable: false);
+        TutorialsOff(); // the lens would show its tutorial first
         activator.SetActive(true);
         Frames();
         Assert.False(activator.activeSelf);
@@ -550,12 +545,9 @@ public partial class InteractivesTests
     [Fact] // row 216
     public void Camera_panned_onto_the_target_and_clicked_wins()
     {
-        GameObject button = null, target = null, shot = null;
+        GameObject target = null, shot = null;
         var it = Play<CameraInteractive>((c, t) =>
         {
-            var manager = CameraManager.Instance; // on the boot scene's camera
-            button = Btn("cameraButton", t, () => manager.OnStartInteractive());
-            Scenes.Set(manager, "_cameraButton", button);
             shot = Btn("shot", t, () => c.OnCameraClick());
             var box = At<BoxCollider2D>("target", t, 5);
             box.size = new Vector2(4, 4);
@@ -566,7 +558,7 @@ public partial class InteractivesTests
                 ("_focusImageTriggered", Scenes.Obj("focused", t, false)), ("_startObject", start.gameObject), ("_winSpineAnim", Scenes.Obj("winAnim", t)) }) Scenes.Set(c, n, v);
         });
         Frames();
-        Click(button); Frames();
+        Click(InterfaceController.Instance.transform.Find("camera")); Frames(); // the boot scene's camera button
         Assert.True(target.activeSelf);
         Click(shot);
         Assert.False(_win.activeSelf);

@@ -12,26 +12,6 @@ using Xunit;
 /// <summary>In-game meta jobs: achievements, tutorials, collectibles, hints, skip, cat's eye, coins, shop, export, office and album.</summary>
 public class MetaGameTests : MetaTest
 {
-    /// <summary>The interface parts the boot scene leaves empty: the achievements asset's entries, and the tutorials
-    /// asset holding the achievements tutorial. Returns the boot scene's achievement popup slot.</summary>
-    protected static GameObject WireAchievements(params string[] moreTutorials)
-    {
-        var slot = Object.FindObjectOfType<AchievementsViewController>().Slots[0].gameObject;
-        AchievementsController.Instance.Container.Data = System.Enum.GetValues(typeof(ACHIEVEMENTTYPE)).Cast<ACHIEVEMENTTYPE>().Select(t =>
-        {
-            var data = ScriptableObject.CreateInstance<AchievementData>();
-            data.Type = t;
-            return Scenes.Set(data, "_name", t.ToString());
-        }).ToArray();
-        var tutorials = Object.FindObjectOfType<TutorialCanvas>();
-        var tutorial = Group<TutorialController>("AchievementsTutorial", tutorials.transform, false);
-        Scenes.Set(Scenes.Set(tutorial, "_targets", new List<TutorialTarget>()), "_back", tutorial.transform);
-        var container = ScriptableObject.CreateInstance<TutorialContainer>();
-        Scenes.Set(container, "_data", moreTutorials.Select(n => Scenes.Add<TutorialController>(n, tutorials.transform, false).gameObject).Prepend(tutorial.gameObject).ToList());
-        Scenes.Set(tutorials, "_container", container);
-        return slot;
-    }
-
     /// <summary>rm_office with a trophy button wired (as in the inspector) to InterfaceButtonOptions.GiveAchievement(NOMISSCLICKHO).</summary>
     protected static Button Trophy;
     protected static void TrophyScene(Scene scene)
@@ -114,7 +94,7 @@ public class MetaGameTests : MetaTest
     public void Achievement_button_grants_it_and_slides_it_in()
     {
         Boot(TrophyScene);
-        var slot = WireAchievements();
+        var slot = Object.FindObjectOfType<AchievementsViewController>().Slots[0].gameObject;
         Click(Trophy);
         Frames(5);
         Assert.Equal(1, SaverAdapter.CommonPlayerGetInt("Achievement_" + (int)ACHIEVEMENTTYPE.NOMISSCLICKHO));
@@ -127,17 +107,17 @@ public class MetaGameTests : MetaTest
     public void Tutorial_shown_with_first_achievement_is_marked_seen_on_click()
     {
         Boot(TrophyScene);
-        WireAchievements();
         var tutorials = InterfaceController.Instance.Tutorials;
         Click(Trophy);
         Frames(5);
         var shown = tutorials.GetComponentsInChildren<TutorialController>().Single();
         Assert.Equal("AchievementsTutorial(Clone)", shown.name);
+        Until(() => shown.GetComponent<CanvasGroup>().alpha >= 1 && !LockController.Instance.IsLocked, "the tutorial shown");
         ExecuteEvents.Execute(shown.gameObject, Pointer(shown.gameObject), ExecuteEvents.pointerDownHandler);
         Frames(60);
-        Assert.Equal(1, SaverAdapter.GetInt("SeenTutorials", 0, PlayerInfo.LevelMode.standart));
+        Assert.Equal(1 << tutorials.Container.Data.FindIndex(t => t.name == "AchievementsTutorial"), SaverAdapter.GetInt("SeenTutorials", 0, PlayerInfo.LevelMode.standart));
         Assert.True(tutorials.IsTutorialRead("AchievementsTutorial"));
-        Assert.Empty(tutorials.GetComponentsInChildren<TutorialController>());
+        Assert.Empty(tutorials.GetComponentsInChildren<TutorialController>(true));
         NoErrors();
     }
 
@@ -156,7 +136,6 @@ public class MetaGameTests : MetaTest
             c.CollectibleData = ScriptableObject.CreateInstance<CollectibleData>();
             return c;
         }).ToArray());
-        WireAchievements();
         Down(found[1].gameObject);
         Assert.Equal("[0,1]", SaverAdapter.CommonPlayerGetString("Collectibles"));
         Assert.False(SaverAdapter.CommonPlayerHasKey("Achievement_" + (int)ACHIEVEMENTTYPE.COMPLETE_GAME_COLLECTIBLES));
@@ -250,34 +229,10 @@ public class MetaGameTests : MetaTest
     }
 
     // ---- 280 Hints ----
-    /// <summary>The hint controller's serialized behaviours (zone, HO win, dialogue, location) and highlight prefab,
-    /// set as the boot scene's file holds them, before it wakes.</summary>
-    static void HintBehaviours()
-    {
-        PlayerInfo.OnLoaded -= HintBehaviours;
-        var hint = Object.FindObjectOfType<HintSystem.HintController>();
-        var prefab = Scenes.Add<HintAnimationController>("HintAnimation", hint.transform, false);
-        GameObject Vfx(string name)
-        {
-            var vfx = Scenes.Obj(name, prefab.transform, false);
-            vfx.AddComponent<ParticleSystem>();
-            vfx.AddComponent<SpriteRenderer>();
-            Scenes.Obj("Sprite", vfx.transform).AddComponent<SpriteRenderer>();
-            return vfx;
-        }
-        var start = Vfx("vfx_hint");
-        start.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip("vfx_hint", 1f));
-        Scenes.Set(Scenes.Set(prefab, "vfxHint", start), "vfxHintEnd", Vfx("vfx_hint_end"));
-        Scenes.Set(hint, "_hintAnimationPrefab", prefab.gameObject);
-        ((List<HintSystem.HintBehaviour>)typeof(HintSystem.HintController).GetField("_hints", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hint))
-            .AddRange(new HintSystem.HintBehaviour[] { new HintSystem.ActiveZoneHandler(), new HintSystem.HOWinHandler(), new HintSystem.DialogueHandler(), new HintSystem.LocationHandler() });
-    }
-
     [Fact]
     public void Hint_button_highlights_next_action_then_needs_recharge()
     {
         GameObject box = null;
-        PlayerInfo.OnLoaded += HintBehaviours;
         Boot(scene =>
         {
             var location = Scenes.Add<LocationController>("Location");
@@ -288,8 +243,7 @@ public class MetaGameTests : MetaTest
             box.AddComponent<OnClickEvent>().ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.SAVEACTION, String1 = "clk_box" } };
             Scenes.Set(location, "_areaEvents", new List<GameObject> { box });
         });
-        var button = InterfaceController.Instance.transform.Find("Buttons/hint").GetComponent<Button>();
-        button.onClick.AddListener(InterfaceController.Instance.OnHintButton); // as the interface's inspector wires it
+        var button = InterfaceController.Instance.GetButton("hint");
         Click(button);
         Frames(2);
         var highlight = box.GetComponentInChildren<HintAnimationController>();
@@ -351,8 +305,7 @@ public class MetaGameTests : MetaTest
             controller.HOStages = new List<HOSystem.HOStageBase> { new HOSystem.HOStageWithItemPanel { StageName = "s1", WinActionList = new List<ActionStep>(),
                 TaskList = new List<HOSystem.HOTask> { new HOSystem.HOTask("cup") { ListTaskGameObjects = new List<GameObject> { item } } } } };
         }));
-        WireAchievements("HOTaskListTutorial", "HOhintTutorial");
-        InterfaceController.Instance.Tutorials.SkipAll(); // the player skipped the tutorials
+        TutorialsOff();
         GoTo(ho);
         Frames(2);
         Down(empty);

@@ -14,10 +14,6 @@ public class MetaSkipTests : MgTest
     {
         PlayMg(Name, _ =>
         {
-            // The skip button's charge animations as the interface's skeleton asset has them.
-            var charge = InterfaceController.Instance.Panels.Mg.SkipAnimationObject.GetComponent<Spine.Unity.SkeletonGraphic>().Skeleton.Data;
-            charge.FindAnimation("hint_charge").Duration = 60f;
-            charge.FindAnimation("hint_charge_change").Duration = 1f;
             var mg = BuildMg<MgStagedManager>(Name);
             var stage = Stage<MmgClicksInTheRightOrderStage>(mg);
             var piece = Piece<MmgClicksInTheRightOrderObject>(stage, "a", typeof(CanvasGroup));
