@@ -317,6 +317,7 @@ public class HOTests : GameTest
         });
         Frames(2);
         Assert.Null(HOManager.CurrentHO);
+        TutorialsOff();
         Down(gate);
         Until(() => HOManager.CurrentHO == mini && !LockController.Instance.IsLocked, "the mini HO loaded in the open zone");
         return mini;
