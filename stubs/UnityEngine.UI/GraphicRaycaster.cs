@@ -15,7 +15,7 @@ namespace UnityEngine.UI
 
         /// <summary>
         /// Appends the canvas's active raycast-target Graphics whose rect contains the pointer, topmost (last drawn) first.
-        /// Rects are taken in world space, through the event camera into screen space for camera canvases.
+        /// Rects are taken in world space, through the event camera into screen space for camera canvases (their distance from it kept).
         /// A CanvasGroup above that blocks no raycasts (up to one ignoring its parents), or an ICanvasRaycastFilter that refuses the point, drops the hit.
         /// </summary>
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
@@ -30,14 +30,15 @@ namespace UnityEngine.UI
             {
                 var g = graphics[i];
                 if (!g.raycastTarget || !g.IsActive() || g.rectTransform == null) continue;
-                if (own != null && g.GetComponentInParent<Canvas>() != own) continue; // nested canvases cast for themselves
                 g.rectTransform.GetWorldCorners(corners);
                 if (cam != null)
                     for (int k = 0; k < 4; k++) corners[k] = cam.WorldToScreenPoint(corners[k]);
-                if (!Contains(corners, point) || !Accepts(g.transform, point, cam)) continue;
+                if (!Contains(corners, point)) continue;
+                if (own != null && g.GetComponentInParent<Canvas>() != own) continue; // nested canvases cast for themselves
+                if (!Accepts(g.transform, point, cam)) continue;
                 resultAppendList.Add(new RaycastResult
                 {
-                    gameObject = g.gameObject, module = this, index = added++, depth = i,
+                    gameObject = g.gameObject, module = this, index = added++, depth = i, distance = cam != null ? corners[0].z : 0,
                     sortingOrder = own != null ? own.sortingOrder : 0, screenPosition = point
                 });
             }

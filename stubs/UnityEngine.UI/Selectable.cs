@@ -7,16 +7,16 @@ namespace UnityEngine.UI
 {
     public class Selectable : UIBehaviour
     {
-        [SerializeField] bool m_Interactable = true;
-        [SerializeField] Graphic m_TargetGraphic;
+        [SerializeField] bool _interactable = true;
+        [SerializeField] Graphic _targetGraphic;
 
-        public bool interactable { get => m_Interactable; set => m_Interactable = value; }
+        public bool interactable { get => _interactable; set => _interactable = value; }
 
         // Unassigned, it is the object's own Graphic, as the editor wires it when the component is added.
         public Graphic targetGraphic
         {
-            get { if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>(); return m_TargetGraphic; }
-            set => m_TargetGraphic = value;
+            get { if (_targetGraphic == null) _targetGraphic = GetComponent<Graphic>(); return _targetGraphic; }
+            set => _targetGraphic = value;
         }
 
         public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
@@ -24,7 +24,7 @@ namespace UnityEngine.UI
         /// <summary>Interactable, and no enabled CanvasGroup above turns interaction off.</summary>
         public virtual bool IsInteractable()
         {
-            if (!m_Interactable) return false;
+            if (!_interactable) return false;
             foreach (var group in GetComponentsInParent<CanvasGroup>())
             {
                 if (!group.enabled) continue;
@@ -42,13 +42,13 @@ namespace UnityEngine.UI
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
 
-        [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        [SerializeField] ButtonClickedEvent _onClick = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+        public ButtonClickedEvent onClick { get => _onClick; set => _onClick = value; }
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (CanPress(eventData)) m_OnClick.Invoke();
+            if (CanPress(eventData)) _onClick.Invoke();
         }
     }
 
@@ -56,18 +56,18 @@ namespace UnityEngine.UI
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
-        [SerializeField] bool m_IsOn;
+        [SerializeField] bool _isOn;
 
         public ToggleEvent onValueChanged = new ToggleEvent();
 
-        public bool isOn { get => m_IsOn; set => Set(value, true); }
+        public bool isOn { get => _isOn; set => Set(value, true); }
 
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
         void Set(bool value, bool notify)
         {
-            if (m_IsOn == value) return;
-            m_IsOn = value;
+            if (_isOn == value) return;
+            _isOn = value;
             if (notify) onValueChanged.Invoke(value);
         }
 
@@ -77,38 +77,54 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Slider : Selectable
+    /// <summary>A horizontal slider: pressed or dragged, it takes the value at the pointer's place along its rect, min at the left, max at the right.</summary>
+    public class Slider : Selectable, IPointerDownHandler, IDragHandler
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 
-        [SerializeField] float m_MinValue;
-        [SerializeField] float m_MaxValue = 1f;
-        [SerializeField] bool m_WholeNumbers;
-        [SerializeField] float m_Value;
-        [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
-        [SerializeField] RectTransform m_HandleRect;
-        [SerializeField] RectTransform m_FillRect;
+        [SerializeField] float _minValue;
+        [SerializeField] float _maxValue = 1f;
+        [SerializeField] float _value;
+        [SerializeField] SliderEvent _onValueChanged = new SliderEvent();
+        [SerializeField] RectTransform _handleRect;
 
-        public RectTransform handleRect { get => m_HandleRect; set => m_HandleRect = value; }
-        public RectTransform fillRect { get => m_FillRect; set => m_FillRect = value; }
-        public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public RectTransform handleRect { get => _handleRect; set => _handleRect = value; }
+        public SliderEvent onValueChanged { get => _onValueChanged; set => _onValueChanged = value; }
 
-        // Changing the range or whole-number mode re-clamps the value (and reports a change).
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
-        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
+        // Changing the range re-clamps the value (and reports a change).
+        public float minValue { get => _minValue; set { _minValue = value; Set(_value, true); } }
+        public float maxValue { get => _maxValue; set { _maxValue = value; Set(_value, true); } }
 
-        public virtual float value { get => m_Value; set => Set(value, true); }
+        public virtual float value { get => _value; set => Set(value, true); }
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
         protected virtual void Set(float input, bool sendCallback)
         {
-            float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (m_WholeNumbers) v = Mathf.Round(v);
-            if (v == m_Value) return;
-            m_Value = v;
-            if (sendCallback) m_OnValueChanged.Invoke(v);
+            float v = Mathf.Clamp(input, _minValue, _maxValue);
+            if (v == _value) return;
+            _value = v;
+            if (sendCallback) _onValueChanged.Invoke(v);
+        }
+
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            if (CanPress(eventData)) SetFromPointer(eventData);
+        }
+
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+            if (CanPress(eventData)) SetFromPointer(eventData);
+        }
+
+        // The pointer's screen point taken into the rect through the camera of the raycaster that the press hit.
+        void SetFromPointer(PointerEventData eventData)
+        {
+            var rect = transform as RectTransform;
+            var module = eventData.pointerPressRaycast.module;
+            if (rect == null || !RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, eventData.position, module != null ? module.eventCamera : null, out var local)) return;
+            var area = rect.rect;
+            if (area.width > 0) value = Mathf.Lerp(_minValue, _maxValue, (local.x - area.xMin) / area.width);
         }
     }
 }

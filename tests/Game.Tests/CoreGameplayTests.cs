@@ -105,6 +105,7 @@ public class CoreGameplayTests : GameTest
 
             // The diary: one tab per diary, two pages each; the inventory tab has a clue note on its second page.
             var diary = Scenes.Add<DiaryManager>("Diary", ui);
+            ((RectTransform)diary.transform).anchoredPosition = new Vector2(-560, 280); // its buttons in the top left corner, off the play area
             Button DiaryButton(string name, Transform parent) { var b = Scenes.Add<Button>(name, parent); b.gameObject.AddComponent<Image>(); return b; }
             var diaryUI = Scenes.Obj("DiaryUI", diary.transform, false);
             Scenes.Set(diary, "_diaryUI", diaryUI);
@@ -323,9 +324,9 @@ public class CoreGameplayTests : GameTest
         InterfaceController.Instance.Tutorials.SkipAll();
         GoTo("rm_hall");
         inHall?.Invoke();
-        Click(GameObject.Find("map"));
+        PlayerClick(GameObject.Find("map"));
         Until(() => OnMap("rm_office").isActiveAndEnabled && !LockController.Instance.IsLocked, "the map open");
-        Click(OnMap("rm_office").transform.Find("Gate").gameObject);
+        PlayerClick(OnMap("rm_office").transform.Find("Gate"));
         Frames(60);
     }
 

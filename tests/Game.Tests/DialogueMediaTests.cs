@@ -187,7 +187,7 @@ public class DialogueMediaTests : GameTest
             info.SetActive(true);
         });
         Until(() => AnswerButton(0) != null, "the first answer");
-        Click(AnswerButton(0));
+        PlayerClick(AnswerButton(0));
         Until(() => Said == "Ann: Be brave.", "the second node");
         Frames();
         Assert.Equal(2, CharactersInfoController.Instance.GetValue(CHARACTERNAMES.Companion, CHARACTERTRAITS.Courage));
@@ -195,7 +195,7 @@ public class DialogueMediaTests : GameTest
         // Courage 2 opens the first answer; Trust 0 keeps the second one closed.
         Assert.NotNull(AnswerButton(0));
         Assert.Null(AnswerButton(1));
-        Click(AnswerButton(0));
+        PlayerClick(AnswerButton(0));
         Until(() => !DialogueManager.Instance.IsDialogueActive, "the dialogue's end");
         NoErrors();
     }

@@ -94,11 +94,11 @@ public partial class DorvaFenTests : MgTest
         PlayMg(name, s =>
         {
             var stage = Staged<DorvaFen.mg_cardfight.Scripts.MgCardFightStage>(name);
-            var table = Ui(stage, "Table");
+            var table = UiCanvas(stage.transform);
             var prefab = Piece<DorvaFen.mg_cardfight.Scripts.MgCardFightCard>(Scenes.Obj("Prefabs", table, false).transform, "Card");
             With(prefab, ("CardSettings", new DorvaFen.mg_cardfight.Scripts.CardSettings()), ("_image", Piece<Image>(prefab, "Image")), ("_pointerEnterHandler", Piece<PointerEnterHandler>(prefab, "Enter")),
                 ("_rectTransform", prefab.transform), ("_focusObject", Scenes.Obj("Focus", prefab.transform, false)));
-            zone = Piece<DorvaFen.mg_cardfight.Scripts.MgCardFightBaseZone>(table, "Zone");
+            zone = Piece<DorvaFen.mg_cardfight.Scripts.MgCardFightBaseZone>(table, "Zone", typeof(Image));
             With(zone, ("_playerBase", Piece<Transform>(zone, "PlayerBase")), ("_enemyBase", Piece<Transform>(zone, "EnemyBase")), ("_playerPointText", Piece<TMPro.TextMeshProUGUI>(zone, "PlayerPoint")),
                 ("_enemyPointText", Piece<TMPro.TextMeshProUGUI>(zone, "EnemyPoint")), ("_tempParent", table));
             hand = Piece<DorvaFen.mg_cardfight.Scripts.MgCardFightPlayerHand>(table, "PlayerHand");
@@ -108,9 +108,12 @@ public partial class DorvaFenTests : MgTest
                 ("_playerScoreText", Piece<TMPro.TextMeshProUGUI>(table, "PlayerScore")), ("_enemyScoreText", Piece<TMPro.TextMeshProUGUI>(table, "EnemyScore")));
             With(stage, ("_maxScore", 1), ("_battleManager", battle), ("_gameGroup", Piece<CanvasGroup>(stage, "Game")), ("_scoreTable", Piece<CanvasGroup>(stage, "Score")),
                 ("_main", Piece<Spine.Unity.SkeletonAnimation>(stage, "Dealer")));
+            // The table: the zone between the hands, the deck and the scores at the sides.
+            foreach (var (part, x, y) in new (string, float, float)[] { ("Zone", 0, 100), ("PlayerHand", 0, -200), ("EnemyHand", 0, 300), ("DeckAdd", 500, 0), ("DeckSpawn", 500, 0),
+                ("PlayerScore", -500, -200), ("EnemyScore", -500, 200) }) table.Find(part).localPosition = new Vector3(x, y);
         }, saved);
-        UnityEngine.EventSystems.ExecuteEvents.Execute(zone.gameObject, Pointer(zone.gameObject), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
-        Drag(hand._cards[0].gameObject, Vector2.zero, new Vector2(100, 100));
+        Unlocked();
+        PlayerDrag(hand._cards[0], zone);
         Wait(3f);
         AssertWon(name);
         NoErrors();
@@ -300,7 +303,8 @@ public partial class DorvaFenTests : MgTest
                 With(new DorvaFen.mg_fightwithghosts.Scripts.PathContainer(), ("_controlPoints", points)) }));
             gun = Piece<Transform>(stage, "Gun");
             gun.position = new Vector3(0, -3);
-            var shooting = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBallShootingController>(stage, "Shooting"), ("_distanceToTravel", 150), ("_spawnController", spawn),
+            // A shot travels 800 units: a miss leaves the screen (384 units above and below the camera), slow enough to meet the small balls.
+            var shooting = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBallShootingController>(stage, "Shooting"), ("_distanceToTravel", 800), ("_spawnController", spawn),
                 ("_gundEndTransform", gun), ("_inputArea", input = Piece<PointerEventsHandler>(stage, "Input")), ("_light", Piece<Image>(stage, "Light").gameObject),
                 ("_arrow", Piece<Image>(stage, "Arrow").gameObject), ("_arrowLight", Piece<Image>(stage, "ArrowLight")));
             game = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController>(stage, "Game"), ("_timeMoveToIndexPath", 2f), ("_gapBetweenBallsSize", 0.05f),

@@ -90,15 +90,16 @@ public class HOTests : GameTest
         Assert.Same(_ho, HOManager.CurrentHO);
         Assert.False(b.GetComponent<Collider2D>().enabled); // the second stage waits for the first
 
-        Down(a);
+        Unlocked();
+        PlayerClick(a);
         Until(() => b.GetComponent<Collider2D>().enabled, "the second stage");
         Assert.Equal(1, SaverAdapter.GetInt(Ho + "_0"));
-        Down(b);
+        PlayerClick(b);
         Until(() => HOManager.Instance.DialogWin.gameObject.activeSelf, "the win dialog");
         Assert.True(ReplayUnlocked);
         Assert.False(Won);
         Frames(60);
-        Click(HOManager.Instance.DialogWin.transform.Find("Ok"));
+        PlayerClick(HOManager.Instance.DialogWin.transform.Find("Ok"));
         Until(() => Won, "the win event");
         Assert.Null(HOManager.CurrentHO);
         NoErrors();

@@ -353,7 +353,7 @@ public partial class InteractivesTests
                 ("_dotWinObjects", new[] { Scenes.Obj("win0", t, false), Scenes.Obj("win1", t, false) }), ("_defaultState", zones.Take(2).ToArray()),
                 ("_winState", zones.Skip(2).ToArray()), ("_topLeftCorner", corner[0]), ("_bottomRightCorner", corner[1]) }) Scenes.Set(w, f, v);
         });
-        void Move(int dot, Vector3 to) { Down(dots[dot].gameObject); PointTo(to, 2); Down(dots[dot].gameObject); Frames(60); }
+        void Move(int dot, Vector3 to) { PointTo(dots[dot].transform.position, 1); Down(dots[dot].gameObject); PointTo(to, 2); Down(dots[dot].gameObject); Frames(60); }
         Move(0, new Vector3(0, 4));
         Assert.Equal(zones[0].position, dots[0].transform.position);
         Move(0, zones[2].position);

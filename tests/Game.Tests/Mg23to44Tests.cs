@@ -137,14 +137,19 @@ public partial class Mg01to44Tests : MgTest
             var row = new Utilities.ListWrapper<GameObject>();
             for (int x = 0; x < 3; x++) row.Add(Scenes.Obj("Cell" + x, stage.transform));
             figurine = Piece<MG.Criminalsymbols.FigurineController>(stage, "Figurine", typeof(SpriteRenderer), typeof(BoxCollider2D));
+            figurine.GetComponent<BoxCollider2D>().size = new Vector2(80, 80);
+            // The direction buttons around the figurine: up, down, left, right.
             var buttons = Many<MG.Criminalsymbols.DirectionButton>(stage, "Move", 4, typeof(SpriteRenderer), typeof(BoxCollider2D));
+            var around = new[] { Vector3.up, Vector3.down, Vector3.left, Vector3.right };
+            for (int i = 0; i < 4; i++) (buttons[i].transform.position, buttons[i].GetComponent<BoxCollider2D>().size) = (around[i] * 100, new Vector2(80, 80));
             right = buttons[3];
             With(figurine, ("_importantForWin", true), ("_winX", 2), ("_moveUp", buttons[0]), ("_moveDown", buttons[1]), ("_moveLeft", buttons[2]), ("_moveRight", right));
             With(stage, ("_figurines", new[] { figurine }), ("_map", new List<Utilities.ListWrapper<GameObject>> { row }));
         });
-        Click(figurine);
+        Unlocked();
+        PlayerClick(figurine);
         Assert.True(right.GetComponent<Collider2D>().enabled, "only the free direction is offered");
-        Click(right);
+        PlayerClick(right);
         AssertWon(name);
         NoErrors();
     }

@@ -311,15 +311,17 @@ public partial class Mg90to133Tests
         PlayMg("mg_subdueghoul", _ =>
         {
             var stage = Staged<MG.SubdueGhoul.MgSubdueGhoul>("mg_subdueghoul");
-            slider = Piece<Slider>(stage, "slider");
+            slider = Piece<Slider>(UiCanvas(stage.transform), "slider", typeof(Image));
+            ((RectTransform)slider.transform).sizeDelta = new Vector2(400, 40);
             MG.SubdueGhoul.SinewaveLine Line(string name) => With(Piece<MG.SubdueGhoul.SinewaveLine>(stage, name, typeof(LineRenderer)), ("_length", 1f), ("_pointsPerLength", 0.1f));
             With(stage, ("_parameters", new[] { new MG.SubdueGhoul.MgSubdueGhoul.ParameterData { MinMax = new Vector2(0, 5), Target = 2, ValueErrorRange = 0.1f,
                 Control = With(Piece<MG.SubdueGhoul.ValueSliderControl>(stage, "control"), ("_slider", slider)) } }), ("_sineWaveRenderer", Line("wave")), ("_sineWaveTargetRenderer", Line("target")));
         });
-        slider.value = 1;
+        Unlocked();
+        PlayerDrag(slider, SliderPoint(slider, 4));   // pressed at its middle (2.5) and dragged away from the target
         Frames(30);
         Assert.False(SaverAdapter.CommonPlayerGetBool("replay_unlocked_mg_subdueghoul"));
-        slider.value = 2;
+        PlayerDrag(slider, SliderPoint(slider, 2));
         Frames(60);
         Won("mg_subdueghoul");
     }

@@ -64,14 +64,24 @@ public partial class Mg90to133Tests : MgTest
         PlayMg("mg_opensafe", _ =>
         {
             var stage = Staged<MG.Opensafe.MmgOpensafeStage>("mg_opensafe");
-            s = Enumerable.Range(0, 2).Select(i => Piece<MG.Opensafe.MmgOpensafeSlider>(stage, "slider" + i, typeof(Slider))).ToArray();
+            // The sliders, 400 wide, one above the other in the stage's canvas; the safe's part first on each, so it hears
+            // the press before uGUI's Slider takes the pointer's value.
+            var ui = UiCanvas(stage.transform);
+            s = Enumerable.Range(0, 2).Select(i => Piece<MG.Opensafe.MmgOpensafeSlider>(ui, "slider" + i)).ToArray();
+            for (int i = 0; i < 2; i++)
+            {
+                s[i].gameObject.AddComponent<Slider>();
+                s[i].gameObject.AddComponent<Image>();
+                (((RectTransform)s[i].transform).anchoredPosition, ((RectTransform)s[i].transform).sizeDelta) = (new Vector2(0, 100 - 200 * i), new Vector2(400, 40));
+            }
             s[0].Dependencies = new[] { new MG.Opensafe.MmgOpensafeSlider.Dependency { Slider = s[1], Multiplier = 1 } };
             s[1].Dependencies = new MG.Opensafe.MmgOpensafeSlider.Dependency[0];
             With(stage, ("_sliders", s), ("_startState", new float[] { 0, 1 }), ("_winState", new float[] { 2, 3 }));
         });
-        Down(s[0].gameObject);
-        s[0].Slider.value = 2;
-        Up(s[0].gameObject);
+        Unlocked();
+        PlayerDrag(s[0], SliderPoint(s[0].Slider, 3));
+        Assert.Equal(4, s[1].Slider.value);   // pulled along from 1 by as much
+        PlayerDrag(s[0], SliderPoint(s[0].Slider, 2));
         Frames(30);
         Won("mg_opensafe");
     }

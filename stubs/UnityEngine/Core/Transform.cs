@@ -88,6 +88,15 @@ namespace UnityEngine
             var v = LocalPos + lr * Vector3.Scale(ls, p);
             return _parent == null ? v : _parent.TransformPoint(v);
         }
+        // TransformPoint on each point, each level's local position found once for all of them.
+        internal void TransformPoints(Vector3[] points)
+        {
+            for (var t = this; t != null; t = t._parent)
+            {
+                var local = t.LocalPos;
+                for (int i = 0; i < points.Length; i++) points[i] = local + t.lr * Vector3.Scale(t.ls, points[i]);
+            }
+        }
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             var v = Quaternion.Inverse(lr) * ((_parent == null ? p : _parent.InverseTransformPoint(p)) - LocalPos);
@@ -147,6 +156,27 @@ namespace UnityEngine
         }
 
         Vector2 ParentSize => _parent is RectTransform p ? p.rect.size : Vector2.zero;
+
+        // A root canvas covers the screen: its rect is driven, not set. An overlay one is sized to the screen in pixels and lies
+        // on it, so its world units are screen pixels. A camera one lies at Unity's default plane distance (100) in front of
+        // its camera and spans the camera's view in world units (Unity scales a pixel-sized rect to that; at the game's
+        // 1366x768 with orthographic size 384 the scale is 1). pivot is where the rect's pivot lies (in world space).
+        bool CoversScreen(out Vector3 pivot, out Vector2 size)
+        {
+            (pivot, size) = (default, default);
+            var canvas = (Canvas)gameObject.comps.Find(c => c is Canvas);
+            if (canvas == null || canvas.renderMode == RenderMode.WorldSpace || _parent != null && _parent.GetComponentInParent<Canvas>() != null) return false;
+            var cam = canvas.renderMode == RenderMode.ScreenSpaceCamera ? canvas.worldCamera : null;
+            if (cam == null)
+            {
+                size = new Vector2(Screen.width, Screen.height);
+                pivot = new Vector3(size.x * _pivot.x, size.y * _pivot.y, lp.z);
+                return true;
+            }
+            size = new Vector2(2f * cam.orthographicSize * Screen.width / Screen.height, 2f * cam.orthographicSize);
+            pivot = cam.transform.position + new Vector3((_pivot.x - 0.5f) * size.x, (_pivot.y - 0.5f) * size.y, 100f);
+            return true;
+        }
         // Where anchoredPosition (0,0) lies in the parent's local space.
         Vector2 AnchorReference
         {
@@ -161,7 +191,12 @@ namespace UnityEngine
 
         internal override Vector3 LocalPos
         {
-            get { var r = AnchorReference; return new Vector3(lp.x + r.x, lp.y + r.y, lp.z); }
+            get
+            {
+                if (CoversScreen(out var pivot, out _)) return _parent == null ? pivot : _parent.InverseTransformPoint(pivot);
+                var r = AnchorReference;
+                return new Vector3(lp.x + r.x, lp.y + r.y, lp.z);
+            }
             set { var r = AnchorReference; lp = new Vector3(value.x - r.x, value.y - r.y, value.z); }
         }
         public Vector2 anchoredPosition { get => lp; set => lp = new Vector3(value.x, value.y, lp.z); }
@@ -176,6 +211,7 @@ namespace UnityEngine
             {
                 var ps = ParentSize;
                 float w = _sizeDelta.x + (_anchorMax.x - _anchorMin.x) * ps.x, h = _sizeDelta.y + (_anchorMax.y - _anchorMin.y) * ps.y;
+                if (CoversScreen(out _, out var size)) (w, h) = (size.x, size.y);
                 return new Rect(-_pivot.x * w, -_pivot.y * h, w, h);
             }
         }
@@ -188,10 +224,11 @@ namespace UnityEngine
         public void GetWorldCorners(Vector3[] corners)
         {
             var r = rect;
-            corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin));
-            corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
-            corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
-            corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
+            corners[0] = new Vector3(r.xMin, r.yMin);
+            corners[1] = new Vector3(r.xMin, r.yMax);
+            corners[2] = new Vector3(r.xMax, r.yMax);
+            corners[3] = new Vector3(r.xMax, r.yMin);
+            TransformPoints(corners);
         }
     }
 }
