@@ -240,9 +240,9 @@ public class CoreGameplayTests : GameTest
         TutorialsOff();
         GoTo("rm_hall");
         inHall?.Invoke();
-        Click(GameObject.Find("map"));
+        PlayerClick(GameObject.Find("map"));
         Until(() => OnMap("rm_office").isActiveAndEnabled && !LockController.Instance.IsLocked, "the map open");
-        Click(OnMap("rm_office").transform.Find("Gate").gameObject);
+        PlayerClick(OnMap("rm_office").transform.Find("Gate"));
         Frames(60);
     }
 
