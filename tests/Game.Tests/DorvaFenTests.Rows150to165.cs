@@ -10,24 +10,25 @@ using Xunit;
 public partial class DorvaFenTests : MgTest
 {
     // ---- row 150: Marksmanship (cracks stage, then branching targets) ----
-    static MgMarksmenshipTarget Target(Component parent, string name, bool correct, params MgMarksmenshipTarget[] children) =>
-        With(Piece<MgMarksmenshipTarget>(parent, name, typeof(Image)), ("_isCorrect", correct), ("_childTargets", children), ("_image", null));
+    static MgMarksmenshipTarget Target(Component parent, string name, bool correct, float x, float y, params MgMarksmenshipTarget[] children) =>
+        With(At(Piece<MgMarksmenshipTarget>(parent, name, typeof(Image)), x, y), ("_isCorrect", correct), ("_childTargets", children), ("_image", null));
 
     static MgMarksmenshipTarget[] Marksmanship(string name)
     {
-        var mg = BuildMg<MgStagedManager>(name);
+        // Each target at its own place: the first stage's left, the fork above right, its branches below it.
+        var mg = UiMg<MgStagedManager>(name);
         var first = Stage<MgMarksmanshipFirstStage>(mg, "Stage1");
         var bomb = With(Piece<MgMarksmenshipBomb>(first, "Bomb"), ("_fullBomb", Scenes.Obj("Full", first.transform)), ("_emptyBomb", Scenes.Obj("Empty", first.transform, false)));
-        var target = Target(first, "Target", true);
+        var target = Target(first, "Target", true, -250, 0);
         var crack = With(Piece<MgMarksmenshipCrack>(first, "Crack"), ("_crackTarget", target));
         crack.gameObject.SetActive(false);
         With(first, ("_crackCount", 1), ("_setBombs", new List<MgMarksmenshipBomb> { bomb }), ("_setCracks", new List<MgMarksmenshipCrack> { crack }),
             ("_setTargets", new List<MgMarksmenshipTarget> { target }), ("_bombStepsContainers", new[] { new BombsStepsContainer { Steps = new() } }),
             ("_correctActionSteps", new List<ActionStep>()), ("_wrongActionSteps", new List<ActionStep>()));
         var second = Stage<DorvaFen.mg_marksmanship.Scripts.MgMarksmanshipMultipleWaysStage>(mg, "Stage2");
-        var good = Target(second, "Good", true);
-        var bad = Target(second, "Bad", false);
-        var fork = Target(second, "Fork", false, good, bad);
+        var good = Target(second, "Good", true, 150, -100);
+        var bad = Target(second, "Bad", false, 350, -100);
+        var fork = Target(second, "Fork", false, 250, 100, good, bad);
         With(second, ("_targets", new[] { fork, good, bad }), ("_onClickSteps", new List<ActionStep>()), ("_wrongClickSteps", new List<ActionStep>()));
         foreach (var t in new[] { target, fork, good, bad }) With(t, ("_image", t.GetComponent<Image>()));
         return new[] { target, fork, good, bad };
@@ -39,9 +40,10 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_marksmanship";
         MgMarksmenshipTarget[] targets = null;
         PlayMg(name, s => targets = Marksmanship(name));
+        Unlocked();
         foreach (var t in targets.Take(3))
         {
-            Click(t);
+            PlayerClick(t);
             Wait(0.5f);
         }
         AssertWon(name);
@@ -54,11 +56,12 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_marksmanship";
         MgMarksmenshipTarget[] targets = null;
         PlayMg(name, s => targets = Marksmanship(name));
-        Click(targets[0]);
+        Unlocked();
+        PlayerClick(targets[0]);
         Wait(0.5f);
-        Click(targets[1]);
+        PlayerClick(targets[1]);
         Assert.True(targets[3].gameObject.activeSelf);
-        Click(targets[3]);
+        PlayerClick(targets[3]);
         Wait(0.5f);
         Assert.False(targets[3].gameObject.activeSelf);   // reset: the branches are closed, the fork open again
         Assert.True(targets[1].GetComponent<Image>().raycastTarget);
@@ -75,18 +78,19 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem pick = null, patch = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesStage>(name);
-            DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem Item(string n, DorvaFen.mg_roadfrombranches.Scripts.ItemType type) =>
-                With(Piece<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem>(stage, n), ("_pointerEnterHandler", Piece<PointerEnterHandler>(stage, n + "Enter")),
+            var stage = UiStaged<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesStage>(name);
+            DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem Item(string n, DorvaFen.mg_roadfrombranches.Scripts.ItemType type, float x) =>
+                With(At(Piece<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem>(stage, n, typeof(Image)), x, -100), ("_pointerEnterHandler", Piece<PointerEnterHandler>(stage, n + "Enter")),
                     ("_itemInfo", new DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItemInfo()), ("_fade", Scenes.Obj(n + "Fade", stage.transform)),
                     ("_outline", Scenes.Obj(n + "Outline", stage.transform, false)), ("_pickImage", Scenes.Obj(n + "Image", stage.transform)), ("_itemType", type));
-            pick = Item("Pick", DorvaFen.mg_roadfrombranches.Scripts.ItemType.Pick);
-            patch = Item("Patch", DorvaFen.mg_roadfrombranches.Scripts.ItemType.Patch);
+            pick = Item("Pick", DorvaFen.mg_roadfrombranches.Scripts.ItemType.Pick, -200);
+            patch = Item("Patch", DorvaFen.mg_roadfrombranches.Scripts.ItemType.Patch, 200);
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_pickController", Piece<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesPickController>(stage, "Picker")),
                 ("_itemsInfo", new List<DorvaFen.mg_roadfrombranches.Scripts.ItemsInfo> { new() { PickItem = pick, PatchItem = patch } }));
         });
-        Click(pick);
-        Click(patch);
+        Unlocked();
+        PlayerClick(pick);
+        PlayerClick(patch);
         Wait(0.5f);
         AssertWon(name);
         NoErrors();
@@ -100,8 +104,8 @@ public partial class DorvaFenTests : MgTest
         PointerEventsHandler left = null;
         PlayMg(name, s =>
         {
-            var stage = Staged<DorvaFen.mg_sorcerersinterference.Scripts.SorcerersInterferenceStage>(name);
-            left = Piece<PointerEventsHandler>(stage, "Left", typeof(DorvaFen.mg_sorcerersinterference.Scripts.Arrow));
+            var stage = UiStaged<DorvaFen.mg_sorcerersinterference.Scripts.SorcerersInterferenceStage>(name);
+            left = At(Piece<PointerEventsHandler>(stage, "Left", typeof(DorvaFen.mg_sorcerersinterference.Scripts.Arrow), typeof(Image)), -200, -150);
             var input = With(new DorvaFen.mg_sorcerersinterference.Scripts.InputController(), ("_arrows", new List<PointerEventsHandler> { left }));
             var prefabs = Scenes.Obj("Prefabs", stage.transform, false);
             var cell = Piece<DorvaFen.mg_sorcerersinterference.Scripts.Cell>(prefabs.transform, "Cell");
@@ -118,8 +122,9 @@ public partial class DorvaFenTests : MgTest
             foreach (var f in new[] { "_main", "_handLeft", "_handRight", "_handLeftDown", "_handRightDown" })
                 With(stage, (f, Piece<Spine.Unity.SkeletonAnimation>(stage, f)));
         });
+        Unlocked();
         Wait(0.5f);
-        Click(left);
+        PlayerClick(left);
         AssertWon(name);
         NoErrors();
     }
@@ -127,9 +132,11 @@ public partial class DorvaFenTests : MgTest
     // ---- row 153: Story of sorrow ----
     static DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot[] StoryOfSorrow(string name, out DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem item)
     {
-        var stage = Staged<DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowStage>(name);
-        item = With(Piece<DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem>(stage, "Item"), ("_emptyGraphic", Piece<EmptyGraphic>(stage, "Graphic")));
-        var slots = Many<DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot>(stage, "Slot", 2);
+        var stage = UiStaged<DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowStage>(name);
+        // The item on its holder left, the slots right.
+        item = Piece<DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem>(At(Piece<RectTransform>(stage, "Holder"), -250, 0), "Item");
+        With(item, ("_emptyGraphic", Piece<EmptyGraphic>(item, "Graphic")));
+        var slots = Many<DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot>(stage, "Slot", 2).Select((slot, i) => At(slot, 100 + 150 * i, 0)).ToArray();
         foreach (var slot in slots) With(slot, ("_slot", Piece<Image>(slot, "Image")), ("_wrongLight", Piece<Image>(slot, "Wrong")));
         With(stage, ("_groups", new[] { With(new DorvaFen.mg_storyofsorrow.Scripts.Group(), ("_item", item)) }), ("_slots", slots),
             ("_items", Piece<CanvasGroup>(stage, "Items")), ("_wrongPlacement", new List<ActionStep>()), ("_baseZone", Piece<DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot>(stage, "Base")));
@@ -143,6 +150,7 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot[] slots = null;
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem item = null;
         PlayMg(name, s => slots = StoryOfSorrow(name, out item));
+        Unlocked();
         LazyDrop(item, slots[0]);
         AssertWon(name);
         NoErrors();
@@ -155,6 +163,7 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot[] slots = null;
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem item = null;
         PlayMg(name, s => slots = StoryOfSorrow(name, out item));
+        Unlocked();
         LazyDrop(item, slots[1]);
         Assert.True(slots[1].transform.Find("Wrong").gameObject.activeSelf);
         Wait(1.5f);
@@ -168,23 +177,22 @@ public partial class DorvaFenTests : MgTest
     static (DorvaFen.mg_tokoalas.Scripts.MgToKoalasMovingCharacter, Transform, DorvaFen.mg_tokoalas.Scripts.MgToKoalasCross) Maze<S>(MgManager mg, string stageName, float y, bool withCross)
         where S : AMgStageControllerBase
     {
+        // The maze's row at height y: the start left, a crossing in the middle, the end right.
         var stage = Stage<S>(mg, stageName);
-        var start = Piece<Transform>(stage, "Start");
-        start.position = new Vector3(0, y);
-        var end = Piece<BoxCollider2D>(stage, "End", typeof(DorvaFen.mg_tokoalas.Scripts.MgToKoalasMazeEnd));
+        var start = At(Piece<RectTransform>(stage, "Start"), -150, y);
+        var end = At(Piece<BoxCollider2D>(stage, "End", typeof(DorvaFen.mg_tokoalas.Scripts.MgToKoalasMazeEnd)), 150, y);
         end.isTrigger = true;
-        end.size = Vector2.one * 0.5f;
-        end.transform.position = new Vector3(3, y);
+        end.size = Vector2.one * 50;
         var body = Piece<Rigidbody2D>(stage, "Character", typeof(CircleCollider2D));
         body.bodyType = RigidbodyType2D.Kinematic;
-        body.GetComponent<CircleCollider2D>().radius = 0.1f;
-        var character = With(body.gameObject.AddComponent<DorvaFen.mg_tokoalas.Scripts.MgToKoalasMovingCharacter>(), ("_rigidbody", body), ("_image", Piece<Image>(stage, "Image")));
+        body.GetComponent<CircleCollider2D>().radius = 10;
+        var character = With(body.gameObject.AddComponent<DorvaFen.mg_tokoalas.Scripts.MgToKoalasMovingCharacter>(), ("_rigidbody", body), ("_image", At(Piece<Image>(body, "Image"), 0, 0, 40, 40)));
         var crosses = new List<DorvaFen.mg_tokoalas.Scripts.MgToKoalasCross>();
         if (withCross)
         {
-            var box = Piece<BoxCollider2D>(stage, "Cross");
+            var box = At(Piece<BoxCollider2D>(stage, "Cross"), 0, y);
             box.isTrigger = true;
-            box.transform.position = new Vector3(1.5f, y);
+            box.size = Vector2.one * 40;
             crosses.Add(With(box.gameObject.AddComponent<DorvaFen.mg_tokoalas.Scripts.MgToKoalasCross>(), ("_crossAngle", new DorvaFen.mg_tokoalas.Scripts.CrossAngle()), ("_collider", box)));
         }
         With(stage, ("_character", character), ("_crossesGroup", Piece<CanvasGroup>(stage, "Crosses")), ("_mazeStart", start), ("_mazeEnd", end.transform), ("_crosses", crosses));
@@ -192,12 +200,13 @@ public partial class DorvaFenTests : MgTest
         return (character, end.transform, crosses.FirstOrDefault());
     }
 
+    /// <summary>Presses on the character, moves the pointer to the world point, holds it there a second and releases.</summary>
     static void DragTo(Component character, Vector3 world)
     {
-        var data = Pointer(character.gameObject, CameraController.Instance.Camera.WorldToScreenPoint(world));
-        UnityEngine.EventSystems.ExecuteEvents.Execute(character.gameObject, data, UnityEngine.EventSystems.ExecuteEvents.dragHandler);
+        PlayerDown(character);
+        PointAt(world);
         Wait(1f);
-        UnityEngine.EventSystems.ExecuteEvents.Execute(character.gameObject, data, UnityEngine.EventSystems.ExecuteEvents.endDragHandler);
+        PlayerUp();
     }
 
     [Fact]
@@ -207,10 +216,11 @@ public partial class DorvaFenTests : MgTest
         (DorvaFen.mg_tokoalas.Scripts.MgToKoalasMovingCharacter character, Transform end, DorvaFen.mg_tokoalas.Scripts.MgToKoalasCross cross) first = default, second = default;
         PlayMg(name, s =>
         {
-            var mg = BuildMg<MgStagedManager>(name);
-            first = Maze<DorvaFen.mg_tokoalas.Scripts.MgToKoalasFirstStage>(mg, "Stage1", 0, true);
-            second = Maze<DorvaFen.mg_tokoalas.Scripts.MgToKoalasSecondStage>(mg, "Stage2", 5, false);
+            var mg = UiMg<MgStagedManager>(name);
+            first = Maze<DorvaFen.mg_tokoalas.Scripts.MgToKoalasFirstStage>(mg, "Stage1", 100, true);
+            second = Maze<DorvaFen.mg_tokoalas.Scripts.MgToKoalasSecondStage>(mg, "Stage2", -100, false);
         });
+        Unlocked();
         DragTo(first.character, first.end.position);
         Assert.Equal(90, first.cross.GetCrossAngle.CurrentAngle);   // the crossing turned as the character went through
         Wait(1f);
@@ -227,9 +237,9 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainContainer ring = null;
         PlayMg(name, s =>
         {
-            var mg = BuildMg<MgStagedManager>(name);
+            var mg = UiMg<MgStagedManager>(name);
             var stage = Stage<DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainStage>(mg);
-            ring = With(Piece<DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainContainer>(stage, "Ring"), ("_correctLight", Scenes.Obj("Correct", stage.transform, false)),
+            ring = With(At(Piece<DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainContainer>(stage, "Ring", typeof(Image)), 200, 0), ("_correctLight", Scenes.Obj("Correct", stage.transform, false)),
                 ("_wrongLight", Scenes.Obj("Wrong", stage.transform, false)), ("_innerCircle", Scenes.Obj("Inner", stage.transform)), ("_outerCircle", Scenes.Obj("Outer", stage.transform)),
                 ("_pointerEnterHandler", Piece<PointerEnterHandler>(stage, "Enter")));
             var line = With(new DorvaFen.mg_unknownvillain.Scripts.CharacterLine(), ("_lineVoice", AudioClip.Create("line", 100, 1, 1000, false)), ("_lineBbT", "line"));
@@ -239,8 +249,9 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_selectionController", new DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainSelectionController()), ("_turns", new List<DorvaFen.mg_unknownvillain.Scripts.Turn> { turn }),
                 ("_screens", Piece<CanvasGroup>(stage, "Screens")), ("_manager", mg));
         });
+        Unlocked();
         Wait(0.5f);
-        Click(ring);
+        PlayerClick(ring);
         AssertWon(name);
         NoErrors();
     }
@@ -253,15 +264,16 @@ public partial class DorvaFenTests : MgTest
         PointerEventsHandler hairpin = null;
         PlayMg(name, s =>
         {
-            var stage = Staged<DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage>(name);
-            hairpin = Piece<PointerEventsHandler>(stage, "Hairpin");
+            var stage = UiStaged<DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage>(name);
+            hairpin = At(Piece<PointerEventsHandler>(stage, "Hairpin", typeof(Image)), -200, -100);
             With(stage, ("_hairClip", hairpin), ("_cells", new[] { Piece<Transform>(stage, "Cell") }), ("_brooch", Piece<Transform>(stage, "Brooch")), ("_boltez", Piece<Transform>(stage, "Boltez")),
                 ("_well", Piece<Transform>(stage, "Well")), ("_hairClipGroup", Piece<CanvasGroup>(stage, "HairGroup")), ("_arrows", Piece<CanvasGroup>(stage, "Arrows")),
                 ("_cellsGroup", Piece<CanvasGroup>(stage, "Cells")), ("_cellsMoving", new AudioClip[1]));
         });
+        Unlocked();
         var angle = Newtonsoft.Json.JsonConvert.DeserializeObject<DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage.State>(SavedState(name).GetSerializedStageState(0)).CorrectAngles[0] * Mathf.Deg2Rad;
-        PointAt(new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * 3);   // the cell's angle, seen from the hairpin
-        Click(hairpin);
+        PlayerClick(hairpin);
+        PointAt(hairpin.transform.position + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * 200);   // the cell's angle, seen from the hairpin
         Wait(6f);
         AssertWon(name);
         NoErrors();
@@ -270,11 +282,16 @@ public partial class DorvaFenTests : MgTest
     // ---- row 157: Bypass trap ----
     static DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem[] BypassTrap(string name)
     {
-        var stage = Staged<DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapStage>(name);
-        var holes = Many<DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem>(stage, "Hole", 2);
+        var stage = UiStaged<DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapStage>(name);
+        var holes = Many<DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem>(stage, "Hole", 2).Select((hole, i) => At(hole, 300 * i - 150, 0)).ToArray();
         for (int i = 0; i < 2; i++)
-            With(holes[i], ("_isCorrect", i == 1), ("_spike", Piece<Image>(holes[i], "Spike")), ("_holeActive", Piece<Image>(holes[i], "Active")),
+        {
+            // A hole takes clicks through its empty graphic only; its spike and open look are pictures.
+            var (spike, active) = (Piece<Image>(holes[i], "Spike"), Piece<Image>(holes[i], "Active"));
+            spike.raycastTarget = active.raycastTarget = false;
+            With(holes[i], ("_isCorrect", i == 1), ("_spike", spike), ("_holeActive", active),
                 ("_spikeTopPosition", Piece<Transform>(holes[i], "Top")), ("_emptyGraphic", Piece<EmptyGraphic>(holes[i], "Graphic")));
+        }
         With(stage, ("_clickItems", holes), ("_dangerScreen", Piece<Image>(stage, "Danger")), ("_back", Piece<Image>(stage, "Back")));
         return holes;
     }
@@ -285,7 +302,8 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_bypasstrap";
         DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem[] holes = null;
         PlayMg(name, _ => holes = BypassTrap(name));
-        Click(holes[1]);
+        Unlocked();
+        PlayerClick(holes[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -296,14 +314,15 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_bypasstrap";
         DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem[] holes = null;
         PlayMg(name, _ => holes = BypassTrap(name));
-        Click(holes[0]);
+        Unlocked();
+        PlayerClick(holes[0]);
         Wait(0.3f);
         Assert.False(holes[1].transform.Find("Active").gameObject.activeSelf);   // the spikes are out
         Wait(2.5f);
         Assert.True(holes[1].transform.Find("Active").gameObject.activeSelf);    // reset: holes open again
         Assert.False(PlayerInfo.Instance.IsEventDone(name, "win_" + name));
         Assert.False(LockController.Instance.IsLocked);
-        Click(holes[1]);
+        PlayerClick(holes[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -316,9 +335,9 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mmg_curiosities.Scripts.Slot[] slots = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<DorvaFen.mmg_curiosities.Scripts.MmgCuriositiesStage>(name);
+            var stage = UiStaged<DorvaFen.mmg_curiosities.Scripts.MmgCuriositiesStage>(name);
             var pieces = Many<DorvaFen.mmg_curiosities.Scripts.Piece>(stage, "Piece", 2);
-            slots = Many<DorvaFen.mmg_curiosities.Scripts.Slot>(stage, "Slot", 2);
+            slots = Many<DorvaFen.mmg_curiosities.Scripts.Slot>(stage, "Slot", 2, typeof(Image)).Select((slot, i) => At(slot, 300 * i - 150, 0)).ToArray();
             for (int i = 0; i < 2; i++)
             {
                 With(pieces[i], ("_xIndex", i));
@@ -327,8 +346,9 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_setSlots", slots.ToList()), ("_setPieces", pieces.ToList()), ("_setPieceManager", With(Piece<DorvaFen.mmg_curiosities.Scripts.PieceManager>(stage, "Manager"),
                 ("_frontLayer", stage.transform), ("_pieceLayer", stage.transform))));
         });
-        Down(slots[0].gameObject);
-        Down(slots[1].gameObject);
+        Unlocked();
+        PlayerClick(slots[0]);
+        PlayerClick(slots[1]);
         Wait(1.2f);
         AssertWon(name);
         NoErrors();
@@ -342,18 +362,18 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mmg_improvealtar.Scripts.Figure figure = null;
         PlayMg(name, s =>
         {
-            var stage = Staged<DorvaFen.mmg_improvealtar.Scripts.MmgImproveAltarStageController>(name);
-            var corners = Many<DorvaFen.mmg_improvealtar.Scripts.Corner>(stage, "Corner", 2);
-            corners[1].transform.localPosition = new Vector3(100, 0);
+            var stage = UiStaged<DorvaFen.mmg_improvealtar.Scripts.MmgImproveAltarStageController>(name);
+            var corners = Many<DorvaFen.mmg_improvealtar.Scripts.Corner>(stage, "Corner", 2).Select((corner, i) => At(corner, 200 * i - 100, 0)).ToArray();
             var blue = DorvaFen.mmg_improvealtar.Scripts.FigureType.Blue;
             var none = DorvaFen.mmg_improvealtar.Scripts.FigureType.None;
             With(corners[0], ("_cornerInfo", new DorvaFen.mmg_improvealtar.Scripts.CornerInfo { StartFigureType = blue, CorrectFigureType = none }), ("_endCorners", new List<DorvaFen.mmg_improvealtar.Scripts.Corner> { corners[1] }));
             With(corners[1], ("_cornerInfo", new DorvaFen.mmg_improvealtar.Scripts.CornerInfo { StartFigureType = none, CorrectFigureType = blue }), ("_endCorners", new List<DorvaFen.mmg_improvealtar.Scripts.Corner> { corners[0] }));
-            figure = With(Piece<DorvaFen.mmg_improvealtar.Scripts.Figure>(stage, "Figure"), ("_particle", Piece<ParticleSystem>(stage, "Particle")), ("_outline", Scenes.Obj("Outline", stage.transform, false)), ("_figureType", blue));
+            figure = With(At(Piece<DorvaFen.mmg_improvealtar.Scripts.Figure>(stage, "Figure", typeof(Image)), -100, 0), ("_particle", Piece<ParticleSystem>(stage, "Particle")), ("_outline", Scenes.Obj("Outline", stage.transform, false)), ("_figureType", blue));
             With(stage, ("_figures", With(Piece<DorvaFen.mmg_improvealtar.Scripts.FiguresController>(stage, "Figures"), ("_corners", corners.ToList()),
                 ("_figures", new List<DorvaFen.mmg_improvealtar.Scripts.Figure> { figure }), ("_speed", 1f))), ("_crystal", Piece<CanvasGroup>(stage, "Crystal")));
         });
-        DragBy(figure.gameObject, new Vector2(20, 0), new Vector2(20, 0));
+        Unlocked();
+        PlayerDrag(figure, ScreenPoint(figure) + new Vector2(100, 0));
         Wait(1f);
         AssertWon(name);
         NoErrors();
@@ -367,12 +387,13 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mmg_portalsetup.Scripts.MmgPortalSetupLens lens = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<DorvaFen.mmg_portalsetup.Scripts.MmgPortalSetupStage>(name);
-            lens = With(Piece<DorvaFen.mmg_portalsetup.Scripts.MmgPortalSetupLens>(stage, "Lens"), ("_rotationPoint", Piece<Transform>(stage, "Point")),
+            var stage = UiStaged<DorvaFen.mmg_portalsetup.Scripts.MmgPortalSetupStage>(name);
+            lens = With(At(Piece<DorvaFen.mmg_portalsetup.Scripts.MmgPortalSetupLens>(stage, "Lens", typeof(Image)), -200, 0), ("_rotationPoint", Piece<Transform>(stage, "Point")),
                 ("_rayGroups", new DorvaFen.mmg_portalsetup.Scripts.RayGroup[0]));
             With(stage, ("_rotationAngle", 90), ("_lensSequence", new[] { With(new DorvaFen.mmg_portalsetup.Scripts.LensGroup(), ("_lens", lens), ("_correctAngle", 90)) }));
         });
-        Click(lens);
+        Unlocked();
+        PlayerClick(lens);
         AssertWon(name);
         NoErrors();
     }
@@ -385,15 +406,20 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mmg_proof.Scripts.PuzzleGroup[] groups = null;
         PlayMg(name, s =>
         {
-            var stage = Staged<DorvaFen.mmg_proof.Scripts.MmgProofStage>(name);
-            groups = Enumerable.Range(0, 2).Select(i => With(new DorvaFen.mmg_proof.Scripts.PuzzleGroup(),
-                ("_button", With(Piece<DorvaFen.mmg_proof.Scripts.MmgProofPhoneButton>(stage, "Button" + i), ("_add", Piece<Image>(stage, "Add" + i)))),
-                ("_piece", With(Piece<DorvaFen.mmg_proof.Scripts.MmgProofPiece>(stage, "Piece" + i), ("_image", Piece<Image>(stage, "PieceImage" + i)))),
-                ("_slot", With(Piece<DorvaFen.mmg_proof.Scripts.MmgProofSlot>(stage, "Slot" + i), ("_item", Piece<Image>(stage, "Item" + i)))),
-                ("_page", Piece<CanvasGroup>(stage, "Page" + i)))).ToArray();
+            var stage = UiStaged<DorvaFen.mmg_proof.Scripts.MmgProofStage>(name);
+            // A row a group: the phone's page button left, the clue, its slot right.
+            groups = Enumerable.Range(0, 2).Select(i =>
+            {
+                var button = At(Piece<DorvaFen.mmg_proof.Scripts.MmgProofPhoneButton>(stage, "Button" + i, typeof(Image)), -350, 100 - 200 * i);
+                var piece = At(Piece<DorvaFen.mmg_proof.Scripts.MmgProofPiece>(stage, "Piece" + i), -150, 100 - 200 * i);
+                var slot = At(Piece<DorvaFen.mmg_proof.Scripts.MmgProofSlot>(stage, "Slot" + i, typeof(Image)), 200, 100 - 200 * i);
+                return With(new DorvaFen.mmg_proof.Scripts.PuzzleGroup(), ("_button", With(button, ("_add", Piece<Image>(button, "Add")))),
+                    ("_piece", With(piece, ("_image", Piece<Image>(piece, "Image")))), ("_slot", With(slot, ("_item", Piece<Image>(slot, "Item")))), ("_page", Piece<CanvasGroup>(stage, "Page" + i)));
+            }).ToArray();
             With(stage, ("_puzzleGroups", groups), ("_phone", Piece<CanvasGroup>(stage, "Phone")));
         });
-        Click(groups[1].GetButton);
+        Unlocked();
+        PlayerClick(groups[1].GetButton);
         Wait(1f);
         Assert.True(groups[1].GetPage.gameObject.activeSelf);
         foreach (var g in groups.Reverse()) LazyDrop(g.GetPiece, g.GetSlot);
@@ -409,13 +435,22 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mmg_restorepaintings.Scripts.SwapContainer[] frames = null;
         PlayMg(name, s =>
         {
-            var stage = Staged<DorvaFen.mmg_restorepaintings.Scripts.MmgRestorePaintingsStage>(name);
-            frames = Enumerable.Range(0, 2).Select(i => new DorvaFen.mmg_restorepaintings.Scripts.SwapContainer { CorrectIndex = 1 - i,
-                SwapItem = With(Piece<DorvaFen.mmg_restorepaintings.Scripts.MmgRestorePaintingSwapItem>(stage, "Fragment" + i), ("_image", Piece<Image>(stage, "FragmentImage" + i))),
-                Container = With(Piece<DorvaFen.mmg_restorepaintings.Scripts.MmgRestorePaintingsContainer>(stage, "Frame" + i), ("_swapItemBase", Piece<Transform>(stage, "Base" + i)),
-                    ("_painting", Piece<Image>(stage, "Painting" + i))) }).ToArray();
+            var stage = UiStaged<DorvaFen.mmg_restorepaintings.Scripts.MmgRestorePaintingsStage>(name);
+            // Two frames side by side: the painting, over it the base its fragment lies on.
+            DorvaFen.mmg_restorepaintings.Scripts.MmgRestorePaintingsContainer Frame(int i)
+            {
+                var frame = At(Piece<DorvaFen.mmg_restorepaintings.Scripts.MmgRestorePaintingsContainer>(stage, "Frame" + i), 300 * i - 150, 0);
+                return With(frame, ("_painting", Piece<Image>(frame, "Painting")), ("_swapItemBase", Piece<Transform>(frame, "Base")));
+            }
+            DorvaFen.mmg_restorepaintings.Scripts.MmgRestorePaintingSwapItem Fragment(int i)
+            {
+                var fragment = At(Piece<DorvaFen.mmg_restorepaintings.Scripts.MmgRestorePaintingSwapItem>(stage, "Fragment" + i), 0, 0, 60, 60);
+                return With(fragment, ("_image", Piece<Image>(fragment, "Image")));
+            }
+            frames = Enumerable.Range(0, 2).Select(i => new DorvaFen.mmg_restorepaintings.Scripts.SwapContainer { CorrectIndex = 1 - i, SwapItem = Fragment(i), Container = Frame(i) }).ToArray();
             With(stage, ("_swapContainers", frames), ("_tempParent", stage.transform), ("_paintings", Piece<CanvasGroup>(stage, "Paintings")));
         });
+        Unlocked();
         LazyDrop(frames[0].SwapItem, frames[1].Container);   // the fragment there is picked up in exchange
         DropOn(frames[0].Container);
         AssertWon(name);
@@ -430,16 +465,17 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mmg_suitcaselock.Scripts.MmgSuitcaseLockSwapItem[] items = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<DorvaFen.mmg_suitcaselock.Scripts.MmgSuitcaseLockStage>(name);
-            var containers = Enumerable.Range(0, 2).Select(i => Scenes.Obj("Container" + i, stage.transform)).ToArray();
-            items = containers.Select(c => With(Piece<DorvaFen.mmg_suitcaselock.Scripts.MmgSuitcaseLockSwapItem>(c.transform, "Item"),
-                ("_image", Piece<Image>(c.transform, "Image")), ("_info", new DorvaFen.mmg_suitcaselock.Scripts.SwapItemInfo()),
-                ("_correctLight", Scenes.Obj("Correct", c.transform, false)), ("_highLight", Scenes.Obj("High", c.transform, false)))).ToArray();
+            var stage = UiStaged<DorvaFen.mmg_suitcaselock.Scripts.MmgSuitcaseLockStage>(name);
+            var containers = Enumerable.Range(0, 2).Select(i => At(Piece<RectTransform>(stage, "Container" + i), 300 * i - 150, 0).gameObject).ToArray();
+            items = containers.Select(c => Piece<DorvaFen.mmg_suitcaselock.Scripts.MmgSuitcaseLockSwapItem>(c.transform, "Item")).Select(item => With(item,
+                ("_image", Piece<Image>(item, "Image")), ("_info", new DorvaFen.mmg_suitcaselock.Scripts.SwapItemInfo()),
+                ("_correctLight", Scenes.Obj("Correct", item.transform, false)), ("_highLight", Scenes.Obj("High", item.transform, false)))).ToArray();
             With(stage, ("_swapItemsGroup", Piece<CanvasGroup>(stage, "Group")), ("_swapItemContainers", Enumerable.Range(0, 2).Select(i =>
                 new DorvaFen.mmg_suitcaselock.Scripts.SwapItemContainer { Container = containers[i], CorrectIndex = 1 - i }).Select((c, i) => With(c, ("_swapItem", items[i]))).ToArray()));
         });
-        Click(items[0]);
-        Click(items[1]);
+        Unlocked();
+        PlayerClick(items[0]);
+        PlayerClick(items[1]);
         Wait(1f);
         AssertWon(name);
         NoErrors();
@@ -453,15 +489,16 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens lens = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<DorvaFen.mmg_sunrays.Scripts.MmgSunraysStage>(name);
-            lens = With(Piece<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens>(stage, "Lens"), ("_rotationPoint", Piece<Transform>(stage, "Point")),
+            var stage = UiStaged<DorvaFen.mmg_sunrays.Scripts.MmgSunraysStage>(name);
+            lens = With(At(Piece<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens>(stage, "Lens", typeof(Image)), -200, 0), ("_rotationPoint", Piece<Transform>(stage, "Point")),
                 ("_lensInfo", new DorvaFen.mmg_sunrays.Scripts.MmgSunraysLensInfo()), ("_lensRotations", new List<DorvaFen.mmg_sunrays.Scripts.LensRotation>()));
             var rotation = With(Piece<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLensRotationController>(stage, "Rotation"),
                 ("_lensConditions", new List<DorvaFen.mmg_sunrays.Scripts.LensCondition>()), ("_turnSequences", new List<DorvaFen.mmg_sunrays.Scripts.TurnSequence> {
                     new() { Lens = lens, CorrectAngles = new() { 90 }, FlowerDim = Piece<CanvasGroup>(stage, "Dim"), FlowerLit = Piece<CanvasGroup>(stage, "Lit") } }));
             With(stage, ("_rotationController", rotation), ("_lenses", new List<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens> { lens }));
         });
-        Click(lens);
+        Unlocked();
+        PlayerClick(lens);
         Wait(1f);
         AssertWon(name);
         NoErrors();
@@ -475,16 +512,17 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mmg_thereminplaying.Scripts.MmgThereminPlayingArrow[] arrows = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<DorvaFen.mmg_thereminplaying.Scripts.MmgThereminPlayingStage>(name);
-            arrows = Many<DorvaFen.mmg_thereminplaying.Scripts.MmgThereminPlayingArrow>(stage, "Arrow", 2);
+            var stage = UiStaged<DorvaFen.mmg_thereminplaying.Scripts.MmgThereminPlayingStage>(name);
+            arrows = Many<DorvaFen.mmg_thereminplaying.Scripts.MmgThereminPlayingArrow>(stage, "Arrow", 2, typeof(Image)).Select((arrow, i) => At(arrow, 300 * i - 150, -150)).ToArray();
             for (int i = 0; i < 2; i++) With(arrows[i], ("_arrowType", (DorvaFen.mmg_thereminplaying.Scripts.ArrowType)i), ("_wrongArrow", Scenes.Obj("Wrong" + i, stage.transform, false)));
             With(stage, ("_clickArrows", arrows.ToList()), ("_arrows", new List<GameObject> { Scenes.Obj("Shown0", stage.transform, false), Scenes.Obj("Shown1", stage.transform, false) }),
                 ("_arrowSequence", new List<DorvaFen.mmg_thereminplaying.Scripts.ArrowType> { DorvaFen.mmg_thereminplaying.Scripts.ArrowType.Right, DorvaFen.mmg_thereminplaying.Scripts.ArrowType.Left }),
                 ("_clickArrowsGroup", Piece<CanvasGroup>(stage, "Group")), ("_finalMelody", AudioClip.Create("melody", 100, 1, 1000, false)));
         });
-        Click(arrows[1]);
+        Unlocked();
+        PlayerClick(arrows[1]);
         Wait(0.5f);
-        Click(arrows[0]);
+        PlayerClick(arrows[0]);
         AssertWon(name);
         NoErrors();
     }

@@ -10,53 +10,50 @@ using Xunit;
 public partial class DorvaFenTests : MgTest
 {
     // ---- shared builders ----
-    /// <summary>A click-to-pick-up ("lazy") drag: click the piece, point at the target (pointer enter), press there.</summary>
+    /// <summary>A staged mini-game mgName (manager MgStagedManager) with its first stage S, its root in a canvas of its scene: these games are UI.</summary>
+    static S UiStaged<S>(string mgName) where S : AMgStageControllerBase => Stage<S>(UiMg<MgStagedManager>(mgName));
+
+    /// <summary>The mini-game root mgName with manager T (as BuildMg), in a canvas of its scene.</summary>
+    static T UiMg<T>(string mgName) where T : MgManager => BuildMg<T>(mgName, UiCanvas(null));
+
+    /// <summary>Lays UI piece c out at (x, y) from its parent's centre, w by h; returns c.</summary>
+    static T At<T>(T c, float x, float y, float w = 100, float h = 100) where T : Component
+    {
+        var rect = (RectTransform)c.transform;
+        (rect.anchoredPosition, rect.sizeDelta) = (new Vector2(x, y), new Vector2(w, h));
+        return c;
+    }
+
+    /// <summary>A click-to-pick-up ("lazy") drag: click the piece, point at the target, press there.</summary>
     static void LazyDrop(Component piece, Component target)
     {
-        Click(piece);
+        PlayerClick(piece);
         DropOn(target);
     }
 
+    /// <summary>Points at target (hovering hoverFrames more) and presses there: the press that puts down what the player carries.</summary>
     static void DropOn(Component target, int hoverFrames = 0)
     {
         Frames(2);
-        UnityEngine.EventSystems.ExecuteEvents.Execute(target.gameObject, Pointer(target.gameObject), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
-        Frames(hoverFrames);
-        StandIn.Engine.PointerPressed = true;
-        Frames(2);
-        StandIn.Engine.PointerPressed = false;
+        StandIn.Engine.PointerPosition = ScreenPoint(target);
+        Frames(1 + hoverFrames);
+        Press();
         Frames(2);
     }
 
-    /// <summary>A drag of target sending the given deltas as drag events, then its end.</summary>
-    static void DragBy(GameObject target, params Vector2[] deltas)
+    /// <summary>Points at a world point and clicks there.</summary>
+    static void ClickAt(Vector3 world)
     {
-        var data = Pointer(target);
-        data.pointerDrag = target;
-        UnityEngine.EventSystems.ExecuteEvents.Execute(target, data, UnityEngine.EventSystems.ExecuteEvents.beginDragHandler);
-        foreach (var d in deltas)
-        {
-            data.delta = d;
-            data.position += d;
-            UnityEngine.EventSystems.ExecuteEvents.Execute(target, data, UnityEngine.EventSystems.ExecuteEvents.dragHandler);
-            Frames();
-        }
-        UnityEngine.EventSystems.ExecuteEvents.Execute(target, data, UnityEngine.EventSystems.ExecuteEvents.endDragHandler);
-    }
-
-    /// <summary>A UI root (RectTransform) under parent, so the objects built under it are UI objects.</summary>
-    static Transform Ui(Component parent, string name)
-    {
-        var ui = new GameObject(name, typeof(RectTransform));
-        ui.transform.SetParent(parent.transform, false);
-        return ui.transform;
+        PointAt(world);
+        Frames();
+        Press();
     }
 
     static T Trigger<T>(Transform parent, string name, Vector3 position) where T : Collider2D
     {
         var c = Piece<T>(parent, name);
         c.isTrigger = true;
-        c.transform.position = position;
+        c.transform.localPosition = position;
         return c;
     }
 
@@ -68,13 +65,14 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_album_7.Scripts.MgAlbumSevenPuzzlePiece piece = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<DorvaFen.mg_album_7.Scripts.MgAlbumSevenStage>(name);
-            piece = Piece<DorvaFen.mg_album_7.Scripts.MgAlbumSevenPuzzlePiece>(stage, "Piece");
+            var stage = UiStaged<DorvaFen.mg_album_7.Scripts.MgAlbumSevenStage>(name);
+            piece = At(Piece<DorvaFen.mg_album_7.Scripts.MgAlbumSevenPuzzlePiece>(stage, "Piece", typeof(Image)), -200, 0);
             var info = With(new DorvaFen.mg_album_7.Scripts.PuzzlePieceInfo(), ("_startAngle", 300));
             With(piece, ("_puzzlePieceInfo", info), ("_pointerEnterHandler", Piece<PointerEnterHandler>(piece, "Enter")));
             With(stage, ("_puzzlePieces", new List<DorvaFen.mg_album_7.Scripts.MgAlbumSevenPuzzlePiece> { piece }), ("_puzzle", Piece<CanvasGroup>(stage, "Puzzle")));
         });
-        Click(piece);
+        Unlocked();
+        PlayerClick(piece);
         Wait(1.2f);
         AssertWon(name);
         NoErrors();
@@ -127,25 +125,24 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_castlescheme.Scripts.MgCastleSchemePiece piece = null;
         PlayMg(name, s =>
         {
-            var stage = Staged<DorvaFen.mg_castlescheme.Scripts.MgCastleSchemeStage>(name);
-            var ui = Ui(stage, "Scheme");
-            var slots = new[] { 0f, 2f }.Select((x, i) => Trigger<BoxCollider2D>(ui, "Slot" + i, new Vector3(x, 0)).gameObject.AddComponent<DorvaFen.mg_castlescheme.Scripts.MgCastleSchemeSlot>()).ToArray();
-            Trigger<BoxCollider2D>(ui, "Wall", new Vector3(3.5f, 0));
-            var add = Piece<Image>(ui, "Add");
-            add.rectTransform.sizeDelta = Vector2.one * 0.5f;   // the scheme's scale: slots 2 units apart
-            piece = With(Piece<DorvaFen.mg_castlescheme.Scripts.MgCastleSchemePiece>(ui, "Piece", typeof(CircleCollider2D), typeof(Rigidbody2D)), ("_add", add));
+            var stage = UiStaged<DorvaFen.mg_castlescheme.Scripts.MgCastleSchemeStage>(name);
+            // Two slots 200 apart and a wall; their triggers are small marks at their centres, the piece's picture is larger.
+            var slots = new[] { 0f, 200f }.Select((x, i) => Trigger<BoxCollider2D>(stage.transform, "Slot" + i, new Vector3(x, 0)).gameObject.AddComponent<DorvaFen.mg_castlescheme.Scripts.MgCastleSchemeSlot>()).ToArray();
+            foreach (var slot in slots) slot.GetComponent<BoxCollider2D>().size = Vector2.one * 20;
+            Trigger<BoxCollider2D>(stage.transform, "Wall", new Vector3(350, 0)).size = new Vector2(20, 200);
+            piece = At(Piece<DorvaFen.mg_castlescheme.Scripts.MgCastleSchemePiece>(stage, "Piece", typeof(Image), typeof(CircleCollider2D), typeof(Rigidbody2D)), 0, 0, 80, 80);
+            var add = Piece<Image>(piece, "Add");
+            add.rectTransform.sizeDelta = Vector2.one * 50;   // a move shorter than half its width is a tap
+            With(piece, ("_add", add));
             piece.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-            piece.GetComponent<CircleCollider2D>().radius = 0.1f;
+            piece.GetComponent<CircleCollider2D>().radius = 10;
             With(stage, ("_pieceGroups", new[] { With(new DorvaFen.mg_castlescheme.Scripts.PieceGroup(), ("_piece", piece), ("_correctSlotId", 1)) }), ("_slots", slots),
-                ("_slotsGroup", Piece<CanvasGroup>(stage, "Slots")), ("_pieceMovementSpeed", 6f));
+                ("_slotsGroup", Piece<CanvasGroup>(stage, "Slots")), ("_pieceMovementSpeed", 600f));
         });
-        PointAt(Vector3.zero);
-        Click(piece);
+        Unlocked();
+        ClickAt(piece.transform.position + new Vector3(30, 30));       // on the piece's picture, off the slot's mark
         Frames(2);
-        PointAt(new Vector3(2, 0));   // flicked to the right
-        StandIn.Engine.PointerPressed = true;
-        Frames(2);
-        StandIn.Engine.PointerPressed = false;
+        ClickAt(piece.transform.position + new Vector3(150, 30));      // flicked to the right
         Wait(1f);
         AssertWon(name);
         NoErrors();
@@ -160,37 +157,40 @@ public partial class DorvaFenTests : MgTest
         PointerEventsHandler back = null;
         PlayMg(name, s =>
         {
-            var stage = Staged<DorvaFen.mg_coindistribution.Scripts.MgCoinDistributionStage>(name);
-            var ui = Ui(stage, "Field");
-            back = Piece<PointerEventsHandler>(ui, "Back");
-            ((RectTransform)back.transform).sizeDelta = Vector2.one * 400;
-            var aimImage = Piece<Image>(ui, "AimImage");
-            aimImage.rectTransform.sizeDelta = Vector2.one * 20;
-            sliders = Many<Slider>(ui, "Slider", 3);
-            var target = With(new DorvaFen.mg_coindistribution.Scripts.TargetGroup { EndSteps = new() }, ("Target", Piece<Transform>(ui, "Target")), ("_windDirection", 1));
-            With(stage, ("_sliders", sliders), ("_aim", With(Piece<DorvaFen.mg_coindistribution.Scripts.MgCoinDistributionAim>(ui, "Aim"), ("_image", aimImage))), ("_targetGroups", new[] { target }),
-                ("_backInput", back), ("_stageGroup", Piece<CanvasGroup>(stage, "Group")), ("_windBarFill", Piece<Image>(Ui(stage, "WindBar"), "Fill")),
+            var stage = UiStaged<DorvaFen.mg_coindistribution.Scripts.MgCoinDistributionStage>(name);
+            // The field (the back, 400 square, the aim on it) at the centre, the sliders right of it, the wind bar above.
+            back = At(Piece<PointerEventsHandler>(stage, "Back", typeof(Image)), 0, 0, 400, 400);
+            var aim = Piece<DorvaFen.mg_coindistribution.Scripts.MgCoinDistributionAim>(stage, "Aim");
+            var aimImage = At(Piece<Image>(aim, "Image"), 0, 0, 20, 20);
+            aimImage.raycastTarget = false;   // a mark over the back, which takes the throw
+            sliders = Many<Slider>(stage, "Slider", 3, typeof(Image));
+            for (int i = 0; i < 3; i++) At(sliders[i], 400, 100 - 100 * i, 200, 30);
+            var target = With(new DorvaFen.mg_coindistribution.Scripts.TargetGroup { EndSteps = new() }, ("Target", Piece<Transform>(stage, "Target")), ("_windDirection", 1));
+            With(stage, ("_sliders", sliders), ("_aim", With(aim, ("_image", aimImage))), ("_targetGroups", new[] { target }),
+                ("_backInput", back), ("_stageGroup", Piece<CanvasGroup>(stage, "Group")), ("_windBarFill", Piece<Image>(At(Piece<RectTransform>(stage, "WindBar"), 0, 280, 300, 20), "Fill")),
                 ("_windAnimations", new[] { new DorvaFen.mg_coindistribution.Scripts.WindAnimations { RightWindAnimations = new(), LeftWindAnimations = new() } }));
         });
-        sliders[0].value = 0.5f;   // up to the target's height
-        sliders[1].value = 0.5f;   // across to it
-        Click(back);
+        Unlocked();
+        PlayerDrag(sliders[0], SliderPoint(sliders[0], 0.5f));   // up to the target's height
+        PlayerDrag(sliders[1], SliderPoint(sliders[1], 0.5f));   // across to it
+        PlayerClick(back);
         AssertWon(name);
         NoErrors();
     }
 
     // ---- row 138: Constance's story (two stages: story, then swaps) ----
-    static (PointerEventsHandler next, DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItem[] items) StoryStage<S>(MgManager mg, string stageName, object animationNames)
+    static (PointerEventsHandler next, DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItem[] items) StoryStage<S>(MgManager mg, string stageName, object animationNames, float y)
         where S : AMgStageControllerBase
     {
+        // The pictures side by side at height y, the next-line button right of them.
         var stage = Stage<S>(mg, stageName);
         var swap = With(Piece<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapController>(stage, "Swap"), ("_tempParent", stage.transform), ("_wrongZone", Piece<PointerEventsHandler>(stage, "WrongZone")));
-        var containers = Many<DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryContainer>(stage, "Container", 2);
-        var items = containers.Select(c => With(Piece<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItem>(c, "Picture"), ("_pointerEnterHandler", Piece<PointerEnterHandler>(c, "Enter")),
+        var containers = Many<DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryContainer>(stage, "Container", 2).Select((c, i) => At(c, 300 * i - 150, y)).ToArray();
+        var items = containers.Select(c => With(Piece<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItem>(c, "Picture", typeof(Image)), ("_pointerEnterHandler", Piece<PointerEnterHandler>(c, "Enter")),
             ("_swapItemInfo", new DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItemInfo()), ("_outLine", Scenes.Obj("Outline", c.transform)), ("_light", Scenes.Obj("Light", c.transform)),
             ("_correctOutLine", Scenes.Obj("CorrectOutline", c.transform, false)), ("_correctLight", Scenes.Obj("CorrectLight", c.transform, false)), ("_clickLight", Scenes.Obj("Click", c.transform, false)))).ToArray();
         for (int i = 0; i < 2; i++) With(containers[i], ("_swapItem", items[i]));
-        var next = Piece<PointerEventsHandler>(stage, "Next");
+        var next = At(Piece<PointerEventsHandler>(stage, "Next", typeof(Image)), 400, y);
         var dialogue = With(Piece<DorvaFen.mg_constancesstory.Scripts.DialogueTranscription>(stage, "Transcription"), ("_textField", Piece<TMPro.TextMeshProUGUI>(stage, "Text")),
             ("_nextDialogueLineButton", next), ("_previousDialogueLineButton", Piece<PointerEventsHandler>(stage, "Previous")), ("_nextDialogueLineButtonLight", Scenes.Obj("NextLight", stage.transform, false)),
             ("_dialogues", new List<DorvaFen.mg_constancesstory.Scripts.Dialogue> { With(new DorvaFen.mg_constancesstory.Scripts.Dialogue(), ("_audioClips", new List<AudioClip>()), ("_localizationKeys", new List<string> { "line" })) }));
@@ -209,17 +209,18 @@ public partial class DorvaFenTests : MgTest
         (PointerEventsHandler next, DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItem[] items)[] stages = null;
         PlayMg(name, s =>
         {
-            var mg = BuildMg<DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryStagedManager>(name);
-            stages = new[] { StoryStage<DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryFirstStage>(mg, "Stage1", new DorvaFen.mg_constancesstory.Scripts.FirstStageAnimationNames()),
-                StoryStage<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySecondStage>(mg, "Stage2", new DorvaFen.mg_constancesstory.Scripts.SecondStageAnimationNames()) };
+            var mg = UiMg<DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryStagedManager>(name);
+            stages = new[] { StoryStage<DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryFirstStage>(mg, "Stage1", new DorvaFen.mg_constancesstory.Scripts.FirstStageAnimationNames(), 150),
+                StoryStage<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySecondStage>(mg, "Stage2", new DorvaFen.mg_constancesstory.Scripts.SecondStageAnimationNames(), -150) };
             With(stages[1].next.transform.parent.GetComponent<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySecondStage>(), ("_onEnableEvent", mg.WinAction.GetComponent<OnEnableEvent>()));
         });
+        Unlocked();
         foreach (var (next, items) in stages)
         {
-            Click(next);          // the story's last line: on to the pictures
+            PlayerClick(next);          // the story's last line: on to the pictures
             Wait(2f);
-            Click(items[0]);
-            Click(items[1]);
+            PlayerClick(items[0]);
+            PlayerClick(items[1]);
             Wait(2f);
         }
         AssertWon(name);
@@ -236,17 +237,21 @@ public partial class DorvaFenTests : MgTest
         Button right = null;
         PlayMg(name, s =>
         {
-            var stage = Staged<DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesStage>(name);
-            piece = With(Piece<DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesPiece>(stage, "Piece"), ("_image", Piece<Image>(stage, "PieceImage")));
-            slot = With(Piece<DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesSlot>(stage, "Slot"), ("_text", Piece<TMPro.TextMeshProUGUI>(stage, "Text")));
+            var stage = UiStaged<DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesStage>(name);
+            // The note left of the page's line (its slot, the line's text), the page buttons below.
+            piece = At(Piece<DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesPiece>(stage, "Piece"), -250, 0);
+            With(piece, ("_image", Piece<Image>(piece, "Image")));
+            slot = At(Piece<DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesSlot>(stage, "Slot"), 150, 50, 200, 60);
+            With(slot, ("_text", At(Piece<TMPro.TextMeshProUGUI>(slot, "Text"), 0, 0, 200, 60)));
             var group = With(new DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesStage.PuzzlesGroups(), ("_piece", piece), ("_slot", slot));
-            With(stage, ("_puzzlesGroups", new[] { group }), ("_pages", Many<CanvasGroup>(stage, "Page", 2)), ("_leftButton", Piece<Button>(stage, "Left")), ("_rightButton", right = Piece<Button>(stage, "Right")),
+            With(stage, ("_puzzlesGroups", new[] { group }), ("_pages", Many<CanvasGroup>(stage, "Page", 2)), ("_leftButton", At(Btn(stage, "Left"), -300, -200)), ("_rightButton", right = At(Btn(stage, "Right"), 300, -200)),
                 ("_pagesAnimation", Enumerable.Range(0, 2).Select(_ => new DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesStage.PageAnimation { ForwardSteps = new(), BackSteps = new() }).ToArray()),
                 ("_noteBook", Piece<CanvasGroup>(stage, "Notebook")), ("_isClickStage", true));
         });
+        Unlocked();
         Assert.False(right.interactable);   // the last page opens once every note is placed
         LazyDrop(piece, slot);
-        Click(right);
+        PlayerClick(right);
         AssertWon(name);
         NoErrors();
     }
@@ -261,20 +266,22 @@ public partial class DorvaFenTests : MgTest
         Button right = null;
         PlayMg(name, s =>
         {
-            var stage = Staged<DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingStage>(name);
-            var holder = Piece<Transform>(stage, "BoneHolder");
-            bone = With(Piece<DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingPuzzlePiece>(holder, "Bone", typeof(PointerEnterHandler)),
-                ("_puzzlePieceInfo", new DorvaFen.mg_dogassembling.Scripts.PuzzlePieceInfo()), ("_image", Piece<Image>(holder, "Image")), ("_parent", holder));
-            zone = Piece<DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingBaseZone>(stage, "Zone");
+            var stage = UiStaged<DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingStage>(name);
+            // The bone left, its place on the skeleton right, the turn buttons below.
+            var holder = At(Piece<RectTransform>(stage, "BoneHolder"), -200, 0);
+            bone = Piece<DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingPuzzlePiece>(holder, "Bone", typeof(PointerEnterHandler));
+            With(bone, ("_puzzlePieceInfo", new DorvaFen.mg_dogassembling.Scripts.PuzzlePieceInfo()), ("_image", Piece<Image>(bone, "Image")), ("_parent", holder));
+            zone = At(Piece<DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingBaseZone>(stage, "Zone", typeof(Image)), 200, 0);
             var main = Piece<Spine.Unity.SkeletonAnimation>(stage, "Dog");
             main.gameObject.SetActive(false);
             With(stage, ("_puzzleGroup", Piece<CanvasGroup>(stage, "Puzzle")), ("_dog", Piece<CanvasGroup>(stage, "DogGroup")), ("_collar", Piece<Image>(stage, "Collar")),
                 ("_boneDependencies", new[] { new DorvaFen.mg_dogassembling.Scripts.BoneDependency { PuzzlePiece = bone, Bone = Piece<Image>(stage, "Skeleton"), Zone = zone } }),
-                ("_leftButton", Piece<Button>(stage, "Left")), ("_rightButton", right = Piece<Button>(stage, "Right")), ("_main", main), ("_startAnim", "start"));
+                ("_leftButton", At(Btn(stage, "Left"), -100, -200)), ("_rightButton", right = At(Btn(stage, "Right"), 100, -200)), ("_main", main), ("_startAnim", "start"));
         });
+        Unlocked();
         for (int i = 0; i < 6 && bone.GetPuzzlePieceInfo.CurrentAngle != 0; i++)
         {
-            Click(right);   // every piece turns 60 degrees
+            PlayerClick(right);   // every piece turns 60 degrees
             Wait(0.6f);
         }
         LazyDrop(bone, zone);
@@ -289,7 +296,6 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_fightwithghosts";
         DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController game = null;
         Transform gun = null;
-        PointerEventsHandler input = null;
         PlayMg(name, s =>
         {
             var stage = Staged<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsStage>(name);
@@ -303,9 +309,12 @@ public partial class DorvaFenTests : MgTest
                 With(new DorvaFen.mg_fightwithghosts.Scripts.PathContainer(), ("_controlPoints", points)) }));
             gun = Piece<Transform>(stage, "Gun");
             gun.position = new Vector3(0, -3);
+            // The input area over the field, in a canvas drawn over the chain's balls.
+            var field = UiCanvas(stage.transform);
+            field.GetComponent<Canvas>().sortingOrder = 1;
             // A shot travels 800 units: a miss leaves the screen (384 units above and below the camera), slow enough to meet the small balls.
             var shooting = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBallShootingController>(stage, "Shooting"), ("_distanceToTravel", 800), ("_spawnController", spawn),
-                ("_gundEndTransform", gun), ("_inputArea", input = Piece<PointerEventsHandler>(stage, "Input")), ("_light", Piece<Image>(stage, "Light").gameObject),
+                ("_gundEndTransform", gun), ("_inputArea", At(Piece<PointerEventsHandler>(field, "Input", typeof(Image)), 0, 0, 600, 300)), ("_light", Piece<Image>(stage, "Light").gameObject),
                 ("_arrow", Piece<Image>(stage, "Arrow").gameObject), ("_arrowLight", Piece<Image>(stage, "ArrowLight")));
             game = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController>(stage, "Game"), ("_timeMoveToIndexPath", 2f), ("_gapBetweenBallsSize", 0.05f),
                 ("_pathController", path), ("_spawnController", spawn), ("_shootingController", shooting));
@@ -316,6 +325,7 @@ public partial class DorvaFenTests : MgTest
                 ("_dangerScreen", Scenes.Obj("Danger", stage.transform, false)), ("_attackSounds", new List<AudioClip> { null }),
                 ("_animations", new List<DorvaFen.mg_fightwithghosts.Scripts.Animations> { new() { Skeleton = ghost, Static = "static", Attack = "attack", EndAnimation = "end" } }));
         });
+        Unlocked();
         var chainField = typeof(DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController).GetField("_balls", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
         Wait(4f);   // the chain rolls in (it reaches the path's end after 28 s)
         for (int shot = 0; shot < 12 && !PlayerInfo.Instance.IsEventDone(name, "win_" + name); shot++)
@@ -328,7 +338,7 @@ public partial class DorvaFenTests : MgTest
             var target = Enumerable.Range(0, chain.Count).Where(Same).OrderByDescending(i => Same(i - 1) || Same(i + 1)).Cast<int?>().FirstOrDefault();
             PointAt(target == null ? new Vector3(0, -10) : chain[target.Value].transform.position + new Vector3(0.25f, 0));
             Frames(2);
-            Click(input);
+            Press();
             Frames(2);
             Until(() => !LockController.Instance.IsLocked, "the shot and the chain to settle");
         }
@@ -339,9 +349,9 @@ public partial class DorvaFenTests : MgTest
     // ---- row 142: Fight with Harley Quin ----
     static DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinClickItem[] HarleyQuin(string name, out Image playerHealth)
     {
-        var stage = Staged<DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinStage>(name);
-        var items = Many<DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinClickItem>(stage, "Item", 2);
-        foreach (var item in items) With(item, ("_image", item.gameObject.AddComponent<Image>()));
+        var stage = UiStaged<DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinStage>(name);
+        var items = Many<DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinClickItem>(stage, "Item", 2, typeof(Image));
+        for (int i = 0; i < 2; i++) With(At(items[i], 300 * i - 150, -150), ("_image", items[i].GetComponent<Image>()));
         var group = With(new DorvaFen.mg_fightwithharleyquin.Scripts.ClickGroup(), ("_wrongItems", new Sprite[1]), ("_correctSteps", new List<ActionStep>()), ("_wrongSteps", new List<ActionStep>()));
         With(stage, ("_playerProgressBar", playerHealth = Piece<Image>(stage, "Player")), ("_enemyProgressBar", Piece<Image>(stage, "Enemy")), ("_clickSequence", new[] { group }),
             ("_clickItems", items), ("_task", Piece<Image>(stage, "Task")), ("_gameGroup", Piece<CanvasGroup>(stage, "Group")));
@@ -354,7 +364,8 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_fightwithharleyquin";
         DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinClickItem[] items = null;
         PlayMg(name, s => items = HarleyQuin(name, out _));
-        Click(items[0]);
+        Unlocked();
+        PlayerClick(items[0]);
         AssertWon(name);
         NoErrors();
     }
@@ -366,12 +377,13 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinClickItem[] items = null;
         Image health = null;
         PlayMg(name, _ => items = HarleyQuin(name, out health));
-        Click(items[1]);
+        Unlocked();
+        PlayerClick(items[1]);
         Assert.Equal(0f, health.fillAmount);
         Wait(2f);
         Assert.Equal(1f, health.fillAmount);   // reset: full health again
         Assert.False(PlayerInfo.Instance.IsEventDone(name, "win_" + name));
-        Click(items[0]);
+        PlayerClick(items[0]);
         AssertWon(name);
         NoErrors();
     }
@@ -385,27 +397,31 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_finalbattle.Scripts.MgFinalBattleBaseZone sea = null;
         PlayMg(name, s =>
         {
-            var stage = Staged<DorvaFen.mg_finalbattle.Scripts.MgFinalBattleStage>(name);
-            sea = With(Piece<DorvaFen.mg_finalbattle.Scripts.MgFinalBattleBaseZone>(stage, "Sea"), ("BaseZoneInfo", new DorvaFen.mg_finalbattle.Scripts.BaseZoneInfo()));
-            sea.transform.position = new Vector3(2, 0);
-            var enemy = Piece<DorvaFen.mg_finalbattle.Scripts.MgFinalBattleEnemyUnit>(stage, "Enemy", typeof(BoxCollider2D), typeof(Rigidbody2D));
+            var stage = UiStaged<DorvaFen.mg_finalbattle.Scripts.MgFinalBattleStage>(name);
+            // The swordsman left, the sea zone right of the centre, the enemy beyond it.
+            sea = With(At(Piece<DorvaFen.mg_finalbattle.Scripts.MgFinalBattleBaseZone>(stage, "Sea", typeof(Image)), 100, 0, 150, 150), ("BaseZoneInfo", new DorvaFen.mg_finalbattle.Scripts.BaseZoneInfo()));
+            var enemy = At(Piece<DorvaFen.mg_finalbattle.Scripts.MgFinalBattleEnemyUnit>(stage, "Enemy", typeof(BoxCollider2D), typeof(Rigidbody2D)), 250, 0);
             enemy.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-            enemy.transform.position = new Vector3(3, 0);
+            enemy.GetComponent<BoxCollider2D>().size = Vector2.one * 80;
             With(enemy, ("EnemyUnitInfo", new DorvaFen.mg_finalbattle.Scripts.EnemyUnitInfo { StartHealthPoints = 5 }), ("_deathIcon", Piece<Image>(stage, "Death")), ("_health", Piece<TMPro.TextMeshProUGUI>(stage, "Health")));
-            swordsman = Piece<DorvaFen.mg_finalbattle.Scripts.MgFinalBattleSwordsman>(stage, "Swordsman");
-            var range = Scenes.Obj("Zone", swordsman.transform, false);   // the swordsman's reach, shown while it is over a zone
-            range.AddComponent<Image>();
+            swordsman = At(Piece<DorvaFen.mg_finalbattle.Scripts.MgFinalBattleSwordsman>(stage, "Swordsman"), -250, 0);
+            // The swordsman's reach, shown while it is over a zone: pictures and a trigger area (on the Ignore Raycast layer) the pointer passes through.
+            var range = Scenes.Obj("Zone", swordsman.transform, false);
+            range.layer = 2;
+            range.AddComponent<Image>().raycastTarget = false;
             var reach = range.AddComponent<CircleCollider2D>();
             reach.isTrigger = true;
-            reach.radius = 1;
-            With(swordsman, ("PlayerUnitInfo", new DorvaFen.mg_finalbattle.Scripts.PlayerUnitInfo { AttackValue = 5 }), ("_zoneNormal", range.GetComponent<Image>()), ("_zoneRed", Piece<Image>(swordsman, "Red")),
+            reach.radius = 200;
+            var red = Piece<Image>(swordsman, "Red");
+            red.raycastTarget = false;
+            With(swordsman, ("PlayerUnitInfo", new DorvaFen.mg_finalbattle.Scripts.PlayerUnitInfo { AttackValue = 5 }), ("_zoneNormal", range.GetComponent<Image>()), ("_zoneRed", red),
                 ("_zoneCollider", reach), ("_pointerEnterHandler", Piece<PointerEnterHandler>(swordsman, "Enter")), ("_image", Piece<Image>(swordsman, "Image")));
             With(stage, ("_playerUnits", new DorvaFen.mg_finalbattle.Scripts.MgFinalBattlePlayerUnit[] { swordsman }), ("_enemyUnits", new[] { enemy }), ("_allZones", new[] { sea }),
                 ("_shipZones", new DorvaFen.mg_finalbattle.Scripts.MgFinalBattleBaseZone[0]), ("_gameGroup", Piece<CanvasGroup>(stage, "Game")), ("_rules", Piece<CanvasGroup>(stage, "Rules")),
                 ("_showRules", Piece<Button>(stage, "ShowRules")), ("_hideRules", Piece<Button>(stage, "HideRules")));
         });
-        Click(swordsman);
-        PointAt(sea.transform.position);
+        Unlocked();
+        PlayerClick(swordsman);
         DropOn(sea, 3);
         AssertWon(name);
         NoErrors();
@@ -440,21 +456,24 @@ public partial class DorvaFenTests : MgTest
         CanvasGroup[] pages = null;
         PlayMg(name, s =>
         {
-            var stage = Staged<DorvaFen.mg_interimresult.Scripts.MgInterimResultStage>(name);
-            var ui = new GameObject("Notebook", typeof(RectTransform));
-            ui.transform.SetParent(stage.transform, false);
-            var scroll = Piece<ScrollRect>(ui.transform, "Scroll");
+            var stage = UiStaged<DorvaFen.mg_interimresult.Scripts.MgInterimResultStage>(name);
+            // The photo strip left, the notebook's slot right, the page buttons below.
+            var ui = Scenes.Obj("Notebook", stage.transform);
+            var scroll = At(Piece<ScrollRect>(ui.transform, "Scroll"), -250, 0, 200, 300);
             var content = Scenes.Obj("Content", Scenes.Obj("Viewport", scroll.transform).transform).GetComponent<RectTransform>();
             scroll.content = content;
-            photo = With(Piece<DorvaFen.mg_interimresult.Scripts.MgInterimResultPiece>(content, "Photo"), ("_image", Piece<Image>(content, "PhotoImage")));
-            slot = With(Piece<DorvaFen.mg_interimresult.Scripts.MgInterimResultSlot>(ui.transform, "Slot"), ("_text", Piece<TMPro.TextMeshProUGUI>(ui.transform, "Text")));
+            photo = Piece<DorvaFen.mg_interimresult.Scripts.MgInterimResultPiece>(content, "Photo");
+            With(photo, ("_image", Piece<Image>(photo, "Image")));
+            slot = At(Piece<DorvaFen.mg_interimresult.Scripts.MgInterimResultSlot>(ui.transform, "Slot", typeof(Image)), 150, 50, 200, 100);
+            With(slot, ("_text", Piece<TMPro.TextMeshProUGUI>(slot, "Text")));
             pages = Many<CanvasGroup>(ui.transform, "Page", 2);
             With(stage, ("_puzzlesGroups", new[] { With(new DorvaFen.mg_interimresult.Scripts.PuzzlesGroups(), ("_piece", photo), ("_slot", slot)) }), ("_pages", pages),
                 ("_photoScroll", scroll), ("_slider", Piece<Slider>(ui.transform, "Slider")), ("_upButton", Piece<Button>(ui.transform, "Up")), ("_downButton", Piece<Button>(ui.transform, "Down")),
-                ("_leftButton", Piece<Button>(ui.transform, "Left")), ("_rightButton", right = Piece<Button>(ui.transform, "Right")),
+                ("_leftButton", At(Btn(ui.transform, "Left"), -100, -200)), ("_rightButton", right = At(Btn(ui.transform, "Right"), 100, -200)),
                 ("_verticalLayout", content.gameObject.AddComponent<VerticalLayoutGroup>()), ("_noteBook", ui.AddComponent<CanvasGroup>()));
         });
-        Click(right);
+        Unlocked();
+        PlayerClick(right);
         Wait(1f);
         Assert.True(pages[1].gameObject.activeSelf);
         LazyDrop(photo, slot);
@@ -464,12 +483,12 @@ public partial class DorvaFenTests : MgTest
     }
 
     // ---- row 146: Investigation board (two stages, each a swap board) ----
-    static DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardSwapItem[] BoardStage<S>(MgManager mg, string stageName) where S : AMgStageControllerBase
+    static DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardSwapItem[] BoardStage<S>(MgManager mg, string stageName, float y) where S : AMgStageControllerBase
     {
         var stage = Stage<S>(mg, stageName);
         var swap = Piece<DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardSwapController>(stage, "Swap");
-        var containers = Many<DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardContainer>(stage, "Container", 2);
-        var items = containers.Select(c => With(Piece<DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardSwapItem>(c, "Item"),
+        var containers = Many<DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardContainer>(stage, "Container", 2).Select((c, i) => At(c, 300 * i - 150, y)).ToArray();
+        var items = containers.Select(c => With(Piece<DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardSwapItem>(c, "Item", typeof(Image)),
             ("_pointerEnterHandler", Piece<PointerEnterHandler>(c, "Enter")), ("_swapItemInfo", new DorvaFen.mg_investigationboard.Scripts.SwapItemInfo()),
             ("_greenLight", Scenes.Obj("Green", c.transform, false)), ("_redLight", Scenes.Obj("Red", c.transform, false)))).ToArray();
         for (int i = 0; i < 2; i++) With(containers[i], ("_swapItem", items[i]));
@@ -486,16 +505,17 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardSwapItem[] first = null, second = null;
         PlayMg(name, _ =>
         {
-            var mg = BuildMg<MgStagedManager>(name);
-            first = BoardStage<DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardFirstStage>(mg, "Stage1");
-            second = BoardStage<DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardSecondStage>(mg, "Stage2");
+            var mg = UiMg<MgStagedManager>(name);   // each stage's board at its own height
+            first = BoardStage<DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardFirstStage>(mg, "Stage1", 150);
+            second = BoardStage<DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardSecondStage>(mg, "Stage2", -150);
             With(second[0].GetComponentInParent<DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardSecondStage>(),
                 ("_bottleAssy", Scenes.Obj("Bottle", mg.transform)), ("_bottleAssyPosition", Piece<Transform>(mg, "BottlePos")));
         });
+        Unlocked();
         foreach (var items in new[] { first, second })
         {
-            Click(items[0]);
-            Click(items[1]);
+            PlayerClick(items[0]);
+            PlayerClick(items[1]);
             Wait(1.5f);
         }
         AssertWon(name);
@@ -510,13 +530,17 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_invitation.Scripts.MgInvitationZone zone = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<DorvaFen.mg_invitation.Scripts.MgInvitationStage>(name);
-            zone = With(Piece<DorvaFen.mg_invitation.Scripts.MgInvitationZone>(stage, "Zone"), ("_emptyGraphic", Piece<EmptyGraphic>(stage, "Graphic")), ("_correctImage", Piece<Image>(stage, "Correct")));
+            var stage = UiStaged<DorvaFen.mg_invitation.Scripts.MgInvitationStage>(name);
+            // The invitation (the back, which takes a miss) with the difference's zone on it.
+            var back = At(Piece<PointerEventsHandler>(stage, "Back", typeof(Image)), 0, 0, 600, 400);
+            zone = At(Piece<DorvaFen.mg_invitation.Scripts.MgInvitationZone>(stage, "Zone"), 150, 50);
+            With(zone, ("_emptyGraphic", Piece<EmptyGraphic>(zone, "Graphic")), ("_correctImage", Piece<Image>(zone, "Correct")));
             With(stage, ("_zoneGroups", new[] { With(new DorvaFen.mg_invitation.Scripts.ZoneGroups(), ("_zones", new[] { zone })) }),
                 ("_differencesLeft", Piece<TMPro.TextMeshProUGUI>(stage, "Left")), ("_gameGroup", Piece<CanvasGroup>(stage, "Group")),
-                ("_redSparkle", Piece<Image>(stage, "Sparkle")), ("_back", Piece<PointerEventsHandler>(stage, "Back")));
+                ("_redSparkle", Piece<Image>(stage, "Sparkle")), ("_back", back));
         });
-        Click(zone);
+        Unlocked();
+        PlayerClick(zone);
         AssertWon(name);
         NoErrors();
     }
@@ -531,12 +555,13 @@ public partial class DorvaFenTests : MgTest
         saved.PuzzlePieceInfo.Add(new() { StartAngle = 270, CurrentAngle = 270 });
         PlayMg(name, _ =>
         {
-            var stage = Staged<DorvaFen.mg_listmatching.Scripts.MgListMatchingStage>(name);
-            piece = Piece<DorvaFen.mg_listmatching.Scripts.MgListMatchingPuzzlePiece>(stage, "Piece", typeof(PointerEnterHandler));
+            var stage = UiStaged<DorvaFen.mg_listmatching.Scripts.MgListMatchingStage>(name);
+            piece = At(Piece<DorvaFen.mg_listmatching.Scripts.MgListMatchingPuzzlePiece>(stage, "Piece", typeof(PointerEnterHandler), typeof(Image)), -200, 0);
             With(piece, ("_puzzlePieceInfo", new DorvaFen.mg_listmatching.Scripts.PuzzlePieceInfo()));
             With(stage, ("_puzzlePieces", new List<DorvaFen.mg_listmatching.Scripts.MgListMatchingPuzzlePiece> { piece }), ("_puzzle", Piece<CanvasGroup>(stage, "Puzzle")));
         }, saved);
-        Click(piece);
+        Unlocked();
+        PlayerClick(piece);
         Wait(1.2f);
         AssertWon(name);
         NoErrors();
@@ -551,9 +576,9 @@ public partial class DorvaFenTests : MgTest
         PlayMg(name, _ =>
         {
             var swap = Scenes.Add<DorvaFen.mg_londoncriminals.Scripts.SwapController>("Swap");   // wakes before the manager starts the stage
-            var stage = Staged<MgLondonCriminalsStage>(name);
-            var containers = Many<DorvaFen.mg_londoncriminals.Scripts.Container>(stage, "Container", 2);
-            items = containers.Select(c => With(Piece<DorvaFen.mg_londoncriminals.Scripts.SwapItem>(c, "Item"),
+            var stage = UiStaged<MgLondonCriminalsStage>(name);
+            var containers = Many<DorvaFen.mg_londoncriminals.Scripts.Container>(stage, "Container", 2).Select((c, i) => At(c, 300 * i - 150, 0)).ToArray();
+            items = containers.Select(c => With(Piece<DorvaFen.mg_londoncriminals.Scripts.SwapItem>(c, "Item", typeof(Image)),
                 ("_pointerEnterHandler", Piece<PointerEnterHandler>(c, "Enter")), ("_swapItemInfo", new DorvaFen.mg_londoncriminals.Scripts.SwapItemInfo()),
                 ("_back", Scenes.Obj("Back", c.transform, false)), ("_highLight", Scenes.Obj("High", c.transform, false)))).ToArray();
             for (int i = 0; i < 2; i++) With(containers[i], ("_swapItem", items[i]));
@@ -567,8 +592,9 @@ public partial class DorvaFenTests : MgTest
                 ("_openNote", Piece<PointerEventsHandler>(stage, "OpenNote", typeof(CanvasGroup))), ("_docs", Piece<PointerEventsHandler>(stage, "Docs")),
                 ("_openDocs", Piece<PointerEventsHandler>(stage, "OpenDocs", typeof(CanvasGroup))), ("_noteBbt", new List<ActionStep>()), ("_docsBbt", new List<ActionStep>()));
         });
-        Click(items[0]);
-        Click(items[1]);
+        Unlocked();
+        PlayerClick(items[0]);
+        PlayerClick(items[1]);
         Wait(2f);
         AssertWon(name);
         NoErrors();
