@@ -1,5 +1,6 @@
 // Stand-in for Unity's uGUI raycasting (UnityEngine.UI.GraphicRaycaster); not Unity's code.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -8,9 +9,10 @@ namespace UnityEngine.UI
     {
         Canvas canvas => GetComponent<Canvas>();
 
+        // A nested canvas is drawn, and hit, through its root canvas's camera.
         public override Camera eventCamera
         {
-            get { var c = canvas; return c == null || c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera; }
+            get { var c = GetComponentsInParent<Canvas>().LastOrDefault(); return c == null || c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera; }
         }
 
         /// <summary>

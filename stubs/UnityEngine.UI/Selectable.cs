@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour
+    public class Selectable : UIBehaviour, IPointerDownHandler
     {
         [SerializeField] bool _interactable = true;
         [SerializeField] Graphic _targetGraphic;
@@ -33,6 +33,9 @@ namespace UnityEngine.UI
             }
             return true;
         }
+
+        /// <summary>A selectable takes the press itself, so its click is not lost to a press handler above it (no pressed look is drawn).</summary>
+        public virtual void OnPointerDown(PointerEventData eventData) { }
 
         protected bool CanPress(PointerEventData eventData) =>
             eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable();
@@ -107,7 +110,7 @@ namespace UnityEngine.UI
             if (sendCallback) _onValueChanged.Invoke(v);
         }
 
-        public virtual void OnPointerDown(PointerEventData eventData)
+        public override void OnPointerDown(PointerEventData eventData)
         {
             if (CanPress(eventData)) SetFromPointer(eventData);
         }

@@ -24,16 +24,24 @@ public partial class Mg01to44Tests : MgTest
         return array;
     }
 
-    /// <summary>A lazy drag as the player makes it: press on the piece, move the pointer over the zone, press again to drop.</summary>
-    static void DropOn(GameObject piece, Component zone)
+    /// <summary>A lazy drag as the player makes it: a click on the piece picks it up, the pointer moves over the zone, a press drops it.</summary>
+    static void DropOn(Component piece, Component zone)
     {
-        Down(piece);
-        StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(zone.transform.position);
+        PlayerClick(piece);
+        PointAt(zone.transform.position);
         Frames(3);
-        StandIn.Engine.PointerPressed = true;
-        Frames(1);
-        StandIn.Engine.PointerPressed = false;
-        Frames(1);
+        Press();
+    }
+
+    /// <summary>The staged mini-game mgName with its first stage S on a canvas of its scene, as a UI mini-game's scene holds it:
+    /// its pieces are UI (world units are the canvas's pixels, the screen's centre at x = y = 0).</summary>
+    static S UiStaged<S>(string mgName) where S : AMgStageControllerBase => Stage<S>(BuildMg<MgStagedManager>(mgName, UiCanvas(null)));
+
+    /// <summary>c moved to (x, y) in its parent, apart from the other pieces a player points at; returns c.</summary>
+    static T At<T>(T c, float x, float y) where T : Component
+    {
+        c.transform.localPosition = new Vector3(x, y);
+        return c;
     }
 
     /// <summary>A trigger zone T (a 50x50 box) at position.</summary>
@@ -64,26 +72,30 @@ public partial class Mg01to44Tests : MgTest
         PointerEventsHandler[] tiles = null;
         PlayMg(name, _ =>
         {
-            var mg = BuildMg<MgStagedManager>(name);
+            var mg = BuildMg<MgStagedManager>(name, UiCanvas(null));
             var reveal = Stage<MG.Album.MgAlbum1Stage1Controller>(mg, "Reveal");
-            item = Piece<MG.Album.MgAlbum1Stage1Item>(reveal, "Item", typeof(Image));
+            item = At(Piece<MG.Album.MgAlbum1Stage1Item>(reveal, "Item", typeof(Image)), 0, 200);
             With(item, ("_icon", Piece<Image>(item, "Icon")), ("_taskTargetIcon", Piece<Image>(item, "Target")));
             var fx = Piece<ParticleSystem>(Scenes.Obj("Prefabs", reveal.transform, false).transform, "ClickFx");
             With(reveal, ("_canvasGroup", Piece<CanvasGroup>(reveal, "Group")), ("_items", new[] { item }), ("_clickFxPrefab", fx));
 
             var route = Stage<MG.Album.MgAlbum1Stage2Controller>(mg, "Route");
+            var highlights = Piece<CanvasGroup>(route, "Highlights");   // drawn under the tiles they mark
             tiles = Many<PointerEventsHandler>(route, "Tile", 6, typeof(Image), typeof(PointerEnterHandler));   // two rows of three
+            for (int i = 0; i < 6; i++) At(tiles[i], 110 * (i % 3 - 1), -110 * (i / 3));
             With(route, ("_columnsCount", 3), ("_mapTiles", tiles), ("_correctOrder", new[] { tiles[0], tiles[1], tiles[2] }),
-                ("_tileHighlightersGroup", Piece<CanvasGroup>(route, "Highlights")), ("_tileHighlighters", Many<Image>(route, "Highlight", 4)));
+                ("_tileHighlightersGroup", highlights), ("_tileHighlighters", Many<Image>(highlights, "Highlight", 4)));
         });
-        Click(item);
+        Unlocked();
+        PlayerClick(item);
         Until(() => SavedState(name).CurrentStageIndex == 1, "the route stage");
-        Frames(5);
-        Click(tiles[3]);   // down instead of right, onto the border: the route restarts
+        Unlocked();
+        PlayerClick(tiles[3]);   // down instead of right, onto the border: the route restarts
         Until(() => StageJson(name, 1).Contains("\"Steps\":[]"), "the route restart");
-        Frames(30);
-        Click(tiles[1]);
-        Click(tiles[2]);
+        Unlocked();
+        PlayerClick(tiles[1]);
+        Unlocked();
+        PlayerClick(tiles[2]);
         AssertWon(name);
         NoErrors();
     }
@@ -96,22 +108,23 @@ public partial class Mg01to44Tests : MgTest
         Button tile = null, rotate = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Aliveanddead.MgAliveanddeadStage>(name);
+            var stage = UiStaged<MG.Aliveanddead.MgAliveanddeadStage>(name);
             var t = Piece<MG.Aliveanddead.MgAliveanddeadTile>(stage, "Tile", typeof(Image), typeof(Button));
             t.transform.localPosition = new Vector3(0, 200);
             With(t, ("_centerWinAngle", 90));
             tile = t.GetComponent<Button>();
             tile.onClick.AddListener(() => stage.OnTileClick(t));
-            rotate = Btn(stage, "Rotate", () => stage.RotateCenter(1));
+            rotate = At(Btn(stage, "Rotate", () => stage.RotateCenter(1)), 300, -200);
             With(stage, ("_angleStep", 90), ("_centerObject", Piece<Transform>(stage, "Centre")), ("_tilesParent", stage.transform),
                 ("_layers", new[] { new MG.Aliveanddead.Layer { DistanceToMove = 100, Tiles = new[] { t } } }));
         });
-        Click(tile);   // the centre does not face it yet: the tile comes back
-        Wait(0.7f);
+        Unlocked();
+        PlayerClick(tile);   // the centre does not face it yet: the tile comes back
+        Unlocked();
         Assert.Contains("\"Layers\":[[]]", StageJson(name));
-        Click(rotate);
-        Wait(0.4f);
-        Click(tile);
+        PlayerClick(rotate);
+        Unlocked();
+        PlayerClick(tile);
         AssertWon(name);
         NoErrors();
     }
@@ -124,21 +137,24 @@ public partial class Mg01to44Tests : MgTest
         MG.Applymakeup.MmgApplymakeupDropDownMenu menu = null;
         MG.Applymakeup.DragObjectApplymakeup brush = null;
         MG.Applymakeup.DropZoneApplymakeup cheek = null;
+        Image handle = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Applymakeup.MmgApplymakeupStage>(name);
+            var stage = UiStaged<MG.Applymakeup.MmgApplymakeupStage>(name);
             menu = Piece<MG.Applymakeup.MmgApplymakeupDropDownMenu>(stage, "Menu");
+            handle = At(Piece<Image>(menu, "Handle"), -100, 0);   // the menu's tab, beside its items
             var items = Piece<CanvasGroup>(menu, "Items");
             brush = Dragged<MG.Applymakeup.DragObjectApplymakeup>(items, "Brush");
-            cheek = Zone<MG.Applymakeup.DropZoneApplymakeup>(stage, "Cheek", new Vector3(3, 2));
+            cheek = Zone<MG.Applymakeup.DropZoneApplymakeup>(stage, "Cheek", new Vector3(300, 150));
             With(brush, ("_dropZone", cheek));
             With(menu, ("_movableObjectsCanvasGroup", items), ("_movableObjects", new[] { brush.gameObject }));
             With(stage, ("_dragObjectApplymakeups", new List<MG.Applymakeup.DragObjectApplymakeup> { brush }), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
-        Down(menu.gameObject);   // the menu slides out
-        Wait(0.5f);
+        Unlocked();
+        PlayerClick(handle);   // the menu slides out
+        Unlocked();
         Assert.Equal(100f, brush.transform.localPosition.x, 3);
-        DropOn(brush.gameObject, cheek);
+        DropOn(brush, cheek);
         AssertWon(name);
         NoErrors();
     }
@@ -152,21 +168,22 @@ public partial class Mg01to44Tests : MgTest
         CanvasGroup black = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Applymakeup.MgOntheboatStage>(name);
+            var stage = UiStaged<MG.Applymakeup.MgOntheboatStage>(name);
             var prefabs = Scenes.Obj("Prefabs", stage.transform, false).transform;
-            right = Piece<Button>(stage, "Right", typeof(Image));
+            right = At(Piece<Button>(stage, "Right", typeof(Image)), 300, -250);
             black = Piece<CanvasGroup>(stage, "Black");
             black.alpha = 0;
             With(stage, ("_backRootGameObject", Scenes.Obj("Back", stage.transform)), ("_blackScreen", black), ("_forestPrefabs", new[] { Piece<Image>(prefabs, "Tree").gameObject }),
                 ("_barriersList", new List<MG.Applymakeup.MgOntheboatStage.Barrier> { new MG.Applymakeup.MgOntheboatStage.Barrier { BarrierPrefab = Piece<Image>(prefabs, "Rock").gameObject, PosHeight = 3, PosWidth = 1 } }),
                 ("_forestFrequency", 5f), ("_moveFrontSpeed", 2f), ("_fieldHeight", 6f), ("_startPlayerHealth", 1), ("_barriersRoot", Piece<Transform>(stage, "Barriers")),
-                ("_buttonLeft", Piece<Button>(stage, "Left", typeof(Image))), ("_buttonRight", right), ("_healthIndicators", new List<Image> { Piece<Image>(stage, "Life") }),
-                ("_badHealthScreen", Piece<CanvasGroup>(stage, "Hurt")), ("_wayFillIndicator", Piece<Image>(stage, "Way")), ("_wayPlayerMovableIndicator", Piece<Transform>(stage, "Boat")));
+                ("_buttonLeft", At(Piece<Button>(stage, "Left", typeof(Image)), -300, -250)), ("_buttonRight", right), ("_healthIndicators", new List<Image> { At(Piece<Image>(stage, "Life"), -500, 300) }),
+                ("_badHealthScreen", Piece<CanvasGroup>(stage, "Hurt")), ("_wayFillIndicator", At(Piece<Image>(stage, "Way"), 500, 300)), ("_wayPlayerMovableIndicator", Piece<Transform>(stage, "Boat")));
         });
         // Staying in the middle lane, the boat hits the rock, loses its only life and the run restarts.
         Until(() => black.alpha > 0.9f, "the restart");
         Until(() => black.alpha == 0, "the restarted run");
-        Click(right);
+        Unlocked();
+        PlayerClick(right);
         AssertWon(name);
         NoErrors();
     }
@@ -181,23 +198,26 @@ public partial class Mg01to44Tests : MgTest
         UnityEngine.Random.InitState(3);
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Ardentfight.MgArdentfightStage>(name);
+            var stage = UiStaged<MG.Ardentfight.MgArdentfightStage>(name);
             circles = Piece<MG.Ardentfight.MgArdentfightCircleStage>(stage, "Circles", typeof(CanvasGroup));
             var prefabs = Scenes.Obj("Prefabs", stage.transform, false).transform;
-            var (good, bad) = (Piece<MG.Ardentfight.MgArdentfightCircle>(prefabs, "Good"), Piece<MG.Ardentfight.MgArdentfightCircle>(prefabs, "Bad"));
+            var (good, bad) = (Piece<MG.Ardentfight.MgArdentfightCircle>(prefabs, "Good", typeof(Image)), Piece<MG.Ardentfight.MgArdentfightCircle>(prefabs, "Bad", typeof(Image)));
             With(good, ("_isGood", true));
-            With(circles, ("_innerCircle", Scenes.Obj("Inner", circles.transform)), ("_spawnDelay", 1f), ("_maxRadius", 300f), ("_scales", Many<Image>(circles, "Scale", 3)),
+            var scales = Many<Image>(circles, "Scale", 3);
+            for (int i = 0; i < 3; i++) At(scales[i], 500, 200 - 100 * i);
+            With(circles, ("_innerCircle", Scenes.Obj("Inner", circles.transform)), ("_spawnDelay", 1f), ("_maxRadius", 300f), ("_scales", scales),
                 ("_setCircles", new[] { good, bad }), ("_goodCirclesPercent", 50), ("_goodCirclesCount", 1));
             fight = Piece<CanvasGroup>(stage, "Fight");
             MG.Ardentfight.MgArdentfightStage.BattleEvent[] Events() => new[] { new MG.Ardentfight.MgArdentfightStage.BattleEvent { actionSteps = new() } };
-            With(stage, ("_ourMaxHp", 1f), ("_ourScale", Piece<Image>(stage, "Ours")), ("_enemyScale", Piece<Image>(stage, "Enemy")), ("_circleStages", new[] { circles }),
+            With(stage, ("_ourMaxHp", 1f), ("_ourScale", At(Piece<Image>(stage, "Ours"), -500, 300)), ("_enemyScale", At(Piece<Image>(stage, "Enemy"), 500, 300)), ("_circleStages", new[] { circles }),
                 ("_canvasGroup", fight), ("_onCircleStageWin", Events()), ("_onBadCircleClick", Events()));
         });
         // Untouched, a bad circle reaches the centre: the last hit point is lost and the fight restarts.
         Until(() => fight.alpha < 1, "the restart after a bad circle got through");
         Until(() =>
         {
-            foreach (var c in circles.GetComponentsInChildren<MG.Ardentfight.MgArdentfightCircle>()) if (c.name.StartsWith("Bad")) Down(c.gameObject);
+            foreach (var c in circles.GetComponentsInChildren<MG.Ardentfight.MgArdentfightCircle>())
+                if (c != null && c.name.StartsWith("Bad") && !LockController.Instance.IsLocked) PlayerClick(c);
             return Won(name);
         }, "the win, tapping every bad circle", 6000);
         AssertWon(name);
@@ -212,12 +232,12 @@ public partial class Mg01to44Tests : MgTest
         Button[] buttons = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Authordream.MmgAuthordreamStage>(name);
+            var stage = UiStaged<MG.Authordream.MmgAuthordreamStage>(name);
             var letters = Many<Transform>(stage, "Letter", 2);
             foreach (var l in letters) Piece<TextMeshProUGUI>(l, "Text");
-            buttons = new[] { "A", "B" }.Select(t =>
+            buttons = new[] { "A", "B" }.Select((t, i) =>
             {
-                var b = Piece<Button>(stage, "Button" + t, typeof(Image));
+                var b = At(Piece<Button>(stage, "Button" + t, typeof(Image)), 150 * i - 75, -250);
                 var text = Piece<TextMeshProUGUI>(b, "Text");
                 text.text = t;
                 b.onClick.AddListener(() => stage.OnButtonClick(text));
@@ -226,10 +246,10 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_lettersInPressOrder", "AB"), ("_movingLetters", letters), ("_movingLettersParentCanvas", Piece<CanvasGroup>(stage, "Moving")),
                 ("_positions", Enumerable.Range(0, 2).Select(i => new MG.Authordream.MmgAuthordreamStage.Position { Waypoints = Many<Transform>(stage, "Way" + i, 1) }).ToArray()));
         });
-        Click(buttons[0]);
-        Wait(1);
-        Click(buttons[1]);
-        Wait(1);
+        Unlocked();
+        PlayerClick(buttons[0]);
+        Unlocked();
+        PlayerClick(buttons[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -243,10 +263,11 @@ public partial class Mg01to44Tests : MgTest
         PlayMg(name, _ =>
         {
             zones.Clear();
-            var stage = Staged<MG.BarbedWire.MmgBarbedwireStage>(name);
+            var stage = UiStaged<MG.BarbedWire.MmgBarbedwireStage>(name);
             var wires = Many<MG.BarbedWire.MmgBarbedwireWire>(stage, "Wire", 2);
             foreach (var wire in wires)
             {
+                At(wire, 200 * zones.Count - 100, 0);
                 var zone = Piece<MG.BarbedWire.MmgBarbedwireClickZone>(wire, "Zone", typeof(Image));
                 With(zone, ("completeGO", Scenes.Obj("Cut", zone.transform)));
                 var after = Scenes.Obj("AfterCut", wire.transform, false).AddComponent<OnEnableEvent>();
@@ -255,10 +276,12 @@ public partial class Mg01to44Tests : MgTest
             }
             With(stage, ("Wires", wires.ToList()), ("canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
-        Click(zones[0].GetComponent<Button>());
+        Unlocked();
+        PlayerClick(zones[0]);
         Wait(0.3f);
         Assert.False(zones[0].transform.parent.gameObject.activeSelf, "the cut wire is gone");
-        Click(zones[1].GetComponent<Button>());
+        Unlocked();
+        PlayerClick(zones[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -271,7 +294,7 @@ public partial class Mg01to44Tests : MgTest
         Button down = null, right = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Basementlabyrinth.MgBasementlabyrinthStage>(name);
+            var stage = UiStaged<MG.Basementlabyrinth.MgBasementlabyrinthStage>(name);
             // Four cells in the top row (start, key, door, exit) and an enemy below the start.
             var board = stage.GetComponent<MG.Basementlabyrinth.MgBasementlabyrinthScheme>();
             board.Scheme = new bool[4, 2];
@@ -282,18 +305,17 @@ public partial class Mg01to44Tests : MgTest
             var hero = Dragged<MG.Basementlabyrinth.MgBasementlabyrinthCharacter>(stage, "Hero");
             var key = Zone<BoxCollider2D>(stage, "Key", new Vector3(150, -50));
             var enemy = Zone<BoxCollider2D>(stage, "Enemy", new Vector3(50, -150));
-            down = Btn(stage, "Down", () => stage.OnArrowClick("DOWN"));
-            right = Btn(stage, "Right", () => stage.OnArrowClick("RIGHT"));
+            down = At(Btn(stage, "Down", () => stage.OnArrowClick("DOWN")), -300, 0);
+            right = At(Btn(stage, "Right", () => stage.OnArrowClick("RIGHT")), -150, 0);
             With(stage, ("_character", hero), ("_enemiesParentCanvasGroup", Piece<CanvasGroup>(stage, "Enemies")),
                 ("_keysAndDoors", new[] { new MG.Basementlabyrinth.KeyDoor { Key = key, CellBlockedByDoor = new MG.Basementlabyrinth.Position { Column = 2 }, StepsOnKeyFound = new(), StepsOnReset = new() } }),
                 ("_enemies", new[] { new MG.Basementlabyrinth.Enemy { EnemyColliders = new List<Collider2D> { enemy }, SpineAnimator = Piece<Spine.Unity.SkeletonGraphic>(enemy, "Spine"), ClipName = "walk" } }));
         });
-        Click(down);   // onto the enemy: the maze restarts
-        Wait(0.6f);
-        Assert.Contains("\"CharPos\":[0,1]", StageJson(name));
+        Unlocked();
+        PlayerClick(down);   // onto the enemy: the maze restarts
+        Until(() => StageJson(name).Contains("\"CharPos\":[0,1]"), "the move onto the enemy");
         Until(() => StageJson(name).Contains("\"CharPos\":[0,0]"), "the restart");
-        Frames(40);
-        foreach (var _ in Enumerable.Range(0, 3)) { Click(right); Wait(0.6f); }   // the key on the way opens the door
+        foreach (var _ in Enumerable.Range(0, 3)) { Unlocked(); PlayerClick(right); }   // the key on the way opens the door
         AssertWon(name);
         NoErrors();
     }
@@ -307,7 +329,7 @@ public partial class Mg01to44Tests : MgTest
         Button tile = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Battlewithghostsneararch.MgBattlewithghostsneararchStage>(name);
+            var stage = UiStaged<MG.Battlewithghostsneararch.MgBattlewithghostsneararchStage>(name);
             stage.gameObject.AddComponent<CanvasGroup>();
             var lap = Piece<MG.Battlewithghostsneararch.MgBattlewithghostsneararchLap>(stage, "Lap", typeof(CanvasGroup));
             (inner, outer) = (Piece<Transform>(lap, "Inner"), Piece<Transform>(lap, "Outer"));
@@ -320,8 +342,10 @@ public partial class Mg01to44Tests : MgTest
             With(lap, ("_innerCircle", inner), ("_outerCircle", outer));
             With(stage, ("_fullCircleTime", 4f), ("_laps", new[] { lap }));
         });
+        Unlocked();
+        PlayerDown(tile);   // pressed on the ghost, released (the click) as the rings meet
         Until(() => Mathf.Abs(Mathf.DeltaAngle(inner.localEulerAngles.z, outer.localEulerAngles.z)) < 5, "the rings meeting");
-        Click(tile);
+        PlayerUp();
         AssertWon(name);
         NoErrors();
     }
@@ -334,24 +358,25 @@ public partial class Mg01to44Tests : MgTest
         Transform board = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Battlewithtrickster.MmgBattlewithtricksterStage>(name);
-            board = Piece<Transform>(stage, "Board");
+            var stage = UiStaged<MG.Battlewithtrickster.MmgBattlewithtricksterStage>(name);
+            board = At(Piece<Transform>(stage, "Board"), -220, 0);
             var prefabs = Scenes.Obj("Prefabs", stage.transform).transform;
             GameObject Icon(string n) => Piece<Image>(prefabs, n).gameObject;
             MG.Battlewithtrickster.MmgBattlewithtricksterStage.IntArray Row(params int[] cells) => new MG.Battlewithtrickster.MmgBattlewithtricksterStage.IntArray(cells);
             // One row of five: the player's piece at the left end, the trickster's at the right; the trickster moves first.
-            With(stage, ("_fieldWidth", 5), ("_fieldHeight", 1), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")),
+            With(stage, ("_fieldWidth", 5), ("_fieldHeight", 1), ("_cellSize", 110f), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")),
                 ("_cellRoot", Piece<PointerEventsHandler>(board, "Cell", typeof(Image)).gameObject), ("_playerIcon", Icon("Player")), ("_enemyIcon", Icon("Enemy")),
                 ("_selectedIcon", Icon("Selected")), ("_select1", Icon("Select1")), ("_select2", Icon("Select2")), ("_selectEnemy", Icon("SelectEnemy")),
-                ("_playerScoreText", Piece<TextMeshProUGUI>(stage, "PlayerScore")), ("_enemyScoreText", Piece<TextMeshProUGUI>(stage, "EnemyScore")),
+                ("_playerScoreText", At(Piece<TextMeshProUGUI>(stage, "PlayerScore"), -300, 250)), ("_enemyScoreText", At(Piece<TextMeshProUGUI>(stage, "EnemyScore"), 300, 250)),
                 ("_defaultState", new[] { Row(1, 0, 0, 0, 2) }), ("_winState", new[] { Row(1, 1, 1, 1, 1) }));
         });
         GameObject Cell(int column) => board.GetComponentsInChildren<PointerEventsHandler>().Where(c => c.name.EndsWith("(Clone)")).ElementAt(column).gameObject;
         void PlayerMove(int from, int to)
         {
             Until(() => StageJson(name).Contains("\"MoveState\":1") && !LockController.Instance.IsLocked, "the player's turn");
-            Click(Cell(from));
-            Click(Cell(to));
+            PlayerClick(Cell(from));
+            Unlocked();
+            PlayerClick(Cell(to));
         }
         PlayerMove(0, 1);   // the trickster fills the row next and takes the player's pieces: the battle restarts
         Until(() => StageJson(name).Contains("[1,2,2,2,2]"), "the trickster's capture");
@@ -369,17 +394,19 @@ public partial class Mg01to44Tests : MgTest
         Button right = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Bloodyaltar.MmgBloodyaltarStage>(name);
-            var corners = new[] { (0, 0), (300, 0), (0, 200), (300, 200) }.Select((c, i) => { var t = Piece<Transform>(stage, "Corner" + i); t.localPosition = new Vector3(c.Item1, c.Item2); return t; }).ToArray();
-            right = Btn(stage, "Right", () => stage.OnArrowClick("right"));
-            MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition At(int x, int y) => new MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition(x, y);
+            var stage = UiStaged<MG.Bloodyaltar.MmgBloodyaltarStage>(name);
+            var corners = new[] { (0, 0), (300, 0), (0, 200), (300, 200) }.Select((c, i) => At(Piece<Transform>(stage, "Corner" + i), c.Item1, c.Item2)).ToArray();
+            right = At(Btn(stage, "Right", () => stage.OnArrowClick("right")), 0, -250);
+            MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition Pos(int x, int y) => new MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition(x, y);
             With(stage, ("_bottomLeftCorner", corners[0]), ("_bottomRightCorner", corners[1]), ("_topLeftCorner", corners[2]), ("_topRightCorner", corners[3]),
                 ("_rowsCount", 2), ("_columnsCount", 3), ("_figures", Many<Transform>(stage, "Figure", 2)), ("_obstacles", Many<Transform>(stage, "Obstacle", 1)),
-                ("_figuresStartPositions", new List<MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition> { At(0, 0), At(0, 1) }),
-                ("_destinations", new List<MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition> { At(1, 0), At(0, 1) }),
-                ("_obstaclesPositions", new List<MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition> { At(1, 1) }));
+                ("_figuresStartPositions", new List<MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition> { Pos(0, 0), Pos(0, 1) }),
+                ("_destinations", new List<MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition> { Pos(1, 0), Pos(0, 1) }),
+                ("_obstaclesPositions", new List<MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition> { Pos(1, 1) }));
         });
-        Click(right);   // the lower figure slides right, the upper one is held by the obstacle
+        Unlocked();
+        PlayerClick(right);   // the lower figure slides right, the upper one is held by the obstacle
+
         AssertWon(name);
         NoErrors();
     }
@@ -392,25 +419,25 @@ public partial class Mg01to44Tests : MgTest
         MG.BookShelf.SwapObject[] books = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.BookShelf.BookShelfController>(name);
-            books = Many<MG.BookShelf.SwapObject>(stage, "Book", 3);
+            var stage = UiStaged<MG.BookShelf.BookShelfController>(name);
+            books = Many<MG.BookShelf.SwapObject>(stage, "Book", 3, typeof(Image));
             for (int i = 0; i < 3; i++)
             {
-                books[i].transform.localPosition = new Vector3(i * 50, 0);
+                At(books[i], i * 150 - 150, 0);
                 With(books[i], ("_rightPosition", i), ("_currentPosition", i), ("_fade", Piece<CanvasGroup>(books[i], "Fade")), ("_add", Scenes.Obj("Add", books[i].transform, false)));
             }
             With(stage, ("_objects", books.ToList()), ("_startObjectsIndexes", new[] { 1, 2, 0 }), ("_objectsParent", stage.transform), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
-        Click(books[0]);
+        Unlocked();
+        PlayerClick(books[0]);
         Wait(0.4f);
         Assert.False(LockController.Instance.IsLocked); // the book's click lock is released after each move
-        Click(books[1]);
+        PlayerClick(books[1]);
         Wait(1);
         Assert.False(LockController.Instance.IsLocked);
-        Click(books[1]);
+        PlayerClick(books[1]);
         Wait(0.4f);
-        Click(books[2]);
-        Wait(1);
+        PlayerClick(books[2]);
         AssertWon(name);
         NoErrors();
     }
@@ -423,17 +450,18 @@ public partial class Mg01to44Tests : MgTest
         Button left = null, touch = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Breakinglock3.MmgBreakinglock3Stage>(name);
-            left = Btn(stage, "Left", () => stage.MovePicklock(-1));
-            touch = Btn(stage, "Touch", stage.TryLockpart);
+            var stage = UiStaged<MG.Breakinglock3.MmgBreakinglock3Stage>(name);
+            left = At(Btn(stage, "Left", () => stage.MovePicklock(-1)), -150, -250);
+            touch = At(Btn(stage, "Touch", stage.TryLockpart), 150, -250);
             With(stage, ("_picklock", Piece<Transform>(stage, "Picklock")), ("_picklockPositions", new[] { Vector2.zero, Vector2.right }),
                 ("_lockparts", new[] { 1, 0 }.Select(order => new MG.Breakinglock3.MmgBreakinglock3Stage.Lockpart { ClickOrderIndex = order, OnPicklockTouchSteps = new(), ResetSteps = new() }).ToArray()));
         });
-        Click(touch);      // the picklock starts at the last part, which comes first
-        Frames(5);
-        Click(left);
-        Wait(0.5f);
-        Click(touch);
+        Unlocked();
+        PlayerClick(touch);      // the picklock starts at the last part, which comes first
+        Unlocked();
+        PlayerClick(left);
+        Unlocked();
+        PlayerClick(touch);
         AssertWon(name);
         NoErrors();
     }
@@ -446,17 +474,18 @@ public partial class Mg01to44Tests : MgTest
         MG.Breakingtheironmaiden.MmgBreakingtheironmaidenNumber two = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Breakingtheironmaiden.MmgBreakingtheironmaidenStage>(name);
+            var stage = UiStaged<MG.Breakingtheironmaiden.MmgBreakingtheironmaidenStage>(name);
             var board = Piece<MG.Breakingtheironmaiden.MmgBreakingtheironmaidenScheme>(stage, "Board");
             board.Scheme = new[,] { { MG.Breakingtheironmaiden.CellType.Start }, { MG.Breakingtheironmaiden.CellType.Right }, { MG.Breakingtheironmaiden.CellType.Finish } };
             board.StartDirection = MG.Breakingtheironmaiden.CellType.Right;
             (board.UpperLeftCorner, board.UpperRightCorner, board.BottomLeftCorner) = (Piece<Transform>(board, "UL"), Piece<Transform>(board, "UR"), Piece<Transform>(board, "BL"));
             (board.UpperRightCorner.localPosition, board.BottomLeftCorner.localPosition) = (new Vector3(300, 0), new Vector3(0, -100));
-            var numbers = new[] { 1, 2 }.Select(n => new MG.Breakingtheironmaiden.MmgBreakingtheironmaidenStage.Number { NumberObject = Piece<MG.Breakingtheironmaiden.MmgBreakingtheironmaidenNumber>(stage, "Number" + n), Value = n, ArrowAngle = 90 * n }).ToArray();
+            var numbers = new[] { 1, 2 }.Select(n => new MG.Breakingtheironmaiden.MmgBreakingtheironmaidenStage.Number { NumberObject = At(Piece<MG.Breakingtheironmaiden.MmgBreakingtheironmaidenNumber>(stage, "Number" + n, typeof(Image)), 150 * n - 450, -250), Value = n, ArrowAngle = 90 * n }).ToArray();
             two = numbers[1].NumberObject;
             With(stage, ("_numbers", numbers), ("_arrow", Piece<Transform>(stage, "Arrow")), ("_movingObject", Piece<Transform>(stage, "Token")), ("_board", board));
         });
-        Click(two);   // two cells along the path: the finish
+        Unlocked();
+        PlayerClick(two);   // two cells along the path: the finish
         AssertWon(name);
         NoErrors();
     }
@@ -469,11 +498,11 @@ public partial class Mg01to44Tests : MgTest
         Button stone = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Bridgecrossing.MgBridgecrossingStage>(name);
-            var stones = Many<MG.Bridgecrossing.MgBridgecrossingStone>(stage, "Stone", 2);
+            var stage = UiStaged<MG.Bridgecrossing.MgBridgecrossingStage>(name);
+            var stones = Many<MG.Bridgecrossing.MgBridgecrossingStone>(stage, "Stone", 2, typeof(Image));
             for (int i = 0; i < 2; i++)
             {
-                stones[i].transform.localPosition = new Vector3(0, i * 100);
+                At(stones[i], 0, i * 150);
                 With(stones[i], ("_correctPositionAdd", Piece<Image>(stones[i], "Add")));
             }
             var first = stones[0];
@@ -481,7 +510,8 @@ public partial class Mg01to44Tests : MgTest
             stone.onClick.AddListener(() => stage.OnStoneClick(first));
             With(stage, ("_stones", stones), ("_swapIndexes", Enumerable.Range(0, 2).Select(_ => new MG.Bridgecrossing.MgBridgecrossingStage.StonesSwapIndexes { SwapIndexes = new[] { 0, 1 } }).ToArray()));
         });
-        Click(stone);   // two stones start swapped; a click swaps them back
+        Unlocked();
+        PlayerClick(stone);   // two stones start swapped; a click swaps them back
         Wait(1.5f);
         AssertWon(name);
         NoErrors();
@@ -495,20 +525,20 @@ public partial class Mg01to44Tests : MgTest
         MG.CCTVRecording.MgCCTVRecordingItem[] tiles = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.CCTVRecording.MgCCTVRecordingStage>(name);
+            var stage = UiStaged<MG.CCTVRecording.MgCCTVRecordingStage>(name);
             tiles = Many<MG.CCTVRecording.MgCCTVRecordingItem>(stage, "Tile", 2);
             for (int i = 0; i < 2; i++)
             {
-                tiles[i].transform.localPosition = new Vector3(i * 100, 0);
+                At(tiles[i], i * 150, 0);
                 With(tiles[i], ("_image", tiles[i].gameObject.AddComponent<Image>()), ("_pointerEnterHandler", tiles[i].gameObject.AddComponent<PointerEnterHandler>()),
                     ("_selectionAdd", Piece<Image>(tiles[i], "Selection")));
             }
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_tiles", tiles), ("_tilesDefaultIndexes", new[] { 1, 0 }),
                 ("_gridRoot", stage.transform), ("_swapRoot", Piece<Transform>(stage, "Swap")));
         });
-        Click(tiles[0]);
-        Click(tiles[1]);
-        Wait(1);
+        Unlocked();
+        PlayerClick(tiles[0]);
+        PlayerClick(tiles[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -521,14 +551,14 @@ public partial class Mg01to44Tests : MgTest
         PointerEventsHandler up = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Cctvcameras.MmgCctvcamerasStage>(name);
-            up = Piece<PointerEventsHandler>(stage, "Up");
+            var stage = UiStaged<MG.Cctvcameras.MmgCctvcamerasStage>(name);
+            up = Piece<PointerEventsHandler>(stage, "Up", typeof(Image));
             With(stage, ("startState", new[] { 0 }), ("winState", new[] { 1 }), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")),
                 ("cellVariablesInfos", Nested(typeof(MG.Cctvcameras.MmgCctvcamerasStage), "CellVariables",
                     new[] { ("IncrementClickZone", (object)up), ("Variables", Many<CanvasGroup>(stage, "Value", 2)) })));
         });
-        Click(up);
-        Wait(0.3f);
+        Unlocked();
+        PlayerClick(up);
         AssertWon(name);
         NoErrors();
     }
@@ -538,17 +568,15 @@ public partial class Mg01to44Tests : MgTest
     public void Row18_Chain_three_dice_dragged_over_and_merged()
     {
         const string name = "mg_chain";
+        Transform board = null;
         PlayMg(name, _ =>
         {
             var stage = Staged<MG.Chain.MgChainStageController>(name);
             var manager = Piece<Raldator.MergeDice.GameManager>(stage, "Dice");
             // The board: a camera canvas with a row of three cells.
-            var board = new GameObject("Board", typeof(RectTransform)).transform;
-            board.SetParent(manager.transform, false);
-            var canvas = board.gameObject.AddComponent<Canvas>();
-            (canvas.renderMode, canvas.worldCamera) = (RenderMode.ScreenSpaceCamera, CameraController.Instance.Camera);
+            board = UiCanvas(manager.transform);
             var grid = board.gameObject.AddComponent<Raldator.MergeDice.GameGrid>();
-            With(grid, ("_raycaster", board.gameObject.AddComponent<GraphicRaycaster>()), ("width", 3), ("height", 1), ("cellSize", 100f));
+            With(grid, ("_raycaster", board.GetComponent<GraphicRaycaster>()), ("width", 3), ("height", 1), ("cellSize", 100f));
             var factory = Piece<Raldator.MergeDice.GameTileFactory>(manager, "Factory");
             With(factory, ("_parent", board));
             var gameBoard = board.gameObject.AddComponent<Raldator.MergeDice.GameBoard>();
@@ -569,16 +597,20 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_gameManager", manager), ("_gameTilePrefab", die.GetComponent<Raldator.MergeDice.GameTile>()),
                 ("_diceGoals", Nested(typeof(MG.Chain.MgChainStageController), "DiceGoal", new[] { ("Level", (object)0), ("Count", 3), ("View", With(Piece<MG.Chain.MgChainGoalView>(stage, "Goal"), ("_txtCounter", Piece<TextMeshProUGUI>(stage, "Counter")))) })));
         });
-        Frames(10);
+        Unlocked();
+        Until(() => board.GetComponentsInChildren<Raldator.MergeDice.GameTile>().Length == 3, "the dice");
         // Press on the first die and drag over the other two, then release.
-        StandIn.Engine.PointerPressed = true;
-        foreach (var x in new[] { -100, 0, 100 })
+        var dice = board.GetComponentsInChildren<Raldator.MergeDice.GameTile>().OrderBy(d => d.transform.position.x).ToArray();
+        PlayerDown(dice[0]);
+        foreach (var die in dice.Skip(1))
         {
-            StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(new Vector3(x, 0));
+            StandIn.Engine.PointerPosition = ScreenPoint(die);
             Frames(2);
         }
-        StandIn.Engine.PointerPressed = false;
+        PlayerUp();
+
         AssertWon(name);
+
         NoErrors();
     }
 
@@ -595,24 +627,26 @@ public partial class Mg01to44Tests : MgTest
             cells = Enumerable.Range(0, 2).Select(i =>
             {
                 var cell = Piece<Cell>(stage, "Cell" + i, typeof(BoxCollider2D));
-                cell.transform.position = new Vector3(0, 100 * (i + 1));
+                (cell.transform.position, cell.GetComponent<BoxCollider2D>().size) = (new Vector3(0, 100 * (i + 1)), new Vector2(80, 80));
                 return With(cell, ("_add", Piece<SpriteRenderer>(cell, "Add")), ("_position", cell.transform));
             }).ToArray();
             var line = new Utilities.ListWrapper<Cell>();
             foreach (var c in cells) line.Add(c);
             piece = Piece<MG.Chessburglaryplan.ChessFigurine>(stage, "Rook", typeof(BoxCollider2D));
+            piece.GetComponent<BoxCollider2D>().size = new Vector2(80, 80);
             With(piece, ("_sprite", Piece<SpriteRenderer>(piece, "Sprite")), ("_shadow", Piece<SpriteRenderer>(piece, "Shadow")),
                 ("_move", new List<Utilities.ListWrapper<Cell>> { line }), ("_rightMove", cells[1]));
             With(stage, ("_figurines", new List<MG.Chessburglaryplan.ChessFigurine> { piece }), ("_map", cells.ToList()));
         });
-        Click(piece);
-        Wait(0.4f);
-        Click(cells[0]);   // one cell short of the planned square: the plan restarts
+        Unlocked();
+        PlayerClick(piece);
+        Unlocked();
+        PlayerClick(cells[0]);   // one cell short of the planned square: the plan restarts
         Until(() => piece.transform.position != Vector3.zero, "the move");
         Until(() => piece.transform.position == Vector3.zero && !LockController.Instance.IsLocked, "the piece back at its start");
-        Click(piece);
-        Wait(0.4f);
-        Click(cells[1]);
+        PlayerClick(piece);
+        Unlocked();
+        PlayerClick(cells[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -625,16 +659,19 @@ public partial class Mg01to44Tests : MgTest
         MG.Cleansingsnakesandyourself.ClickObjectCleansingsnakesandyourself[] objects = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Cleansingsnakesandyourself.MmgCleansingsnakesandyourselfStage>(name);
-            objects = Many<MG.Cleansingsnakesandyourself.ClickObjectCleansingsnakesandyourself>(stage, "Object", 2);
+            var stage = UiStaged<MG.Cleansingsnakesandyourself.MmgCleansingsnakesandyourselfStage>(name);
+            objects = Many<MG.Cleansingsnakesandyourself.ClickObjectCleansingsnakesandyourself>(stage, "Object", 2, typeof(Image));
+            At(objects[0], -100, 0);
+            At(objects[1], 100, 0);
             With(objects[0], ("_blockClickObjects", new List<MG.Cleansingsnakesandyourself.ClickObjectCleansingsnakesandyourself> { objects[1] }));
             With(stage, ("_clickObjectCleansingsnakesandyourselfs", objects.ToList()));
         });
         Assert.False(objects[1].gameObject.activeSelf, "blocked until the first is done");
-        Down(objects[0].gameObject);
+        Unlocked();
+        PlayerClick(objects[0]);
         Frames(3);
         Assert.True(objects[1].gameObject.activeSelf);
-        Down(objects[1].gameObject);
+        PlayerClick(objects[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -647,19 +684,23 @@ public partial class Mg01to44Tests : MgTest
         MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderObject[] pieces = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage>(name);
-            pieces = Many<MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderObject>(stage, "Piece", 2, typeof(CanvasGroup));
+            var stage = UiStaged<MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage>(name);
+            pieces = Many<MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderObject>(stage, "Piece", 2, typeof(CanvasGroup), typeof(Image));
+            At(pieces[0], -100, 0);
+            At(pieces[1], 100, 0);
             With(stage, ("_clicksInTheRightOrder", pieces.Select(p => new MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage.CorrectClick { ObjToClick = p, ActionSteps = new() }).ToArray()),
                 ("_wrongClicks", Enumerable.Range(0, 3).Select(_ => new MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage.WrongClick { ActionSteps = new() }).ToArray()));
         });
-        Click(pieces[0]);
-        Frames(5);
-        Click(pieces[0]);   // wrong: the second piece comes next; the stage restarts
+        Unlocked();
+        PlayerClick(pieces[0]);
+        Unlocked();
+        PlayerClick(pieces[0]);   // wrong: the second piece comes next; the stage restarts
         Frames(10);
         Assert.Contains("\"ClicksCounter\":0", SavedState(name).GetSerializedStageState(0));
-        Click(pieces[0]);
-        Frames(5);
-        Click(pieces[1]);
+        Unlocked();
+        PlayerClick(pieces[0]);
+        Unlocked();
+        PlayerClick(pieces[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -672,16 +713,18 @@ public partial class Mg01to44Tests : MgTest
         Button inner = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Clueslocation.MgClueslocationStage>(name);
+            var stage = UiStaged<MG.Clueslocation.MgClueslocationStage>(name);
             var tiles = Many<MG.Clueslocation.MgClueslocationTile>(stage, "Tile", 2, typeof(Image));
             With(tiles[0], ("_isWinTile", true), ("_winAdd", Scenes.Obj("WinAdd", tiles[0].transform, false)));
             var outside = tiles[1];
             inner = outside.gameObject.AddComponent<Button>();  // the non-win tile starts in the inner slot
             inner.onClick.AddListener(() => stage.OnTileClick(outside));
-            With(stage, ("_tiles", tiles), ("_externalSlots", Many<Transform>(stage, "Outer", 1)),
-                ("_internalSlots", new[] { new MG.Clueslocation.MgClueslocationStage.InternalSlot { InternalSlotTransform = Piece<Transform>(stage, "Inner"), ExternalSlotsIndexes = new[] { 0 } } }));
+            With(stage, ("_tiles", tiles), ("_externalSlots", new[] { At(Piece<Transform>(stage, "Outer0"), -150, 0) }),
+                ("_internalSlots", new[] { new MG.Clueslocation.MgClueslocationStage.InternalSlot { InternalSlotTransform = At(Piece<Transform>(stage, "Inner"), 150, 0), ExternalSlotsIndexes = new[] { 0 } } }));
         });
-        Click(inner);
+        Unlocked();
+        PlayerClick(inner);
+
         Wait(0.6f);
         AssertWon(name);
         NoErrors();

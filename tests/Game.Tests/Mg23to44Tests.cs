@@ -21,14 +21,16 @@ public partial class Mg01to44Tests : MgTest
         Button find = null;
         PlayMg(name, _ =>
         {
-            // The game sits in a zoom zone of the location, opened through its gate.
-            var zone = Scenes.Obj("zz_connections", null, false);
+            // The game sits in a zoom zone (UI) of the location, opened through its gate (a sprite).
+            var zone = Scenes.Obj("zz_connections", UiCanvas(null), false);
             zone.AddComponent<CanvasGroup>();
             var zz = zone.AddComponent<ZZController>();
             var fader = Scenes.Obj("Fader", null, false);
             fader.AddComponent<Image>();
             fader.AddComponent<Button>();
             gate = Scenes.Add<GateToZzController>("Gate");
+            gate.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(100, 100);
+            gate.transform.position = new Vector3(-400, 200);
             gate.ZoomZone = zone;
             var mg = BuildMg<MgStagedManager>(name, zone.transform);
             mg.tag = Tags.ACTION;
@@ -38,28 +40,29 @@ public partial class Mg01to44Tests : MgTest
             notes = Enumerable.Range(0, 2).Select(i =>
             {
                 var big = Piece<MmgConnectionsBigNoteController>(stage, "BigNote" + i);
-                var chooseButton = Btn(big, "Choose", big.ChooseNote);
+                var chooseButton = At(Btn(big, "Choose", big.ChooseNote), -100, -200);
                 choose[i] = chooseButton;
-                With(big, ("_chooseButton", chooseButton.gameObject), ("_removeButton", Btn(big, "Remove", big.RemoveNote).gameObject));
+                With(big, ("_chooseButton", chooseButton.gameObject), ("_removeButton", At(Btn(big, "Remove", big.RemoveNote), 100, -200).gameObject));
                 big.gameObject.SetActive(false);
-                var small = Piece<MmgConnectionsSmallNoteController>(stage, "Note" + i);
+                var small = At(Piece<MmgConnectionsSmallNoteController>(stage, "Note" + i, typeof(Image)), 300 * i - 150, 0);
                 return With(small, ("_bigNote", big), ("_checkMarkObject", Scenes.Obj("Check", small.transform, false)));
             }).ToArray();
-            find = Piece<Button>(stage, "Find", typeof(Image));
+            find = At(Piece<Button>(stage, "Find", typeof(Image)), 0, -250);
             With(stage, ("_notes_1", new[] { 0 }), ("_notes_2", new[] { 1 }), ("_notes", notes), ("_conclusions", new[] { Piece<CanvasGroup>(stage, "Conclusion") }),
                 ("_findConnectionsButton", find), ("_inquiryCoordinates", new[] { new Vector2(-100, 0), new Vector2(100, 0) }));
         });
-        Down(gate.gameObject);
-        Wait(0.6f);
+        Unlocked();
+        PlayerClick(gate);
+        Unlocked();
         for (int i = 0; i < 2; i++)
         {
-            Down(notes[i].gameObject);   // the note opens; the player chooses it for the inquiry
-            Wait(0.5f);
-            Click(choose[i]);
-            Wait(0.5f);
+            PlayerClick(notes[i]);   // the note opens; the player chooses it for the inquiry
+            Unlocked();
+            PlayerClick(choose[i]);
+            Unlocked();
         }
         Assert.True(find.interactable, "two notes chosen");
-        Click(find);
+        PlayerClick(find);
         AssertWon(name);
         NoErrors();
     }
@@ -72,7 +75,7 @@ public partial class Mg01to44Tests : MgTest
         PointerEventsHandler chip = null, left = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Corners.MmgCornersStage>(name);
+            var stage = UiStaged<MG.Corners.MmgCornersStage>(name);
             var board = Piece<MG.Corners.MmgCornersScheme>(stage, "Board");
             board.Scheme = new int[5, 5];
             foreach (var (col, row) in new[] { (0, 0), (0, 1), (1, 0), (2, 1) }) board.Scheme[col, row] = 1;
@@ -82,20 +85,23 @@ public partial class Mg01to44Tests : MgTest
             var chips = Many<MG.Corners.MmgCornersChip>(stage, "Chip", 4);
             foreach (var c in chips)
             {
-                var handler = Piece<PointerEventsHandler>(c, "Chip", typeof(PointerEnterHandler));
+                var handler = Piece<PointerEventsHandler>(c, "Chip", typeof(PointerEnterHandler), typeof(Image));
                 var focus = Piece<Image>(handler, "Focus").gameObject;
                 handler.GetComponent<PointerEnterHandler>().FocusObject = focus;
                 focus.SetActive(false);
-                var arrows = Many<PointerEventsHandler>(c, "Arrow", 4);
+                // Four small arrows around the chip: up, right, down, left.
+                var arrows = Many<PointerEventsHandler>(c, "Arrow", 4, typeof(Image));
+                for (int i = 0; i < 4; i++)
+                    ((RectTransform)At(arrows[i], new[] { 0, 60, 0, -60 }[i], new[] { 60, 0, -60, 0 }[i]).transform).sizeDelta = new Vector2(40, 40);
                 With(c, ("_chipType", 1), ("_chip", handler), ("_arrows", arrows));
                 (chip, left) = (handler, arrows[3]);   // the last chip sits at column 2, row 1
             }
             With(stage, ("_chips", chips), ("_board", board));
         });
-        Click(chip);
+        Unlocked();
+        PlayerClick(chip);
         Assert.True(left.gameObject.activeSelf, "the free cell to the left is offered");
-        Click(left);
-        Wait(0.4f);
+        PlayerClick(left);
         AssertWon(name);
         NoErrors();
     }
@@ -108,18 +114,18 @@ public partial class Mg01to44Tests : MgTest
         MG.Crest.MgCrestPuzzle[] pieces = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Crest.MgCrestStage>(name);
-            pieces = Many<MG.Crest.MgCrestPuzzle>(stage, "Piece", 2);
+            var stage = UiStaged<MG.Crest.MgCrestStage>(name);
+            pieces = Many<MG.Crest.MgCrestPuzzle>(stage, "Piece", 2, typeof(Image));
             for (int i = 0; i < 2; i++)
             {
-                pieces[i].transform.localPosition = new Vector3(i * 100, 0);
+                At(pieces[i], i * 150, 0);
                 Piece<Image>(pieces[i], "Focus").gameObject.SetActive(false);
             }
             With(stage, ("_puzzleTypes", new[] { new MG.Crest.MgCrestStage.PuzzleType { WinOrder = pieces, DefaultOrder = pieces.Reverse().ToArray() } }));
         });
-        Down(pieces[0].gameObject);
-        Down(pieces[1].gameObject);
-        Wait(0.6f);
+        Unlocked();
+        PlayerClick(pieces[0]);
+        PlayerClick(pieces[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -191,18 +197,18 @@ public partial class Mg01to44Tests : MgTest
         // The game starts shuffled at random; the player's save holds a picture one row shift from whole.
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Debunkerspast.MmgDebunkerspastStage>(name);
+            var stage = UiStaged<MG.Debunkerspast.MmgDebunkerspastStage>(name);
             var grid = Piece<CanvasGroup>(stage, "Tiles");
             var tiles = Many<Transform>(grid, "Tile", 4);
             for (int i = 0; i < 4; i++) tiles[i].localPosition = new Vector3(i % 2 * 100, -(i / 2) * 100);
-            var arrow = Piece<MG.Debunkerspast.MmgDebunkerspastArrow>(stage, "RowArrow");
+            var arrow = At(Piece<MG.Debunkerspast.MmgDebunkerspastArrow>(stage, "RowArrow", typeof(Image)), -200, 0);
             With(arrow, ("_direction", 1));
             shift = arrow.gameObject.AddComponent<Button>();
             shift.onClick.AddListener(() => stage.OnArrowClick(arrow));
             With(stage, ("_numberOfRows", 2), ("_numberOfColumns", 2), ("_tiles", tiles), ("_onArrowClickSounds", new[] { AudioClip.Create("click", 1, 1, 44100, false) }));
         }, new MG.Debunkerspast.MmgDebunkerspastStage.State { TileIndexes = new[] { 1, 0, 2, 3 } });
-        Click(shift);
-        Wait(0.5f);
+        Unlocked();
+        PlayerClick(shift);
         AssertWon(name);
         NoErrors();
     }
@@ -216,19 +222,18 @@ public partial class Mg01to44Tests : MgTest
         MG.Deduction.MgDeductionArrow arrow = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Deduction.MgDeductionStage>(name);
-            circles = Many<MG.Deduction.MgDeductionCircle>(stage, "Circle", 2);
+            var stage = UiStaged<MG.Deduction.MgDeductionStage>(name);
+            circles = Many<MG.Deduction.MgDeductionCircle>(stage, "Circle", 2, typeof(Image));
             circles[1].transform.localPosition = new Vector3(0, -200);
             arrow = Piece<MG.Deduction.MgDeductionArrow>(stage, "Arrow");
             arrow.gameObject.SetActive(false);
             With(stage, ("_circles", circles), ("_arrows", new[] { arrow }));
         });
-        Down(circles[0].gameObject);   // the arrow follows the pointer to the next circle
-        Frames(2);
-        UnityEngine.EventSystems.ExecuteEvents.Execute(circles[1].gameObject, Pointer(circles[1].gameObject), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
-        Frames(2);   // the arrow snaps to the hovered circle
-        Down(circles[1].gameObject);
+        Unlocked();
+        PlayerClick(circles[0]);   // the arrow follows the pointer to the next circle
+        PlayerClick(circles[1]);   // it snaps to the hovered circle; the press there ends it
         AssertWon(name);
+
         Assert.Equal(270, Mathf.RoundToInt(arrow.transform.eulerAngles.z)); // pointing down at the second circle
         NoErrors();
     }
@@ -245,7 +250,7 @@ public partial class Mg01to44Tests : MgTest
             var (topLeft, bottomRight) = (Piece<Transform>(mg, "TopLeft"), Piece<Transform>(mg, "BottomRight"));
             bottomRight.position = new Vector3(400, -100);   // one row of four cells
             dots = Many<MG.Defense.MgDefenseDotController>(mg, "Dot", 2, typeof(BoxCollider2D));
-            foreach (var d in dots) With(d, ("_mgManager", mg));
+            foreach (var d in dots) With(d, ("_mgManager", mg)).GetComponent<BoxCollider2D>().size = new Vector2(80, 80);
             // The symbol: the first dot left of the second, on the same row.
             var symbol = ScriptableObject.CreateInstance<MG.Defense.WinPositions>();
             symbol.Combinations = new() { new() { new() { new() { MG.Defense.DOTPOSITION.LEFT, MG.Defense.DOTPOSITION.EQUAL } }, new() { new() { MG.Defense.DOTPOSITION.RIGHT, MG.Defense.DOTPOSITION.EQUAL } } } };
@@ -259,12 +264,12 @@ public partial class Mg01to44Tests : MgTest
         {
             var cells = Newtonsoft.Json.Linq.JObject.Parse(SaverAdapter.GetString(name))["State"].ToObject<int[]>();
             var (dot, cell) = cells[0] != 0 && cells[1] != 0 ? (0, 0) : (1, Enumerable.Range(0, 4).Last(c => !cells.Contains(c)));
-            Down(dots[dot].gameObject);   // picked up, it follows the pointer
-            StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(new Vector3(50 + 100 * cell, -50));
+            Unlocked();
+            PlayerClick(dots[dot]);   // picked up, it follows the pointer
+            PointAt(new Vector3(50 + 100 * cell, -50));
             Frames(3);
-            Down(dots[dot].gameObject);   // dropped on the cell
-            Until(() => !LockController.Instance.IsLocked, "the dot settling");
-            Frames(5);
+            PlayerClick(dots[dot]);   // dropped on the cell
+            Unlocked();   // the dot settling
         }
         AssertWon(name);
         NoErrors();
@@ -281,14 +286,15 @@ public partial class Mg01to44Tests : MgTest
         {
             var stage = Staged<MG.Demonicball.MgDemonicballStage>(name);
             ball = Dragged<MG.Demonicball.DragObjectDemonicball>(stage, "Ball");
-            zone = Zone<MG.Demonicball.DropZoneDemonicball>(stage, "Zone", new Vector3(3, 2));
+            zone = Zone<MG.Demonicball.DropZoneDemonicball>(stage, "Zone", new Vector3(300, 150));
             var correct = Scenes.Obj("Correct", stage.transform, false);
             With(stage, ("startState", new[] { -1 }), ("winState", new[] { 0 }), ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()),
                 ("dragObjectDemonicballs", new List<MG.Demonicball.DragObjectDemonicball> { ball }), ("dropZoneDemonicballs", new List<MG.Demonicball.DropZoneDemonicball> { zone }),
                 ("_slots", new[] { new MG.Demonicball.MgDemonicballStage.Slot { DropZones = new[] { zone }, CorrectIndicatorGameObjects = new[] { correct }, WrongIndicatorGameObjects = new GameObject[0] } }),
                 ("_correctDragObjectsSet", new[] { new MG.Demonicball.MgDemonicballStage.CorrectDragObjectsSet { DragObjects = new[] { ball } } }));
         });
-        DropOn(ball.gameObject, zone);
+        Unlocked();
+        DropOn(ball, zone);
         AssertWon(name);
         NoErrors();
     }
@@ -313,10 +319,11 @@ public partial class Mg01to44Tests : MgTest
             (finish.size, finish.transform.localPosition, finish.tag, finish.gameObject.layer) = (new Vector2(20, 20), new Vector3(0, -100), "Finish", 8);
             With(stage, ("_raycaster", ray), ("_mirrors", new List<MG.Directray.MirrorController> { mirror }));
         });
-        StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(new Vector3(0, 100));
-        Down(mirror.gameObject);   // the held mirror follows the pointer along its track, over the beam
+        Unlocked();
+        PlayerDown(mirror);   // the held mirror follows the pointer along its track, over the beam
+        PointAt(new Vector3(0, 100));
         Frames(3);
-        Up(mirror.gameObject);
+        PlayerUp();
         AssertWon(name);
         NoErrors();
     }
@@ -330,7 +337,7 @@ public partial class Mg01to44Tests : MgTest
         Button test = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Distractingmachine.MgDistractingmachineController>(name);
+            var stage = UiStaged<MG.Distractingmachine.MgDistractingmachineController>(name);
             stage.gameObject.AddComponent<CanvasGroup>();
             T Conductor<T>(string n, float x, float width) where T : MG.Distractingmachine.ConductorBehaviour
             {
@@ -342,7 +349,7 @@ public partial class Mg01to44Tests : MgTest
             }
             var start = Conductor<MG.Distractingmachine.TargetController>("Start", 0, 40);
             var target = Conductor<MG.Distractingmachine.TargetController>("Target", 200, 40);
-            slots = new[] { (100, 20f), (1000, 180f) }.Select((p, i) =>
+            slots = new[] { (100, 20f), (400, 180f) }.Select((p, i) =>
             {
                 var slot = Piece<MG.Distractingmachine.SlotController>(stage, "Slot" + i, typeof(Image));
                 slot.transform.position = new Vector3(p.Item1, 0);
@@ -350,15 +357,16 @@ public partial class Mg01to44Tests : MgTest
                 element.transform.SetParent(slot.transform, true);
                 return With(slot, ("_currentElement", element), ("_add", Piece<Image>(slot, "Add")));
             }).ToArray();
-            test = Btn(stage, "Test", stage.OnButtonPressed);
+            test = At(Btn(stage, "Test", stage.OnButtonPressed), 0, -250);
             With(stage, ("_otherConductors", new List<MG.Distractingmachine.TargetController> { target }), ("_slots", slots.ToList()),
                 ("_startConductor", start), ("_swapLayer", Piece<Transform>(stage, "Swap")));
         });
-        Click(slots[0]);
-        Wait(0.4f);
-        Click(slots[1]);   // the long conductor now bridges the start and the target
-        Wait(1.5f);
-        Click(test);
+        Unlocked();
+        PlayerClick(slots[0]);
+        Unlocked();
+        PlayerClick(slots[1]);   // the long conductor now bridges the start and the target
+        Unlocked();
+        PlayerClick(test);
         AssertWon(name);
         NoErrors();
     }
@@ -372,7 +380,7 @@ public partial class Mg01to44Tests : MgTest
         MG.Doorbreaking.MmgDoorbreakingDragObject wireEnd = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Doorbreaking.MmgDoorbreakingStage>(name);
+            var stage = UiStaged<MG.Doorbreaking.MmgDoorbreakingStage>(name);
             MG.Doorbreaking.MmgDoorbreakingSignObject Sign(Component parent, string n, Vector3 at, MG.Doorbreaking.Sign sign)
             {
                 var o = Piece<MG.Doorbreaking.MmgDoorbreakingSignObject>(parent, n, typeof(BoxCollider2D));
@@ -382,27 +390,27 @@ public partial class Mg01to44Tests : MgTest
             // The source terminal, a piece whose terminal meets it once turned, the door's terminal far off.
             var begin = Sign(stage, "Begin", new Vector3(-60, 0), MG.Doorbreaking.Sign.Plus);
             begin.gameObject.AddComponent<Rigidbody2D>();
-            piece = Piece<MG.Doorbreaking.MmgDoorbreakingRotatingObject>(stage, "Piece");
+            piece = Piece<MG.Doorbreaking.MmgDoorbreakingRotatingObject>(stage, "Piece", typeof(Image));
             var terminal = Sign(piece, "Terminal", new Vector3(-30, 0), MG.Doorbreaking.Sign.Minus);
             var wire = Piece<MG.Doorbreaking.MmgDoorbreakingWire>(stage, "Wire");
             With(wire, ("_point0", wire.transform), ("_point1", wire.transform), ("_point2", wire.transform), ("_point3", wire.transform));
-            wireEnd = Piece<MG.Doorbreaking.MmgDoorbreakingDragObject>(stage, "WireEnd", typeof(BoxCollider2D), typeof(Rigidbody2D));
+            // The wire's end: a canvas of its own (drawn above while dragged), pressed through its picture.
+            wireEnd = Piece<MG.Doorbreaking.MmgDoorbreakingDragObject>(stage, "WireEnd", typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(Image), typeof(GraphicRaycaster));
             (wireEnd.transform.localPosition, wireEnd.GetComponent<BoxCollider2D>().size) = (new Vector3(300, -300), new Vector2(40, 40));
             With(wireEnd, ("_sign", MG.Doorbreaking.Sign.Plus), ("_highlighter", Scenes.Obj("Highlight", wireEnd.transform)), ("_wire", wire),
                 ("_connections", new[] { piece }), ("_angles", new[] { 0 }), ("_positions", new[] { new Vector2(-30, 30) }));
             With(stage, ("_dragObjects", new[] { wireEnd }), ("_beginSignObject", begin), ("_endSignObject", Sign(stage, "End", new Vector3(1000, 1000), MG.Doorbreaking.Sign.Minus)),
                 ("_rotatingObjectsInfo", new[] { new MG.Doorbreaking.MmgDoorbreakingStage.RotatingObjectsInfo { RotatingObject = piece, RotatingObjectAdd = Piece<Image>(piece, "Add"),
                     StartAngle = 120, SignObjects = new[] { terminal } } }),
-                ("_endGreenLamp", Piece<Image>(stage, "Green")), ("_endRedLamp", Piece<Image>(stage, "Red")), ("_connectionVfx", Scenes.Obj("Vfx", stage.transform, false)));
+                ("_endGreenLamp", At(Piece<Image>(stage, "Green"), 300, 250)), ("_endRedLamp", At(Piece<Image>(stage, "Red"), 450, 250)), ("_connectionVfx", Scenes.Obj("Vfx", stage.transform, false)));
         });
-        Click(piece);   // turned by a third, its terminal meets the source
-        Wait(0.7f);
-        Down(wireEnd.gameObject);
-        StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(new Vector3(-30, 30));
+        Unlocked();
+        PlayerClick(piece);   // turned by a third, its terminal meets the source
+        Unlocked();
+        PlayerClick(wireEnd);   // picked up: it follows the pointer
+        PointAt(new Vector3(-30, 30));
         Frames(3);
-        StandIn.Engine.PointerPressed = true;
-        Frames(1);
-        StandIn.Engine.PointerPressed = false;
+        Press();
         AssertWon(name);
         NoErrors();
     }
@@ -416,7 +424,7 @@ public partial class Mg01to44Tests : MgTest
         Transform target = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.DragWithWires.MmgDragWithWires>(name);
+            var stage = UiStaged<MG.DragWithWires.MmgDragWithWires>(name);
             dot = Piece<MG.DragWithWires.MmgDragWithWiresDot>(stage, "Dot", typeof(Image));
             With(dot, ("_shadow", Scenes.Obj("Shadow", dot.transform)));
             var zones = Many<Transform>(stage, "Zone", 2);
@@ -428,10 +436,11 @@ public partial class Mg01to44Tests : MgTest
                 ("_dropZonesForEveryDot", new[] { new MG.DragWithWires.MmgDragWithWires.DropZones { DropZonesT = zones.ToList() } }),
                 ("_dotWinObjects", new[] { Scenes.Obj("Win", stage.transform, false) }), ("_topLeftCorner", topLeft), ("_bottomRightCorner", bottomRight));
         });
-        Down(dot.gameObject);   // picked up: it follows the pointer
-        StandIn.Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(target.position);
+        Unlocked();
+        PlayerClick(dot);   // picked up: it follows the pointer
+        PointAt(target.position);
         Frames(3);
-        Down(dot.gameObject);   // dropped over its zone
+        PlayerClick(dot);   // dropped over its zone
         AssertWon(name);
         NoErrors();
     }
@@ -449,7 +458,7 @@ public partial class Mg01to44Tests : MgTest
             With(gear, ("_correctPositionImage", Piece<Image>(gear, "Correct")));
             var (topLeft, bottomRight) = (Piece<Transform>(stage, "TopLeft"), Piece<Transform>(stage, "BottomRight"));
             bottomRight.localPosition = new Vector3(300, -100);
-            var data = Piece<MG.Enigmadeciphering.MgEnigmadecipheringButton>(stage, "PushRight");
+            var data = Piece<MG.Enigmadeciphering.MgEnigmadecipheringButton>(UiCanvas(stage.transform), "PushRight", typeof(Image));
             With(data, ("_movementType", MG.Enigmadeciphering.MovementType.LeftToRight), ("_length", 3));
             data.transform.localPosition = new Vector3(-20, -50);
             push = data.gameObject.AddComponent<Button>();
@@ -457,7 +466,8 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_speed", 600f), ("_gears", new[] { gear }), ("_wire", Piece<Transform>(stage, "Wire")), ("_topLeftCorner", topLeft), ("_bottomRightCorner", bottomRight),
                 ("_rowsCounter", 1), ("_columnsCounter", 3), ("_canvasGroupForResetAndSkip", Piece<CanvasGroup>(stage, "Group")), ("_defaultState", new[] { 0 }), ("_winCellIndexes", new[] { 2 }));
         });
-        Click(push);
+        Unlocked();
+        PlayerClick(push);
         AssertWon(name);
         Assert.Equal(new Vector3(250, -50), UnityEngine.Object.FindObjectOfType<MG.Enigmadeciphering.MgEnigmadecipheringGear>().transform.position);
         NoErrors();
@@ -480,18 +490,21 @@ public partial class Mg01to44Tests : MgTest
             }
             var player = Piece<MG.Escape.FigurineController>(stage, "Player", typeof(BoxCollider2D));
             moves = Many<MG.Criminalsymbols.DirectionButton>(stage, "Move", 4, typeof(SpriteRenderer), typeof(BoxCollider2D));
+            var around = new[] { Vector3.up, Vector3.down, Vector3.left, Vector3.right };   // up, down, left, right of the player
+            for (int i = 0; i < 4; i++) (moves[i].transform.position, moves[i].GetComponent<BoxCollider2D>().size) = (around[i] * 100, new Vector2(80, 80));
             With(player, ("_winX", 2), ("_moveUp", moves[0]), ("_moveDown", moves[1]), ("_moveLeft", moves[2]), ("_moveRight", moves[3]),
                 ("_sprites", new List<SpriteRenderer> { Piece<SpriteRenderer>(player, "Sprite") }));
             var counter = Piece<MG.Escape.Counter>(stage, "Counter");
             With(counter, ("_start", 2), ("_text", Piece<TextMeshPro>(counter, "Text")));
             With(stage, ("_player", player), ("_counter", counter), ("_mapp", new List<Utilities.ListWrapper<MG.Escape.EventCell>> { Row(0, 3), Row(1, 1) }));
         });
-        Click(moves[1]);   // down and back up: the two moves are spent away from the exit
-        Wait(1.1f);
-        Click(moves[0]);
-        Wait(2);
-        Assert.Contains("\"FigurineInfo\":[0,0,0,2]", SavedState(name).GetSerializedStageState(0));
-        Click(moves[3]);
+        Unlocked();
+        PlayerClick(moves[1]);   // down and back up: the two moves are spent away from the exit
+        Unlocked();
+        PlayerClick(moves[0]);
+        Until(() => SavedState(name).GetSerializedStageState(0).Contains("\"FigurineInfo\":[0,0,0,2]"), "the restart with two moves");
+        Unlocked();
+        PlayerClick(moves[3]);
         AssertWon(name);
         NoErrors();
     }
@@ -510,18 +523,20 @@ public partial class Mg01to44Tests : MgTest
             for (int i = 0; i < 2; i++)
             {
                 var stage = Stage<MG.Evidence.MmgEvidenceStage>(mg, "Stage" + i);
-                var item = Dragged<MG.Evidence.DragObjectEvidence>(stage, "Item");
-                var zone = Zone<MG.Evidence.DropZoneEvidence>(stage, "Slot", new Vector3(3 + i, 2));
+                var item = At(Dragged<MG.Evidence.DragObjectEvidence>(stage, "Item"), -300, 150 - 300 * i);
+                var zone = Zone<MG.Evidence.DropZoneEvidence>(stage, "Slot", new Vector3(300, 150 - 300 * i));
                 With(zone, ("_currectLight", Scenes.Obj("Correct", zone.transform, false)));
                 With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("dragObjectEvidences", new List<MG.Evidence.DragObjectEvidence> { item }),
                     ("dropZoneEvidences", new List<MG.Evidence.DropZoneEvidence> { zone }), ("startState", new[] { -1 }), ("winState", new[] { 0 }));
                 pieces.Add((item, zone));
             }
         });
-        DropOn(pieces[0].item.gameObject, pieces[0].zone);
+        Unlocked();
+        DropOn(pieces[0].item, pieces[0].zone);
         Until(() => SavedState(name).CurrentStageIndex == 1, "the second stage");
         Assert.True(pieces[0].zone.transform.Find("Correct").gameObject.activeSelf, "the slot lights up as correct");
-        DropOn(pieces[1].item.gameObject, pieces[1].zone);
+        Unlocked();
+        DropOn(pieces[1].item, pieces[1].zone);
         AssertWon(name);
         NoErrors();
     }
@@ -534,19 +549,20 @@ public partial class Mg01to44Tests : MgTest
         Button[] points = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Fight.MmgFightStage>(name);
+            var stage = UiStaged<MG.Fight.MmgFightStage>(name);
             var controllers = Many<MG.Fight.PointController>(stage, "Point", 3, typeof(Image));
-            foreach (var c in controllers) With(c, ("_passedImage", Piece<Image>(c, "Passed").gameObject));
+            foreach (var c in controllers) With(At(c, 150 * controllers.ToList().IndexOf(c) - 150, 0), ("_passedImage", Piece<Image>(c, "Passed").gameObject));
             points = controllers.Select(c => c.GetComponent<Button>()).ToArray();
             var strokes = Many<Image>(stage, "Stroke", 2).Select(i => i.gameObject).ToArray();
             foreach (var st in strokes) st.SetActive(false);
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_allPoints", controllers), ("_pointsInOrderToClick", controllers.ToArray()),
                 ("_strokesInOrderToAppear", strokes));
         });
-        Click(points[1]);  // wrong: the symbol starts at an end; the stage restarts
+        Unlocked();
+        PlayerClick(points[1]);  // wrong: the symbol starts at an end; the stage restarts
         Wait(1.5f);
         Assert.Contains("\"NextPointId\":0", SavedState(name).GetSerializedStageState(0));
-        foreach (var p in points.Reverse()) { Click(p); Frames(15); }
+        foreach (var p in points.Reverse()) { Unlocked(); PlayerClick(p); }
         AssertWon(name);
         NoErrors();
     }
@@ -561,6 +577,7 @@ public partial class Mg01to44Tests : MgTest
         PlayMg(name, _ =>
         {
             var stage = Staged<MG.FightWithRaccoon.MgFightWithRaccoonStage>(name);
+            var ui = UiCanvas(stage.transform);   // the buttons and the health bar
             MG.FightWithRaccoon.ActionGroup Group(bool isAttack)
             {
                 var zone = Piece<Transform>(stage, isAttack ? "AttackZone" : "DefendZone");
@@ -570,21 +587,24 @@ public partial class Mg01to44Tests : MgTest
                 target.localPosition = new Vector3(100, 0);
                 With(a, ("_target", target));
                 if (isAttack) arrow = a;
-                var b = Piece<Button>(stage, isAttack ? "Attack" : "Defend", typeof(Image));
+                var b = At(Piece<Button>(ui, isAttack ? "Attack" : "Defend", typeof(Image)), isAttack ? -150 : 150, -250);
                 if (isAttack) attack = b;
                 return With(new MG.FightWithRaccoon.ActionGroup(), ("_isAttack", isAttack), ("_button", b), ("_arrow", a));
             }
             var names = new MG.FightWithRaccoon.AnimationNames();
             object boxed = names;
             foreach (var (f, v) in new[] { ("_static", "static"), ("_donalAttack", "attack"), ("_racoonAttackHit", "hit"), ("_racoonAttackMiss", "miss") }) Scenes.Set(boxed, f, v);
-            With(stage, ("_actionGroups", new[] { Group(true), Group(false) }), ("_healthBar", Piece<Image>(stage, "Health")), ("_main", Piece<Spine.Unity.SkeletonAnimation>(stage, "Fighters")),
+            With(stage, ("_actionGroups", new[] { Group(true), Group(false) }), ("_healthBar", At(Piece<Image>(ui, "Health"), 0, 250)), ("_main", Piece<Spine.Unity.SkeletonAnimation>(stage, "Fighters")),
                 ("_animationNames", (MG.FightWithRaccoon.AnimationNames)boxed), ("_maxHealth", 2f));
         });
-        Click(attack);   // pressed before the arrow reaches the zone: the raccoon hits, health runs out, the fight restarts
+        Unlocked();
+        PlayerClick(attack);   // pressed before the arrow reaches the zone: the raccoon hits, health runs out, the fight restarts
         Until(() => StageJson(name).Contains("\"Health\":0.0"), "the hit");
         Until(() => StageJson(name).Contains("\"Health\":1.0"), "the restart");
+        Unlocked();
+        PlayerDown(attack);   // pressed, and released (the click) once the arrow is in the zone
         Until(() => arrow.IsInZone(20f), "the arrow in the zone");
-        Click(attack);
+        PlayerUp();
         AssertWon(name);
         NoErrors();
     }
@@ -600,14 +620,15 @@ public partial class Mg01to44Tests : MgTest
         {
             var stage = Staged<MG.Fightingthedragon.MmgFightingthedragonStage>(name);
             weight = Dragged<MG.Fightingthedragon.DragObjectFightingthedragon>(stage, "Weight");
-            pan = Zone<MG.Fightingthedragon.DropZoneFightingthedragon>(stage, "Pan", new Vector3(3, 2));
+            pan = Zone<MG.Fightingthedragon.DropZoneFightingthedragon>(stage, "Pan", new Vector3(300, 150));
             With(stage, ("startState", new[] { -1 }), ("winState", new[] { 0 }), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")),
                 ("dragObjectFightingthedragons", new List<MG.Fightingthedragon.DragObjectFightingthedragon> { weight }),
                 ("dropZoneFightingthedragons", new List<MG.Fightingthedragon.DropZoneFightingthedragon> { pan }));
         });
-        DropOn(weight.gameObject, pan);
+        Unlocked();
+        DropOn(weight, pan);
         AssertWon(name);
-        Assert.Equal(2f - 100f, pan.transform.localPosition.y, 3);   // the spring gives under the weight
+        Assert.Equal(150f - 100f, pan.transform.localPosition.y, 3);   // the spring gives under the weight
         NoErrors();
     }
 
@@ -619,13 +640,13 @@ public partial class Mg01to44Tests : MgTest
         MG.Fightwithkelpie.MgFightwithkelpieHex[] hexes = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Fightwithkelpie.MgFightwithkelpieStage>(name);
+            var stage = UiStaged<MG.Fightwithkelpie.MgFightwithkelpieStage>(name);
             stage.gameObject.AddComponent<CanvasGroup>();
-            // A row of hexes: dead end, start, two steps, the target, one beyond; neighbours' colliders overlap.
-            hexes = new[] { -0.8f, 0f, 0.8f, 1.6f, 2.4f }.Select((x, i) =>
+            // A row of hexes 100 wide: dead end, start, two steps, the target, one beyond; neighbours' colliders overlap.
+            hexes = new[] { -80, 0, 80, 160, 240 }.Select((x, i) =>
             {
                 var hex = Piece<MG.Fightwithkelpie.MgFightwithkelpieHex>(stage, "Hex" + i, typeof(Image), typeof(Button), typeof(PolygonCollider2D));
-                hex.transform.position = new Vector3(x, 0);
+                At(hex, x, 0).GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-50, -50), new Vector2(50, -50), new Vector2(50, 50), new Vector2(-50, 50) };
                 Piece<Image>(hex, "Sprite");
                 hex.GetComponent<Button>().onClick.AddListener(() => stage.OnHexClick(hex));
                 return hex;
@@ -635,11 +656,12 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_redIndicator", Piece<Image>(stage, "Moves")), ("_numberOfMovesAllowed", 5), ("_changingSprites", new Sprite[2]),
                 ("_movingObjects", new[] { token }), ("_hexes", hexes), ("_redFilter", Piece<Image>(stage, "Red")), ("_blackFilter", Piece<Image>(stage, "Black")));
         });
-        void Move(int from, int to) { Click(hexes[from].GetComponent<Button>()); Wait(0.4f); Click(hexes[to].GetComponent<Button>()); Wait(0.4f); }
+        void Move(int from, int to) { Unlocked(); PlayerClick(hexes[from]); Unlocked(); PlayerClick(hexes[to]); }
         Move(1, 0);   // into the dead end: no move is left, the fight restarts
         Until(() => hexes[1].OccupyingObject != null && StageJson(name).Contains("\"ObjectsPositions\":[1],\"MovesCounter\":0"), "the token back at the start");
         Move(1, 2);
-        Click(hexes[3].GetComponent<Button>());
+        Unlocked();
+        PlayerClick(hexes[3]);
         AssertWon(name);
         NoErrors();
     }
@@ -652,21 +674,21 @@ public partial class Mg01to44Tests : MgTest
         Button[] figures = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Figures.MmgFiguresStage>(name);
+            var stage = UiStaged<MG.Figures.MmgFiguresStage>(name);
             figures = Enumerable.Range(0, 2).Select(i =>
             {
                 var f = Piece<Button>(stage, "Figure" + i, typeof(Image), typeof(PointerEnterHandler));
                 Piece<Image>(f, "Focus").gameObject.SetActive(false);
-                f.transform.localPosition = new Vector3(i * 100, 0);
+                At(f, i * 150, 0);
                 f.onClick.AddListener(() => stage.OnFigureClick(f.transform));
                 return f;
             }).ToArray();
             With(stage, ("_figures", figures.Select(f => f.transform).ToArray()), ("_shadows", Many<Transform>(stage, "Shadow", 2)),
                 ("_winFiguresOrder", figures.Reverse().Select(f => f.transform).ToArray()));
         });
-        Click(figures[0]);
-        Click(figures[1]);
-        Wait(0.6f);
+        Unlocked();
+        PlayerClick(figures[0]);
+        PlayerClick(figures[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -679,18 +701,19 @@ public partial class Mg01to44Tests : MgTest
         MG.Finalriddle.MgFinalriddleItem[] items = null;
         PlayMg(name, _ =>
         {
-            var stage = Staged<MG.Finalriddle.MgFinalriddleStage>(name);
-            items = Many<MG.Finalriddle.MgFinalriddleItem>(stage, "Item", 3);
-            foreach (var i in items) With(i, ("_winGroup", Piece<CanvasGroup>(i, "Win")));
+            var stage = UiStaged<MG.Finalriddle.MgFinalriddleStage>(name);
+            items = Many<MG.Finalriddle.MgFinalriddleItem>(stage, "Item", 3, typeof(Image));
+            foreach (var i in items) With(At(i, 150 * Array.IndexOf(items, i) - 150, 0), ("_winGroup", Piece<CanvasGroup>(i, "Win")));
             With(stage, ("_items", items), ("_longWays", Many<Transform>(stage, "Long", 3)), ("_circleWays", Many<Transform>(stage, "Circle", 3)),
                 ("_defaultState", new[] { 1, 2, 0 }));
         });
-        Click(items[1]);   // slot 0 holds item 1: the three pieces rotate
-        Wait(1.2f);
+        Unlocked();
+        PlayerClick(items[1]);   // slot 0 holds item 1: the three pieces rotate
+        Unlocked();
         Assert.False(Won(name));
-        Click(items[2]);
-        Wait(1.2f);
+        PlayerClick(items[2]);
         AssertWon(name);
+
         NoErrors();
     }
 }
