@@ -4,7 +4,6 @@ using System.Linq;
 using StandIn;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -16,7 +15,8 @@ public class MetaGameTests : MetaTest
     protected static Button Trophy;
     protected static void TrophyScene(Scene scene)
     {
-        var options = Scenes.Add<InterfaceButtonOptions>("Trophy");
+        var options = Scenes.Add<InterfaceButtonOptions>("Trophy", UiCanvas(null));
+        options.gameObject.AddComponent<Image>();
         Trophy = options.gameObject.AddComponent<Button>();
         Trophy.onClick.AddListener(() => options.GiveAchievement((int)ACHIEVEMENTTYPE.NOMISSCLICKHO));
     }
@@ -40,26 +40,29 @@ public class MetaGameTests : MetaTest
 
     protected static void BuildShop(Scene scene)
     {
-        var shop = ShopRoot = Scenes.Add<Shop.ShopScreen>("ShopScreen", null, false);
+        // The screen's own canvas group blocks its raycasts while a window is open: the windows are its siblings.
+        var canvas = UiCanvas(null);
+        var shop = ShopRoot = Scenes.Add<Shop.ShopScreen>("ShopScreen", canvas, false);
         var t = shop.transform;
-        var list = Scenes.Add<Shop.ItemsListWindow>("Lots", t, false);
+        var list = Scenes.Add<Shop.ItemsListWindow>("Lots", canvas, false);
         var container = Scenes.Add<VerticalLayoutGroup>("Container", list.transform);
         Scenes.Set(Scenes.Set(Scenes.Set(Scenes.Set(list, "_canvasGroup", list.gameObject.AddComponent<CanvasGroup>()), "_lotsContainer", container),
-            "_lotPrefab", LotView("LotPrefab", t, false)), "_btnClose", Btn("Close", list.transform));
+            "_lotPrefab", LotView("LotPrefab", canvas, false)), "_btnClose", Btn("Close", list.transform));
         list.gameObject.SetActive(true);
-        var message = ShopMessage = Group<Shop.ShopMessageWindow>("Message", t, false);
+        var message = ShopMessage = Group<Shop.ShopMessageWindow>("Message", canvas, false);
         Scenes.Set(Scenes.Set(Scenes.Set(Scenes.Set(message, "_messageText", Txt("Text", message.transform)), "_okButton", Btn("Ok", message.transform)),
             "_yesButton", Btn("Yes", message.transform)), "_noButton", Btn("No", message.transform));
-        var preview = Scenes.Add<Shop.ShowLotPreviewWindow>("Preview", t);
+        var preview = Scenes.Add<Shop.ShowLotPreviewWindow>("Preview", canvas);
         Scenes.Set(Scenes.Set(Scenes.Set(Scenes.Set(preview, "_canvasGroup", preview.gameObject.AddComponent<CanvasGroup>()), "_imgPreivew", Scenes.Add<Image>("Image", preview.transform)),
             "_btnClose", Btn("Close", preview.transform)), "_txtHeader", Txt("Header", preview.transform));
-        var coins = Scenes.Add<Shop.ShopCoinsInfoWindow>("CoinsInfo", t, false);
+        var coins = Scenes.Add<Shop.ShopCoinsInfoWindow>("CoinsInfo", canvas, false);
         Scenes.Set(Scenes.Set(coins, "_canvasGroup", coins.gameObject.AddComponent<CanvasGroup>()), "_btnClose", Btn("Close", coins.transform));
         foreach (var (f, v) in new (string, object)[] { ("_canvasGroup", shop.gameObject.AddComponent<CanvasGroup>()), ("_btnWallpapers", Wallpapers = Btn("Wallpapers", t)),
             ("_btnScreensavers", Btn("Screensavers", t)), ("_btnSoundtracks", Btn("Soundtracks", t)), ("_btnClose", Btn("Close", t)), ("_btnCoinsInfo", Btn("CoinsInfo", t)),
             ("_lotsWindow", list), ("_txtCurrencyCounter", Txt("Coins", t)), ("_freeLotView", FreeLot = LotView("FreeLot", t, true)), ("_messageWindow", message),
             ("_previewWindow", preview), ("_coinsInfoWindow", coins) })
             Scenes.Set(shop, f, v);
+        Spread(canvas);
         shop.gameObject.SetActive(true);
     }
 
@@ -79,11 +82,11 @@ public class MetaGameTests : MetaTest
         ShopLots();
         Shop.PlayerCurrencyController.Instance.Count = coins;
         GoToHub("ShopScreen");
-        Click(Wallpapers);
-        var lot = ShopRoot.GetComponentsInChildren<Shop.ShopScreenLotView>().Single(v => v.LotId == "wp1");
-        Click(lot.transform.Find("Buy").gameObject);
+        PlayerClick(Wallpapers);
+        var lot = ShopRoot.transform.parent.GetComponentsInChildren<Shop.ShopScreenLotView>().Single(v => v.LotId == "wp1");
+        PlayerClick(lot.transform.Find("Buy").gameObject);
         Frames(40);
-        Click(ShopMessage.transform.Find("Yes").gameObject);
+        PlayerClick(ShopMessage.transform.Find("Yes").gameObject);
         Frames(40);
     }
 
@@ -95,7 +98,7 @@ public class MetaGameTests : MetaTest
     {
         Boot(TrophyScene);
         var slot = Object.FindObjectOfType<AchievementsViewController>().Slots[0].gameObject;
-        Click(Trophy);
+        PlayerClick(Trophy);
         Frames(5);
         Assert.Equal(1, SaverAdapter.CommonPlayerGetInt("Achievement_" + (int)ACHIEVEMENTTYPE.NOMISSCLICKHO));
         Assert.True(slot.activeSelf);
@@ -108,11 +111,14 @@ public class MetaGameTests : MetaTest
     {
         Boot(TrophyScene);
         var tutorials = InterfaceController.Instance.Tutorials;
-        Click(Trophy);
-        Frames(5);
-        var shown = tutorials.GetComponentsInChildren<TutorialController>().Single();
+        PlayerClick(Trophy);
+        TutorialController shown = null;
+        Until(() => (shown = tutorials.GetComponentInChildren<TutorialController>()) != null, "the tutorial");
+        Assert.Single(tutorials.GetComponentsInChildren<TutorialController>());
         Assert.Equal("AchievementsTutorial(Clone)", shown.name);
-        ExecuteEvents.Execute(shown.gameObject, Pointer(shown.gameObject), ExecuteEvents.pointerDownHandler); // still fading in
+        PlayerDown(shown);
+        Assert.True(shown.GetComponent<CanvasGroup>().alpha < 1, "pressed while still fading in");
+        PlayerUp();
         Frames(60);
         Assert.Equal(1 << tutorials.Container.Data.FindIndex(t => t.name == "AchievementsTutorial"), SaverAdapter.GetInt("SeenTutorials", 0, PlayerInfo.LevelMode.standart));
         Assert.True(tutorials.IsTutorialRead("AchievementsTutorial"));
@@ -129,17 +135,18 @@ public class MetaGameTests : MetaTest
         Boot(scene => found = Enumerable.Range(0, 2).Select(i =>
         {
             var go = Scenes.Obj("Collectible" + i);
-            go.AddComponent<BoxCollider2D>();
+            go.transform.position = new Vector3(300 * i - 150, 0, 0);
+            go.AddComponent<BoxCollider2D>().size = new Vector2(100, 100);
             go.AddComponent<Animator>();
             var c = go.AddComponent<CollectiblesPuzzlesController>();
             c.Type = "Collectibles"; c.ID = i; c.TotalNumberOfItems = 2;
             c.CollectibleData = ScriptableObject.CreateInstance<CollectibleData>();
             return c;
         }).ToArray());
-        Down(found[1].gameObject);
+        PlayerClick(found[1]);
         Assert.Equal("[0,1]", SaverAdapter.CommonPlayerGetString("Collectibles"));
         Assert.False(SaverAdapter.CommonPlayerHasKey("Achievement_" + (int)ACHIEVEMENTTYPE.COMPLETE_GAME_COLLECTIBLES));
-        Down(found[0].gameObject);
+        PlayerClick(found[0]);
         Frames(5);
         Assert.Equal("[1,1]", SaverAdapter.CommonPlayerGetString("Collectibles"));
         Assert.Equal(1, SaverAdapter.CommonPlayerGetInt("Achievement_" + (int)ACHIEVEMENTTYPE.COMPLETE_GAME_COLLECTIBLES));
@@ -179,9 +186,9 @@ public class MetaGameTests : MetaTest
         ShopLots();
         GoToHub("ShopScreen");
         Frames();
-        Click(FreeLot.transform.Find("Download").gameObject);
+        PlayerClick(FreeLot.transform.Find("Download").gameObject);
         Frames(40);
-        Click(ShopMessage.transform.Find("Yes").gameObject);
+        PlayerClick(ShopMessage.transform.Find("Yes").gameObject);
         Frames(40);
         var file = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), Application.productName, "Free.png");
         Assert.StartsWith(Home, file);
@@ -195,10 +202,11 @@ public class MetaGameTests : MetaTest
     public void Office_album_shows_photographed_room_and_shop_button_opens_shop()
     {
         WIAlbumController album = null;
-        Button shopButton = null, albumButton = null;
+        Button shopButton = null, albumButton = null, back = null;
         Boot(null, ("ShopScreen", BuildShop), ("Office", scene =>
         {
-            var office = Scenes.Add<OfficeController>("Office");
+            var canvas = UiCanvas(null);
+            var office = Scenes.Add<OfficeController>("Office", canvas);
             shopButton = Btn("Shop", office.transform);
             shopButton.onClick.AddListener(office.OnShopButtonPressed);
             album = Scenes.Add<WIAlbumController>("Album", office.transform, false);
@@ -209,19 +217,21 @@ public class MetaGameTests : MetaTest
                 ("_rightText", Scenes.Add<UnityEngine.Localization.Components.LocalizeStringEvent>("RightText", album.transform)),
                 ("_pageCounter", Scenes.Add<Image>("Counter", album.transform)), ("_leftButton", Scenes.Obj("LeftArrow", album.transform)), ("_rightButton", Scenes.Obj("RightArrow", album.transform)) })
                 Scenes.Set(album, f, v);
+            (back = Btn("Back", album.transform)).onClick.AddListener(album.OnBackButtonClick);
             albumButton = Btn("AlbumButton", office.transform);
             albumButton.onClick.AddListener(() => album.gameObject.SetActive(true));
+            Spread(canvas);
         }));
         ShopLots();
         SaverAdapter.SetBool("rm_office_camera_interactive", true); // the camera interactive photographed the office
         GoToHub("Office");
-        Click(albumButton);
+        PlayerClick(albumButton);
         Frames();
         Assert.False(album.transform.Find("Left").gameObject.activeSelf);
         Assert.True(album.transform.Find("Right").gameObject.activeSelf);
         Assert.True(TimeManager.Pause);
-        album.OnBackButtonClick();
-        Click(shopButton);
+        PlayerClick(back);
+        PlayerClick(shopButton);
         Until(() => BootScene.CurrentSceneName == "ShopScreen" && !BootScene.IsLoadingInProgress, "the shop scene");
         Assert.Equal(BootScene.FirstSceneStandartLevel, PlayerInfo.Instance.GetCurrentScene());
         Assert.NotNull(Object.FindObjectOfType<Shop.ShopScreen>());
@@ -239,18 +249,19 @@ public class MetaGameTests : MetaTest
             foreach (var f in new[] { "_areaMmgs", "_areaMhos", "_areaInteractives", "_locationCollectibles" }) Scenes.Set(location, f, new List<GameObject>());
             box = Scenes.Obj("clk_box");
             box.tag = Tags.ACTION;
-            box.AddComponent<BoxCollider2D>();
+            box.transform.position = new Vector3(-200, 100, 0);
+            box.AddComponent<BoxCollider2D>().size = new Vector2(100, 100);
             box.AddComponent<OnClickEvent>().ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.SAVEACTION, String1 = "clk_box" } };
             Scenes.Set(location, "_areaEvents", new List<GameObject> { box });
         });
         var button = InterfaceController.Instance.GetButton("hint");
-        Click(button);
+        PlayerClick(button);
         Frames(2);
         var highlight = box.GetComponentInChildren<HintAnimationController>();
         Assert.Equal("clk_box", highlight.TargetName);
         Assert.Equal(0f, SaverAdapter.CommonPlayerGetFloat("_hintPercent", -1));
 
-        Click(button); // not recharged yet: the charging window instead of a second hint
+        PlayerClick(button); // not recharged yet: the charging window instead of a second hint
         Frames(2);
         Assert.True(InterfaceController.Instance.SkipHintChargingWindow.gameObject.activeSelf);
         Assert.Single(box.GetComponentsInChildren<HintAnimationController>());
@@ -264,14 +275,14 @@ public class MetaGameTests : MetaTest
         CatsEyeKC.CatsEyeSystem eye = null;
         Boot(scene =>
         {
-            eye = Scenes.Add<CatsEyeKC.CatsEyeSystem>("CatsEye", null, false);
+            eye = Scenes.Add<CatsEyeKC.CatsEyeSystem>("CatsEye", UiCanvas(null), false);
             eye._openBtn = Btn("Open", eye.transform);
             Scenes.Set(Scenes.Set(eye, "_closedBtn", Scenes.Obj("Closed", eye.transform, false)), "_attentionImg", Scenes.Obj("Attention", eye.transform));
             eye.gameObject.SetActive(true);
         });
         var clicks = 0;
         eye.OnEyeButtonClick += () => clicks++;
-        Click(eye._openBtn);
+        PlayerClick(eye._openBtn);
         Assert.Equal(1, clicks);
         eye.ChangeBtnState(false);
         Assert.True(eye.transform.Find("Closed").gameObject.activeSelf);
@@ -293,10 +304,12 @@ public class MetaGameTests : MetaTest
             foreach (var f in new[] { "_areaMmgs", "_areaMhos", "_areaInteractives", "_locationCollectibles" }) Scenes.Set(location, f, new List<GameObject>());
             Scenes.Set(location, "_areaEvents", new List<GameObject> { win });
             empty = Scenes.Obj("Background");
-            empty.AddComponent<BoxCollider2D>();
+            empty.transform.position = new Vector3(-200, 0, 0);
+            empty.AddComponent<BoxCollider2D>().size = new Vector2(200, 200);
             empty.AddComponent<HOMissClicksZone>();
             item = Scenes.Obj("cup");
-            item.AddComponent<BoxCollider2D>();
+            item.transform.position = new Vector3(200, 0, 0);
+            item.AddComponent<BoxCollider2D>().size = new Vector2(100, 100);
             item.AddComponent<HOSystem.OnHOSpriteFoundClickEvent>().disableAfterFoundObjects = new List<GameObject>();
             Scenes.Obj("cupItemPanelObject");
             var controller = Scenes.Add<HOSystem.HOController>("HOController");
@@ -307,10 +320,10 @@ public class MetaGameTests : MetaTest
         }));
         TutorialsOff();
         GoTo(ho);
-        Frames(2);
-        Down(empty);
+        Unlocked();
+        PlayerClick(empty);
         Assert.Equal(1, SaverAdapter.GetInt(ho + "_missclickcount"));
-        Down(item);
+        PlayerClick(item);
         Until(() => PlayerInfo.Instance.IsEventDone(ho, "win_" + ho), "the HO win");
         Assert.Equal(2, Shop.PlayerCurrencyController.Instance.Count);
         Assert.Contains("\"Count\":2", SaverAdapter.CommonPlayerGetString("Player_currency"));

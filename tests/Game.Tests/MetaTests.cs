@@ -46,6 +46,24 @@ public abstract class MetaTest : GameTest, System.IDisposable
 
     // ---- shared builders ----
 
+    /// <summary>
+    /// Lays out a scene's UI under root as its file does, each piece where the player can point at it: every Selectable, and every
+    /// Graphic outside one, gets its own cell (90 x 36) of a grid around the screen's centre, clear of the boot scene's HUD along the
+    /// edges; the Graphics inside a Selectable get its size.
+    /// </summary>
+    protected static void Spread(Transform root)
+    {
+        var cell = 0;
+        foreach (var rect in root.GetComponentsInChildren<RectTransform>(true))
+        {
+            if (rect == root || rect.GetComponent<Graphic>() == null && rect.GetComponent<Selectable>() == null) continue;
+            rect.sizeDelta = new Vector2(90, 36);
+            var owner = rect.parent.GetComponentInParent<Selectable>(true);
+            if (owner != null && owner.transform.IsChildOf(root)) continue;
+            rect.position = root.TransformPoint(new Vector3(-450 + 100 * (cell % 10), 170 - 40 * (cell++ / 10), 0));
+        }
+    }
+
     protected static TextMeshProUGUI Txt(string name, Transform parent) => Scenes.Add<TextMeshProUGUI>(name, parent);
 
     protected static Button TxtBtn(string name, Transform parent)
@@ -92,8 +110,7 @@ public abstract class MetaTest : GameTest, System.IDisposable
     {
         typeof(MainMenuScript).GetField("_isPreintroPlayed", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, true);
         M = new Menu();
-        var root = Scenes.Obj("MainMenuCanvas").AddComponent<RectTransform>().transform;
-        root.gameObject.AddComponent<Canvas>();
+        var root = UiCanvas(null);
         M.MessageWindow = Message(root);
         var queue = Group<MessageWindowWithQueueController>("MessageQueue", root);
         Scenes.Set(Scenes.Set(Scenes.Set(Scenes.Set(queue, "_messageText", Txt("Text", queue.transform)), "_okButton", Btn("Ok", queue.transform)),
@@ -165,6 +182,7 @@ public abstract class MetaTest : GameTest, System.IDisposable
             ("_playerNameButton", M.PlayerName = Btn("PlayerName", root)), ("_changePlayerButton", M.ChangePlayer = Btn("ChangePlayer", root)),
             ("_quitGameButton", M.Quit = Btn("Quit", root)) })
             Scenes.Set(menu, f, v);
+        Spread(root);
         menu.gameObject.SetActive(true);
     }
 
@@ -206,9 +224,9 @@ public abstract class MetaTest : GameTest, System.IDisposable
     protected static void ToMenu()
     {
         FindOptions();
-        Click(InterfaceController.Instance.GetButton("SettingsButton"));
+        PlayerClick(InterfaceController.Instance.GetButton("SettingsButton"));
         Frames(20);
-        Click(O.Script.transform.Find("OptionsRoot/Menu").gameObject);
+        PlayerClick(O.Script.transform.Find("OptionsRoot/Menu").gameObject);
         Until(() => BootScene.CurrentSceneName == "MainMenu" && !BootScene.IsLoadingInProgress, "the main menu");
         Frames(30);
     }
@@ -231,8 +249,8 @@ public abstract class MetaTest : GameTest, System.IDisposable
         SaverAdapter.CommonSave();
         File.WriteAllText(Path.Combine(SaveFileController.GetSaveFolder(), "save1.json"), save);
         ToMenu();
-        Click(M.ChangePlayer);
-        Click(M.Slots[1]);
+        PlayerClick(M.ChangePlayer);
+        PlayerClick(M.Slots[1]);
         Frames(30);
     }
 
@@ -248,11 +266,11 @@ public class MetaTests : MetaTest
     public void MainMenu_quit_asks_then_quits()
     {
         BootToMenu();
-        Click(M.Quit);
+        PlayerClick(M.Quit);
         Frames(30);
         Assert.True(M.MessageWindow.gameObject.activeSelf);
         Assert.False(Engine.QuitRequested);
-        Click(M.MessageWindow.transform.Find("Yes").gameObject);
+        PlayerClick(M.MessageWindow.transform.Find("Yes").gameObject);
         Assert.True(Engine.QuitRequested);
         NoErrors();
     }
@@ -262,10 +280,10 @@ public class MetaTests : MetaTest
     public void Profiles_new_player_in_empty_slot_becomes_current()
     {
         BootToMenu();
-        Click(M.ChangePlayer);
-        Click(M.Slots[2]);
+        PlayerClick(M.ChangePlayer);
+        PlayerClick(M.Slots[2]);
         M.NameInput.text = "Anna";
-        Click(M.NameOk);
+        PlayerClick(M.NameOk);
         Frames(30);
         var common = Common();
         Assert.Equal("Anna", common["saveSlot2"]);
@@ -278,10 +296,10 @@ public class MetaTests : MetaTest
     public void Profiles_empty_name_is_refused()
     {
         BootToMenu();
-        Click(M.ChangePlayer);
-        Click(M.Slots[1]);
+        PlayerClick(M.ChangePlayer);
+        PlayerClick(M.Slots[1]);
         M.NameInput.text = "";
-        Click(M.NameOk);
+        PlayerClick(M.NameOk);
         Frames(30);
         Assert.True(M.MessageWindow.gameObject.activeSelf);
         Assert.False(SaverAdapter.CommonHasKey("saveSlot1"));
@@ -295,11 +313,11 @@ public class MetaTests : MetaTest
     {
         BootToMenu();
         Assert.True(SaverAdapter.HasKey(PlayerInfo.Instance.CurrentSceneKey, PlayerInfo.LevelMode.standart));
-        Click(M.Play);
+        PlayerClick(M.Play);
         Frames(30);
         Assert.True(M.PlayChoice.gameObject.activeSelf);
-        Click(M.ResetStandard);
-        Click(M.Yes);
+        PlayerClick(M.ResetStandard);
+        PlayerClick(M.Yes);
         Frames(30);
         Assert.False(SaverAdapter.HasKey(PlayerInfo.Instance.CurrentSceneKey, PlayerInfo.LevelMode.standart));
         Assert.True(O.ModeOk.gameObject.activeInHierarchy); // the new game starts with the difficulty choice
@@ -312,9 +330,9 @@ public class MetaTests : MetaTest
         Boot(null, ("MainMenu", BuildMenu), ("rm_street", _ => { }));
         GoTo("rm_street");
         ToMenu();
-        Click(M.Play);
+        PlayerClick(M.Play);
         Frames(30);
-        Click(M.ContinueStandard);
+        PlayerClick(M.ContinueStandard);
         Until(() => BootScene.LoadedScenes.Last() == "rm_street" && BootScene.Reached(), "the saved scene through the boot scene");
         Assert.Contains(BootScene.Name, BootScene.LoadedScenes.SkipWhile(s => s != "MainMenu"));
         NoErrors();
@@ -331,7 +349,7 @@ public class MetaTests : MetaTest
         // The queue may first show the start-up "no sound device" message (a machine without playback devices).
         for (var i = 0; i < 2 && PlayerInfo.Instance.PlayerName != "Bob"; i++)
         {
-            Click(queue.transform.Find("Ok").gameObject);
+            PlayerClick(queue.transform.Find("Ok").gameObject);
             Frames(30);
         }
         Assert.Equal(1, SaverAdapter.CommonGetInt("currentPlayer"));
@@ -360,7 +378,7 @@ public class MetaTests : MetaTest
         Fixture(Path.Combine(System.AppContext.BaseDirectory, "Resources", "Localization", "Menu.json"), "{\"Quit question\":\"Quit?\"}");
         Fixture("string.xml", "<strings><table name=\"Menu\"><key><id>Quit question</id><text>Leave the case?</text></key></table></strings>");
         BootToMenu();
-        Click(M.Quit);
+        PlayerClick(M.Quit);
         Assert.Equal("Leave the case?", M.MessageWindow.transform.Find("Text").GetComponent<TMP_Text>().text);
         Assert.Equal("NOT FOUND!", LocalizationController.GetLocalizedString("Menu", "no such key"));
         NoErrors();
@@ -371,12 +389,12 @@ public class MetaTests : MetaTest
     public void Options_volume_and_widescreen_saved_on_ok_and_alt_enter_leaves_full_screen()
     {
         BootToMenu();
-        Click(M.Options);
+        PlayerClick(M.Options);
         Frames(30);
         Assert.True(TimeManager.Pause);
-        O.Music.value = 80;
-        Click(O.WideScreen);
-        Click(O.Ok);
+        PlayerDrag(O.Music, SliderPoint(O.Music, 80));
+        PlayerClick(O.WideScreen);
+        PlayerClick(O.Ok);
         Frames(30);
         Assert.False(O.Script.gameObject.activeSelf);
         var common = Common();
@@ -395,14 +413,14 @@ public class MetaTests : MetaTest
     public void GameMode_custom_mode_saved_with_its_options()
     {
         BootToMenu();
-        Click(M.Options);
-        Click(O.GameMode);
-        Click(O.Modes[3]);
+        PlayerClick(M.Options);
+        PlayerClick(O.GameMode);
+        PlayerClick(O.Modes[3]);
         Assert.True(O.CustomOk.gameObject.activeInHierarchy);
-        Click(O.CustomToggles[6]); // hint off
-        O.CustomSliders[0].value = 1; // hint recharge 90 s
-        Click(O.CustomOk);
-        Click(O.ModeOk);
+        PlayerClick(O.CustomToggles[6]); // hint off
+        PlayerDrag(O.CustomSliders[0], SliderPoint(O.CustomSliders[0], 1)); // hint recharge 90 s
+        PlayerClick(O.CustomOk);
+        PlayerClick(O.ModeOk);
         Frames(30);
         Assert.Equal(3, SaverAdapter.CommonPlayerGetInt("gamemode"));
         Assert.Equal(0xFF & ~(1 << 6), SaverAdapter.CommonPlayerGetInt("boolOptions"));
@@ -416,9 +434,9 @@ public class MetaTests : MetaTest
     public void StrategyGuide_headline_and_next_page_are_saved()
     {
         BootToMenu();
-        Click(M.Guide);
-        Click(M.GuideHeadline);
-        Click(M.GuideNext);
+        PlayerClick(M.Guide);
+        PlayerClick(M.GuideHeadline);
+        PlayerClick(M.GuideNext);
         Assert.Equal(1, SaverAdapter.CommonPlayerGetInt("strategy_guide_page", -1));
         Assert.True(M.GuideController.SetChapters[0].Pages[1].gameObject.activeSelf);
         NoErrors();
@@ -429,10 +447,10 @@ public class MetaTests : MetaTest
     public void MoreGames_open_and_play_opens_store_url()
     {
         BootToMenu();
-        Click(M.MoreGames);
+        PlayerClick(M.MoreGames);
         Frames(60);
         Assert.True(M.MoreGamesController.transform.Find("Screen").gameObject.activeSelf);
-        Click(M.MoreGamesPlay);
+        PlayerClick(M.MoreGamesPlay);
         Assert.Equal(new[] { "https://store.example/game1_ceEditionURLWindows" }, Engine.OpenedUrls);
         NoErrors();
     }
