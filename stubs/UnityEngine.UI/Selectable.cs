@@ -5,7 +5,8 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour
+    /// <summary>A control: it takes the pointer's press itself, so the press goes no further up to its parents.</summary>
+    public class Selectable : UIBehaviour, IPointerDownHandler
     {
         [SerializeField] bool _interactable = true;
         [SerializeField] Graphic _targetGraphic;
@@ -36,6 +37,8 @@ namespace UnityEngine.UI
 
         protected bool CanPress(PointerEventData eventData) =>
             eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable();
+
+        public virtual void OnPointerDown(PointerEventData eventData) { }
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -78,7 +81,7 @@ namespace UnityEngine.UI
     }
 
     /// <summary>A horizontal slider: pressed or dragged, it takes the value at the pointer's place along its rect, min at the left, max at the right.</summary>
-    public class Slider : Selectable, IPointerDownHandler, IDragHandler
+    public class Slider : Selectable, IDragHandler
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 
@@ -107,7 +110,7 @@ namespace UnityEngine.UI
             if (sendCallback) _onValueChanged.Invoke(v);
         }
 
-        public virtual void OnPointerDown(PointerEventData eventData)
+        public override void OnPointerDown(PointerEventData eventData)
         {
             if (CanPress(eventData)) SetFromPointer(eventData);
         }

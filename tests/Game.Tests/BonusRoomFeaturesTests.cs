@@ -63,21 +63,21 @@ public class BonusRoomFeaturesTests : GameTest
             Scenes.Set(parallax, "_levels", new[] { Level(near, 0.02f), Level(far, 0.01f) });
             Scenes.Set(parallax, "_changeDirection", ChangeDirection.X);
         });
-        Engine.PointerPosition = new Vector2(Screen.width / 2f + 100, Screen.height / 2f + 50);
+        PointAt(new Vector3(100, 50, 0));
         Frames(2);
         Assert.Equal(new Vector3(2, 0, 0), near.position);
         Assert.Equal(new Vector3(1, 2, 0), far.position);
         NoErrors();
     }
 
-    /// <summary>Boots with a developer tool of type T on an object of the first scene; runs a few frames.</summary>
-    T Tool<T>(Action<T> setup = null) where T : Component
+    /// <summary>Boots with a developer tool of type T on an object of the first scene (on its canvas if ui); runs a few frames.</summary>
+    T Tool<T>(Action<T> setup = null, bool ui = false) where T : Component
     {
         T tool = null;
         Boot(_ =>
         {
             Location();
-            tool = Scenes.Add<T>(typeof(T).Name);
+            tool = Scenes.Add<T>(typeof(T).Name, ui ? UiCanvas(null) : null);
             setup?.Invoke(tool);
         });
         Frames(3);
@@ -124,11 +124,7 @@ public class BonusRoomFeaturesTests : GameTest
             image.rectTransform.sizeDelta = new Vector2(100, 100);
             image.rectTransform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
         });
-        Engine.PointerPosition = CameraController.Instance.Camera.WorldToScreenPoint(Vector3.zero);
-        Engine.PointerPressed = true;
-        Frames(1);
-        Engine.PointerPressed = false;
-        Frames(1);
+        PlayerClick(GameObject.Find("Lamp"));
         var log = Assert.Single(Engine.Logs, l => l.Message.StartsWith("RaycastDebugger:")).Message;
         Assert.Contains("Button with canvas order 0", log);
         Assert.Contains("Lamp with sprite order 4", log);
@@ -142,11 +138,11 @@ public class BonusRoomFeaturesTests : GameTest
         {
             b.gameObject.AddComponent<Image>();
             b.gameObject.AddComponent<MgPlayersfinalQuestionDebugButton>().SaveKey = "playersfinal_answer_3";
-        });
-        Click(button);
+        }, ui: true);
+        PlayerClick(button);
         Assert.Equal(1, SaverAdapter.CommonPlayerGetInt("playersfinal_answer_3"));
         Assert.Equal(Color.green, button.GetComponent<Image>().color);
-        Click(button);
+        PlayerClick(button);
         Assert.False(SaverAdapter.CommonPlayerHasKey("playersfinal_answer_3"));
         Assert.Equal(Color.red, button.GetComponent<Image>().color);
         NoErrors();
@@ -176,14 +172,14 @@ public class BonusRoomFeaturesTests : GameTest
         Object.FindObjectOfType<IHHPhoneInteractive>(true).gameObject.SetActive(true);
         Frames(5);
         Assert.True(phone.activeInHierarchy);
-        Click(phone);
+        PlayerClick(phone);
         Frames(5);
         Assert.Contains("answer", SaverAdapter.GetString("phone_state"));
         Assert.False(shot.activeInHierarchy);
-        Click(phone);
+        PlayerClick(phone);
         Frames(5);
         Assert.True(shot.activeInHierarchy, "the camera is open");
-        Click(shot);
+        PlayerClick(shot);
         Until(() => PlayerInfo.Instance.IsEventDone(Office, "win_phone"), "the phone interactive's win");
         Assert.Contains("photo_door", SaverAdapter.GetString("phone_state"));
         NoErrors();

@@ -35,14 +35,17 @@ public class DialogueMediaTests : GameTest
 
     /// <summary>
     /// Boots into rm_office built as a location whose _areaEvents lists an inactive OnEnableEvent "name" running
-    /// steps and then saving its event; build adds the job's objects first. Returns the event object (enable it to trigger).
+    /// steps and then saving its event; build adds the job's objects first, on the scene's canvas, each laid out at its own
+    /// point. Returns the event object (enable it to trigger).
     /// </summary>
     GameObject Location(string name, Func<Transform, ActionStep[]> build)
     {
         GameObject ev = null;
         Boot(scene =>
         {
-            var steps = build(new GameObject("Job", typeof(RectTransform)).transform);
+            var ui = UiCanvas(null);
+            var steps = build(ui);
+            SceneUi.Spread(ui);
             var location = Scenes.Add<LocationController>("Location");
             foreach (var list in new[] { "_areaMmgs", "_areaMhos", "_locationCollectibles", "_areaInteractives" }) Scenes.Set(location, list, new List<GameObject>());
             ev = Scenes.Obj(name, null, false);
@@ -109,7 +112,7 @@ public class DialogueMediaTests : GameTest
         Frames(300); // 5 s in, past the end of the first clip's subtitle
         Assert.True(video.IsPlaying);
         Assert.Equal("It was a dark night.", video.GetComponentInChildren<SubtitleDisplayer>().Text.text);
-        Click(skip);
+        PlayerClick(skip);
         Until(() => done == 2, "the video's callback");
         Assert.False(video.IsPlaying);
         NoErrors();
@@ -125,7 +128,7 @@ public class DialogueMediaTests : GameTest
         var ev = Location("cutscene_seen", root =>
         {
             cut = Ui<CutsceneController>("Cutscene", root, false);
-            skip = Ui<Button>("Skip", cut.transform);
+            skip = Btn("Skip", cut.transform);
             text2 = Ui<TextMeshProUGUI>("Text2", cut.transform);
             var wait = new CutsceneTasks();
             Scenes.Set(wait, "_tasks", new ACutsceneTask[] { Scenes.Set(new CutsceneTaskWaitForSeconds(), "_duration", 1f) });
@@ -141,7 +144,7 @@ public class DialogueMediaTests : GameTest
         var picture = cut.transform.Find("Picture").GetComponent<CanvasGroup>();
         Until(() => picture.alpha == 1, "the second stage's picture", 400);
         Assert.False(PlayerInfo.Instance.IsEventDone(BootScene.FirstSceneStandartLevel, ev.name));
-        Click(skip);
+        PlayerClick(skip);
         Done(ev);
         Assert.False(cut.gameObject.activeSelf);
     }
@@ -158,13 +161,13 @@ public class DialogueMediaTests : GameTest
         StartDialogue("Meeting");
         Until(() => Said == "Ann: Hello." && Continue.gameObject.activeSelf, "the first line");
         Assert.Equal(0, SavedDialogues.CurrentNodeIndex);
-        Click(Continue);
+        PlayerClick(Continue);
         Until(() => AnswerButton(1) != null, "the answers");
         Assert.Equal("Ann: Did you see him?", Said);
-        Click(AnswerButton(0));
+        PlayerClick(AnswerButton(0));
         Until(() => Said == "Ann: Thank you.", "the answer's node");
         Assert.Equal(1, SaverAdapter.GetInt("saw_him"));
-        Click(Continue);
+        PlayerClick(Continue);
         Until(() => finished, "the dialogue's end");
         DialogueManagerWrapper.OnDialogueFinish -= onFinish;
         Assert.False(DialogueManager.Instance.IsDialogueActive);
@@ -192,6 +195,7 @@ public class DialogueMediaTests : GameTest
             info.SetActive(true);
         });
         Until(() => AnswerButton(0) != null, "the first answer");
+        Frames(); // drawn, laid out in their column, the frame after the dialogue's data has loaded
         PlayerClick(AnswerButton(0));
         Until(() => Said == "Ann: Be brave.", "the second node");
         Frames();
@@ -214,6 +218,7 @@ public class DialogueMediaTests : GameTest
         DialogueLocation("companion", root =>
         {
             companion = Ui<СompanionController>("Companion", root);
+            companion.gameObject.AddComponent<Image>();
             companion.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip("GetCompanion", 1));
             Scenes.Set(companion, "_companionName", "Companion");
             Scenes.Set(companion, "_namesWithThisCompanion", new List<string> { Inventory.Instance.CurrentInventoryName });
@@ -233,14 +238,14 @@ public class DialogueMediaTests : GameTest
         getter.SetActive(true);
         Until(() => SaverAdapter.HasKey("CompanionReceived") && SaverAdapter.GetBool("GetCompanion_" + BootScene.FirstSceneStandartLevel), "the companion");
         Assert.True(companion.gameObject.activeSelf);
-        Down(companion.gameObject); // nothing pending yet: only the "inactive" line is shown
+        PlayerClick(companion); // nothing pending yet: only the "inactive" line is shown
         Frames();
         Assert.False(DialogueManager.Instance.IsDialogueActive);
         adviser.SetActive(true);
-        Down(companion.gameObject);
+        PlayerClick(companion);
         Until(() => Said == "Ann: Hello.", "the companion's dialogue");
         Assert.True(SaverAdapter.GetBool("AdviceActivator_" + BootScene.FirstSceneStandartLevel));
-        Click(Continue);
+        PlayerClick(Continue);
         Until(() => SavedDialogues.IsCompleted(BootScene.FirstSceneStandartLevel, "Advice"), "the dialogue's end");
         NoErrors();
     }
@@ -253,6 +258,7 @@ public class DialogueMediaTests : GameTest
         var ev = Location("hero_switched", root =>
         {
             window = Ui<SwithCharacterWindow>("SwitchCharacter", root);
+            window.gameObject.AddComponent<Image>();
             window.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip("Change", 1), new AnimationClip("Hide", 0.5f));
             Scenes.Set(window, "_data", new List<CharacterAvatar> { new CharacterAvatar { Name = Inventory.Instance.CurrentInventoryName, Avatar = new Sprite() },
                 new CharacterAvatar { Name = "Companion", Avatar = new Sprite(), SpecialtiesKey = "MaryTalent" } });
@@ -269,7 +275,7 @@ public class DialogueMediaTests : GameTest
         Assert.Equal("New hero Mary Opens locks", string.Join(" ", window.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text)));
         Frames(90);
         Assert.False(PlayerInfo.Instance.IsEventDone(BootScene.FirstSceneStandartLevel, ev.name));
-        Down(window.gameObject);
+        PlayerClick(window);
         Done(ev);
         Assert.False(window.gameObject.activeSelf);
         Assert.Equal("Companion", SaverAdapter.GetString("current_inventory_name"));
@@ -288,10 +294,10 @@ public class DialogueMediaTests : GameTest
         Boot(_ => Scenes.Add<LocationController>("Location"), ("rm_hall", _ => Scenes.Add<LocationController>("Location")));
         MapManager.Instance.OnOpenLocationByScenario("rm_hall"); // as its gate does when it appears
         var prompt = HintController.Instance.DialogGoToLocation;
-        Click(InterfaceController.Instance.GetButton("hint"));
+        PlayerClick(InterfaceController.Instance.GetButton("hint"));
         Until(() => prompt.GetComponent<CanvasGroup>().alpha == 1, "the go-to-location prompt");
         Assert.Equal("Hall", prompt.LocationName.text);
-        Click(prompt.transform.Find("Go"));
+        PlayerClick(prompt.transform.Find("Go"));
         Until(() => BootScene.CurrentSceneName == "rm_hall" && !BootScene.IsLoadingInProgress, "the hall");
         Assert.False(prompt.gameObject.activeSelf);
         NoErrors();
@@ -317,12 +323,11 @@ public class DialogueMediaTests : GameTest
         TutorialController tutorial = null;
         Until(() => (tutorial = InterfaceController.Instance.Tutorials.GetComponentInChildren<TutorialController>()) != null, "the choice tutorial");
         Until(() => tutorial.GetComponent<CanvasGroup>().alpha >= 1 && !LockController.Instance.IsLocked, "the tutorial shown");
-        Click(lie); // locked while the tutorial is up
+        PlayerClick(lie); // the tutorial over the screen takes the press: no choice, the tutorial is accepted
         Frames();
         Assert.False(SaverAdapter.HasKey("LieButton"));
-        Down(tutorial.gameObject);
         Until(() => lie.interactable, "the choice buttons");
-        Click(lie);
+        PlayerClick(lie);
         Done(ev);
         Assert.Equal(1, SaverAdapter.GetInt("LieButton"));
         Until(() => !choice.gameObject.activeSelf, "the choice to close");
@@ -337,6 +342,7 @@ public class DialogueMediaTests : GameTest
         var ev = Location("flashback_seen", root =>
         {
             flashback = Ui<FlashbackController>("Flashback", root, false);
+            flashback.gameObject.AddComponent<Image>();
             Scenes.Set(flashback, "_videoKeys", new[] { "Flash1", "Flash2" });
             Scenes.Set(flashback, "_back", Scenes.Obj("Back", root));
             Scenes.Set(flashback, "_skipButton", Ui<Button>("Skip", flashback.transform));
@@ -355,7 +361,7 @@ public class DialogueMediaTests : GameTest
             Frames(120);
             Assert.False(player.isPlaying); // paused, its picture drifting, until clicked
             Assert.True(output.localScale.x > 1);
-            Click(flashback);
+            PlayerClick(flashback);
             Assert.Equal(Vector3.one, output.localScale);
         }
         Done(ev);
@@ -373,6 +379,8 @@ public class DialogueMediaTests : GameTest
         {
             comic = Ui<ComicsController>("Comic", root, false);
             comic.gameObject.AddComponent<CanvasGroup>();
+            comic.gameObject.AddComponent<Image>();
+            (((RectTransform)comic.transform).anchorMin, ((RectTransform)comic.transform).anchorMax) = (Vector2.zero, Vector2.one); // over the screen
             ComicsTask Frame(string key, ComicsTaskType type, float time)
             {
                 var frame = Ui<CanvasGroup>(key, comic.transform);
@@ -393,14 +401,14 @@ public class DialogueMediaTests : GameTest
         comic.OnComplete += () => completed = true;
         comic.gameObject.SetActive(true);
         Frames();
-        Click(comic);
+        PlayerClick(comic);
         Until(() => comic.transform.Find("comic_1").position == new Vector3(100, 50, 0), "the first frame's move");
         Assert.Equal("The storm came.", comic.GetComponentInChildren<TextMeshProUGUI>().text);
         Until(() => second.alpha == 1, "the second frame after the first one's time"); // its timer shows the next frame
         Assert.Equal("We ran.", comic.GetComponentInChildren<TextMeshProUGUI>().text);
         Frames(120);
         Assert.False(completed); // the last frame waits for a click
-        Click(comic);
+        PlayerClick(comic);
         Done(ev);
         Assert.True(completed);
         Assert.False(comic.gameObject.activeSelf);
@@ -415,9 +423,13 @@ public class DialogueMediaTests : GameTest
         Button open = null;
         Boot(scene =>
         {
-            var prefabs = Scenes.Obj("Prefabs", null, false).transform; // assets stay asleep
-            var comic = Ui<ComicsController>("StormComic", prefabs);
+            var prefabs = Scenes.Obj("Prefabs", new GameObject("Assets", typeof(RectTransform)).transform, false).transform; // assets stay asleep
+            // The comic is a canvas of its own, over the screen and the scene's UI, taking a click anywhere.
+            var canvas = UiCanvas(prefabs);
+            canvas.GetComponent<Canvas>().sortingOrder = 1;
+            var comic = canvas.gameObject.AddComponent<ComicsController>();
             comic.gameObject.AddComponent<CanvasGroup>();
+            comic.gameObject.AddComponent<Image>();
             var frame = Ui<CanvasGroup>("Frame", comic.transform);
             frame.alpha = 0;
             Scenes.Set(comic, "_frames", new List<ComicsTask> { Scenes.Set(frame.gameObject.AddComponent<ComicsTask>(), "_type", ComicsTaskType.alpha) });
@@ -426,28 +438,30 @@ public class DialogueMediaTests : GameTest
             Engine.RegisterPrefab("Comics/Storm", comic.gameObject);
             var item = Ui<WI.Comics.ComicsReplayWindowItem>("Item", prefabs);
             Scenes.Set(item, "_txtName", Ui<TextMeshProUGUI>("Name", item.transform));
-            Scenes.Set(item, "_playBtn", Ui<Button>("Play", item.transform));
-            list = Ui<Shop.ItemsListWindow>("ComicsList", null);
+            Scenes.Set(item, "_playBtn", Btn("Play", item.transform));
+            var ui = UiCanvas(null);
+            list = Ui<Shop.ItemsListWindow>("ComicsList", ui);
             foreach (var (field, value) in new (string, object)[] { ("_canvasGroup", list.gameObject.AddComponent<CanvasGroup>()),
                 ("_lotsContainer", Ui<VerticalLayoutGroup>("Lots", list.transform)), ("_lotPrefab", item), ("_btnClose", Ui<Button>("Close", list.transform)) })
                 Scenes.Set(list, field, value);
             var replay = Scenes.Set(Ui<WI.Comics.ComicsReplayController>("ComicsReplay", null), "_listWindow", list);
             Scenes.Set(replay, "_comicsDatas", new[] { new WI.Comics.ComicsReplayController.ComicsData { Id = "storm",
                 AssetReference = new UnityEngine.AddressableAssets.AssetReferenceGameObject("Comics/Storm") } });
-            open = Ui<Button>("ComicsButton", null);
+            open = Btn("ComicsButton", ui);
+            ((RectTransform)open.transform).anchoredPosition = new Vector2(-300, 0);
             open.onClick.AddListener(replay.Show); // the menu button's listener
         });
-        Click(open);
+        PlayerClick(open);
         var entry = list.GetComponentInChildren<WI.Comics.ComicsReplayWindowItem>();
         Assert.Equal("The Storm", entry.GetComponentInChildren<TMP_Text>().text);
-        Click(entry.transform.Find("Play"));
+        PlayerClick(entry.transform.Find("Play"));
         var played = Object.FindObjectOfType<ComicsController>(); // the instance, not the asleep asset
         Assert.True(played.gameObject.activeInHierarchy);
         var shown = played.GetComponentInChildren<ComicsTask>().GetComponent<CanvasGroup>();
         Frames();
-        Click(played);
+        PlayerClick(played);
         Until(() => shown.alpha == 1, "the comic's frame");
-        Click(played);
+        PlayerClick(played);
         Until(() => !played, "the played comic to be destroyed");
         NoErrors();
     }
@@ -459,18 +473,16 @@ public class DialogueMediaTests : GameTest
         LogoViewManager logos = null;
         Boot(_ => { }, ("logos", _ =>
         {
-            logos = Ui<LogoViewManager>("Logos", null);
+            logos = Ui<LogoViewManager>("Logos", UiCanvas(null));
             logos.Fade = Ui<CanvasGroup>("Fade", logos.transform);
             logos.Fade.alpha = 1;
-            logos._logos = new List<GameObject> { Scenes.Obj("Studio", logos.transform), Scenes.Obj("Publisher", logos.transform) };
+            logos._logos = new List<GameObject> { Ui<Image>("Studio", logos.transform).gameObject, Ui<Image>("Publisher", logos.transform).gameObject };
             logos._sound = new List<AudioClip> { null, null };
             logos._time = new List<float> { 2 };
         }));
         GoTo("logos");
         Until(() => logos._logos[0].activeSelf && logos.Fade.alpha == 0, "the first logo");
-        Engine.PointerPressed = true;
-        Frames();
-        Engine.PointerPressed = false; // released: the logo is skipped
+        PlayerClick(logos._logos[0]); // released: the logo is skipped
         Until(() => logos._logos[1].activeSelf, "the second logo", 120);
         Assert.False(logos._logos[0].activeSelf);
         Until(() => BootScene.CurrentSceneName == "MainMenu" && !BootScene.IsLoadingInProgress, "the main menu");
@@ -484,7 +496,7 @@ public class DialogueMediaTests : GameTest
         preintro.PlayVideo(() => played = true);
         var skip = (Button)typeof(VideoController).GetField("_skipButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(video);
         Until(() => skip.gameObject.activeSelf && video.IsPlaying, "the pre-intro");
-        Click(skip);
+        PlayerClick(skip);
         Until(() => played, "the pre-intro's callback");
         NoErrors();
     }
@@ -499,29 +511,32 @@ public class DialogueMediaTests : GameTest
         typeof(SceneTransition).GetField("OnSceneLoaded", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, (Action<string>)(_ => { }));
         Boot(_ => Scenes.Add<LocationController>("Location"), ("rm_credits", _ =>
         {
-            credits = Ui<CreditsController>("Credits", null);
+            credits = Ui<CreditsController>("Credits", UiCanvas(null));
             screens = new[] { Ui<CanvasGroup>("Team", credits.transform), Ui<CanvasGroup>("Thanks", credits.transform) };
             var swap = Enum.ToObject(typeof(CreditsController).GetNestedType("CreditsType", System.Reflection.BindingFlags.NonPublic), 1);
             foreach (var (field, value) in new (string, object)[] { ("_creditsType", swap), ("_buttonClose", Ui<Button>("Close", credits.transform)),
-                ("_buttonSwapClose", Ui<Button>("SwapClose", credits.transform)), ("_screens", screens), ("_waitTime", 1f) })
+                ("_buttonSwapClose", Btn("SwapClose", credits.transform)), ("_screens", screens), ("_waitTime", 1f) })
                 Scenes.Set(credits, field, value);
         }), ("rm_outro", _ =>
         {
-            var outro = Ui<OutroController>("Outro", null, false);
-            Scenes.Set(outro, "_buttonOk", ok = Ui<Button>("Ok", outro.transform));
+            var outro = Ui<OutroController>("Outro", UiCanvas(null), false);
+            Scenes.Set(outro, "_buttonOk", ok = Btn("Ok", outro.transform));
             outro.gameObject.SetActive(true);
         }));
-        // As the options' Credits button does.
-        CreditsController.returnSceneName = BootScene.CurrentSceneName;
-        GoTo("rm_credits");
+        // The options' Credits button.
+        PlayerClick(InterfaceController.Instance.GetButton("SettingsButton"));
+        Frames(20);
+        PlayerClick(Settings.Instance.GetComponentInChildren<OptionsScript>(true).transform.Find("OptionsRoot/Credits"));
+        Until(() => BootScene.CurrentSceneName == "rm_credits" && !BootScene.IsLoadingInProgress, "the credits");
         Until(() => screens[0].alpha == 1, "the first screen");
         Until(() => screens[1].alpha == 1 && screens[0].alpha == 0, "the second screen");
-        Click(credits.transform.Find("SwapClose").gameObject);
+        PlayerClick(credits.transform.Find("SwapClose").gameObject);
         Until(() => BootScene.CurrentSceneName == BootScene.FirstSceneStandartLevel && !BootScene.IsLoadingInProgress, "the return to the game");
 
         GoTo("rm_outro");
         Assert.False(Engine.QuitRequested);
-        Click(ok);
+        Unlocked();
+        PlayerClick(ok);
         Assert.True(Engine.QuitRequested);
         NoErrors();
     }

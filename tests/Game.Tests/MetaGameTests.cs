@@ -62,7 +62,7 @@ public class MetaGameTests : MetaTest
             ("_lotsWindow", list), ("_txtCurrencyCounter", Txt("Coins", t)), ("_freeLotView", FreeLot = LotView("FreeLot", t, true)), ("_messageWindow", message),
             ("_previewWindow", preview), ("_coinsInfoWindow", coins) })
             Scenes.Set(shop, f, v);
-        Spread(canvas);
+        SceneUi.Spread(canvas);
         shop.gameObject.SetActive(true);
     }
 
@@ -116,9 +116,8 @@ public class MetaGameTests : MetaTest
         Until(() => (shown = tutorials.GetComponentInChildren<TutorialController>()) != null, "the tutorial");
         Assert.Single(tutorials.GetComponentsInChildren<TutorialController>());
         Assert.Equal("AchievementsTutorial(Clone)", shown.name);
-        PlayerDown(shown);
-        Assert.True(shown.GetComponent<CanvasGroup>().alpha < 1, "pressed while still fading in");
-        PlayerUp();
+        Assert.True(shown.GetComponent<CanvasGroup>().alpha < 0.5f, "still fading in"); // it fades in over a second
+        PlayerClick(shown); // pressed while it fades in
         Frames(60);
         Assert.Equal(1 << tutorials.Container.Data.FindIndex(t => t.name == "AchievementsTutorial"), SaverAdapter.GetInt("SeenTutorials", 0, PlayerInfo.LevelMode.standart));
         Assert.True(tutorials.IsTutorialRead("AchievementsTutorial"));
@@ -220,7 +219,7 @@ public class MetaGameTests : MetaTest
             (back = Btn("Back", album.transform)).onClick.AddListener(album.OnBackButtonClick);
             albumButton = Btn("AlbumButton", office.transform);
             albumButton.onClick.AddListener(() => album.gameObject.SetActive(true));
-            Spread(canvas);
+            SceneUi.Spread(canvas);
         }));
         ShopLots();
         SaverAdapter.SetBool("rm_office_camera_interactive", true); // the camera interactive photographed the office

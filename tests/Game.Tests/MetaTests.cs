@@ -12,6 +12,29 @@ using UnityEngine.UI;
 using VideoSystem;
 using Xunit;
 
+/// <summary>
+/// Lays out a scene's UI under root as its file does, each piece where the player can point at it: every Selectable, and every
+/// Graphic outside one, gets its own cell (90 x 36) of a grid around its canvas's centre, clear of the boot scene's HUD along the
+/// screen's edges; the Graphics inside a Selectable get its size; pieces stretched over their parent (backgrounds) keep their place.
+/// </summary>
+static class SceneUi
+{
+    public static void Spread(Transform root)
+    {
+        var cell = 0;
+        foreach (var rect in root.GetComponentsInChildren<RectTransform>(true))
+        {
+            var canvas = rect.GetComponentsInParent<Canvas>(true).LastOrDefault();
+            if (canvas == null || canvas == rect.GetComponent<Canvas>() || rect.anchorMin != rect.anchorMax
+                || rect.GetComponent<Graphic>() == null && rect.GetComponent<Selectable>() == null) continue;
+            rect.sizeDelta = new Vector2(90, 36);
+            var owner = rect.parent.GetComponentInParent<Selectable>(true);
+            if (owner != null && owner.transform.IsChildOf(root)) continue;
+            rect.position = canvas.transform.TransformPoint(new Vector3(-450 + 100 * (cell % 10), 170 - 40 * (cell++ / 10), 0));
+        }
+    }
+}
+
 /// <summary>Shared builders of the meta jobs (rows 273-292): the main menu and options scenes, profiles, fixture files.</summary>
 public abstract class MetaTest : GameTest, System.IDisposable
 {
@@ -45,24 +68,6 @@ public abstract class MetaTest : GameTest, System.IDisposable
     }
 
     // ---- shared builders ----
-
-    /// <summary>
-    /// Lays out a scene's UI under root as its file does, each piece where the player can point at it: every Selectable, and every
-    /// Graphic outside one, gets its own cell (90 x 36) of a grid around the screen's centre, clear of the boot scene's HUD along the
-    /// edges; the Graphics inside a Selectable get its size.
-    /// </summary>
-    protected static void Spread(Transform root)
-    {
-        var cell = 0;
-        foreach (var rect in root.GetComponentsInChildren<RectTransform>(true))
-        {
-            if (rect == root || rect.GetComponent<Graphic>() == null && rect.GetComponent<Selectable>() == null) continue;
-            rect.sizeDelta = new Vector2(90, 36);
-            var owner = rect.parent.GetComponentInParent<Selectable>(true);
-            if (owner != null && owner.transform.IsChildOf(root)) continue;
-            rect.position = root.TransformPoint(new Vector3(-450 + 100 * (cell % 10), 170 - 40 * (cell++ / 10), 0));
-        }
-    }
 
     protected static TextMeshProUGUI Txt(string name, Transform parent) => Scenes.Add<TextMeshProUGUI>(name, parent);
 
@@ -182,7 +187,7 @@ public abstract class MetaTest : GameTest, System.IDisposable
             ("_playerNameButton", M.PlayerName = Btn("PlayerName", root)), ("_changePlayerButton", M.ChangePlayer = Btn("ChangePlayer", root)),
             ("_quitGameButton", M.Quit = Btn("Quit", root)) })
             Scenes.Set(menu, f, v);
-        Spread(root);
+        SceneUi.Spread(root);
         menu.gameObject.SetActive(true);
     }
 
