@@ -81,7 +81,7 @@ namespace UnityEngine.UI
     }
 
     /// <summary>A horizontal slider: pressed or dragged, it takes the value at the pointer's place along its rect, min at the left, max at the right.</summary>
-    public class Slider : Selectable, IPointerDownHandler, IDragHandler
+    public class Slider : Selectable, IDragHandler
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 
