@@ -1,4 +1,4 @@
-// Stand-in for Unity's uGUI package (UnityEngine.UI layout, scrolling, masking); not Unity's code. No layout is computed.
+// Stand-in for Unity's uGUI package (UnityEngine.UI layout, scrolling, masking); not Unity's code. Only the horizontal layout group lays out.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -16,7 +16,26 @@ namespace UnityEngine.UI
         public float spacing { get => _spacing; set => _spacing = value; }
     }
 
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    /// <summary>
+    /// Lays its active children out in a row from its left edge, each at its own size, spacing apart, their tops at its top (upper-left
+    /// alignment, no padding, child sizes left alone); once a frame, after the updates.
+    /// </summary>
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+        void LateUpdate()
+        {
+            if (!(transform is RectTransform rect)) return;
+            var area = rect.rect;
+            var x = area.xMin;
+            foreach (Transform child in transform)
+            {
+                if (!child.gameObject.activeSelf || !(child is RectTransform item)) continue;
+                var size = item.rect.size;
+                item.localPosition = new Vector3(x + size.x * item.pivot.x, area.yMax - size.y * (1 - item.pivot.y), item.localPosition.z);
+                x += size.x + spacing;
+            }
+        }
+    }
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
     public class GridLayoutGroup : LayoutGroup { }
 
