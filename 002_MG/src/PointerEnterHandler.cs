@@ -202,7 +202,7 @@ public class PointerEnterHandler : MonoBehaviour, IPointerEnterHandler, IPointer
         }
 
         focusImage.color = new Color(originalColor.r, originalColor.g, originalColor.b, 0);
-        _focusObject.SetActive(false);
+        focusImage.gameObject.SetActive(false);
     }
     private IEnumerator UnfocusCoroutine(Image focusImage)
     {
@@ -218,6 +218,6 @@ public class PointerEnterHandler : MonoBehaviour, IPointerEnterHandler, IPointer
         }
 
         focusImage.color = new Color(originalColor.r, originalColor.g, originalColor.b, 0);
-        _focusObject.SetActive(false);
+        focusImage.gameObject.SetActive(false);
     }
 }
