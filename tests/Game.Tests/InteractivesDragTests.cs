@@ -42,11 +42,11 @@ public partial class InteractivesTests
         BoxCollider2D[] areas = null;
         var it = Play<InteractiveDragAndClick>((d, t) =>
         {
-            Scenes.Set(d, "_dragObject", Scenes.Add<BoxCollider2D>("tool", t, false).transform);
-            Scenes.Set(d, "_areasToClick", areas = new[] { At<BoxCollider2D>("area0", t, 3), At<BoxCollider2D>("area1", t, -3) });
+            Scenes.Set(d, "_dragObject", Box(Scenes.Add<BoxCollider2D>("tool", t, false), 20).transform);
+            Scenes.Set(d, "_areasToClick", areas = new[] { Box(At<BoxCollider2D>("area0", t, 200)), Box(At<BoxCollider2D>("area1", t, -200)) });
             Scenes.Set(d, "onEnableWithWinSteps", AreaEvents(t, 2));
         });
-        PressAt(new Vector3(0, 3));
+        PressAt(new Vector3(0, 150));
         Assert.False(SaverAdapter.HasKey(it.name));
         PressAt(areas[0].transform.position);
         Assert.False(areas[0].enabled);
@@ -64,14 +64,15 @@ public partial class InteractivesTests
             var mask = Ui<Image>("mask", t);
             Scenes.Set(d, "_mask", mask);
             var lens = Scenes.Add<CircleCollider2D>("lens", mask.transform, false);
+            lens.radius = 20;
             lens.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
             Scenes.Set(d, "_dragObject", lens.transform);
             Scenes.Set(d, "_shadowObject", Scenes.Obj("shadow", mask.transform).transform);
             Scenes.Set(d, "_counterText", counter = Scenes.Add<TextMeshProUGUI>("counter", t));
-            Scenes.Set(d, "_areasToHold", areas = new[] { 3f, -3f }.Select(x =>
+            Scenes.Set(d, "_areasToHold", areas = new[] { 200f, -200f }.Select(x =>
             {
                 var a = At<InteractiveDragAndHoldArea>("area" + x, t, x);
-                a.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+                Box(a, 100, true);
                 Ui<Image>("reveal", a.transform);
                 return a;
             }).ToArray());
@@ -80,12 +81,12 @@ public partial class InteractivesTests
             Scenes.Set(d, "_distanceFromAreasForGreenIndicators", new float[0]);
             Scenes.Set(d, "_waitOverZoneTime", 0.5f);
         });
-        void Hover(float x, int frames) => PointTo(new Vector3(x, 0), frames);
-        Hover(3, 10); Hover(0, 40);
+        void Hover(float x, int frames) { PointAt(new Vector3(x, 0)); Frames(frames); }
+        Hover(200, 10); Hover(0, 40);
         Assert.Equal("0/2", counter.text);
-        Hover(3, 45);
+        Hover(200, 45);
         Assert.Equal("1/2", counter.text);
-        Hover(-3, 45);
+        Hover(-200, 45);
         Assert.Equal("2/2", counter.text);
         Assert.Equal(new[] { 1, 1 }, Won(it)["AreasState"].ToObject<int[]>());
     }
@@ -96,10 +97,10 @@ public partial class InteractivesTests
         Transform weight = null, home = null;
         var it = Play<InteractiveScales>((s, t) =>
         {
-            Scale Pan(string name, float x, float initial) => new Scale { InitialWeight = initial, DropCollider = At<BoxCollider2D>(name, t, x) };
+            Scale Pan(string name, float x, float initial) => new Scale { InitialWeight = initial, DropCollider = Box(At<BoxCollider2D>(name, t, x)) };
             Scenes.Set(s, "_crossBar", Scenes.Obj("crossBar", t).transform);
-            Scenes.Set(s, "_leftScale", Pan("left", -3, 0));
-            Scenes.Set(s, "_rightScale", Pan("right", 3, 4));
+            Scenes.Set(s, "_leftScale", Pan("left", -200, 0));
+            Scenes.Set(s, "_rightScale", Pan("right", 200, 4));
             home = Scenes.Obj("home", t).transform;
             weight = Ui<BoxCollider2D>("weight", home).transform;
             Focus(weight.gameObject);
@@ -109,10 +110,11 @@ public partial class InteractivesTests
             Scenes.Set(s, "_dragLayer", Scenes.Obj("dragLayer", t).transform);
             Scenes.Set(s, "_stepsDuringScalesMovement", Steps());
         });
-        Frames(40);
-        Click(weight); PressAt(new Vector3(0, 5));
+        Unlocked(); // the scales settle first
+        PlayerClick(weight); PressAt(new Vector3(0, 150));
         Assert.Same(home, weight.parent);
-        Click(weight); PressAt(new Vector3(-3, 0));
+        Unlocked();
+        PlayerClick(weight); PressAt(new Vector3(-200, 0));
         Assert.Equal("leftSlot", weight.parent.name);
         Assert.Equal(new[] { 1 }, Won(it)["WeightsState"].ToObject<int[]>());
     }
@@ -124,17 +126,18 @@ public partial class InteractivesTests
         PointerEventsHandler backscreen = null;
         var it = Play<InteractiveShooting>((s, t) =>
         {
-            Scenes.Set(s, "_dragObject", Scenes.Add<BoxCollider2D>("sight", t, false).transform);
+            // The range: a back screen with the sight and the targets on it, so the pointer stays over it while aiming.
             backscreen = Ui<PointerEventsHandler>("backscreen", t);
+            ((RectTransform)backscreen.transform).sizeDelta = new Vector2(800, 400);
             backscreen.OnMouseEnter += _ => s.OnEnterOnBackscreen();
             backscreen.OnMouseExit += _ => s.OnExitFromBackscreen();
             Scenes.Set(s, "_dragBackscreen", backscreen.gameObject);
+            Scenes.Set(s, "_dragObject", Box(Scenes.Add<BoxCollider2D>("sight", backscreen.transform, false), 20).transform);
             Scenes.Set(s, "_bottomDragObject", Scenes.Add<Rigidbody2D>("crossbow", t));
-            Scenes.Set(s, "_areasToClick", areas = new[] { At<BoxCollider2D>("target0", t, 3), At<BoxCollider2D>("target1", t, -3) });
+            Scenes.Set(s, "_areasToClick", areas = new[] { Box(At<BoxCollider2D>("target0", backscreen.transform, 200)), Box(At<BoxCollider2D>("target1", backscreen.transform, -200)) });
             Scenes.Set(s, "onEnableWithWinSteps", AreaEvents(t, 2));
         });
-        UnityEngine.EventSystems.ExecuteEvents.Execute(backscreen.gameObject, Pointer(backscreen.gameObject), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
-        PressAt(new Vector3(0, 3));
+        PressAt(new Vector3(0, 150));
         PressAt(areas[0].transform.position);
         Assert.Equal(new[] { 1, 0 }, State(it)["AreasState"].ToObject<int[]>());
         PressAt(areas[1].transform.position);
@@ -150,21 +153,24 @@ public partial class InteractivesTests
         int wrong = 0;
         var it = Play<InteractiveTextVariants>((v, t) =>
         {
-            blur = Btn("blur", t, () => v.OnBlurredTextClick(0));
+            blur = Btn("blur", t, () => v.OnBlurredTextClick(0), 0, 100);
             Focus(blur);
             var parent = Scenes.Obj("variants", t).transform;
+            ((RectTransform)parent).anchoredPosition = new Vector2(0, -100);
             for (int i = 0; i < 2; i++)
             {
                 int k = i;
-                variants[i] = Btn("variant" + i, parent, () => v.OnVariantClick(k));
+                variants[i] = Btn("variant" + i, parent, () => v.OnVariantClick(k), 200 * i - 100);
                 Scenes.Add<TextMeshProUGUI>("text", variants[i].transform).text = "word" + i;
             }
+            var field = Scenes.Add<TextMeshProUGUI>("field", t);
+            ((RectTransform)field.transform).anchoredPosition = new Vector2(-250, 100);
             Scenes.Set(v, "_interactiveFields", new[] { new InteractiveTextVariant { BlurImage = blur.GetComponent<Image>(),
-                TextField = Scenes.Add<TextMeshProUGUI>("field", t), VariantsParent = parent, WinIndex = 1 } });
+                TextField = field, VariantsParent = parent, WinIndex = 1 } });
             Scenes.Set(v, "_wrongAnswerSteps", Steps(Ev(() => wrong++)));
         });
         Frames();
-        foreach (var i in new[] { 0, 1 }) { Click(blur); Frames(30); Click(variants[i]); Frames(40); }
+        foreach (var i in new[] { 0, 1 }) { PlayerClick(blur); Frames(30); PlayerClick(variants[i]); Frames(40); }
         Assert.Equal(1, wrong);
         Assert.Equal("word1", it.transform.Find("field").GetComponent<TextMeshProUGUI>().text);
         Assert.Equal(new[] { 1 }, Won(it)["Variants"].ToObject<int[]>());
@@ -180,13 +186,9 @@ public partial class InteractivesTests
             var slots = new InteractiveDragDrop.DropSlot[2];
             for (int i = 0; i < 2; i++)
             {
-                var slot = Ui<Image>("slot" + i, t).rectTransform;
-                slot.position = new Vector3(3, 3 * i);
-                slot.sizeDelta = new Vector2(2, 2);
-                items[i] = Ui<InteractiveDragDropItem>("item" + i, t);
+                var slot = Ui<Image>("slot" + i, t, 150, 150 * i - 75).rectTransform;
+                items[i] = Ui<InteractiveDragDropItem>("item" + i, t, -150, 150 * i - 75);
                 var rect = (RectTransform)items[i].transform;
-                rect.position = new Vector3(-3, 3 * i);
-                rect.sizeDelta = new Vector2(2, 2);
                 Scenes.Set(items[i], "_itemRect", rect);
                 Scenes.Set(items[i], "_targetRect", slot);
                 Scenes.Set(items[i], "_highlightFx", Ui<Image>("fx", rect));
@@ -195,11 +197,12 @@ public partial class InteractivesTests
             Scenes.Set(d, "_items", items);
             Scenes.Set(d, "_slots", slots);
         });
-        void DragTo(int i, Vector3 to) { PointTo(items[i].transform.position, 1); Down(it.gameObject); PressAt(to); Frames(30); }
-        DragTo(0, new Vector3(0, -3));
-        Assert.Equal(-3, items[0].transform.position.x, 3);
-        DragTo(0, new Vector3(3, 0));
-        DragTo(1, new Vector3(3, 3));
+        // The puzzle takes the press on an item and the next press drops it.
+        void DragTo(int i, Vector3 to) { PlayerClick(items[i]); PressAt(to); Frames(30); }
+        DragTo(0, new Vector3(0, -150));
+        Assert.Equal(-150, items[0].transform.position.x, 3);
+        DragTo(0, new Vector3(150, -75));
+        DragTo(1, new Vector3(150, 75));
         Assert.True(items[1].IsCorrect);
         Won(it, false);
     }
@@ -216,10 +219,9 @@ public partial class InteractivesTests
                 pieces[i] = Ui<DragObjectPuzzle>("piece" + i, t);
                 pieces[i].gameObject.AddComponent<BoxCollider2D>();
                 pieces[i].gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-                Scenes.Set(pieces[i], "_startCoordinates", new Vector3(-3, 3 * i));
-                slots[i] = At<DropZonePuzzle>("slot" + i, t, 3);
-                slots[i].transform.position = new Vector3(3, 3 * i);
-                slots[i].gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+                Scenes.Set(pieces[i], "_startCoordinates", new Vector3(-150, 150 * i - 75));
+                slots[i] = At<DropZonePuzzle>("slot" + i, t, 150, 150 * i - 75);
+                Box(slots[i], 100, true);
                 slots[i].ActionSteps = Steps();
                 Scenes.Set(slots[i], "_objectToWaitingFor", pieces[i]);
                 Scenes.Set(slots[i], "_puzzleController", p);
@@ -227,12 +229,12 @@ public partial class InteractivesTests
             Scenes.Set(p, "_puzzlePices", pieces.ToList());
             Scenes.Set(p, "_puzzleSlots", slots.ToList());
         });
-        void DragTo(int i, float y) { Down(pieces[i].gameObject); PressAt(new Vector3(3, y)); Frames(); }
-        DragTo(0, 3);
-        Assert.Equal(new Vector3(-3, 0), pieces[0].transform.localPosition);
-        DragTo(0, 0);
+        void DragTo(int i, float y) { PlayerClick(pieces[i]); PressAt(new Vector3(150, y)); Frames(); }
+        DragTo(0, 75);
+        Assert.Equal(new Vector3(-150, -75), pieces[0].transform.localPosition);
+        DragTo(0, -75);
         Assert.False(pieces[0].enabled);
-        DragTo(1, 3);
+        DragTo(1, 75);
         Won(it, false);
     }
 
@@ -251,10 +253,10 @@ public partial class InteractivesTests
                 pieces[i].gameObject.AddComponent<BoxCollider2D>();
                 pieces[i].gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
                 Focus(pieces[i].gameObject);
-                Scenes.Set(pieces[i], "_startCoordinates", new Vector3(-3, 0));
+                Scenes.Set(pieces[i], "_startCoordinates", new Vector3(-150, 0));
                 Scenes.Set(pieces[i], "_stageParent", stages[i]);
-                var slot = At<DropZoneSequentialPuzzle>("slot", stages[i].transform, 3);
-                slot.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+                var slot = At<DropZoneSequentialPuzzle>("slot", stages[i].transform, 150);
+                Box(slot, 100, true);
                 slot.ActionSteps = Steps();
                 Scenes.Set(slot, "_objectToWaitingFor", pieces[i]);
                 Scenes.Set(slot, "_stageOfDropZone", stages[i]);
@@ -265,14 +267,14 @@ public partial class InteractivesTests
             Scenes.Set(q, "_interactiveStages", stages.ToList());
             Scenes.Set(q, "_wrongDragSteps", Steps(Ev(() => wrong++)));
         });
-        void DragTo(int i, float x) { Down(pieces[i].gameObject); PressAt(new Vector3(x, 0)); Frames(); }
+        void DragTo(int i, float x) { PlayerClick(pieces[i]); PressAt(new Vector3(x, 0)); Frames(); }
         DragTo(0, 0);
         Assert.Equal(1, wrong);
-        Assert.Equal(-3, pieces[0].transform.localPosition.x, 3);
-        DragTo(0, 3);
+        Assert.Equal(-150, pieces[0].transform.localPosition.x, 3);
+        DragTo(0, 150);
         Assert.Equal(1, (int)State(it)["CurrentStage"]);
         Assert.True(stages[1].gameObject.activeSelf && !stages[0].gameObject.activeSelf);
-        DragTo(1, 3);
+        DragTo(1, 150);
         Assert.Equal(new[] { true, true }, Won(it)["StagesState"].ToObject<bool[]>());
     }
 
@@ -291,44 +293,42 @@ public partial class InteractivesTests
             Scenes.Set(d, "_wrongDragSteps", Steps());
         });
         Assert.False(turns[1].ItemsGroup.gameObject.activeSelf);
-        for (int i = 0; i < 2; i++) DragCard(it.gameObject);
+        foreach (var turn in turns) DragCard(turn.Items[0]);
         Assert.True(turns[1].Items[0].ItemInfo.IsCorrect);
         Assert.Equal(2, (int)Won(it)["CurrentTurn"]);
     }
 
-    /// <summary>A turn's group with one dialogue card at (-3, 0) and its slot at (3, 0).</summary>
+    /// <summary>A turn's group with one dialogue card at (-150, 0) and its slot at (150, 0).</summary>
     static InteractiveDialogueDragDropItem DialogueLine(Transform t, string name, out CanvasGroup group)
     {
         group = Scenes.Add<CanvasGroup>(name, t);
-        var slot = Ui<Image>("slot", group.transform).rectTransform;
-        slot.position = new Vector3(3, 0);
-        slot.sizeDelta = new Vector2(2, 2);
-        var item = Ui<InteractiveDialogueDragDropItem>("line", group.transform);
+        var slot = Ui<Image>("slot", group.transform, 150).rectTransform;
+        var item = Ui<InteractiveDialogueDragDropItem>("line", group.transform, -150);
         var rect = (RectTransform)item.transform;
-        rect.position = new Vector3(-3, 0);
-        rect.sizeDelta = new Vector2(2, 2);
-        item.ItemInfo = new ItemInfo { StartPosition = new ItemPosition { XPos = -3 }, CurrentPosition = new ItemPosition { XPos = -3 } };
+        item.ItemInfo = new ItemInfo { StartPosition = new ItemPosition { XPos = -150 }, CurrentPosition = new ItemPosition { XPos = -150 } };
         foreach (var (f, v) in new (string, object)[] { ("_incorrectLight", Ui<Image>("wrong", rect)), ("_highLight", Ui<Image>("light", rect)),
             ("_itemRect", rect), ("_targetRect", slot), ("_pointerEnter", Focus(item.gameObject)) }) Scenes.Set(item, f, v);
         return item;
     }
 
-    static void DragCard(GameObject interactive) { PointTo(new Vector3(-3, 0), 1); Down(interactive); PressAt(new Vector3(3, 0)); Frames(30); }
+    /// <summary>Presses on the card, which the puzzle then moves with the pointer, and presses again over its slot.</summary>
+    static void DragCard(InteractiveDialogueDragDropItem card) { PlayerClick(card); PressAt(card.TargetRect.position); Frames(30); }
 
     [Fact] // row 209
     public void Dialogue_drag_drop_with_steps_runs_the_turn_steps_then_wins()
     {
         int steps = 0;
+        InteractiveDialogueDragDropItem item = null;
         var it = Play<InteractiveDialogueDragDropWithSteps>((d, t) =>
         {
-            var item = DialogueLine(t, "turn", out var group);
+            item = DialogueLine(t, "turn", out var group);
             var turn = new TurnWithSteps();
             foreach (var (f, v) in new (string, object)[] { ("_items", new[] { item }), ("_slots", new[] { new DropSlot { Slot = item.TargetRect, Item = item } }),
                 ("_itemsGroup", group), ("_actionSteps", Steps(Ev(() => steps++))) }) Scenes.Set(turn, f, v);
             Scenes.Set(d, "_turns", new[] { turn });
             Scenes.Set(d, "_wrongDragSteps", Steps());
         });
-        DragCard(it.gameObject);
+        DragCard(item);
         Assert.Equal(1, steps);
         Assert.Equal(1, (int)Won(it)["CurrentTurn"]);
     }
@@ -340,22 +340,23 @@ public partial class InteractivesTests
         Transform[] zones = null;
         var it = Play<InteractiveDragWithWires>((w, t) =>
         {
-            zones = new[] { (-3, 1), (-3, -1), (3, 1), (3, -1) }.Select((p, i) => { var z = Scenes.Obj("zone" + i, t).transform; z.localPosition = new Vector3(p.Item1, p.Item2); return z; }).ToArray();
+            zones = new[] { (-150, 75), (-150, -75), (150, 75), (150, -75) }.Select((p, i) => { var z = Scenes.Obj("zone" + i, t).transform; z.localPosition = new Vector3(p.Item1, p.Item2); return z; }).ToArray();
             for (int i = 0; i < 2; i++)
             {
                 dots[i] = Ui<InteractiveDragWithWiresDot>("dot" + i, t);
                 Scenes.Set(dots[i], "_shadow", Scenes.Obj("shadow", dots[i].transform));
                 Scenes.Set(dots[i], "_lines", new InteractiveDragWithWiresLine[0]);
             }
-            var corner = new[] { -10, 10 }.Select(c => { var x = Scenes.Obj("corner" + c, t).transform; x.localPosition = new Vector3(c, -c); return x; }).ToArray();
-            foreach (var (f, v) in new (string, object)[] { ("_distanceToDrop", 1), ("_dots", dots), ("_allDropZones", zones), ("_lines", new InteractiveDragWithWiresLine[0]),
+            var corner = new[] { -300, 300 }.Select(c => { var x = Scenes.Obj("corner" + c, t).transform; x.localPosition = new Vector3(c, -c); return x; }).ToArray();
+            foreach (var (f, v) in new (string, object)[] { ("_distanceToDrop", 30), ("_dots", dots), ("_allDropZones", zones), ("_lines", new InteractiveDragWithWiresLine[0]),
                 ("_dropZonesForEveryDot", Enumerable.Range(0, 2).Select(_ => new InteractiveDragWithWires.DropZones { DropZonesT = zones.ToList() }).ToArray()),
                 ("_dotWinObjects", new[] { Scenes.Obj("win0", t, false), Scenes.Obj("win1", t, false) }), ("_defaultState", zones.Take(2).ToArray()),
                 ("_winState", zones.Skip(2).ToArray()), ("_topLeftCorner", corner[0]), ("_bottomRightCorner", corner[1]) }) Scenes.Set(w, f, v);
         });
-        void Move(int dot, Vector3 to) { PointTo(dots[dot].transform.position, 1); Down(dots[dot].gameObject); PointTo(to, 2); Down(dots[dot].gameObject); Frames(60); }
-        Move(0, new Vector3(0, 4));
-        Assert.Equal(zones[0].position, dots[0].transform.position);
+        // A press picks the dot up, it follows the pointer, the next press on it drops it.
+        void Move(int dot, Vector3 to) { PlayerClick(dots[dot]); PointAt(to); Frames(2); PlayerClick(dots[dot]); Frames(60); }
+        Move(0, new Vector3(0, 200));
+        Assert.Equal((Vector2)zones[0].position, (Vector2)dots[0].transform.position);
         Move(0, zones[2].position);
         Assert.True(it.transform.Find("win0").gameObject.activeSelf);
         Move(1, zones[3].position);
@@ -371,7 +372,7 @@ public partial class InteractivesTests
             var ids = new[] { new[] { 0, 2 }, new int[0], new[] { 1, 3 } };
             Scenes.Set(k, "_pieceGroups", Enumerable.Range(0, 3).Select(i =>
             {
-                pieces[i] = Ui<InteractiveSkullsOnSuitcasePiece>("piece" + i, t);
+                pieces[i] = Ui<InteractiveSkullsOnSuitcasePiece>("piece" + i, t, 150 * i - 150);
                 Scenes.Set(pieces[i], "_transforms", new[] { Scenes.Obj("left", pieces[i].transform).transform, Scenes.Obj("right", pieces[i].transform).transform });
                 var g = new PieceGroup();
                 Scenes.Set(g, "_piece", pieces[i]);
@@ -379,7 +380,7 @@ public partial class InteractivesTests
             }).ToArray());
             Scenes.Set(k, "_items", Enumerable.Range(0, 4).Select(i => Scenes.Obj("skull" + i, t)).ToArray());
         });
-        Click(pieces[1]); Frames(50);
+        PlayerClick(pieces[1]); Frames(50);
         Assert.Equal(180, Mathf.RoundToInt(pieces[1].transform.eulerAngles.z));
         var infos = Won(it)["PieceInfos"];
         Assert.Equal(new[] { 0, 2 }, new[] { (int)infos[0]["CurrentLeftItemId"], (int)infos[0]["CurrentRightItemId"] });
@@ -396,12 +397,12 @@ public partial class InteractivesTests
             var swapTurn = Scenes.Add<CanvasGroup>("swapTurn", t, false);
             Scenes.Set(o, "_clickSwapDependencies", Enumerable.Range(0, 2).Select(i =>
             {
-                clicks[i] = Ui<InteractiveThinkingOverClickItem>("click" + i, clickTurn.transform);
+                clicks[i] = Ui<InteractiveThinkingOverClickItem>("click" + i, clickTurn.transform, 300 * i - 150, 100);
                 Scenes.Set(clicks[i], "_image", clicks[i].GetComponent<Image>());
-                var slot = Ui<Image>("slot" + i, clickTurn.transform);
+                var slot = Ui<Image>("slot" + i, clickTurn.transform, 300 * i - 150, -100);
                 slot.rectTransform.sizeDelta = new Vector2(1, 1);
                 swaps[i] = Scenes.Add<InteractiveThinkingOverSwapItem>("swap" + i, swapTurn.transform);
-                swaps[i].transform.position = new Vector3(2 * i, 0);
+                ((RectTransform)swaps[i].transform).anchoredPosition = new Vector2(200 * i - 100, 0);
                 var back = Ui<Image>("back", swaps[i].transform).rectTransform;
                 back.sizeDelta = new Vector2(1, 1);
                 foreach (var (f, v) in new (string, object)[] { ("_emptyGraphic", swaps[i].gameObject.AddComponent<EmptyGraphic>()), ("_text", Scenes.Add<TextMeshProUGUI>("text", swaps[i].transform, false)),
@@ -421,12 +422,12 @@ public partial class InteractivesTests
             Scenes.Set(o, "_swapTurn", swapTurn);
             Scenes.Set(o, "_swapTurnStartSteps", Steps());
         });
-        Click(clicks[0]); Click(clicks[1]);
+        PlayerClick(clicks[0]); PlayerClick(clicks[1]);
         Assert.Equal(1, (int)State(it)["CurrentTurn"]);
         Frames(200);
         Assert.True(swaps[0].gameObject.activeInHierarchy);
-        Click(swaps[0]); Click(swaps[1]); Frames(130);
-        Assert.Equal(2f, swaps[0].transform.position.x, 3);
+        PlayerClick(swaps[0]); PlayerClick(swaps[1]); Frames(130);
+        Assert.Equal(100f, swaps[0].transform.position.x, 3);
         Assert.Equal(new[] { 0, 1 }, Won(it)["PlacedClickItemIndexes"].ToObject<int[]>());
     }
 
@@ -439,8 +440,10 @@ public partial class InteractivesTests
         {
             for (int i = 0; i < 2; i++)
             {
-                sliders[i] = Scenes.Add<InteractiveMoveSlidersSlider>("slider" + i, t);
-                Scenes.Set(sliders[i], "_slider", sliders[i].gameObject.AddComponent<Slider>());
+                // 400 wide, one above the other; the Slider the component requires comes first on it.
+                sliders[i] = Ui<InteractiveMoveSlidersSlider>("slider" + i, t, 0, 60 - 120 * i);
+                ((RectTransform)sliders[i].transform).sizeDelta = new Vector2(400, 40);
+                Scenes.Set(sliders[i], "_slider", sliders[i].GetComponent<Slider>());
                 Scenes.Set(sliders[i], "_sliderCanvasGroup", sliders[i].gameObject.AddComponent<CanvasGroup>());
                 Scenes.Set(sliders[i], "_winValue", 0.5f + 0.3f * i);
             }
@@ -450,7 +453,7 @@ public partial class InteractivesTests
             Scenes.Set(m, "_sliders", sliders);
             Scenes.Set(m, "_movableItems", new[] { item });
         });
-        void Slide(int i, float value) { Down(sliders[i].gameObject); sliders[i].Slider.value = value; Up(sliders[i].gameObject); }
+        void Slide(int i, float value) => PlayerDrag(sliders[i], SliderPoint(sliders[i].Slider, value));
         Slide(0, 0.47f);
         Assert.Equal(0.5f, sliders[0].Slider.value);
         Assert.Equal(0, Mathf.RoundToInt(dial.eulerAngles.z));
@@ -472,8 +475,8 @@ public partial class InteractivesTests
         {
             Scenes.Set(f, "_clickGroups", Enumerable.Range(0, 3).Select(i =>
             {
-                items[i] = Ui<Button>("flask" + i, t);
-                positions[i] = Ui<Button>("position" + i, t);
+                items[i] = Ui<Button>("flask" + i, t, 150 * i - 150, 100);
+                positions[i] = Ui<Button>("position" + i, t, 150 * i - 150, -100);
                 positions[i].image = positions[i].GetComponent<Image>();
                 var g = new ClickGroup();
                 foreach (var (n, v) in new (string, object)[] { ("_item", items[i]), ("_itemFocus", Scenes.Obj("focus", items[i].transform, false)),
@@ -483,18 +486,21 @@ public partial class InteractivesTests
             Scenes.Set(f, "_positions", positions);
             Scenes.Set(f, "_wrongClickSteps", Steps(Ev(() => wrong++)));
         });
-        Click(items[0]); Click(positions[2]); Frames();
+        PlayerClick(items[0]); PlayerClick(positions[2]);
         GoTo("rm_hall");
         GoTo(BootScene.FirstSceneStandartLevel);
         var it = UnityEngine.Object.FindObjectOfType<InteractiveRequiredFlask>(true);
         it.gameObject.SetActive(true); Frames();
         Assert.False(items[0].gameObject.activeSelf);
-        Assert.Equal(new[] { true, true, false }, positions.Select(p => p.image.raycastTarget));
-        Click(items[1]); Click(positions[1]); Frames();
-        Assert.Equal(1, wrong);
-        Click(items[1]);
+        // The filled position refuses the next flask (it stays picked); an empty one takes it, here as a wrong choice.
+        PlayerClick(items[1]); PlayerClick(positions[2]);
+        Assert.Equal(0, wrong);
         Assert.True(items[1].transform.Find("focus").gameObject.activeSelf);
-        Click(positions[0]); Click(items[2]); Click(positions[1]);
+        PlayerClick(positions[1]);
+        Assert.Equal(1, wrong);
+        PlayerClick(items[1]);
+        Assert.True(items[1].transform.Find("focus").gameObject.activeSelf);
+        PlayerClick(positions[0]); PlayerClick(items[2]); PlayerClick(positions[1]);
         Assert.Equal(new[] { 0, 1, 2 }, Won(it)["SetGroupsIndices"].ToObject<int[]>());
     }
 
@@ -509,17 +515,18 @@ public partial class InteractivesTests
             l.gameObject.AddComponent<CanvasGroup>();
             buttons = Enumerable.Range(0, 2).Select(i =>
             {
-                var b = Ui<InteractiveLensButton>("target" + i, t);
+                var b = Ui<InteractiveLensButton>("target" + i, t, 200 * i - 100);
                 Scenes.Set(b, "_rightAdd", Ui<Image>("right", b.transform));
                 return Scenes.Set(b, "_wrongAdd", Ui<Image>("wrong", b.transform));
             }).ToArray();
             Scenes.Set(l, "_allTasks", buttons.ToList());
             Scenes.Set(l, "_rightTasks", buttons.Reverse().Select(b => new InteractiveLensStruct { Button = b }).ToList());
-            lens = Ui<LensController>("Lens", new GameObject("LensCanvas", typeof(RectTransform)).transform);
+            // The lens icon in the bottom left of its own canvas, its locker (the bbt of a press before the lens is armed) beside it.
+            lens = Ui<LensController>("Lens", UiCanvas(null), -300, -150);
             lens.gameObject.AddComponent<CanvasGroup>();
             Focus(lens.gameObject);
             var cursor = Scenes.Add<CanvasGroup>("cursor", lens.transform);
-            foreach (var (n, v) in new (string, object)[] { ("_locker", Ui<PointerEventsHandler>("locker", lens.transform)), ("_masks", new List<MaskClickHandler>()),
+            foreach (var (n, v) in new (string, object)[] { ("_locker", Ui<PointerEventsHandler>("locker", lens.transform, 150)), ("_masks", new List<MaskClickHandler>()),
                 ("_icon", lens.GetComponent<Image>()), ("_lens", Ui<Image>("glass", lens.transform)), ("_task", Ui<Image>("task", lens.transform)),
                 ("_lensRoot", Scenes.Obj("lensRoot", lens.transform).transform), ("_panelRoot", Scenes.Obj("panel", lens.transform).transform),
                 ("_cursorRoot", cursor.transform), ("_iconBack", Scenes.Obj("iconBack", lens.transform).transform), ("_iconRoot", lens.transform) }) Scenes.Set(lens, n, v);
@@ -528,17 +535,18 @@ public partial class InteractivesTests
             Scenes.Set(activator.GetComponent<LensActivator>(), "_interactive", l);
         }, enable: false);
         TutorialsOff(); // the lens would show its tutorial first
-        activator.SetActive(true);
+        activator.SetActive(true); // the location's event that arms the lens
         Frames();
         Assert.False(activator.activeSelf);
-        Down(lens.gameObject);
-        Until(() => it.gameObject.activeSelf, "the lens puzzle opening");
+        PlayerClick(lens);
+        Until(() => it.gameObject.activeSelf && !InterfaceController.Instance.IsPanelActive("inventoryPanel"), "the lens puzzle opening, the inventory put away");
         Assert.Same(it, PlayerInfo.Instance.ActiveInteractive);
-        Down(buttons[0].gameObject); Frames();
+        Unlocked();
+        PlayerClick(buttons[0]);
         Assert.False(SaverAdapter.HasKey(it.name));
-        Down(buttons[1].gameObject); Frames();
+        PlayerClick(buttons[1]);
         Assert.Equal(1, SaverAdapter.GetInt(it.name));
-        Down(buttons[0].gameObject);
+        PlayerClick(buttons[0]);
         Won(it, false);
         Assert.Equal(2, SaverAdapter.GetInt(it.name));
         Until(() => !it.gameObject.activeSelf, "the lens closing");
@@ -547,31 +555,50 @@ public partial class InteractivesTests
         Frames();
     }
 
+    /// <summary>
+    /// While a camera interactive runs, the camera follows the pointer's offset from where it was when the interactive started:
+    /// the pointer is held off that point until the target lies under the screen's centre, then brought back.
+    /// </summary>
+    void PanOnto(Component it)
+    {
+        var start = Engine.PointerPosition;
+        Engine.PointerPosition = start + new Vector2(10, 0);
+        Until(() => it.transform.Find("focused").gameObject.activeSelf, "the target in focus", 60);
+        Engine.PointerPosition = start;
+        Frames();
+    }
+
+    /// <summary>The target of a camera interactive: a sprite in the location (outside the canvas, which moves with the camera), right of the view's centre.</summary>
+    static GameObject CameraTarget()
+    {
+        var target = Box(At<BoxCollider2D>("target", null, 200)).gameObject;
+        target.SetActive(false);
+        return target;
+    }
+
     [Fact] // row 216
     public void Camera_panned_onto_the_target_and_clicked_wins()
     {
         GameObject target = null, shot = null;
         var it = Play<CameraInteractive>((c, t) =>
         {
-            shot = Btn("shot", t, () => c.OnCameraClick());
-            var box = At<BoxCollider2D>("target", t, 5);
-            box.size = new Vector2(4, 4);
-            (target = box.gameObject).SetActive(false);
+            target = CameraTarget();
             var start = Scenes.Add<OnEnableEvent>("start", t, false);
             start.ActionSteps = Steps(Ev(() => c.StartInteractive()));
+            // The view finder, shown once started: a click anywhere takes the shot. Its canvas lies over the interface.
+            t.parent.GetComponent<Canvas>().sortingOrder = 120;
+            shot = Btn("shot", start.transform, () => c.OnCameraClick());
+            ((RectTransform)shot.transform).sizeDelta = new Vector2(1366, 768);
             foreach (var (n, v) in new (string, object)[] { ("_targetObject", target), ("_back", Scenes.Obj("back", t)), ("_focusImage", Scenes.Obj("focus", t)),
                 ("_focusImageTriggered", Scenes.Obj("focused", t, false)), ("_startObject", start.gameObject), ("_winSpineAnim", Scenes.Obj("winAnim", t)) }) Scenes.Set(c, n, v);
         });
         Frames();
-        Click(InterfaceController.Instance.transform.Find("camera")); Frames(); // the boot scene's camera button
+        PlayerClick(InterfaceController.Instance.transform.Find("camera")); // the boot scene's camera button
         Assert.True(target.activeSelf);
-        Click(shot);
+        Press();
         Assert.False(_win.activeSelf);
-        var start = Engine.PointerPosition;
-        Engine.PointerPosition = start + new Vector2(1, 0);
-        Until(() => it.transform.Find("focused").gameObject.activeSelf, "the target in focus", 60);
-        Engine.PointerPosition = start;
-        Click(shot);
+        PanOnto(it);
+        Press();
         Won(it, false);
     }
 
@@ -582,30 +609,28 @@ public partial class InteractivesTests
         CameraWICanvas canvas = null;
         var it = Play<CameraWIInteractive>((c, t) =>
         {
-            var manager = Scenes.Add<CameraWIManager>("CameraWIManager");
-            button = Btn("cameraButton", manager.transform, () => manager.OnStartInteractive());
+            var manager = Scenes.Add<CameraWIManager>("CameraWIManager", t.parent);
+            manager.transform.SetAsFirstSibling();
+            button = Btn("cameraButton", manager.transform, () => manager.OnStartInteractive(), 0, -150);
             Scenes.Set(manager, "_cameraButton", button);
             Scenes.Set(manager, "_cameraBlocked", Scenes.Obj("blocked", manager.transform));
-            var box = At<BoxCollider2D>("target", t, 5);
-            box.size = new Vector2(4, 4);
-            (target = box.gameObject).SetActive(false);
+            target = CameraTarget();
             var start = Scenes.Add<OnEnableEvent>("start", t, false);
             start.ActionSteps = Steps(Ev(() => c.StartInteractive()));
-            canvas = Ui<CameraWICanvas>("canvas", t);
+            // The view finder's click surface, over the whole view once started.
+            canvas = Ui<CameraWICanvas>("canvas", start.transform);
+            ((RectTransform)canvas.transform).sizeDelta = new Vector2(1366, 768);
             foreach (var (n, v) in new (string, object)[] { ("_targetObject", target), ("_focusImage", Scenes.Obj("focus", t)), ("_moveTime", 0.01f),
                 ("_focusImageTriggered", Scenes.Obj("focused", t, false)), ("_startObject", start.gameObject), ("_winSpineAnim", Scenes.Obj("winAnim", t)), ("_canvas", canvas) })
                 Scenes.Set(c, n, v);
         });
         Frames();
-        Click(button); Frames();
+        PlayerClick(button);
         Assert.True(target.activeSelf);
-        Click(canvas); Frames(30);
+        Press(); Frames(30);
         Assert.False(_win.activeSelf);
-        var start = Engine.PointerPosition;
-        Engine.PointerPosition = start + new Vector2(1, 0);
-        Until(() => it.transform.Find("focused").gameObject.activeSelf, "the target in focus", 60);
-        Engine.PointerPosition = start;
-        Click(canvas);
+        PanOnto(it);
+        Press();
         Won(it, false);
         Assert.True(SaverAdapter.GetBool(BootScene.FirstSceneStandartLevel + "_camera_interactive"));
     }
@@ -625,6 +650,7 @@ public partial class InteractivesTests
             Scenes.Set(d, "_maxValue", 3);
         });
         Frames();
+        // The dialogue's answer and its end call these (the bars take no pointer input).
         new AnswerPlayerPrefs { SaveKey = "dlg_talk_interactive_3", Value = 5 }.FinishAnswer();
         it.UpdateState();
         Assert.Equal("{\"State\":[1,1,3,1]}", SaverAdapter.GetString("dlg_talk_interactive"));
