@@ -17,7 +17,9 @@ public class MgFrameworkTests : MgTest
         for (int s = 0; s < 2; s++)
         {
             var stage = Stage<MmgClicksInTheRightOrderStage>(mg, "Stage" + s);
-            var pieces = _pieces[s] = new[] { "a", "b" }.Select(n => Piece<MmgClicksInTheRightOrderObject>(stage, n, typeof(CanvasGroup))).ToArray();
+            var ui = UiCanvas(stage.transform);
+            var pieces = _pieces[s] = new[] { "a", "b" }.Select(n => Piece<MmgClicksInTheRightOrderObject>(ui, n, typeof(CanvasGroup), typeof(UnityEngine.UI.Image))).ToArray();
+            for (int i = 0; i < 2; i++) ((RectTransform)pieces[i].transform).anchoredPosition = new Vector2(200 * i - 100, 150 * s);
             Scenes.Set(stage, "_clicksInTheRightOrder", pieces.Select(p => new MmgClicksInTheRightOrderStage.CorrectClick { ObjToClick = p, ActionSteps = new() }).ToArray());
             Scenes.Set(stage, "_wrongClicks", Enumerable.Range(0, 3).Select(_ => new MmgClicksInTheRightOrderStage.WrongClick { ActionSteps = new() }).ToArray());
         }
@@ -25,7 +27,7 @@ public class MgFrameworkTests : MgTest
 
     void ClickPieces(int stage, int count)
     {
-        foreach (var p in _pieces[stage].Take(count)) { Click(p); Frames(3); }
+        foreach (var p in _pieces[stage].Take(count)) { PlayerClick(p); Frames(3); }
         Frames(10);
     }
 
@@ -36,6 +38,7 @@ public class MgFrameworkTests : MgTest
     {
         Play();
         Assert.True(InterfaceController.Instance.Panels.Mg.gameObject.activeSelf, "the MG panel is shown");
+        Unlocked();
         ClickPieces(0, 2);
         Assert.Equal(1, SavedState(Name).CurrentStageIndex);
         ClickPieces(1, 2);
@@ -47,14 +50,15 @@ public class MgFrameworkTests : MgTest
     public void Mg_panel_reset_and_skip()
     {
         Play();
+        Unlocked();
         ClickPieces(0, 1);
         Assert.Equal(1, Clicks(0));
-        Click(MgReset);
+        PlayerClick(MgReset);
         Frames(10);
         Assert.Equal(0, Clicks(0));
 
         Until(SkipHintTimerManager.IsSkipLoaded, "the skip charge", 20000);
-        Click(MgSkip);
+        PlayerClick(MgSkip);
         Until(() => SavedState(Name).CurrentStageIndex == 1, "the skip of stage 1");
         Assert.False(PlayerInfo.Instance.IsEventDone(Name, "win_" + Name));
         NoErrors();
@@ -64,14 +68,16 @@ public class MgFrameworkTests : MgTest
     public void Half_played_state_restored()
     {
         Play();
+        Unlocked();
         ClickPieces(0, 2);
         ClickPieces(1, 1);
         GoTo(BootScene.FirstSceneStandartLevel);
         GoTo(Name);
         Frames(5);
         Assert.Equal(1, SavedState(Name).CurrentStageIndex);
+        Unlocked();
         // The restored stage waits for its second piece.
-        Click(_pieces[1][1]);
+        PlayerClick(_pieces[1][1]);
         AssertWon(Name);
         NoErrors();
     }
