@@ -145,9 +145,6 @@ public class CluesresearchStage : MonoBehaviour
                 // the whole group.
                 if (--counter == 0)
                 {
-                    // Takes one off the counter for the whole group after each piece's coroutine
-                    // has already released its own count.
-                    CountOfRunningCoroutines -= 1;
                     OnCoroutinesEnd(id, indexesOfNearby);
                 }
             });

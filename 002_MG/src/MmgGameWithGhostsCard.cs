@@ -59,7 +59,7 @@ public class MmgGameWithGhostsCard : MonoBehaviour, IPointerDownHandler
         _audioSystem.PlayEffectSound(_selectCardSound);
 
         SetManager.CardsLocked = true;
-        LockController.Instance.Lock(this);
+        LockController.Instance.Lock(SetManager);
 
         // On the last stage the picked card never counts as correct, whatever _isCorrect says.
         if (SetManager.IsFinalStage)

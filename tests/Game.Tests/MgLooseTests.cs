@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MG.Base;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -11,30 +10,36 @@ using Xunit;
 public partial class MgLooseTests : MgTest
 {
     // ---- shared builders ----
-    /// <summary>Drags target with the pointer to world point to (pointer down, drag there, pointer up).</summary>
-    static void DragTo(GameObject target, Vector3 to)
+    /// <summary>Click-pick/drop: a click on target picks it up, the pointer moves to world point to, the next press drops it.</summary>
+    static void PickAndDrop(Component target, Vector3 to)
     {
-        PointAt(target.transform.position);
-        Down(target);
+        PlayerClick(target);
+        Frames(2);
         PointAt(to);
-        var data = Pointer(target, StandIn.Engine.PointerPosition);
-        ExecuteEvents.Execute(target, data, ExecuteEvents.dragHandler);
-        Frames();
-        Up(target, StandIn.Engine.PointerPosition);
+        Frames(2);
+        Press();
     }
 
-    /// <summary>Click-pick/drop: a press on target picks it up, the pointer moves to world point to, the next press drops it.</summary>
-    static void PickAndDrop(GameObject target, Vector3 to)
+    /// <summary>Presses the pointer at world point from, moves it to world point to in five steps (a frame each) and releases it there.</summary>
+    static void DragFrom(Vector3 from, Vector3 to)
     {
-        PointAt(target.transform.position);
-        Down(target);
-        Frames(2);
-        PointAt(to);
-        Frames(2);
-        StandIn.Engine.PointerPressed = true;
-        Frames(2);
-        StandIn.Engine.PointerPressed = false;
+        PointAt(from);
         Frames();
+        StandIn.Engine.PointerPressed = true;
+        Frames();
+        for (int step = 1; step <= 5; step++)
+        {
+            PointAt(Vector3.Lerp(from, to, step / 5f));
+            Frames();
+        }
+        PlayerUp();
+    }
+
+    /// <summary>Places UI piece c at (x, y) in its canvas (pixels from the screen's centre); returns c.</summary>
+    static T At<T>(T c, float x, float y) where T : Component
+    {
+        ((RectTransform)c.transform).anchoredPosition = new Vector2(x, y);
+        return c;
     }
 
     // ---- row 166: Accident picture ----
@@ -49,7 +54,7 @@ public partial class MgLooseTests : MgTest
             var mg = BuildMg<MgStagedManager>(name);
             var first = Stage<AccidentPictureFirstStage>(mg, "First");
             first.gameObject.AddComponent<Spine.Unity.SkeletonAnimation>();
-            var questions = Many<AccidentPictureQuestion>(first, "Question", 2);
+            var questions = Many<AccidentPictureQuestion>(UiCanvas(first.transform), "Question", 2);
             truths = questions.Select(q =>
             {
                 q.gameObject.SetActive(false);
@@ -60,25 +65,27 @@ public partial class MgLooseTests : MgTest
             With(first, ("_questions", questions.ToList()), ("_fillImage", Piece<Image>(first, "Fill")), ("_setSkeletonAnimation", first.GetComponent<Spine.Unity.SkeletonAnimation>()));
             var second = Stage<AccidentPictureSecondStage>(mg, "Second");
             second.gameObject.SetActive(false);
-            piece = Piece<AccidentPicturePiece>(second, "Piece");
+            piece = Body<AccidentPicturePiece>(second, "Piece", Vector3.zero, size: 100);
             var slot = Piece<Transform>(second, "Slot");
-            slot.position = new Vector3(3, 0);
-            With(piece, ("_setStage", second), ("_setSlot", slot), ("_initialPoint", Piece<Transform>(second, "Start")), ("_distanceToSlot", 0.5f), ("_minOpenPosition", 0.1f));
+            slot.position = new Vector3(300, 0);
+            With(piece, ("_setStage", second), ("_setSlot", slot), ("_initialPoint", Piece<Transform>(second, "Start")), ("_distanceToSlot", 50f), ("_minOpenPosition", 10f));
             With(second, ("_setPieces", new List<AccidentPicturePiece> { piece }));
         });
-        foreach (var t in truths) { Click(t); Frames(5); }
+        Unlocked();
+        foreach (var t in truths) { PlayerClick(t); Frames(5); }
         Until(() => piece.gameObject.activeInHierarchy, "the second stage");
-        Frames(5);
-        DragTo(piece.gameObject, new Vector3(3, 0));
+        Unlocked();
+        PlayerDrag(piece, ScreenPoint(new Vector3(300, 0)));
         AssertWon(name);
         NoErrors();
     }
 
-    /// <summary>An object under parent at world position pos with a 2D box collider (a trigger with a kinematic body if moving).</summary>
-    static C Body<C>(Component parent, string name, Vector3 pos, bool moving = false) where C : Component
+    /// <summary>An object under parent at world position pos with a 2D box collider (size pixels square; a trigger with a kinematic body if moving).</summary>
+    static C Body<C>(Component parent, string name, Vector3 pos, bool moving = false, float size = 1) where C : Component
     {
         var c = Piece<C>(parent, name, typeof(BoxCollider2D));
         c.transform.position = pos;
+        c.GetComponent<BoxCollider2D>().size = new Vector2(size, size);
         if (moving)
         {
             c.GetComponent<BoxCollider2D>().isTrigger = true;
@@ -99,7 +106,7 @@ public partial class MgLooseTests : MgTest
             var spawner = Piece<StoneSpawner>(mg, "Spawner");
             var aimManager = Piece<AimManager>(mg, "AimManager");
             var aim = Body<AimController>(mg, "Aim", Vector3.zero, true);
-            shoot = Btn(mg, "Shoot");
+            shoot = At(Btn(UiCanvas(mg.transform), "Shoot"), 0, -200);
             With(aim, ("_setStoneSpawner", spawner), ("_aimRenderer", aim.gameObject.AddComponent<SpriteRenderer>()), ("_shootButton", shoot));
             var p1 = Piece<Transform>(mg, "P1"); p1.position = new Vector3(-5, 0);
             var p2 = Piece<Transform>(mg, "P2"); p2.position = new Vector3(5, 0);
@@ -112,10 +119,9 @@ public partial class MgLooseTests : MgTest
             With(mg, ("_fillScale", Piece<Image>(mg, "Fill")), ("_dodgeAim", aim.gameObject), ("_aimManager", aimManager), ("_stoneSpawner", spawner), ("_shootButton", shoot));
         });
         Until(() => InterfaceController.Instance.GetQueueSize() == 0, "the start caption");
-        StandIn.Engine.PointerPressed = true;   // the tap that starts the stones
-        Frames(2);
-        StandIn.Engine.PointerPressed = false;
-        for (int i = 0; i < 4; i++) { Wait(1.6f); Click(shoot); }
+        PointAt(Vector3.zero);
+        Press();   // the tap that starts the stones
+        for (int i = 0; i < 4; i++) { Wait(1.6f); PlayerClick(shoot); }
         AssertWon(name);
         NoErrors();
     }
@@ -133,56 +139,57 @@ public partial class MgLooseTests : MgTest
             var mg = BuildMg<MgEscapeTrapManager>(name);
             T Stage<T>(string n) where T : EscapeTrapStage => With(Piece<T>(mg, n), ("mgInfo", ""), ("_escapeTrapManager", mg), ("stageChangeSprites", new List<SpriteRenderer>()));
             var order = Stage<KnotOrderStage>("Order");
-            var a = Body<EscapeDropPoint>(order, "PointA", Vector3.zero);
+            var a = Body<EscapeDropPoint>(order, "PointA", Vector3.zero, size: 80);
             a.IsBusy = true;
-            var b = Body<EscapeDropPoint>(order, "PointB", new Vector3(3, 0));
-            element = Body<KnotElement>(order, "Knot", Vector3.zero, true);
+            var b = Body<EscapeDropPoint>(order, "PointB", new Vector3(300, 0), size: 80);
+            element = Body<KnotElement>(order, "Knot", Vector3.zero, true, 80);
+            element.gameObject.AddComponent<SpriteRenderer>().sortingOrder = 1;   // drawn over the points
             With(element, ("_intialDropPoint", a), ("_setDropPoint", a), ("_correctDropPoint", b), ("_knotOrderStage", order), ("_selectionRing", Scenes.Obj("Ring", element.transform)));
             With(order, ("_knotBackground", Scenes.Obj("Background", order.transform)), ("_knotElements", new List<KnotElement> { element }),
                 ("_dropPoints", new List<EscapeDropPoint> { a, b }), ("_setLines", new List<LineRenderer>()));
 
             var perm = Stage<KnotPermutationStage>("Permutation");
             var paths = Many<PossibleKnotPaths>(perm, "Path", 2);
-            paths[1].transform.position = new Vector3(3, 0);
+            paths[1].transform.position = new Vector3(300, 0);
             paths[0].PossiblePaths = new List<PossibleKnotPaths> { paths[1] };
             paths[1].PossiblePaths = new List<PossibleKnotPaths> { paths[0] };
-            permuted = With(Piece<KnotPermutation>(perm, "Knot"), ("_initialPath", paths[0]), ("_currentPathPoint", paths[0]), ("_selectedPath", paths[1]),
+            permuted = With(Body<KnotPermutation>(perm, "Knot", Vector3.zero, size: 80), ("_initialPath", paths[0]), ("_currentPathPoint", paths[0]), ("_selectedPath", paths[1]),
                 ("permutationStage", perm), ("_highlight", Scenes.Obj("Highlight", perm.transform)));
             With(perm, ("_stageKnots", new List<KnotPermutation> { permuted }), ("_stageSprites", new List<SpriteRenderer>()), ("_stagePaths", paths.ToList()));
 
             var unwind = Stage<UnwindStage>("Unwind");
             unwound = Enumerable.Range(0, 3).Select(i =>
             {
-                var path = Body<MotionPath>(unwind, "Path" + i, new Vector3(1.5f, i * 5));
-                path.GetComponent<BoxCollider2D>().size = new Vector2(6, 2);
-                var segment = Body<PathSegment>(unwind, "Segment" + i, new Vector3(3, i * 5));
+                // a row per knot: its path 600 x 100 from x = -150, the knot at its left, the last segment 300 to the right
+                var path = Body<MotionPath>(unwind, "Path" + i, new Vector3(150, 200 * i - 200));
+                path.GetComponent<BoxCollider2D>().size = new Vector2(600, 100);
+                var segment = Body<PathSegment>(unwind, "Segment" + i, new Vector3(300, 200 * i - 200), size: 60);
                 With(segment, ("_segmentSprite", segment.gameObject.AddComponent<SpriteRenderer>()), ("lastPath", true));
-                var knot = Body<KnotMovement>(unwind, "Knot" + i, new Vector3(0, i * 5));
-                var inner = Body<KnotInternalCollider>(knot, "Inner", knot.transform.position, true);
+                var knot = Body<KnotMovement>(unwind, "Knot" + i, new Vector3(0, 200 * i - 200), size: 60);
+                var inner = Body<KnotInternalCollider>(knot, "Inner", knot.transform.position, true, 60);
                 With(inner, ("_knotMovement", knot));
-                return With(knot, ("_currentRenderer", knot.gameObject.AddComponent<SpriteRenderer>()), ("_selectionRing", Scenes.Obj("Ring", knot.transform)),
+                var sprite = knot.gameObject.AddComponent<SpriteRenderer>();
+                sprite.sortingOrder = 1;   // drawn over its path
+                return With(knot, ("_currentRenderer", sprite), ("_selectionRing", Scenes.Obj("Ring", knot.transform)),
                     ("_knotCollider", knot.gameObject.AddComponent<CircleCollider2D>()), ("_knotInternalCollider", inner.gameObject.AddComponent<CircleCollider2D>()),
                     ("_setMotionPath", path), ("_setSegments", new List<PathSegment> { segment }), ("_unwindStage", unwind), ("substageIndex", i));
             }).ToArray();
             With(unwind, ("_passedKnots", unwound.ToList()));
             With(mg, ("_mgStages", new List<EscapeTrapStage> { order, perm, unwind }), ("stageChangeWaitTime", 0.5f));
         });
-        PointAt(Vector3.zero);
-        Down(element.gameObject);           // pick the knot up, carry it to the free point, click to drop it
-        PointAt(new Vector3(3, 0));
-        Frames(3);
-        Down(element.gameObject);
+        Unlocked();
+        PickAndDrop(element, new Vector3(300, 0));   // pick the knot up, carry it to the free point, click to drop it
         Until(() => permuted.gameObject.activeInHierarchy, "the permutation stage");
-        Frames(2);
-        Down(permuted.gameObject);          // the knot moves to its free neighbour, its target
+        Unlocked();
+        PlayerClick(permuted);          // the knot moves to its free neighbour, its target
         Until(() => unwound[0].gameObject.activeInHierarchy, "the unwind stage");
+        Unlocked();
         foreach (var knot in unwound)
         {
-            PointAt(knot.transform.position);
-            Down(knot.gameObject);
-            PointAt(knot.transform.position + new Vector3(3, 0));
+            PlayerDown(knot);
+            PointAt(knot.transform.position + new Vector3(300, 0));
             Frames(90);
-            Up(knot.gameObject);
+            PlayerUp();
         }
         AssertWon(name);
         NoErrors();
@@ -202,19 +209,21 @@ public partial class MgLooseTests : MgTest
             With(cursor, ("_initialPoint", points[0]), ("_setPoint", points[0]));
             for (int i = 0; i < 3; i++)
             {
-                points[i].transform.position = new Vector3(i * 2, 0);
+                points[i].gameObject.AddComponent<BoxCollider2D>().size = new Vector2(80, 80);
+                points[i].transform.position = new Vector3(200 * i - 200, 0);
                 With(points[i], ("_isSet", i == 0), ("_isLast", i == 2), ("_setIcon", Scenes.Obj("Icon", points[i].transform, i == 0)), ("_setStage", stage),
                     ("_setCursor", cursor), ("_setConnections", points.Skip(i + 1).ToList()));
             }
             With(stage, ("_setPoints", points.ToList()), ("_setCursor", cursor));
         });
-        Down(points[2].gameObject);   // the end reached with a point left: the route starts over
+        Unlocked();
+        PlayerClick(points[2]);   // the end reached with a point left: the route starts over
         Wait(1.5f);
         Assert.False(points[2].IsSet);
         Assert.Contains("lastPosition\\\":0", SaverAdapter.GetString(name));
-        Down(points[1].gameObject);
+        PlayerClick(points[1]);
         Wait(0.6f);
-        Down(points[2].gameObject);
+        PlayerClick(points[2]);
         AssertWon(name);
         NoErrors();
     }
@@ -229,40 +238,41 @@ public partial class MgLooseTests : MgTest
         Transform indicator = null, target = null;
         PlayMg(name, _ =>
         {
-            CameraController.Instance.Camera.orthographicSize = 540;   // the game's pixel-sized world
             var mg = BuildMg<MgStagedManager>(name);
             var animation = Piece<FightSkeletalAnimation>(mg, "Fighters", typeof(Spine.Unity.SkeletonAnimation));
             With(animation, ("_setAnimation", animation.GetComponent<Spine.Unity.SkeletonAnimation>()), ("_staticName", "idle"));
             first = Stage<FirstStageFightController>(mg, "First");
             var background = Piece<SpriteRenderer>(first, "Background");
-            background.size = new Vector2(1700, 1080);
+            background.size = new Vector2(1586, 768);   // 110 wider than the view on each side
             indicator = Piece<Transform>(first, "Indicator");
-            left = Btn(first, "Left");
-            right = Btn(first, "Right");
+            var buttons = UiCanvas(first.transform);
+            left = At(Btn(buttons, "Left"), -200, -200);
+            right = At(Btn(buttons, "Right"), 200, -200);
             With(first, ("_background", background), ("_indicatorHolder", indicator), ("_animation", animation), ("_moveLeft", left), ("_moveRight", right),
                 ("_timeFill", Piece<Image>(first, "Time")), ("_hitPoints", new[] { 0.5f }), ("_playerHitSounds", new List<AudioClip> { null }));
             var second = Stage<SecondStageFightController>(mg, "Second");
             second.gameObject.SetActive(false);
-            var point = Piece<Image>(second, "Target");
-            point.transform.position = new Vector3(0, 300);
+            var field = UiCanvas(second.transform);
+            var point = At(Piece<Image>(field, "Target"), 300, 300);
             target = point.transform;
-            hit = Btn(second, "ClickArea");
+            hit = At(Btn(field, "ClickArea"), 0, -100);
             With(second, ("_targetPoint", point), ("_clickArea", hit), ("_animation", animation), ("_playerHitSounds", new List<AudioClip> { null }));
         });
+        Unlocked();
         // stage 1: push the drifting indicator back toward the centre whenever it strays
         for (int i = 0; i < 200 && first.gameObject.activeSelf; i++)
         {
-            if (Mathf.Abs(indicator.position.x) > 60) Click(indicator.position.x > 0 ? left : right);
+            if (Mathf.Abs(indicator.position.x) > 60) PlayerClick(indicator.position.x > 0 ? left : right);
             Frames(20);
         }
         Until(() => hit.gameObject.activeInHierarchy, "the second stage");
-        Click(hit);         // the target is still far from the centre: a miss
+        PlayerClick(hit);         // the target is still far from the centre: a miss
         Frames(2);
         Assert.DoesNotContain("\"HitCount\":1", SavedState(name).GetSerializedStageState(1) ?? "");
         for (int i = 0; i < 3; i++)
         {
             Until(() => Mathf.Abs(target.position.y) < 80, "the target at the centre");
-            Click(hit);
+            PlayerClick(hit);
             Frames(40);
         }
         AssertWon(name);
@@ -279,34 +289,36 @@ public partial class MgLooseTests : MgTest
         PlayMg(name, _ =>
         {
             var mg = BuildMg<MGAcquaintanceInterrogationManager>(name);
+            var ui = UiCanvas(mg.transform);
             var answer = Piece<AnswerManager>(mg, "Answer");
             With(answer, ("_answerGroup", Piece<CanvasGroup>(answer, "Group")), ("_answerText", Piece<TMPro.TextMeshProUGUI>(answer, "Text")));
-            var infos = Many<SuspectInfo>(mg, "Suspect", 4);
+            var infos = Many<SuspectInfo>(ui, "Suspect", 4);
             answers = new Button[4][];
             suspects = infos.Select((info, n) =>
             {
-                var dialogue = Piece<SuspectDialogueManager>(mg, "Dialogue" + n);
+                var dialogue = Piece<SuspectDialogueManager>(ui, "Dialogue" + n);
                 dialogue.gameObject.SetActive(false);
                 var windows = Many<SuspectDialogue>(dialogue, "Window", 3);
-                answers[n] = windows.Select(w =>
+                answers[n] = windows.Select((w, k) =>
                 {
                     w.gameObject.SetActive(false);
-                    var b = Btn(w, "Truth");
+                    var b = At(Btn(w, "Truth"), 0, -120 * k);   // the answers in a column below the suspects
                     With(w, ("_dialogueLines", new List<SuspectDialogueLines> { With(b.gameObject.AddComponent<SuspectDialogueLines>(), ("_isTruth", true), ("_dialogueButton", b), ("_answerManager", answer)) }));
                     return b;
                 }).ToArray();
                 With(dialogue, ("_suspectNumber", n), ("_suspectDialogues", windows.ToList()), ("_dialogueFrame", Scenes.Obj("Frame", mg.transform, false)), ("_interrogationManager", mg));
-                var button = Btn(info, "Button");
+                var button = At(Btn(info, "Button"), 200 * n - 300, 200);
                 With(info, ("_suspectButton", button), ("_dialogueManager", dialogue), ("_suspectFillBar", Piece<Image>(info, "Bar")));
                 return button;
             }).ToArray();
             With(mg, ("_suspectInfos", infos.ToList()));
         });
+        Unlocked();
         for (int n = 0; n < 4; n++)
         {
-            Click(suspects[n]);
+            PlayerClick(suspects[n]);
             Frames(2);
-            foreach (var a in answers[n]) { Click(a); Frames(2); }
+            foreach (var a in answers[n]) { PlayerClick(a); Frames(2); }
             Wait(2.1f);
         }
         AssertWon(name);
@@ -325,17 +337,17 @@ public partial class MgLooseTests : MgTest
             var mg = BuildMg<MgPotions>(name);
             var stage = Piece<MgAntidotepreparationPotionStage>(mg, "Potion", typeof(Animator));
             stage.gameObject.SetActive(false);
-            actions = Many<ClickZone>(stage, "Action", 2);
+            actions = Enumerable.Range(0, 2).Select(i => Body<ClickZone>(stage, "Action" + i, new Vector3(400 * i - 200, 220), size: 120)).ToArray();
             foreach (var a in actions) a.ActionSteps = new List<ActionStep>();
             With(stage, ("_winEvent", Scenes.Obj("StageWin", stage.transform, false)), ("_rightOrder", actions.Cast<ActionList>().ToList()),
                 ("_eventsAfterShouldCheck", new List<ActionList>()), ("_loseSteps", new List<ActionStep>()), ("_resetOnWrongAction", true));
-            // the hexagon stage: a column of four cells; a cell links to the cell two rows away
+            // the hexagon stage: a column of four cells 100 apart; a cell links to the cell two rows away
             var hexagons = Piece<MgAntidotepreparationHexagonStage>(mg, "Hexagons");
             hexagons.gameObject.SetActive(false);
             GameObject Done(string n) { var e = Scenes.Obj(n, hexagons.transform, false); e.AddComponent<OnEnableEvent>().ActionSteps = new List<ActionStep>(); return e; }
             cells = Enumerable.Range(0, 4).Select(row =>
             {
-                var c = Body<HexagonElementController>(hexagons, "Cell" + row, new Vector3(0, -3 * row), true);
+                var c = Body<HexagonElementController>(hexagons, "Cell" + row, new Vector3(0, 150 - 100 * row), true, 80);
                 c.gameObject.AddComponent<DropZoneBase>();
                 var sides = Enumerable.Range(0, 6).Select(k =>
                 {
@@ -351,14 +363,17 @@ public partial class MgLooseTests : MgTest
                     new() { IsEven = true, Connection = new[] { -2, 0 }, Index = 0, Revers = 3 } }));
             With(mg, ("_stages", new List<MgStage> { stage, hexagons }));
         });
-        Down(actions[1].gameObject);    // the second action first: the stage resets
+        Unlocked();
+        PlayerClick(actions[1]);    // the second action first: the stage resets
         Frames(3);
         Assert.Contains("\"Events\":[false,false]", SaverAdapter.GetString(name));
-        Down(actions[0].gameObject);
+        Unlocked();
+        PlayerClick(actions[0]);
         Frames(3);
-        Down(actions[1].gameObject);
+        PlayerClick(actions[1]);
         Until(() => cells[3].gameObject.activeInHierarchy, "the hexagon stage");
-        PickAndDrop(cells[3].gameObject, cells[2].transform.position);   // the lone cell's link moves next to the first cell's
+        Unlocked();
+        PickAndDrop(cells[3], cells[2].transform.position);   // the lone cell's link moves next to the first cell's
         AssertWon(name);
         NoErrors();
     }
@@ -373,20 +388,21 @@ public partial class MgLooseTests : MgTest
         PlayMg(name, _ =>
         {
             var mg = BuildMg<MgClubSecretsManager>(name);
-            points = Many<ClubDropPoint>(mg, "Point", 2);
+            points = Enumerable.Range(0, 2).Select(i => Body<ClubDropPoint>(mg, "Point" + i, new Vector3(300 * i - 150, 0), size: 150)).ToArray();
             pieces = Many<ClubWirePiece>(mg, "Wire", 2);
             for (int i = 0; i < 2; i++)
             {
-                points[i].transform.position = pieces[1 - i].transform.position = new Vector3(i * 2, 0);
+                pieces[1 - i].transform.position = points[i].transform.position;
                 With(pieces[i], ("_correctToTheLeft", i == 1 ? pieces[0] : null), ("_correctToTheRight", i == 0 ? pieces[1] : null),
                     ("_leftSparkEffect", Scenes.Obj("Left", pieces[i].transform, false)), ("_rightSparkEffect", Scenes.Obj("Right", pieces[i].transform, false)));
                 With(points[i], ("_mgClubSecrets", mg), ("_correctClubWirePiece", pieces[i]), ("_setClubWirePiece", pieces[1 - i]), ("_initialClubPiece", pieces[1 - i]));
             }
             With(mg, ("_clubWirePoints", points.ToList()), ("_clubWirePieces", pieces.ToList()));
         });
-        Down(points[0].gameObject);
+        Unlocked();
+        PlayerClick(points[0]);
         Frames(20);
-        Down(points[1].gameObject);
+        PlayerClick(points[1]);
         Wait(1);
         Assert.True(pieces[0].transform.Find("Right").gameObject.activeSelf, "the joint sparks");
         AssertWon(name);
@@ -406,21 +422,23 @@ public partial class MgLooseTests : MgTest
             var stage = Piece<CluesresearchStage>(mg, "Stage");
             var points = Enumerable.Range(1, 3).Select(col =>
             {
-                var p = Body<PointInMg>(stage, "Point_1_" + col, new Vector3(col * 100, 0));
+                var p = Body<PointInMg>(stage, "Point_1_" + col, new Vector3(col * 100, 0), size: 80);
                 return With(p, ("_id", 10 + col), ("_cluesresearchStage", stage), ("_collider", p.GetComponent<BoxCollider2D>()));
             }).ToArray();
             middle = points[1];
-            trace = Body<TraceInMg>(stage, "Trace", Vector3.zero);
+            trace = Body<TraceInMg>(stage, "Trace", Vector3.zero, size: 80);
             With(trace, ("_cluesresearchStage", stage), ("_collider", trace.GetComponent<BoxCollider2D>()), ("_addSelected", Scenes.Obj("Found", trace.transform, false)));
             With(stage, ("_cluesresearch", mg), ("_traces", new[] { trace }), ("_points", points), ("_trashes", new[] { Scenes.Obj("Trash0", stage.transform), Scenes.Obj("Trash1", stage.transform) }),
                 ("_defaultTrashPoints", new[] { 11, 13 }));
             With(mg, ("_cluesresearchStages", new List<CluesresearchStage> { stage }));
         });
         Assert.True(middle.GetComponent<Collider2D>().enabled, "the point between the two pieces is clickable");
-        Down(middle.gameObject);
+        Unlocked();
+        PlayerClick(middle);
         Wait(1);
         Assert.True(trace.GetComponent<Collider2D>().enabled, "the trace opens once the pieces share a point");
-        Down(trace.gameObject);
+        Unlocked();
+        PlayerClick(trace);
         AssertWon(name);
         NoErrors();
     }
@@ -441,17 +459,19 @@ public partial class MgLooseTests : MgTest
                 m.Reset();
                 return m;
             }
-            questions = Many<MgConversationWithDonalQuestion>(stage, "Question", 2);
-            for (int i = 0; i < 2; i++) With(questions[i], ("_isJoy", i == 0), ("_textField", Piece<TMPro.TextMeshProUGUI>(questions[i], "Text")));
-            With(stage, ("_griefIndicator", Meter("Grief", 1)), ("_joyIndicator", Meter("Joy", 2)), ("_setCanvasGroup", Piece<CanvasGroup>(stage, "Questions")),
+            var group = Piece<CanvasGroup>(UiCanvas(stage.transform), "Questions");
+            questions = Many<MgConversationWithDonalQuestion>(group, "Question", 2, typeof(Image));
+            for (int i = 0; i < 2; i++) With(At(questions[i], 0, 100 - 200 * i), ("_isJoy", i == 0), ("_textField", Piece<TMPro.TextMeshProUGUI>(questions[i], "Text")));
+            With(stage, ("_griefIndicator", Meter("Grief", 1)), ("_joyIndicator", Meter("Joy", 2)), ("_setCanvasGroup", group),
                 ("_setQuestions", questions.ToList()), ("_joyQuestions", new List<string> { "joy0", "joy1" }), ("_griefQuestions", new List<string> { "grief0", "grief1" }));
         });
-        Down(questions[1].gameObject);  // a grief question fills grief: the stage fails and starts over
+        Unlocked();
+        PlayerClick(questions[1]);  // a grief question fills grief: the stage fails and starts over
         Wait(3);
         Assert.Contains("selectedGriefQuestions\\\":[]", SaverAdapter.GetString(name));
         for (int i = 0; i < 2; i++)
         {
-            Down(questions.First(q => q.IsJoy).gameObject);
+            PlayerClick(questions.First(q => q.IsJoy));
             Wait(1.6f);
         }
         AssertWon(name);
@@ -467,9 +487,10 @@ public partial class MgLooseTests : MgTest
         PlayMg(name, _ =>
         {
             var mg = BuildMg<MgDarktradition>(name);
+            var ui = UiCanvas(mg.transform);
             objects = Enumerable.Range(0, 2).Select(n =>
             {
-                var obj = Piece<MgDarktraditionVariantController>(Scenes.Obj("Scene" + n, mg.transform, false).transform, "Object", typeof(Image), typeof(Button));
+                var obj = Piece<MgDarktraditionVariantController>(Scenes.Obj("Scene" + n, ui, false).transform, "Object", typeof(Image), typeof(Button));
                 obj.GetComponent<Button>().onClick.AddListener(() => mg.OnVariantClick(obj));
                 return With(obj, ("_sceneID", n), ("_objID", 0), ("_variants", new Sprite[2 - n]), ("_winVariantIndex", 1 - n));
             }).ToArray();
@@ -478,9 +499,10 @@ public partial class MgLooseTests : MgTest
             With(mg, ("_winScenesIndexes", new List<int> { 1 }), ("_scenes", objects.Select(o => new MgDarktraditionScene { SceneObject = o.transform.parent.gameObject,
                 StepsOnSceneWin = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.UNITYEVENT, Event = next } }, Objects = new[] { o } }).ToList()));
         });
+        Unlocked();
         foreach (var obj in new[] { objects[0], objects[0], objects[1] })
         {
-            Click(obj);  // the object shows its next picture variant
+            PlayerClick(obj);  // the object shows its next picture variant
             Wait(0.7f);
         }
         AssertWon(name);
@@ -509,6 +531,7 @@ public partial class MgLooseTests : MgTest
             var mg = BuildMg<MgGhostFightManager>(name);
             var prefabs = Scenes.Obj("Prefabs", mg.transform, false).transform;
             board = Piece<Board>(mg, "Board");
+            board.transform.position = new Vector3(-200, -200);   // six cells of 80 a side: (-200, -200) to (200, 200)
             GhostFightPanel Panel(string n, int type)
             {
                 var panel = Piece<GhostFightPanel>(mg, n);
@@ -518,17 +541,18 @@ public partial class MgLooseTests : MgTest
                 panel.Rows = new List<GhostFightRow> { row };
                 return panel;
             }
-            With(board, ("_tilePrefab", Piece<Tile>(prefabs, "Tile", typeof(BoxCollider2D))), ("_piecePrefabs", Enumerable.Range(0, 3).Select(t =>
+            var tile = Piece<Tile>(prefabs, "Tile", typeof(BoxCollider2D));
+            tile.GetComponent<BoxCollider2D>().size = new Vector2(80, 80);
+            With(board, ("_cellSize", 80f), ("_tilePrefab", tile), ("_piecePrefabs", Enumerable.Range(0, 3).Select(t =>
                 With(Piece<GamePiece>(prefabs, "Piece" + t), ("_setPieceType", (PieceType)t), ("_particles", Piece<ParticleSystem>(prefabs.Find("Piece" + t), "Burst")))).ToArray()));
             With(mg, ("_enemyPanel", Panel("Enemy", 1)), ("_playerPanel", Panel("Player", 0)), ("_match3Board", board),
                 ("_playerParticle", Piece<ParticleSystem>(mg, "PlayerVfx")), ("_enemyParticle", Piece<ParticleSystem>(mg, "EnemyVfx")));
         });
+        Unlocked();
         for (int move = 0; move < 40 && !PlayerInfo.Instance.IsEventDone(name, "win_" + name); move++)
         {
             var (from, to) = Match3Move(board);
-            Down(from.gameObject);
-            ExecuteEvents.Execute(to.gameObject, Pointer(to.gameObject), ExecuteEvents.pointerEnterHandler);
-            Up(from.gameObject);
+            PlayerDrag(from, ScreenPoint(to));
             Wait(3);
         }
         AssertWon(name);
@@ -582,24 +606,27 @@ public partial class MgLooseTests : MgTest
         PlayMg(name, _ =>
         {
             var stage = Stage<MgLightPowerStage>(BuildMg<MgStagedManager>(name));
-            cells = Many<MgLightPowerCell>(stage, "Cell", 3);
+            // the cells in a triangle over their lines; a line's pivot at its foot, as it is stretched from its first cell to the second
+            var group = Piece<CanvasGroup>(UiCanvas(stage.transform), "Group");
+            lines = Many<MgLightPowerLine>(group, "Line", 2, typeof(Image));
+            foreach (var line in lines) ((RectTransform)line.transform).pivot = new Vector2(0.5f, 0);
+            cells = Many<MgLightPowerCell>(group, "Cell", 3, typeof(Image));
             for (int i = 0; i < 3; i++)
             {
-                cells[i].transform.position = new Vector3(i * 100, 0);
+                At(cells[i], 200 * i - 200, i == 1 ? 150 : 0);
                 GameObject Mark(string n) => Scenes.Obj(n, cells[i].transform, false);
                 With(cells[i], ("_maxLineCount", i == 1 ? 2 : 1), ("_add", Mark("Add")), ("_right", Mark("Right")), ("_overcup", Mark("Over")), ("_dots", new[] { Mark("Dot0"), Mark("Dot1") }));
             }
-            lines = Many<MgLightPowerLine>(stage, "Line", 2, typeof(RectTransform), typeof(Image));
             With(stage, ("_cells", cells), ("_lines", lines), ("_winConnections", new[] { new Vector2(0, 1), new Vector2(1, 2) }), ("_winSteps", new List<ActionStep>()),
-                ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
+                ("_canvasGroup", group));
         });
-        Wait(0.6f);
-        Click(cells[0]);
-        Click(cells[2]);   // a line the end cells allow but the middle one is left without
+        Unlocked();
+        PlayerClick(cells[0]);
+        PlayerClick(cells[2]);   // a line the end cells allow but the middle one is left without
         Assert.True(lines[0].gameObject.activeSelf);
-        Click(lines[0]);   // clicking the line removes it
+        PlayerClick(lines[0]);   // clicking the line removes it
         Assert.False(lines[0].gameObject.activeSelf);
-        foreach (var c in new[] { 0, 1, 1, 2 }) Click(cells[c]);
+        foreach (var c in new[] { 0, 1, 1, 2 }) PlayerClick(cells[c]);
         AssertWon(name);
         NoErrors();
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MG.Base;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -19,17 +18,19 @@ public partial class MgLooseTests
         PlayMg(name, _ =>
         {
             var stage = Stage<MgMemoriesStage>(BuildMg<MgStagedManager>(name));
-            var points = Many<Transform>(stage, "Point", 3);
-            for (int i = 0; i < 3; i++) points[i].position = new Vector3(i * 200, 0);
-            var layer = Piece<Transform>(stage, "Pieces");
+            var ui = UiCanvas(stage.transform);
+            var points = Many<Transform>(ui, "Point", 3);
+            for (int i = 0; i < 3; i++) At(points[i], i * 200, 0);
+            var layer = Piece<Transform>(ui, "Pieces");
             pieces = Many<MemoryPiece>(layer, "Memory", 2, typeof(Image));
-            for (int i = 0; i < 2; i++) pieces[i].transform.position = new Vector3(i * 200, 500);
-            With(stage, ("_isWithWaypoints", false), ("_points", points), ("_memoryPieces", pieces), ("_dragLayer", Piece<Transform>(stage, "Drag")), ("_piecesLayer", layer));
+            for (int i = 0; i < 2; i++) At(pieces[i], i * 200 - 300, 250);
+            With(stage, ("_isWithWaypoints", false), ("_points", points), ("_memoryPieces", pieces), ("_dragLayer", Piece<Transform>(ui, "Drag")), ("_piecesLayer", layer));
         });
-        foreach (var i in new[] { 0, 1 }) { PickAndDrop(pieces[i].gameObject, Vector3.zero); Wait(0.5f); }  // the first dropped ends outermost: wrong order
+        Unlocked();
+        foreach (var i in new[] { 0, 1 }) { PickAndDrop(pieces[i], Vector3.zero); Wait(0.5f); }  // the first dropped ends outermost: wrong order
         Wait(2);
         Assert.Contains("[-1,-1]", SaverAdapter.GetString(name));
-        foreach (var i in new[] { 1, 0 }) { PickAndDrop(pieces[i].gameObject, Vector3.zero); Wait(0.5f); }
+        foreach (var i in new[] { 1, 0 }) { PickAndDrop(pieces[i], Vector3.zero); Wait(0.5f); }
         AssertWon(name);
         NoErrors();
     }
@@ -44,21 +45,22 @@ public partial class MgLooseTests
         PlayMg(name, _ =>
         {
             var stage = Stage<MgMilvertonsFearsFirstStage>(BuildMg<MgStagedManager>(name));
-            points = Many<MgMilvertonsFearsPoint>(stage, "Point", 2);
-            var pieces = Many<MgMilvertonsFearsPiece>(stage, "Piece", 2);
+            var ui = UiCanvas(stage.transform);
+            var group = Piece<CanvasGroup>(ui, "Group");
+            points = Many<MgMilvertonsFearsPoint>(group, "Point", 2);
+            var pieces = Many<MgMilvertonsFearsPiece>(group, "Piece", 2, typeof(Image));
             for (int i = 0; i < 2; i++)
             {
-                points[i].transform.position = pieces[1 - i].transform.position = new Vector3(i * 3, 0);
-                With(pieces[i], ("_currentPoint", points[1 - i]), ("_correctPoint", points[i]), ("_minPlaceDistance", 0.5f));
+                At(points[i], 300 * i - 150, 0);
+                At(pieces[1 - i], 300 * i - 150, 0);
+                With(pieces[i], ("_currentPoint", points[1 - i]), ("_correctPoint", points[i]), ("_minPlaceDistance", 50f));
             }
             piece = pieces[0];
-            With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_dragPieceRoot", Piece<Transform>(stage, "Drag")), ("_setPieces", pieces), ("_setPoints", points));
+            // the carried piece's layer, drawn over the group of pieces in place
+            With(stage, ("_canvasGroup", group), ("_dragPieceRoot", Piece<Transform>(ui, "Drag")), ("_setPieces", pieces), ("_setPoints", points));
         });
-        PointAt(piece.transform.position);
-        Down(piece.gameObject);          // picked up: it follows the pointer
-        PointAt(points[0].transform.position);
-        Frames(2);
-        Down(piece.gameObject);          // dropped on its point; the piece there takes the freed one
+        Unlocked();
+        PickAndDrop(piece, points[0].transform.position);   // it follows the pointer, dropped on its point; the piece there takes the freed one
         AssertWon(name);
         NoErrors();
     }
@@ -73,9 +75,10 @@ public partial class MgLooseTests
         {
             var mg = BuildMg<MgMysteriousSystemsManager>(name);
             var knots = Many<MysteriousKnot>(mg, "Knot", 4);
-            var at = new[] { new Vector3(0, 0), new Vector3(2, 2), new Vector3(0, 2), new Vector3(2, 0) };
+            var at = new[] { new Vector3(0, 0), new Vector3(200, 200), new Vector3(0, 200), new Vector3(200, 0) };
             for (int i = 0; i < 4; i++)
             {
+                knots[i].gameObject.AddComponent<CircleCollider2D>().radius = 40;
                 knots[i].transform.position = at[i];
                 With(knots[i], ("_mysteriousSystems", mg), ("_setDropPoint", Piece<MysteriousDropPoint>(mg, "Drop" + i)), ("_correctPoint", knots[i].transform),
                     ("_knotRenderer", knots[i].gameObject.AddComponent<SpriteRenderer>()), ("_setSounds", new List<AudioClip> { null }));
@@ -89,11 +92,8 @@ public partial class MgLooseTests
         });
         Wait(3);
         Assert.False(PlayerInfo.Instance.IsEventDone(name, "win_" + name), "the ropes start crossed");
-        PointAt(knot.transform.position);
-        Down(knot.gameObject);            // picked up
-        PointAt(new Vector3(1, -2));
-        Frames(3);
-        Down(knot.gameObject);            // dropped where its rope crosses no other
+        Unlocked();
+        PickAndDrop(knot, new Vector3(100, -200));   // dropped where its rope crosses no other
         AssertWon(name);
         NoErrors();
     }
@@ -107,16 +107,17 @@ public partial class MgLooseTests
         PlayMg(name, _ =>
         {
             var stage = Stage<global::MgPursuitStage>(BuildMg<MgStagedManager>(name));
-            var puzzle = Piece<MgPursuitPuzzle>(stage, "Puzzle");
+            var group = Piece<CanvasGroup>(UiCanvas(stage.transform), "Group");
+            var puzzle = Piece<MgPursuitPuzzle>(group, "Puzzle");
             With(puzzle, ("_add", Scenes.Obj("Add", puzzle.transform, false)));
             piece = Btn(puzzle, "Select", () => stage.SelectPuzzle(0));
-            rotate = Btn(stage, "Rotate", stage.RotatePuzzle);
-            With(stage, ("_puzzles", new[] { puzzle }), ("_startRotations", new[] { 2 }), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_progressBarCell", Piece<Image>(stage, "Progress")),
+            rotate = At(Btn(group, "Rotate", stage.RotatePuzzle), 300, -200);
+            With(stage, ("_puzzles", new[] { puzzle }), ("_startRotations", new[] { 2 }), ("_canvasGroup", group), ("_progressBarCell", Piece<Image>(stage, "Progress")),
                 ("_path", Piece<Image>(stage, "Path")), ("_puzzleField", Scenes.Obj("Field", stage.transform)), ("_fader", Piece<CanvasGroup>(stage, "Fader")));
         });
-        Wait(0.6f);
-        Click(piece);
-        Click(rotate);     // position 2 turns on to 0
+        Unlocked();
+        PlayerClick(piece);
+        PlayerClick(rotate);     // position 2 turns on to 0
         AssertWon(name);
         NoErrors();
     }
@@ -132,27 +133,31 @@ public partial class MgLooseTests
         {
             var stage = Stage<MgReleaseFirstStage>(BuildMg<MgStagedManager>(name));
             var prefabs = Scenes.Obj("Prefabs", stage.transform, false).transform;
-            var pack = Piece<MgReleaseButtonPack>(prefabs, "Buttons");
-            With(pack, ("_leftButton", Btn(pack, "Left")), ("_rightButton", Btn(pack, "Right")));
+            // a row's buttons, at its ends, on the stage's button canvas
+            var pack = Piece<MgReleaseButtonPack>(prefabs, "Buttons", typeof(RectTransform));
+            With(pack, ("_leftButton", At(Btn(pack, "Left"), -300, 0)), ("_rightButton", At(Btn(pack, "Right"), 300, 0)));
             var row = Piece<MgReleaseRow>(prefabs, "Row");
             row.Blocks = new List<MgReleaseBlock>();
             board = Piece<MgReleaseBoard>(stage, "Board");
             board.CustomCellDrawing = new bool[4, 2];
             board.CustomCellDrawing[0, 0] = board.CustomCellDrawing[1, 0] = board.CustomCellDrawing[1, 1] = true;
-            With(board, ("_pivot", Piece<Transform>(stage, "Pivot")), ("_setBlockPrefab", Piece<MgReleaseBlock>(prefabs, "Block")), ("_setRowPrefab", row),
-                ("_setButtonPackPrefab", pack), ("_buttonCanvas", Piece<Canvas>(stage, "ButtonCanvas")), ("_scaler", 1f), ("_rows", 2), ("_columns", 4),
+            var pivot = Piece<Transform>(stage, "Pivot");
+            pivot.position = new Vector3(-150, 100);   // blocks of 100: columns -150..150, rows 100 and 0
+            With(board, ("_pivot", pivot), ("_setBlockPrefab", Piece<MgReleaseBlock>(prefabs, "Block")), ("_setRowPrefab", row),
+                ("_setButtonPackPrefab", pack), ("_buttonCanvas", UiCanvas(stage.transform).GetComponent<Canvas>()), ("_scaler", 100f), ("_rows", 2), ("_columns", 4),
                 ("_blockRows", new List<MgReleaseRow>()), ("_spawnedBlocks", new List<MgReleaseBlock>()));
             var axes = Many<MgReleaseAxe>(stage, "Blade", 2);
             for (int i = 0; i < 2; i++)
             {
-                axes[i].transform.position = new Vector3(i, 1);
+                axes[i].transform.position = new Vector3(100 * i - 150, 200);
                 With(axes[i], ("_setStage", stage), ("_setBoard", board), ("x", i), ("y", -1));
             }
             blade = axes[0];
             With(stage, ("_setBoard", board), ("_setAxes", axes.ToList()));
         });
-        void Right(int row) { Click(board.BlockRows[row].SetButtonPack.RightButton); Wait(2.2f); }
-        Click(board.BlockRows[0].SetButtonPack.RightButton);
+        Unlocked();
+        void Right(int row) { PlayerClick(board.BlockRows[row].SetButtonPack.RightButton); Wait(2.2f); }
+        PlayerClick(board.BlockRows[0].SetButtonPack.RightButton);
         Wait(1.2f); // the top row slid away: one blade falls to the bottom, the other stops on the lower block
         Assert.Equal(1, blade.Y);
         Wait(3);    // the stage failed and restarts: the blades are back above the board
@@ -173,21 +178,24 @@ public partial class MgLooseTests
         PlayMg(name, _ =>
         {
             var stage = Stage<MgShootingStage>(BuildMg<MgStagedManager>(name));
-            aim = Body<MgShootingAim>(stage, "Aim", Vector3.zero, true);
-            aim.gameObject.AddComponent<Image>();
+            var ui = UiCanvas(stage.transform);
+            aim = Body<MgShootingAim>(ui, "Aim", Vector3.zero, true);
             With(aim, ("_aimSprites", new Sprite[3]));
             var target = Scenes.Obj("Target", stage.transform);
             With(Body<MgShootingTarget>(target.transform, "Mark", new Vector3(0, 50)), ("type", TargetType.green));
-            var sliders = Many<Slider>(stage, "Slider", 3);
+            var sliders = Many<Slider>(ui, "Slider", 3, typeof(Image));
+            for (int i = 0; i < 3; i++) ((RectTransform)At(sliders[i], 350 * i - 350, -250).transform).sizeDelta = new Vector2(250, 40);
             height = sliders[1];
             With(stage, ("_aim", aim), ("_crossbow", Scenes.Obj("Crossbow", stage.transform)), ("_aimRotate", Scenes.Obj("AimRotate", stage.transform)),
                 ("_arrow", Scenes.Obj("Arrow", stage.transform)), ("_targets", new[] { target }), ("_sliderValues", new[] { 0.5f, 0.5f, 0.5f }), ("_sliders", sliders),
                 ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
+        Unlocked();
+        PlayerDrag(height, SliderPoint(height, 1));       // the height slider lowers the aim onto the target
         Wait(0.6f);
-        height.value = 1;       // the height slider lowers the aim onto the target
-        Wait(0.6f);
-        Click(aim);
+        PointAt(aim.transform.position + new Vector3(30, 30));   // a click on the aim's ring (the target lies under its centre)
+        Frames();
+        Press();
         AssertWon(name);
         NoErrors();
     }
@@ -201,19 +209,16 @@ public partial class MgLooseTests
         PlayMg(name, _ =>
         {
             var stage = Stage<MgShrewstoryStage>(BuildMg<MgStagedManager>(name));
-            var rings = Many<MgShrewstoryCircle>(stage, "Ring", 2);
+            // two rings round the centre, the inner one (radius 150) over the outer (300)
+            var rings = Many<MgShrewstoryCircle>(stage, "Ring", 2, typeof(CircleCollider2D), typeof(SpriteRenderer));
+            for (int i = 0; i < 2; i++) (rings[i].GetComponent<CircleCollider2D>().radius, rings[i].GetComponent<SpriteRenderer>().sortingOrder) = (150 * (i + 1), 1 - i);
             With(rings[0], ("_connectedCircles", new[] { rings[1] }), ("_correctZ", 90f), ("_epsilonDifference", 5f), ("_isInverted", true));
             With(rings[1], ("_connectedCircles", new MgShrewstoryCircle[0]), ("_correctZ", 270f), ("_epsilonDifference", 5f));
             ring = rings[0];
             With(stage, ("_setCircles", rings), ("_isLastStage", true));
         });
-        PointAt(new Vector3(1, 0));
-        StandIn.Engine.PointerPressed = true;
-        Down(ring.gameObject);
-        Frames(2);
-        PointAt(new Vector3(0, 1));       // a quarter turn round the ring's centre
-        Frames(2);
-        StandIn.Engine.PointerPressed = false;
+        Unlocked();
+        DragFrom(new Vector3(100, 0), new Vector3(0, 100));   // the inner ring held at its right, turned a quarter round its centre
         AssertWon(name);
         NoErrors();
     }
@@ -229,10 +234,11 @@ public partial class MgLooseTests
             var stage = Stage<MgVideoStage>(BuildMg<MgStagedManager>(name));
             var manager = Piece<MgVideoPieceManager>(stage, "Pieces");
             var prefabs = Scenes.Obj("Prefabs", stage.transform, false).transform;
-            var tiles = Many<MgVideoPiece>(manager, "Tile", 2);
+            var tiles = Many<MgVideoPiece>(manager, "Tile", 2, typeof(BoxCollider2D));
             for (int i = 0; i < 2; i++)
             {
-                tiles[i].transform.position = new Vector3(i * 10, 0);
+                tiles[i].GetComponent<BoxCollider2D>().size = new Vector2(100, 100);
+                tiles[i].transform.position = new Vector3(100 * i - 50, 0);
                 tiles[i].InitialPosition = new MgVideoPiecePosition { PieceX = i };
                 tiles[i].CurrentPosition = new MgVideoPiecePosition { PieceX = i };
                 tiles[i].CorrectPosition = new MgVideoPiecePosition { PieceX = 1 - i };
@@ -240,16 +246,13 @@ public partial class MgLooseTests
             }
             tile = tiles[0];
             manager.VideoPieces = tiles.ToList();
-            With(manager, ("_mgVideoStage", stage), ("_sizeXScaler", 10f), ("_sizeYScaler", 10f), ("_minMoveDelta", 1f), ("_rowSelection", Scenes.Obj("Row", prefabs)),
-                ("_columnSelection", Scenes.Obj("Column", prefabs)), ("_rowPoints", new List<Vector3> { Vector3.zero }), ("_columnPoints", new List<Vector3> { Vector3.zero, new Vector3(10, 0) }),
+            With(manager, ("_mgVideoStage", stage), ("_sizeXScaler", 100f), ("_sizeYScaler", 100f), ("_minMoveDelta", 10f), ("_rowSelection", Scenes.Obj("Row", prefabs)),
+                ("_columnSelection", Scenes.Obj("Column", prefabs)), ("_rowPoints", new List<Vector3> { Vector3.zero }), ("_columnPoints", new List<Vector3> { new Vector3(-50, 0), new Vector3(50, 0) }),
                 ("_swapSounds", new AudioClip[0]));
             With(stage, ("_videoPieceManager", manager));
         });
-        PointAt(tile.transform.position);
-        Down(tile.gameObject);
-        PointAt(new Vector3(10, 0));    // dragged sideways: its column follows and the other tile gives way
-        Frames(3);
-        Up(tile.gameObject);
+        Unlocked();
+        PlayerDrag(tile, ScreenPoint(new Vector3(50, 0)));    // dragged sideways: its column follows and the other tile gives way
         AssertWon(name);
         NoErrors();
     }
@@ -267,19 +270,20 @@ public partial class MgLooseTests
             var manager = With(Piece<MikesPieceManager>(stage, "Manager"), ("_mikesStuffStage", stage));
             var looks = new[] { (0, 0), (1, 1), (1, 0) };   // (colour, shape) of pieces 0..2
             pieces = Many<MikePiece>(stage, "Piece", 3);
-            slots = Many<MikePieceSlots>(stage, "Slot", 3);
+            slots = Enumerable.Range(0, 3).Select(i => Body<MikePieceSlots>(stage, "Slot" + i, new Vector3(200 * i - 200, 0), size: 120)).ToArray();
             var held = new[] { 2, 0, 1 };
             for (int i = 0; i < 3; i++)
             {
                 With(pieces[i], ("_mainImage", pieces[i].gameObject.AddComponent<SpriteRenderer>()), ("_setColor", (MikePieceColor)looks[i].Item1),
                     ("_setType", (MikePieceType)looks[i].Item2), ("_highlightRing", Piece<SpriteRenderer>(pieces[i], "Ring")));
-                slots[i].transform.position = pieces[held[i]].transform.position = new Vector3(i * 2, 0);
+                pieces[held[i]].transform.position = slots[i].transform.position;
                 With(slots[i], ("_mikesPieceManager", manager), ("_heldPiece", pieces[held[i]]), ("_correctPiece", pieces[i]), ("_initialPiece", pieces[held[i]]),
                     ("_setColor", (MikePieceColor)looks[i].Item1), ("_setType", (MikePieceType)looks[i].Item2));
             }
             With(stage, ("_pieceSlots", slots.ToList()), ("_mikePieces", pieces.ToList()));
         });
-        void Swap(int a, int b) { Down(slots[a].gameObject); Down(slots[b].gameObject); Wait(1.1f); }
+        void Swap(int a, int b) { PlayerClick(slots[a]); PlayerClick(slots[b]); Wait(1.1f); }
+        Unlocked();
         Swap(1, 2);     // differing in both colour and shape: refused
         Assert.Same(pieces[0], slots[1].HeldPiece);
         Swap(0, 1);
@@ -298,18 +302,19 @@ public partial class MgLooseTests
         {
             var stage = Stage<MmgBreakinglockStage>(BuildMg<MgStagedManager>(name));
             bar = Body<MmgBreakinglockObject>(stage, "Bar", Vector3.zero);
+            bar.GetComponent<BoxCollider2D>().size = new Vector2(200, 60);
             var body = bar.gameObject.AddComponent<Rigidbody2D>();
             body.bodyType = RigidbodyType2D.Kinematic;
             body.gravityScale = 0;
             var win = Scenes.Obj("WinPoint", stage.transform);
-            win.transform.localPosition = new Vector3(3, 0);
+            win.transform.localPosition = new Vector3(200, 0);
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_objects", new[] { bar }), ("_target", bar), ("_winPosition", win));
         });
-        Wait(0.6f);
-        PointAt(new Vector3(3, 0));
-        Down(bar.gameObject);     // the bar follows the pointer along its axis
+        Unlocked();
+        PlayerDown(bar);     // the bar follows the pointer along its axis
+        PointAt(new Vector3(200, 0));
         Wait(2);
-        Up(bar.gameObject);
+        PlayerUp();
         AssertWon(name);
         NoErrors();
     }
@@ -324,7 +329,7 @@ public partial class MgLooseTests
         PlayMg(name, _ =>
         {
             var mg = BuildMg<MmgEnchantment>(name);
-            steps = Many<ClickZone>(mg, "Step", 2);
+            steps = Enumerable.Range(0, 2).Select(i => Body<ClickZone>(mg, "Step" + i, new Vector3(300 * i - 150, 0), size: 120)).ToArray();
             for (int i = 0; i < 2; i++)
             {
                 int index = i;
@@ -332,18 +337,21 @@ public partial class MgLooseTests
                 save.AddListener(() => mg.Save(index));
                 steps[i].ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.UNITYEVENT, Event = save } };
             }
-            light = Btn(mg, "Light", mg.ChangeLight);
+            light = At(Btn(UiCanvas(mg.transform), "Light", mg.ChangeLight), 0, -200);
             With(mg, ("_rightStructOrder", new List<MmgEnchantmentData> { new MmgEnchantmentData { Actions = steps[0] },
                 new MmgEnchantmentData { Actions = steps[1], DependsOnLight = true, IsSun = false } }),
                 ("animator", mg.gameObject.AddComponent<Animator>()), ("_sun", new List<ActionStep>()), ("_moon", new List<ActionStep>()), ("_loseSteps", new List<ActionStep>()));
         });
-        Down(steps[0].gameObject);
-        Down(steps[1].gameObject);   // the moon step under the sun: the enchantment starts over
+        Unlocked();
+        PlayerClick(steps[0]);
+        PlayerClick(steps[1]);   // the moon step under the sun: the enchantment starts over
         Frames(3);
         Assert.Contains("\"Events\":[false,false]", SaverAdapter.GetString(name));
-        Down(steps[0].gameObject);
-        Click(light);                // the moon rises
-        Down(steps[1].gameObject);
+        Unlocked();
+        PlayerClick(steps[0]);
+        PlayerClick(light);                // the moon rises
+        Unlocked();
+        PlayerClick(steps[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -359,23 +367,23 @@ public partial class MgLooseTests
         PlayMg(name, _ =>
         {
             var stage = Stage<MmgEvilPrincessStage>(BuildMg<MgStagedManager>(name));
-            weapons = Enumerable.Range(0, 2).Select(i => Body<MmgEvilPrincessDraggableObject>(Scenes.Obj("Rack" + i, stage.transform).transform, "Weapon", new Vector3(0, i * 3), true)).ToArray();
+            weapons = Enumerable.Range(0, 2).Select(i => Body<MmgEvilPrincessDraggableObject>(Scenes.Obj("Rack" + i, stage.transform).transform, "Weapon", new Vector3(-200, 150 * i - 75), true, 80)).ToArray();
             zones = Enumerable.Range(0, 2).Select(i =>
             {
-                var z = Body<MmgEvilPrincessDropZone>(stage, "Zone" + i, new Vector3(5, i * 3));
+                var z = Body<MmgEvilPrincessDropZone>(stage, "Zone" + i, new Vector3(200, 150 * i - 75), size: 100);
                 z._correctSteps = new List<ActionStep>();
                 z._wrongSteps = new List<ActionStep>();
                 return z;
             }).ToArray();
-            lever = Btn(stage, "Lever");
+            lever = At(Btn(UiCanvas(stage.transform), "Lever"), 0, -250);
             With(stage, ("_draggableObjects", weapons), ("_dropZones", zones), ("_weapons", Many<CanvasGroup>(stage, "WeaponView", 2)), ("_enemies", Many<CanvasGroup>(stage, "Enemy", 2)),
                 ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_winSelection", new[] { 1, 2 }), ("_leverBtn", lever),
                 ("_onLeverClickSteps", new List<ActionStep>()), ("_onLeverClickEndSteps", new List<ActionStep>()));
         });
-        Wait(0.6f);
-        for (int i = 0; i < 2; i++) PickAndDrop(weapons[i].gameObject, zones[i].transform.position);
+        Unlocked();
+        for (int i = 0; i < 2; i++) PickAndDrop(weapons[i], zones[i].transform.position);
         Assert.Same(zones[1].transform, weapons[1].transform.parent);
-        Click(lever);
+        PlayerClick(lever);
         AssertWon(name);
         NoErrors();
     }
@@ -394,26 +402,28 @@ public partial class MgLooseTests
             stage.MaxStages = 2;
             var indicator = Piece<MmgGameWithGhostStageIndicator>(stage, "Indicator");
             With(indicator, ("_checkMarks", Many<Image>(indicator, "Mark", 2).ToList()));
-            manager = Piece<MmgGameWithGhostsManager>(stage, "Table");
+            manager = Piece<MmgGameWithGhostsManager>(UiCanvas(stage.transform), "Table");
             var top = Piece<Transform>(manager, "Top");
             var cards = Many<MmgGameWithGhostsCard>(manager, "Card", 2, typeof(Image));
             for (int i = 0; i < 2; i++)
             {
-                cards[i].transform.localPosition = new Vector3(i * 200, 0);
+                At(cards[i], i * 200 - 100, 0);
                 With(cards[i], ("_topLayer", top), ("_setRenderer", cards[i].GetComponent<Image>()), ("_isCorrect", i == 0));
             }
             correct = cards[0];
             MmgGameWithGhostsHand Hand(string n) { var h = Piece<MmgGameWithGhostsHand>(manager, n); return With(h, ("_setHandOpen", Scenes.Obj("Open", h.transform)), ("_setHandClosed", Scenes.Obj("Closed", h.transform))); }
-            final = With(Piece<MmgGameWithGhostsFinalCard>(manager, "FinalCard"), ("_setManager", manager));
+            final = With(At(Piece<MmgGameWithGhostsFinalCard>(manager, "FinalCard", typeof(Image)), 0, -150), ("_setManager", manager));
             final.gameObject.SetActive(false);
             With(manager, ("_setStageManager", stage), ("_lHand", Hand("LeftHand")), ("_rHand", Hand("RightHand")), ("_correctCard", correct), ("_finalCard", final),
                 ("_swapTime", 0.3f), ("_setCards", cards.ToList()), ("_shuffleAudio", new List<AudioClip> { null }));
             With(stage, ("_stageIndicator", indicator));
         });
         Until(() => !manager.CardsLocked, "the shuffle");
-        Down(correct.gameObject);
+        Unlocked();
+        PlayerClick(correct);
         Until(() => final.gameObject.activeSelf && !manager.CardsLocked, "the final round");
-        Down(final.gameObject);
+        Unlocked();
+        PlayerClick(final);
         AssertWon(name);
         NoErrors();
     }
@@ -427,13 +437,15 @@ public partial class MgLooseTests
         PlayMg(name, _ =>
         {
             var stage = Stage<MmgMainCharactersStage>(BuildMg<MgStagedManager>(name));
-            figures = Many<MmgMainCharactersFigure>(stage, "Figure", 2);
+            var group = Piece<CanvasGroup>(UiCanvas(stage.transform), "Group");
+            figures = Many<MmgMainCharactersFigure>(group, "Figure", 2, typeof(Image));
             foreach (var f in figures) With(f, ("_addObj", Scenes.Obj("Add", f.transform, false)));
-            With(stage, ("_figures", figures), ("_winPositions", new[] { 1, 0 }), ("_startPositions", new[] { 0, 1 }), ("_points", new[] { Vector2.zero, new Vector2(100, 0) }),
-                ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
+            With(stage, ("_figures", figures), ("_winPositions", new[] { 1, 0 }), ("_startPositions", new[] { 0, 1 }), ("_points", new[] { new Vector2(-100, 0), new Vector2(100, 0) }),
+                ("_canvasGroup", group));
         });
-        Click(figures[0]);
-        Click(figures[1]);
+        Unlocked();
+        PlayerClick(figures[0]);
+        PlayerClick(figures[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -450,17 +462,19 @@ public partial class MgLooseTests
             var hearts = Piece<Transform>(stage, "Hearts");
             var set = Many<MmgTerribleToysHeart>(hearts, "Heart", 2);
             foreach (var h in set) With(h, ("_highlightImage", Piece<Image>(h, "Highlight")));
-            slots = Many<MmgTerribleToysSlot>(stage, "Slot", 2);
+            slots = Enumerable.Range(0, 2).Select(i => Body<MmgTerribleToysSlot>(stage, "Slot" + i, new Vector3(200 * i - 100, 0), size: 120)).ToArray();
             for (int i = 0; i < 2; i++)
             {
-                slots[i].transform.localPosition = set[i].transform.localPosition = new Vector3(i * 100, 0);
+                set[i].transform.localPosition = slots[i].transform.localPosition;
                 With(slots[i], ("_setHeart", set[i]), ("_initialHeart", set[i]), ("_correctHeart", set[1 - i]));
             }
             With(stage, ("_heartSlots", slots.ToList()), ("_setHearts", set.ToList()), ("_hearts", hearts));
         });
-        Down(slots[0].gameObject);   // take the heart
-        Down(slots[1].gameObject);   // put it here and take this one
-        Down(slots[0].gameObject);   // put that one in the emptied slot
+        Unlocked();
+        PlayerClick(slots[0]);   // take the heart
+        PlayerClick(slots[1]);   // put it here and take this one
+        Unlocked();
+        PlayerClick(slots[0]);   // put that one in the emptied slot
         AssertWon(name);
         NoErrors();
     }
