@@ -44,6 +44,8 @@ namespace StandIn
         internal static readonly HashSet<string> pressedActions = new HashSet<string>();
         /// <summary>Presses the input action of that name (e.g. "AltEnter") for one frame: the next one, or the one running.</summary>
         public static void PressAction(string name) => pressedActions.Add(name);
+        /// <summary>The project's 2D physics settings: colliders on these two layers neither touch nor trigger each other (until Reset).</summary>
+        public static void IgnoreLayerCollision2D(int layer1, int layer2) => Physics2D.IgnoreLayers(layer1, layer2);
         public static IReadOnlyList<LogEntry> Logs => logs;
         public static event Action<LogEntry> Logged;
         public static IReadOnlyList<string> OpenedUrls => Application.openedUrls;

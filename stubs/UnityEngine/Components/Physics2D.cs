@@ -51,7 +51,7 @@ namespace UnityEngine
             var move = v * dt;
             if (bodyType != RigidbodyType2D.Dynamic) { transform.position += new Vector3(move.x, move.y, 0); return; }
             var solid = Collider2D.all.Where(c => c.Live && !c.isTrigger).ToArray();
-            var pairs = solid.Where(c => c.attachedRigidbody == this).SelectMany(m => solid.Where(c => c.attachedRigidbody != this).Select(o => (m, o))).ToList();
+            var pairs = solid.Where(c => c.attachedRigidbody == this).SelectMany(m => solid.Where(c => c.attachedRigidbody != this && Physics2D.Interact(m, c)).Select(o => (m, o))).ToList();
             void Block((Collider2D m, Collider2D o) pair)
             {
                 var (gap, n) = pair.m.WorldShape().Contact(pair.o.WorldShape());
@@ -217,13 +217,27 @@ namespace UnityEngine
         internal static readonly Vector2 gravity = new Vector2(0, -9.81f);
 
         internal static Dictionary<(Collider2D, Collider2D), bool> contacts = new Dictionary<(Collider2D, Collider2D), bool>();
+        // The project's layer collision matrix: layer pairs (lower first) whose colliders neither touch nor trigger each other.
+        static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
         static bool hooked;
         internal static void Init()
         {
             if (hooked) return;
             hooked = true;
             Engine.Tick += Step;
-            Engine.Resetting += () => { contacts.Clear(); Collider2D.all.Clear(); Rigidbody2D.all.Clear(); queriesStartInColliders = true; };
+            Engine.Resetting += () => { contacts.Clear(); Collider2D.all.Clear(); Rigidbody2D.all.Clear(); queriesStartInColliders = true; ignoredLayers.Clear(); };
+        }
+
+        internal static void IgnoreLayers(int layer1, int layer2)
+        {
+            Init();
+            ignoredLayers.Add((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
+        }
+
+        internal static bool Interact(Collider2D a, Collider2D b)
+        {
+            int x = a.gameObject.layer, y = b.gameObject.layer;
+            return !ignoredLayers.Contains((Math.Min(x, y), Math.Max(x, y)));
         }
 
         static IEnumerable<Collider2D> Live(int layerMask) => Collider2D.all.ToArray().Where(c => c.Live && (layerMask & (1 << c.gameObject.layer)) != 0);
@@ -277,7 +291,7 @@ namespace UnityEngine
                 {
                     Collider2D a = live[i], b = live[j];
                     Rigidbody2D ra = bodies[i], rb = bodies[j];
-                    if (ra == rb) continue; // both without a body, or parts of one body
+                    if (ra == rb || !Interact(a, b)) continue; // both without a body, or parts of one body; or layers that ignore each other
                     bool trigger = a.isTrigger || b.isTrigger;
                     if (!trigger && !(ra != null && ra.bodyType == RigidbodyType2D.Dynamic || rb != null && rb.bodyType == RigidbodyType2D.Dynamic)) continue;
                     if (!shapes[i].Overlaps(shapes[j])) continue;
