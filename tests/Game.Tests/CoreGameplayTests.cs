@@ -115,7 +115,7 @@ public class CoreGameplayTests : GameTest
     public void Clicked_action_runs_its_steps_saves_its_event_and_is_replayed_on_reload()
     {
         Boot(OfficeWithDoor, ("rm_hall", _ => Location()));
-        PlayerClick(_door);
+        Click(_door);
         Frames(10);
         Assert.False(_key.activeSelf);
         Assert.True(LockController.Instance.IsLocked);
@@ -158,7 +158,7 @@ public class CoreGameplayTests : GameTest
 
     void TakeKey()
     {
-        PlayerClick(_key.transform.GetChild(0));
+        Click(_key.transform.GetChild(0));
         Until(() => Inventory.Instance.FindObjectInInventory("inv_key") != null && !Executor.Instance.IsExecuteInProgress, "the key in the inventory");
         Frames(200);
     }
@@ -166,7 +166,7 @@ public class CoreGameplayTests : GameTest
     /// <summary>Picks the item's icon up from the bar with a click, carries it over the target and clicks there.</summary>
     static void UseItemOn(string item, GameObject target)
     {
-        PlayerClick(Inventory.Instance.FindObjectInInventory(item));
+        Click(Inventory.Instance.FindObjectInInventory(item));
         PointAt(target.transform.position);
         Frames(3);
         Press();
@@ -233,7 +233,7 @@ public class CoreGameplayTests : GameTest
     public void Gate_click_loads_the_next_location_and_saves_it_as_the_current_scene()
     {
         BootWithAssets(OfficeWithGate, ("rm_hall", _ => Location()));
-        PlayerClick(GameObject.Find("gate_hall"));
+        Click(GameObject.Find("gate_hall"));
         Until(() => SceneTransition.Instance.CurrentSceneName == "rm_hall" && !SceneTransition.Instance.IsLoadingInProgress, "rm_hall loaded");
         Assert.Equal("rm_hall", PlayerInfo.Instance.GetCurrentScene());
         Assert.Equal("rm_hall", SaverAdapter.GetString(PlayerInfo.Instance.CurrentSceneKey));
@@ -252,9 +252,9 @@ public class CoreGameplayTests : GameTest
         TutorialsOff();
         GoTo("rm_hall");
         inHall?.Invoke();
-        PlayerClick(GameObject.Find("map"));
+        Click(GameObject.Find("map"));
         Until(() => OnMap("rm_office").isActiveAndEnabled && !LockController.Instance.IsLocked, "the map open");
-        PlayerClick(OnMap("rm_office").transform.Find("Gate"));
+        Click(OnMap("rm_office").transform.Find("Gate"));
         Frames(60);
     }
 
@@ -307,7 +307,7 @@ public class CoreGameplayTests : GameTest
 
     void OpenDesk()
     {
-        PlayerClick(_zoneGate);
+        Click(_zoneGate);
         Until(() => _zone.activeSelf && !LockController.Instance.IsLocked, "the zone open");
     }
 
@@ -318,7 +318,7 @@ public class CoreGameplayTests : GameTest
         OpenDesk();
         Assert.Same(_zone.GetComponent<ZZController>(), PlayerInfo.Instance.ActiveZone);
 
-        PlayerClick(_zone.transform.Find("evt_drawer"));
+        Click(_zone.transform.Find("evt_drawer"));
         Until(() => !_zone.activeSelf, "the zone closed");
         Assert.True(PlayerInfo.Instance.IsEventDone("rm_office", "evt_drawer"));
         Assert.False(_zoneGate.activeSelf);
@@ -353,7 +353,7 @@ public class CoreGameplayTests : GameTest
 
     void TakeHalf(int i)
     {
-        PlayerClick(GameObject.Find("evt_map" + i));
+        Click(GameObject.Find("evt_map" + i));
         Until(() => !Executor.Instance.IsExecuteInProgress, "the half taken");
         Frames(200);
     }
@@ -391,12 +391,12 @@ public class CoreGameplayTests : GameTest
             _location.AreaEvents.Add(box.gameObject);
         });
         TakeKey();
-        PlayerClick(GameObject.Find("evt_box"));
+        Click(GameObject.Find("evt_box"));
         Until(() => InvZonesInstancesController.Instance.InvZones.Count == 1 && !Executor.Instance.IsExecuteInProgress, "the box's zone made");
         Frames(200);
         var zone = InvZonesInstancesController.Instance.InvZones[0];
 
-        PlayerClick(Inventory.Instance.FindObjectInInventory("inv_box"));
+        Click(Inventory.Instance.FindObjectInInventory("inv_box"));
         Until(() => zone.gameObject.activeSelf && !LockController.Instance.IsLocked, "the box's zone open");
         UseItemOn("inv_key", zone.transform.Find("use_key_box").gameObject);
         Until(() => !zone, "the zone gone");
@@ -413,7 +413,7 @@ public class CoreGameplayTests : GameTest
         BootWithAssets(_ => Location().AreaEvents.Add(Clickable(Action<OnClickEvent>("evt_clue", null,
             Step(STEPTYPE.DIARYNOTE, null, "Inventory", "note1"), Step(STEPTYPE.SAVEACTION, null, "evt_clue")).gameObject, 0, 0)));
         TutorialsOff();
-        PlayerClick(GameObject.Find("evt_clue"));
+        Click(GameObject.Find("evt_clue"));
         Until(() => PlayerInfo.Instance.IsEventDone("rm_office", "evt_clue"), "the clue event saved");
         Assert.True(SaverAdapter.GetBool("diaryState"));
         Assert.True(SaverAdapter.GetBool("Inventory"));
@@ -421,11 +421,11 @@ public class CoreGameplayTests : GameTest
 
         var diary = DiaryManager.Instance.transform;
         var tab = diary.Find("DiaryUI/Inventory");
-        PlayerClick(DiaryManager.Instance.DiaryUIButton);
-        PlayerClick(diary.Find("DiaryUI/InventoryOpen"));
+        Click(DiaryManager.Instance.DiaryUIButton);
+        Click(diary.Find("DiaryUI/InventoryOpen"));
         Assert.True(tab.gameObject.activeInHierarchy);
-        PlayerClick(tab.Find("Next"));
-        PlayerClick(tab.Find("Next"));
+        Click(tab.Find("Next"));
+        Click(tab.Find("Next"));
         Frames();
         Assert.True(tab.Find("Page1").gameObject.activeSelf);
         Assert.True(tab.Find("Page1/note1").gameObject.activeSelf);
@@ -459,12 +459,12 @@ public class CoreGameplayTests : GameTest
     {
         BootWithAssets(OfficeWithLetter);
         OpenDesk();
-        PlayerClick(GameObject.Find("nte_letter"));
+        Click(GameObject.Find("nte_letter"));
         Until(() => PlayerInfo.Instance.ActiveNote && !LockController.Instance.IsLocked, "the letter read");
         var big = PlayerInfo.Instance.ActiveNote;
         Assert.Equal("big_letter", big.name);
 
-        PlayerClick(big);
+        Click(big);
         Until(() => PlayerInfo.Instance.IsEventDone("rm_office", "evt_get_letter") && !Executor.Instance.IsExecuteInProgress, "the letter taken");
         Frames(200);
         Assert.True(PlayerInfo.Instance.IsEventDone("rm_office", "nte_letter"));
@@ -481,7 +481,7 @@ public class CoreGameplayTests : GameTest
         BootWithAssets(_ => Location().AreaEvents.Add(Clickable(Action<OnClickEvent>("evt_look", null,
             Step(STEPTYPE.SHOWBBT, null, "bbt_office_dusty", null, true), Step(STEPTYPE.SAVEACTION, null, "evt_look")).gameObject, 0, 0)));
         var bbt = InterfaceController.Instance.BbtController;
-        PlayerClick(GameObject.Find("evt_look"));
+        Click(GameObject.Find("evt_look"));
         Until(() => bbt.IsShown, "the caption shown");
         Frames(30);
         Assert.True(LockController.Instance.IsLocked);
@@ -501,7 +501,7 @@ public class CoreGameplayTests : GameTest
         BootWithAssets(_ => Location().AreaEvents.Add(Clickable(Action<OnClickEvent>("evt_task", null,
             Step(STEPTYPE.SHOWNEWGLOBALTASK, null, "task_find_key", null, true), Step(STEPTYPE.SAVEACTION, null, "evt_task")).gameObject, 0, 0)));
         var banner = InterfaceController.Instance.GameTask;
-        PlayerClick(GameObject.Find("evt_task"));
+        Click(GameObject.Find("evt_task"));
         Until(() => banner.gameObject.activeSelf, "the banner shown");
         Assert.Equal("task_find_key", SaverAdapter.GetString("GlobalTask"));
         Frames(30); // it slides in
@@ -510,7 +510,7 @@ public class CoreGameplayTests : GameTest
         Assert.True(banner.gameObject.activeSelf);
         Assert.False(PlayerInfo.Instance.IsEventDone("rm_office", "evt_task"));
 
-        PlayerClick(banner.transform.Find("Skip"));
+        Click(banner.transform.Find("Skip"));
         Until(() => PlayerInfo.Instance.IsEventDone("rm_office", "evt_task"), "the task step done");
         Assert.False(banner.gameObject.activeSelf);
         NoErrors();
@@ -535,7 +535,7 @@ public class CoreGameplayTests : GameTest
         Frames(30);
         var window = GameObject.Find("MessageWindow");
         Assert.False(window.transform.Find("Ok").gameObject.activeSelf);
-        PlayerClick(window.transform.Find("No"));
+        Click(window.transform.Find("No"));
         Assert.Equal("no", answer);
         NoErrors();
     }
@@ -590,7 +590,7 @@ public class CoreGameplayTests : GameTest
         var musicSource = audio.transform.Find("Music").GetComponent<AudioSource>();
         var voiceSource = audio.transform.Find("Voice").GetComponent<AudioSource>();
 
-        PlayerClick(GameObject.Find("evt_radio"));
+        Click(GameObject.Find("evt_radio"));
         Frames(70);
         Assert.True(musicSource.isPlaying);
         Assert.Same(music, musicSource.clip);
@@ -668,23 +668,23 @@ public class CoreGameplayTests : GameTest
         BootWithAssets(_ => Location().AreaEvents.Add(Clickable(Action<OnClickEvent>("evt_think", null,
             Step(STEPTYPE.DIARYNOTE, null, "Conclusions", "note1"), Step(STEPTYPE.SAVEACTION, null, "evt_think")).gameObject, 0, 0)));
         TutorialsOff();
-        PlayerClick(GameObject.Find("evt_think"));
+        Click(GameObject.Find("evt_think"));
         var page = DiaryManager.Instance.transform.Find("DiaryUI/Conclusions/Page1");
         Until(() => page.gameObject.activeInHierarchy, "the conclusions page shown");
         Frames();
         Assert.True(SaverAdapter.GetBool("Conclusions_Open"));
         var exit = DiaryManager.Instance.transform.Find("Exit");
-        PlayerClick(exit);
+        Click(exit);
         Assert.True(page.gameObject.activeInHierarchy);
 
-        PlayerClick(page.Find("wrong"));
+        Click(page.Find("wrong"));
         Assert.True(page.Find("wrong/Incorrect").gameObject.activeSelf);
         Assert.True(SaverAdapter.GetBool("conclusions_1_1"));
         Assert.False(page.Find("Conclusion").gameObject.activeSelf);
-        PlayerClick(page.Find("right"));
+        Click(page.Find("right"));
         Assert.True(page.Find("Conclusion").gameObject.activeSelf);
         Assert.False(SaverAdapter.GetBool("Conclusions_Open"));
-        PlayerClick(exit);
+        Click(exit);
         Assert.False(page.gameObject.activeInHierarchy);
         NoErrors();
     }

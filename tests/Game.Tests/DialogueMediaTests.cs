@@ -112,7 +112,7 @@ public class DialogueMediaTests : GameTest
         Frames(300); // 5 s in, past the end of the first clip's subtitle
         Assert.True(video.IsPlaying);
         Assert.Equal("It was a dark night.", video.GetComponentInChildren<SubtitleDisplayer>().Text.text);
-        PlayerClick(skip);
+        Click(skip);
         Until(() => done == 2, "the video's callback");
         Assert.False(video.IsPlaying);
         NoErrors();
@@ -144,7 +144,7 @@ public class DialogueMediaTests : GameTest
         var picture = cut.transform.Find("Picture").GetComponent<CanvasGroup>();
         Until(() => picture.alpha == 1, "the second stage's picture", 400);
         Assert.False(PlayerInfo.Instance.IsEventDone(BootScene.FirstSceneStandartLevel, ev.name));
-        PlayerClick(skip);
+        Click(skip);
         Done(ev);
         Assert.False(cut.gameObject.activeSelf);
     }
@@ -161,13 +161,13 @@ public class DialogueMediaTests : GameTest
         StartDialogue("Meeting");
         Until(() => Said == "Ann: Hello." && Continue.gameObject.activeSelf, "the first line");
         Assert.Equal(0, SavedDialogues.CurrentNodeIndex);
-        PlayerClick(Continue);
+        Click(Continue);
         Until(() => AnswerButton(1) != null, "the answers");
         Assert.Equal("Ann: Did you see him?", Said);
-        PlayerClick(AnswerButton(0));
+        Click(AnswerButton(0));
         Until(() => Said == "Ann: Thank you.", "the answer's node");
         Assert.Equal(1, SaverAdapter.GetInt("saw_him"));
-        PlayerClick(Continue);
+        Click(Continue);
         Until(() => finished, "the dialogue's end");
         DialogueManagerWrapper.OnDialogueFinish -= onFinish;
         Assert.False(DialogueManager.Instance.IsDialogueActive);
@@ -196,7 +196,7 @@ public class DialogueMediaTests : GameTest
         });
         Until(() => AnswerButton(0) != null, "the first answer");
         Frames(); // drawn, laid out in their column, the frame after the dialogue's data has loaded
-        PlayerClick(AnswerButton(0));
+        Click(AnswerButton(0));
         Until(() => Said == "Ann: Be brave.", "the second node");
         Frames();
         Assert.Equal(2, CharactersInfoController.Instance.GetValue(CHARACTERNAMES.Companion, CHARACTERTRAITS.Courage));
@@ -204,7 +204,7 @@ public class DialogueMediaTests : GameTest
         // Courage 2 opens the first answer; Trust 0 keeps the second one closed.
         Assert.NotNull(AnswerButton(0));
         Assert.Null(AnswerButton(1));
-        PlayerClick(AnswerButton(0));
+        Click(AnswerButton(0));
         Until(() => !DialogueManager.Instance.IsDialogueActive, "the dialogue's end");
         NoErrors();
     }
@@ -238,14 +238,14 @@ public class DialogueMediaTests : GameTest
         getter.SetActive(true);
         Until(() => SaverAdapter.HasKey("CompanionReceived") && SaverAdapter.GetBool("GetCompanion_" + BootScene.FirstSceneStandartLevel), "the companion");
         Assert.True(companion.gameObject.activeSelf);
-        PlayerClick(companion); // nothing pending yet: only the "inactive" line is shown
+        Click(companion); // nothing pending yet: only the "inactive" line is shown
         Frames();
         Assert.False(DialogueManager.Instance.IsDialogueActive);
         adviser.SetActive(true);
-        PlayerClick(companion);
+        Click(companion);
         Until(() => Said == "Ann: Hello.", "the companion's dialogue");
         Assert.True(SaverAdapter.GetBool("AdviceActivator_" + BootScene.FirstSceneStandartLevel));
-        PlayerClick(Continue);
+        Click(Continue);
         Until(() => SavedDialogues.IsCompleted(BootScene.FirstSceneStandartLevel, "Advice"), "the dialogue's end");
         NoErrors();
     }
@@ -275,7 +275,7 @@ public class DialogueMediaTests : GameTest
         Assert.Equal("New hero Mary Opens locks", string.Join(" ", window.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text)));
         Frames(90);
         Assert.False(PlayerInfo.Instance.IsEventDone(BootScene.FirstSceneStandartLevel, ev.name));
-        PlayerClick(window);
+        Click(window);
         Done(ev);
         Assert.False(window.gameObject.activeSelf);
         Assert.Equal("Companion", SaverAdapter.GetString("current_inventory_name"));
@@ -294,10 +294,10 @@ public class DialogueMediaTests : GameTest
         Boot(_ => Scenes.Add<LocationController>("Location"), ("rm_hall", _ => Scenes.Add<LocationController>("Location")));
         MapManager.Instance.OnOpenLocationByScenario("rm_hall"); // as its gate does when it appears
         var prompt = HintController.Instance.DialogGoToLocation;
-        PlayerClick(InterfaceController.Instance.GetButton("hint"));
+        Click(InterfaceController.Instance.GetButton("hint"));
         Until(() => prompt.GetComponent<CanvasGroup>().alpha == 1, "the go-to-location prompt");
         Assert.Equal("Hall", prompt.LocationName.text);
-        PlayerClick(prompt.transform.Find("Go"));
+        Click(prompt.transform.Find("Go"));
         Until(() => BootScene.CurrentSceneName == "rm_hall" && !BootScene.IsLoadingInProgress, "the hall");
         Assert.False(prompt.gameObject.activeSelf);
         NoErrors();
@@ -323,11 +323,11 @@ public class DialogueMediaTests : GameTest
         TutorialController tutorial = null;
         Until(() => (tutorial = InterfaceController.Instance.Tutorials.GetComponentInChildren<TutorialController>()) != null, "the choice tutorial");
         Until(() => tutorial.GetComponent<CanvasGroup>().alpha >= 1 && !LockController.Instance.IsLocked, "the tutorial shown");
-        PlayerClick(lie); // the tutorial over the screen takes the press: no choice, the tutorial is accepted
+        Click(lie); // the tutorial over the screen takes the press: no choice, the tutorial is accepted
         Frames();
         Assert.False(SaverAdapter.HasKey("LieButton"));
         Until(() => lie.interactable, "the choice buttons");
-        PlayerClick(lie);
+        Click(lie);
         Done(ev);
         Assert.Equal(1, SaverAdapter.GetInt("LieButton"));
         Until(() => !choice.gameObject.activeSelf, "the choice to close");
@@ -361,7 +361,7 @@ public class DialogueMediaTests : GameTest
             Frames(120);
             Assert.False(player.isPlaying); // paused, its picture drifting, until clicked
             Assert.True(output.localScale.x > 1);
-            PlayerClick(flashback);
+            Click(flashback);
             Assert.Equal(Vector3.one, output.localScale);
         }
         Done(ev);
@@ -401,14 +401,14 @@ public class DialogueMediaTests : GameTest
         comic.OnComplete += () => completed = true;
         comic.gameObject.SetActive(true);
         Frames();
-        PlayerClick(comic);
+        Click(comic);
         Until(() => comic.transform.Find("comic_1").position == new Vector3(100, 50, 0), "the first frame's move");
         Assert.Equal("The storm came.", comic.GetComponentInChildren<TextMeshProUGUI>().text);
         Until(() => second.alpha == 1, "the second frame after the first one's time"); // its timer shows the next frame
         Assert.Equal("We ran.", comic.GetComponentInChildren<TextMeshProUGUI>().text);
         Frames(120);
         Assert.False(completed); // the last frame waits for a click
-        PlayerClick(comic);
+        Click(comic);
         Done(ev);
         Assert.True(completed);
         Assert.False(comic.gameObject.activeSelf);
@@ -451,17 +451,17 @@ public class DialogueMediaTests : GameTest
             ((RectTransform)open.transform).anchoredPosition = new Vector2(-300, 0);
             open.onClick.AddListener(replay.Show); // the menu button's listener
         });
-        PlayerClick(open);
+        Click(open);
         var entry = list.GetComponentInChildren<WI.Comics.ComicsReplayWindowItem>();
         Assert.Equal("The Storm", entry.GetComponentInChildren<TMP_Text>().text);
-        PlayerClick(entry.transform.Find("Play"));
+        Click(entry.transform.Find("Play"));
         var played = Object.FindObjectOfType<ComicsController>(); // the instance, not the asleep asset
         Assert.True(played.gameObject.activeInHierarchy);
         var shown = played.GetComponentInChildren<ComicsTask>().GetComponent<CanvasGroup>();
         Frames();
-        PlayerClick(played);
+        Click(played);
         Until(() => shown.alpha == 1, "the comic's frame");
-        PlayerClick(played);
+        Click(played);
         Until(() => !played, "the played comic to be destroyed");
         NoErrors();
     }
@@ -482,7 +482,7 @@ public class DialogueMediaTests : GameTest
         }));
         GoTo("logos");
         Until(() => logos._logos[0].activeSelf && logos.Fade.alpha == 0, "the first logo");
-        PlayerClick(logos._logos[0]); // released: the logo is skipped
+        Click(logos._logos[0]); // released: the logo is skipped
         Until(() => logos._logos[1].activeSelf, "the second logo", 120);
         Assert.False(logos._logos[0].activeSelf);
         Until(() => BootScene.CurrentSceneName == "MainMenu" && !BootScene.IsLoadingInProgress, "the main menu");
@@ -496,7 +496,7 @@ public class DialogueMediaTests : GameTest
         preintro.PlayVideo(() => played = true);
         var skip = (Button)typeof(VideoController).GetField("_skipButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(video);
         Until(() => skip.gameObject.activeSelf && video.IsPlaying, "the pre-intro");
-        PlayerClick(skip);
+        Click(skip);
         Until(() => played, "the pre-intro's callback");
         NoErrors();
     }
@@ -524,19 +524,19 @@ public class DialogueMediaTests : GameTest
             outro.gameObject.SetActive(true);
         }));
         // The options' Credits button.
-        PlayerClick(InterfaceController.Instance.GetButton("SettingsButton"));
+        Click(InterfaceController.Instance.GetButton("SettingsButton"));
         Frames(20);
-        PlayerClick(Settings.Instance.GetComponentInChildren<OptionsScript>(true).transform.Find("OptionsRoot/Credits"));
+        Click(Settings.Instance.GetComponentInChildren<OptionsScript>(true).transform.Find("OptionsRoot/Credits"));
         Until(() => BootScene.CurrentSceneName == "rm_credits" && !BootScene.IsLoadingInProgress, "the credits");
         Until(() => screens[0].alpha == 1, "the first screen");
         Until(() => screens[1].alpha == 1 && screens[0].alpha == 0, "the second screen");
-        PlayerClick(credits.transform.Find("SwapClose").gameObject);
+        Click(credits.transform.Find("SwapClose").gameObject);
         Until(() => BootScene.CurrentSceneName == BootScene.FirstSceneStandartLevel && !BootScene.IsLoadingInProgress, "the return to the game");
 
         GoTo("rm_outro");
         Assert.False(Engine.QuitRequested);
         Unlocked();
-        PlayerClick(ok);
+        Click(ok);
         Assert.True(Engine.QuitRequested);
         NoErrors();
     }

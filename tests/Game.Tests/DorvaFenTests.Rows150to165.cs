@@ -43,7 +43,7 @@ public partial class DorvaFenTests : MgTest
         Unlocked();
         foreach (var t in targets.Take(3))
         {
-            PlayerClick(t);
+            Click(t);
             Wait(0.5f);
         }
         AssertWon(name);
@@ -57,11 +57,11 @@ public partial class DorvaFenTests : MgTest
         MgMarksmenshipTarget[] targets = null;
         PlayMg(name, s => targets = Marksmanship(name));
         Unlocked();
-        PlayerClick(targets[0]);
+        Click(targets[0]);
         Wait(0.5f);
-        PlayerClick(targets[1]);
+        Click(targets[1]);
         Assert.True(targets[3].gameObject.activeSelf);
-        PlayerClick(targets[3]);
+        Click(targets[3]);
         Wait(0.5f);
         Assert.False(targets[3].gameObject.activeSelf);   // reset: the branches are closed, the fork open again
         Assert.True(targets[1].GetComponent<Image>().raycastTarget);
@@ -89,8 +89,8 @@ public partial class DorvaFenTests : MgTest
                 ("_itemsInfo", new List<DorvaFen.mg_roadfrombranches.Scripts.ItemsInfo> { new() { PickItem = pick, PatchItem = patch } }));
         });
         Unlocked();
-        PlayerClick(pick);
-        PlayerClick(patch);
+        Click(pick);
+        Click(patch);
         Wait(0.5f);
         AssertWon(name);
         NoErrors();
@@ -124,7 +124,7 @@ public partial class DorvaFenTests : MgTest
         });
         Unlocked();
         Wait(0.5f);
-        PlayerClick(left);
+        Click(left);
         AssertWon(name);
         NoErrors();
     }
@@ -203,10 +203,10 @@ public partial class DorvaFenTests : MgTest
     /// <summary>Presses on the character, moves the pointer to the world point, holds it there a second and releases.</summary>
     static void DragTo(Component character, Vector3 world)
     {
-        PlayerDown(character);
+        Down(character);
         PointAt(world);
         Wait(1f);
-        PlayerUp();
+        Up();
     }
 
     [Fact]
@@ -251,7 +251,7 @@ public partial class DorvaFenTests : MgTest
         });
         Unlocked();
         Wait(0.5f);
-        PlayerClick(ring);
+        Click(ring);
         AssertWon(name);
         NoErrors();
     }
@@ -272,7 +272,7 @@ public partial class DorvaFenTests : MgTest
         });
         Unlocked();
         var angle = Newtonsoft.Json.JsonConvert.DeserializeObject<DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage.State>(SavedState(name).GetSerializedStageState(0)).CorrectAngles[0] * Mathf.Deg2Rad;
-        PlayerClick(hairpin);
+        Click(hairpin);
         PointAt(hairpin.transform.position + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * 200);   // the cell's angle, seen from the hairpin
         Wait(6f);
         AssertWon(name);
@@ -303,7 +303,7 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem[] holes = null;
         PlayMg(name, _ => holes = BypassTrap(name));
         Unlocked();
-        PlayerClick(holes[1]);
+        Click(holes[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -315,14 +315,14 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem[] holes = null;
         PlayMg(name, _ => holes = BypassTrap(name));
         Unlocked();
-        PlayerClick(holes[0]);
+        Click(holes[0]);
         Wait(0.3f);
         Assert.False(holes[1].transform.Find("Active").gameObject.activeSelf);   // the spikes are out
         Wait(2.5f);
         Assert.True(holes[1].transform.Find("Active").gameObject.activeSelf);    // reset: holes open again
         Assert.False(PlayerInfo.Instance.IsEventDone(name, "win_" + name));
         Assert.False(LockController.Instance.IsLocked);
-        PlayerClick(holes[1]);
+        Click(holes[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -347,8 +347,8 @@ public partial class DorvaFenTests : MgTest
                 ("_frontLayer", stage.transform), ("_pieceLayer", stage.transform))));
         });
         Unlocked();
-        PlayerClick(slots[0]);
-        PlayerClick(slots[1]);
+        Click(slots[0]);
+        Click(slots[1]);
         Wait(1.2f);
         AssertWon(name);
         NoErrors();
@@ -373,7 +373,7 @@ public partial class DorvaFenTests : MgTest
                 ("_figures", new List<DorvaFen.mmg_improvealtar.Scripts.Figure> { figure }), ("_speed", 1f))), ("_crystal", Piece<CanvasGroup>(stage, "Crystal")));
         });
         Unlocked();
-        PlayerDrag(figure, ScreenPoint(figure) + new Vector2(100, 0));
+        Drag(figure, ScreenPoint(figure) + new Vector2(100, 0));
         Wait(1f);
         AssertWon(name);
         NoErrors();
@@ -393,7 +393,7 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_rotationAngle", 90), ("_lensSequence", new[] { With(new DorvaFen.mmg_portalsetup.Scripts.LensGroup(), ("_lens", lens), ("_correctAngle", 90)) }));
         });
         Unlocked();
-        PlayerClick(lens);
+        Click(lens);
         AssertWon(name);
         NoErrors();
     }
@@ -419,7 +419,7 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_puzzleGroups", groups), ("_phone", Piece<CanvasGroup>(stage, "Phone")));
         });
         Unlocked();
-        PlayerClick(groups[1].GetButton);
+        Click(groups[1].GetButton);
         Wait(1f);
         Assert.True(groups[1].GetPage.gameObject.activeSelf);
         foreach (var g in groups.Reverse()) LazyDrop(g.GetPiece, g.GetSlot);
@@ -474,8 +474,8 @@ public partial class DorvaFenTests : MgTest
                 new DorvaFen.mmg_suitcaselock.Scripts.SwapItemContainer { Container = containers[i], CorrectIndex = 1 - i }).Select((c, i) => With(c, ("_swapItem", items[i]))).ToArray()));
         });
         Unlocked();
-        PlayerClick(items[0]);
-        PlayerClick(items[1]);
+        Click(items[0]);
+        Click(items[1]);
         Wait(1f);
         AssertWon(name);
         NoErrors();
@@ -498,7 +498,7 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_rotationController", rotation), ("_lenses", new List<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens> { lens }));
         });
         Unlocked();
-        PlayerClick(lens);
+        Click(lens);
         Wait(1f);
         AssertWon(name);
         NoErrors();
@@ -520,9 +520,9 @@ public partial class DorvaFenTests : MgTest
                 ("_clickArrowsGroup", Piece<CanvasGroup>(stage, "Group")), ("_finalMelody", AudioClip.Create("melody", 100, 1, 1000, false)));
         });
         Unlocked();
-        PlayerClick(arrows[1]);
+        Click(arrows[1]);
         Wait(0.5f);
-        PlayerClick(arrows[0]);
+        Click(arrows[0]);
         AssertWon(name);
         NoErrors();
     }

@@ -27,7 +27,7 @@ public partial class DorvaFenTests : MgTest
     /// <summary>A click-to-pick-up ("lazy") drag: click the piece, point at the target, press there.</summary>
     static void LazyDrop(Component piece, Component target)
     {
-        PlayerClick(piece);
+        Click(piece);
         DropOn(target);
     }
 
@@ -72,7 +72,7 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_puzzlePieces", new List<DorvaFen.mg_album_7.Scripts.MgAlbumSevenPuzzlePiece> { piece }), ("_puzzle", Piece<CanvasGroup>(stage, "Puzzle")));
         });
         Unlocked();
-        PlayerClick(piece);
+        Click(piece);
         Wait(1.2f);
         AssertWon(name);
         NoErrors();
@@ -111,7 +111,7 @@ public partial class DorvaFenTests : MgTest
                 ("PlayerScore", -500, -200), ("EnemyScore", -500, 200) }) table.Find(part).localPosition = new Vector3(x, y);
         }, saved);
         Unlocked();
-        PlayerDrag(hand._cards[0], zone);
+        Drag(hand._cards[0], zone);
         Wait(3f);
         AssertWon(name);
         NoErrors();
@@ -171,9 +171,9 @@ public partial class DorvaFenTests : MgTest
                 ("_windAnimations", new[] { new DorvaFen.mg_coindistribution.Scripts.WindAnimations { RightWindAnimations = new(), LeftWindAnimations = new() } }));
         });
         Unlocked();
-        PlayerDrag(sliders[0], SliderPoint(sliders[0], 0.5f));   // up to the target's height
-        PlayerDrag(sliders[1], SliderPoint(sliders[1], 0.5f));   // across to it
-        PlayerClick(back);
+        Drag(sliders[0], SliderPoint(sliders[0], 0.5f));   // up to the target's height
+        Drag(sliders[1], SliderPoint(sliders[1], 0.5f));   // across to it
+        Click(back);
         AssertWon(name);
         NoErrors();
     }
@@ -217,10 +217,10 @@ public partial class DorvaFenTests : MgTest
         Unlocked();
         foreach (var (next, items) in stages)
         {
-            PlayerClick(next);          // the story's last line: on to the pictures
+            Click(next);          // the story's last line: on to the pictures
             Wait(2f);
-            PlayerClick(items[0]);
-            PlayerClick(items[1]);
+            Click(items[0]);
+            Click(items[1]);
             Wait(2f);
         }
         AssertWon(name);
@@ -251,7 +251,7 @@ public partial class DorvaFenTests : MgTest
         Unlocked();
         Assert.False(right.interactable);   // the last page opens once every note is placed
         LazyDrop(piece, slot);
-        PlayerClick(right);
+        Click(right);
         AssertWon(name);
         NoErrors();
     }
@@ -281,7 +281,7 @@ public partial class DorvaFenTests : MgTest
         Unlocked();
         for (int i = 0; i < 6 && bone.GetPuzzlePieceInfo.CurrentAngle != 0; i++)
         {
-            PlayerClick(right);   // every piece turns 60 degrees
+            Click(right);   // every piece turns 60 degrees
             Wait(0.6f);
         }
         LazyDrop(bone, zone);
@@ -365,7 +365,7 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinClickItem[] items = null;
         PlayMg(name, s => items = HarleyQuin(name, out _));
         Unlocked();
-        PlayerClick(items[0]);
+        Click(items[0]);
         AssertWon(name);
         NoErrors();
     }
@@ -378,12 +378,12 @@ public partial class DorvaFenTests : MgTest
         Image health = null;
         PlayMg(name, _ => items = HarleyQuin(name, out health));
         Unlocked();
-        PlayerClick(items[1]);
+        Click(items[1]);
         Assert.Equal(0f, health.fillAmount);
         Wait(2f);
         Assert.Equal(1f, health.fillAmount);   // reset: full health again
         Assert.False(PlayerInfo.Instance.IsEventDone(name, "win_" + name));
-        PlayerClick(items[0]);
+        Click(items[0]);
         AssertWon(name);
         NoErrors();
     }
@@ -421,7 +421,7 @@ public partial class DorvaFenTests : MgTest
                 ("_showRules", Piece<Button>(stage, "ShowRules")), ("_hideRules", Piece<Button>(stage, "HideRules")));
         });
         Unlocked();
-        PlayerClick(swordsman);
+        Click(swordsman);
         DropOn(sea, 3);
         AssertWon(name);
         NoErrors();
@@ -473,7 +473,7 @@ public partial class DorvaFenTests : MgTest
                 ("_verticalLayout", content.gameObject.AddComponent<VerticalLayoutGroup>()), ("_noteBook", ui.AddComponent<CanvasGroup>()));
         });
         Unlocked();
-        PlayerClick(right);
+        Click(right);
         Wait(1f);
         Assert.True(pages[1].gameObject.activeSelf);
         LazyDrop(photo, slot);
@@ -514,8 +514,8 @@ public partial class DorvaFenTests : MgTest
         Unlocked();
         foreach (var items in new[] { first, second })
         {
-            PlayerClick(items[0]);
-            PlayerClick(items[1]);
+            Click(items[0]);
+            Click(items[1]);
             Wait(1.5f);
         }
         AssertWon(name);
@@ -540,7 +540,7 @@ public partial class DorvaFenTests : MgTest
                 ("_redSparkle", Piece<Image>(stage, "Sparkle")), ("_back", back));
         });
         Unlocked();
-        PlayerClick(zone);
+        Click(zone);
         AssertWon(name);
         NoErrors();
     }
@@ -561,7 +561,7 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_puzzlePieces", new List<DorvaFen.mg_listmatching.Scripts.MgListMatchingPuzzlePiece> { piece }), ("_puzzle", Piece<CanvasGroup>(stage, "Puzzle")));
         }, saved);
         Unlocked();
-        PlayerClick(piece);
+        Click(piece);
         Wait(1.2f);
         AssertWon(name);
         NoErrors();
@@ -593,8 +593,8 @@ public partial class DorvaFenTests : MgTest
                 ("_openDocs", Piece<PointerEventsHandler>(stage, "OpenDocs", typeof(CanvasGroup))), ("_noteBbt", new List<ActionStep>()), ("_docsBbt", new List<ActionStep>()));
         });
         Unlocked();
-        PlayerClick(items[0]);
-        PlayerClick(items[1]);
+        Click(items[0]);
+        Click(items[1]);
         Wait(2f);
         AssertWon(name);
         NoErrors();

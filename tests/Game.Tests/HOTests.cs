@@ -100,15 +100,15 @@ public class HOTests : GameTest
         Assert.Same(_ho, HOManager.CurrentHO);
         Assert.False(b.GetComponent<Collider2D>().enabled); // the second stage waits for the first
 
-        PlayerClick(a);
+        Click(a);
         Until(() => b.GetComponent<Collider2D>().enabled, "the second stage");
         Assert.Equal(1, SaverAdapter.GetInt(Ho + "_0"));
-        PlayerClick(b);
+        Click(b);
         Until(() => HOManager.Instance.DialogWin.gameObject.activeSelf, "the win dialog");
         Assert.True(ReplayUnlocked);
         Assert.False(Won);
         Frames(60);
-        PlayerClick(HOManager.Instance.DialogWin.transform.Find("Ok"));
+        Click(HOManager.Instance.DialogWin.transform.Find("Ok"));
         Until(() => Won, "the win event");
         Assert.Null(HOManager.CurrentHO);
         NoErrors();
@@ -128,7 +128,7 @@ public class HOTests : GameTest
     /// <summary>Picks the object up with a click, moves the pointer over <paramref name="to"/> and clicks again to drop it.</summary>
     static void DragTo(GameObject item, Vector3 to)
     {
-        PlayerClick(item);
+        Click(item);
         ClickAt(to);
     }
 
@@ -185,16 +185,16 @@ public class HOTests : GameTest
         Assert.True(panel.IsTaskLock("cup"));
         Assert.False(Input(cup)); // locked until the drawer is opened
 
-        PlayerClick(key1);
+        Click(key1);
         Frames(60);
         Assert.Equal(1, Saved);
         Assert.False(counter.activeSelf);
-        PlayerClick(drawer);
+        Click(drawer);
         Assert.Equal(1 | 8, Saved);
         Assert.False(panel.IsTaskLock("cup"));
         Assert.True(Input(cup));
-        PlayerClick(key2);
-        PlayerClick(cup);
+        Click(key2);
+        Click(cup);
         Until(() => Won, "the win event");
         Assert.True(ReplayUnlocked);
         NoErrors();
@@ -219,16 +219,16 @@ public class HOTests : GameTest
         Assert.False(Label("titem12").activeSelf);
         Assert.False(Input(items[12])); // only the twelve listed tasks can be found
 
-        PlayerClick(items[0]);
+        Click(items[0]);
         Frames(60);
         Assert.False(Label("titem0").activeSelf);
         Assert.True(Label("titem12").activeSelf);
         Assert.True(Input(items[12]));
-        foreach (var item in items.Skip(1)) PlayerClick(item);
+        foreach (var item in items.Skip(1)) Click(item);
         Until(() => Label("coins") != null, "the 13th task stage");
         Assert.EndsWith(" x2", Label("coins").GetComponent<TextMeshProUGUI>().text);
-        PlayerClick(last[0]);
-        PlayerClick(last[1]);
+        Click(last[0]);
+        Click(last[1]);
         Until(() => Won, "the win event");
         Assert.Equal((1 << 15) - 1, Saved);
         NoErrors();
@@ -301,13 +301,13 @@ public class HOTests : GameTest
         Assert.Same(ho, HOManager.CurrentHO);
         Assert.False(Input(lamp.gameObject)); // the lamp waits for the key
 
-        PlayerClick(key.gameObject);
+        Click(key.gameObject);
         Frames();
         Assert.True(Input(lamp.gameObject));
         DragTo(lamp.gameObject, hook.transform.position);
         Until(() => button.interactable, "the one-button stage");
         Assert.Contains("[true,true]", SaverAdapter.GetString("ho_uni"));
-        PlayerClick(button);
+        Click(button);
         Until(() => Won, "the win event");
         Assert.True(SaverAdapter.CommonPlayerGetBool("replay_unlocked_ho_uni"));
         NoErrors();
@@ -353,7 +353,7 @@ public class HOTests : GameTest
         Frames(2);
         Assert.Null(HOManager.CurrentHO);
         TutorialsOff();
-        PlayerClick(gate);
+        Click(gate);
         Until(() => HOManager.CurrentHO == mini && !LockController.Instance.IsLocked, "the mini HO loaded in the open zone");
         return mini;
     }
@@ -370,8 +370,8 @@ public class HOTests : GameTest
         });
         Assert.True(cup.GetComponent<Image>().raycastTarget);
         Assert.NotNull(Label("pen"));
-        PlayerClick(cup);
-        PlayerClick(pen);
+        Click(cup);
+        Click(pen);
         Until(() => Won, "the win event");
         Assert.Equal(3, SaverAdapter.GetInt("mini_desk_0"));
         Assert.Null(HOManager.CurrentHO);
@@ -393,13 +393,13 @@ public class HOTests : GameTest
         ClickAt(new Vector3(-400, -250, 0)); // an empty spot of the picture
         Assert.True(SaverAdapter.GetBool(Ho + "_missclicked"));
         var effect = HOManager.Instance.GetComponentsInChildren<Animator>().Single(); // one of the pooled miss-click effects plays
-        PlayerClick(floor);
-        PlayerClick(floor);
+        Click(floor);
+        Click(floor);
         Assert.Equal(2, SaverAdapter.GetInt(Ho + "_missclickcount"));
         Frames(60);
         Assert.False(effect.gameObject.activeSelf);
 
-        PlayerClick(vase);
+        Click(vase);
         Until(() => Won, "the win event");
         Assert.Equal(2, SaverAdapter.CommonPlayerGetInt(Ho + "_receivedcoins")); // 3 without a miss
         Assert.False(SaverAdapter.HasKey(Ho + "_missclickcount"));
@@ -445,7 +445,7 @@ public class HOTests : GameTest
             HOPairTask Pair(string name, int i) => new HOPairTask(name) { Object1 = o[i], Light1 = lights[i].gameObject, Object2 = o[i + 1], Light2 = lights[i + 1].gameObject };
             return new HOStageBase[] { Stage(new HOStagePairSearch { PairTaskList = new List<HOPairTask> { Pair("a", 0), Pair("b", 2) } }) };
         });
-        void Pick(int i) { PlayerClick(o[i]); Frames(30); }
+        void Pick(int i) { Click(o[i]); Frames(30); }
 
         Pick(0);
         Assert.Equal(1f, lights[0].color.a);
@@ -493,8 +493,8 @@ public class HOTests : GameTest
     public void Pair_search_with_covers_finds_pairs_whose_items_hide_under_covers()
     {
         var (o, _, covers) = PlayCoveredPairs();
-        void Pick(Component c) { PlayerClick(c.gameObject); Frames(30); }
-        void PickItem(int i) { PlayerClick(o[i]); Frames(30); }
+        void Pick(Component c) { Click(c.gameObject); Frames(30); }
+        void PickItem(int i) { Click(o[i]); Frames(30); }
         Assert.False(Input(o[1])); // under c1
         Assert.True(Input(o[0]));
 
@@ -515,13 +515,13 @@ public class HOTests : GameTest
     public void Covers_open_at_most_the_allowed_number_and_closing_one_drops_the_item_picked_under_it()
     {
         var (o, lights, covers) = PlayCoveredPairs();
-        PlayerClick(covers[0].gameObject);
+        Click(covers[0].gameObject);
         Assert.Equal(1, OpenCovers);
-        PlayerClick(o[1]);
+        Click(o[1]);
         Frames(30);
         Assert.Equal(1f, lights[1].color.a);
 
-        PlayerClick(covers[1].gameObject); // a second cover closes the first and drops a2
+        Click(covers[1].gameObject); // a second cover closes the first and drops a2
         Frames(30);
         Assert.Equal(2, OpenCovers);
         Assert.True(covers[0].GetComponent<Collider2D>().enabled);
@@ -556,12 +556,12 @@ public class HOTests : GameTest
         Assert.False(Input(box)); // the box opens after the lid
         Assert.False(Input(coin));
 
-        PlayerClick(lid);
+        Click(lid);
         Assert.True(Input(box));
-        PlayerClick(box);
+        Click(box);
         Assert.True(Input(coin));
-        PlayerClick(bell);
-        PlayerClick(coin);
+        Click(bell);
+        Click(coin);
         Until(() => Won, "the win event");
         Assert.Equal(15, Saved);
         NoErrors();
@@ -610,7 +610,7 @@ public class HOTests : GameTest
         DragTo(panelItem, ribbon.transform.position); // the ribbon takes nothing before the scissors are found
         Assert.Equal(0, Saved);
 
-        PlayerClick(scissors);
+        Click(scissors);
         Until(() => Input(ribbon), "the ribbon ready for the found scissors");
         Assert.Equal(1, Saved);
         DragTo(panelItem, ribbon.transform.position);
@@ -653,7 +653,7 @@ public class HOTests : GameTest
                 new HOStageSwap.HOTaskSwap("a", 2) { TaskGameObject = t[0] }, new HOStageSwap.HOTaskSwap("b", 3) { TaskGameObject = t[1] },
                 new HOStageSwap.HOTaskSwap("c", 1) { TaskGameObject = t[2] } } }) };
         });
-        void Pick(int i) { PlayerClick(t[i]); Frames(30); }
+        void Pick(int i) { Click(t[i]); Frames(30); }
         Assert.Equal(new Vector3(100, 0, 0), t[0].transform.position); // in slot 2 as saved by default
 
         Pick(0);
@@ -703,18 +703,18 @@ public class HOTests : GameTest
                 ("_timerSeconds", 60), ("_firstDeadlineSeconds", 30), ("_firstDeadlineActionList", new List<ActionStep>()), ("_finalDeadlineActionList", new List<ActionStep>()) }) Scenes.Set(timed, f, v);
             return new HOStageBase[] { duel, timed };
         });
-        PlayerClick(decoy);
+        Click(decoy);
         Frames(5);
         Assert.Equal(1, SaverAdapter.GetInt(Ho + "_misses"));
         Assert.False(player.transform.Find("heart2").gameObject.activeSelf);
-        PlayerClick(p1);
+        Click(p1);
         Frames(5);
-        PlayerClick(p2);
+        Click(p2);
         Until(() => Input(knife), "the timed stage");
         Assert.False(enemy.transform.Find("heart5").gameObject.activeSelf); // the symbol hit the enemy
         Frames(70);
         Assert.InRange(SaverAdapter.GetInt(Ho + "_timer"), 58, 60); // the countdown is saved
-        PlayerClick(knife);
+        Click(knife);
         Until(() => Won, "the win event");
         NoErrors();
     }
@@ -740,17 +740,17 @@ public class HOTests : GameTest
         var panel = HOManager.Instance.ItemPanel;
         Assert.True(panel.IsTaskLock("ring")); // in the closed note
 
-        PlayerClick(note.gameObject);
+        Click(note.gameObject);
         Until(() => big.activeSelf && !LockController.Instance.IsLocked, "the big note open");
         Assert.Same(note, HOManager.CurrentOpenedNote);
-        PlayerClick(body);
+        Click(body);
         Until(() => !page1.activeSelf, "the second page");
         Assert.False(panel.IsTaskLock("ring")); // shown on the second page
-        PlayerClick(body); // the last page holds a task: the note stays open and the click is a miss
+        Click(body); // the last page holds a task: the note stays open and the click is a miss
         Frames(30);
         Assert.True(big.activeSelf);
         Assert.True(SaverAdapter.GetBool(Ho + "_missclicked"));
-        PlayerClick(ring);
+        Click(ring);
         Until(() => Won, "the win event");
         Assert.Null(HOManager.CurrentOpenedNote);
         Until(() => !big.activeSelf, "the big note closed");
@@ -778,10 +778,10 @@ public class HOTests : GameTest
         Assert.True(HOManager.Instance.ItemPanel.IsTaskLock("vase"));
         Assert.Equal(new[] { tab2 }, HOManager.CurrentHO.GetHintInfo()); // the hint shows the tab to open
 
-        PlayerClick(tab2);
+        Click(tab2);
         Assert.True(page2.activeSelf);
         Assert.False(HOManager.Instance.ItemPanel.IsTaskLock("vase"));
-        PlayerClick(vase);
+        Click(vase);
         Until(() => Won, "the win event");
         NoErrors();
     }
@@ -842,10 +842,10 @@ public class HOTests : GameTest
         }, more: () => Scenes.Add<DraggableObjectsController>("DraggableObjects"));
         Assert.False(Input(stove)); // the stove waits for the cup and the leaf
 
-        PlayerClick(cup);
+        Click(cup);
         Frames(60);
         Assert.False(cupIcon.enabled);
-        PlayerClick(leaf);
+        Click(leaf);
         Until(() => Input(stove), "the teapot usable");
         Assert.Equal(-125f, slot1.transform.localPosition.y); // the found slot slides down
         DragTo(teapot, stove.transform.position);
@@ -862,7 +862,7 @@ public class HOTests : GameTest
         Until(() => DialogueSystem.DialogueManager.Instance.IsDialogueActive, "the dialogue");
         Assert.Equal(0, Saved);
 
-        PlayerClick(DialogueSystem.DialogueManager.Instance.transform.Find("DialogueView/Skip"));
+        Click(DialogueSystem.DialogueManager.Instance.transform.Find("DialogueView/Skip"));
         Until(() => Won, "the win event");
         Assert.Equal(1, Saved);
         Assert.True(DialogueSystem.DialogueManager.Instance.IsDialogueActiveOrComplete("talk"));

@@ -111,10 +111,10 @@ public partial class InteractivesTests
             Scenes.Set(s, "_stepsDuringScalesMovement", Steps());
         });
         Unlocked(); // the scales settle first
-        PlayerClick(weight); PressAt(new Vector3(0, 150));
+        Click(weight); PressAt(new Vector3(0, 150));
         Assert.Same(home, weight.parent);
         Unlocked();
-        PlayerClick(weight); PressAt(new Vector3(-200, 0));
+        Click(weight); PressAt(new Vector3(-200, 0));
         Assert.Equal("leftSlot", weight.parent.name);
         Assert.Equal(new[] { 1 }, Won(it)["WeightsState"].ToObject<int[]>());
     }
@@ -170,7 +170,7 @@ public partial class InteractivesTests
             Scenes.Set(v, "_wrongAnswerSteps", Steps(Ev(() => wrong++)));
         });
         Frames();
-        foreach (var i in new[] { 0, 1 }) { PlayerClick(blur); Frames(30); PlayerClick(variants[i]); Frames(40); }
+        foreach (var i in new[] { 0, 1 }) { Click(blur); Frames(30); Click(variants[i]); Frames(40); }
         Assert.Equal(1, wrong);
         Assert.Equal("word1", it.transform.Find("field").GetComponent<TextMeshProUGUI>().text);
         Assert.Equal(new[] { 1 }, Won(it)["Variants"].ToObject<int[]>());
@@ -198,7 +198,7 @@ public partial class InteractivesTests
             Scenes.Set(d, "_slots", slots);
         });
         // The puzzle takes the press on an item and the next press drops it.
-        void DragTo(int i, Vector3 to) { PlayerClick(items[i]); PressAt(to); Frames(30); }
+        void DragTo(int i, Vector3 to) { Click(items[i]); PressAt(to); Frames(30); }
         DragTo(0, new Vector3(0, -150));
         Assert.Equal(-150, items[0].transform.position.x, 3);
         DragTo(0, new Vector3(150, -75));
@@ -229,7 +229,7 @@ public partial class InteractivesTests
             Scenes.Set(p, "_puzzlePices", pieces.ToList());
             Scenes.Set(p, "_puzzleSlots", slots.ToList());
         });
-        void DragTo(int i, float y) { PlayerClick(pieces[i]); PressAt(new Vector3(150, y)); Frames(); }
+        void DragTo(int i, float y) { Click(pieces[i]); PressAt(new Vector3(150, y)); Frames(); }
         DragTo(0, 75);
         Assert.Equal(new Vector3(-150, -75), pieces[0].transform.localPosition);
         DragTo(0, -75);
@@ -267,7 +267,7 @@ public partial class InteractivesTests
             Scenes.Set(q, "_interactiveStages", stages.ToList());
             Scenes.Set(q, "_wrongDragSteps", Steps(Ev(() => wrong++)));
         });
-        void DragTo(int i, float x) { PlayerClick(pieces[i]); PressAt(new Vector3(x, 0)); Frames(); }
+        void DragTo(int i, float x) { Click(pieces[i]); PressAt(new Vector3(x, 0)); Frames(); }
         DragTo(0, 0);
         Assert.Equal(1, wrong);
         Assert.Equal(-150, pieces[0].transform.localPosition.x, 3);
@@ -312,7 +312,7 @@ public partial class InteractivesTests
     }
 
     /// <summary>Presses on the card, which the puzzle then moves with the pointer, and presses again over its slot.</summary>
-    static void DragCard(InteractiveDialogueDragDropItem card) { PlayerClick(card); PressAt(card.TargetRect.position); Frames(30); }
+    static void DragCard(InteractiveDialogueDragDropItem card) { Click(card); PressAt(card.TargetRect.position); Frames(30); }
 
     [Fact] // row 209
     public void Dialogue_drag_drop_with_steps_runs_the_turn_steps_then_wins()
@@ -354,7 +354,7 @@ public partial class InteractivesTests
                 ("_winState", zones.Skip(2).ToArray()), ("_topLeftCorner", corner[0]), ("_bottomRightCorner", corner[1]) }) Scenes.Set(w, f, v);
         });
         // A press picks the dot up, it follows the pointer, the next press on it drops it.
-        void Move(int dot, Vector3 to) { PlayerClick(dots[dot]); PointAt(to); Frames(2); PlayerClick(dots[dot]); Frames(60); }
+        void Move(int dot, Vector3 to) { Click(dots[dot]); PointAt(to); Frames(2); Click(dots[dot]); Frames(60); }
         Move(0, new Vector3(0, 200));
         Assert.Equal((Vector2)zones[0].position, (Vector2)dots[0].transform.position);
         Move(0, zones[2].position);
@@ -380,7 +380,7 @@ public partial class InteractivesTests
             }).ToArray());
             Scenes.Set(k, "_items", Enumerable.Range(0, 4).Select(i => Scenes.Obj("skull" + i, t)).ToArray());
         });
-        PlayerClick(pieces[1]); Frames(50);
+        Click(pieces[1]); Frames(50);
         Assert.Equal(180, Mathf.RoundToInt(pieces[1].transform.eulerAngles.z));
         var infos = Won(it)["PieceInfos"];
         Assert.Equal(new[] { 0, 2 }, new[] { (int)infos[0]["CurrentLeftItemId"], (int)infos[0]["CurrentRightItemId"] });
@@ -422,11 +422,11 @@ public partial class InteractivesTests
             Scenes.Set(o, "_swapTurn", swapTurn);
             Scenes.Set(o, "_swapTurnStartSteps", Steps());
         });
-        PlayerClick(clicks[0]); PlayerClick(clicks[1]);
+        Click(clicks[0]); Click(clicks[1]);
         Assert.Equal(1, (int)State(it)["CurrentTurn"]);
         Frames(200);
         Assert.True(swaps[0].gameObject.activeInHierarchy);
-        PlayerClick(swaps[0]); PlayerClick(swaps[1]); Frames(130);
+        Click(swaps[0]); Click(swaps[1]); Frames(130);
         Assert.Equal(100f, swaps[0].transform.position.x, 3);
         Assert.Equal(new[] { 0, 1 }, Won(it)["PlacedClickItemIndexes"].ToObject<int[]>());
     }
@@ -453,7 +453,7 @@ public partial class InteractivesTests
             Scenes.Set(m, "_sliders", sliders);
             Scenes.Set(m, "_movableItems", new[] { item });
         });
-        void Slide(int i, float value) => PlayerDrag(sliders[i], SliderPoint(sliders[i].Slider, value));
+        void Slide(int i, float value) => Drag(sliders[i], SliderPoint(sliders[i].Slider, value));
         Slide(0, 0.47f);
         Assert.Equal(0.5f, sliders[0].Slider.value);
         Assert.Equal(0, Mathf.RoundToInt(dial.eulerAngles.z));
@@ -486,21 +486,21 @@ public partial class InteractivesTests
             Scenes.Set(f, "_positions", positions);
             Scenes.Set(f, "_wrongClickSteps", Steps(Ev(() => wrong++)));
         });
-        PlayerClick(items[0]); PlayerClick(positions[2]);
+        Click(items[0]); Click(positions[2]);
         GoTo("rm_hall");
         GoTo(BootScene.FirstSceneStandartLevel);
         var it = UnityEngine.Object.FindObjectOfType<InteractiveRequiredFlask>(true);
         it.gameObject.SetActive(true); Frames();
         Assert.False(items[0].gameObject.activeSelf);
         // The filled position refuses the next flask (it stays picked); an empty one takes it, here as a wrong choice.
-        PlayerClick(items[1]); PlayerClick(positions[2]);
+        Click(items[1]); Click(positions[2]);
         Assert.Equal(0, wrong);
         Assert.True(items[1].transform.Find("focus").gameObject.activeSelf);
-        PlayerClick(positions[1]);
+        Click(positions[1]);
         Assert.Equal(1, wrong);
-        PlayerClick(items[1]);
+        Click(items[1]);
         Assert.True(items[1].transform.Find("focus").gameObject.activeSelf);
-        PlayerClick(positions[0]); PlayerClick(items[2]); PlayerClick(positions[1]);
+        Click(positions[0]); Click(items[2]); Click(positions[1]);
         Assert.Equal(new[] { 0, 1, 2 }, Won(it)["SetGroupsIndices"].ToObject<int[]>());
     }
 
@@ -538,15 +538,15 @@ public partial class InteractivesTests
         activator.SetActive(true); // the location's event that arms the lens
         Frames();
         Assert.False(activator.activeSelf);
-        PlayerClick(lens);
+        Click(lens);
         Until(() => it.gameObject.activeSelf && !InterfaceController.Instance.IsPanelActive("inventoryPanel"), "the lens puzzle opening, the inventory put away");
         Assert.Same(it, PlayerInfo.Instance.ActiveInteractive);
         Unlocked();
-        PlayerClick(buttons[0]);
+        Click(buttons[0]);
         Assert.False(SaverAdapter.HasKey(it.name));
-        PlayerClick(buttons[1]);
+        Click(buttons[1]);
         Assert.Equal(1, SaverAdapter.GetInt(it.name));
-        PlayerClick(buttons[0]);
+        Click(buttons[0]);
         Won(it, false);
         Assert.Equal(2, SaverAdapter.GetInt(it.name));
         Until(() => !it.gameObject.activeSelf, "the lens closing");
@@ -593,7 +593,7 @@ public partial class InteractivesTests
                 ("_focusImageTriggered", Scenes.Obj("focused", t, false)), ("_startObject", start.gameObject), ("_winSpineAnim", Scenes.Obj("winAnim", t)) }) Scenes.Set(c, n, v);
         });
         Frames();
-        PlayerClick(InterfaceController.Instance.transform.Find("camera")); // the boot scene's camera button
+        Click(InterfaceController.Instance.transform.Find("camera")); // the boot scene's camera button
         Assert.True(target.activeSelf);
         Press();
         Assert.False(_win.activeSelf);
@@ -625,7 +625,7 @@ public partial class InteractivesTests
                 Scenes.Set(c, n, v);
         });
         Frames();
-        PlayerClick(button);
+        Click(button);
         Assert.True(target.activeSelf);
         Press(); Frames(30);
         Assert.False(_win.activeSelf);

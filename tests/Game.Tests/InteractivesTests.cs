@@ -138,7 +138,7 @@ public partial class InteractivesTests : GameTest
     {
         Engine.PointerPressed = true;
         Frames();
-        PlayerUp();
+        Up();
     }
 
     /// <summary>T on a new object under parent at the world point (x, y), out of the canvas's plane.</summary>
@@ -187,8 +187,8 @@ public partial class InteractivesTests : GameTest
     /// <summary>Clicks a, then b, and waits for the swap (which locks input) to end.</summary>
     static void Swap(GameObject a, GameObject b)
     {
-        PlayerClick(a);
-        PlayerClick(b);
+        Click(a);
+        Click(b);
         Unlocked();
     }
 
@@ -211,11 +211,11 @@ public partial class InteractivesTests : GameTest
             Scenes.Set(b, "_wrongClickSteps", Steps(Ev(() => wrong++)));
         }, "{\"NextObjectIndexToClick\":1}");
         Assert.False(objs[0].GetComponent<Image>().raycastTarget);
-        PlayerClick(objs[2]);
+        Click(objs[2]);
         Frames(2);
         Assert.Equal(1, wrong);
         Assert.Equal(1, (int)State(it)["NextObjectIndexToClick"]);
-        PlayerClick(objs[1]); Frames(2); PlayerClick(objs[2]);
+        Click(objs[1]); Frames(2); Click(objs[2]);
         Assert.Equal(3, (int)Won(it)["NextObjectIndexToClick"]);
     }
 
@@ -236,10 +236,10 @@ public partial class InteractivesTests : GameTest
             Scenes.Set(p, "_allObjectsToClick", keys);
             Scenes.Set(p, "_winObjectsToClick", new[] { keys[2], keys[0] });
         });
-        PlayerClick(keys[2]); Frames(2); PlayerClick(keys[2]); Frames(2);
+        Click(keys[2]); Frames(2); Click(keys[2]); Frames(2);
         Assert.Equal(1, wrong);
         Assert.Equal(0, (int)State(it)["NextObjectIndexToClick"]);
-        PlayerClick(keys[2]); Frames(2); PlayerClick(keys[0]);
+        Click(keys[2]); Frames(2); Click(keys[0]);
         Assert.Equal(2, (int)Won(it)["NextObjectIndexToClick"]);
         Assert.False(keys[1].GetComponent<Image>().raycastTarget);
     }
@@ -261,12 +261,12 @@ public partial class InteractivesTests : GameTest
             Scenes.Set(q, "_objectsToClick", numbers.ToList());
             Scenes.Set(q, "_wrongClickSteps", Steps(Ev(() => wrong++)));
         });
-        PlayerClick(numbers[0]);
+        Click(numbers[0]);
         Assert.False(numbers[0].activeSelf);
-        PlayerClick(numbers[2]);
+        Click(numbers[2]);
         Assert.Equal(1, wrong);
         Assert.True(numbers[0].activeSelf);
-        foreach (var n in numbers) PlayerClick(n);
+        foreach (var n in numbers) Click(n);
         Won(it, false);
     }
 
@@ -295,11 +295,11 @@ public partial class InteractivesTests : GameTest
         PointAt(points[1].transform.position); // over the puzzle: its cursor replaces the system one
         Frames();
         Assert.False(Cursor.visible);
-        PlayerClick(points[1]);
+        Click(points[1]);
         Assert.Equal(1, wrong);
-        PlayerClick(points[0]);
+        Click(points[0]);
         Assert.False(points[0].gameObject.activeSelf);
-        PlayerClick(points[1]);
+        Click(points[1]);
         Won(it, false);
         Assert.True(Cursor.visible);
     }
@@ -317,11 +317,11 @@ public partial class InteractivesTests : GameTest
             Scenes.Set(c, "_isResettable", true);
             Scenes.Set(c, "_stepsOnWrongClick", Steps(Ev(() => wrong++)));
         });
-        PlayerClick(h[0]); Frames(2);
-        PlayerClick(h[0]); Frames(2);
+        Click(h[0]); Frames(2);
+        Click(h[0]); Frames(2);
         Assert.Equal(1, wrong);
         Assert.Equal(0, (int)State(it)["CurrentId"]);
-        PlayerClick(h[0]); Frames(2); PlayerClick(h[1]);
+        Click(h[0]); Frames(2); Click(h[1]);
         Assert.Equal(new[] { true, true }, Won(it)["IsClicked"].ToObject<bool[]>());
     }
 
@@ -346,12 +346,12 @@ public partial class InteractivesTests : GameTest
             Scenes.Set(g, "_wrongClickSteps", Steps());
         });
         Assert.True(objs[0].gameObject.activeSelf && !objs[2].gameObject.activeSelf);
-        PlayerClick(objs[1]);
+        Click(objs[1]);
         Assert.False(objs[1].transform.Find("n").gameObject.activeSelf);
         Assert.Equal(0, (int)State(it)["CurrentTurn"]);
-        PlayerClick(objs[0]); Frames(40);
+        Click(objs[0]); Frames(40);
         Assert.True(objs[2].gameObject.activeSelf && !objs[0].gameObject.activeSelf);
-        PlayerClick(objs[3]);
+        Click(objs[3]);
         Assert.Equal(2, (int)Won(it)["CurrentTurn"]);
     }
 
@@ -370,7 +370,7 @@ public partial class InteractivesTests : GameTest
             Scenes.Set(c, "_rightOrder", new[] { 1, 2 });
             Scenes.Set(c, "_defaultOrder", new[] { 0, 0 });
         });
-        foreach (var w in new[] { 0, 1, 1 }) { PlayerClick(wheels[w]); Frames(30); }
+        foreach (var w in new[] { 0, 1, 1 }) { Click(wheels[w]); Frames(30); }
         Assert.True(wheels[1].GetChild(2).gameObject.activeSelf && !wheels[1].GetChild(0).gameObject.activeSelf);
         Assert.Equal(new[] { 1, 2 }, Won(it)["Positions"].ToObject<int[]>());
     }
@@ -385,7 +385,7 @@ public partial class InteractivesTests : GameTest
                 StatesGameObject = Enumerable.Range(0, 3).Select(j => Ui<Image>("state" + j, zones[i].transform).gameObject).ToArray(), WinValue = i + 1 }).ToList());
         });
         Assert.Equal(0f, zones[1].transform.GetChild(1).GetComponent<Image>().color.a);
-        foreach (var z in new[] { 0, 1, 1 }) { PlayerClick(zones[z]); Frames(20); }
+        foreach (var z in new[] { 0, 1, 1 }) { Click(zones[z]); Frames(20); }
         Assert.Equal(1f, zones[1].transform.GetChild(2).GetComponent<Image>().color.a);
         Won(it, false);
     }
@@ -408,7 +408,7 @@ public partial class InteractivesTests : GameTest
             Scenes.Set(c, "_rotationAngle", 90);
             Scenes.Set(c, "_isCorrectAngleBlocked", true);
         });
-        foreach (var i in new[] { 0, 0, 1, 1 }) { PlayerClick(tiles[i]); Frames(30); }
+        foreach (var i in new[] { 0, 0, 1, 1 }) { Click(tiles[i]); Frames(30); }
         Assert.Equal(90, Mathf.RoundToInt(tiles[0].transform.eulerAngles.z));
         Assert.Equal(new[] { 90, 180 }, Won(it)["CurrentAngles"].ToObject<int[]>());
     }
@@ -430,10 +430,10 @@ public partial class InteractivesTests : GameTest
             Scenes.Set(b, "_stickRoot", stick = Scenes.Obj("stick", t).transform);
             Scenes.Set(b, "_stickAngles", new List<float> { 0, 30, 60 });
         });
-        foreach (var e in new[] { 1, 1 }) { PlayerClick(elements[e]); Frames(40); }
+        foreach (var e in new[] { 1, 1 }) { Click(elements[e]); Frames(40); }
         Assert.True(elements[1].IsInRightPosition && elements[1].GetComponent<Image>().raycastTarget);
         Assert.Equal(0, Mathf.RoundToInt(stick.localEulerAngles.z));
-        PlayerClick(elements[0]);
+        Click(elements[0]);
         Assert.Equal(new[] { 90, 180 }, Won(it)["ElementStates"].ToObject<int[]>());
         Assert.Equal(60, Mathf.RoundToInt(stick.localEulerAngles.z));
         Assert.False(elements[1].GetComponent<Image>().raycastTarget);
@@ -454,9 +454,9 @@ public partial class InteractivesTests : GameTest
             s._defaultOrder = new[] { tiles[1], tiles[2], tiles[0] };
         });
         Assert.Equal(150, tiles[0].transform.localPosition.x, 3);
-        PlayerClick(tiles[0]); PlayerClick(tiles[0]); Frames(40);
+        Click(tiles[0]); Click(tiles[0]); Frames(40);
         Assert.Equal(new[] { 2, 0, 1 }, State(it)["ObjectsState"].ToObject<int[]>());
-        foreach (var (a, b) in new[] { (0, 1), (1, 2) }) { PlayerClick(tiles[a]); PlayerClick(tiles[b]); Frames(40); }
+        foreach (var (a, b) in new[] { (0, 1), (1, 2) }) { Click(tiles[a]); Click(tiles[b]); Frames(40); }
         Assert.Equal(0, tiles[1].transform.localPosition.x, 3);
         Assert.Equal(new[] { 0, 1, 2 }, Won(it)["ObjectsState"].ToObject<int[]>());
     }
@@ -477,9 +477,9 @@ public partial class InteractivesTests : GameTest
             }
             Scenes.Set(w, "_activeObjects", items.ToList());
         });
-        PlayerClick(items[0]); PlayerClick(items[0]); Frames(10);
+        Click(items[0]); Click(items[0]); Frames(10);
         Assert.False(_win.activeSelf);
-        PlayerClick(items[0]); PlayerClick(items[1]); Frames(30);
+        Click(items[0]); Click(items[1]); Frames(30);
         Assert.Equal(100f, items[0].transform.position.x);
         Won(it, false);
     }
@@ -489,9 +489,9 @@ public partial class InteractivesTests : GameTest
     {
         GameObject[] tiles = null;
         var it = Play<InteractiveBasicSwapper>((b, t) => tiles = OrderTiles(b, t, new[] { 1, 0, 2 }, 2, b.OnClickObject));
-        PlayerClick(tiles[0]);
+        Click(tiles[0]);
         Assert.True(tiles[0].transform.GetChild(1).gameObject.activeSelf);
-        PlayerClick(tiles[1]);
+        Click(tiles[1]);
         Unlocked();
         Assert.Equal(SlotX(0, 3), tiles[0].transform.position.x);
         Won(it, false);
@@ -549,7 +549,7 @@ public partial class InteractivesTests : GameTest
                 Scenes.Set(a, n, v);
         });
         Assert.Equal(1f, items[0].VisibleByState[1].alpha);
-        PlayerClick(buttons[1]); PlayerClick(buttons[0]);
+        Click(buttons[1]); Click(buttons[0]);
         Assert.Equal(new[] { 0, 1 }, Won(it)["StatePositions"].ToObject<int[]>());
         Assert.Equal(1f, items[0].VisibleByState[0].alpha);
     }
@@ -577,10 +577,10 @@ public partial class InteractivesTests : GameTest
             Scenes.Set(c, "_intersectionDot", Scenes.Add<CanvasGroup>("dot", t));
             Scenes.Set(c, "_winPairsIndexes", new[] { 0, 1 });
         });
-        PlayerClick(pairs[0].Part_1); PlayerClick(pairs[1].Part_2); Frames(40);
+        Click(pairs[0].Part_1); Click(pairs[1].Part_2); Frames(40);
         Assert.Equal(new[] { 0, 0 }, State(it)["PairsState"].ToObject<int[]>());
-        PlayerClick(pairs[1].Part_1); Frames(40);
-        PlayerClick(pairs[0].Part_2); PlayerClick(pairs[0].Part_1); Frames(40);
+        Click(pairs[1].Part_1); Frames(40);
+        Click(pairs[0].Part_2); Click(pairs[0].Part_1); Frames(40);
         Assert.Equal(1f, pairs[0].Line.fillAmount);
         Assert.Equal(new[] { 1, 1 }, Won(it)["PairsState"].ToObject<int[]>());
     }

@@ -82,11 +82,11 @@ public class MetaGameTests : MetaTest
         ShopLots();
         Shop.PlayerCurrencyController.Instance.Count = coins;
         GoToHub("ShopScreen");
-        PlayerClick(Wallpapers);
+        Click(Wallpapers);
         var lot = ShopRoot.transform.parent.GetComponentsInChildren<Shop.ShopScreenLotView>().Single(v => v.LotId == "wp1");
-        PlayerClick(lot.transform.Find("Buy").gameObject);
+        Click(lot.transform.Find("Buy").gameObject);
         Frames(40);
-        PlayerClick(ShopMessage.transform.Find("Yes").gameObject);
+        Click(ShopMessage.transform.Find("Yes").gameObject);
         Frames(40);
     }
 
@@ -98,7 +98,7 @@ public class MetaGameTests : MetaTest
     {
         Boot(TrophyScene);
         var slot = Object.FindObjectOfType<AchievementsViewController>().Slots[0].gameObject;
-        PlayerClick(Trophy);
+        Click(Trophy);
         Frames(5);
         Assert.Equal(1, SaverAdapter.CommonPlayerGetInt("Achievement_" + (int)ACHIEVEMENTTYPE.NOMISSCLICKHO));
         Assert.True(slot.activeSelf);
@@ -111,13 +111,13 @@ public class MetaGameTests : MetaTest
     {
         Boot(TrophyScene);
         var tutorials = InterfaceController.Instance.Tutorials;
-        PlayerClick(Trophy);
+        Click(Trophy);
         TutorialController shown = null;
         Until(() => (shown = tutorials.GetComponentInChildren<TutorialController>()) != null, "the tutorial");
         Assert.Single(tutorials.GetComponentsInChildren<TutorialController>());
         Assert.Equal("AchievementsTutorial(Clone)", shown.name);
         Assert.True(shown.GetComponent<CanvasGroup>().alpha < 0.5f, "still fading in"); // it fades in over a second
-        PlayerClick(shown); // pressed while it fades in
+        Click(shown); // pressed while it fades in
         Frames(60);
         Assert.Equal(1 << tutorials.Container.Data.FindIndex(t => t.name == "AchievementsTutorial"), SaverAdapter.GetInt("SeenTutorials", 0, PlayerInfo.LevelMode.standart));
         Assert.True(tutorials.IsTutorialRead("AchievementsTutorial"));
@@ -142,10 +142,10 @@ public class MetaGameTests : MetaTest
             c.CollectibleData = ScriptableObject.CreateInstance<CollectibleData>();
             return c;
         }).ToArray());
-        PlayerClick(found[1]);
+        Click(found[1]);
         Assert.Equal("[0,1]", SaverAdapter.CommonPlayerGetString("Collectibles"));
         Assert.False(SaverAdapter.CommonPlayerHasKey("Achievement_" + (int)ACHIEVEMENTTYPE.COMPLETE_GAME_COLLECTIBLES));
-        PlayerClick(found[0]);
+        Click(found[0]);
         Frames(5);
         Assert.Equal("[1,1]", SaverAdapter.CommonPlayerGetString("Collectibles"));
         Assert.Equal(1, SaverAdapter.CommonPlayerGetInt("Achievement_" + (int)ACHIEVEMENTTYPE.COMPLETE_GAME_COLLECTIBLES));
@@ -185,9 +185,9 @@ public class MetaGameTests : MetaTest
         ShopLots();
         GoToHub("ShopScreen");
         Frames();
-        PlayerClick(FreeLot.transform.Find("Download").gameObject);
+        Click(FreeLot.transform.Find("Download").gameObject);
         Frames(40);
-        PlayerClick(ShopMessage.transform.Find("Yes").gameObject);
+        Click(ShopMessage.transform.Find("Yes").gameObject);
         Frames(40);
         var file = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), Application.productName, "Free.png");
         Assert.StartsWith(Home, file);
@@ -224,13 +224,13 @@ public class MetaGameTests : MetaTest
         ShopLots();
         SaverAdapter.SetBool("rm_office_camera_interactive", true); // the camera interactive photographed the office
         GoToHub("Office");
-        PlayerClick(albumButton);
+        Click(albumButton);
         Frames();
         Assert.False(album.transform.Find("Left").gameObject.activeSelf);
         Assert.True(album.transform.Find("Right").gameObject.activeSelf);
         Assert.True(TimeManager.Pause);
-        PlayerClick(back);
-        PlayerClick(shopButton);
+        Click(back);
+        Click(shopButton);
         Until(() => BootScene.CurrentSceneName == "ShopScreen" && !BootScene.IsLoadingInProgress, "the shop scene");
         Assert.Equal(BootScene.FirstSceneStandartLevel, PlayerInfo.Instance.GetCurrentScene());
         Assert.NotNull(Object.FindObjectOfType<Shop.ShopScreen>());
@@ -254,13 +254,13 @@ public class MetaGameTests : MetaTest
             Scenes.Set(location, "_areaEvents", new List<GameObject> { box });
         });
         var button = InterfaceController.Instance.GetButton("hint");
-        PlayerClick(button);
+        Click(button);
         Frames(2);
         var highlight = box.GetComponentInChildren<HintAnimationController>();
         Assert.Equal("clk_box", highlight.TargetName);
         Assert.Equal(0f, SaverAdapter.CommonPlayerGetFloat("_hintPercent", -1));
 
-        PlayerClick(button); // not recharged yet: the charging window instead of a second hint
+        Click(button); // not recharged yet: the charging window instead of a second hint
         Frames(2);
         Assert.True(InterfaceController.Instance.SkipHintChargingWindow.gameObject.activeSelf);
         Assert.Single(box.GetComponentsInChildren<HintAnimationController>());
@@ -281,7 +281,7 @@ public class MetaGameTests : MetaTest
         });
         var clicks = 0;
         eye.OnEyeButtonClick += () => clicks++;
-        PlayerClick(eye._openBtn);
+        Click(eye._openBtn);
         Assert.Equal(1, clicks);
         eye.ChangeBtnState(false);
         Assert.True(eye.transform.Find("Closed").gameObject.activeSelf);
@@ -320,9 +320,9 @@ public class MetaGameTests : MetaTest
         TutorialsOff();
         GoTo(ho);
         Unlocked();
-        PlayerClick(empty);
+        Click(empty);
         Assert.Equal(1, SaverAdapter.GetInt(ho + "_missclickcount"));
-        PlayerClick(item);
+        Click(item);
         Until(() => PlayerInfo.Instance.IsEventDone(ho, "win_" + ho), "the HO win");
         Assert.Equal(2, Shop.PlayerCurrencyController.Instance.Count);
         Assert.Contains("\"Count\":2", SaverAdapter.CommonPlayerGetString("Player_currency"));

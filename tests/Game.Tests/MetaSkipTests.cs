@@ -21,14 +21,14 @@ public class MetaSkipTests : MgTest
             Scenes.Set(stage, "_wrongClicks", Enumerable.Range(0, 3).Select(_ => new MmgClicksInTheRightOrderStage.WrongClick { ActionSteps = new() }).ToArray());
         });
         Assert.False(SkipHintTimerManager.IsSkipLoaded());
-        PlayerClick(MgSkip);
+        Click(MgSkip);
         Frames(5);
         Assert.True(InterfaceController.Instance.SkipHintChargingWindow.gameObject.activeSelf, "the charging window instead of a skip");
         Assert.False(PlayerInfo.Instance.IsEventDone(Name, "win_" + Name));
 
         Until(SkipHintTimerManager.IsSkipLoaded, "the skip charge", 20000);
         Assert.Equal(100f, SaverAdapter.CommonPlayerGetFloat("_skipPercent"));
-        PlayerClick(MgSkip);
+        Click(MgSkip);
         AssertWon(Name);
         Assert.Equal(0f, SaverAdapter.CommonPlayerGetFloat("_skipPercent", -1));
         NoErrors();

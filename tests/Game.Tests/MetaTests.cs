@@ -229,9 +229,9 @@ public abstract class MetaTest : GameTest, System.IDisposable
     protected static void ToMenu()
     {
         FindOptions();
-        PlayerClick(InterfaceController.Instance.GetButton("SettingsButton"));
+        Click(InterfaceController.Instance.GetButton("SettingsButton"));
         Frames(20);
-        PlayerClick(O.Script.transform.Find("OptionsRoot/Menu").gameObject);
+        Click(O.Script.transform.Find("OptionsRoot/Menu").gameObject);
         Until(() => BootScene.CurrentSceneName == "MainMenu" && !BootScene.IsLoadingInProgress, "the main menu");
         Frames(30);
     }
@@ -254,8 +254,8 @@ public abstract class MetaTest : GameTest, System.IDisposable
         SaverAdapter.CommonSave();
         File.WriteAllText(Path.Combine(SaveFileController.GetSaveFolder(), "save1.json"), save);
         ToMenu();
-        PlayerClick(M.ChangePlayer);
-        PlayerClick(M.Slots[1]);
+        Click(M.ChangePlayer);
+        Click(M.Slots[1]);
         Frames(30);
     }
 
@@ -271,11 +271,11 @@ public class MetaTests : MetaTest
     public void MainMenu_quit_asks_then_quits()
     {
         BootToMenu();
-        PlayerClick(M.Quit);
+        Click(M.Quit);
         Frames(30);
         Assert.True(M.MessageWindow.gameObject.activeSelf);
         Assert.False(Engine.QuitRequested);
-        PlayerClick(M.MessageWindow.transform.Find("Yes").gameObject);
+        Click(M.MessageWindow.transform.Find("Yes").gameObject);
         Assert.True(Engine.QuitRequested);
         NoErrors();
     }
@@ -285,10 +285,10 @@ public class MetaTests : MetaTest
     public void Profiles_new_player_in_empty_slot_becomes_current()
     {
         BootToMenu();
-        PlayerClick(M.ChangePlayer);
-        PlayerClick(M.Slots[2]);
+        Click(M.ChangePlayer);
+        Click(M.Slots[2]);
         M.NameInput.text = "Anna";
-        PlayerClick(M.NameOk);
+        Click(M.NameOk);
         Frames(30);
         var common = Common();
         Assert.Equal("Anna", common["saveSlot2"]);
@@ -301,10 +301,10 @@ public class MetaTests : MetaTest
     public void Profiles_empty_name_is_refused()
     {
         BootToMenu();
-        PlayerClick(M.ChangePlayer);
-        PlayerClick(M.Slots[1]);
+        Click(M.ChangePlayer);
+        Click(M.Slots[1]);
         M.NameInput.text = "";
-        PlayerClick(M.NameOk);
+        Click(M.NameOk);
         Frames(30);
         Assert.True(M.MessageWindow.gameObject.activeSelf);
         Assert.False(SaverAdapter.CommonHasKey("saveSlot1"));
@@ -318,11 +318,11 @@ public class MetaTests : MetaTest
     {
         BootToMenu();
         Assert.True(SaverAdapter.HasKey(PlayerInfo.Instance.CurrentSceneKey, PlayerInfo.LevelMode.standart));
-        PlayerClick(M.Play);
+        Click(M.Play);
         Frames(30);
         Assert.True(M.PlayChoice.gameObject.activeSelf);
-        PlayerClick(M.ResetStandard);
-        PlayerClick(M.Yes);
+        Click(M.ResetStandard);
+        Click(M.Yes);
         Frames(30);
         Assert.False(SaverAdapter.HasKey(PlayerInfo.Instance.CurrentSceneKey, PlayerInfo.LevelMode.standart));
         Assert.True(O.ModeOk.gameObject.activeInHierarchy); // the new game starts with the difficulty choice
@@ -335,9 +335,9 @@ public class MetaTests : MetaTest
         Boot(null, ("MainMenu", BuildMenu), ("rm_street", _ => { }));
         GoTo("rm_street");
         ToMenu();
-        PlayerClick(M.Play);
+        Click(M.Play);
         Frames(30);
-        PlayerClick(M.ContinueStandard);
+        Click(M.ContinueStandard);
         Until(() => BootScene.LoadedScenes.Last() == "rm_street" && BootScene.Reached(), "the saved scene through the boot scene");
         Assert.Contains(BootScene.Name, BootScene.LoadedScenes.SkipWhile(s => s != "MainMenu"));
         NoErrors();
@@ -354,7 +354,7 @@ public class MetaTests : MetaTest
         // The queue may first show the start-up "no sound device" message (a machine without playback devices).
         for (var i = 0; i < 2 && PlayerInfo.Instance.PlayerName != "Bob"; i++)
         {
-            PlayerClick(queue.transform.Find("Ok").gameObject);
+            Click(queue.transform.Find("Ok").gameObject);
             Frames(30);
         }
         Assert.Equal(1, SaverAdapter.CommonGetInt("currentPlayer"));
@@ -383,7 +383,7 @@ public class MetaTests : MetaTest
         Fixture(Path.Combine(System.AppContext.BaseDirectory, "Resources", "Localization", "Menu.json"), "{\"Quit question\":\"Quit?\"}");
         Fixture("string.xml", "<strings><table name=\"Menu\"><key><id>Quit question</id><text>Leave the case?</text></key></table></strings>");
         BootToMenu();
-        PlayerClick(M.Quit);
+        Click(M.Quit);
         Assert.Equal("Leave the case?", M.MessageWindow.transform.Find("Text").GetComponent<TMP_Text>().text);
         Assert.Equal("NOT FOUND!", LocalizationController.GetLocalizedString("Menu", "no such key"));
         NoErrors();
@@ -394,12 +394,12 @@ public class MetaTests : MetaTest
     public void Options_volume_and_widescreen_saved_on_ok_and_alt_enter_leaves_full_screen()
     {
         BootToMenu();
-        PlayerClick(M.Options);
+        Click(M.Options);
         Frames(30);
         Assert.True(TimeManager.Pause);
-        PlayerDrag(O.Music, SliderPoint(O.Music, 80));
-        PlayerClick(O.WideScreen);
-        PlayerClick(O.Ok);
+        Drag(O.Music, SliderPoint(O.Music, 80));
+        Click(O.WideScreen);
+        Click(O.Ok);
         Frames(30);
         Assert.False(O.Script.gameObject.activeSelf);
         var common = Common();
@@ -418,14 +418,14 @@ public class MetaTests : MetaTest
     public void GameMode_custom_mode_saved_with_its_options()
     {
         BootToMenu();
-        PlayerClick(M.Options);
-        PlayerClick(O.GameMode);
-        PlayerClick(O.Modes[3]);
+        Click(M.Options);
+        Click(O.GameMode);
+        Click(O.Modes[3]);
         Assert.True(O.CustomOk.gameObject.activeInHierarchy);
-        PlayerClick(O.CustomToggles[6]); // hint off
-        PlayerDrag(O.CustomSliders[0], SliderPoint(O.CustomSliders[0], 1)); // hint recharge 90 s
-        PlayerClick(O.CustomOk);
-        PlayerClick(O.ModeOk);
+        Click(O.CustomToggles[6]); // hint off
+        Drag(O.CustomSliders[0], SliderPoint(O.CustomSliders[0], 1)); // hint recharge 90 s
+        Click(O.CustomOk);
+        Click(O.ModeOk);
         Frames(30);
         Assert.Equal(3, SaverAdapter.CommonPlayerGetInt("gamemode"));
         Assert.Equal(0xFF & ~(1 << 6), SaverAdapter.CommonPlayerGetInt("boolOptions"));
@@ -439,9 +439,9 @@ public class MetaTests : MetaTest
     public void StrategyGuide_headline_and_next_page_are_saved()
     {
         BootToMenu();
-        PlayerClick(M.Guide);
-        PlayerClick(M.GuideHeadline);
-        PlayerClick(M.GuideNext);
+        Click(M.Guide);
+        Click(M.GuideHeadline);
+        Click(M.GuideNext);
         Assert.Equal(1, SaverAdapter.CommonPlayerGetInt("strategy_guide_page", -1));
         Assert.True(M.GuideController.SetChapters[0].Pages[1].gameObject.activeSelf);
         NoErrors();
@@ -452,10 +452,10 @@ public class MetaTests : MetaTest
     public void MoreGames_open_and_play_opens_store_url()
     {
         BootToMenu();
-        PlayerClick(M.MoreGames);
+        Click(M.MoreGames);
         Frames(60);
         Assert.True(M.MoreGamesController.transform.Find("Screen").gameObject.activeSelf);
-        PlayerClick(M.MoreGamesPlay);
+        Click(M.MoreGamesPlay);
         Assert.Equal(new[] { "https://store.example/game1_ceEditionURLWindows" }, Engine.OpenedUrls);
         NoErrors();
     }

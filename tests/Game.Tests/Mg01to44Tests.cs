@@ -27,7 +27,7 @@ public partial class Mg01to44Tests : MgTest
     /// <summary>A lazy drag as the player makes it: a click on the piece picks it up, the pointer moves over the zone, a press drops it.</summary>
     static void DropOn(Component piece, Component zone)
     {
-        PlayerClick(piece);
+        Click(piece);
         PointAt(zone.transform.position);
         Frames(3);
         Press();
@@ -87,15 +87,15 @@ public partial class Mg01to44Tests : MgTest
                 ("_tileHighlightersGroup", highlights), ("_tileHighlighters", Many<Image>(highlights, "Highlight", 4)));
         });
         Unlocked();
-        PlayerClick(item);
+        Click(item);
         Until(() => SavedState(name).CurrentStageIndex == 1, "the route stage");
         Unlocked();
-        PlayerClick(tiles[3]);   // down instead of right, onto the border: the route restarts
+        Click(tiles[3]);   // down instead of right, onto the border: the route restarts
         Until(() => StageJson(name, 1).Contains("\"Steps\":[]"), "the route restart");
         Unlocked();
-        PlayerClick(tiles[1]);
+        Click(tiles[1]);
         Unlocked();
-        PlayerClick(tiles[2]);
+        Click(tiles[2]);
         AssertWon(name);
         NoErrors();
     }
@@ -119,12 +119,12 @@ public partial class Mg01to44Tests : MgTest
                 ("_layers", new[] { new MG.Aliveanddead.Layer { DistanceToMove = 100, Tiles = new[] { t } } }));
         });
         Unlocked();
-        PlayerClick(tile);   // the centre does not face it yet: the tile comes back
+        Click(tile);   // the centre does not face it yet: the tile comes back
         Unlocked();
         Assert.Contains("\"Layers\":[[]]", StageJson(name));
-        PlayerClick(rotate);
+        Click(rotate);
         Unlocked();
-        PlayerClick(tile);
+        Click(tile);
         AssertWon(name);
         NoErrors();
     }
@@ -151,7 +151,7 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_dragObjectApplymakeups", new List<MG.Applymakeup.DragObjectApplymakeup> { brush }), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
         Unlocked();
-        PlayerClick(handle);   // the menu slides out
+        Click(handle);   // the menu slides out
         Unlocked();
         Assert.Equal(100f, brush.transform.localPosition.x, 3);
         DropOn(brush, cheek);
@@ -183,7 +183,7 @@ public partial class Mg01to44Tests : MgTest
         Until(() => black.alpha > 0.9f, "the restart");
         Until(() => black.alpha == 0, "the restarted run");
         Unlocked();
-        PlayerClick(right);
+        Click(right);
         AssertWon(name);
         NoErrors();
     }
@@ -217,7 +217,7 @@ public partial class Mg01to44Tests : MgTest
         Until(() =>
         {
             foreach (var c in circles.GetComponentsInChildren<MG.Ardentfight.MgArdentfightCircle>())
-                if (c != null && c.name.StartsWith("Bad") && !LockController.Instance.IsLocked) PlayerClick(c);
+                if (c != null && c.name.StartsWith("Bad") && !LockController.Instance.IsLocked) Click(c);
             return Won(name);
         }, "the win, tapping every bad circle", 6000);
         AssertWon(name);
@@ -247,9 +247,9 @@ public partial class Mg01to44Tests : MgTest
                 ("_positions", Enumerable.Range(0, 2).Select(i => new MG.Authordream.MmgAuthordreamStage.Position { Waypoints = Many<Transform>(stage, "Way" + i, 1) }).ToArray()));
         });
         Unlocked();
-        PlayerClick(buttons[0]);
+        Click(buttons[0]);
         Unlocked();
-        PlayerClick(buttons[1]);
+        Click(buttons[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -277,11 +277,11 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("Wires", wires.ToList()), ("canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
         Unlocked();
-        PlayerClick(zones[0]);
+        Click(zones[0]);
         Wait(0.3f);
         Assert.False(zones[0].transform.parent.gameObject.activeSelf, "the cut wire is gone");
         Unlocked();
-        PlayerClick(zones[1]);
+        Click(zones[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -312,10 +312,10 @@ public partial class Mg01to44Tests : MgTest
                 ("_enemies", new[] { new MG.Basementlabyrinth.Enemy { EnemyColliders = new List<Collider2D> { enemy }, SpineAnimator = Piece<Spine.Unity.SkeletonGraphic>(enemy, "Spine"), ClipName = "walk" } }));
         });
         Unlocked();
-        PlayerClick(down);   // onto the enemy: the maze restarts
+        Click(down);   // onto the enemy: the maze restarts
         Until(() => StageJson(name).Contains("\"CharPos\":[0,1]"), "the move onto the enemy");
         Until(() => StageJson(name).Contains("\"CharPos\":[0,0]"), "the restart");
-        foreach (var _ in Enumerable.Range(0, 3)) { Unlocked(); PlayerClick(right); }   // the key on the way opens the door
+        foreach (var _ in Enumerable.Range(0, 3)) { Unlocked(); Click(right); }   // the key on the way opens the door
         AssertWon(name);
         NoErrors();
     }
@@ -343,9 +343,9 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_fullCircleTime", 4f), ("_laps", new[] { lap }));
         });
         Unlocked();
-        PlayerDown(tile);   // pressed on the ghost, released (the click) as the rings meet
+        Down(tile);   // pressed on the ghost, released (the click) as the rings meet
         Until(() => Mathf.Abs(Mathf.DeltaAngle(inner.localEulerAngles.z, outer.localEulerAngles.z)) < 5, "the rings meeting");
-        PlayerUp();
+        Up();
         AssertWon(name);
         NoErrors();
     }
@@ -374,9 +374,9 @@ public partial class Mg01to44Tests : MgTest
         void PlayerMove(int from, int to)
         {
             Until(() => StageJson(name).Contains("\"MoveState\":1") && !LockController.Instance.IsLocked, "the player's turn");
-            PlayerClick(Cell(from));
+            Click(Cell(from));
             Unlocked();
-            PlayerClick(Cell(to));
+            Click(Cell(to));
         }
         PlayerMove(0, 1);   // the trickster fills the row next and takes the player's pieces: the battle restarts
         Until(() => StageJson(name).Contains("[1,2,2,2,2]"), "the trickster's capture");
@@ -405,7 +405,7 @@ public partial class Mg01to44Tests : MgTest
                 ("_obstaclesPositions", new List<MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition> { Pos(1, 1) }));
         });
         Unlocked();
-        PlayerClick(right);   // the lower figure slides right, the upper one is held by the obstacle
+        Click(right);   // the lower figure slides right, the upper one is held by the obstacle
 
         AssertWon(name);
         NoErrors();
@@ -429,15 +429,15 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_objects", books.ToList()), ("_startObjectsIndexes", new[] { 1, 2, 0 }), ("_objectsParent", stage.transform), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
         Unlocked();
-        PlayerClick(books[0]);
+        Click(books[0]);
         Wait(0.4f);
         Assert.False(LockController.Instance.IsLocked); // the book's click lock is released after each move
-        PlayerClick(books[1]);
+        Click(books[1]);
         Wait(1);
         Assert.False(LockController.Instance.IsLocked);
-        PlayerClick(books[1]);
+        Click(books[1]);
         Wait(0.4f);
-        PlayerClick(books[2]);
+        Click(books[2]);
         AssertWon(name);
         NoErrors();
     }
@@ -457,11 +457,11 @@ public partial class Mg01to44Tests : MgTest
                 ("_lockparts", new[] { 1, 0 }.Select(order => new MG.Breakinglock3.MmgBreakinglock3Stage.Lockpart { ClickOrderIndex = order, OnPicklockTouchSteps = new(), ResetSteps = new() }).ToArray()));
         });
         Unlocked();
-        PlayerClick(touch);      // the picklock starts at the last part, which comes first
+        Click(touch);      // the picklock starts at the last part, which comes first
         Unlocked();
-        PlayerClick(left);
+        Click(left);
         Unlocked();
-        PlayerClick(touch);
+        Click(touch);
         AssertWon(name);
         NoErrors();
     }
@@ -485,7 +485,7 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_numbers", numbers), ("_arrow", Piece<Transform>(stage, "Arrow")), ("_movingObject", Piece<Transform>(stage, "Token")), ("_board", board));
         });
         Unlocked();
-        PlayerClick(two);   // two cells along the path: the finish
+        Click(two);   // two cells along the path: the finish
         AssertWon(name);
         NoErrors();
     }
@@ -511,7 +511,7 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_stones", stones), ("_swapIndexes", Enumerable.Range(0, 2).Select(_ => new MG.Bridgecrossing.MgBridgecrossingStage.StonesSwapIndexes { SwapIndexes = new[] { 0, 1 } }).ToArray()));
         });
         Unlocked();
-        PlayerClick(stone);   // two stones start swapped; a click swaps them back
+        Click(stone);   // two stones start swapped; a click swaps them back
         Wait(1.5f);
         AssertWon(name);
         NoErrors();
@@ -537,8 +537,8 @@ public partial class Mg01to44Tests : MgTest
                 ("_gridRoot", stage.transform), ("_swapRoot", Piece<Transform>(stage, "Swap")));
         });
         Unlocked();
-        PlayerClick(tiles[0]);
-        PlayerClick(tiles[1]);
+        Click(tiles[0]);
+        Click(tiles[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -558,7 +558,7 @@ public partial class Mg01to44Tests : MgTest
                     new[] { ("IncrementClickZone", (object)up), ("Variables", Many<CanvasGroup>(stage, "Value", 2)) })));
         });
         Unlocked();
-        PlayerClick(up);
+        Click(up);
         AssertWon(name);
         NoErrors();
     }
@@ -601,13 +601,13 @@ public partial class Mg01to44Tests : MgTest
         Until(() => board.GetComponentsInChildren<Raldator.MergeDice.GameTile>().Length == 3, "the dice");
         // Press on the first die and drag over the other two, then release.
         var dice = board.GetComponentsInChildren<Raldator.MergeDice.GameTile>().OrderBy(d => d.transform.position.x).ToArray();
-        PlayerDown(dice[0]);
+        Down(dice[0]);
         foreach (var die in dice.Skip(1))
         {
             StandIn.Engine.PointerPosition = ScreenPoint(die);
             Frames(2);
         }
-        PlayerUp();
+        Up();
 
         AssertWon(name);
 
@@ -639,14 +639,14 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_figurines", new List<MG.Chessburglaryplan.ChessFigurine> { piece }), ("_map", cells.ToList()));
         });
         Unlocked();
-        PlayerClick(piece);
+        Click(piece);
         Unlocked();
-        PlayerClick(cells[0]);   // one cell short of the planned square: the plan restarts
+        Click(cells[0]);   // one cell short of the planned square: the plan restarts
         Until(() => piece.transform.position != Vector3.zero, "the move");
         Until(() => piece.transform.position == Vector3.zero && !LockController.Instance.IsLocked, "the piece back at its start");
-        PlayerClick(piece);
+        Click(piece);
         Unlocked();
-        PlayerClick(cells[1]);
+        Click(cells[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -668,10 +668,10 @@ public partial class Mg01to44Tests : MgTest
         });
         Assert.False(objects[1].gameObject.activeSelf, "blocked until the first is done");
         Unlocked();
-        PlayerClick(objects[0]);
+        Click(objects[0]);
         Frames(3);
         Assert.True(objects[1].gameObject.activeSelf);
-        PlayerClick(objects[1]);
+        Click(objects[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -692,15 +692,15 @@ public partial class Mg01to44Tests : MgTest
                 ("_wrongClicks", Enumerable.Range(0, 3).Select(_ => new MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage.WrongClick { ActionSteps = new() }).ToArray()));
         });
         Unlocked();
-        PlayerClick(pieces[0]);
+        Click(pieces[0]);
         Unlocked();
-        PlayerClick(pieces[0]);   // wrong: the second piece comes next; the stage restarts
+        Click(pieces[0]);   // wrong: the second piece comes next; the stage restarts
         Frames(10);
         Assert.Contains("\"ClicksCounter\":0", SavedState(name).GetSerializedStageState(0));
         Unlocked();
-        PlayerClick(pieces[0]);
+        Click(pieces[0]);
         Unlocked();
-        PlayerClick(pieces[1]);
+        Click(pieces[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -723,7 +723,7 @@ public partial class Mg01to44Tests : MgTest
                 ("_internalSlots", new[] { new MG.Clueslocation.MgClueslocationStage.InternalSlot { InternalSlotTransform = At(Piece<Transform>(stage, "Inner"), 150, 0), ExternalSlotsIndexes = new[] { 0 } } }));
         });
         Unlocked();
-        PlayerClick(inner);
+        Click(inner);
 
         Wait(0.6f);
         AssertWon(name);

@@ -52,17 +52,17 @@ public partial class Mg01to44Tests : MgTest
                 ("_findConnectionsButton", find), ("_inquiryCoordinates", new[] { new Vector2(-100, 0), new Vector2(100, 0) }));
         });
         Unlocked();
-        PlayerClick(gate);
+        Click(gate);
         Unlocked();
         for (int i = 0; i < 2; i++)
         {
-            PlayerClick(notes[i]);   // the note opens; the player chooses it for the inquiry
+            Click(notes[i]);   // the note opens; the player chooses it for the inquiry
             Unlocked();
-            PlayerClick(choose[i]);
+            Click(choose[i]);
             Unlocked();
         }
         Assert.True(find.interactable, "two notes chosen");
-        PlayerClick(find);
+        Click(find);
         AssertWon(name);
         NoErrors();
     }
@@ -99,9 +99,9 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_chips", chips), ("_board", board));
         });
         Unlocked();
-        PlayerClick(chip);
+        Click(chip);
         Assert.True(left.gameObject.activeSelf, "the free cell to the left is offered");
-        PlayerClick(left);
+        Click(left);
         AssertWon(name);
         NoErrors();
     }
@@ -124,8 +124,8 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_puzzleTypes", new[] { new MG.Crest.MgCrestStage.PuzzleType { WinOrder = pieces, DefaultOrder = pieces.Reverse().ToArray() } }));
         });
         Unlocked();
-        PlayerClick(pieces[0]);
-        PlayerClick(pieces[1]);
+        Click(pieces[0]);
+        Click(pieces[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -153,9 +153,9 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_figurines", new[] { figurine }), ("_map", new List<Utilities.ListWrapper<GameObject>> { row }));
         });
         Unlocked();
-        PlayerClick(figurine);
+        Click(figurine);
         Assert.True(right.GetComponent<Collider2D>().enabled, "only the free direction is offered");
-        PlayerClick(right);
+        Click(right);
         AssertWon(name);
         NoErrors();
     }
@@ -208,7 +208,7 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_numberOfRows", 2), ("_numberOfColumns", 2), ("_tiles", tiles), ("_onArrowClickSounds", new[] { AudioClip.Create("click", 1, 1, 44100, false) }));
         }, new MG.Debunkerspast.MmgDebunkerspastStage.State { TileIndexes = new[] { 1, 0, 2, 3 } });
         Unlocked();
-        PlayerClick(shift);
+        Click(shift);
         AssertWon(name);
         NoErrors();
     }
@@ -230,8 +230,8 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_circles", circles), ("_arrows", new[] { arrow }));
         });
         Unlocked();
-        PlayerClick(circles[0]);   // the arrow follows the pointer to the next circle
-        PlayerClick(circles[1]);   // it snaps to the hovered circle; the press there ends it
+        Click(circles[0]);   // the arrow follows the pointer to the next circle
+        Click(circles[1]);   // it snaps to the hovered circle; the press there ends it
         AssertWon(name);
 
         Assert.Equal(270, Mathf.RoundToInt(arrow.transform.eulerAngles.z)); // pointing down at the second circle
@@ -265,10 +265,10 @@ public partial class Mg01to44Tests : MgTest
             var cells = Newtonsoft.Json.Linq.JObject.Parse(SaverAdapter.GetString(name))["State"].ToObject<int[]>();
             var (dot, cell) = cells[0] != 0 && cells[1] != 0 ? (0, 0) : (1, Enumerable.Range(0, 4).Last(c => !cells.Contains(c)));
             Unlocked();
-            PlayerClick(dots[dot]);   // picked up, it follows the pointer
+            Click(dots[dot]);   // picked up, it follows the pointer
             PointAt(new Vector3(50 + 100 * cell, -50));
             Frames(3);
-            PlayerClick(dots[dot]);   // dropped on the cell
+            Click(dots[dot]);   // dropped on the cell
             Unlocked();   // the dot settling
         }
         AssertWon(name);
@@ -320,10 +320,10 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_raycaster", ray), ("_mirrors", new List<MG.Directray.MirrorController> { mirror }));
         });
         Unlocked();
-        PlayerDown(mirror);   // the held mirror follows the pointer along its track, over the beam
+        Down(mirror);   // the held mirror follows the pointer along its track, over the beam
         PointAt(new Vector3(0, 100));
         Frames(3);
-        PlayerUp();
+        Up();
         AssertWon(name);
         NoErrors();
     }
@@ -362,11 +362,11 @@ public partial class Mg01to44Tests : MgTest
                 ("_startConductor", start), ("_swapLayer", Piece<Transform>(stage, "Swap")));
         });
         Unlocked();
-        PlayerClick(slots[0]);
+        Click(slots[0]);
         Unlocked();
-        PlayerClick(slots[1]);   // the long conductor now bridges the start and the target
+        Click(slots[1]);   // the long conductor now bridges the start and the target
         Unlocked();
-        PlayerClick(test);
+        Click(test);
         AssertWon(name);
         NoErrors();
     }
@@ -405,9 +405,9 @@ public partial class Mg01to44Tests : MgTest
                 ("_endGreenLamp", At(Piece<Image>(stage, "Green"), 300, 250)), ("_endRedLamp", At(Piece<Image>(stage, "Red"), 450, 250)), ("_connectionVfx", Scenes.Obj("Vfx", stage.transform, false)));
         });
         Unlocked();
-        PlayerClick(piece);   // turned by a third, its terminal meets the source
+        Click(piece);   // turned by a third, its terminal meets the source
         Unlocked();
-        PlayerClick(wireEnd);   // picked up: it follows the pointer
+        Click(wireEnd);   // picked up: it follows the pointer
         PointAt(new Vector3(-30, 30));
         Frames(3);
         Press();
@@ -437,10 +437,10 @@ public partial class Mg01to44Tests : MgTest
                 ("_dotWinObjects", new[] { Scenes.Obj("Win", stage.transform, false) }), ("_topLeftCorner", topLeft), ("_bottomRightCorner", bottomRight));
         });
         Unlocked();
-        PlayerClick(dot);   // picked up: it follows the pointer
+        Click(dot);   // picked up: it follows the pointer
         PointAt(target.position);
         Frames(3);
-        PlayerClick(dot);   // dropped over its zone
+        Click(dot);   // dropped over its zone
         AssertWon(name);
         NoErrors();
     }
@@ -467,7 +467,7 @@ public partial class Mg01to44Tests : MgTest
                 ("_rowsCounter", 1), ("_columnsCounter", 3), ("_canvasGroupForResetAndSkip", Piece<CanvasGroup>(stage, "Group")), ("_defaultState", new[] { 0 }), ("_winCellIndexes", new[] { 2 }));
         });
         Unlocked();
-        PlayerClick(push);
+        Click(push);
         AssertWon(name);
         Assert.Equal(new Vector3(250, -50), UnityEngine.Object.FindObjectOfType<MG.Enigmadeciphering.MgEnigmadecipheringGear>().transform.position);
         NoErrors();
@@ -499,12 +499,12 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_player", player), ("_counter", counter), ("_mapp", new List<Utilities.ListWrapper<MG.Escape.EventCell>> { Row(0, 3), Row(1, 1) }));
         });
         Unlocked();
-        PlayerClick(moves[1]);   // down and back up: the two moves are spent away from the exit
+        Click(moves[1]);   // down and back up: the two moves are spent away from the exit
         Unlocked();
-        PlayerClick(moves[0]);
+        Click(moves[0]);
         Until(() => SavedState(name).GetSerializedStageState(0).Contains("\"FigurineInfo\":[0,0,0,2]"), "the restart with two moves");
         Unlocked();
-        PlayerClick(moves[3]);
+        Click(moves[3]);
         AssertWon(name);
         NoErrors();
     }
@@ -559,10 +559,10 @@ public partial class Mg01to44Tests : MgTest
                 ("_strokesInOrderToAppear", strokes));
         });
         Unlocked();
-        PlayerClick(points[1]);  // wrong: the symbol starts at an end; the stage restarts
+        Click(points[1]);  // wrong: the symbol starts at an end; the stage restarts
         Wait(1.5f);
         Assert.Contains("\"NextPointId\":0", SavedState(name).GetSerializedStageState(0));
-        foreach (var p in points.Reverse()) { Unlocked(); PlayerClick(p); }
+        foreach (var p in points.Reverse()) { Unlocked(); Click(p); }
         AssertWon(name);
         NoErrors();
     }
@@ -598,13 +598,13 @@ public partial class Mg01to44Tests : MgTest
                 ("_animationNames", (MG.FightWithRaccoon.AnimationNames)boxed), ("_maxHealth", 2f));
         });
         Unlocked();
-        PlayerClick(attack);   // pressed before the arrow reaches the zone: the raccoon hits, health runs out, the fight restarts
+        Click(attack);   // pressed before the arrow reaches the zone: the raccoon hits, health runs out, the fight restarts
         Until(() => StageJson(name).Contains("\"Health\":0.0"), "the hit");
         Until(() => StageJson(name).Contains("\"Health\":1.0"), "the restart");
         Unlocked();
-        PlayerDown(attack);   // pressed, and released (the click) once the arrow is in the zone
+        Down(attack);   // pressed, and released (the click) once the arrow is in the zone
         Until(() => arrow.IsInZone(20f), "the arrow in the zone");
-        PlayerUp();
+        Up();
         AssertWon(name);
         NoErrors();
     }
@@ -656,12 +656,12 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_redIndicator", Piece<Image>(stage, "Moves")), ("_numberOfMovesAllowed", 5), ("_changingSprites", new Sprite[2]),
                 ("_movingObjects", new[] { token }), ("_hexes", hexes), ("_redFilter", Piece<Image>(stage, "Red")), ("_blackFilter", Piece<Image>(stage, "Black")));
         });
-        void Move(int from, int to) { Unlocked(); PlayerClick(hexes[from]); Unlocked(); PlayerClick(hexes[to]); }
+        void Move(int from, int to) { Unlocked(); Click(hexes[from]); Unlocked(); Click(hexes[to]); }
         Move(1, 0);   // into the dead end: no move is left, the fight restarts
         Until(() => hexes[1].OccupyingObject != null && StageJson(name).Contains("\"ObjectsPositions\":[1],\"MovesCounter\":0"), "the token back at the start");
         Move(1, 2);
         Unlocked();
-        PlayerClick(hexes[3]);
+        Click(hexes[3]);
         AssertWon(name);
         NoErrors();
     }
@@ -687,8 +687,8 @@ public partial class Mg01to44Tests : MgTest
                 ("_winFiguresOrder", figures.Reverse().Select(f => f.transform).ToArray()));
         });
         Unlocked();
-        PlayerClick(figures[0]);
-        PlayerClick(figures[1]);
+        Click(figures[0]);
+        Click(figures[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -708,10 +708,10 @@ public partial class Mg01to44Tests : MgTest
                 ("_defaultState", new[] { 1, 2, 0 }));
         });
         Unlocked();
-        PlayerClick(items[1]);   // slot 0 holds item 1: the three pieces rotate
+        Click(items[1]);   // slot 0 holds item 1: the three pieces rotate
         Unlocked();
         Assert.False(Won(name));
-        PlayerClick(items[2]);
+        Click(items[2]);
         AssertWon(name);
 
         NoErrors();

@@ -182,7 +182,7 @@ public partial class Mg45to89Tests
             With(stage, ("_slots", slots), ("_swapLayer", Piece<Transform>(stage, "swap")), ("_alpha", stage.gameObject.AddComponent<CanvasGroup>()));
         });
         Unlocked();
-        PlayerClick(pieces[2]);   // in its place: locked
+        Click(pieces[2]);   // in its place: locked
         Frames(30);
         Assert.Equal(-1, Newtonsoft.Json.JsonConvert.DeserializeObject<MG.MgCollectphotos.MgCollectphotos.State>(SavedState("mg_collectphotos").GetSerializedCurrentStageState()).Selected);
         ClickAll(pieces[0], pieces[1]);
@@ -511,7 +511,7 @@ public partial class Mg45to89Tests
                     { ItemGameObject = Piece<Image>(layer, "figure").gameObject, TargetPlace = target, CompleteGameObject = At(Piece<Image>(stage, "found"), -400, 200).gameObject } }));
         });
         Unlocked();
-        PlayerDrag(horizontal, SliderPoint(horizontal, 0.75f));   // pressed at its middle, released three quarters along
+        Drag(horizontal, SliderPoint(horizontal, 0.75f));   // pressed at its middle, released three quarters along
         AssertWon("mg_missingpeople");
         NoErrors();
     }
@@ -537,11 +537,11 @@ public partial class Mg45to89Tests
                 ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_shootObj", shoot));
         });
         Unlocked();
-        PlayerClick(sliders[0]);   // at its middle
+        Click(sliders[0]);   // at its middle
         // Moving one slider shakes the other axis a little, so the player nudges the slider about its middle until the aim rests on the target.
         for (int i = 0; i < 20 && (Mathf.Abs(aim.localPosition.x - 200) >= 10 || Mathf.Abs(aim.localPosition.y - 125) >= 10); i++)
         {
-            PlayerDrag(sliders[1], SliderPoint(sliders[1], i % 2 == 0 ? 0.52f : 0.48f));
+            Drag(sliders[1], SliderPoint(sliders[1], i % 2 == 0 ? 0.52f : 0.48f));
             Frames(40);
         }
         ClickAll(shoot);
@@ -692,12 +692,12 @@ public partial class Mg45to89Tests
     {
         PlayNegotiations();
         Unlocked();
-        PlayerClick(_answers[1][1]);   // the second dialogue is not open yet
+        Click(_answers[1][1]);   // the second dialogue is not open yet
         Frames(60);
         Assert.True(_answers[0][0].gameObject.activeSelf && _answers[0][1].gameObject.activeSelf, "the first dialogue's answers are still offered");
         ClickAll(_answers[0][0]);
         Frames(90);
-        PlayerClick(_answers[0][0]);   // the first dialogue is answered and closed
+        Click(_answers[0][0]);   // the first dialogue is answered and closed
         Frames(60);
         Assert.Equal(1, Newtonsoft.Json.JsonConvert.DeserializeObject<MG.Negotiations.MgNegotiationsStage.State>(SavedState("mg_negotiations").GetSerializedCurrentStageState()).CurDialogue);
         Assert.True(_answers[1][0].gameObject.activeSelf && _answers[1][1].gameObject.activeSelf, "the second dialogue's answers are offered");
@@ -715,7 +715,7 @@ public partial class Mg45to89Tests
         Assert.True(_answers[0][1]._hintCanvasGroup.gameObject.activeSelf);
         Assert.False(_answers[1][1]._hintCanvasGroup.gameObject.activeSelf);
         Unlocked();
-        PlayerClick(_tryAgain);
+        Click(_tryAgain);
         Frames(90);
         var state = Newtonsoft.Json.JsonConvert.DeserializeObject<MG.Negotiations.MgNegotiationsStage.State>(SavedState("mg_negotiations").GetSerializedCurrentStageState());
         Assert.Equal(0, state.CurDialogue);
@@ -757,10 +757,10 @@ public partial class Mg45to89Tests
                 ("_jumpHeight", 2f), ("_jumpTime", 1.5f));
         });
         Unlocked();
-        PlayerClick(play);
+        Click(play);
         var hurdle = ground.GetComponentsInChildren<BoxCollider2D>().Single();
         Until(() => hurdle.transform.position.x < -0.1f, "the obstacle to come close");
-        PlayerClick(joystick);
+        Click(joystick);
         AssertWon("mg_oldarcade");
         NoErrors();
     }

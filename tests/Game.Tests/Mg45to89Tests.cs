@@ -30,7 +30,7 @@ public partial class Mg45to89Tests : MgTest
     /// <summary>Clicks the piece to pick it up, moves the pointer to the world point and presses there to drop it.</summary>
     static void PickDrop(Component piece, Vector3 to)
     {
-        PlayerClick(piece);
+        Click(piece);
         PointAt(to);
         Frames(3);
         Press();
@@ -40,7 +40,7 @@ public partial class Mg45to89Tests : MgTest
     /// <summary>Clicks each target, letting the game's 0.3–1.5 s animations end between clicks as a player would.</summary>
     static void ClickAll(params Component[] targets)
     {
-        for (int i = 0; i < targets.Length; i++) { if (i > 0) Frames(90); PlayerClick(targets[i]); }
+        for (int i = 0; i < targets.Length; i++) { if (i > 0) Frames(90); Click(targets[i]); }
     }
 
     // ---- 45 Find a way ----
@@ -69,9 +69,9 @@ public partial class Mg45to89Tests : MgTest
                 ("_playerMark", Piece<CanvasGroup>(stage, "mark")), ("_controlsView", view));
         });
         Unlocked();
-        PlayerClick(view.transform.Find("right"));
-        PlayerClick(view.transform.Find("right"));
-        PlayerClick(view.transform.Find("go"));
+        Click(view.transform.Find("right"));
+        Click(view.transform.Find("right"));
+        Click(view.transform.Find("go"));
         AssertWon("mg_findaway");
         NoErrors();
     }
@@ -150,7 +150,7 @@ public partial class Mg45to89Tests : MgTest
         Unlocked();
         Frames(60);
         Assert.Equal(2.1f, fish.localPosition.y, 2);   // resting on the flap
-        PlayerClick(flapButton);
+        Click(flapButton);
         AssertWon("mg_fishmaze");
         Assert.Equal(fish, goal.parent);   // the goal rides with the fish
         NoErrors();
@@ -178,7 +178,7 @@ public partial class Mg45to89Tests : MgTest
         });
         Unlocked();
         // A real drag: the press starts it, the pointer moves down to the lower slot, the release drops it there.
-        PlayerDrag(second, ScreenPoint(new Vector3(200, -100)));
+        Drag(second, ScreenPoint(new Vector3(200, -100)));
         Frames(3);
         AssertWon("mg_fixinggenerator");
         NoErrors();
@@ -270,7 +270,7 @@ public partial class Mg45to89Tests : MgTest
     /// <summary>Click to pick the piece up, move the pointer to column x, where the piece follows it, and press it there to drop it.</summary>
     void DropGas(int x)
     {
-        PlayerClick(_gas);
+        Click(_gas);
         PointAt(new Vector3(100 * x, 0));
         Frames(3);
         Press();
@@ -322,7 +322,7 @@ public partial class Mg45to89Tests : MgTest
     /// <summary>Clicks the item to pick it up, then moves the pointer through the given points, a few frames each.</summary>
     static void DragThrough(Component item, params Vector3[] points)
     {
-        PlayerClick(item);
+        Click(item);
         foreach (var p in points) { PointAt(p); Frames(5); }
     }
 
@@ -385,7 +385,7 @@ public partial class Mg45to89Tests : MgTest
     {
         PlayPool(60);
         Unlocked();
-        PlayerClick(_poolArrow);
+        Click(_poolArrow);
         Frames(160); // the 2.5 s dive
         ClickAll(_poolCircles[0], _poolCircles[1], _poolUp);
         AssertWon("mg_getoutofpool");
@@ -397,7 +397,7 @@ public partial class Mg45to89Tests : MgTest
     {
         PlayPool(1);
         Unlocked();
-        PlayerClick(_poolArrow);
+        Click(_poolArrow);
         Frames(160); // the 2.5 s dive
         Frames(360);
         Assert.False(_poolUp.interactable);
@@ -557,7 +557,7 @@ public partial class Mg45to89Tests : MgTest
                 ("_rope", rope), ("_miniParts", mini), ("_yValues", new MG.Lanbevan.MgLanbevanStage.YValues { MinRopeY = 0, MaxRopeY = 200, MinMiniPartsY = 0, MaxMiniPartsY = 700 }));
         });
         Unlocked();
-        PlayerDrag(rope, ScreenPoint(rope.transform.position + new Vector3(0, 300)));
+        Drag(rope, ScreenPoint(rope.transform.position + new Vector3(0, 300)));
         Assert.Equal(0f, rope.transform.parent.Find("mini").localPosition.y, 2);
         ClickAll(small[0], small[1]);
         AssertWon("mg_lanbevan");
@@ -627,7 +627,7 @@ public partial class Mg45to89Tests : MgTest
         Unlocked();
         PointAt(new Vector3(200, 0));
         Until(() => follower.InTrigger && Vector2.Distance(follower.transform.position, pin.transform.position) < 30, "the follower in the trigger, by the pin");
-        PlayerClick(pin);
+        Click(pin);
         AssertWon("mg_lock");
         NoErrors();
     }

@@ -201,9 +201,9 @@ public partial class Mg90to133Tests
             stage.canvasGroup = stage.gameObject.AddComponent<CanvasGroup>();
         });
         Unlocked();
-        PlayerClick(piece);   // a click without a drag turns it
+        Click(piece);   // a click without a drag turns it
         Assert.Equal(0f, piece.transform.localEulerAngles.z, 1);
-        PlayerDrag(piece, ScreenPoint(new Vector3(300, 200, 0)));
+        Drag(piece, ScreenPoint(new Vector3(300, 200, 0)));
         Frames(30);
         Won("mg_snatchynotes");
     }
@@ -318,10 +318,10 @@ public partial class Mg90to133Tests
                 Control = With(Piece<MG.SubdueGhoul.ValueSliderControl>(stage, "control"), ("_slider", slider)) } }), ("_sineWaveRenderer", Line("wave")), ("_sineWaveTargetRenderer", Line("target")));
         });
         Unlocked();
-        PlayerDrag(slider, SliderPoint(slider, 4));   // pressed at its middle (2.5) and dragged away from the target
+        Drag(slider, SliderPoint(slider, 4));   // pressed at its middle (2.5) and dragged away from the target
         Frames(30);
         Assert.False(SaverAdapter.CommonPlayerGetBool("replay_unlocked_mg_subdueghoul"));
-        PlayerDrag(slider, SliderPoint(slider, 2));
+        Drag(slider, SliderPoint(slider, 2));
         Frames(60);
         Won("mg_subdueghoul");
     }
@@ -580,9 +580,9 @@ public partial class Mg90to133Tests
     {
         var b = Ride();
         Unlocked();
-        PlayerClick(b[0]);
+        Click(b[0]);
         Frames(5);
-        PlayerClick(b[1]);
+        Click(b[1]);
         Frames(240);
         Won("mg_ridingahorse");
     }
@@ -592,14 +592,14 @@ public partial class Mg90to133Tests
     {
         var b = Ride();
         Unlocked();
-        PlayerClick(b[0]);
+        Click(b[0]);
         Frames(150);
         Assert.Equal(1f, b[0].GetComponent<CanvasGroup>().alpha);
         Assert.Equal(0f, b[0].transform.parent.Find("background").position.x);
         Unlocked();
-        PlayerClick(b[0]);
+        Click(b[0]);
         Frames(5);
-        PlayerClick(b[1]);
+        Click(b[1]);
         Frames(240);
         Won("mg_ridingahorse");
     }
@@ -626,7 +626,7 @@ public partial class Mg90to133Tests
         });
         Assert.Equal(-100f, image.localPosition.x, 1);
         Unlocked();
-        PlayerDrag(eye, ScreenPoint(new Vector3(2, 100, 0)));   // round the arc to just right of the top
+        Drag(eye, ScreenPoint(new Vector3(2, 100, 0)));   // round the arc to just right of the top
         Frames(30);
         Won("mg_tracker");
         Assert.True(Math.Abs(image.localPosition.x) < 5);
@@ -667,13 +667,13 @@ public partial class Mg90to133Tests
     {
         var p = Trespasser(10000);
         Unlocked();
-        PlayerClick(p[2]);   // takes the spare ladder
+        Click(p[2]);   // takes the spare ladder
         Frames(5);
         ClickAll(p[1]);      // sets it in the top slot
         for (int floor = 0; floor < 4; floor++)
         {
             Unlocked();
-            PlayerClick(p[0]);   // takes the player
+            Click(p[0]);   // takes the player
             Press();             // the next press climbs the ladder under it
             Frames(90);
         }
@@ -720,7 +720,7 @@ public partial class Mg90to133Tests
         });
         ClickAll(trace);
         Unlocked();
-        PlayerClick(s2.transform.Find("clue/rect"));   // picks the clue up
+        Click(s2.transform.Find("clue/rect"));   // picks the clue up
         ClickAt(new Vector3(300, 200, 0));             // and puts it down in its slot
         Frames(90);
         ClickAll(bubbles[0], bubbles[1]);
@@ -769,11 +769,11 @@ public partial class Mg90to133Tests
     {
         var p = PastTwo();
         Unlocked();
-        PlayerClick(p[3]);   // the locked tile takes no click: it stays in its slot as the pointer moves on
+        Click(p[3]);   // the locked tile takes no click: it stays in its slot as the pointer moves on
         PointAt(new Vector3(0, 250, 0));
         Frames(5);
         Assert.Equal(Vector3.zero, p[3].transform.localPosition);
-        PlayerClick(p[2]);   // the exit's tile follows the pointer
+        Click(p[2]);   // the exit's tile follows the pointer
         ClickAt(p[1].transform.position);
         Frames(30);
         Assert.Equal(new Vector3(-150, 0, 0), p[2].transform.position);
@@ -830,7 +830,7 @@ public partial class Mg90to133Tests
         var hexes = Pursuit();
         var hero = hexes[0].transform.parent.Find("hero");
         Unlocked();
-        PlayerClick(hexes[2]);
+        Click(hexes[2]);
         Until(() => hero.position == hexes[2].transform.position, "the walk into the hole");
         Until(() => hero.position == hexes[0].transform.position, "the restart");
         Assert.False(SaverAdapter.CommonPlayerGetBool("replay_unlocked_mg_pursuit2"));

@@ -24,7 +24,7 @@ public partial class Mg90to133Tests : MgTest
     /// <summary>Clicks each target, waiting for the input lock to lift first and letting the game's animations end after, as a player would.</summary>
     static void ClickAll(params Component[] targets)
     {
-        foreach (var t in targets) { Unlocked(); PlayerClick(t); Frames(90); }
+        foreach (var t in targets) { Unlocked(); Click(t); Frames(90); }
     }
 
     /// <summary>Moves the pointer over a world point and presses it there (a frame) and releases it (a frame).</summary>
@@ -39,7 +39,7 @@ public partial class Mg90to133Tests : MgTest
     static void PickDrop(Component piece, Vector3 to)
     {
         Unlocked();
-        PlayerClick(piece);
+        Click(piece);
         ClickAt(to);
         Frames(60);
     }
@@ -100,9 +100,9 @@ public partial class Mg90to133Tests : MgTest
             With(stage, ("_sliders", s), ("_startState", new float[] { 0, 1 }), ("_winState", new float[] { 2, 3 }));
         });
         Unlocked();
-        PlayerDrag(s[0], SliderPoint(s[0].Slider, 3));
+        Drag(s[0], SliderPoint(s[0].Slider, 3));
         Assert.Equal(4, s[1].Slider.value);   // pulled along from 1 by as much
-        PlayerDrag(s[0], SliderPoint(s[0].Slider, 2));
+        Drag(s[0], SliderPoint(s[0].Slider, 2));
         Frames(30);
         Won("mg_opensafe");
     }
@@ -129,7 +129,7 @@ public partial class Mg90to133Tests : MgTest
                 ("_puzzlesGroup", loose), ("_puzzlesInPlaceGroup", Piece<CanvasGroup>(stage, "placed")), ("_stageCanvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
         });
         Unlocked();
-        PlayerClick(piece);   // picks it up: it follows the pointer
+        Click(piece);   // picks it up: it follows the pointer
         ClickAll(rotate);
         ClickAt(new Vector3(300, 200, 0));   // on the background over the target
         Won("mg_organizationformermember");
@@ -213,7 +213,7 @@ public partial class Mg90to133Tests : MgTest
     {
         var c = Ritual();
         Unlocked();
-        PlayerClick(c[1]);
+        Click(c[1]);
         Until(() => c[0].transform.parent.Find("energy").position == c[1].transform.position, "the hop to the dead end");
         Frames(200);
         Assert.Empty(Newtonsoft.Json.JsonConvert.DeserializeObject<MG.Performingritual.MgPerformingritualStage.State>(SavedState("mg_performingritual").GetSerializedCurrentStageState()).Crystals);
@@ -336,7 +336,7 @@ public partial class Mg90to133Tests : MgTest
             With(stage, ("_setPins", new[] { pin }), ("_setPaths", paths));
         });
         Unlocked();
-        PlayerClick(pin);
+        Click(pin);
         Frames(120);
         Won("mg_roadtoparis");
         Assert.Equal(new Vector3(200, 0, 0), pin.transform.localPosition);
@@ -397,7 +397,7 @@ public partial class Mg90to133Tests : MgTest
                 ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
         });
         Unlocked();
-        PlayerClick(trees[2]);
+        Click(trees[2]);
         Frames(120);
         Assert.Equal(trees[0].transform.position, character.position);
         Assert.False(SaverAdapter.CommonPlayerGetBool("replay_unlocked_mg_runaway"));
@@ -517,7 +517,7 @@ public partial class Mg90to133Tests : MgTest
         });
         Assert.False(source.activeSelf);
         Unlocked();
-        PlayerClick(button);
+        Click(button);
         Frames(120);
         Won("mg_scanningbarrier");
         Assert.True(source.activeSelf);

@@ -27,7 +27,7 @@ public class MgFrameworkTests : MgTest
 
     void ClickPieces(int stage, int count)
     {
-        foreach (var p in _pieces[stage].Take(count)) { PlayerClick(p); Frames(3); }
+        foreach (var p in _pieces[stage].Take(count)) { Click(p); Frames(3); }
         Frames(10);
     }
 
@@ -53,12 +53,12 @@ public class MgFrameworkTests : MgTest
         Unlocked();
         ClickPieces(0, 1);
         Assert.Equal(1, Clicks(0));
-        PlayerClick(MgReset);
+        Click(MgReset);
         Frames(10);
         Assert.Equal(0, Clicks(0));
 
         Until(SkipHintTimerManager.IsSkipLoaded, "the skip charge", 20000);
-        PlayerClick(MgSkip);
+        Click(MgSkip);
         Until(() => SavedState(Name).CurrentStageIndex == 1, "the skip of stage 1");
         Assert.False(PlayerInfo.Instance.IsEventDone(Name, "win_" + Name));
         NoErrors();
@@ -77,7 +77,7 @@ public class MgFrameworkTests : MgTest
         Assert.Equal(1, SavedState(Name).CurrentStageIndex);
         Unlocked();
         // The restored stage waits for its second piece.
-        PlayerClick(_pieces[1][1]);
+        Click(_pieces[1][1]);
         AssertWon(Name);
         NoErrors();
     }

@@ -13,7 +13,7 @@ public partial class MgLooseTests : MgTest
     /// <summary>Click-pick/drop: a click on target picks it up, the pointer moves to world point to, the next press drops it.</summary>
     static void PickAndDrop(Component target, Vector3 to)
     {
-        PlayerClick(target);
+        Click(target);
         Frames(2);
         PointAt(to);
         Frames(2);
@@ -32,7 +32,7 @@ public partial class MgLooseTests : MgTest
             PointAt(Vector3.Lerp(from, to, step / 5f));
             Frames();
         }
-        PlayerUp();
+        Up();
     }
 
     /// <summary>Places UI piece c at (x, y) in its canvas (pixels from the screen's centre); returns c.</summary>
@@ -72,10 +72,10 @@ public partial class MgLooseTests : MgTest
             With(second, ("_setPieces", new List<AccidentPicturePiece> { piece }));
         });
         Unlocked();
-        foreach (var t in truths) { PlayerClick(t); Frames(5); }
+        foreach (var t in truths) { Click(t); Frames(5); }
         Until(() => piece.gameObject.activeInHierarchy, "the second stage");
         Unlocked();
-        PlayerDrag(piece, ScreenPoint(new Vector3(300, 0)));
+        Drag(piece, ScreenPoint(new Vector3(300, 0)));
         AssertWon(name);
         NoErrors();
     }
@@ -121,7 +121,7 @@ public partial class MgLooseTests : MgTest
         Until(() => InterfaceController.Instance.GetQueueSize() == 0, "the start caption");
         PointAt(Vector3.zero);
         Press();   // the tap that starts the stones
-        for (int i = 0; i < 4; i++) { Wait(1.6f); PlayerClick(shoot); }
+        for (int i = 0; i < 4; i++) { Wait(1.6f); Click(shoot); }
         AssertWon(name);
         NoErrors();
     }
@@ -181,15 +181,15 @@ public partial class MgLooseTests : MgTest
         PickAndDrop(element, new Vector3(300, 0));   // pick the knot up, carry it to the free point, click to drop it
         Until(() => permuted.gameObject.activeInHierarchy, "the permutation stage");
         Unlocked();
-        PlayerClick(permuted);          // the knot moves to its free neighbour, its target
+        Click(permuted);          // the knot moves to its free neighbour, its target
         Until(() => unwound[0].gameObject.activeInHierarchy, "the unwind stage");
         Unlocked();
         foreach (var knot in unwound)
         {
-            PlayerDown(knot);
+            Down(knot);
             PointAt(knot.transform.position + new Vector3(300, 0));
             Frames(90);
-            PlayerUp();
+            Up();
         }
         AssertWon(name);
         NoErrors();
@@ -217,13 +217,13 @@ public partial class MgLooseTests : MgTest
             With(stage, ("_setPoints", points.ToList()), ("_setCursor", cursor));
         });
         Unlocked();
-        PlayerClick(points[2]);   // the end reached with a point left: the route starts over
+        Click(points[2]);   // the end reached with a point left: the route starts over
         Wait(1.5f);
         Assert.False(points[2].IsSet);
         Assert.Contains("lastPosition\\\":0", SaverAdapter.GetString(name));
-        PlayerClick(points[1]);
+        Click(points[1]);
         Wait(0.6f);
-        PlayerClick(points[2]);
+        Click(points[2]);
         AssertWon(name);
         NoErrors();
     }
@@ -262,17 +262,17 @@ public partial class MgLooseTests : MgTest
         // stage 1: push the drifting indicator back toward the centre whenever it strays
         for (int i = 0; i < 200 && first.gameObject.activeSelf; i++)
         {
-            if (Mathf.Abs(indicator.position.x) > 60) PlayerClick(indicator.position.x > 0 ? left : right);
+            if (Mathf.Abs(indicator.position.x) > 60) Click(indicator.position.x > 0 ? left : right);
             Frames(20);
         }
         Until(() => hit.gameObject.activeInHierarchy, "the second stage");
-        PlayerClick(hit);         // the target is still far from the centre: a miss
+        Click(hit);         // the target is still far from the centre: a miss
         Frames(2);
         Assert.DoesNotContain("\"HitCount\":1", SavedState(name).GetSerializedStageState(1) ?? "");
         for (int i = 0; i < 3; i++)
         {
             Until(() => Mathf.Abs(target.position.y) < 80, "the target at the centre");
-            PlayerClick(hit);
+            Click(hit);
             Frames(40);
         }
         AssertWon(name);
@@ -316,9 +316,9 @@ public partial class MgLooseTests : MgTest
         Unlocked();
         for (int n = 0; n < 4; n++)
         {
-            PlayerClick(suspects[n]);
+            Click(suspects[n]);
             Frames(2);
-            foreach (var a in answers[n]) { PlayerClick(a); Frames(2); }
+            foreach (var a in answers[n]) { Click(a); Frames(2); }
             Wait(2.1f);
         }
         AssertWon(name);
@@ -364,13 +364,13 @@ public partial class MgLooseTests : MgTest
             With(mg, ("_stages", new List<MgStage> { stage, hexagons }));
         });
         Unlocked();
-        PlayerClick(actions[1]);    // the second action first: the stage resets
+        Click(actions[1]);    // the second action first: the stage resets
         Frames(3);
         Assert.Contains("\"Events\":[false,false]", SaverAdapter.GetString(name));
         Unlocked();
-        PlayerClick(actions[0]);
+        Click(actions[0]);
         Frames(3);
-        PlayerClick(actions[1]);
+        Click(actions[1]);
         Until(() => cells[3].gameObject.activeInHierarchy, "the hexagon stage");
         Unlocked();
         PickAndDrop(cells[3], cells[2].transform.position);   // the lone cell's link moves next to the first cell's
@@ -400,9 +400,9 @@ public partial class MgLooseTests : MgTest
             With(mg, ("_clubWirePoints", points.ToList()), ("_clubWirePieces", pieces.ToList()));
         });
         Unlocked();
-        PlayerClick(points[0]);
+        Click(points[0]);
         Frames(20);
-        PlayerClick(points[1]);
+        Click(points[1]);
         Wait(1);
         Assert.True(pieces[0].transform.Find("Right").gameObject.activeSelf, "the joint sparks");
         AssertWon(name);
@@ -434,11 +434,11 @@ public partial class MgLooseTests : MgTest
         });
         Assert.True(middle.GetComponent<Collider2D>().enabled, "the point between the two pieces is clickable");
         Unlocked();
-        PlayerClick(middle);
+        Click(middle);
         Wait(1);
         Assert.True(trace.GetComponent<Collider2D>().enabled, "the trace opens once the pieces share a point");
         Unlocked();
-        PlayerClick(trace);
+        Click(trace);
         AssertWon(name);
         NoErrors();
     }
@@ -466,12 +466,12 @@ public partial class MgLooseTests : MgTest
                 ("_setQuestions", questions.ToList()), ("_joyQuestions", new List<string> { "joy0", "joy1" }), ("_griefQuestions", new List<string> { "grief0", "grief1" }));
         });
         Unlocked();
-        PlayerClick(questions[1]);  // a grief question fills grief: the stage fails and starts over
+        Click(questions[1]);  // a grief question fills grief: the stage fails and starts over
         Wait(3);
         Assert.Contains("selectedGriefQuestions\\\":[]", SaverAdapter.GetString(name));
         for (int i = 0; i < 2; i++)
         {
-            PlayerClick(questions.First(q => q.IsJoy));
+            Click(questions.First(q => q.IsJoy));
             Wait(1.6f);
         }
         AssertWon(name);
@@ -502,7 +502,7 @@ public partial class MgLooseTests : MgTest
         Unlocked();
         foreach (var obj in new[] { objects[0], objects[0], objects[1] })
         {
-            PlayerClick(obj);  // the object shows its next picture variant
+            Click(obj);  // the object shows its next picture variant
             Wait(0.7f);
         }
         AssertWon(name);
@@ -552,7 +552,7 @@ public partial class MgLooseTests : MgTest
         for (int move = 0; move < 40 && !PlayerInfo.Instance.IsEventDone(name, "win_" + name); move++)
         {
             var (from, to) = Match3Move(board);
-            PlayerDrag(from, ScreenPoint(to));
+            Drag(from, ScreenPoint(to));
             Wait(3);
         }
         AssertWon(name);
@@ -621,12 +621,12 @@ public partial class MgLooseTests : MgTest
                 ("_canvasGroup", group));
         });
         Unlocked();
-        PlayerClick(cells[0]);
-        PlayerClick(cells[2]);   // a line the end cells allow but the middle one is left without
+        Click(cells[0]);
+        Click(cells[2]);   // a line the end cells allow but the middle one is left without
         Assert.True(lines[0].gameObject.activeSelf);
-        PlayerClick(lines[0]);   // clicking the line removes it
+        Click(lines[0]);   // clicking the line removes it
         Assert.False(lines[0].gameObject.activeSelf);
-        foreach (var c in new[] { 0, 1, 1, 2 }) PlayerClick(cells[c]);
+        foreach (var c in new[] { 0, 1, 1, 2 }) Click(cells[c]);
         AssertWon(name);
         NoErrors();
     }

@@ -116,8 +116,8 @@ public partial class MgLooseTests
                 ("_path", Piece<Image>(stage, "Path")), ("_puzzleField", Scenes.Obj("Field", stage.transform)), ("_fader", Piece<CanvasGroup>(stage, "Fader")));
         });
         Unlocked();
-        PlayerClick(piece);
-        PlayerClick(rotate);     // position 2 turns on to 0
+        Click(piece);
+        Click(rotate);     // position 2 turns on to 0
         AssertWon(name);
         NoErrors();
     }
@@ -156,8 +156,8 @@ public partial class MgLooseTests
             With(stage, ("_setBoard", board), ("_setAxes", axes.ToList()));
         });
         Unlocked();
-        void Right(int row) { PlayerClick(board.BlockRows[row].SetButtonPack.RightButton); Wait(2.2f); }
-        PlayerClick(board.BlockRows[0].SetButtonPack.RightButton);
+        void Right(int row) { Click(board.BlockRows[row].SetButtonPack.RightButton); Wait(2.2f); }
+        Click(board.BlockRows[0].SetButtonPack.RightButton);
         Wait(1.2f); // the top row slid away: one blade falls to the bottom, the other stops on the lower block
         Assert.Equal(1, blade.Y);
         Wait(3);    // the stage failed and restarts: the blades are back above the board
@@ -191,7 +191,7 @@ public partial class MgLooseTests
                 ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
         Unlocked();
-        PlayerDrag(height, SliderPoint(height, 1));       // the height slider lowers the aim onto the target
+        Drag(height, SliderPoint(height, 1));       // the height slider lowers the aim onto the target
         Wait(0.6f);
         PointAt(aim.transform.position + new Vector3(30, 30));   // a click on the aim's ring (the target lies under its centre)
         Frames();
@@ -252,7 +252,7 @@ public partial class MgLooseTests
             With(stage, ("_videoPieceManager", manager));
         });
         Unlocked();
-        PlayerDrag(tile, ScreenPoint(new Vector3(50, 0)));    // dragged sideways: its column follows and the other tile gives way
+        Drag(tile, ScreenPoint(new Vector3(50, 0)));    // dragged sideways: its column follows and the other tile gives way
         AssertWon(name);
         NoErrors();
     }
@@ -282,7 +282,7 @@ public partial class MgLooseTests
             }
             With(stage, ("_pieceSlots", slots.ToList()), ("_mikePieces", pieces.ToList()));
         });
-        void Swap(int a, int b) { PlayerClick(slots[a]); PlayerClick(slots[b]); Wait(1.1f); }
+        void Swap(int a, int b) { Click(slots[a]); Click(slots[b]); Wait(1.1f); }
         Unlocked();
         Swap(1, 2);     // differing in both colour and shape: refused
         Assert.Same(pieces[0], slots[1].HeldPiece);
@@ -311,10 +311,10 @@ public partial class MgLooseTests
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_objects", new[] { bar }), ("_target", bar), ("_winPosition", win));
         });
         Unlocked();
-        PlayerDown(bar);     // the bar follows the pointer along its axis
+        Down(bar);     // the bar follows the pointer along its axis
         PointAt(new Vector3(200, 0));
         Wait(2);
-        PlayerUp();
+        Up();
         AssertWon(name);
         NoErrors();
     }
@@ -343,15 +343,15 @@ public partial class MgLooseTests
                 ("animator", mg.gameObject.AddComponent<Animator>()), ("_sun", new List<ActionStep>()), ("_moon", new List<ActionStep>()), ("_loseSteps", new List<ActionStep>()));
         });
         Unlocked();
-        PlayerClick(steps[0]);
-        PlayerClick(steps[1]);   // the moon step under the sun: the enchantment starts over
+        Click(steps[0]);
+        Click(steps[1]);   // the moon step under the sun: the enchantment starts over
         Frames(3);
         Assert.Contains("\"Events\":[false,false]", SaverAdapter.GetString(name));
         Unlocked();
-        PlayerClick(steps[0]);
-        PlayerClick(light);                // the moon rises
+        Click(steps[0]);
+        Click(light);                // the moon rises
         Unlocked();
-        PlayerClick(steps[1]);
+        Click(steps[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -383,7 +383,7 @@ public partial class MgLooseTests
         Unlocked();
         for (int i = 0; i < 2; i++) PickAndDrop(weapons[i], zones[i].transform.position);
         Assert.Same(zones[1].transform, weapons[1].transform.parent);
-        PlayerClick(lever);
+        Click(lever);
         AssertWon(name);
         NoErrors();
     }
@@ -420,10 +420,10 @@ public partial class MgLooseTests
         });
         Until(() => !manager.CardsLocked, "the shuffle");
         Unlocked();
-        PlayerClick(correct);
+        Click(correct);
         Until(() => final.gameObject.activeSelf && !manager.CardsLocked, "the final round");
         Unlocked();
-        PlayerClick(final);
+        Click(final);
         AssertWon(name);
         NoErrors();
     }
@@ -444,8 +444,8 @@ public partial class MgLooseTests
                 ("_canvasGroup", group));
         });
         Unlocked();
-        PlayerClick(figures[0]);
-        PlayerClick(figures[1]);
+        Click(figures[0]);
+        Click(figures[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -471,10 +471,10 @@ public partial class MgLooseTests
             With(stage, ("_heartSlots", slots.ToList()), ("_setHearts", set.ToList()), ("_hearts", hearts));
         });
         Unlocked();
-        PlayerClick(slots[0]);   // take the heart
-        PlayerClick(slots[1]);   // put it here and take this one
+        Click(slots[0]);   // take the heart
+        Click(slots[1]);   // put it here and take this one
         Unlocked();
-        PlayerClick(slots[0]);   // put that one in the emptied slot
+        Click(slots[0]);   // put that one in the emptied slot
         AssertWon(name);
         NoErrors();
     }
