@@ -40,7 +40,6 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_marksmanship";
         MgMarksmenshipTarget[] targets = null;
         PlayMg(name, s => targets = Marksmanship(name));
-        Unlocked();
         foreach (var t in targets.Take(3))
         {
             Click(t);
@@ -56,7 +55,6 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_marksmanship";
         MgMarksmenshipTarget[] targets = null;
         PlayMg(name, s => targets = Marksmanship(name));
-        Unlocked();
         Click(targets[0]);
         Wait(0.5f);
         Click(targets[1]);
@@ -88,7 +86,6 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_pickController", Piece<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesPickController>(stage, "Picker")),
                 ("_itemsInfo", new List<DorvaFen.mg_roadfrombranches.Scripts.ItemsInfo> { new() { PickItem = pick, PatchItem = patch } }));
         });
-        Unlocked();
         Click(pick);
         Click(patch);
         Wait(0.5f);
@@ -122,7 +119,6 @@ public partial class DorvaFenTests : MgTest
             foreach (var f in new[] { "_main", "_handLeft", "_handRight", "_handLeftDown", "_handRightDown" })
                 With(stage, (f, Piece<Spine.Unity.SkeletonAnimation>(stage, f)));
         });
-        Unlocked();
         Wait(0.5f);
         Click(left);
         AssertWon(name);
@@ -150,7 +146,6 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot[] slots = null;
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem item = null;
         PlayMg(name, s => slots = StoryOfSorrow(name, out item));
-        Unlocked();
         LazyDrop(item, slots[0]);
         AssertWon(name);
         NoErrors();
@@ -163,7 +158,6 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot[] slots = null;
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem item = null;
         PlayMg(name, s => slots = StoryOfSorrow(name, out item));
-        Unlocked();
         LazyDrop(item, slots[1]);
         Assert.True(slots[1].transform.Find("Wrong").gameObject.activeSelf);
         Wait(1.5f);
@@ -220,7 +214,6 @@ public partial class DorvaFenTests : MgTest
             first = Maze<DorvaFen.mg_tokoalas.Scripts.MgToKoalasFirstStage>(mg, "Stage1", 100, true);
             second = Maze<DorvaFen.mg_tokoalas.Scripts.MgToKoalasSecondStage>(mg, "Stage2", -100, false);
         });
-        Unlocked();
         DragTo(first.character, first.end.position);
         Assert.Equal(90, first.cross.GetCrossAngle.CurrentAngle);   // the crossing turned as the character went through
         Wait(1f);
@@ -249,7 +242,6 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_selectionController", new DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainSelectionController()), ("_turns", new List<DorvaFen.mg_unknownvillain.Scripts.Turn> { turn }),
                 ("_screens", Piece<CanvasGroup>(stage, "Screens")), ("_manager", mg));
         });
-        Unlocked();
         Wait(0.5f);
         Click(ring);
         AssertWon(name);
@@ -270,7 +262,6 @@ public partial class DorvaFenTests : MgTest
                 ("_well", Piece<Transform>(stage, "Well")), ("_hairClipGroup", Piece<CanvasGroup>(stage, "HairGroup")), ("_arrows", Piece<CanvasGroup>(stage, "Arrows")),
                 ("_cellsGroup", Piece<CanvasGroup>(stage, "Cells")), ("_cellsMoving", new AudioClip[1]));
         });
-        Unlocked();
         var angle = Newtonsoft.Json.JsonConvert.DeserializeObject<DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage.State>(SavedState(name).GetSerializedStageState(0)).CorrectAngles[0] * Mathf.Deg2Rad;
         Click(hairpin);
         PointAt(hairpin.transform.position + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * 200);   // the cell's angle, seen from the hairpin
@@ -302,7 +293,6 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_bypasstrap";
         DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem[] holes = null;
         PlayMg(name, _ => holes = BypassTrap(name));
-        Unlocked();
         Click(holes[1]);
         AssertWon(name);
         NoErrors();
@@ -314,7 +304,6 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_bypasstrap";
         DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem[] holes = null;
         PlayMg(name, _ => holes = BypassTrap(name));
-        Unlocked();
         Click(holes[0]);
         Wait(0.3f);
         Assert.False(holes[1].transform.Find("Active").gameObject.activeSelf);   // the spikes are out
@@ -346,7 +335,6 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_setSlots", slots.ToList()), ("_setPieces", pieces.ToList()), ("_setPieceManager", With(Piece<DorvaFen.mmg_curiosities.Scripts.PieceManager>(stage, "Manager"),
                 ("_frontLayer", stage.transform), ("_pieceLayer", stage.transform))));
         });
-        Unlocked();
         Click(slots[0]);
         Click(slots[1]);
         Wait(1.2f);
@@ -372,7 +360,6 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_figures", With(Piece<DorvaFen.mmg_improvealtar.Scripts.FiguresController>(stage, "Figures"), ("_corners", corners.ToList()),
                 ("_figures", new List<DorvaFen.mmg_improvealtar.Scripts.Figure> { figure }), ("_speed", 1f))), ("_crystal", Piece<CanvasGroup>(stage, "Crystal")));
         });
-        Unlocked();
         Drag(figure, ScreenPoint(figure) + new Vector2(100, 0));
         Wait(1f);
         AssertWon(name);
@@ -392,7 +379,6 @@ public partial class DorvaFenTests : MgTest
                 ("_rayGroups", new DorvaFen.mmg_portalsetup.Scripts.RayGroup[0]));
             With(stage, ("_rotationAngle", 90), ("_lensSequence", new[] { With(new DorvaFen.mmg_portalsetup.Scripts.LensGroup(), ("_lens", lens), ("_correctAngle", 90)) }));
         });
-        Unlocked();
         Click(lens);
         AssertWon(name);
         NoErrors();
@@ -418,7 +404,6 @@ public partial class DorvaFenTests : MgTest
             }).ToArray();
             With(stage, ("_puzzleGroups", groups), ("_phone", Piece<CanvasGroup>(stage, "Phone")));
         });
-        Unlocked();
         Click(groups[1].GetButton);
         Wait(1f);
         Assert.True(groups[1].GetPage.gameObject.activeSelf);
@@ -450,7 +435,6 @@ public partial class DorvaFenTests : MgTest
             frames = Enumerable.Range(0, 2).Select(i => new DorvaFen.mmg_restorepaintings.Scripts.SwapContainer { CorrectIndex = 1 - i, SwapItem = Fragment(i), Container = Frame(i) }).ToArray();
             With(stage, ("_swapContainers", frames), ("_tempParent", stage.transform), ("_paintings", Piece<CanvasGroup>(stage, "Paintings")));
         });
-        Unlocked();
         LazyDrop(frames[0].SwapItem, frames[1].Container);   // the fragment there is picked up in exchange
         DropOn(frames[0].Container);
         AssertWon(name);
@@ -473,7 +457,6 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_swapItemsGroup", Piece<CanvasGroup>(stage, "Group")), ("_swapItemContainers", Enumerable.Range(0, 2).Select(i =>
                 new DorvaFen.mmg_suitcaselock.Scripts.SwapItemContainer { Container = containers[i], CorrectIndex = 1 - i }).Select((c, i) => With(c, ("_swapItem", items[i]))).ToArray()));
         });
-        Unlocked();
         Click(items[0]);
         Click(items[1]);
         Wait(1f);
@@ -497,7 +480,6 @@ public partial class DorvaFenTests : MgTest
                     new() { Lens = lens, CorrectAngles = new() { 90 }, FlowerDim = Piece<CanvasGroup>(stage, "Dim"), FlowerLit = Piece<CanvasGroup>(stage, "Lit") } }));
             With(stage, ("_rotationController", rotation), ("_lenses", new List<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens> { lens }));
         });
-        Unlocked();
         Click(lens);
         Wait(1f);
         AssertWon(name);
@@ -519,7 +501,6 @@ public partial class DorvaFenTests : MgTest
                 ("_arrowSequence", new List<DorvaFen.mmg_thereminplaying.Scripts.ArrowType> { DorvaFen.mmg_thereminplaying.Scripts.ArrowType.Right, DorvaFen.mmg_thereminplaying.Scripts.ArrowType.Left }),
                 ("_clickArrowsGroup", Piece<CanvasGroup>(stage, "Group")), ("_finalMelody", AudioClip.Create("melody", 100, 1, 1000, false)));
         });
-        Unlocked();
         Click(arrows[1]);
         Wait(0.5f);
         Click(arrows[0]);

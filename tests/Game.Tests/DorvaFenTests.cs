@@ -71,7 +71,6 @@ public partial class DorvaFenTests : MgTest
             With(piece, ("_puzzlePieceInfo", info), ("_pointerEnterHandler", Piece<PointerEnterHandler>(piece, "Enter")));
             With(stage, ("_puzzlePieces", new List<DorvaFen.mg_album_7.Scripts.MgAlbumSevenPuzzlePiece> { piece }), ("_puzzle", Piece<CanvasGroup>(stage, "Puzzle")));
         });
-        Unlocked();
         Click(piece);
         Wait(1.2f);
         AssertWon(name);
@@ -110,7 +109,6 @@ public partial class DorvaFenTests : MgTest
             foreach (var (part, x, y) in new (string, float, float)[] { ("Zone", 0, 100), ("PlayerHand", 0, -200), ("EnemyHand", 0, 300), ("DeckAdd", 500, 0), ("DeckSpawn", 500, 0),
                 ("PlayerScore", -500, -200), ("EnemyScore", -500, 200) }) table.Find(part).localPosition = new Vector3(x, y);
         }, saved);
-        Unlocked();
         Drag(hand._cards[0], zone);
         Wait(3f);
         AssertWon(name);
@@ -139,7 +137,6 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_pieceGroups", new[] { With(new DorvaFen.mg_castlescheme.Scripts.PieceGroup(), ("_piece", piece), ("_correctSlotId", 1)) }), ("_slots", slots),
                 ("_slotsGroup", Piece<CanvasGroup>(stage, "Slots")), ("_pieceMovementSpeed", 600f));
         });
-        Unlocked();
         ClickAt(piece.transform.position + new Vector3(30, 30));       // on the piece's picture, off the slot's mark
         Frames(2);
         ClickAt(piece.transform.position + new Vector3(150, 30));      // flicked to the right
@@ -170,7 +167,6 @@ public partial class DorvaFenTests : MgTest
                 ("_backInput", back), ("_stageGroup", Piece<CanvasGroup>(stage, "Group")), ("_windBarFill", Piece<Image>(At(Piece<RectTransform>(stage, "WindBar"), 0, 280, 300, 20), "Fill")),
                 ("_windAnimations", new[] { new DorvaFen.mg_coindistribution.Scripts.WindAnimations { RightWindAnimations = new(), LeftWindAnimations = new() } }));
         });
-        Unlocked();
         Drag(sliders[0], SliderPoint(sliders[0], 0.5f));   // up to the target's height
         Drag(sliders[1], SliderPoint(sliders[1], 0.5f));   // across to it
         Click(back);
@@ -214,7 +210,6 @@ public partial class DorvaFenTests : MgTest
                 StoryStage<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySecondStage>(mg, "Stage2", new DorvaFen.mg_constancesstory.Scripts.SecondStageAnimationNames(), -150) };
             With(stages[1].next.transform.parent.GetComponent<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySecondStage>(), ("_onEnableEvent", mg.WinAction.GetComponent<OnEnableEvent>()));
         });
-        Unlocked();
         foreach (var (next, items) in stages)
         {
             Click(next);          // the story's last line: on to the pictures
@@ -248,7 +243,6 @@ public partial class DorvaFenTests : MgTest
                 ("_pagesAnimation", Enumerable.Range(0, 2).Select(_ => new DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesStage.PageAnimation { ForwardSteps = new(), BackSteps = new() }).ToArray()),
                 ("_noteBook", Piece<CanvasGroup>(stage, "Notebook")), ("_isClickStage", true));
         });
-        Unlocked();
         Assert.False(right.interactable);   // the last page opens once every note is placed
         LazyDrop(piece, slot);
         Click(right);
@@ -278,7 +272,6 @@ public partial class DorvaFenTests : MgTest
                 ("_boneDependencies", new[] { new DorvaFen.mg_dogassembling.Scripts.BoneDependency { PuzzlePiece = bone, Bone = Piece<Image>(stage, "Skeleton"), Zone = zone } }),
                 ("_leftButton", At(Btn(stage, "Left"), -100, -200)), ("_rightButton", right = At(Btn(stage, "Right"), 100, -200)), ("_main", main), ("_startAnim", "start"));
         });
-        Unlocked();
         for (int i = 0; i < 6 && bone.GetPuzzlePieceInfo.CurrentAngle != 0; i++)
         {
             Click(right);   // every piece turns 60 degrees
@@ -325,7 +318,6 @@ public partial class DorvaFenTests : MgTest
                 ("_dangerScreen", Scenes.Obj("Danger", stage.transform, false)), ("_attackSounds", new List<AudioClip> { null }),
                 ("_animations", new List<DorvaFen.mg_fightwithghosts.Scripts.Animations> { new() { Skeleton = ghost, Static = "static", Attack = "attack", EndAnimation = "end" } }));
         });
-        Unlocked();
         var chainField = typeof(DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController).GetField("_balls", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
         Wait(4f);   // the chain rolls in (it reaches the path's end after 28 s)
         for (int shot = 0; shot < 12 && !PlayerInfo.Instance.IsEventDone(name, "win_" + name); shot++)
@@ -364,7 +356,6 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_fightwithharleyquin";
         DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinClickItem[] items = null;
         PlayMg(name, s => items = HarleyQuin(name, out _));
-        Unlocked();
         Click(items[0]);
         AssertWon(name);
         NoErrors();
@@ -377,7 +368,6 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinClickItem[] items = null;
         Image health = null;
         PlayMg(name, _ => items = HarleyQuin(name, out health));
-        Unlocked();
         Click(items[1]);
         Assert.Equal(0f, health.fillAmount);
         Wait(2f);
@@ -420,7 +410,6 @@ public partial class DorvaFenTests : MgTest
                 ("_shipZones", new DorvaFen.mg_finalbattle.Scripts.MgFinalBattleBaseZone[0]), ("_gameGroup", Piece<CanvasGroup>(stage, "Game")), ("_rules", Piece<CanvasGroup>(stage, "Rules")),
                 ("_showRules", Piece<Button>(stage, "ShowRules")), ("_hideRules", Piece<Button>(stage, "HideRules")));
         });
-        Unlocked();
         Click(swordsman);
         DropOn(sea, 3);
         AssertWon(name);
@@ -472,7 +461,6 @@ public partial class DorvaFenTests : MgTest
                 ("_leftButton", At(Btn(ui.transform, "Left"), -100, -200)), ("_rightButton", right = At(Btn(ui.transform, "Right"), 100, -200)),
                 ("_verticalLayout", content.gameObject.AddComponent<VerticalLayoutGroup>()), ("_noteBook", ui.AddComponent<CanvasGroup>()));
         });
-        Unlocked();
         Click(right);
         Wait(1f);
         Assert.True(pages[1].gameObject.activeSelf);
@@ -511,7 +499,6 @@ public partial class DorvaFenTests : MgTest
             With(second[0].GetComponentInParent<DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardSecondStage>(),
                 ("_bottleAssy", Scenes.Obj("Bottle", mg.transform)), ("_bottleAssyPosition", Piece<Transform>(mg, "BottlePos")));
         });
-        Unlocked();
         foreach (var items in new[] { first, second })
         {
             Click(items[0]);
@@ -539,7 +526,6 @@ public partial class DorvaFenTests : MgTest
                 ("_differencesLeft", Piece<TMPro.TextMeshProUGUI>(stage, "Left")), ("_gameGroup", Piece<CanvasGroup>(stage, "Group")),
                 ("_redSparkle", Piece<Image>(stage, "Sparkle")), ("_back", back));
         });
-        Unlocked();
         Click(zone);
         AssertWon(name);
         NoErrors();
@@ -560,7 +546,6 @@ public partial class DorvaFenTests : MgTest
             With(piece, ("_puzzlePieceInfo", new DorvaFen.mg_listmatching.Scripts.PuzzlePieceInfo()));
             With(stage, ("_puzzlePieces", new List<DorvaFen.mg_listmatching.Scripts.MgListMatchingPuzzlePiece> { piece }), ("_puzzle", Piece<CanvasGroup>(stage, "Puzzle")));
         }, saved);
-        Unlocked();
         Click(piece);
         Wait(1.2f);
         AssertWon(name);
@@ -592,7 +577,6 @@ public partial class DorvaFenTests : MgTest
                 ("_openNote", Piece<PointerEventsHandler>(stage, "OpenNote", typeof(CanvasGroup))), ("_docs", Piece<PointerEventsHandler>(stage, "Docs")),
                 ("_openDocs", Piece<PointerEventsHandler>(stage, "OpenDocs", typeof(CanvasGroup))), ("_noteBbt", new List<ActionStep>()), ("_docsBbt", new List<ActionStep>()));
         });
-        Unlocked();
         Click(items[0]);
         Click(items[1]);
         Wait(2f);

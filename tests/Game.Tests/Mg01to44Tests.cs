@@ -86,7 +86,6 @@ public partial class Mg01to44Tests : MgTest
             With(route, ("_columnsCount", 3), ("_mapTiles", tiles), ("_correctOrder", new[] { tiles[0], tiles[1], tiles[2] }),
                 ("_tileHighlightersGroup", highlights), ("_tileHighlighters", Many<Image>(highlights, "Highlight", 4)));
         });
-        Unlocked();
         Click(item);
         Until(() => SavedState(name).CurrentStageIndex == 1, "the route stage");
         Unlocked();
@@ -118,7 +117,6 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_angleStep", 90), ("_centerObject", Piece<Transform>(stage, "Centre")), ("_tilesParent", stage.transform),
                 ("_layers", new[] { new MG.Aliveanddead.Layer { DistanceToMove = 100, Tiles = new[] { t } } }));
         });
-        Unlocked();
         Click(tile);   // the centre does not face it yet: the tile comes back
         Unlocked();
         Assert.Contains("\"Layers\":[[]]", StageJson(name));
@@ -150,7 +148,6 @@ public partial class Mg01to44Tests : MgTest
             With(menu, ("_movableObjectsCanvasGroup", items), ("_movableObjects", new[] { brush.gameObject }));
             With(stage, ("_dragObjectApplymakeups", new List<MG.Applymakeup.DragObjectApplymakeup> { brush }), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
-        Unlocked();
         Click(handle);   // the menu slides out
         Unlocked();
         Assert.Equal(100f, brush.transform.localPosition.x, 3);
@@ -246,7 +243,6 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_lettersInPressOrder", "AB"), ("_movingLetters", letters), ("_movingLettersParentCanvas", Piece<CanvasGroup>(stage, "Moving")),
                 ("_positions", Enumerable.Range(0, 2).Select(i => new MG.Authordream.MmgAuthordreamStage.Position { Waypoints = Many<Transform>(stage, "Way" + i, 1) }).ToArray()));
         });
-        Unlocked();
         Click(buttons[0]);
         Unlocked();
         Click(buttons[1]);
@@ -276,7 +272,6 @@ public partial class Mg01to44Tests : MgTest
             }
             With(stage, ("Wires", wires.ToList()), ("canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
-        Unlocked();
         Click(zones[0]);
         Wait(0.3f);
         Assert.False(zones[0].transform.parent.gameObject.activeSelf, "the cut wire is gone");
@@ -311,7 +306,6 @@ public partial class Mg01to44Tests : MgTest
                 ("_keysAndDoors", new[] { new MG.Basementlabyrinth.KeyDoor { Key = key, CellBlockedByDoor = new MG.Basementlabyrinth.Position { Column = 2 }, StepsOnKeyFound = new(), StepsOnReset = new() } }),
                 ("_enemies", new[] { new MG.Basementlabyrinth.Enemy { EnemyColliders = new List<Collider2D> { enemy }, SpineAnimator = Piece<Spine.Unity.SkeletonGraphic>(enemy, "Spine"), ClipName = "walk" } }));
         });
-        Unlocked();
         Click(down);   // onto the enemy: the maze restarts
         Until(() => StageJson(name).Contains("\"CharPos\":[0,1]"), "the move onto the enemy");
         Until(() => StageJson(name).Contains("\"CharPos\":[0,0]"), "the restart");
@@ -342,7 +336,6 @@ public partial class Mg01to44Tests : MgTest
             With(lap, ("_innerCircle", inner), ("_outerCircle", outer));
             With(stage, ("_fullCircleTime", 4f), ("_laps", new[] { lap }));
         });
-        Unlocked();
         Down(tile);   // pressed on the ghost, released (the click) as the rings meet
         Until(() => Mathf.Abs(Mathf.DeltaAngle(inner.localEulerAngles.z, outer.localEulerAngles.z)) < 5, "the rings meeting");
         Up();
@@ -404,7 +397,6 @@ public partial class Mg01to44Tests : MgTest
                 ("_destinations", new List<MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition> { Pos(1, 0), Pos(0, 1) }),
                 ("_obstaclesPositions", new List<MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition> { Pos(1, 1) }));
         });
-        Unlocked();
         Click(right);   // the lower figure slides right, the upper one is held by the obstacle
 
         AssertWon(name);
@@ -428,7 +420,6 @@ public partial class Mg01to44Tests : MgTest
             }
             With(stage, ("_objects", books.ToList()), ("_startObjectsIndexes", new[] { 1, 2, 0 }), ("_objectsParent", stage.transform), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
-        Unlocked();
         Click(books[0]);
         Wait(0.4f);
         Assert.False(LockController.Instance.IsLocked); // the book's click lock is released after each move
@@ -456,7 +447,6 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_picklock", Piece<Transform>(stage, "Picklock")), ("_picklockPositions", new[] { Vector2.zero, Vector2.right }),
                 ("_lockparts", new[] { 1, 0 }.Select(order => new MG.Breakinglock3.MmgBreakinglock3Stage.Lockpart { ClickOrderIndex = order, OnPicklockTouchSteps = new(), ResetSteps = new() }).ToArray()));
         });
-        Unlocked();
         Click(touch);      // the picklock starts at the last part, which comes first
         Unlocked();
         Click(left);
@@ -484,7 +474,6 @@ public partial class Mg01to44Tests : MgTest
             two = numbers[1].NumberObject;
             With(stage, ("_numbers", numbers), ("_arrow", Piece<Transform>(stage, "Arrow")), ("_movingObject", Piece<Transform>(stage, "Token")), ("_board", board));
         });
-        Unlocked();
         Click(two);   // two cells along the path: the finish
         AssertWon(name);
         NoErrors();
@@ -510,7 +499,6 @@ public partial class Mg01to44Tests : MgTest
             stone.onClick.AddListener(() => stage.OnStoneClick(first));
             With(stage, ("_stones", stones), ("_swapIndexes", Enumerable.Range(0, 2).Select(_ => new MG.Bridgecrossing.MgBridgecrossingStage.StonesSwapIndexes { SwapIndexes = new[] { 0, 1 } }).ToArray()));
         });
-        Unlocked();
         Click(stone);   // two stones start swapped; a click swaps them back
         Wait(1.5f);
         AssertWon(name);
@@ -536,7 +524,6 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_tiles", tiles), ("_tilesDefaultIndexes", new[] { 1, 0 }),
                 ("_gridRoot", stage.transform), ("_swapRoot", Piece<Transform>(stage, "Swap")));
         });
-        Unlocked();
         Click(tiles[0]);
         Click(tiles[1]);
         AssertWon(name);
@@ -557,7 +544,6 @@ public partial class Mg01to44Tests : MgTest
                 ("cellVariablesInfos", Nested(typeof(MG.Cctvcameras.MmgCctvcamerasStage), "CellVariables",
                     new[] { ("IncrementClickZone", (object)up), ("Variables", Many<CanvasGroup>(stage, "Value", 2)) })));
         });
-        Unlocked();
         Click(up);
         AssertWon(name);
         NoErrors();
@@ -597,7 +583,6 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_gameManager", manager), ("_gameTilePrefab", die.GetComponent<Raldator.MergeDice.GameTile>()),
                 ("_diceGoals", Nested(typeof(MG.Chain.MgChainStageController), "DiceGoal", new[] { ("Level", (object)0), ("Count", 3), ("View", With(Piece<MG.Chain.MgChainGoalView>(stage, "Goal"), ("_txtCounter", Piece<TextMeshProUGUI>(stage, "Counter")))) })));
         });
-        Unlocked();
         Until(() => board.GetComponentsInChildren<Raldator.MergeDice.GameTile>().Length == 3, "the dice");
         // Press on the first die and drag over the other two, then release.
         var dice = board.GetComponentsInChildren<Raldator.MergeDice.GameTile>().OrderBy(d => d.transform.position.x).ToArray();
@@ -638,7 +623,6 @@ public partial class Mg01to44Tests : MgTest
                 ("_move", new List<Utilities.ListWrapper<Cell>> { line }), ("_rightMove", cells[1]));
             With(stage, ("_figurines", new List<MG.Chessburglaryplan.ChessFigurine> { piece }), ("_map", cells.ToList()));
         });
-        Unlocked();
         Click(piece);
         Unlocked();
         Click(cells[0]);   // one cell short of the planned square: the plan restarts
@@ -667,7 +651,6 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_clickObjectCleansingsnakesandyourselfs", objects.ToList()));
         });
         Assert.False(objects[1].gameObject.activeSelf, "blocked until the first is done");
-        Unlocked();
         Click(objects[0]);
         Frames(3);
         Assert.True(objects[1].gameObject.activeSelf);
@@ -691,7 +674,6 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_clicksInTheRightOrder", pieces.Select(p => new MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage.CorrectClick { ObjToClick = p, ActionSteps = new() }).ToArray()),
                 ("_wrongClicks", Enumerable.Range(0, 3).Select(_ => new MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage.WrongClick { ActionSteps = new() }).ToArray()));
         });
-        Unlocked();
         Click(pieces[0]);
         Unlocked();
         Click(pieces[0]);   // wrong: the second piece comes next; the stage restarts
@@ -722,7 +704,6 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_tiles", tiles), ("_externalSlots", new[] { At(Piece<Transform>(stage, "Outer0"), -150, 0) }),
                 ("_internalSlots", new[] { new MG.Clueslocation.MgClueslocationStage.InternalSlot { InternalSlotTransform = At(Piece<Transform>(stage, "Inner"), 150, 0), ExternalSlotsIndexes = new[] { 0 } } }));
         });
-        Unlocked();
         Click(inner);
 
         Wait(0.6f);

@@ -51,7 +51,6 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_notes_1", new[] { 0 }), ("_notes_2", new[] { 1 }), ("_notes", notes), ("_conclusions", new[] { Piece<CanvasGroup>(stage, "Conclusion") }),
                 ("_findConnectionsButton", find), ("_inquiryCoordinates", new[] { new Vector2(-100, 0), new Vector2(100, 0) }));
         });
-        Unlocked();
         Click(gate);
         Unlocked();
         for (int i = 0; i < 2; i++)
@@ -98,7 +97,6 @@ public partial class Mg01to44Tests : MgTest
             }
             With(stage, ("_chips", chips), ("_board", board));
         });
-        Unlocked();
         Click(chip);
         Assert.True(left.gameObject.activeSelf, "the free cell to the left is offered");
         Click(left);
@@ -123,7 +121,6 @@ public partial class Mg01to44Tests : MgTest
             }
             With(stage, ("_puzzleTypes", new[] { new MG.Crest.MgCrestStage.PuzzleType { WinOrder = pieces, DefaultOrder = pieces.Reverse().ToArray() } }));
         });
-        Unlocked();
         Click(pieces[0]);
         Click(pieces[1]);
         AssertWon(name);
@@ -152,7 +149,6 @@ public partial class Mg01to44Tests : MgTest
             With(figurine, ("_importantForWin", true), ("_winX", 2), ("_moveUp", buttons[0]), ("_moveDown", buttons[1]), ("_moveLeft", buttons[2]), ("_moveRight", right));
             With(stage, ("_figurines", new[] { figurine }), ("_map", new List<Utilities.ListWrapper<GameObject>> { row }));
         });
-        Unlocked();
         Click(figurine);
         Assert.True(right.GetComponent<Collider2D>().enabled, "only the free direction is offered");
         Click(right);
@@ -207,7 +203,6 @@ public partial class Mg01to44Tests : MgTest
             shift.onClick.AddListener(() => stage.OnArrowClick(arrow));
             With(stage, ("_numberOfRows", 2), ("_numberOfColumns", 2), ("_tiles", tiles), ("_onArrowClickSounds", new[] { AudioClip.Create("click", 1, 1, 44100, false) }));
         }, new MG.Debunkerspast.MmgDebunkerspastStage.State { TileIndexes = new[] { 1, 0, 2, 3 } });
-        Unlocked();
         Click(shift);
         AssertWon(name);
         NoErrors();
@@ -229,7 +224,6 @@ public partial class Mg01to44Tests : MgTest
             arrow.gameObject.SetActive(false);
             With(stage, ("_circles", circles), ("_arrows", new[] { arrow }));
         });
-        Unlocked();
         Click(circles[0]);   // the arrow follows the pointer to the next circle
         Click(circles[1]);   // it snaps to the hovered circle; the press there ends it
         AssertWon(name);
@@ -293,7 +287,6 @@ public partial class Mg01to44Tests : MgTest
                 ("_slots", new[] { new MG.Demonicball.MgDemonicballStage.Slot { DropZones = new[] { zone }, CorrectIndicatorGameObjects = new[] { correct }, WrongIndicatorGameObjects = new GameObject[0] } }),
                 ("_correctDragObjectsSet", new[] { new MG.Demonicball.MgDemonicballStage.CorrectDragObjectsSet { DragObjects = new[] { ball } } }));
         });
-        Unlocked();
         DropOn(ball, zone);
         AssertWon(name);
         NoErrors();
@@ -319,7 +312,6 @@ public partial class Mg01to44Tests : MgTest
             (finish.size, finish.transform.localPosition, finish.tag, finish.gameObject.layer) = (new Vector2(20, 20), new Vector3(0, -100), "Finish", 8);
             With(stage, ("_raycaster", ray), ("_mirrors", new List<MG.Directray.MirrorController> { mirror }));
         });
-        Unlocked();
         Down(mirror);   // the held mirror follows the pointer along its track, over the beam
         PointAt(new Vector3(0, 100));
         Frames(3);
@@ -361,7 +353,6 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_otherConductors", new List<MG.Distractingmachine.TargetController> { target }), ("_slots", slots.ToList()),
                 ("_startConductor", start), ("_swapLayer", Piece<Transform>(stage, "Swap")));
         });
-        Unlocked();
         Click(slots[0]);
         Unlocked();
         Click(slots[1]);   // the long conductor now bridges the start and the target
@@ -404,7 +395,6 @@ public partial class Mg01to44Tests : MgTest
                     StartAngle = 120, SignObjects = new[] { terminal } } }),
                 ("_endGreenLamp", At(Piece<Image>(stage, "Green"), 300, 250)), ("_endRedLamp", At(Piece<Image>(stage, "Red"), 450, 250)), ("_connectionVfx", Scenes.Obj("Vfx", stage.transform, false)));
         });
-        Unlocked();
         Click(piece);   // turned by a third, its terminal meets the source
         Unlocked();
         Click(wireEnd);   // picked up: it follows the pointer
@@ -436,7 +426,6 @@ public partial class Mg01to44Tests : MgTest
                 ("_dropZonesForEveryDot", new[] { new MG.DragWithWires.MmgDragWithWires.DropZones { DropZonesT = zones.ToList() } }),
                 ("_dotWinObjects", new[] { Scenes.Obj("Win", stage.transform, false) }), ("_topLeftCorner", topLeft), ("_bottomRightCorner", bottomRight));
         });
-        Unlocked();
         Click(dot);   // picked up: it follows the pointer
         PointAt(target.position);
         Frames(3);
@@ -466,7 +455,6 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_speed", 600f), ("_gears", new[] { gear }), ("_wire", Piece<Transform>(stage, "Wire")), ("_topLeftCorner", topLeft), ("_bottomRightCorner", bottomRight),
                 ("_rowsCounter", 1), ("_columnsCounter", 3), ("_canvasGroupForResetAndSkip", Piece<CanvasGroup>(stage, "Group")), ("_defaultState", new[] { 0 }), ("_winCellIndexes", new[] { 2 }));
         });
-        Unlocked();
         Click(push);
         AssertWon(name);
         Assert.Equal(new Vector3(250, -50), UnityEngine.Object.FindObjectOfType<MG.Enigmadeciphering.MgEnigmadecipheringGear>().transform.position);
@@ -498,7 +486,6 @@ public partial class Mg01to44Tests : MgTest
             With(counter, ("_start", 2), ("_text", Piece<TextMeshPro>(counter, "Text")));
             With(stage, ("_player", player), ("_counter", counter), ("_mapp", new List<Utilities.ListWrapper<MG.Escape.EventCell>> { Row(0, 3), Row(1, 1) }));
         });
-        Unlocked();
         Click(moves[1]);   // down and back up: the two moves are spent away from the exit
         Unlocked();
         Click(moves[0]);
@@ -531,7 +518,6 @@ public partial class Mg01to44Tests : MgTest
                 pieces.Add((item, zone));
             }
         });
-        Unlocked();
         DropOn(pieces[0].item, pieces[0].zone);
         Until(() => SavedState(name).CurrentStageIndex == 1, "the second stage");
         Assert.True(pieces[0].zone.transform.Find("Correct").gameObject.activeSelf, "the slot lights up as correct");
@@ -558,7 +544,6 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_allPoints", controllers), ("_pointsInOrderToClick", controllers.ToArray()),
                 ("_strokesInOrderToAppear", strokes));
         });
-        Unlocked();
         Click(points[1]);  // wrong: the symbol starts at an end; the stage restarts
         Wait(1.5f);
         Assert.Contains("\"NextPointId\":0", SavedState(name).GetSerializedStageState(0));
@@ -597,7 +582,6 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_actionGroups", new[] { Group(true), Group(false) }), ("_healthBar", At(Piece<Image>(ui, "Health"), 0, 250)), ("_main", Piece<Spine.Unity.SkeletonAnimation>(stage, "Fighters")),
                 ("_animationNames", (MG.FightWithRaccoon.AnimationNames)boxed), ("_maxHealth", 2f));
         });
-        Unlocked();
         Click(attack);   // pressed before the arrow reaches the zone: the raccoon hits, health runs out, the fight restarts
         Until(() => StageJson(name).Contains("\"Health\":0.0"), "the hit");
         Until(() => StageJson(name).Contains("\"Health\":1.0"), "the restart");
@@ -625,7 +609,6 @@ public partial class Mg01to44Tests : MgTest
                 ("dragObjectFightingthedragons", new List<MG.Fightingthedragon.DragObjectFightingthedragon> { weight }),
                 ("dropZoneFightingthedragons", new List<MG.Fightingthedragon.DropZoneFightingthedragon> { pan }));
         });
-        Unlocked();
         DropOn(weight, pan);
         AssertWon(name);
         Assert.Equal(150f - 100f, pan.transform.localPosition.y, 3);   // the spring gives under the weight
@@ -686,7 +669,6 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_figures", figures.Select(f => f.transform).ToArray()), ("_shadows", Many<Transform>(stage, "Shadow", 2)),
                 ("_winFiguresOrder", figures.Reverse().Select(f => f.transform).ToArray()));
         });
-        Unlocked();
         Click(figures[0]);
         Click(figures[1]);
         AssertWon(name);
@@ -707,7 +689,6 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_items", items), ("_longWays", Many<Transform>(stage, "Long", 3)), ("_circleWays", Many<Transform>(stage, "Circle", 3)),
                 ("_defaultState", new[] { 1, 2, 0 }));
         });
-        Unlocked();
         Click(items[1]);   // slot 0 holds item 1: the three pieces rotate
         Unlocked();
         Assert.False(Won(name));

@@ -36,7 +36,6 @@ public partial class Mg45to89Tests
     public void Mayorscat_playing_cards_that_beat_the_opponent_wins_both_rounds()
     {
         PlayCards();
-        Unlocked();
         ClickAll(_hand[0][0].GetChild(0));
         Until(() => _hand[1][0].childCount > 0, "the second round's hand");
         Unlocked();
@@ -49,7 +48,6 @@ public partial class Mg45to89Tests
     public void Mayorscat_a_losing_card_fails_and_returns_to_the_hand()
     {
         PlayCards();
-        Unlocked();
         ClickAll(_hand[0][1].GetChild(0));
         Frames(210);
         Assert.Equal(1, _hand[0][1].childCount);
@@ -85,7 +83,6 @@ public partial class Mg45to89Tests
     public void Messagedecoding_symbol_dropped_in_its_slot_before_time_runs_out_wins()
     {
         PlayDecoding(600);
-        Unlocked();
         PickDrop(_symbol, new Vector3(200, 0));
         AssertWon("mg_messagedecoding");
         NoErrors();
@@ -95,7 +92,6 @@ public partial class Mg45to89Tests
     public void Messagedecoding_time_running_out_fails_and_restarts_the_timer()
     {
         PlayDecoding(1);
-        Unlocked();
         Frames(150);
         var state = Newtonsoft.Json.JsonConvert.DeserializeObject<MG.Messagedecoding.MmgMessagedecodingStage.State>(SavedState("mg_messagedecoding").GetSerializedCurrentStageState());
         Assert.True(state.Timer > 0.5f);
@@ -133,7 +129,6 @@ public partial class Mg45to89Tests
             With(_chestPlayer, ("hammers", new[] { hammer }), ("killedImage", Piece<Image>(_chestPlayer, "killed").gameObject));
             With(stage, ("hammers", new[] { hammer }), ("cells", _chestCells), ("player", _chestPlayer), ("finalCell", _chestCells[1]), ("canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
         });
-        Unlocked();
         Until(() => _chestCells[2].CellButton.interactable, "the cells beside the player to light");
     }
 
@@ -181,7 +176,6 @@ public partial class Mg45to89Tests
             }
             With(stage, ("_slots", slots), ("_swapLayer", Piece<Transform>(stage, "swap")), ("_alpha", stage.gameObject.AddComponent<CanvasGroup>()));
         });
-        Unlocked();
         Click(pieces[2]);   // in its place: locked
         Frames(30);
         Assert.Equal(-1, Newtonsoft.Json.JsonConvert.DeserializeObject<MG.MgCollectphotos.MgCollectphotos.State>(SavedState("mg_collectphotos").GetSerializedCurrentStageState()).Selected);
@@ -218,7 +212,6 @@ public partial class Mg45to89Tests
             }).ToArray();
             With(stage, ("_elemtnts", pieces.ToList()));
         });
-        Unlocked();
         ClickAll(pieces);
         AssertWon("mg_culpritinterrogation");
         NoErrors();
@@ -237,7 +230,6 @@ public partial class Mg45to89Tests
             foreach (var c in clues) With(c, ("_add", Piece<Image>(c, "add")));
             With(stage, ("_elemtnts", clues.ToList()));
         });
-        Unlocked();
         return clues;
     }
 
@@ -280,7 +272,6 @@ public partial class Mg45to89Tests
             (piece.GetComponent<Rigidbody2D>().bodyType, piece.GetComponent<PolygonCollider2D>().points) = (RigidbodyType2D.Kinematic, Square(40));
             With(stage, ("_listeners", listeners), ("_canvasGroup", stage.GetComponent<CanvasGroup>()), ("_dragLayer", Piece<Transform>(stage, "drag")));
         });
-        Unlocked();
         PickDrop(piece, new Vector3(150, 0));
         AssertWon("mg_demining");
         NoErrors();
@@ -302,7 +293,6 @@ public partial class Mg45to89Tests
             With(stage, ("_eventObjects", new List<MonoBehaviour> { drop, listener }));
             foreach (var h in new Component[] { drop, target }) With(h.GetComponent<Utilities.UIRaycastHandlerCollider2D>(), ("_autoDestroyCollider", false)); // they keep their colliders for the drop
         });
-        Unlocked();
         PickDrop(drop, new Vector3(250, 0));
         AssertWon("mg_differenberdhouses");
         NoErrors();
@@ -337,7 +327,6 @@ public partial class Mg45to89Tests
     public void Gameofgreats_making_the_prescribed_move_wins()
     {
         PlayGreats();
-        Unlocked();
         ClickAll(_figurine, _greatCells[1]);
         AssertWon("mg_gameofgreats");
         NoErrors();
@@ -347,7 +336,6 @@ public partial class Mg45to89Tests
     public void Gameofgreats_a_move_off_the_sequence_fails_and_puts_the_figurine_back()
     {
         PlayGreats();
-        Unlocked();
         ClickAll(_figurine, _greatCells[2]);
         Frames(150);
         Assert.Same(_greatCells[0].transform, _figurine.transform.parent);
@@ -373,7 +361,6 @@ public partial class Mg45to89Tests
     public void Ghoulbattle_closing_the_loop_through_neighbouring_points_wins()
     {
         PlayGhoul();
-        Unlocked();
         ClickAll(_ghoulPoints[0], _ghoulPoints[1], _ghoulPoints[2], _ghoulPoints[0]);
         AssertWon("mg_ghoulbattle");
         NoErrors();
@@ -383,7 +370,6 @@ public partial class Mg45to89Tests
     public void Ghoulbattle_tapping_a_point_not_next_to_the_last_fails_and_clears_the_loop()
     {
         PlayGhoul();
-        Unlocked();
         ClickAll(_ghoulPoints[0], _ghoulPoints[0]);
         Frames(60);
         Assert.True(_ghoulPoints[0].transform.parent.Find("fail").gameObject.activeSelf);
@@ -413,7 +399,6 @@ public partial class Mg45to89Tests
                 ("_relations", new List<MG.MgHexagons.ConnectionsRelation> { new MG.MgHexagons.ConnectionsRelation { IsEven = false, Connection = new[] { 2, 0 }, Index = 4, Revers = 1 } }),
                 ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
         });
-        Unlocked();
         Assert.False(cells[3].HasEnoughConnections());
         PickDrop(cells[0], cells[1].transform.position);
         AssertWon("mg_hexagons");
@@ -436,7 +421,6 @@ public partial class Mg45to89Tests
             for (int i = 0; i < 2; i++) At(slots[i], 300 * i - 150, 0).gameObject.AddComponent<Image>();
             With(stage, ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_items", items), ("_slots", slots), ("_swapRoot", Piece<Transform>(stage, "swap")), ("_piecesRoot", pieces));
         });
-        Unlocked();
         ClickAll(slots);
         AssertWon("mg_incatalogue");
         NoErrors();
@@ -456,7 +440,6 @@ public partial class Mg45to89Tests
             (slot.GetComponent<BoxCollider2D>().isTrigger, slot.GetComponent<BoxCollider2D>().size) = (true, new Vector2(100, 100));
             With(stage, ("_tiles", new List<MG.MgSecretpassage.TileController> { slot }));
         });
-        Unlocked();
         PickDrop(tile, new Vector3(200, 0));
         AssertWon("mg_secretpassage");
         NoErrors();
@@ -487,7 +470,6 @@ public partial class Mg45to89Tests
                     PlaceHolders = Enumerable.Range(0, 4).Select(i => Piece<Image>(slider, "picture" + i)).ToArray() }));
             With(stage, ("_scrollers", new[] { reel }));
         });
-        Unlocked();
         ClickAll(down);
         AssertWon("mg_traps");
         NoErrors();
@@ -510,7 +492,6 @@ public partial class Mg45to89Tests
                 ("_sliderVertical", Bar("vertical", -320)), ("_items", new List<MG.Missingpeople.MmgMissingpeopleStage.Item> { new MG.Missingpeople.MmgMissingpeopleStage.Item
                     { ItemGameObject = Piece<Image>(layer, "figure").gameObject, TargetPlace = target, CompleteGameObject = At(Piece<Image>(stage, "found"), -400, 200).gameObject } }));
         });
-        Unlocked();
         Drag(horizontal, SliderPoint(horizontal, 0.75f));   // pressed at its middle, released three quarters along
         AssertWon("mg_missingpeople");
         NoErrors();
@@ -536,7 +517,6 @@ public partial class Mg45to89Tests
             With(stage, ("_aim", aim.gameObject), ("_target", target.gameObject), ("_sliderValues", new[] { 0, 0 }), ("_sliders", sliders),
                 ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_shootObj", shoot));
         });
-        Unlocked();
         Click(sliders[0]);   // at its middle
         // Moving one slider shakes the other axis a little, so the player nudges the slider about its middle until the aim rests on the target.
         for (int i = 0; i < 20 && (Mathf.Abs(aim.localPosition.x - 200) >= 10 || Mathf.Abs(aim.localPosition.y - 125) >= 10); i++)
@@ -565,7 +545,6 @@ public partial class Mg45to89Tests
             With(stage, ("_tiles", tiles), ("_startTilesIndexes", new[] { 1, 0 }), ("_isCellReversed", new bool[2]), ("_swapObjects", new[] { swap }),
                 ("_tileParentObject", map.gameObject), ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
         });
-        Unlocked();
         ClickAll(swap);
         AssertWon("mg_newassignment");
         NoErrors();
@@ -591,7 +570,6 @@ public partial class Mg45to89Tests
     public void Mushrooms_walking_every_link_once_wins_and_a_dot_with_no_open_link_takes_no_click()
     {
         PlayMushrooms();
-        Unlocked();
         ClickAll(_dots[1], _dots[3]);   // no link joins dots 1 and 3
         Frames(90);
         Assert.Equal(1, MushroomsState().CurrentDot);
@@ -604,7 +582,6 @@ public partial class Mg45to89Tests
     public void Mushrooms_walking_into_a_dead_end_with_links_left_fails_and_restarts_on_the_first_dot()
     {
         PlayMushrooms();
-        Unlocked();
         ClickAll(_dots[3]);
         Frames(150);
         var state = MushroomsState();
@@ -647,7 +624,6 @@ public partial class Mg45to89Tests
     public void Negotiation_using_every_offer_without_overflowing_the_scale_wins()
     {
         PlayNegotiation();
-        Unlocked();
         ClickAll(_offers[1], _offers[0]);
         AssertWon("mg_negotiation");
         Assert.Equal(1f, _scale.fillAmount);
@@ -658,7 +634,6 @@ public partial class Mg45to89Tests
     public void Negotiation_an_offer_overflowing_the_scale_fails_and_brings_the_offers_back()
     {
         PlayNegotiation();
-        Unlocked();
         ClickAll(_offers[0]);
         Frames(150);
         Assert.True(_offers[0].gameObject.activeSelf);
@@ -691,7 +666,6 @@ public partial class Mg45to89Tests
     public void Negotiations_answering_each_dialogue_right_wins_and_closed_dialogues_take_no_clicks()
     {
         PlayNegotiations();
-        Unlocked();
         Click(_answers[1][1]);   // the second dialogue is not open yet
         Frames(60);
         Assert.True(_answers[0][0].gameObject.activeSelf && _answers[0][1].gameObject.activeSelf, "the first dialogue's answers are still offered");
@@ -710,7 +684,6 @@ public partial class Mg45to89Tests
     public void Negotiations_a_wrong_answer_shows_its_hint_and_try_again_restarts_the_talk()
     {
         PlayNegotiations();
-        Unlocked();
         ClickAll(_answers[0][1], _answers[1][1]);
         Assert.True(_answers[0][1]._hintCanvasGroup.gameObject.activeSelf);
         Assert.False(_answers[1][1]._hintCanvasGroup.gameObject.activeSelf);
@@ -756,7 +729,6 @@ public partial class Mg45to89Tests
                 ("_numberOfGroundTiles", 3), ("_groundSpeed", 100f), ("_backSpeed", 100f), ("_minDistanceBetweenObstacles", 5f), ("_maxDistanceBetweenObstacles", 5f),
                 ("_jumpHeight", 2f), ("_jumpTime", 1.5f));
         });
-        Unlocked();
         Click(play);
         var hurdle = ground.GetComponentsInChildren<BoxCollider2D>().Single();
         Until(() => hurdle.transform.position.x < -0.1f, "the obstacle to come close");
@@ -778,7 +750,6 @@ public partial class Mg45to89Tests
                 new MG.Openingbrothersdoor.MmgOpeningbrothersdoorStage.RotatingObjectInfo { RotatingObject = dials[0], StartAngle = 0, WinAngle = 180, ConnectedObjects = new[] { dials[1] } },
                 new MG.Openingbrothersdoor.MmgOpeningbrothersdoorStage.RotatingObjectInfo { RotatingObject = dials[1], StartAngle = 90, WinAngle = 270, ConnectedObjects = new MG.Openingbrothersdoor.MmgOpeningbrothersdoorObject[0] } }));
         });
-        Unlocked();
         ClickAll(dials[0], dials[0]);
         AssertWon("mg_openingbrothersdoor");
         Assert.Equal(270f, dials[1].transform.localEulerAngles.z, 1);

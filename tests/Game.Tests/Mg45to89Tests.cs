@@ -68,7 +68,6 @@ public partial class Mg45to89Tests : MgTest
                 ("_obstacles", new MG.Findaway.MgFindawayObstacle[0]), ("_commandsToPlayOnSkip", new MG.Findaway.MgFindawayStage.Direction[0]),
                 ("_playerMark", Piece<CanvasGroup>(stage, "mark")), ("_controlsView", view));
         });
-        Unlocked();
         Click(view.transform.Find("right"));
         Click(view.transform.Find("right"));
         Click(view.transform.Find("go"));
@@ -90,7 +89,6 @@ public partial class Mg45to89Tests : MgTest
                 ("startState", new[] { 0 }), ("winState", new[] { 2 }));
             stage.ClickSounds = new AudioClip[0];
         });
-        Unlocked();
         ClickAll(finger, finger);
         AssertWon("mg_fingerposition");
         Assert.Equal(1f, finger.transform.Find("pose2").GetComponent<Image>().color.a);
@@ -110,7 +108,6 @@ public partial class Mg45to89Tests : MgTest
                 { ClickButton = finger, RotatableTransform = finger.transform, StateAngles = new List<float> { 0, 45, 90 } } }), ("startState", new[] { 0 }), ("winState", new[] { 2 }));
             stage.ClickSounds = new AudioClip[0];
         });
-        Unlocked();
         ClickAll(finger, finger);
         AssertWon("mg_fingerposition2");
         Assert.Equal(90f, finger.transform.localEulerAngles.z, 1);
@@ -147,7 +144,6 @@ public partial class Mg45to89Tests : MgTest
                 ("_startPlayerPosition", new Vector2(0, 3)), ("_obstaclesButtons", new[] { flapButton }), ("_mazeButtonUp", buttons[0]), ("_mazeButtonDown", buttons[1]),
                 ("_obstaclesRotationSounds", new AudioClip[0]));
         });
-        Unlocked();
         Frames(60);
         Assert.Equal(2.1f, fish.localPosition.y, 2);   // resting on the flap
         Click(flapButton);
@@ -176,7 +172,6 @@ public partial class Mg45to89Tests : MgTest
             With(stage, ("_dragables", connectors), ("_connections", new MG.Fixinggenerator.StaticConnectionProprties[0]), ("_beginNum", 0), ("_endNum", 2), ("_rowsCount", 3),
                 ("_skipPosition", new[] { 0, 1 }), ("_lightColumns", new[] { new MG.Fixinggenerator.MgFixinggeneratorStage.LightColumn { Column = lights } }));
         });
-        Unlocked();
         // A real drag: the press starts it, the pointer moves down to the lower slot, the release drops it there.
         Drag(second, ScreenPoint(new Vector3(200, -100)));
         Frames(3);
@@ -213,7 +208,6 @@ public partial class Mg45to89Tests : MgTest
             window.gameObject.SetActive(false);
             With(stage, ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_spots", spots), ("_actors", new[] { actor }), ("_window", window));
         });
-        Unlocked();
         ClickAll(spots[1], actions[1], spots[2]);
         AssertWon("mg_followtraces");
         NoErrors();
@@ -242,7 +236,6 @@ public partial class Mg45to89Tests : MgTest
             With(stage, ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("cellInfos", cells), ("startState", new[] { 0, 0 }), ("winState", new[] { 1, 1 }),
                 ("_textsIds", new List<string> { "a", "b", "c" }), ("_beforeDisappearActionSteps", new List<ActionStep>()));
         });
-        Unlocked();
         ClickAll(zone);
         AssertWon("mg_friendsfears");
         NoErrors();
@@ -280,7 +273,6 @@ public partial class Mg45to89Tests : MgTest
     public void Gastrap_piece_dropped_over_every_tile_clears_the_board()
     {
         PlayGastrap(2);
-        Unlocked();
         DropGas(0);
         AssertWon("mg_gastrap");
         NoErrors();
@@ -290,7 +282,6 @@ public partial class Mg45to89Tests : MgTest
     public void Gastrap_drop_leaving_no_room_for_the_piece_fails_and_restores_the_board()
     {
         PlayGastrap(3);
-        Unlocked();
         DropGas(1);
         Frames(60);
         var map = Newtonsoft.Json.JsonConvert.DeserializeObject<MG.Gastrap.MgGastrapStage.State>(SavedState("mg_gastrap").GetSerializedCurrentStageState()).Map;
@@ -330,7 +321,6 @@ public partial class Mg45to89Tests : MgTest
     public void Getoutofchest_item_dragged_along_the_zone_reaches_the_exit()
     {
         PlayChest();
-        Unlocked();
         DragThrough(_chestItem, new Vector3(100, 0), new Vector3(200, 0), new Vector3(300, 0));
         AssertWon("mg_getoutofchest");
         NoErrors();
@@ -340,7 +330,6 @@ public partial class Mg45to89Tests : MgTest
     public void Getoutofchest_item_leaving_the_zone_fails_and_returns_to_the_start()
     {
         PlayChest();
-        Unlocked();
         DragThrough(_chestItem, new Vector3(100, 0), new Vector3(100, 300));
         Frames(90);
         Assert.Equal(Vector3.zero, _chestItem.transform.localPosition);
@@ -384,7 +373,6 @@ public partial class Mg45to89Tests : MgTest
     public void Getoutofpool_linking_the_pipe_pair_underwater_then_surfacing_wins()
     {
         PlayPool(60);
-        Unlocked();
         Click(_poolArrow);
         Frames(160); // the 2.5 s dive
         ClickAll(_poolCircles[0], _poolCircles[1], _poolUp);
@@ -396,7 +384,6 @@ public partial class Mg45to89Tests : MgTest
     public void Getoutofpool_running_out_of_oxygen_fails_and_surfaces_with_the_pipes_cleared()
     {
         PlayPool(1);
-        Unlocked();
         Click(_poolArrow);
         Frames(160); // the 2.5 s dive
         Frames(360);
@@ -430,7 +417,6 @@ public partial class Mg45to89Tests : MgTest
     public void Gettingaccesscard_card_led_slowly_along_the_zone_reaches_the_reader()
     {
         PlayCard();
-        Unlocked();
         DragThrough(_card, new Vector3(100, 0), new Vector3(200, 0), new Vector3(300, 0));
         AssertWon("mg_gettingaccesscard");
         NoErrors();
@@ -440,7 +426,6 @@ public partial class Mg45to89Tests : MgTest
     public void Gettingaccesscard_card_jerked_too_fast_fails_and_returns_to_the_start()
     {
         PlayCard();
-        Unlocked();
         DragThrough(_card, new Vector3(300, 0));
         Frames(90);
         Assert.Equal(Vector3.zero, _card.transform.localPosition);
@@ -464,7 +449,6 @@ public partial class Mg45to89Tests : MgTest
             note = At(Btn(click, "note"), 0, -200);
             note.onClick.AddListener(click.OnNoteClick);
         });
-        Unlocked();
         PickDrop(piece, new Vector3(300, 0));
         Assert.Equal(1, SavedState("mg_holmesarchive").CurrentStageIndex);
         ClickAll(note);
@@ -498,7 +482,6 @@ public partial class Mg45to89Tests : MgTest
     public void Intosecondstory_linking_the_constellation_stars_wins()
     {
         PlayStars();
-        Unlocked();
         ClickAll(_stars[0], _stars[1]);
         AssertWon("mg_intosecondstory");
         NoErrors();
@@ -508,7 +491,6 @@ public partial class Mg45to89Tests : MgTest
     public void Intosecondstory_a_wrong_link_using_up_the_links_fails_and_clears_the_sky()
     {
         PlayStars();
-        Unlocked();
         ClickAll(_stars[0], _stars[2]);
         Frames(120);
         var state = Newtonsoft.Json.JsonConvert.DeserializeObject<MG.Intosecondstory.MgIntosecondstoryStage.State>(SavedState("mg_intosecondstory").GetSerializedCurrentStageState());
@@ -534,7 +516,6 @@ public partial class Mg45to89Tests : MgTest
                 ("_counter", At(Piece<TMPro.TextMeshProUGUI>(stage, "counter"), 0, -250)), ("_arrowUp", At(Btn(stage, "up"), -300, -250)), ("_arrowDown", At(Btn(stage, "down"), 300, -250)),
                 ("_dotsHighlighters", new[] { At(Piece<Image>(stage, "dot"), 450, -250) }));
         });
-        Unlocked();
         ClickAll(places[0], places[1], places[0]);
         AssertWon("mg_kingdomhistory");
         NoErrors();
@@ -556,7 +537,6 @@ public partial class Mg45to89Tests : MgTest
             With(stage, ("_partsInWinOrder", small.Select((b, i) => new MG.Lanbevan.MgLanbevanStage.Part { SmallPart = b, BigPart = Piece<Transform>(stage, "big" + i) }).ToArray()),
                 ("_rope", rope), ("_miniParts", mini), ("_yValues", new MG.Lanbevan.MgLanbevanStage.YValues { MinRopeY = 0, MaxRopeY = 200, MinMiniPartsY = 0, MaxMiniPartsY = 700 }));
         });
-        Unlocked();
         Drag(rope, ScreenPoint(rope.transform.position + new Vector3(0, 300)));
         Assert.Equal(0f, rope.transform.parent.Find("mini").localPosition.y, 2);
         ClickAll(small[0], small[1]);
@@ -578,7 +558,6 @@ public partial class Mg45to89Tests : MgTest
             cards = objs.Select(o => { var b = o.GetComponent<Button>(); b.onClick.AddListener(() => stage.OnObjectClick(o)); return b; }).ToArray();
             With(stage, ("_objectsToClick", objs));
         });
-        Unlocked();
         ClickAll(cards);
         AssertWon("mg_lastpage");
         NoErrors();
@@ -597,7 +576,6 @@ public partial class Mg45to89Tests : MgTest
             With(stage, ("_disk", Piece<Transform>(stage, "disk")), ("_angleStep", 120f), ("_bulbs", Enumerable.Range(0, 3).Select(i => At(Piece<Image>(stage, "bulb" + i), 150 * i - 150, 100)).ToArray()),
                 ("_bulbsDefaultValues", new[] { 1, 0, 1 }));
         });
-        Unlocked();
         ClickAll(arrow);
         AssertWon("mg_lightbulbs");
         NoErrors();
@@ -624,7 +602,6 @@ public partial class Mg45to89Tests : MgTest
             With(follower, ("_leader", pin));
             With(stage, ("_triggers", new List<GameObject> { trigger.gameObject }), ("_pin", pin), ("_follower", follower), ("_time", 5f));
         });
-        Unlocked();
         PointAt(new Vector3(200, 0));
         Until(() => follower.InTrigger && Vector2.Distance(follower.transform.position, pin.transform.position) < 30, "the follower in the trigger, by the pin");
         Click(pin);
@@ -649,7 +626,6 @@ public partial class Mg45to89Tests : MgTest
             var none = new List<MG.Lockfitting.StepsList> { new MG.Lockfitting.StepsList { Steps = new List<ActionStep>() } };
             With(stage, ("_bulbsParents", new[] { bulbs }), ("_winStepsForEachPart", none), ("_failStepsForEachPart", none), ("_winState", new[] { 2 }), ("_checkwinWaitTime", 0.5f));
         });
-        Unlocked();
         ClickAll(right, right, open);
         AssertWon("mg_lockfitting");
         NoErrors();
@@ -678,7 +654,6 @@ public partial class Mg45to89Tests : MgTest
             With(stage, ("_points", points), ("_winRelations", new[] { new MG.Londonmap.MgLondonmapStage.Relation { RelationLine = Piece<CanvasGroup>(stage, "relation"), Points = points } }),
                 ("_pointsConnector", Piece<MG.Londonmap.MgLondonmapPointsConnector>(stage, "connector")), ("_line", line.gameObject), ("_radius", 50f));
         });
-        Unlocked();
         ClickAll(points[0], points[0].transform.Find("choices/choice0"), points[1], points[1].transform.Find("choices/choice1"));
         AssertWon("mg_londonmap");
         NoErrors();
@@ -696,7 +671,6 @@ public partial class Mg45to89Tests : MgTest
             items = Enumerable.Range(0, 2).Select(i => Piece<MG.Longtimefriendship.MmgLongtimefriendshipItem>(stage, "item" + i, typeof(CanvasGroup), typeof(Image))).ToArray();
             With(stage, ("_startState", new[] { 1, 0 }), ("_winState", new[] { 0, 1 }), ("_items", items), ("_cells", cells));
         });
-        Unlocked();
         ClickAll(items);
         AssertWon("mg_longtimefriendship");
         NoErrors();
@@ -723,7 +697,6 @@ public partial class Mg45to89Tests : MgTest
             With(stage, ("_pictureParts", new[] { part }), ("_winColorIndexes", new[] { 1 }), ("_colors", colors), ("_thread", At(Piece<Image>(stage, "thread"), 400, -200)),
                 ("_threadSprites", new Sprite[2]), ("_animationObject", Piece<Transform>(stage, "anim")));
         });
-        Unlocked();
         ClickAll(second, part);
         AssertWon("mg_mansionowner");
         NoErrors();

@@ -200,7 +200,6 @@ public partial class Mg90to133Tests
             stage.PuzzleSlots = new List<MG.SnatchyNote.DropZonePuzzleMG> { slot };
             stage.canvasGroup = stage.gameObject.AddComponent<CanvasGroup>();
         });
-        Unlocked();
         Click(piece);   // a click without a drag turns it
         Assert.Equal(0f, piece.transform.localEulerAngles.z, 1);
         Drag(piece, ScreenPoint(new Vector3(300, 200, 0)));
@@ -317,7 +316,6 @@ public partial class Mg90to133Tests
             With(stage, ("_parameters", new[] { new MG.SubdueGhoul.MgSubdueGhoul.ParameterData { MinMax = new Vector2(0, 5), Target = 2, ValueErrorRange = 0.1f,
                 Control = With(Piece<MG.SubdueGhoul.ValueSliderControl>(stage, "control"), ("_slider", slider)) } }), ("_sineWaveRenderer", Line("wave")), ("_sineWaveTargetRenderer", Line("target")));
         });
-        Unlocked();
         Drag(slider, SliderPoint(slider, 4));   // pressed at its middle (2.5) and dragged away from the target
         Frames(30);
         Assert.False(SaverAdapter.CommonPlayerGetBool("replay_unlocked_mg_subdueghoul"));
@@ -579,7 +577,6 @@ public partial class Mg90to133Tests
     public void Ridingahorse_switching_to_the_free_lane_rides_past_the_rock_to_the_end()
     {
         var b = Ride();
-        Unlocked();
         Click(b[0]);
         Frames(5);
         Click(b[1]);
@@ -591,7 +588,6 @@ public partial class Mg90to133Tests
     public void Ridingahorse_riding_into_the_rock_costs_the_last_life_and_the_ride_restarts()
     {
         var b = Ride();
-        Unlocked();
         Click(b[0]);
         Frames(150);
         Assert.Equal(1f, b[0].GetComponent<CanvasGroup>().alpha);
@@ -625,7 +621,6 @@ public partial class Mg90to133Tests
                 ("_winValues", new[] { 1f }), ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
         });
         Assert.Equal(-100f, image.localPosition.x, 1);
-        Unlocked();
         Drag(eye, ScreenPoint(new Vector3(2, 100, 0)));   // round the arc to just right of the top
         Frames(30);
         Won("mg_tracker");
@@ -666,7 +661,6 @@ public partial class Mg90to133Tests
     public void Trespasser_moving_the_spare_ladder_up_and_climbing_four_floors_wins()
     {
         var p = Trespasser(10000);
-        Unlocked();
         Click(p[2]);   // takes the spare ladder
         Frames(5);
         ClickAll(p[1]);      // sets it in the top slot
@@ -768,7 +762,6 @@ public partial class Mg90to133Tests
     public void Pasttwo_swapping_the_exit_tile_into_the_figures_way_wins()
     {
         var p = PastTwo();
-        Unlocked();
         Click(p[3]);   // the locked tile takes no click: it stays in its slot as the pointer moves on
         PointAt(new Vector3(0, 250, 0));
         Frames(5);

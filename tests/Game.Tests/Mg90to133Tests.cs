@@ -99,7 +99,6 @@ public partial class Mg90to133Tests : MgTest
             s[1].Dependencies = new MG.Opensafe.MmgOpensafeSlider.Dependency[0];
             With(stage, ("_sliders", s), ("_startState", new float[] { 0, 1 }), ("_winState", new float[] { 2, 3 }));
         });
-        Unlocked();
         Drag(s[0], SliderPoint(s[0].Slider, 3));
         Assert.Equal(4, s[1].Slider.value);   // pulled along from 1 by as much
         Drag(s[0], SliderPoint(s[0].Slider, 2));
@@ -128,7 +127,6 @@ public partial class Mg90to133Tests : MgTest
                 ("_rotateBtn", rotate = At(Btn(stage, "rotate"), 400, -250)), ("_backgroundBtn", background),
                 ("_puzzlesGroup", loose), ("_puzzlesInPlaceGroup", Piece<CanvasGroup>(stage, "placed")), ("_stageCanvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
         });
-        Unlocked();
         Click(piece);   // picks it up: it follows the pointer
         ClickAll(rotate);
         ClickAt(new Vector3(300, 200, 0));   // on the background over the target
@@ -212,7 +210,6 @@ public partial class Mg90to133Tests : MgTest
     public void Performingritual_hop_to_a_crystal_left_without_lines_fails_and_restarts_at_the_start()
     {
         var c = Ritual();
-        Unlocked();
         Click(c[1]);
         Until(() => c[0].transform.parent.Find("energy").position == c[1].transform.position, "the hop to the dead end");
         Frames(200);
@@ -335,7 +332,6 @@ public partial class Mg90to133Tests : MgTest
                 ("_correctPathPoint", paths[1]), ("_highlight", Scenes.Obj("highlight", stage.transform, false)));
             With(stage, ("_setPins", new[] { pin }), ("_setPaths", paths));
         });
-        Unlocked();
         Click(pin);
         Frames(120);
         Won("mg_roadtoparis");
@@ -396,7 +392,6 @@ public partial class Mg90to133Tests : MgTest
                 ("_enemies", new[] { enemy }), ("_dangerousDistance", 100f), ("_steps", new[] { Piece<Image>(stage, "left"), Piece<Image>(stage, "right") }),
                 ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
         });
-        Unlocked();
         Click(trees[2]);
         Frames(120);
         Assert.Equal(trees[0].transform.position, character.position);
@@ -516,7 +511,6 @@ public partial class Mg90to133Tests : MgTest
                 ("_tilesRoot", Piece<Transform>(stage, "tiles")), ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
         });
         Assert.False(source.activeSelf);
-        Unlocked();
         Click(button);
         Frames(120);
         Won("mg_scanningbarrier");
@@ -589,7 +583,6 @@ public partial class Mg90to133Tests : MgTest
             }).ToList();
             With(stage, ("startState", new[] { false, false }), ("winState", new[] { true, true }), ("Cells", cells));
         });
-        Unlocked();
         Hover(cells[0].Button);
         Assert.True(cells[1].Light.activeSelf);
         ClickAll(cells[0].Button);

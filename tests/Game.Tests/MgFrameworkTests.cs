@@ -38,7 +38,6 @@ public class MgFrameworkTests : MgTest
     {
         Play();
         Assert.True(InterfaceController.Instance.Panels.Mg.gameObject.activeSelf, "the MG panel is shown");
-        Unlocked();
         ClickPieces(0, 2);
         Assert.Equal(1, SavedState(Name).CurrentStageIndex);
         ClickPieces(1, 2);
@@ -50,7 +49,6 @@ public class MgFrameworkTests : MgTest
     public void Mg_panel_reset_and_skip()
     {
         Play();
-        Unlocked();
         ClickPieces(0, 1);
         Assert.Equal(1, Clicks(0));
         Click(MgReset);
@@ -68,7 +66,6 @@ public class MgFrameworkTests : MgTest
     public void Half_played_state_restored()
     {
         Play();
-        Unlocked();
         ClickPieces(0, 2);
         ClickPieces(1, 1);
         GoTo(BootScene.FirstSceneStandartLevel);

@@ -71,7 +71,6 @@ public partial class MgLooseTests : MgTest
             With(piece, ("_setStage", second), ("_setSlot", slot), ("_initialPoint", Piece<Transform>(second, "Start")), ("_distanceToSlot", 50f), ("_minOpenPosition", 10f));
             With(second, ("_setPieces", new List<AccidentPicturePiece> { piece }));
         });
-        Unlocked();
         foreach (var t in truths) { Click(t); Frames(5); }
         Until(() => piece.gameObject.activeInHierarchy, "the second stage");
         Unlocked();
@@ -177,7 +176,6 @@ public partial class MgLooseTests : MgTest
             With(unwind, ("_passedKnots", unwound.ToList()));
             With(mg, ("_mgStages", new List<EscapeTrapStage> { order, perm, unwind }), ("stageChangeWaitTime", 0.5f));
         });
-        Unlocked();
         PickAndDrop(element, new Vector3(300, 0));   // pick the knot up, carry it to the free point, click to drop it
         Until(() => permuted.gameObject.activeInHierarchy, "the permutation stage");
         Unlocked();
@@ -216,7 +214,6 @@ public partial class MgLooseTests : MgTest
             }
             With(stage, ("_setPoints", points.ToList()), ("_setCursor", cursor));
         });
-        Unlocked();
         Click(points[2]);   // the end reached with a point left: the route starts over
         Wait(1.5f);
         Assert.False(points[2].IsSet);
@@ -258,7 +255,6 @@ public partial class MgLooseTests : MgTest
             hit = At(Btn(field, "ClickArea"), 0, -100);
             With(second, ("_targetPoint", point), ("_clickArea", hit), ("_animation", animation), ("_playerHitSounds", new List<AudioClip> { null }));
         });
-        Unlocked();
         // stage 1: push the drifting indicator back toward the centre whenever it strays
         for (int i = 0; i < 200 && first.gameObject.activeSelf; i++)
         {
@@ -313,7 +309,6 @@ public partial class MgLooseTests : MgTest
             }).ToArray();
             With(mg, ("_suspectInfos", infos.ToList()));
         });
-        Unlocked();
         for (int n = 0; n < 4; n++)
         {
             Click(suspects[n]);
@@ -363,7 +358,6 @@ public partial class MgLooseTests : MgTest
                     new() { IsEven = true, Connection = new[] { -2, 0 }, Index = 0, Revers = 3 } }));
             With(mg, ("_stages", new List<MgStage> { stage, hexagons }));
         });
-        Unlocked();
         Click(actions[1]);    // the second action first: the stage resets
         Frames(3);
         Assert.Contains("\"Events\":[false,false]", SaverAdapter.GetString(name));
@@ -399,7 +393,6 @@ public partial class MgLooseTests : MgTest
             }
             With(mg, ("_clubWirePoints", points.ToList()), ("_clubWirePieces", pieces.ToList()));
         });
-        Unlocked();
         Click(points[0]);
         Frames(20);
         Click(points[1]);
@@ -433,7 +426,6 @@ public partial class MgLooseTests : MgTest
             With(mg, ("_cluesresearchStages", new List<CluesresearchStage> { stage }));
         });
         Assert.True(middle.GetComponent<Collider2D>().enabled, "the point between the two pieces is clickable");
-        Unlocked();
         Click(middle);
         Wait(1);
         Assert.True(trace.GetComponent<Collider2D>().enabled, "the trace opens once the pieces share a point");
@@ -465,7 +457,6 @@ public partial class MgLooseTests : MgTest
             With(stage, ("_griefIndicator", Meter("Grief", 1)), ("_joyIndicator", Meter("Joy", 2)), ("_setCanvasGroup", group),
                 ("_setQuestions", questions.ToList()), ("_joyQuestions", new List<string> { "joy0", "joy1" }), ("_griefQuestions", new List<string> { "grief0", "grief1" }));
         });
-        Unlocked();
         Click(questions[1]);  // a grief question fills grief: the stage fails and starts over
         Wait(3);
         Assert.Contains("selectedGriefQuestions\\\":[]", SaverAdapter.GetString(name));
@@ -499,7 +490,6 @@ public partial class MgLooseTests : MgTest
             With(mg, ("_winScenesIndexes", new List<int> { 1 }), ("_scenes", objects.Select(o => new MgDarktraditionScene { SceneObject = o.transform.parent.gameObject,
                 StepsOnSceneWin = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.UNITYEVENT, Event = next } }, Objects = new[] { o } }).ToList()));
         });
-        Unlocked();
         foreach (var obj in new[] { objects[0], objects[0], objects[1] })
         {
             Click(obj);  // the object shows its next picture variant
@@ -548,7 +538,6 @@ public partial class MgLooseTests : MgTest
             With(mg, ("_enemyPanel", Panel("Enemy", 1)), ("_playerPanel", Panel("Player", 0)), ("_match3Board", board),
                 ("_playerParticle", Piece<ParticleSystem>(mg, "PlayerVfx")), ("_enemyParticle", Piece<ParticleSystem>(mg, "EnemyVfx")));
         });
-        Unlocked();
         for (int move = 0; move < 40 && !PlayerInfo.Instance.IsEventDone(name, "win_" + name); move++)
         {
             var (from, to) = Match3Move(board);
@@ -620,7 +609,6 @@ public partial class MgLooseTests : MgTest
             With(stage, ("_cells", cells), ("_lines", lines), ("_winConnections", new[] { new Vector2(0, 1), new Vector2(1, 2) }), ("_winSteps", new List<ActionStep>()),
                 ("_canvasGroup", group));
         });
-        Unlocked();
         Click(cells[0]);
         Click(cells[2]);   // a line the end cells allow but the middle one is left without
         Assert.True(lines[0].gameObject.activeSelf);

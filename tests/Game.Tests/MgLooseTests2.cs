@@ -26,7 +26,6 @@ public partial class MgLooseTests
             for (int i = 0; i < 2; i++) At(pieces[i], i * 200 - 300, 250);
             With(stage, ("_isWithWaypoints", false), ("_points", points), ("_memoryPieces", pieces), ("_dragLayer", Piece<Transform>(ui, "Drag")), ("_piecesLayer", layer));
         });
-        Unlocked();
         foreach (var i in new[] { 0, 1 }) { PickAndDrop(pieces[i], Vector3.zero); Wait(0.5f); }  // the first dropped ends outermost: wrong order
         Wait(2);
         Assert.Contains("[-1,-1]", SaverAdapter.GetString(name));
@@ -59,7 +58,6 @@ public partial class MgLooseTests
             // the carried piece's layer, drawn over the group of pieces in place
             With(stage, ("_canvasGroup", group), ("_dragPieceRoot", Piece<Transform>(ui, "Drag")), ("_setPieces", pieces), ("_setPoints", points));
         });
-        Unlocked();
         PickAndDrop(piece, points[0].transform.position);   // it follows the pointer, dropped on its point; the piece there takes the freed one
         AssertWon(name);
         NoErrors();
@@ -92,7 +90,6 @@ public partial class MgLooseTests
         });
         Wait(3);
         Assert.False(PlayerInfo.Instance.IsEventDone(name, "win_" + name), "the ropes start crossed");
-        Unlocked();
         PickAndDrop(knot, new Vector3(100, -200));   // dropped where its rope crosses no other
         AssertWon(name);
         NoErrors();
@@ -115,7 +112,6 @@ public partial class MgLooseTests
             With(stage, ("_puzzles", new[] { puzzle }), ("_startRotations", new[] { 2 }), ("_canvasGroup", group), ("_progressBarCell", Piece<Image>(stage, "Progress")),
                 ("_path", Piece<Image>(stage, "Path")), ("_puzzleField", Scenes.Obj("Field", stage.transform)), ("_fader", Piece<CanvasGroup>(stage, "Fader")));
         });
-        Unlocked();
         Click(piece);
         Click(rotate);     // position 2 turns on to 0
         AssertWon(name);
@@ -155,7 +151,6 @@ public partial class MgLooseTests
             blade = axes[0];
             With(stage, ("_setBoard", board), ("_setAxes", axes.ToList()));
         });
-        Unlocked();
         void Right(int row) { Click(board.BlockRows[row].SetButtonPack.RightButton); Wait(2.2f); }
         Click(board.BlockRows[0].SetButtonPack.RightButton);
         Wait(1.2f); // the top row slid away: one blade falls to the bottom, the other stops on the lower block
@@ -190,7 +185,6 @@ public partial class MgLooseTests
                 ("_arrow", Scenes.Obj("Arrow", stage.transform)), ("_targets", new[] { target }), ("_sliderValues", new[] { 0.5f, 0.5f, 0.5f }), ("_sliders", sliders),
                 ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
-        Unlocked();
         Drag(height, SliderPoint(height, 1));       // the height slider lowers the aim onto the target
         Wait(0.6f);
         PointAt(aim.transform.position + new Vector3(30, 30));   // a click on the aim's ring (the target lies under its centre)
@@ -217,7 +211,6 @@ public partial class MgLooseTests
             ring = rings[0];
             With(stage, ("_setCircles", rings), ("_isLastStage", true));
         });
-        Unlocked();
         DragFrom(new Vector3(100, 0), new Vector3(0, 100));   // the inner ring held at its right, turned a quarter round its centre
         AssertWon(name);
         NoErrors();
@@ -251,7 +244,6 @@ public partial class MgLooseTests
                 ("_swapSounds", new AudioClip[0]));
             With(stage, ("_videoPieceManager", manager));
         });
-        Unlocked();
         Drag(tile, ScreenPoint(new Vector3(50, 0)));    // dragged sideways: its column follows and the other tile gives way
         AssertWon(name);
         NoErrors();
@@ -310,7 +302,6 @@ public partial class MgLooseTests
             win.transform.localPosition = new Vector3(200, 0);
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_objects", new[] { bar }), ("_target", bar), ("_winPosition", win));
         });
-        Unlocked();
         Down(bar);     // the bar follows the pointer along its axis
         PointAt(new Vector3(200, 0));
         Wait(2);
@@ -342,7 +333,6 @@ public partial class MgLooseTests
                 new MmgEnchantmentData { Actions = steps[1], DependsOnLight = true, IsSun = false } }),
                 ("animator", mg.gameObject.AddComponent<Animator>()), ("_sun", new List<ActionStep>()), ("_moon", new List<ActionStep>()), ("_loseSteps", new List<ActionStep>()));
         });
-        Unlocked();
         Click(steps[0]);
         Click(steps[1]);   // the moon step under the sun: the enchantment starts over
         Frames(3);
@@ -380,7 +370,6 @@ public partial class MgLooseTests
                 ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_winSelection", new[] { 1, 2 }), ("_leverBtn", lever),
                 ("_onLeverClickSteps", new List<ActionStep>()), ("_onLeverClickEndSteps", new List<ActionStep>()));
         });
-        Unlocked();
         for (int i = 0; i < 2; i++) PickAndDrop(weapons[i], zones[i].transform.position);
         Assert.Same(zones[1].transform, weapons[1].transform.parent);
         Click(lever);
@@ -443,7 +432,6 @@ public partial class MgLooseTests
             With(stage, ("_figures", figures), ("_winPositions", new[] { 1, 0 }), ("_startPositions", new[] { 0, 1 }), ("_points", new[] { new Vector2(-100, 0), new Vector2(100, 0) }),
                 ("_canvasGroup", group));
         });
-        Unlocked();
         Click(figures[0]);
         Click(figures[1]);
         AssertWon(name);
@@ -470,7 +458,6 @@ public partial class MgLooseTests
             }
             With(stage, ("_heartSlots", slots.ToList()), ("_setHearts", set.ToList()), ("_hearts", hearts));
         });
-        Unlocked();
         Click(slots[0]);   // take the heart
         Click(slots[1]);   // put it here and take this one
         Unlocked();

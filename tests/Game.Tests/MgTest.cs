@@ -16,7 +16,8 @@ using Xunit;
 /// </summary>
 public abstract class MgTest : GameTest
 {
-    /// <summary>Boots, then lets the game switch to the scene named mgName, which build fills.</summary>
+    /// <summary>Boots, then lets the game switch to the scene named mgName, which build fills, and waits (as a player does) while the MG
+    /// panel slides in with the input locked.</summary>
     protected void PlayMg(string mgName, Action<Scene> build) => PlayMg(mgName, build, null);
 
     /// <summary>As PlayMg; savedStage, if given, is the first stage's state the player's save already holds (for games that start random).</summary>
@@ -33,6 +34,7 @@ public abstract class MgTest : GameTest
         }
         GoTo(mgName);
         Frames(5);
+        Unlocked();
     }
 
     /// <summary>The mini-game root "mgName" (under parent, if given) with manager T, its win action and the LocationController.</summary>
