@@ -63,8 +63,7 @@ public class BonusRoomFeaturesTests : GameTest
             Scenes.Set(parallax, "_levels", new[] { Level(near, 0.02f), Level(far, 0.01f) });
             Scenes.Set(parallax, "_changeDirection", ChangeDirection.X);
         });
-        PointAt(new Vector3(100, 50, 0));
-        Frames(2);
+        Hover(new Vector3(100, 50, 0), 2);
         Assert.Equal(new Vector3(2, 0, 0), near.position);
         Assert.Equal(new Vector3(1, 2, 0), far.position);
         NoErrors();

@@ -231,13 +231,6 @@ public class BonusRoomTests : MgTest
         NoErrors();
     }
 
-    /// <summary>Moves the pointer over a sprite of the scene (a frame), as the player's mouse hovers it.</summary>
-    static void Hover(Component c)
-    {
-        StandIn.Engine.PointerPosition = ScreenPoint(c);
-        Frames();
-    }
-
     /// <summary>A sprite's collider over a 100 x 100 square at (x, y) of the view, where the player points at it.</summary>
     static void PlaceSprite(Component c, float x, float y)
     {
@@ -286,10 +279,7 @@ public class BonusRoomTests : MgTest
         // The piece's icon picks it up; a click on the board where the pointer has taken it drops it.
         void DragPiece1(Vector3 to)
         {
-            Click(icons.GetChild(1));
-            PointAt(to);
-            Frames(2);
-            Press();
+            PickDrop(icons.GetChild(1), to);
             Frames(2);
         }
         DragPiece1(new Vector3(100, -150 + 60, 0));

@@ -86,14 +86,6 @@ public class CoreGameplayTests : GameTest
         finally { PlayerInfo.OnLoaded -= Fill; }
     }
 
-    static void Press()
-    {
-        Engine.PointerPressed = true;
-        Frames(2);
-        Engine.PointerPressed = false;
-        Frames();
-    }
-
     GameObject _key, _door, _light;
 
     /// <summary>rm_office: clicking the door takes the key away, waits, turns on a light (whose own event needs the door's) and leaves for rm_hall.</summary>
@@ -166,10 +158,7 @@ public class CoreGameplayTests : GameTest
     /// <summary>Picks the item's icon up from the bar with a click, carries it over the target and clicks there.</summary>
     static void UseItemOn(string item, GameObject target)
     {
-        Click(Inventory.Instance.FindObjectInInventory(item));
-        PointAt(target.transform.position);
-        Frames(3);
-        Press();
+        PickDrop(Inventory.Instance.FindObjectInInventory(item), target.transform.position);
         Frames(60);
     }
 
@@ -505,8 +494,7 @@ public class CoreGameplayTests : GameTest
         Until(() => banner.gameObject.activeSelf, "the banner shown");
         Assert.Equal("task_find_key", SaverAdapter.GetString("GlobalTask"));
         Frames(30); // it slides in
-        Engine.PointerPosition = ScreenPoint(banner); // and the player holds the pointer over it
-        Frames(600);
+        Hover(banner, 600); // and the player holds the pointer over it
         Assert.True(banner.gameObject.activeSelf);
         Assert.False(PlayerInfo.Instance.IsEventDone("rm_office", "evt_task"));
 
@@ -623,16 +611,11 @@ public class CoreGameplayTests : GameTest
         var cursors = (Dictionary<CURSORTYPE, Texture2D>)typeof(CursorManager).GetField("_nonAnimatedCursors", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(CursorManager.Instance);
         var (_arrow, _hand) = (cursors[CURSORTYPE.DEFAULT], cursors[CURSORTYPE.GET]);
         Assert.Same(_arrow, Cursor.Texture);
-        void Hover(Vector2 screen)
-        {
-            Engine.PointerPosition = screen;
-            Frames();
-        }
-        Hover(ScreenPoint(GameObject.Find("cup")));
+        Hover(GameObject.Find("cup").transform);
         Assert.Same(_hand, Cursor.Texture);
-        Hover(ScreenPoint(new Vector3(0, -200, 0))); // off it, over nothing
+        Hover(new Vector3(0, -200, 0)); // off it, over nothing
         Assert.Same(_arrow, Cursor.Texture);
-        Hover(ScreenPoint(GameObject.Find("locked")));
+        Hover(GameObject.Find("locked").transform);
         Assert.Same(_arrow, Cursor.Texture);
         NoErrors();
     }
@@ -650,8 +633,7 @@ public class CoreGameplayTests : GameTest
             var loupe = Scenes.Add<LoupeController>("loupe");
             foreach (var f in new[] { "_loupe", "_mask", "_underMaskRoot" }) Scenes.Set(loupe, f, Scenes.Obj(f, loupe.transform).transform);
         });
-        PointAt(new Vector3(2, 1, 0));
-        Frames(2);
+        Hover(new Vector3(2, 1, 0), 2);
         static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, $"{actual} is not {expected}");
         Near(new Vector3(2, 1, 0), GameObject.Find("light_mask").transform.position);
         Assert.False(Cursor.visible);

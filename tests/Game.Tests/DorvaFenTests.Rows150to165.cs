@@ -146,7 +146,7 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot[] slots = null;
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem item = null;
         PlayMg(name, s => slots = StoryOfSorrow(name, out item));
-        LazyDrop(item, slots[0]);
+        PickDrop(item, slots[0]);
         AssertWon(name);
         NoErrors();
     }
@@ -158,7 +158,7 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot[] slots = null;
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem item = null;
         PlayMg(name, s => slots = StoryOfSorrow(name, out item));
-        LazyDrop(item, slots[1]);
+        PickDrop(item, slots[1]);
         Assert.True(slots[1].transform.Find("Wrong").gameObject.activeSelf);
         Wait(1.5f);
         Assert.Equal(-1, item.ItemInfo.CurrentSlotId);   // reset: back out of the slots
@@ -407,7 +407,7 @@ public partial class DorvaFenTests : MgTest
         Click(groups[1].GetButton);
         Wait(1f);
         Assert.True(groups[1].GetPage.gameObject.activeSelf);
-        foreach (var g in groups.Reverse()) LazyDrop(g.GetPiece, g.GetSlot);
+        foreach (var g in groups.Reverse()) PickDrop(g.GetPiece, g.GetSlot);
         AssertWon(name);
         NoErrors();
     }
@@ -435,8 +435,8 @@ public partial class DorvaFenTests : MgTest
             frames = Enumerable.Range(0, 2).Select(i => new DorvaFen.mmg_restorepaintings.Scripts.SwapContainer { CorrectIndex = 1 - i, SwapItem = Fragment(i), Container = Frame(i) }).ToArray();
             With(stage, ("_swapContainers", frames), ("_tempParent", stage.transform), ("_paintings", Piece<CanvasGroup>(stage, "Paintings")));
         });
-        LazyDrop(frames[0].SwapItem, frames[1].Container);   // the fragment there is picked up in exchange
-        DropOn(frames[0].Container);
+        PickDrop(frames[0].SwapItem, frames[1].Container);   // the fragment there is picked up in exchange
+        ClickAt(frames[0].Container.transform.position);
         AssertWon(name);
         NoErrors();
     }

@@ -10,45 +10,6 @@ using Xunit;
 public partial class DorvaFenTests : MgTest
 {
     // ---- shared builders ----
-    /// <summary>A staged mini-game mgName (manager MgStagedManager) with its first stage S, its root in a canvas of its scene: these games are UI.</summary>
-    static S UiStaged<S>(string mgName) where S : AMgStageControllerBase => Stage<S>(UiMg<MgStagedManager>(mgName));
-
-    /// <summary>The mini-game root mgName with manager T (as BuildMg), in a canvas of its scene.</summary>
-    static T UiMg<T>(string mgName) where T : MgManager => BuildMg<T>(mgName, UiCanvas(null));
-
-    /// <summary>Lays UI piece c out at (x, y) from its parent's centre, w by h; returns c.</summary>
-    static T At<T>(T c, float x, float y, float w = 100, float h = 100) where T : Component
-    {
-        var rect = (RectTransform)c.transform;
-        (rect.anchoredPosition, rect.sizeDelta) = (new Vector2(x, y), new Vector2(w, h));
-        return c;
-    }
-
-    /// <summary>A click-to-pick-up ("lazy") drag: click the piece, point at the target, press there.</summary>
-    static void LazyDrop(Component piece, Component target)
-    {
-        Click(piece);
-        DropOn(target);
-    }
-
-    /// <summary>Points at target (hovering hoverFrames more) and presses there: the press that puts down what the player carries.</summary>
-    static void DropOn(Component target, int hoverFrames = 0)
-    {
-        Frames(2);
-        StandIn.Engine.PointerPosition = ScreenPoint(target);
-        Frames(1 + hoverFrames);
-        Press();
-        Frames(2);
-    }
-
-    /// <summary>Points at a world point and clicks there.</summary>
-    static void ClickAt(Vector3 world)
-    {
-        PointAt(world);
-        Frames();
-        Press();
-    }
-
     static T Trigger<T>(Transform parent, string name, Vector3 position) where T : Collider2D
     {
         var c = Piece<T>(parent, name);
@@ -244,7 +205,7 @@ public partial class DorvaFenTests : MgTest
                 ("_noteBook", Piece<CanvasGroup>(stage, "Notebook")), ("_isClickStage", true));
         });
         Assert.False(right.interactable);   // the last page opens once every note is placed
-        LazyDrop(piece, slot);
+        PickDrop(piece, slot);
         Click(right);
         AssertWon(name);
         NoErrors();
@@ -277,7 +238,7 @@ public partial class DorvaFenTests : MgTest
             Click(right);   // every piece turns 60 degrees
             Wait(0.6f);
         }
-        LazyDrop(bone, zone);
+        PickDrop(bone, zone);
         AssertWon(name);
         NoErrors();
     }
@@ -328,9 +289,7 @@ public partial class DorvaFenTests : MgTest
             var chain = (List<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBall>)chainField.GetValue(game);
             bool Same(int i) => i >= 0 && i < chain.Count && chain[i].GetColor == colour;
             var target = Enumerable.Range(0, chain.Count).Where(Same).OrderByDescending(i => Same(i - 1) || Same(i + 1)).Cast<int?>().FirstOrDefault();
-            PointAt(target == null ? new Vector3(0, -10) : chain[target.Value].transform.position + new Vector3(0.25f, 0));
-            Frames(2);
-            Press();
+            ClickAt(target == null ? new Vector3(0, -10) : chain[target.Value].transform.position + new Vector3(0.25f, 0));
             Frames(2);
             Until(() => !LockController.Instance.IsLocked, "the shot and the chain to settle");
         }
@@ -410,8 +369,7 @@ public partial class DorvaFenTests : MgTest
                 ("_shipZones", new DorvaFen.mg_finalbattle.Scripts.MgFinalBattleBaseZone[0]), ("_gameGroup", Piece<CanvasGroup>(stage, "Game")), ("_rules", Piece<CanvasGroup>(stage, "Rules")),
                 ("_showRules", Piece<Button>(stage, "ShowRules")), ("_hideRules", Piece<Button>(stage, "HideRules")));
         });
-        Click(swordsman);
-        DropOn(sea, 3);
+        PickDrop(swordsman, sea);
         AssertWon(name);
         NoErrors();
     }
@@ -464,7 +422,7 @@ public partial class DorvaFenTests : MgTest
         Click(right);
         Wait(1f);
         Assert.True(pages[1].gameObject.activeSelf);
-        LazyDrop(photo, slot);
+        PickDrop(photo, slot);
         Wait(0.5f);
         AssertWon(name);
         NoErrors();

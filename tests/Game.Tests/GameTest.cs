@@ -168,6 +168,50 @@ public abstract class GameTest : IDisposable
     /// <summary>Drags target onto the screen point of onto.</summary>
     protected static void Drag(Component target, Component onto) => Drag(target.gameObject, ScreenPoint(onto));
 
+    /// <summary>Presses the pointer where it is for a frame and releases it (a frame), as a click-to-drop game reads it.</summary>
+    protected static void Press()
+    {
+        Engine.PointerPressed = true;
+        Frames();
+        Up();
+    }
+
+    /// <summary>Moves the pointer over target and rests it there a frame (or frames), as the player's mouse hovers it.</summary>
+    protected static void Hover(Component target, int frames = 1)
+    {
+        Engine.PointerPosition = ScreenPoint(target);
+        Frames(frames);
+    }
+    /// <summary>Moves the pointer over a world point and rests it there a frame (or frames).</summary>
+    protected static void Hover(Vector3 world, int frames = 1)
+    {
+        PointAt(world);
+        Frames(frames);
+    }
+
+    /// <summary>Moves the pointer over a world point, rests it there two frames and presses it there (Press).</summary>
+    protected static void ClickAt(Vector3 world)
+    {
+        Hover(world, 2);
+        Press();
+    }
+
+    /// <summary>A click-to-carry drag: a click on piece picks it up, the pointer moves over the world point to (resting there two
+    /// frames) and a press there puts it down.</summary>
+    protected static void PickDrop(GameObject piece, Vector3 to)
+    {
+        Click(piece);
+        ClickAt(to);
+    }
+    protected static void PickDrop(Component piece, Vector3 to) => PickDrop(piece.gameObject, to);
+    /// <summary>As PickDrop, put down over onto's screen point.</summary>
+    protected static void PickDrop(Component piece, Component onto)
+    {
+        Click(piece);
+        Hover(onto, 2);
+        Press();
+    }
+
     /// <summary>Fills the boot scene's map level with a location for each scene, 200 apart in a row through the map's centre:
     /// its gate (a picture to click), the player's image above it and five statuses.</summary>
     protected static Map.MapLevel MapLocations(params string[] scenes)

@@ -125,24 +125,6 @@ public class HOTests : GameTest
     static HOMark Mark(string name, HOMARKTYPE type, params GameObject[] unlocks) =>
         new HOMark { MarkName = name, MarkType = type, UnlockObjects = unlocks.ToList(), UnlockOtherMarks = new List<string>() };
 
-    /// <summary>Picks the object up with a click, moves the pointer over <paramref name="to"/> and clicks again to drop it.</summary>
-    static void DragTo(GameObject item, Vector3 to)
-    {
-        Click(item);
-        ClickAt(to);
-    }
-
-    /// <summary>Moves the pointer over a world point (two frames), presses it there (two frames) and releases it.</summary>
-    static void ClickAt(Vector3 world)
-    {
-        PointAt(world);
-        Frames(2);
-        StandIn.Engine.PointerPressed = true;
-        Frames(2);
-        StandIn.Engine.PointerPressed = false;
-        Frames();
-    }
-
     /// <summary>A zone at (200, 100) that reports itself found when something is dropped on it.</summary>
     static GameObject DropZone(string name)
     {
@@ -304,7 +286,7 @@ public class HOTests : GameTest
         Click(key.gameObject);
         Frames();
         Assert.True(Input(lamp.gameObject));
-        DragTo(lamp.gameObject, hook.transform.position);
+        PickDrop(lamp, hook.transform.position);
         Until(() => button.interactable, "the one-button stage");
         Assert.Contains("[true,true]", SaverAdapter.GetString("ho_uni"));
         Click(button);
@@ -423,10 +405,10 @@ public class HOTests : GameTest
         Assert.NotNull(Label("unlock"));
         var start = key.transform.position;
 
-        DragTo(key, new Vector3(-300, -200, 0));
+        PickDrop(key, new Vector3(-300, -200, 0));
         Assert.Equal(start, key.transform.position); // dropped off the zone: back in place
         Assert.Equal(0, Saved);
-        DragTo(key, lockZone.transform.position);
+        PickDrop(key, lockZone.transform.position);
         Assert.False(Input(key));
         Assert.Equal(1, Saved);
         Until(() => Won, "the win event");
@@ -583,7 +565,7 @@ public class HOTests : GameTest
         Until(() => hammer.activeInHierarchy, "the item panel shown");
         Assert.True(Input(hammer));
 
-        DragTo(hammer, nail.transform.position);
+        PickDrop(hammer, nail.transform.position);
         Assert.Equal(1, Saved);
         Assert.False(Input(nail));
         Until(() => Won, "the win event");
@@ -607,13 +589,13 @@ public class HOTests : GameTest
         }, more: () => Scenes.Add<DraggableObjectsController>("DraggableObjects"));
         Until(() => panelItem.activeInHierarchy, "the item panel shown");
         Assert.False(Input(ribbon));
-        DragTo(panelItem, ribbon.transform.position); // the ribbon takes nothing before the scissors are found
+        PickDrop(panelItem, ribbon.transform.position); // the ribbon takes nothing before the scissors are found
         Assert.Equal(0, Saved);
 
         Click(scissors);
         Until(() => Input(ribbon), "the ribbon ready for the found scissors");
         Assert.Equal(1, Saved);
-        DragTo(panelItem, ribbon.transform.position);
+        PickDrop(panelItem, ribbon.transform.position);
         Assert.Equal(3, Saved);
         Until(() => Won, "the win event");
         NoErrors();
@@ -633,9 +615,9 @@ public class HOTests : GameTest
         }, () => Scenes.Add<DraggableObjectsController>("DraggableObjects"));
         Assert.Same(HOManager.Instance.MiniTaskPanel.root, cell.transform.parent.parent.gameObject);
 
-        DragTo(stamp, stamp.transform.position + new Vector3(500, 0, 0)); // dropped beside the panel: back in place
+        PickDrop(stamp, stamp.transform.position + new Vector3(500, 0, 0)); // dropped beside the panel: back in place
         Assert.Equal(0, SaverAdapter.GetInt("mini_desk_0"));
-        DragTo(stamp, cell.transform.position);
+        PickDrop(stamp, cell.transform.position);
         Assert.Equal(1, SaverAdapter.GetInt("mini_desk_0"));
         Until(() => Won, "the win event");
         NoErrors();
@@ -804,16 +786,16 @@ public class HOTests : GameTest
         }, more: () => Scenes.Add<DraggableObjectsController>("DraggableObjects"));
         Assert.False(crossB.enabled);
 
-        DragTo(a, zb.transform.position);
+        PickDrop(a, zb.transform.position);
         Frames(10);
         Assert.True(crossB.enabled); // a stands in b's zone
         Assert.Equal(2, Saved); // a's zone index + 1, in a's bits
-        DragTo(a, za.transform.position);
+        PickDrop(a, za.transform.position);
         Frames(10);
         Assert.False(crossB.enabled);
         Assert.Equal(za.transform.position, a.transform.position);
         Assert.False(Input(a));
-        DragTo(b, zb.transform.position);
+        PickDrop(b, zb.transform.position);
         Until(() => Won, "the win event");
         NoErrors();
     }
@@ -848,7 +830,7 @@ public class HOTests : GameTest
         Click(leaf);
         Until(() => Input(stove), "the teapot usable");
         Assert.Equal(-125f, slot1.transform.localPosition.y); // the found slot slides down
-        DragTo(teapot, stove.transform.position);
+        PickDrop(teapot, stove.transform.position);
         Until(() => Won, "the win event");
         Assert.Equal(7, Saved);
         NoErrors();

@@ -46,11 +46,11 @@ public partial class InteractivesTests
             Scenes.Set(d, "_areasToClick", areas = new[] { Box(At<BoxCollider2D>("area0", t, 200)), Box(At<BoxCollider2D>("area1", t, -200)) });
             Scenes.Set(d, "onEnableWithWinSteps", AreaEvents(t, 2));
         });
-        PressAt(new Vector3(0, 150));
+        ClickAt(new Vector3(0, 150));
         Assert.False(SaverAdapter.HasKey(it.name));
-        PressAt(areas[0].transform.position);
+        ClickAt(areas[0].transform.position);
         Assert.False(areas[0].enabled);
-        PressAt(areas[1].transform.position);
+        ClickAt(areas[1].transform.position);
         Assert.Equal(new[] { 1, 1 }, Won(it)["AreasState"].ToObject<int[]>());
     }
 
@@ -81,12 +81,11 @@ public partial class InteractivesTests
             Scenes.Set(d, "_distanceFromAreasForGreenIndicators", new float[0]);
             Scenes.Set(d, "_waitOverZoneTime", 0.5f);
         });
-        void Hover(float x, int frames) { PointAt(new Vector3(x, 0)); Frames(frames); }
-        Hover(200, 10); Hover(0, 40);
+        Hover(new Vector3(200, 0), 10); Hover(Vector3.zero, 40);
         Assert.Equal("0/2", counter.text);
-        Hover(200, 45);
+        Hover(new Vector3(200, 0), 45);
         Assert.Equal("1/2", counter.text);
-        Hover(-200, 45);
+        Hover(new Vector3(-200, 0), 45);
         Assert.Equal("2/2", counter.text);
         Assert.Equal(new[] { 1, 1 }, Won(it)["AreasState"].ToObject<int[]>());
     }
@@ -111,10 +110,10 @@ public partial class InteractivesTests
             Scenes.Set(s, "_stepsDuringScalesMovement", Steps());
         });
         Unlocked(); // the scales settle first
-        Click(weight); PressAt(new Vector3(0, 150));
+        PickDrop(weight, new Vector3(0, 150));
         Assert.Same(home, weight.parent);
         Unlocked();
-        Click(weight); PressAt(new Vector3(-200, 0));
+        PickDrop(weight, new Vector3(-200, 0));
         Assert.Equal("leftSlot", weight.parent.name);
         Assert.Equal(new[] { 1 }, Won(it)["WeightsState"].ToObject<int[]>());
     }
@@ -137,10 +136,10 @@ public partial class InteractivesTests
             Scenes.Set(s, "_areasToClick", areas = new[] { Box(At<BoxCollider2D>("target0", backscreen.transform, 200)), Box(At<BoxCollider2D>("target1", backscreen.transform, -200)) });
             Scenes.Set(s, "onEnableWithWinSteps", AreaEvents(t, 2));
         });
-        PressAt(new Vector3(0, 150));
-        PressAt(areas[0].transform.position);
+        ClickAt(new Vector3(0, 150));
+        ClickAt(areas[0].transform.position);
         Assert.Equal(new[] { 1, 0 }, State(it)["AreasState"].ToObject<int[]>());
-        PressAt(areas[1].transform.position);
+        ClickAt(areas[1].transform.position);
         Assert.Equal(new[] { 1, 1 }, Won(it)["AreasState"].ToObject<int[]>());
         Assert.False(backscreen.gameObject.activeSelf);
     }
@@ -198,7 +197,7 @@ public partial class InteractivesTests
             Scenes.Set(d, "_slots", slots);
         });
         // The puzzle takes the press on an item and the next press drops it.
-        void DragTo(int i, Vector3 to) { Click(items[i]); PressAt(to); Frames(30); }
+        void DragTo(int i, Vector3 to) { PickDrop(items[i], to); Frames(30); }
         DragTo(0, new Vector3(0, -150));
         Assert.Equal(-150, items[0].transform.position.x, 3);
         DragTo(0, new Vector3(150, -75));
@@ -229,7 +228,7 @@ public partial class InteractivesTests
             Scenes.Set(p, "_puzzlePices", pieces.ToList());
             Scenes.Set(p, "_puzzleSlots", slots.ToList());
         });
-        void DragTo(int i, float y) { Click(pieces[i]); PressAt(new Vector3(150, y)); Frames(); }
+        void DragTo(int i, float y) { PickDrop(pieces[i], new Vector3(150, y)); Frames(); }
         DragTo(0, 75);
         Assert.Equal(new Vector3(-150, -75), pieces[0].transform.localPosition);
         DragTo(0, -75);
@@ -267,7 +266,7 @@ public partial class InteractivesTests
             Scenes.Set(q, "_interactiveStages", stages.ToList());
             Scenes.Set(q, "_wrongDragSteps", Steps(Ev(() => wrong++)));
         });
-        void DragTo(int i, float x) { Click(pieces[i]); PressAt(new Vector3(x, 0)); Frames(); }
+        void DragTo(int i, float x) { PickDrop(pieces[i], new Vector3(x, 0)); Frames(); }
         DragTo(0, 0);
         Assert.Equal(1, wrong);
         Assert.Equal(-150, pieces[0].transform.localPosition.x, 3);
@@ -312,7 +311,7 @@ public partial class InteractivesTests
     }
 
     /// <summary>Presses on the card, which the puzzle then moves with the pointer, and presses again over its slot.</summary>
-    static void DragCard(InteractiveDialogueDragDropItem card) { Click(card); PressAt(card.TargetRect.position); Frames(30); }
+    static void DragCard(InteractiveDialogueDragDropItem card) { PickDrop(card, card.TargetRect.position); Frames(30); }
 
     [Fact] // row 209
     public void Dialogue_drag_drop_with_steps_runs_the_turn_steps_then_wins()
@@ -354,7 +353,7 @@ public partial class InteractivesTests
                 ("_winState", zones.Skip(2).ToArray()), ("_topLeftCorner", corner[0]), ("_bottomRightCorner", corner[1]) }) Scenes.Set(w, f, v);
         });
         // A press picks the dot up, it follows the pointer, the next press on it drops it.
-        void Move(int dot, Vector3 to) { Click(dots[dot]); PointAt(to); Frames(2); Click(dots[dot]); Frames(60); }
+        void Move(int dot, Vector3 to) { Click(dots[dot]); Hover(to, 2); Click(dots[dot]); Frames(60); }
         Move(0, new Vector3(0, 200));
         Assert.Equal((Vector2)zones[0].position, (Vector2)dots[0].transform.position);
         Move(0, zones[2].position);

@@ -124,23 +124,6 @@ public partial class InteractivesTests : GameTest
         return peh;
     }
 
-    /// <summary>Moves the pointer over a world point (two frames), presses it there and releases it: for games that read the pointer themselves.</summary>
-    static void PressAt(Vector3 world)
-    {
-        PointAt(world);
-        Frames(2);
-        Press();
-        Frames();
-    }
-
-    /// <summary>Presses the pointer for a frame and releases it where it is (a frame), as MgTest.Press does.</summary>
-    static void Press()
-    {
-        Engine.PointerPressed = true;
-        Frames();
-        Up();
-    }
-
     /// <summary>T on a new object under parent at the world point (x, y), out of the canvas's plane.</summary>
     static T At<T>(string name, Transform parent, float x, float y = 0) where T : Component
     {
@@ -292,8 +275,7 @@ public partial class InteractivesTests : GameTest
                 ("_resetClickSteps", Steps()), ("_resetOnWrongClick", true) }) Scenes.Set(c, n, v);
         });
         Frames(4);
-        PointAt(points[1].transform.position); // over the puzzle: its cursor replaces the system one
-        Frames();
+        Hover(points[1].transform.position); // over the puzzle: its cursor replaces the system one
         Assert.False(Cursor.visible);
         Click(points[1]);
         Assert.Equal(1, wrong);

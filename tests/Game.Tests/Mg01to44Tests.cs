@@ -24,26 +24,6 @@ public partial class Mg01to44Tests : MgTest
         return array;
     }
 
-    /// <summary>A lazy drag as the player makes it: a click on the piece picks it up, the pointer moves over the zone, a press drops it.</summary>
-    static void DropOn(Component piece, Component zone)
-    {
-        Click(piece);
-        PointAt(zone.transform.position);
-        Frames(3);
-        Press();
-    }
-
-    /// <summary>The staged mini-game mgName with its first stage S on a canvas of its scene, as a UI mini-game's scene holds it:
-    /// its pieces are UI (world units are the canvas's pixels, the screen's centre at x = y = 0).</summary>
-    static S UiStaged<S>(string mgName) where S : AMgStageControllerBase => Stage<S>(BuildMg<MgStagedManager>(mgName, UiCanvas(null)));
-
-    /// <summary>c moved to (x, y) in its parent, apart from the other pieces a player points at; returns c.</summary>
-    static T At<T>(T c, float x, float y) where T : Component
-    {
-        c.transform.localPosition = new Vector3(x, y);
-        return c;
-    }
-
     /// <summary>A trigger zone T (a 50x50 box) at position.</summary>
     static T Zone<T>(Component parent, string name, Vector3 position) where T : Component
     {
@@ -72,7 +52,7 @@ public partial class Mg01to44Tests : MgTest
         PointerEventsHandler[] tiles = null;
         PlayMg(name, _ =>
         {
-            var mg = BuildMg<MgStagedManager>(name, UiCanvas(null));
+            var mg = UiMg<MgStagedManager>(name);
             var reveal = Stage<MG.Album.MgAlbum1Stage1Controller>(mg, "Reveal");
             item = At(Piece<MG.Album.MgAlbum1Stage1Item>(reveal, "Item", typeof(Image)), 0, 200);
             With(item, ("_icon", Piece<Image>(item, "Icon")), ("_taskTargetIcon", Piece<Image>(item, "Target")));
@@ -151,7 +131,7 @@ public partial class Mg01to44Tests : MgTest
         Click(handle);   // the menu slides out
         Unlocked();
         Assert.Equal(100f, brush.transform.localPosition.x, 3);
-        DropOn(brush, cheek);
+        PickDrop(brush, cheek);
         AssertWon(name);
         NoErrors();
     }
@@ -587,11 +567,7 @@ public partial class Mg01to44Tests : MgTest
         // Press on the first die and drag over the other two, then release.
         var dice = board.GetComponentsInChildren<Raldator.MergeDice.GameTile>().OrderBy(d => d.transform.position.x).ToArray();
         Down(dice[0]);
-        foreach (var die in dice.Skip(1))
-        {
-            StandIn.Engine.PointerPosition = ScreenPoint(die);
-            Frames(2);
-        }
+        foreach (var die in dice.Skip(1)) Hover(die, 2);
         Up();
 
         AssertWon(name);

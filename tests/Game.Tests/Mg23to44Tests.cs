@@ -260,8 +260,7 @@ public partial class Mg01to44Tests : MgTest
             var (dot, cell) = cells[0] != 0 && cells[1] != 0 ? (0, 0) : (1, Enumerable.Range(0, 4).Last(c => !cells.Contains(c)));
             Unlocked();
             Click(dots[dot]);   // picked up, it follows the pointer
-            PointAt(new Vector3(50 + 100 * cell, -50));
-            Frames(3);
+            Hover(new Vector3(50 + 100 * cell, -50), 3);
             Click(dots[dot]);   // dropped on the cell
             Unlocked();   // the dot settling
         }
@@ -287,7 +286,7 @@ public partial class Mg01to44Tests : MgTest
                 ("_slots", new[] { new MG.Demonicball.MgDemonicballStage.Slot { DropZones = new[] { zone }, CorrectIndicatorGameObjects = new[] { correct }, WrongIndicatorGameObjects = new GameObject[0] } }),
                 ("_correctDragObjectsSet", new[] { new MG.Demonicball.MgDemonicballStage.CorrectDragObjectsSet { DragObjects = new[] { ball } } }));
         });
-        DropOn(ball, zone);
+        PickDrop(ball, zone);
         AssertWon(name);
         NoErrors();
     }
@@ -313,8 +312,7 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_raycaster", ray), ("_mirrors", new List<MG.Directray.MirrorController> { mirror }));
         });
         Down(mirror);   // the held mirror follows the pointer along its track, over the beam
-        PointAt(new Vector3(0, 100));
-        Frames(3);
+        Hover(new Vector3(0, 100), 3);
         Up();
         AssertWon(name);
         NoErrors();
@@ -397,10 +395,7 @@ public partial class Mg01to44Tests : MgTest
         });
         Click(piece);   // turned by a third, its terminal meets the source
         Unlocked();
-        Click(wireEnd);   // picked up: it follows the pointer
-        PointAt(new Vector3(-30, 30));
-        Frames(3);
-        Press();
+        PickDrop(wireEnd, new Vector3(-30, 30));   // picked up, it follows the pointer
         AssertWon(name);
         NoErrors();
     }
@@ -427,8 +422,7 @@ public partial class Mg01to44Tests : MgTest
                 ("_dotWinObjects", new[] { Scenes.Obj("Win", stage.transform, false) }), ("_topLeftCorner", topLeft), ("_bottomRightCorner", bottomRight));
         });
         Click(dot);   // picked up: it follows the pointer
-        PointAt(target.position);
-        Frames(3);
+        Hover(target.position, 3);
         Click(dot);   // dropped over its zone
         AssertWon(name);
         NoErrors();
@@ -518,11 +512,11 @@ public partial class Mg01to44Tests : MgTest
                 pieces.Add((item, zone));
             }
         });
-        DropOn(pieces[0].item, pieces[0].zone);
+        PickDrop(pieces[0].item, pieces[0].zone);
         Until(() => SavedState(name).CurrentStageIndex == 1, "the second stage");
         Assert.True(pieces[0].zone.transform.Find("Correct").gameObject.activeSelf, "the slot lights up as correct");
         Unlocked();
-        DropOn(pieces[1].item, pieces[1].zone);
+        PickDrop(pieces[1].item, pieces[1].zone);
         AssertWon(name);
         NoErrors();
     }
@@ -609,7 +603,7 @@ public partial class Mg01to44Tests : MgTest
                 ("dragObjectFightingthedragons", new List<MG.Fightingthedragon.DragObjectFightingthedragon> { weight }),
                 ("dropZoneFightingthedragons", new List<MG.Fightingthedragon.DropZoneFightingthedragon> { pan }));
         });
-        DropOn(weight, pan);
+        PickDrop(weight, pan);
         AssertWon(name);
         Assert.Equal(150f - 100f, pan.transform.localPosition.y, 3);   // the spring gives under the weight
         NoErrors();

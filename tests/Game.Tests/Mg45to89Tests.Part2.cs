@@ -16,7 +16,7 @@ public partial class Mg45to89Tests
     /// the manager's progress bar has a mark per round.</summary>
     void PlayCards() => PlayMg("mg_mayorscatescaped", _ =>
     {
-        var mg = BuildMg<MG.MayorsCatEscaped.MgStagedManagerWithProgressBar>("mg_mayorscatescaped", UiCanvas(null));
+        var mg = UiMg<MG.MayorsCatEscaped.MgStagedManagerWithProgressBar>("mg_mayorscatescaped");
         With(mg, ("_progressBar", With(Piece<MG.MayorsCatEscaped.ProgressBarForMgStagedManager>(mg, "progress"), ("_progressItems", new[] { At(Piece<Image>(mg, "p0"), 450, 300), At(Piece<Image>(mg, "p1"), 550, 300) }))));
         for (int r = 0; r < 2; r++)
         {
@@ -145,7 +145,7 @@ public partial class Mg45to89Tests
     public void Chest_moving_under_the_blades_kills_the_player_releases_the_lit_cells_and_restarts()
     {
         PlayHammers();
-        ClickAll(_chestCells[2]);
+        Click(_chestCells[2]);
         Frames(10);
         Assert.All(_chestCells.Take(3), c => Assert.False(c.HighlightImage.activeSelf || c.CellButton.interactable));
         ClickAll(_chestCells[1]);

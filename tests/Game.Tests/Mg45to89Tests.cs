@@ -10,37 +10,11 @@ using Xunit;
 public partial class Mg45to89Tests : MgTest
 {
     // ---- shared builders ----
-    /// <summary>A staged mini-game whose root lies in a canvas of its scene, as the UI mini-games' roots do: its pieces' images take the pointer.</summary>
-    static S UiStaged<S>(string mgName) where S : AMgStageControllerBase => Stage<S>(BuildMg<MgStagedManager>(mgName, UiCanvas(null)));
-
-    /// <summary>c placed at (x, y) in its parent (world units are screen pixels); returns c.</summary>
-    static T At<T>(T c, float x, float y) where T : Component
-    {
-        c.transform.localPosition = new Vector3(x, y);
-        return c;
-    }
-
     /// <summary>c's object on the "Ignore Raycast" layer, where a scene puts a trigger zone that only senses overlaps: it takes no clicks. Returns c.</summary>
     static T IgnoreRaycast<T>(T c) where T : Component
     {
         c.gameObject.layer = 2;
         return c;
-    }
-
-    /// <summary>Clicks the piece to pick it up, moves the pointer to the world point and presses there to drop it.</summary>
-    static void PickDrop(Component piece, Vector3 to)
-    {
-        Click(piece);
-        PointAt(to);
-        Frames(3);
-        Press();
-        Frames(30);
-    }
-
-    /// <summary>Clicks each target, letting the game's 0.3–1.5 s animations end between clicks as a player would.</summary>
-    static void ClickAll(params Component[] targets)
-    {
-        for (int i = 0; i < targets.Length; i++) { if (i > 0) Frames(90); Click(targets[i]); }
     }
 
     // ---- 45 Find a way ----
@@ -261,13 +235,7 @@ public partial class Mg45to89Tests : MgTest
     });
 
     /// <summary>Click to pick the piece up, move the pointer to column x, where the piece follows it, and press it there to drop it.</summary>
-    void DropGas(int x)
-    {
-        Click(_gas);
-        PointAt(new Vector3(100 * x, 0));
-        Frames(3);
-        Press();
-    }
+    void DropGas(int x) => PickDrop(_gas, new Vector3(100 * x, 0));
 
     [Fact]
     public void Gastrap_piece_dropped_over_every_tile_clears_the_board()
@@ -314,7 +282,7 @@ public partial class Mg45to89Tests : MgTest
     static void DragThrough(Component item, params Vector3[] points)
     {
         Click(item);
-        foreach (var p in points) { PointAt(p); Frames(5); }
+        foreach (var p in points) Hover(p, 5);
     }
 
     [Fact]

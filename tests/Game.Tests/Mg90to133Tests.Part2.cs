@@ -517,7 +517,7 @@ public partial class Mg90to133Tests
         MG.PaulTrips.MgPaulTripsNotetext[] notes = null;
         PlayMg("mg_paultrips", _ =>
         {
-            var mg = BuildMg<MgStagedManager>("mg_paultrips", UiCanvas(null));
+            var mg = UiMg<MgStagedManager>("mg_paultrips");
             var s1 = Stage<MG.PaulTrips.MgPaulTripsStage1>(mg, "Stage1");
             var s2 = Stage<MG.PaulTrips.MgPaulTripsStage2>(mg, "Stage2");
             var s3 = Stage<MG.PaulTrips.MgPaulTripsStage3>(mg, "Stage3");
@@ -694,7 +694,7 @@ public partial class Mg90to133Tests
         PointerEventsHandler[] bubbles = null;
         PlayMg("mg_tracesexamination", _ =>
         {
-            var mg = BuildMg<MgStagedManager>("mg_tracesexamination", UiCanvas(null));
+            var mg = UiMg<MgStagedManager>("mg_tracesexamination");
             var s1 = Stage<MG.TracesExamination.MgTracesExaminationStage1Controller>(mg, "Stage1");
             s2 = Stage<MG.TracesExamination.MgTracesExaminationStage2Controller>(mg, "Stage2");
             var s3 = Stage<MG.TracesExamination.MgTracesExaminationStage3Controller>(mg, "Stage3");
@@ -763,8 +763,7 @@ public partial class Mg90to133Tests
     {
         var p = PastTwo();
         Click(p[3]);   // the locked tile takes no click: it stays in its slot as the pointer moves on
-        PointAt(new Vector3(0, 250, 0));
-        Frames(5);
+        Hover(new Vector3(0, 250, 0), 5);
         Assert.Equal(Vector3.zero, p[3].transform.localPosition);
         Click(p[2]);   // the exit's tile follows the pointer
         ClickAt(p[1].transform.position);

@@ -10,36 +10,17 @@ using Xunit;
 public partial class MgLooseTests : MgTest
 {
     // ---- shared builders ----
-    /// <summary>Click-pick/drop: a click on target picks it up, the pointer moves to world point to, the next press drops it.</summary>
-    static void PickAndDrop(Component target, Vector3 to)
-    {
-        Click(target);
-        Frames(2);
-        PointAt(to);
-        Frames(2);
-        Press();
-    }
-
     /// <summary>Presses the pointer at world point from, moves it to world point to in five steps (a frame each) and releases it there.</summary>
     static void DragFrom(Vector3 from, Vector3 to)
     {
-        PointAt(from);
-        Frames();
+        Hover(from);
         StandIn.Engine.PointerPressed = true;
         Frames();
         for (int step = 1; step <= 5; step++)
         {
-            PointAt(Vector3.Lerp(from, to, step / 5f));
-            Frames();
+            Hover(Vector3.Lerp(from, to, step / 5f));
         }
         Up();
-    }
-
-    /// <summary>Places UI piece c at (x, y) in its canvas (pixels from the screen's centre); returns c.</summary>
-    static T At<T>(T c, float x, float y) where T : Component
-    {
-        ((RectTransform)c.transform).anchoredPosition = new Vector2(x, y);
-        return c;
     }
 
     // ---- row 166: Accident picture ----
@@ -118,8 +99,7 @@ public partial class MgLooseTests : MgTest
             With(mg, ("_fillScale", Piece<Image>(mg, "Fill")), ("_dodgeAim", aim.gameObject), ("_aimManager", aimManager), ("_stoneSpawner", spawner), ("_shootButton", shoot));
         });
         Until(() => InterfaceController.Instance.GetQueueSize() == 0, "the start caption");
-        PointAt(Vector3.zero);
-        Press();   // the tap that starts the stones
+        ClickAt(Vector3.zero);   // the tap that starts the stones
         for (int i = 0; i < 4; i++) { Wait(1.6f); Click(shoot); }
         AssertWon(name);
         NoErrors();
@@ -176,7 +156,7 @@ public partial class MgLooseTests : MgTest
             With(unwind, ("_passedKnots", unwound.ToList()));
             With(mg, ("_mgStages", new List<EscapeTrapStage> { order, perm, unwind }), ("stageChangeWaitTime", 0.5f));
         });
-        PickAndDrop(element, new Vector3(300, 0));   // pick the knot up, carry it to the free point, click to drop it
+        PickDrop(element, new Vector3(300, 0));   // pick the knot up, carry it to the free point, click to drop it
         Until(() => permuted.gameObject.activeInHierarchy, "the permutation stage");
         Unlocked();
         Click(permuted);          // the knot moves to its free neighbour, its target
@@ -185,8 +165,7 @@ public partial class MgLooseTests : MgTest
         foreach (var knot in unwound)
         {
             Down(knot);
-            PointAt(knot.transform.position + new Vector3(300, 0));
-            Frames(90);
+            Hover(knot.transform.position + new Vector3(300, 0), 90);
             Up();
         }
         AssertWon(name);
@@ -367,7 +346,7 @@ public partial class MgLooseTests : MgTest
         Click(actions[1]);
         Until(() => cells[3].gameObject.activeInHierarchy, "the hexagon stage");
         Unlocked();
-        PickAndDrop(cells[3], cells[2].transform.position);   // the lone cell's link moves next to the first cell's
+        PickDrop(cells[3], cells[2].transform.position);   // the lone cell's link moves next to the first cell's
         AssertWon(name);
         NoErrors();
     }

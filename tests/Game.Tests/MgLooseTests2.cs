@@ -26,10 +26,10 @@ public partial class MgLooseTests
             for (int i = 0; i < 2; i++) At(pieces[i], i * 200 - 300, 250);
             With(stage, ("_isWithWaypoints", false), ("_points", points), ("_memoryPieces", pieces), ("_dragLayer", Piece<Transform>(ui, "Drag")), ("_piecesLayer", layer));
         });
-        foreach (var i in new[] { 0, 1 }) { PickAndDrop(pieces[i], Vector3.zero); Wait(0.5f); }  // the first dropped ends outermost: wrong order
+        foreach (var i in new[] { 0, 1 }) { PickDrop(pieces[i], Vector3.zero); Wait(0.5f); }  // the first dropped ends outermost: wrong order
         Wait(2);
         Assert.Contains("[-1,-1]", SaverAdapter.GetString(name));
-        foreach (var i in new[] { 1, 0 }) { PickAndDrop(pieces[i], Vector3.zero); Wait(0.5f); }
+        foreach (var i in new[] { 1, 0 }) { PickDrop(pieces[i], Vector3.zero); Wait(0.5f); }
         AssertWon(name);
         NoErrors();
     }
@@ -58,7 +58,7 @@ public partial class MgLooseTests
             // the carried piece's layer, drawn over the group of pieces in place
             With(stage, ("_canvasGroup", group), ("_dragPieceRoot", Piece<Transform>(ui, "Drag")), ("_setPieces", pieces), ("_setPoints", points));
         });
-        PickAndDrop(piece, points[0].transform.position);   // it follows the pointer, dropped on its point; the piece there takes the freed one
+        PickDrop(piece, points[0].transform.position);   // it follows the pointer, dropped on its point; the piece there takes the freed one
         AssertWon(name);
         NoErrors();
     }
@@ -90,7 +90,7 @@ public partial class MgLooseTests
         });
         Wait(3);
         Assert.False(PlayerInfo.Instance.IsEventDone(name, "win_" + name), "the ropes start crossed");
-        PickAndDrop(knot, new Vector3(100, -200));   // dropped where its rope crosses no other
+        PickDrop(knot, new Vector3(100, -200));   // dropped where its rope crosses no other
         AssertWon(name);
         NoErrors();
     }
@@ -179,7 +179,7 @@ public partial class MgLooseTests
             var target = Scenes.Obj("Target", stage.transform);
             With(Body<MgShootingTarget>(target.transform, "Mark", new Vector3(0, 50)), ("type", TargetType.green));
             var sliders = Many<Slider>(ui, "Slider", 3, typeof(Image));
-            for (int i = 0; i < 3; i++) ((RectTransform)At(sliders[i], 350 * i - 350, -250).transform).sizeDelta = new Vector2(250, 40);
+            for (int i = 0; i < 3; i++) At(sliders[i], 350 * i - 350, -250, 250, 40);
             height = sliders[1];
             With(stage, ("_aim", aim), ("_crossbow", Scenes.Obj("Crossbow", stage.transform)), ("_aimRotate", Scenes.Obj("AimRotate", stage.transform)),
                 ("_arrow", Scenes.Obj("Arrow", stage.transform)), ("_targets", new[] { target }), ("_sliderValues", new[] { 0.5f, 0.5f, 0.5f }), ("_sliders", sliders),
@@ -187,9 +187,7 @@ public partial class MgLooseTests
         });
         Drag(height, SliderPoint(height, 1));       // the height slider lowers the aim onto the target
         Wait(0.6f);
-        PointAt(aim.transform.position + new Vector3(30, 30));   // a click on the aim's ring (the target lies under its centre)
-        Frames();
-        Press();
+        ClickAt(aim.transform.position + new Vector3(30, 30));   // a click on the aim's ring (the target lies under its centre)
         AssertWon(name);
         NoErrors();
     }
@@ -370,7 +368,7 @@ public partial class MgLooseTests
                 ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_winSelection", new[] { 1, 2 }), ("_leverBtn", lever),
                 ("_onLeverClickSteps", new List<ActionStep>()), ("_onLeverClickEndSteps", new List<ActionStep>()));
         });
-        for (int i = 0; i < 2; i++) PickAndDrop(weapons[i], zones[i].transform.position);
+        for (int i = 0; i < 2; i++) PickDrop(weapons[i], zones[i].transform.position);
         Assert.Same(zones[1].transform, weapons[1].transform.parent);
         Click(lever);
         AssertWon(name);
