@@ -40,10 +40,9 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_marksmanship";
         MgMarksmenshipTarget[] targets = null;
         PlayMg(name, s => targets = Marksmanship(name));
-        Unlocked();
         foreach (var t in targets.Take(3))
         {
-            PlayerClick(t);
+            Click(t);
             Wait(0.5f);
         }
         AssertWon(name);
@@ -56,12 +55,11 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_marksmanship";
         MgMarksmenshipTarget[] targets = null;
         PlayMg(name, s => targets = Marksmanship(name));
-        Unlocked();
-        PlayerClick(targets[0]);
+        Click(targets[0]);
         Wait(0.5f);
-        PlayerClick(targets[1]);
+        Click(targets[1]);
         Assert.True(targets[3].gameObject.activeSelf);
-        PlayerClick(targets[3]);
+        Click(targets[3]);
         Wait(0.5f);
         Assert.False(targets[3].gameObject.activeSelf);   // reset: the branches are closed, the fork open again
         Assert.True(targets[1].GetComponent<Image>().raycastTarget);
@@ -88,9 +86,8 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_pickController", Piece<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesPickController>(stage, "Picker")),
                 ("_itemsInfo", new List<DorvaFen.mg_roadfrombranches.Scripts.ItemsInfo> { new() { PickItem = pick, PatchItem = patch } }));
         });
-        Unlocked();
-        PlayerClick(pick);
-        PlayerClick(patch);
+        Click(pick);
+        Click(patch);
         Wait(0.5f);
         AssertWon(name);
         NoErrors();
@@ -122,9 +119,8 @@ public partial class DorvaFenTests : MgTest
             foreach (var f in new[] { "_main", "_handLeft", "_handRight", "_handLeftDown", "_handRightDown" })
                 With(stage, (f, Piece<Spine.Unity.SkeletonAnimation>(stage, f)));
         });
-        Unlocked();
         Wait(0.5f);
-        PlayerClick(left);
+        Click(left);
         AssertWon(name);
         NoErrors();
     }
@@ -150,8 +146,7 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot[] slots = null;
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem item = null;
         PlayMg(name, s => slots = StoryOfSorrow(name, out item));
-        Unlocked();
-        LazyDrop(item, slots[0]);
+        PickDrop(item, slots[0]);
         AssertWon(name);
         NoErrors();
     }
@@ -163,8 +158,7 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot[] slots = null;
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem item = null;
         PlayMg(name, s => slots = StoryOfSorrow(name, out item));
-        Unlocked();
-        LazyDrop(item, slots[1]);
+        PickDrop(item, slots[1]);
         Assert.True(slots[1].transform.Find("Wrong").gameObject.activeSelf);
         Wait(1.5f);
         Assert.Equal(-1, item.ItemInfo.CurrentSlotId);   // reset: back out of the slots
@@ -203,10 +197,10 @@ public partial class DorvaFenTests : MgTest
     /// <summary>Presses on the character, moves the pointer to the world point, holds it there a second and releases.</summary>
     static void DragTo(Component character, Vector3 world)
     {
-        PlayerDown(character);
+        Down(character);
         PointAt(world);
         Wait(1f);
-        PlayerUp();
+        Up();
     }
 
     [Fact]
@@ -220,7 +214,6 @@ public partial class DorvaFenTests : MgTest
             first = Maze<DorvaFen.mg_tokoalas.Scripts.MgToKoalasFirstStage>(mg, "Stage1", 100, true);
             second = Maze<DorvaFen.mg_tokoalas.Scripts.MgToKoalasSecondStage>(mg, "Stage2", -100, false);
         });
-        Unlocked();
         DragTo(first.character, first.end.position);
         Assert.Equal(90, first.cross.GetCrossAngle.CurrentAngle);   // the crossing turned as the character went through
         Wait(1f);
@@ -249,9 +242,8 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_selectionController", new DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainSelectionController()), ("_turns", new List<DorvaFen.mg_unknownvillain.Scripts.Turn> { turn }),
                 ("_screens", Piece<CanvasGroup>(stage, "Screens")), ("_manager", mg));
         });
-        Unlocked();
         Wait(0.5f);
-        PlayerClick(ring);
+        Click(ring);
         AssertWon(name);
         NoErrors();
     }
@@ -270,9 +262,8 @@ public partial class DorvaFenTests : MgTest
                 ("_well", Piece<Transform>(stage, "Well")), ("_hairClipGroup", Piece<CanvasGroup>(stage, "HairGroup")), ("_arrows", Piece<CanvasGroup>(stage, "Arrows")),
                 ("_cellsGroup", Piece<CanvasGroup>(stage, "Cells")), ("_cellsMoving", new AudioClip[1]));
         });
-        Unlocked();
         var angle = Newtonsoft.Json.JsonConvert.DeserializeObject<DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage.State>(SavedState(name).GetSerializedStageState(0)).CorrectAngles[0] * Mathf.Deg2Rad;
-        PlayerClick(hairpin);
+        Click(hairpin);
         PointAt(hairpin.transform.position + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * 200);   // the cell's angle, seen from the hairpin
         Wait(6f);
         AssertWon(name);
@@ -302,8 +293,7 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_bypasstrap";
         DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem[] holes = null;
         PlayMg(name, _ => holes = BypassTrap(name));
-        Unlocked();
-        PlayerClick(holes[1]);
+        Click(holes[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -314,15 +304,14 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_bypasstrap";
         DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem[] holes = null;
         PlayMg(name, _ => holes = BypassTrap(name));
-        Unlocked();
-        PlayerClick(holes[0]);
+        Click(holes[0]);
         Wait(0.3f);
         Assert.False(holes[1].transform.Find("Active").gameObject.activeSelf);   // the spikes are out
         Wait(2.5f);
         Assert.True(holes[1].transform.Find("Active").gameObject.activeSelf);    // reset: holes open again
         Assert.False(PlayerInfo.Instance.IsEventDone(name, "win_" + name));
         Assert.False(LockController.Instance.IsLocked);
-        PlayerClick(holes[1]);
+        Click(holes[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -346,9 +335,8 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_setSlots", slots.ToList()), ("_setPieces", pieces.ToList()), ("_setPieceManager", With(Piece<DorvaFen.mmg_curiosities.Scripts.PieceManager>(stage, "Manager"),
                 ("_frontLayer", stage.transform), ("_pieceLayer", stage.transform))));
         });
-        Unlocked();
-        PlayerClick(slots[0]);
-        PlayerClick(slots[1]);
+        Click(slots[0]);
+        Click(slots[1]);
         Wait(1.2f);
         AssertWon(name);
         NoErrors();
@@ -372,8 +360,7 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_figures", With(Piece<DorvaFen.mmg_improvealtar.Scripts.FiguresController>(stage, "Figures"), ("_corners", corners.ToList()),
                 ("_figures", new List<DorvaFen.mmg_improvealtar.Scripts.Figure> { figure }), ("_speed", 1f))), ("_crystal", Piece<CanvasGroup>(stage, "Crystal")));
         });
-        Unlocked();
-        PlayerDrag(figure, ScreenPoint(figure) + new Vector2(100, 0));
+        Drag(figure, ScreenPoint(figure) + new Vector2(100, 0));
         Wait(1f);
         AssertWon(name);
         NoErrors();
@@ -392,8 +379,7 @@ public partial class DorvaFenTests : MgTest
                 ("_rayGroups", new DorvaFen.mmg_portalsetup.Scripts.RayGroup[0]));
             With(stage, ("_rotationAngle", 90), ("_lensSequence", new[] { With(new DorvaFen.mmg_portalsetup.Scripts.LensGroup(), ("_lens", lens), ("_correctAngle", 90)) }));
         });
-        Unlocked();
-        PlayerClick(lens);
+        Click(lens);
         AssertWon(name);
         NoErrors();
     }
@@ -418,11 +404,10 @@ public partial class DorvaFenTests : MgTest
             }).ToArray();
             With(stage, ("_puzzleGroups", groups), ("_phone", Piece<CanvasGroup>(stage, "Phone")));
         });
-        Unlocked();
-        PlayerClick(groups[1].GetButton);
+        Click(groups[1].GetButton);
         Wait(1f);
         Assert.True(groups[1].GetPage.gameObject.activeSelf);
-        foreach (var g in groups.Reverse()) LazyDrop(g.GetPiece, g.GetSlot);
+        foreach (var g in groups.Reverse()) PickDrop(g.GetPiece, g.GetSlot);
         AssertWon(name);
         NoErrors();
     }
@@ -450,9 +435,8 @@ public partial class DorvaFenTests : MgTest
             frames = Enumerable.Range(0, 2).Select(i => new DorvaFen.mmg_restorepaintings.Scripts.SwapContainer { CorrectIndex = 1 - i, SwapItem = Fragment(i), Container = Frame(i) }).ToArray();
             With(stage, ("_swapContainers", frames), ("_tempParent", stage.transform), ("_paintings", Piece<CanvasGroup>(stage, "Paintings")));
         });
-        Unlocked();
-        LazyDrop(frames[0].SwapItem, frames[1].Container);   // the fragment there is picked up in exchange
-        DropOn(frames[0].Container);
+        PickDrop(frames[0].SwapItem, frames[1].Container);   // the fragment there is picked up in exchange
+        ClickAt(frames[0].Container.transform.position);
         AssertWon(name);
         NoErrors();
     }
@@ -473,9 +457,8 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_swapItemsGroup", Piece<CanvasGroup>(stage, "Group")), ("_swapItemContainers", Enumerable.Range(0, 2).Select(i =>
                 new DorvaFen.mmg_suitcaselock.Scripts.SwapItemContainer { Container = containers[i], CorrectIndex = 1 - i }).Select((c, i) => With(c, ("_swapItem", items[i]))).ToArray()));
         });
-        Unlocked();
-        PlayerClick(items[0]);
-        PlayerClick(items[1]);
+        Click(items[0]);
+        Click(items[1]);
         Wait(1f);
         AssertWon(name);
         NoErrors();
@@ -497,8 +480,7 @@ public partial class DorvaFenTests : MgTest
                     new() { Lens = lens, CorrectAngles = new() { 90 }, FlowerDim = Piece<CanvasGroup>(stage, "Dim"), FlowerLit = Piece<CanvasGroup>(stage, "Lit") } }));
             With(stage, ("_rotationController", rotation), ("_lenses", new List<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens> { lens }));
         });
-        Unlocked();
-        PlayerClick(lens);
+        Click(lens);
         Wait(1f);
         AssertWon(name);
         NoErrors();
@@ -519,10 +501,9 @@ public partial class DorvaFenTests : MgTest
                 ("_arrowSequence", new List<DorvaFen.mmg_thereminplaying.Scripts.ArrowType> { DorvaFen.mmg_thereminplaying.Scripts.ArrowType.Right, DorvaFen.mmg_thereminplaying.Scripts.ArrowType.Left }),
                 ("_clickArrowsGroup", Piece<CanvasGroup>(stage, "Group")), ("_finalMelody", AudioClip.Create("melody", 100, 1, 1000, false)));
         });
-        Unlocked();
-        PlayerClick(arrows[1]);
+        Click(arrows[1]);
         Wait(0.5f);
-        PlayerClick(arrows[0]);
+        Click(arrows[0]);
         AssertWon(name);
         NoErrors();
     }

@@ -10,45 +10,6 @@ using Xunit;
 public partial class DorvaFenTests : MgTest
 {
     // ---- shared builders ----
-    /// <summary>A staged mini-game mgName (manager MgStagedManager) with its first stage S, its root in a canvas of its scene: these games are UI.</summary>
-    static S UiStaged<S>(string mgName) where S : AMgStageControllerBase => Stage<S>(UiMg<MgStagedManager>(mgName));
-
-    /// <summary>The mini-game root mgName with manager T (as BuildMg), in a canvas of its scene.</summary>
-    static T UiMg<T>(string mgName) where T : MgManager => BuildMg<T>(mgName, UiCanvas(null));
-
-    /// <summary>Lays UI piece c out at (x, y) from its parent's centre, w by h; returns c.</summary>
-    static T At<T>(T c, float x, float y, float w = 100, float h = 100) where T : Component
-    {
-        var rect = (RectTransform)c.transform;
-        (rect.anchoredPosition, rect.sizeDelta) = (new Vector2(x, y), new Vector2(w, h));
-        return c;
-    }
-
-    /// <summary>A click-to-pick-up ("lazy") drag: click the piece, point at the target, press there.</summary>
-    static void LazyDrop(Component piece, Component target)
-    {
-        PlayerClick(piece);
-        DropOn(target);
-    }
-
-    /// <summary>Points at target (hovering hoverFrames more) and presses there: the press that puts down what the player carries.</summary>
-    static void DropOn(Component target, int hoverFrames = 0)
-    {
-        Frames(2);
-        StandIn.Engine.PointerPosition = ScreenPoint(target);
-        Frames(1 + hoverFrames);
-        Press();
-        Frames(2);
-    }
-
-    /// <summary>Points at a world point and clicks there.</summary>
-    static void ClickAt(Vector3 world)
-    {
-        PointAt(world);
-        Frames();
-        Press();
-    }
-
     static T Trigger<T>(Transform parent, string name, Vector3 position) where T : Collider2D
     {
         var c = Piece<T>(parent, name);
@@ -71,8 +32,7 @@ public partial class DorvaFenTests : MgTest
             With(piece, ("_puzzlePieceInfo", info), ("_pointerEnterHandler", Piece<PointerEnterHandler>(piece, "Enter")));
             With(stage, ("_puzzlePieces", new List<DorvaFen.mg_album_7.Scripts.MgAlbumSevenPuzzlePiece> { piece }), ("_puzzle", Piece<CanvasGroup>(stage, "Puzzle")));
         });
-        Unlocked();
-        PlayerClick(piece);
+        Click(piece);
         Wait(1.2f);
         AssertWon(name);
         NoErrors();
@@ -110,8 +70,7 @@ public partial class DorvaFenTests : MgTest
             foreach (var (part, x, y) in new (string, float, float)[] { ("Zone", 0, 100), ("PlayerHand", 0, -200), ("EnemyHand", 0, 300), ("DeckAdd", 500, 0), ("DeckSpawn", 500, 0),
                 ("PlayerScore", -500, -200), ("EnemyScore", -500, 200) }) table.Find(part).localPosition = new Vector3(x, y);
         }, saved);
-        Unlocked();
-        PlayerDrag(hand._cards[0], zone);
+        Drag(hand._cards[0], zone);
         Wait(3f);
         AssertWon(name);
         NoErrors();
@@ -139,7 +98,6 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_pieceGroups", new[] { With(new DorvaFen.mg_castlescheme.Scripts.PieceGroup(), ("_piece", piece), ("_correctSlotId", 1)) }), ("_slots", slots),
                 ("_slotsGroup", Piece<CanvasGroup>(stage, "Slots")), ("_pieceMovementSpeed", 600f));
         });
-        Unlocked();
         ClickAt(piece.transform.position + new Vector3(30, 30));       // on the piece's picture, off the slot's mark
         Frames(2);
         ClickAt(piece.transform.position + new Vector3(150, 30));      // flicked to the right
@@ -170,10 +128,9 @@ public partial class DorvaFenTests : MgTest
                 ("_backInput", back), ("_stageGroup", Piece<CanvasGroup>(stage, "Group")), ("_windBarFill", Piece<Image>(At(Piece<RectTransform>(stage, "WindBar"), 0, 280, 300, 20), "Fill")),
                 ("_windAnimations", new[] { new DorvaFen.mg_coindistribution.Scripts.WindAnimations { RightWindAnimations = new(), LeftWindAnimations = new() } }));
         });
-        Unlocked();
-        PlayerDrag(sliders[0], SliderPoint(sliders[0], 0.5f));   // up to the target's height
-        PlayerDrag(sliders[1], SliderPoint(sliders[1], 0.5f));   // across to it
-        PlayerClick(back);
+        Drag(sliders[0], SliderPoint(sliders[0], 0.5f));   // up to the target's height
+        Drag(sliders[1], SliderPoint(sliders[1], 0.5f));   // across to it
+        Click(back);
         AssertWon(name);
         NoErrors();
     }
@@ -214,13 +171,12 @@ public partial class DorvaFenTests : MgTest
                 StoryStage<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySecondStage>(mg, "Stage2", new DorvaFen.mg_constancesstory.Scripts.SecondStageAnimationNames(), -150) };
             With(stages[1].next.transform.parent.GetComponent<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySecondStage>(), ("_onEnableEvent", mg.WinAction.GetComponent<OnEnableEvent>()));
         });
-        Unlocked();
         foreach (var (next, items) in stages)
         {
-            PlayerClick(next);          // the story's last line: on to the pictures
+            Click(next);          // the story's last line: on to the pictures
             Wait(2f);
-            PlayerClick(items[0]);
-            PlayerClick(items[1]);
+            Click(items[0]);
+            Click(items[1]);
             Wait(2f);
         }
         AssertWon(name);
@@ -248,10 +204,9 @@ public partial class DorvaFenTests : MgTest
                 ("_pagesAnimation", Enumerable.Range(0, 2).Select(_ => new DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesStage.PageAnimation { ForwardSteps = new(), BackSteps = new() }).ToArray()),
                 ("_noteBook", Piece<CanvasGroup>(stage, "Notebook")), ("_isClickStage", true));
         });
-        Unlocked();
         Assert.False(right.interactable);   // the last page opens once every note is placed
-        LazyDrop(piece, slot);
-        PlayerClick(right);
+        PickDrop(piece, slot);
+        Click(right);
         AssertWon(name);
         NoErrors();
     }
@@ -278,13 +233,12 @@ public partial class DorvaFenTests : MgTest
                 ("_boneDependencies", new[] { new DorvaFen.mg_dogassembling.Scripts.BoneDependency { PuzzlePiece = bone, Bone = Piece<Image>(stage, "Skeleton"), Zone = zone } }),
                 ("_leftButton", At(Btn(stage, "Left"), -100, -200)), ("_rightButton", right = At(Btn(stage, "Right"), 100, -200)), ("_main", main), ("_startAnim", "start"));
         });
-        Unlocked();
         for (int i = 0; i < 6 && bone.GetPuzzlePieceInfo.CurrentAngle != 0; i++)
         {
-            PlayerClick(right);   // every piece turns 60 degrees
+            Click(right);   // every piece turns 60 degrees
             Wait(0.6f);
         }
-        LazyDrop(bone, zone);
+        PickDrop(bone, zone);
         AssertWon(name);
         NoErrors();
     }
@@ -325,7 +279,6 @@ public partial class DorvaFenTests : MgTest
                 ("_dangerScreen", Scenes.Obj("Danger", stage.transform, false)), ("_attackSounds", new List<AudioClip> { null }),
                 ("_animations", new List<DorvaFen.mg_fightwithghosts.Scripts.Animations> { new() { Skeleton = ghost, Static = "static", Attack = "attack", EndAnimation = "end" } }));
         });
-        Unlocked();
         var chainField = typeof(DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController).GetField("_balls", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
         Wait(4f);   // the chain rolls in (it reaches the path's end after 28 s)
         for (int shot = 0; shot < 12 && !PlayerInfo.Instance.IsEventDone(name, "win_" + name); shot++)
@@ -336,9 +289,7 @@ public partial class DorvaFenTests : MgTest
             var chain = (List<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBall>)chainField.GetValue(game);
             bool Same(int i) => i >= 0 && i < chain.Count && chain[i].GetColor == colour;
             var target = Enumerable.Range(0, chain.Count).Where(Same).OrderByDescending(i => Same(i - 1) || Same(i + 1)).Cast<int?>().FirstOrDefault();
-            PointAt(target == null ? new Vector3(0, -10) : chain[target.Value].transform.position + new Vector3(0.25f, 0));
-            Frames(2);
-            Press();
+            ClickAt(target == null ? new Vector3(0, -10) : chain[target.Value].transform.position + new Vector3(0.25f, 0));
             Frames(2);
             Until(() => !LockController.Instance.IsLocked, "the shot and the chain to settle");
         }
@@ -364,8 +315,7 @@ public partial class DorvaFenTests : MgTest
         const string name = "mg_fightwithharleyquin";
         DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinClickItem[] items = null;
         PlayMg(name, s => items = HarleyQuin(name, out _));
-        Unlocked();
-        PlayerClick(items[0]);
+        Click(items[0]);
         AssertWon(name);
         NoErrors();
     }
@@ -377,13 +327,12 @@ public partial class DorvaFenTests : MgTest
         DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinClickItem[] items = null;
         Image health = null;
         PlayMg(name, _ => items = HarleyQuin(name, out health));
-        Unlocked();
-        PlayerClick(items[1]);
+        Click(items[1]);
         Assert.Equal(0f, health.fillAmount);
         Wait(2f);
         Assert.Equal(1f, health.fillAmount);   // reset: full health again
         Assert.False(PlayerInfo.Instance.IsEventDone(name, "win_" + name));
-        PlayerClick(items[0]);
+        Click(items[0]);
         AssertWon(name);
         NoErrors();
     }
@@ -420,9 +369,7 @@ public partial class DorvaFenTests : MgTest
                 ("_shipZones", new DorvaFen.mg_finalbattle.Scripts.MgFinalBattleBaseZone[0]), ("_gameGroup", Piece<CanvasGroup>(stage, "Game")), ("_rules", Piece<CanvasGroup>(stage, "Rules")),
                 ("_showRules", Piece<Button>(stage, "ShowRules")), ("_hideRules", Piece<Button>(stage, "HideRules")));
         });
-        Unlocked();
-        PlayerClick(swordsman);
-        DropOn(sea, 3);
+        PickDrop(swordsman, sea);
         AssertWon(name);
         NoErrors();
     }
@@ -472,11 +419,10 @@ public partial class DorvaFenTests : MgTest
                 ("_leftButton", At(Btn(ui.transform, "Left"), -100, -200)), ("_rightButton", right = At(Btn(ui.transform, "Right"), 100, -200)),
                 ("_verticalLayout", content.gameObject.AddComponent<VerticalLayoutGroup>()), ("_noteBook", ui.AddComponent<CanvasGroup>()));
         });
-        Unlocked();
-        PlayerClick(right);
+        Click(right);
         Wait(1f);
         Assert.True(pages[1].gameObject.activeSelf);
-        LazyDrop(photo, slot);
+        PickDrop(photo, slot);
         Wait(0.5f);
         AssertWon(name);
         NoErrors();
@@ -511,11 +457,10 @@ public partial class DorvaFenTests : MgTest
             With(second[0].GetComponentInParent<DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardSecondStage>(),
                 ("_bottleAssy", Scenes.Obj("Bottle", mg.transform)), ("_bottleAssyPosition", Piece<Transform>(mg, "BottlePos")));
         });
-        Unlocked();
         foreach (var items in new[] { first, second })
         {
-            PlayerClick(items[0]);
-            PlayerClick(items[1]);
+            Click(items[0]);
+            Click(items[1]);
             Wait(1.5f);
         }
         AssertWon(name);
@@ -539,8 +484,7 @@ public partial class DorvaFenTests : MgTest
                 ("_differencesLeft", Piece<TMPro.TextMeshProUGUI>(stage, "Left")), ("_gameGroup", Piece<CanvasGroup>(stage, "Group")),
                 ("_redSparkle", Piece<Image>(stage, "Sparkle")), ("_back", back));
         });
-        Unlocked();
-        PlayerClick(zone);
+        Click(zone);
         AssertWon(name);
         NoErrors();
     }
@@ -560,8 +504,7 @@ public partial class DorvaFenTests : MgTest
             With(piece, ("_puzzlePieceInfo", new DorvaFen.mg_listmatching.Scripts.PuzzlePieceInfo()));
             With(stage, ("_puzzlePieces", new List<DorvaFen.mg_listmatching.Scripts.MgListMatchingPuzzlePiece> { piece }), ("_puzzle", Piece<CanvasGroup>(stage, "Puzzle")));
         }, saved);
-        Unlocked();
-        PlayerClick(piece);
+        Click(piece);
         Wait(1.2f);
         AssertWon(name);
         NoErrors();
@@ -592,9 +535,8 @@ public partial class DorvaFenTests : MgTest
                 ("_openNote", Piece<PointerEventsHandler>(stage, "OpenNote", typeof(CanvasGroup))), ("_docs", Piece<PointerEventsHandler>(stage, "Docs")),
                 ("_openDocs", Piece<PointerEventsHandler>(stage, "OpenDocs", typeof(CanvasGroup))), ("_noteBbt", new List<ActionStep>()), ("_docsBbt", new List<ActionStep>()));
         });
-        Unlocked();
-        PlayerClick(items[0]);
-        PlayerClick(items[1]);
+        Click(items[0]);
+        Click(items[1]);
         Wait(2f);
         AssertWon(name);
         NoErrors();

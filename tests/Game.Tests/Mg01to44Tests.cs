@@ -24,26 +24,6 @@ public partial class Mg01to44Tests : MgTest
         return array;
     }
 
-    /// <summary>A lazy drag as the player makes it: a click on the piece picks it up, the pointer moves over the zone, a press drops it.</summary>
-    static void DropOn(Component piece, Component zone)
-    {
-        PlayerClick(piece);
-        PointAt(zone.transform.position);
-        Frames(3);
-        Press();
-    }
-
-    /// <summary>The staged mini-game mgName with its first stage S on a canvas of its scene, as a UI mini-game's scene holds it:
-    /// its pieces are UI (world units are the canvas's pixels, the screen's centre at x = y = 0).</summary>
-    static S UiStaged<S>(string mgName) where S : AMgStageControllerBase => Stage<S>(BuildMg<MgStagedManager>(mgName, UiCanvas(null)));
-
-    /// <summary>c moved to (x, y) in its parent, apart from the other pieces a player points at; returns c.</summary>
-    static T At<T>(T c, float x, float y) where T : Component
-    {
-        c.transform.localPosition = new Vector3(x, y);
-        return c;
-    }
-
     /// <summary>A trigger zone T (a 50x50 box) at position.</summary>
     static T Zone<T>(Component parent, string name, Vector3 position) where T : Component
     {
@@ -72,7 +52,7 @@ public partial class Mg01to44Tests : MgTest
         PointerEventsHandler[] tiles = null;
         PlayMg(name, _ =>
         {
-            var mg = BuildMg<MgStagedManager>(name, UiCanvas(null));
+            var mg = UiMg<MgStagedManager>(name);
             var reveal = Stage<MG.Album.MgAlbum1Stage1Controller>(mg, "Reveal");
             item = At(Piece<MG.Album.MgAlbum1Stage1Item>(reveal, "Item", typeof(Image)), 0, 200);
             With(item, ("_icon", Piece<Image>(item, "Icon")), ("_taskTargetIcon", Piece<Image>(item, "Target")));
@@ -86,16 +66,15 @@ public partial class Mg01to44Tests : MgTest
             With(route, ("_columnsCount", 3), ("_mapTiles", tiles), ("_correctOrder", new[] { tiles[0], tiles[1], tiles[2] }),
                 ("_tileHighlightersGroup", highlights), ("_tileHighlighters", Many<Image>(highlights, "Highlight", 4)));
         });
-        Unlocked();
-        PlayerClick(item);
+        Click(item);
         Until(() => SavedState(name).CurrentStageIndex == 1, "the route stage");
         Unlocked();
-        PlayerClick(tiles[3]);   // down instead of right, onto the border: the route restarts
+        Click(tiles[3]);   // down instead of right, onto the border: the route restarts
         Until(() => StageJson(name, 1).Contains("\"Steps\":[]"), "the route restart");
         Unlocked();
-        PlayerClick(tiles[1]);
+        Click(tiles[1]);
         Unlocked();
-        PlayerClick(tiles[2]);
+        Click(tiles[2]);
         AssertWon(name);
         NoErrors();
     }
@@ -118,13 +97,12 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_angleStep", 90), ("_centerObject", Piece<Transform>(stage, "Centre")), ("_tilesParent", stage.transform),
                 ("_layers", new[] { new MG.Aliveanddead.Layer { DistanceToMove = 100, Tiles = new[] { t } } }));
         });
-        Unlocked();
-        PlayerClick(tile);   // the centre does not face it yet: the tile comes back
+        Click(tile);   // the centre does not face it yet: the tile comes back
         Unlocked();
         Assert.Contains("\"Layers\":[[]]", StageJson(name));
-        PlayerClick(rotate);
+        Click(rotate);
         Unlocked();
-        PlayerClick(tile);
+        Click(tile);
         AssertWon(name);
         NoErrors();
     }
@@ -150,11 +128,10 @@ public partial class Mg01to44Tests : MgTest
             With(menu, ("_movableObjectsCanvasGroup", items), ("_movableObjects", new[] { brush.gameObject }));
             With(stage, ("_dragObjectApplymakeups", new List<MG.Applymakeup.DragObjectApplymakeup> { brush }), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
-        Unlocked();
-        PlayerClick(handle);   // the menu slides out
+        Click(handle);   // the menu slides out
         Unlocked();
         Assert.Equal(100f, brush.transform.localPosition.x, 3);
-        DropOn(brush, cheek);
+        PickDrop(brush, cheek);
         AssertWon(name);
         NoErrors();
     }
@@ -183,7 +160,7 @@ public partial class Mg01to44Tests : MgTest
         Until(() => black.alpha > 0.9f, "the restart");
         Until(() => black.alpha == 0, "the restarted run");
         Unlocked();
-        PlayerClick(right);
+        Click(right);
         AssertWon(name);
         NoErrors();
     }
@@ -217,7 +194,7 @@ public partial class Mg01to44Tests : MgTest
         Until(() =>
         {
             foreach (var c in circles.GetComponentsInChildren<MG.Ardentfight.MgArdentfightCircle>())
-                if (c != null && c.name.StartsWith("Bad") && !LockController.Instance.IsLocked) PlayerClick(c);
+                if (c != null && c.name.StartsWith("Bad") && !LockController.Instance.IsLocked) Click(c);
             return Won(name);
         }, "the win, tapping every bad circle", 6000);
         AssertWon(name);
@@ -246,10 +223,9 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_lettersInPressOrder", "AB"), ("_movingLetters", letters), ("_movingLettersParentCanvas", Piece<CanvasGroup>(stage, "Moving")),
                 ("_positions", Enumerable.Range(0, 2).Select(i => new MG.Authordream.MmgAuthordreamStage.Position { Waypoints = Many<Transform>(stage, "Way" + i, 1) }).ToArray()));
         });
+        Click(buttons[0]);
         Unlocked();
-        PlayerClick(buttons[0]);
-        Unlocked();
-        PlayerClick(buttons[1]);
+        Click(buttons[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -276,12 +252,11 @@ public partial class Mg01to44Tests : MgTest
             }
             With(stage, ("Wires", wires.ToList()), ("canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
-        Unlocked();
-        PlayerClick(zones[0]);
+        Click(zones[0]);
         Wait(0.3f);
         Assert.False(zones[0].transform.parent.gameObject.activeSelf, "the cut wire is gone");
         Unlocked();
-        PlayerClick(zones[1]);
+        Click(zones[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -311,11 +286,10 @@ public partial class Mg01to44Tests : MgTest
                 ("_keysAndDoors", new[] { new MG.Basementlabyrinth.KeyDoor { Key = key, CellBlockedByDoor = new MG.Basementlabyrinth.Position { Column = 2 }, StepsOnKeyFound = new(), StepsOnReset = new() } }),
                 ("_enemies", new[] { new MG.Basementlabyrinth.Enemy { EnemyColliders = new List<Collider2D> { enemy }, SpineAnimator = Piece<Spine.Unity.SkeletonGraphic>(enemy, "Spine"), ClipName = "walk" } }));
         });
-        Unlocked();
-        PlayerClick(down);   // onto the enemy: the maze restarts
+        Click(down);   // onto the enemy: the maze restarts
         Until(() => StageJson(name).Contains("\"CharPos\":[0,1]"), "the move onto the enemy");
         Until(() => StageJson(name).Contains("\"CharPos\":[0,0]"), "the restart");
-        foreach (var _ in Enumerable.Range(0, 3)) { Unlocked(); PlayerClick(right); }   // the key on the way opens the door
+        foreach (var _ in Enumerable.Range(0, 3)) { Unlocked(); Click(right); }   // the key on the way opens the door
         AssertWon(name);
         NoErrors();
     }
@@ -342,10 +316,9 @@ public partial class Mg01to44Tests : MgTest
             With(lap, ("_innerCircle", inner), ("_outerCircle", outer));
             With(stage, ("_fullCircleTime", 4f), ("_laps", new[] { lap }));
         });
-        Unlocked();
-        PlayerDown(tile);   // pressed on the ghost, released (the click) as the rings meet
+        Down(tile);   // pressed on the ghost, released (the click) as the rings meet
         Until(() => Mathf.Abs(Mathf.DeltaAngle(inner.localEulerAngles.z, outer.localEulerAngles.z)) < 5, "the rings meeting");
-        PlayerUp();
+        Up();
         AssertWon(name);
         NoErrors();
     }
@@ -374,9 +347,9 @@ public partial class Mg01to44Tests : MgTest
         void PlayerMove(int from, int to)
         {
             Until(() => StageJson(name).Contains("\"MoveState\":1") && !LockController.Instance.IsLocked, "the player's turn");
-            PlayerClick(Cell(from));
+            Click(Cell(from));
             Unlocked();
-            PlayerClick(Cell(to));
+            Click(Cell(to));
         }
         PlayerMove(0, 1);   // the trickster fills the row next and takes the player's pieces: the battle restarts
         Until(() => StageJson(name).Contains("[1,2,2,2,2]"), "the trickster's capture");
@@ -404,8 +377,7 @@ public partial class Mg01to44Tests : MgTest
                 ("_destinations", new List<MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition> { Pos(1, 0), Pos(0, 1) }),
                 ("_obstaclesPositions", new List<MG.Bloodyaltar.MmgBloodyaltarStage.BoardPosition> { Pos(1, 1) }));
         });
-        Unlocked();
-        PlayerClick(right);   // the lower figure slides right, the upper one is held by the obstacle
+        Click(right);   // the lower figure slides right, the upper one is held by the obstacle
 
         AssertWon(name);
         NoErrors();
@@ -428,16 +400,15 @@ public partial class Mg01to44Tests : MgTest
             }
             With(stage, ("_objects", books.ToList()), ("_startObjectsIndexes", new[] { 1, 2, 0 }), ("_objectsParent", stage.transform), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
-        Unlocked();
-        PlayerClick(books[0]);
+        Click(books[0]);
         Wait(0.4f);
         Assert.False(LockController.Instance.IsLocked); // the book's click lock is released after each move
-        PlayerClick(books[1]);
+        Click(books[1]);
         Wait(1);
         Assert.False(LockController.Instance.IsLocked);
-        PlayerClick(books[1]);
+        Click(books[1]);
         Wait(0.4f);
-        PlayerClick(books[2]);
+        Click(books[2]);
         AssertWon(name);
         NoErrors();
     }
@@ -456,12 +427,11 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_picklock", Piece<Transform>(stage, "Picklock")), ("_picklockPositions", new[] { Vector2.zero, Vector2.right }),
                 ("_lockparts", new[] { 1, 0 }.Select(order => new MG.Breakinglock3.MmgBreakinglock3Stage.Lockpart { ClickOrderIndex = order, OnPicklockTouchSteps = new(), ResetSteps = new() }).ToArray()));
         });
+        Click(touch);      // the picklock starts at the last part, which comes first
         Unlocked();
-        PlayerClick(touch);      // the picklock starts at the last part, which comes first
+        Click(left);
         Unlocked();
-        PlayerClick(left);
-        Unlocked();
-        PlayerClick(touch);
+        Click(touch);
         AssertWon(name);
         NoErrors();
     }
@@ -484,8 +454,7 @@ public partial class Mg01to44Tests : MgTest
             two = numbers[1].NumberObject;
             With(stage, ("_numbers", numbers), ("_arrow", Piece<Transform>(stage, "Arrow")), ("_movingObject", Piece<Transform>(stage, "Token")), ("_board", board));
         });
-        Unlocked();
-        PlayerClick(two);   // two cells along the path: the finish
+        Click(two);   // two cells along the path: the finish
         AssertWon(name);
         NoErrors();
     }
@@ -510,8 +479,7 @@ public partial class Mg01to44Tests : MgTest
             stone.onClick.AddListener(() => stage.OnStoneClick(first));
             With(stage, ("_stones", stones), ("_swapIndexes", Enumerable.Range(0, 2).Select(_ => new MG.Bridgecrossing.MgBridgecrossingStage.StonesSwapIndexes { SwapIndexes = new[] { 0, 1 } }).ToArray()));
         });
-        Unlocked();
-        PlayerClick(stone);   // two stones start swapped; a click swaps them back
+        Click(stone);   // two stones start swapped; a click swaps them back
         Wait(1.5f);
         AssertWon(name);
         NoErrors();
@@ -536,9 +504,8 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_tiles", tiles), ("_tilesDefaultIndexes", new[] { 1, 0 }),
                 ("_gridRoot", stage.transform), ("_swapRoot", Piece<Transform>(stage, "Swap")));
         });
-        Unlocked();
-        PlayerClick(tiles[0]);
-        PlayerClick(tiles[1]);
+        Click(tiles[0]);
+        Click(tiles[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -557,8 +524,7 @@ public partial class Mg01to44Tests : MgTest
                 ("cellVariablesInfos", Nested(typeof(MG.Cctvcameras.MmgCctvcamerasStage), "CellVariables",
                     new[] { ("IncrementClickZone", (object)up), ("Variables", Many<CanvasGroup>(stage, "Value", 2)) })));
         });
-        Unlocked();
-        PlayerClick(up);
+        Click(up);
         AssertWon(name);
         NoErrors();
     }
@@ -597,17 +563,12 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_gameManager", manager), ("_gameTilePrefab", die.GetComponent<Raldator.MergeDice.GameTile>()),
                 ("_diceGoals", Nested(typeof(MG.Chain.MgChainStageController), "DiceGoal", new[] { ("Level", (object)0), ("Count", 3), ("View", With(Piece<MG.Chain.MgChainGoalView>(stage, "Goal"), ("_txtCounter", Piece<TextMeshProUGUI>(stage, "Counter")))) })));
         });
-        Unlocked();
         Until(() => board.GetComponentsInChildren<Raldator.MergeDice.GameTile>().Length == 3, "the dice");
         // Press on the first die and drag over the other two, then release.
         var dice = board.GetComponentsInChildren<Raldator.MergeDice.GameTile>().OrderBy(d => d.transform.position.x).ToArray();
-        PlayerDown(dice[0]);
-        foreach (var die in dice.Skip(1))
-        {
-            StandIn.Engine.PointerPosition = ScreenPoint(die);
-            Frames(2);
-        }
-        PlayerUp();
+        Down(dice[0]);
+        foreach (var die in dice.Skip(1)) Hover(die, 2);
+        Up();
 
         AssertWon(name);
 
@@ -638,15 +599,14 @@ public partial class Mg01to44Tests : MgTest
                 ("_move", new List<Utilities.ListWrapper<Cell>> { line }), ("_rightMove", cells[1]));
             With(stage, ("_figurines", new List<MG.Chessburglaryplan.ChessFigurine> { piece }), ("_map", cells.ToList()));
         });
+        Click(piece);
         Unlocked();
-        PlayerClick(piece);
-        Unlocked();
-        PlayerClick(cells[0]);   // one cell short of the planned square: the plan restarts
+        Click(cells[0]);   // one cell short of the planned square: the plan restarts
         Until(() => piece.transform.position != Vector3.zero, "the move");
         Until(() => piece.transform.position == Vector3.zero && !LockController.Instance.IsLocked, "the piece back at its start");
-        PlayerClick(piece);
+        Click(piece);
         Unlocked();
-        PlayerClick(cells[1]);
+        Click(cells[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -667,11 +627,10 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_clickObjectCleansingsnakesandyourselfs", objects.ToList()));
         });
         Assert.False(objects[1].gameObject.activeSelf, "blocked until the first is done");
-        Unlocked();
-        PlayerClick(objects[0]);
+        Click(objects[0]);
         Frames(3);
         Assert.True(objects[1].gameObject.activeSelf);
-        PlayerClick(objects[1]);
+        Click(objects[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -691,16 +650,15 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_clicksInTheRightOrder", pieces.Select(p => new MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage.CorrectClick { ObjToClick = p, ActionSteps = new() }).ToArray()),
                 ("_wrongClicks", Enumerable.Range(0, 3).Select(_ => new MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage.WrongClick { ActionSteps = new() }).ToArray()));
         });
+        Click(pieces[0]);
         Unlocked();
-        PlayerClick(pieces[0]);
-        Unlocked();
-        PlayerClick(pieces[0]);   // wrong: the second piece comes next; the stage restarts
+        Click(pieces[0]);   // wrong: the second piece comes next; the stage restarts
         Frames(10);
         Assert.Contains("\"ClicksCounter\":0", SavedState(name).GetSerializedStageState(0));
         Unlocked();
-        PlayerClick(pieces[0]);
+        Click(pieces[0]);
         Unlocked();
-        PlayerClick(pieces[1]);
+        Click(pieces[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -722,8 +680,7 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_tiles", tiles), ("_externalSlots", new[] { At(Piece<Transform>(stage, "Outer0"), -150, 0) }),
                 ("_internalSlots", new[] { new MG.Clueslocation.MgClueslocationStage.InternalSlot { InternalSlotTransform = At(Piece<Transform>(stage, "Inner"), 150, 0), ExternalSlotsIndexes = new[] { 0 } } }));
         });
-        Unlocked();
-        PlayerClick(inner);
+        Click(inner);
 
         Wait(0.6f);
         AssertWon(name);

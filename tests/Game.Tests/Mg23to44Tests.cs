@@ -51,18 +51,17 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_notes_1", new[] { 0 }), ("_notes_2", new[] { 1 }), ("_notes", notes), ("_conclusions", new[] { Piece<CanvasGroup>(stage, "Conclusion") }),
                 ("_findConnectionsButton", find), ("_inquiryCoordinates", new[] { new Vector2(-100, 0), new Vector2(100, 0) }));
         });
-        Unlocked();
-        PlayerClick(gate);
+        Click(gate);
         Unlocked();
         for (int i = 0; i < 2; i++)
         {
-            PlayerClick(notes[i]);   // the note opens; the player chooses it for the inquiry
+            Click(notes[i]);   // the note opens; the player chooses it for the inquiry
             Unlocked();
-            PlayerClick(choose[i]);
+            Click(choose[i]);
             Unlocked();
         }
         Assert.True(find.interactable, "two notes chosen");
-        PlayerClick(find);
+        Click(find);
         AssertWon(name);
         NoErrors();
     }
@@ -98,10 +97,9 @@ public partial class Mg01to44Tests : MgTest
             }
             With(stage, ("_chips", chips), ("_board", board));
         });
-        Unlocked();
-        PlayerClick(chip);
+        Click(chip);
         Assert.True(left.gameObject.activeSelf, "the free cell to the left is offered");
-        PlayerClick(left);
+        Click(left);
         AssertWon(name);
         NoErrors();
     }
@@ -123,9 +121,8 @@ public partial class Mg01to44Tests : MgTest
             }
             With(stage, ("_puzzleTypes", new[] { new MG.Crest.MgCrestStage.PuzzleType { WinOrder = pieces, DefaultOrder = pieces.Reverse().ToArray() } }));
         });
-        Unlocked();
-        PlayerClick(pieces[0]);
-        PlayerClick(pieces[1]);
+        Click(pieces[0]);
+        Click(pieces[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -152,10 +149,9 @@ public partial class Mg01to44Tests : MgTest
             With(figurine, ("_importantForWin", true), ("_winX", 2), ("_moveUp", buttons[0]), ("_moveDown", buttons[1]), ("_moveLeft", buttons[2]), ("_moveRight", right));
             With(stage, ("_figurines", new[] { figurine }), ("_map", new List<Utilities.ListWrapper<GameObject>> { row }));
         });
-        Unlocked();
-        PlayerClick(figurine);
+        Click(figurine);
         Assert.True(right.GetComponent<Collider2D>().enabled, "only the free direction is offered");
-        PlayerClick(right);
+        Click(right);
         AssertWon(name);
         NoErrors();
     }
@@ -207,8 +203,7 @@ public partial class Mg01to44Tests : MgTest
             shift.onClick.AddListener(() => stage.OnArrowClick(arrow));
             With(stage, ("_numberOfRows", 2), ("_numberOfColumns", 2), ("_tiles", tiles), ("_onArrowClickSounds", new[] { AudioClip.Create("click", 1, 1, 44100, false) }));
         }, new MG.Debunkerspast.MmgDebunkerspastStage.State { TileIndexes = new[] { 1, 0, 2, 3 } });
-        Unlocked();
-        PlayerClick(shift);
+        Click(shift);
         AssertWon(name);
         NoErrors();
     }
@@ -229,9 +224,8 @@ public partial class Mg01to44Tests : MgTest
             arrow.gameObject.SetActive(false);
             With(stage, ("_circles", circles), ("_arrows", new[] { arrow }));
         });
-        Unlocked();
-        PlayerClick(circles[0]);   // the arrow follows the pointer to the next circle
-        PlayerClick(circles[1]);   // it snaps to the hovered circle; the press there ends it
+        Click(circles[0]);   // the arrow follows the pointer to the next circle
+        Click(circles[1]);   // it snaps to the hovered circle; the press there ends it
         AssertWon(name);
 
         Assert.Equal(270, Mathf.RoundToInt(arrow.transform.eulerAngles.z)); // pointing down at the second circle
@@ -265,10 +259,9 @@ public partial class Mg01to44Tests : MgTest
             var cells = Newtonsoft.Json.Linq.JObject.Parse(SaverAdapter.GetString(name))["State"].ToObject<int[]>();
             var (dot, cell) = cells[0] != 0 && cells[1] != 0 ? (0, 0) : (1, Enumerable.Range(0, 4).Last(c => !cells.Contains(c)));
             Unlocked();
-            PlayerClick(dots[dot]);   // picked up, it follows the pointer
-            PointAt(new Vector3(50 + 100 * cell, -50));
-            Frames(3);
-            PlayerClick(dots[dot]);   // dropped on the cell
+            Click(dots[dot]);   // picked up, it follows the pointer
+            Hover(new Vector3(50 + 100 * cell, -50), 3);
+            Click(dots[dot]);   // dropped on the cell
             Unlocked();   // the dot settling
         }
         AssertWon(name);
@@ -293,8 +286,7 @@ public partial class Mg01to44Tests : MgTest
                 ("_slots", new[] { new MG.Demonicball.MgDemonicballStage.Slot { DropZones = new[] { zone }, CorrectIndicatorGameObjects = new[] { correct }, WrongIndicatorGameObjects = new GameObject[0] } }),
                 ("_correctDragObjectsSet", new[] { new MG.Demonicball.MgDemonicballStage.CorrectDragObjectsSet { DragObjects = new[] { ball } } }));
         });
-        Unlocked();
-        DropOn(ball, zone);
+        PickDrop(ball, zone);
         AssertWon(name);
         NoErrors();
     }
@@ -319,11 +311,9 @@ public partial class Mg01to44Tests : MgTest
             (finish.size, finish.transform.localPosition, finish.tag, finish.gameObject.layer) = (new Vector2(20, 20), new Vector3(0, -100), "Finish", 8);
             With(stage, ("_raycaster", ray), ("_mirrors", new List<MG.Directray.MirrorController> { mirror }));
         });
-        Unlocked();
-        PlayerDown(mirror);   // the held mirror follows the pointer along its track, over the beam
-        PointAt(new Vector3(0, 100));
-        Frames(3);
-        PlayerUp();
+        Down(mirror);   // the held mirror follows the pointer along its track, over the beam
+        Hover(new Vector3(0, 100), 3);
+        Up();
         AssertWon(name);
         NoErrors();
     }
@@ -361,12 +351,11 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_otherConductors", new List<MG.Distractingmachine.TargetController> { target }), ("_slots", slots.ToList()),
                 ("_startConductor", start), ("_swapLayer", Piece<Transform>(stage, "Swap")));
         });
+        Click(slots[0]);
         Unlocked();
-        PlayerClick(slots[0]);
+        Click(slots[1]);   // the long conductor now bridges the start and the target
         Unlocked();
-        PlayerClick(slots[1]);   // the long conductor now bridges the start and the target
-        Unlocked();
-        PlayerClick(test);
+        Click(test);
         AssertWon(name);
         NoErrors();
     }
@@ -404,13 +393,9 @@ public partial class Mg01to44Tests : MgTest
                     StartAngle = 120, SignObjects = new[] { terminal } } }),
                 ("_endGreenLamp", At(Piece<Image>(stage, "Green"), 300, 250)), ("_endRedLamp", At(Piece<Image>(stage, "Red"), 450, 250)), ("_connectionVfx", Scenes.Obj("Vfx", stage.transform, false)));
         });
+        Click(piece);   // turned by a third, its terminal meets the source
         Unlocked();
-        PlayerClick(piece);   // turned by a third, its terminal meets the source
-        Unlocked();
-        PlayerClick(wireEnd);   // picked up: it follows the pointer
-        PointAt(new Vector3(-30, 30));
-        Frames(3);
-        Press();
+        PickDrop(wireEnd, new Vector3(-30, 30));   // picked up, it follows the pointer
         AssertWon(name);
         NoErrors();
     }
@@ -436,11 +421,9 @@ public partial class Mg01to44Tests : MgTest
                 ("_dropZonesForEveryDot", new[] { new MG.DragWithWires.MmgDragWithWires.DropZones { DropZonesT = zones.ToList() } }),
                 ("_dotWinObjects", new[] { Scenes.Obj("Win", stage.transform, false) }), ("_topLeftCorner", topLeft), ("_bottomRightCorner", bottomRight));
         });
-        Unlocked();
-        PlayerClick(dot);   // picked up: it follows the pointer
-        PointAt(target.position);
-        Frames(3);
-        PlayerClick(dot);   // dropped over its zone
+        Click(dot);   // picked up: it follows the pointer
+        Hover(target.position, 3);
+        Click(dot);   // dropped over its zone
         AssertWon(name);
         NoErrors();
     }
@@ -466,8 +449,7 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_speed", 600f), ("_gears", new[] { gear }), ("_wire", Piece<Transform>(stage, "Wire")), ("_topLeftCorner", topLeft), ("_bottomRightCorner", bottomRight),
                 ("_rowsCounter", 1), ("_columnsCounter", 3), ("_canvasGroupForResetAndSkip", Piece<CanvasGroup>(stage, "Group")), ("_defaultState", new[] { 0 }), ("_winCellIndexes", new[] { 2 }));
         });
-        Unlocked();
-        PlayerClick(push);
+        Click(push);
         AssertWon(name);
         Assert.Equal(new Vector3(250, -50), UnityEngine.Object.FindObjectOfType<MG.Enigmadeciphering.MgEnigmadecipheringGear>().transform.position);
         NoErrors();
@@ -498,13 +480,12 @@ public partial class Mg01to44Tests : MgTest
             With(counter, ("_start", 2), ("_text", Piece<TextMeshPro>(counter, "Text")));
             With(stage, ("_player", player), ("_counter", counter), ("_mapp", new List<Utilities.ListWrapper<MG.Escape.EventCell>> { Row(0, 3), Row(1, 1) }));
         });
+        Click(moves[1]);   // down and back up: the two moves are spent away from the exit
         Unlocked();
-        PlayerClick(moves[1]);   // down and back up: the two moves are spent away from the exit
-        Unlocked();
-        PlayerClick(moves[0]);
+        Click(moves[0]);
         Until(() => SavedState(name).GetSerializedStageState(0).Contains("\"FigurineInfo\":[0,0,0,2]"), "the restart with two moves");
         Unlocked();
-        PlayerClick(moves[3]);
+        Click(moves[3]);
         AssertWon(name);
         NoErrors();
     }
@@ -531,12 +512,11 @@ public partial class Mg01to44Tests : MgTest
                 pieces.Add((item, zone));
             }
         });
-        Unlocked();
-        DropOn(pieces[0].item, pieces[0].zone);
+        PickDrop(pieces[0].item, pieces[0].zone);
         Until(() => SavedState(name).CurrentStageIndex == 1, "the second stage");
         Assert.True(pieces[0].zone.transform.Find("Correct").gameObject.activeSelf, "the slot lights up as correct");
         Unlocked();
-        DropOn(pieces[1].item, pieces[1].zone);
+        PickDrop(pieces[1].item, pieces[1].zone);
         AssertWon(name);
         NoErrors();
     }
@@ -558,11 +538,10 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_allPoints", controllers), ("_pointsInOrderToClick", controllers.ToArray()),
                 ("_strokesInOrderToAppear", strokes));
         });
-        Unlocked();
-        PlayerClick(points[1]);  // wrong: the symbol starts at an end; the stage restarts
+        Click(points[1]);  // wrong: the symbol starts at an end; the stage restarts
         Wait(1.5f);
         Assert.Contains("\"NextPointId\":0", SavedState(name).GetSerializedStageState(0));
-        foreach (var p in points.Reverse()) { Unlocked(); PlayerClick(p); }
+        foreach (var p in points.Reverse()) { Unlocked(); Click(p); }
         AssertWon(name);
         NoErrors();
     }
@@ -597,14 +576,13 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_actionGroups", new[] { Group(true), Group(false) }), ("_healthBar", At(Piece<Image>(ui, "Health"), 0, 250)), ("_main", Piece<Spine.Unity.SkeletonAnimation>(stage, "Fighters")),
                 ("_animationNames", (MG.FightWithRaccoon.AnimationNames)boxed), ("_maxHealth", 2f));
         });
-        Unlocked();
-        PlayerClick(attack);   // pressed before the arrow reaches the zone: the raccoon hits, health runs out, the fight restarts
+        Click(attack);   // pressed before the arrow reaches the zone: the raccoon hits, health runs out, the fight restarts
         Until(() => StageJson(name).Contains("\"Health\":0.0"), "the hit");
         Until(() => StageJson(name).Contains("\"Health\":1.0"), "the restart");
         Unlocked();
-        PlayerDown(attack);   // pressed, and released (the click) once the arrow is in the zone
+        Down(attack);   // pressed, and released (the click) once the arrow is in the zone
         Until(() => arrow.IsInZone(20f), "the arrow in the zone");
-        PlayerUp();
+        Up();
         AssertWon(name);
         NoErrors();
     }
@@ -625,8 +603,7 @@ public partial class Mg01to44Tests : MgTest
                 ("dragObjectFightingthedragons", new List<MG.Fightingthedragon.DragObjectFightingthedragon> { weight }),
                 ("dropZoneFightingthedragons", new List<MG.Fightingthedragon.DropZoneFightingthedragon> { pan }));
         });
-        Unlocked();
-        DropOn(weight, pan);
+        PickDrop(weight, pan);
         AssertWon(name);
         Assert.Equal(150f - 100f, pan.transform.localPosition.y, 3);   // the spring gives under the weight
         NoErrors();
@@ -656,12 +633,12 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_redIndicator", Piece<Image>(stage, "Moves")), ("_numberOfMovesAllowed", 5), ("_changingSprites", new Sprite[2]),
                 ("_movingObjects", new[] { token }), ("_hexes", hexes), ("_redFilter", Piece<Image>(stage, "Red")), ("_blackFilter", Piece<Image>(stage, "Black")));
         });
-        void Move(int from, int to) { Unlocked(); PlayerClick(hexes[from]); Unlocked(); PlayerClick(hexes[to]); }
+        void Move(int from, int to) { Unlocked(); Click(hexes[from]); Unlocked(); Click(hexes[to]); }
         Move(1, 0);   // into the dead end: no move is left, the fight restarts
         Until(() => hexes[1].OccupyingObject != null && StageJson(name).Contains("\"ObjectsPositions\":[1],\"MovesCounter\":0"), "the token back at the start");
         Move(1, 2);
         Unlocked();
-        PlayerClick(hexes[3]);
+        Click(hexes[3]);
         AssertWon(name);
         NoErrors();
     }
@@ -686,9 +663,8 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_figures", figures.Select(f => f.transform).ToArray()), ("_shadows", Many<Transform>(stage, "Shadow", 2)),
                 ("_winFiguresOrder", figures.Reverse().Select(f => f.transform).ToArray()));
         });
-        Unlocked();
-        PlayerClick(figures[0]);
-        PlayerClick(figures[1]);
+        Click(figures[0]);
+        Click(figures[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -707,11 +683,10 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_items", items), ("_longWays", Many<Transform>(stage, "Long", 3)), ("_circleWays", Many<Transform>(stage, "Circle", 3)),
                 ("_defaultState", new[] { 1, 2, 0 }));
         });
-        Unlocked();
-        PlayerClick(items[1]);   // slot 0 holds item 1: the three pieces rotate
+        Click(items[1]);   // slot 0 holds item 1: the three pieces rotate
         Unlocked();
         Assert.False(Won(name));
-        PlayerClick(items[2]);
+        Click(items[2]);
         AssertWon(name);
 
         NoErrors();

@@ -10,37 +10,11 @@ using Xunit;
 public partial class Mg45to89Tests : MgTest
 {
     // ---- shared builders ----
-    /// <summary>A staged mini-game whose root lies in a canvas of its scene, as the UI mini-games' roots do: its pieces' images take the pointer.</summary>
-    static S UiStaged<S>(string mgName) where S : AMgStageControllerBase => Stage<S>(BuildMg<MgStagedManager>(mgName, UiCanvas(null)));
-
-    /// <summary>c placed at (x, y) in its parent (world units are screen pixels); returns c.</summary>
-    static T At<T>(T c, float x, float y) where T : Component
-    {
-        c.transform.localPosition = new Vector3(x, y);
-        return c;
-    }
-
     /// <summary>c's object on the "Ignore Raycast" layer, where a scene puts a trigger zone that only senses overlaps: it takes no clicks. Returns c.</summary>
     static T IgnoreRaycast<T>(T c) where T : Component
     {
         c.gameObject.layer = 2;
         return c;
-    }
-
-    /// <summary>Clicks the piece to pick it up, moves the pointer to the world point and presses there to drop it.</summary>
-    static void PickDrop(Component piece, Vector3 to)
-    {
-        PlayerClick(piece);
-        PointAt(to);
-        Frames(3);
-        Press();
-        Frames(30);
-    }
-
-    /// <summary>Clicks each target, letting the game's 0.3–1.5 s animations end between clicks as a player would.</summary>
-    static void ClickAll(params Component[] targets)
-    {
-        for (int i = 0; i < targets.Length; i++) { if (i > 0) Frames(90); PlayerClick(targets[i]); }
     }
 
     // ---- 45 Find a way ----
@@ -68,10 +42,9 @@ public partial class Mg45to89Tests : MgTest
                 ("_obstacles", new MG.Findaway.MgFindawayObstacle[0]), ("_commandsToPlayOnSkip", new MG.Findaway.MgFindawayStage.Direction[0]),
                 ("_playerMark", Piece<CanvasGroup>(stage, "mark")), ("_controlsView", view));
         });
-        Unlocked();
-        PlayerClick(view.transform.Find("right"));
-        PlayerClick(view.transform.Find("right"));
-        PlayerClick(view.transform.Find("go"));
+        Click(view.transform.Find("right"));
+        Click(view.transform.Find("right"));
+        Click(view.transform.Find("go"));
         AssertWon("mg_findaway");
         NoErrors();
     }
@@ -90,7 +63,6 @@ public partial class Mg45to89Tests : MgTest
                 ("startState", new[] { 0 }), ("winState", new[] { 2 }));
             stage.ClickSounds = new AudioClip[0];
         });
-        Unlocked();
         ClickAll(finger, finger);
         AssertWon("mg_fingerposition");
         Assert.Equal(1f, finger.transform.Find("pose2").GetComponent<Image>().color.a);
@@ -110,7 +82,6 @@ public partial class Mg45to89Tests : MgTest
                 { ClickButton = finger, RotatableTransform = finger.transform, StateAngles = new List<float> { 0, 45, 90 } } }), ("startState", new[] { 0 }), ("winState", new[] { 2 }));
             stage.ClickSounds = new AudioClip[0];
         });
-        Unlocked();
         ClickAll(finger, finger);
         AssertWon("mg_fingerposition2");
         Assert.Equal(90f, finger.transform.localEulerAngles.z, 1);
@@ -147,10 +118,9 @@ public partial class Mg45to89Tests : MgTest
                 ("_startPlayerPosition", new Vector2(0, 3)), ("_obstaclesButtons", new[] { flapButton }), ("_mazeButtonUp", buttons[0]), ("_mazeButtonDown", buttons[1]),
                 ("_obstaclesRotationSounds", new AudioClip[0]));
         });
-        Unlocked();
         Frames(60);
         Assert.Equal(2.1f, fish.localPosition.y, 2);   // resting on the flap
-        PlayerClick(flapButton);
+        Click(flapButton);
         AssertWon("mg_fishmaze");
         Assert.Equal(fish, goal.parent);   // the goal rides with the fish
         NoErrors();
@@ -176,9 +146,8 @@ public partial class Mg45to89Tests : MgTest
             With(stage, ("_dragables", connectors), ("_connections", new MG.Fixinggenerator.StaticConnectionProprties[0]), ("_beginNum", 0), ("_endNum", 2), ("_rowsCount", 3),
                 ("_skipPosition", new[] { 0, 1 }), ("_lightColumns", new[] { new MG.Fixinggenerator.MgFixinggeneratorStage.LightColumn { Column = lights } }));
         });
-        Unlocked();
         // A real drag: the press starts it, the pointer moves down to the lower slot, the release drops it there.
-        PlayerDrag(second, ScreenPoint(new Vector3(200, -100)));
+        Drag(second, ScreenPoint(new Vector3(200, -100)));
         Frames(3);
         AssertWon("mg_fixinggenerator");
         NoErrors();
@@ -213,7 +182,6 @@ public partial class Mg45to89Tests : MgTest
             window.gameObject.SetActive(false);
             With(stage, ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_spots", spots), ("_actors", new[] { actor }), ("_window", window));
         });
-        Unlocked();
         ClickAll(spots[1], actions[1], spots[2]);
         AssertWon("mg_followtraces");
         NoErrors();
@@ -242,7 +210,6 @@ public partial class Mg45to89Tests : MgTest
             With(stage, ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("cellInfos", cells), ("startState", new[] { 0, 0 }), ("winState", new[] { 1, 1 }),
                 ("_textsIds", new List<string> { "a", "b", "c" }), ("_beforeDisappearActionSteps", new List<ActionStep>()));
         });
-        Unlocked();
         ClickAll(zone);
         AssertWon("mg_friendsfears");
         NoErrors();
@@ -268,19 +235,12 @@ public partial class Mg45to89Tests : MgTest
     });
 
     /// <summary>Click to pick the piece up, move the pointer to column x, where the piece follows it, and press it there to drop it.</summary>
-    void DropGas(int x)
-    {
-        PlayerClick(_gas);
-        PointAt(new Vector3(100 * x, 0));
-        Frames(3);
-        Press();
-    }
+    void DropGas(int x) => PickDrop(_gas, new Vector3(100 * x, 0));
 
     [Fact]
     public void Gastrap_piece_dropped_over_every_tile_clears_the_board()
     {
         PlayGastrap(2);
-        Unlocked();
         DropGas(0);
         AssertWon("mg_gastrap");
         NoErrors();
@@ -290,7 +250,6 @@ public partial class Mg45to89Tests : MgTest
     public void Gastrap_drop_leaving_no_room_for_the_piece_fails_and_restores_the_board()
     {
         PlayGastrap(3);
-        Unlocked();
         DropGas(1);
         Frames(60);
         var map = Newtonsoft.Json.JsonConvert.DeserializeObject<MG.Gastrap.MgGastrapStage.State>(SavedState("mg_gastrap").GetSerializedCurrentStageState()).Map;
@@ -322,15 +281,14 @@ public partial class Mg45to89Tests : MgTest
     /// <summary>Clicks the item to pick it up, then moves the pointer through the given points, a few frames each.</summary>
     static void DragThrough(Component item, params Vector3[] points)
     {
-        PlayerClick(item);
-        foreach (var p in points) { PointAt(p); Frames(5); }
+        Click(item);
+        foreach (var p in points) Hover(p, 5);
     }
 
     [Fact]
     public void Getoutofchest_item_dragged_along_the_zone_reaches_the_exit()
     {
         PlayChest();
-        Unlocked();
         DragThrough(_chestItem, new Vector3(100, 0), new Vector3(200, 0), new Vector3(300, 0));
         AssertWon("mg_getoutofchest");
         NoErrors();
@@ -340,7 +298,6 @@ public partial class Mg45to89Tests : MgTest
     public void Getoutofchest_item_leaving_the_zone_fails_and_returns_to_the_start()
     {
         PlayChest();
-        Unlocked();
         DragThrough(_chestItem, new Vector3(100, 0), new Vector3(100, 300));
         Frames(90);
         Assert.Equal(Vector3.zero, _chestItem.transform.localPosition);
@@ -384,8 +341,7 @@ public partial class Mg45to89Tests : MgTest
     public void Getoutofpool_linking_the_pipe_pair_underwater_then_surfacing_wins()
     {
         PlayPool(60);
-        Unlocked();
-        PlayerClick(_poolArrow);
+        Click(_poolArrow);
         Frames(160); // the 2.5 s dive
         ClickAll(_poolCircles[0], _poolCircles[1], _poolUp);
         AssertWon("mg_getoutofpool");
@@ -396,8 +352,7 @@ public partial class Mg45to89Tests : MgTest
     public void Getoutofpool_running_out_of_oxygen_fails_and_surfaces_with_the_pipes_cleared()
     {
         PlayPool(1);
-        Unlocked();
-        PlayerClick(_poolArrow);
+        Click(_poolArrow);
         Frames(160); // the 2.5 s dive
         Frames(360);
         Assert.False(_poolUp.interactable);
@@ -430,7 +385,6 @@ public partial class Mg45to89Tests : MgTest
     public void Gettingaccesscard_card_led_slowly_along_the_zone_reaches_the_reader()
     {
         PlayCard();
-        Unlocked();
         DragThrough(_card, new Vector3(100, 0), new Vector3(200, 0), new Vector3(300, 0));
         AssertWon("mg_gettingaccesscard");
         NoErrors();
@@ -440,7 +394,6 @@ public partial class Mg45to89Tests : MgTest
     public void Gettingaccesscard_card_jerked_too_fast_fails_and_returns_to_the_start()
     {
         PlayCard();
-        Unlocked();
         DragThrough(_card, new Vector3(300, 0));
         Frames(90);
         Assert.Equal(Vector3.zero, _card.transform.localPosition);
@@ -464,7 +417,6 @@ public partial class Mg45to89Tests : MgTest
             note = At(Btn(click, "note"), 0, -200);
             note.onClick.AddListener(click.OnNoteClick);
         });
-        Unlocked();
         PickDrop(piece, new Vector3(300, 0));
         Assert.Equal(1, SavedState("mg_holmesarchive").CurrentStageIndex);
         ClickAll(note);
@@ -498,7 +450,6 @@ public partial class Mg45to89Tests : MgTest
     public void Intosecondstory_linking_the_constellation_stars_wins()
     {
         PlayStars();
-        Unlocked();
         ClickAll(_stars[0], _stars[1]);
         AssertWon("mg_intosecondstory");
         NoErrors();
@@ -508,7 +459,6 @@ public partial class Mg45to89Tests : MgTest
     public void Intosecondstory_a_wrong_link_using_up_the_links_fails_and_clears_the_sky()
     {
         PlayStars();
-        Unlocked();
         ClickAll(_stars[0], _stars[2]);
         Frames(120);
         var state = Newtonsoft.Json.JsonConvert.DeserializeObject<MG.Intosecondstory.MgIntosecondstoryStage.State>(SavedState("mg_intosecondstory").GetSerializedCurrentStageState());
@@ -534,7 +484,6 @@ public partial class Mg45to89Tests : MgTest
                 ("_counter", At(Piece<TMPro.TextMeshProUGUI>(stage, "counter"), 0, -250)), ("_arrowUp", At(Btn(stage, "up"), -300, -250)), ("_arrowDown", At(Btn(stage, "down"), 300, -250)),
                 ("_dotsHighlighters", new[] { At(Piece<Image>(stage, "dot"), 450, -250) }));
         });
-        Unlocked();
         ClickAll(places[0], places[1], places[0]);
         AssertWon("mg_kingdomhistory");
         NoErrors();
@@ -556,8 +505,7 @@ public partial class Mg45to89Tests : MgTest
             With(stage, ("_partsInWinOrder", small.Select((b, i) => new MG.Lanbevan.MgLanbevanStage.Part { SmallPart = b, BigPart = Piece<Transform>(stage, "big" + i) }).ToArray()),
                 ("_rope", rope), ("_miniParts", mini), ("_yValues", new MG.Lanbevan.MgLanbevanStage.YValues { MinRopeY = 0, MaxRopeY = 200, MinMiniPartsY = 0, MaxMiniPartsY = 700 }));
         });
-        Unlocked();
-        PlayerDrag(rope, ScreenPoint(rope.transform.position + new Vector3(0, 300)));
+        Drag(rope, ScreenPoint(rope.transform.position + new Vector3(0, 300)));
         Assert.Equal(0f, rope.transform.parent.Find("mini").localPosition.y, 2);
         ClickAll(small[0], small[1]);
         AssertWon("mg_lanbevan");
@@ -578,7 +526,6 @@ public partial class Mg45to89Tests : MgTest
             cards = objs.Select(o => { var b = o.GetComponent<Button>(); b.onClick.AddListener(() => stage.OnObjectClick(o)); return b; }).ToArray();
             With(stage, ("_objectsToClick", objs));
         });
-        Unlocked();
         ClickAll(cards);
         AssertWon("mg_lastpage");
         NoErrors();
@@ -597,7 +544,6 @@ public partial class Mg45to89Tests : MgTest
             With(stage, ("_disk", Piece<Transform>(stage, "disk")), ("_angleStep", 120f), ("_bulbs", Enumerable.Range(0, 3).Select(i => At(Piece<Image>(stage, "bulb" + i), 150 * i - 150, 100)).ToArray()),
                 ("_bulbsDefaultValues", new[] { 1, 0, 1 }));
         });
-        Unlocked();
         ClickAll(arrow);
         AssertWon("mg_lightbulbs");
         NoErrors();
@@ -624,10 +570,9 @@ public partial class Mg45to89Tests : MgTest
             With(follower, ("_leader", pin));
             With(stage, ("_triggers", new List<GameObject> { trigger.gameObject }), ("_pin", pin), ("_follower", follower), ("_time", 5f));
         });
-        Unlocked();
         PointAt(new Vector3(200, 0));
         Until(() => follower.InTrigger && Vector2.Distance(follower.transform.position, pin.transform.position) < 30, "the follower in the trigger, by the pin");
-        PlayerClick(pin);
+        Click(pin);
         AssertWon("mg_lock");
         NoErrors();
     }
@@ -649,7 +594,6 @@ public partial class Mg45to89Tests : MgTest
             var none = new List<MG.Lockfitting.StepsList> { new MG.Lockfitting.StepsList { Steps = new List<ActionStep>() } };
             With(stage, ("_bulbsParents", new[] { bulbs }), ("_winStepsForEachPart", none), ("_failStepsForEachPart", none), ("_winState", new[] { 2 }), ("_checkwinWaitTime", 0.5f));
         });
-        Unlocked();
         ClickAll(right, right, open);
         AssertWon("mg_lockfitting");
         NoErrors();
@@ -678,7 +622,6 @@ public partial class Mg45to89Tests : MgTest
             With(stage, ("_points", points), ("_winRelations", new[] { new MG.Londonmap.MgLondonmapStage.Relation { RelationLine = Piece<CanvasGroup>(stage, "relation"), Points = points } }),
                 ("_pointsConnector", Piece<MG.Londonmap.MgLondonmapPointsConnector>(stage, "connector")), ("_line", line.gameObject), ("_radius", 50f));
         });
-        Unlocked();
         ClickAll(points[0], points[0].transform.Find("choices/choice0"), points[1], points[1].transform.Find("choices/choice1"));
         AssertWon("mg_londonmap");
         NoErrors();
@@ -696,7 +639,6 @@ public partial class Mg45to89Tests : MgTest
             items = Enumerable.Range(0, 2).Select(i => Piece<MG.Longtimefriendship.MmgLongtimefriendshipItem>(stage, "item" + i, typeof(CanvasGroup), typeof(Image))).ToArray();
             With(stage, ("_startState", new[] { 1, 0 }), ("_winState", new[] { 0, 1 }), ("_items", items), ("_cells", cells));
         });
-        Unlocked();
         ClickAll(items);
         AssertWon("mg_longtimefriendship");
         NoErrors();
@@ -723,7 +665,6 @@ public partial class Mg45to89Tests : MgTest
             With(stage, ("_pictureParts", new[] { part }), ("_winColorIndexes", new[] { 1 }), ("_colors", colors), ("_thread", At(Piece<Image>(stage, "thread"), 400, -200)),
                 ("_threadSprites", new Sprite[2]), ("_animationObject", Piece<Transform>(stage, "anim")));
         });
-        Unlocked();
         ClickAll(second, part);
         AssertWon("mg_mansionowner");
         NoErrors();

@@ -200,10 +200,9 @@ public partial class Mg90to133Tests
             stage.PuzzleSlots = new List<MG.SnatchyNote.DropZonePuzzleMG> { slot };
             stage.canvasGroup = stage.gameObject.AddComponent<CanvasGroup>();
         });
-        Unlocked();
-        PlayerClick(piece);   // a click without a drag turns it
+        Click(piece);   // a click without a drag turns it
         Assert.Equal(0f, piece.transform.localEulerAngles.z, 1);
-        PlayerDrag(piece, ScreenPoint(new Vector3(300, 200, 0)));
+        Drag(piece, ScreenPoint(new Vector3(300, 200, 0)));
         Frames(30);
         Won("mg_snatchynotes");
     }
@@ -317,11 +316,10 @@ public partial class Mg90to133Tests
             With(stage, ("_parameters", new[] { new MG.SubdueGhoul.MgSubdueGhoul.ParameterData { MinMax = new Vector2(0, 5), Target = 2, ValueErrorRange = 0.1f,
                 Control = With(Piece<MG.SubdueGhoul.ValueSliderControl>(stage, "control"), ("_slider", slider)) } }), ("_sineWaveRenderer", Line("wave")), ("_sineWaveTargetRenderer", Line("target")));
         });
-        Unlocked();
-        PlayerDrag(slider, SliderPoint(slider, 4));   // pressed at its middle (2.5) and dragged away from the target
+        Drag(slider, SliderPoint(slider, 4));   // pressed at its middle (2.5) and dragged away from the target
         Frames(30);
         Assert.False(SaverAdapter.CommonPlayerGetBool("replay_unlocked_mg_subdueghoul"));
-        PlayerDrag(slider, SliderPoint(slider, 2));
+        Drag(slider, SliderPoint(slider, 2));
         Frames(60);
         Won("mg_subdueghoul");
     }
@@ -519,7 +517,7 @@ public partial class Mg90to133Tests
         MG.PaulTrips.MgPaulTripsNotetext[] notes = null;
         PlayMg("mg_paultrips", _ =>
         {
-            var mg = BuildMg<MgStagedManager>("mg_paultrips", UiCanvas(null));
+            var mg = UiMg<MgStagedManager>("mg_paultrips");
             var s1 = Stage<MG.PaulTrips.MgPaulTripsStage1>(mg, "Stage1");
             var s2 = Stage<MG.PaulTrips.MgPaulTripsStage2>(mg, "Stage2");
             var s3 = Stage<MG.PaulTrips.MgPaulTripsStage3>(mg, "Stage3");
@@ -579,10 +577,9 @@ public partial class Mg90to133Tests
     public void Ridingahorse_switching_to_the_free_lane_rides_past_the_rock_to_the_end()
     {
         var b = Ride();
-        Unlocked();
-        PlayerClick(b[0]);
+        Click(b[0]);
         Frames(5);
-        PlayerClick(b[1]);
+        Click(b[1]);
         Frames(240);
         Won("mg_ridingahorse");
     }
@@ -591,15 +588,14 @@ public partial class Mg90to133Tests
     public void Ridingahorse_riding_into_the_rock_costs_the_last_life_and_the_ride_restarts()
     {
         var b = Ride();
-        Unlocked();
-        PlayerClick(b[0]);
+        Click(b[0]);
         Frames(150);
         Assert.Equal(1f, b[0].GetComponent<CanvasGroup>().alpha);
         Assert.Equal(0f, b[0].transform.parent.Find("background").position.x);
         Unlocked();
-        PlayerClick(b[0]);
+        Click(b[0]);
         Frames(5);
-        PlayerClick(b[1]);
+        Click(b[1]);
         Frames(240);
         Won("mg_ridingahorse");
     }
@@ -625,8 +621,7 @@ public partial class Mg90to133Tests
                 ("_winValues", new[] { 1f }), ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()));
         });
         Assert.Equal(-100f, image.localPosition.x, 1);
-        Unlocked();
-        PlayerDrag(eye, ScreenPoint(new Vector3(2, 100, 0)));   // round the arc to just right of the top
+        Drag(eye, ScreenPoint(new Vector3(2, 100, 0)));   // round the arc to just right of the top
         Frames(30);
         Won("mg_tracker");
         Assert.True(Math.Abs(image.localPosition.x) < 5);
@@ -666,14 +661,13 @@ public partial class Mg90to133Tests
     public void Trespasser_moving_the_spare_ladder_up_and_climbing_four_floors_wins()
     {
         var p = Trespasser(10000);
-        Unlocked();
-        PlayerClick(p[2]);   // takes the spare ladder
+        Click(p[2]);   // takes the spare ladder
         Frames(5);
         ClickAll(p[1]);      // sets it in the top slot
         for (int floor = 0; floor < 4; floor++)
         {
             Unlocked();
-            PlayerClick(p[0]);   // takes the player
+            Click(p[0]);   // takes the player
             Press();             // the next press climbs the ladder under it
             Frames(90);
         }
@@ -700,7 +694,7 @@ public partial class Mg90to133Tests
         PointerEventsHandler[] bubbles = null;
         PlayMg("mg_tracesexamination", _ =>
         {
-            var mg = BuildMg<MgStagedManager>("mg_tracesexamination", UiCanvas(null));
+            var mg = UiMg<MgStagedManager>("mg_tracesexamination");
             var s1 = Stage<MG.TracesExamination.MgTracesExaminationStage1Controller>(mg, "Stage1");
             s2 = Stage<MG.TracesExamination.MgTracesExaminationStage2Controller>(mg, "Stage2");
             var s3 = Stage<MG.TracesExamination.MgTracesExaminationStage3Controller>(mg, "Stage3");
@@ -720,7 +714,7 @@ public partial class Mg90to133Tests
         });
         ClickAll(trace);
         Unlocked();
-        PlayerClick(s2.transform.Find("clue/rect"));   // picks the clue up
+        Click(s2.transform.Find("clue/rect"));   // picks the clue up
         ClickAt(new Vector3(300, 200, 0));             // and puts it down in its slot
         Frames(90);
         ClickAll(bubbles[0], bubbles[1]);
@@ -768,12 +762,10 @@ public partial class Mg90to133Tests
     public void Pasttwo_swapping_the_exit_tile_into_the_figures_way_wins()
     {
         var p = PastTwo();
-        Unlocked();
-        PlayerClick(p[3]);   // the locked tile takes no click: it stays in its slot as the pointer moves on
-        PointAt(new Vector3(0, 250, 0));
-        Frames(5);
+        Click(p[3]);   // the locked tile takes no click: it stays in its slot as the pointer moves on
+        Hover(new Vector3(0, 250, 0), 5);
         Assert.Equal(Vector3.zero, p[3].transform.localPosition);
-        PlayerClick(p[2]);   // the exit's tile follows the pointer
+        Click(p[2]);   // the exit's tile follows the pointer
         ClickAt(p[1].transform.position);
         Frames(30);
         Assert.Equal(new Vector3(-150, 0, 0), p[2].transform.position);
@@ -830,7 +822,7 @@ public partial class Mg90to133Tests
         var hexes = Pursuit();
         var hero = hexes[0].transform.parent.Find("hero");
         Unlocked();
-        PlayerClick(hexes[2]);
+        Click(hexes[2]);
         Until(() => hero.position == hexes[2].transform.position, "the walk into the hole");
         Until(() => hero.position == hexes[0].transform.position, "the restart");
         Assert.False(SaverAdapter.CommonPlayerGetBool("replay_unlocked_mg_pursuit2"));

@@ -27,7 +27,7 @@ public class MgFrameworkTests : MgTest
 
     void ClickPieces(int stage, int count)
     {
-        foreach (var p in _pieces[stage].Take(count)) { PlayerClick(p); Frames(3); }
+        foreach (var p in _pieces[stage].Take(count)) { Click(p); Frames(3); }
         Frames(10);
     }
 
@@ -38,7 +38,6 @@ public class MgFrameworkTests : MgTest
     {
         Play();
         Assert.True(InterfaceController.Instance.Panels.Mg.gameObject.activeSelf, "the MG panel is shown");
-        Unlocked();
         ClickPieces(0, 2);
         Assert.Equal(1, SavedState(Name).CurrentStageIndex);
         ClickPieces(1, 2);
@@ -50,15 +49,14 @@ public class MgFrameworkTests : MgTest
     public void Mg_panel_reset_and_skip()
     {
         Play();
-        Unlocked();
         ClickPieces(0, 1);
         Assert.Equal(1, Clicks(0));
-        PlayerClick(MgReset);
+        Click(MgReset);
         Frames(10);
         Assert.Equal(0, Clicks(0));
 
         Until(SkipHintTimerManager.IsSkipLoaded, "the skip charge", 20000);
-        PlayerClick(MgSkip);
+        Click(MgSkip);
         Until(() => SavedState(Name).CurrentStageIndex == 1, "the skip of stage 1");
         Assert.False(PlayerInfo.Instance.IsEventDone(Name, "win_" + Name));
         NoErrors();
@@ -68,7 +66,6 @@ public class MgFrameworkTests : MgTest
     public void Half_played_state_restored()
     {
         Play();
-        Unlocked();
         ClickPieces(0, 2);
         ClickPieces(1, 1);
         GoTo(BootScene.FirstSceneStandartLevel);
@@ -77,7 +74,7 @@ public class MgFrameworkTests : MgTest
         Assert.Equal(1, SavedState(Name).CurrentStageIndex);
         Unlocked();
         // The restored stage waits for its second piece.
-        PlayerClick(_pieces[1][1]);
+        Click(_pieces[1][1]);
         AssertWon(Name);
         NoErrors();
     }

@@ -10,36 +10,17 @@ using Xunit;
 public partial class MgLooseTests : MgTest
 {
     // ---- shared builders ----
-    /// <summary>Click-pick/drop: a click on target picks it up, the pointer moves to world point to, the next press drops it.</summary>
-    static void PickAndDrop(Component target, Vector3 to)
-    {
-        PlayerClick(target);
-        Frames(2);
-        PointAt(to);
-        Frames(2);
-        Press();
-    }
-
     /// <summary>Presses the pointer at world point from, moves it to world point to in five steps (a frame each) and releases it there.</summary>
     static void DragFrom(Vector3 from, Vector3 to)
     {
-        PointAt(from);
-        Frames();
+        Hover(from);
         StandIn.Engine.PointerPressed = true;
         Frames();
         for (int step = 1; step <= 5; step++)
         {
-            PointAt(Vector3.Lerp(from, to, step / 5f));
-            Frames();
+            Hover(Vector3.Lerp(from, to, step / 5f));
         }
-        PlayerUp();
-    }
-
-    /// <summary>Places UI piece c at (x, y) in its canvas (pixels from the screen's centre); returns c.</summary>
-    static T At<T>(T c, float x, float y) where T : Component
-    {
-        ((RectTransform)c.transform).anchoredPosition = new Vector2(x, y);
-        return c;
+        Up();
     }
 
     // ---- row 166: Accident picture ----
@@ -71,11 +52,10 @@ public partial class MgLooseTests : MgTest
             With(piece, ("_setStage", second), ("_setSlot", slot), ("_initialPoint", Piece<Transform>(second, "Start")), ("_distanceToSlot", 50f), ("_minOpenPosition", 10f));
             With(second, ("_setPieces", new List<AccidentPicturePiece> { piece }));
         });
-        Unlocked();
-        foreach (var t in truths) { PlayerClick(t); Frames(5); }
+        foreach (var t in truths) { Click(t); Frames(5); }
         Until(() => piece.gameObject.activeInHierarchy, "the second stage");
         Unlocked();
-        PlayerDrag(piece, ScreenPoint(new Vector3(300, 0)));
+        Drag(piece, ScreenPoint(new Vector3(300, 0)));
         AssertWon(name);
         NoErrors();
     }
@@ -119,9 +99,8 @@ public partial class MgLooseTests : MgTest
             With(mg, ("_fillScale", Piece<Image>(mg, "Fill")), ("_dodgeAim", aim.gameObject), ("_aimManager", aimManager), ("_stoneSpawner", spawner), ("_shootButton", shoot));
         });
         Until(() => InterfaceController.Instance.GetQueueSize() == 0, "the start caption");
-        PointAt(Vector3.zero);
-        Press();   // the tap that starts the stones
-        for (int i = 0; i < 4; i++) { Wait(1.6f); PlayerClick(shoot); }
+        ClickAt(Vector3.zero);   // the tap that starts the stones
+        for (int i = 0; i < 4; i++) { Wait(1.6f); Click(shoot); }
         AssertWon(name);
         NoErrors();
     }
@@ -177,19 +156,17 @@ public partial class MgLooseTests : MgTest
             With(unwind, ("_passedKnots", unwound.ToList()));
             With(mg, ("_mgStages", new List<EscapeTrapStage> { order, perm, unwind }), ("stageChangeWaitTime", 0.5f));
         });
-        Unlocked();
-        PickAndDrop(element, new Vector3(300, 0));   // pick the knot up, carry it to the free point, click to drop it
+        PickDrop(element, new Vector3(300, 0));   // pick the knot up, carry it to the free point, click to drop it
         Until(() => permuted.gameObject.activeInHierarchy, "the permutation stage");
         Unlocked();
-        PlayerClick(permuted);          // the knot moves to its free neighbour, its target
+        Click(permuted);          // the knot moves to its free neighbour, its target
         Until(() => unwound[0].gameObject.activeInHierarchy, "the unwind stage");
         Unlocked();
         foreach (var knot in unwound)
         {
-            PlayerDown(knot);
-            PointAt(knot.transform.position + new Vector3(300, 0));
-            Frames(90);
-            PlayerUp();
+            Down(knot);
+            Hover(knot.transform.position + new Vector3(300, 0), 90);
+            Up();
         }
         AssertWon(name);
         NoErrors();
@@ -216,14 +193,13 @@ public partial class MgLooseTests : MgTest
             }
             With(stage, ("_setPoints", points.ToList()), ("_setCursor", cursor));
         });
-        Unlocked();
-        PlayerClick(points[2]);   // the end reached with a point left: the route starts over
+        Click(points[2]);   // the end reached with a point left: the route starts over
         Wait(1.5f);
         Assert.False(points[2].IsSet);
         Assert.Contains("lastPosition\\\":0", SaverAdapter.GetString(name));
-        PlayerClick(points[1]);
+        Click(points[1]);
         Wait(0.6f);
-        PlayerClick(points[2]);
+        Click(points[2]);
         AssertWon(name);
         NoErrors();
     }
@@ -258,21 +234,20 @@ public partial class MgLooseTests : MgTest
             hit = At(Btn(field, "ClickArea"), 0, -100);
             With(second, ("_targetPoint", point), ("_clickArea", hit), ("_animation", animation), ("_playerHitSounds", new List<AudioClip> { null }));
         });
-        Unlocked();
         // stage 1: push the drifting indicator back toward the centre whenever it strays
         for (int i = 0; i < 200 && first.gameObject.activeSelf; i++)
         {
-            if (Mathf.Abs(indicator.position.x) > 60) PlayerClick(indicator.position.x > 0 ? left : right);
+            if (Mathf.Abs(indicator.position.x) > 60) Click(indicator.position.x > 0 ? left : right);
             Frames(20);
         }
         Until(() => hit.gameObject.activeInHierarchy, "the second stage");
-        PlayerClick(hit);         // the target is still far from the centre: a miss
+        Click(hit);         // the target is still far from the centre: a miss
         Frames(2);
         Assert.DoesNotContain("\"HitCount\":1", SavedState(name).GetSerializedStageState(1) ?? "");
         for (int i = 0; i < 3; i++)
         {
             Until(() => Mathf.Abs(target.position.y) < 80, "the target at the centre");
-            PlayerClick(hit);
+            Click(hit);
             Frames(40);
         }
         AssertWon(name);
@@ -313,12 +288,11 @@ public partial class MgLooseTests : MgTest
             }).ToArray();
             With(mg, ("_suspectInfos", infos.ToList()));
         });
-        Unlocked();
         for (int n = 0; n < 4; n++)
         {
-            PlayerClick(suspects[n]);
+            Click(suspects[n]);
             Frames(2);
-            foreach (var a in answers[n]) { PlayerClick(a); Frames(2); }
+            foreach (var a in answers[n]) { Click(a); Frames(2); }
             Wait(2.1f);
         }
         AssertWon(name);
@@ -363,17 +337,16 @@ public partial class MgLooseTests : MgTest
                     new() { IsEven = true, Connection = new[] { -2, 0 }, Index = 0, Revers = 3 } }));
             With(mg, ("_stages", new List<MgStage> { stage, hexagons }));
         });
-        Unlocked();
-        PlayerClick(actions[1]);    // the second action first: the stage resets
+        Click(actions[1]);    // the second action first: the stage resets
         Frames(3);
         Assert.Contains("\"Events\":[false,false]", SaverAdapter.GetString(name));
         Unlocked();
-        PlayerClick(actions[0]);
+        Click(actions[0]);
         Frames(3);
-        PlayerClick(actions[1]);
+        Click(actions[1]);
         Until(() => cells[3].gameObject.activeInHierarchy, "the hexagon stage");
         Unlocked();
-        PickAndDrop(cells[3], cells[2].transform.position);   // the lone cell's link moves next to the first cell's
+        PickDrop(cells[3], cells[2].transform.position);   // the lone cell's link moves next to the first cell's
         AssertWon(name);
         NoErrors();
     }
@@ -399,10 +372,9 @@ public partial class MgLooseTests : MgTest
             }
             With(mg, ("_clubWirePoints", points.ToList()), ("_clubWirePieces", pieces.ToList()));
         });
-        Unlocked();
-        PlayerClick(points[0]);
+        Click(points[0]);
         Frames(20);
-        PlayerClick(points[1]);
+        Click(points[1]);
         Wait(1);
         Assert.True(pieces[0].transform.Find("Right").gameObject.activeSelf, "the joint sparks");
         AssertWon(name);
@@ -433,12 +405,11 @@ public partial class MgLooseTests : MgTest
             With(mg, ("_cluesresearchStages", new List<CluesresearchStage> { stage }));
         });
         Assert.True(middle.GetComponent<Collider2D>().enabled, "the point between the two pieces is clickable");
-        Unlocked();
-        PlayerClick(middle);
+        Click(middle);
         Wait(1);
         Assert.True(trace.GetComponent<Collider2D>().enabled, "the trace opens once the pieces share a point");
         Unlocked();
-        PlayerClick(trace);
+        Click(trace);
         AssertWon(name);
         NoErrors();
     }
@@ -465,13 +436,12 @@ public partial class MgLooseTests : MgTest
             With(stage, ("_griefIndicator", Meter("Grief", 1)), ("_joyIndicator", Meter("Joy", 2)), ("_setCanvasGroup", group),
                 ("_setQuestions", questions.ToList()), ("_joyQuestions", new List<string> { "joy0", "joy1" }), ("_griefQuestions", new List<string> { "grief0", "grief1" }));
         });
-        Unlocked();
-        PlayerClick(questions[1]);  // a grief question fills grief: the stage fails and starts over
+        Click(questions[1]);  // a grief question fills grief: the stage fails and starts over
         Wait(3);
         Assert.Contains("selectedGriefQuestions\\\":[]", SaverAdapter.GetString(name));
         for (int i = 0; i < 2; i++)
         {
-            PlayerClick(questions.First(q => q.IsJoy));
+            Click(questions.First(q => q.IsJoy));
             Wait(1.6f);
         }
         AssertWon(name);
@@ -499,10 +469,9 @@ public partial class MgLooseTests : MgTest
             With(mg, ("_winScenesIndexes", new List<int> { 1 }), ("_scenes", objects.Select(o => new MgDarktraditionScene { SceneObject = o.transform.parent.gameObject,
                 StepsOnSceneWin = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.UNITYEVENT, Event = next } }, Objects = new[] { o } }).ToList()));
         });
-        Unlocked();
         foreach (var obj in new[] { objects[0], objects[0], objects[1] })
         {
-            PlayerClick(obj);  // the object shows its next picture variant
+            Click(obj);  // the object shows its next picture variant
             Wait(0.7f);
         }
         AssertWon(name);
@@ -548,11 +517,10 @@ public partial class MgLooseTests : MgTest
             With(mg, ("_enemyPanel", Panel("Enemy", 1)), ("_playerPanel", Panel("Player", 0)), ("_match3Board", board),
                 ("_playerParticle", Piece<ParticleSystem>(mg, "PlayerVfx")), ("_enemyParticle", Piece<ParticleSystem>(mg, "EnemyVfx")));
         });
-        Unlocked();
         for (int move = 0; move < 40 && !PlayerInfo.Instance.IsEventDone(name, "win_" + name); move++)
         {
             var (from, to) = Match3Move(board);
-            PlayerDrag(from, ScreenPoint(to));
+            Drag(from, ScreenPoint(to));
             Wait(3);
         }
         AssertWon(name);
@@ -620,13 +588,12 @@ public partial class MgLooseTests : MgTest
             With(stage, ("_cells", cells), ("_lines", lines), ("_winConnections", new[] { new Vector2(0, 1), new Vector2(1, 2) }), ("_winSteps", new List<ActionStep>()),
                 ("_canvasGroup", group));
         });
-        Unlocked();
-        PlayerClick(cells[0]);
-        PlayerClick(cells[2]);   // a line the end cells allow but the middle one is left without
+        Click(cells[0]);
+        Click(cells[2]);   // a line the end cells allow but the middle one is left without
         Assert.True(lines[0].gameObject.activeSelf);
-        PlayerClick(lines[0]);   // clicking the line removes it
+        Click(lines[0]);   // clicking the line removes it
         Assert.False(lines[0].gameObject.activeSelf);
-        foreach (var c in new[] { 0, 1, 1, 2 }) PlayerClick(cells[c]);
+        foreach (var c in new[] { 0, 1, 1, 2 }) Click(cells[c]);
         AssertWon(name);
         NoErrors();
     }

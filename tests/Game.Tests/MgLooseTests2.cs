@@ -26,11 +26,10 @@ public partial class MgLooseTests
             for (int i = 0; i < 2; i++) At(pieces[i], i * 200 - 300, 250);
             With(stage, ("_isWithWaypoints", false), ("_points", points), ("_memoryPieces", pieces), ("_dragLayer", Piece<Transform>(ui, "Drag")), ("_piecesLayer", layer));
         });
-        Unlocked();
-        foreach (var i in new[] { 0, 1 }) { PickAndDrop(pieces[i], Vector3.zero); Wait(0.5f); }  // the first dropped ends outermost: wrong order
+        foreach (var i in new[] { 0, 1 }) { PickDrop(pieces[i], Vector3.zero); Wait(0.5f); }  // the first dropped ends outermost: wrong order
         Wait(2);
         Assert.Contains("[-1,-1]", SaverAdapter.GetString(name));
-        foreach (var i in new[] { 1, 0 }) { PickAndDrop(pieces[i], Vector3.zero); Wait(0.5f); }
+        foreach (var i in new[] { 1, 0 }) { PickDrop(pieces[i], Vector3.zero); Wait(0.5f); }
         AssertWon(name);
         NoErrors();
     }
@@ -59,8 +58,7 @@ public partial class MgLooseTests
             // the carried piece's layer, drawn over the group of pieces in place
             With(stage, ("_canvasGroup", group), ("_dragPieceRoot", Piece<Transform>(ui, "Drag")), ("_setPieces", pieces), ("_setPoints", points));
         });
-        Unlocked();
-        PickAndDrop(piece, points[0].transform.position);   // it follows the pointer, dropped on its point; the piece there takes the freed one
+        PickDrop(piece, points[0].transform.position);   // it follows the pointer, dropped on its point; the piece there takes the freed one
         AssertWon(name);
         NoErrors();
     }
@@ -92,8 +90,7 @@ public partial class MgLooseTests
         });
         Wait(3);
         Assert.False(PlayerInfo.Instance.IsEventDone(name, "win_" + name), "the ropes start crossed");
-        Unlocked();
-        PickAndDrop(knot, new Vector3(100, -200));   // dropped where its rope crosses no other
+        PickDrop(knot, new Vector3(100, -200));   // dropped where its rope crosses no other
         AssertWon(name);
         NoErrors();
     }
@@ -115,9 +112,8 @@ public partial class MgLooseTests
             With(stage, ("_puzzles", new[] { puzzle }), ("_startRotations", new[] { 2 }), ("_canvasGroup", group), ("_progressBarCell", Piece<Image>(stage, "Progress")),
                 ("_path", Piece<Image>(stage, "Path")), ("_puzzleField", Scenes.Obj("Field", stage.transform)), ("_fader", Piece<CanvasGroup>(stage, "Fader")));
         });
-        Unlocked();
-        PlayerClick(piece);
-        PlayerClick(rotate);     // position 2 turns on to 0
+        Click(piece);
+        Click(rotate);     // position 2 turns on to 0
         AssertWon(name);
         NoErrors();
     }
@@ -155,9 +151,8 @@ public partial class MgLooseTests
             blade = axes[0];
             With(stage, ("_setBoard", board), ("_setAxes", axes.ToList()));
         });
-        Unlocked();
-        void Right(int row) { PlayerClick(board.BlockRows[row].SetButtonPack.RightButton); Wait(2.2f); }
-        PlayerClick(board.BlockRows[0].SetButtonPack.RightButton);
+        void Right(int row) { Click(board.BlockRows[row].SetButtonPack.RightButton); Wait(2.2f); }
+        Click(board.BlockRows[0].SetButtonPack.RightButton);
         Wait(1.2f); // the top row slid away: one blade falls to the bottom, the other stops on the lower block
         Assert.Equal(1, blade.Y);
         Wait(3);    // the stage failed and restarts: the blades are back above the board
@@ -184,18 +179,15 @@ public partial class MgLooseTests
             var target = Scenes.Obj("Target", stage.transform);
             With(Body<MgShootingTarget>(target.transform, "Mark", new Vector3(0, 50)), ("type", TargetType.green));
             var sliders = Many<Slider>(ui, "Slider", 3, typeof(Image));
-            for (int i = 0; i < 3; i++) ((RectTransform)At(sliders[i], 350 * i - 350, -250).transform).sizeDelta = new Vector2(250, 40);
+            for (int i = 0; i < 3; i++) At(sliders[i], 350 * i - 350, -250, 250, 40);
             height = sliders[1];
             With(stage, ("_aim", aim), ("_crossbow", Scenes.Obj("Crossbow", stage.transform)), ("_aimRotate", Scenes.Obj("AimRotate", stage.transform)),
                 ("_arrow", Scenes.Obj("Arrow", stage.transform)), ("_targets", new[] { target }), ("_sliderValues", new[] { 0.5f, 0.5f, 0.5f }), ("_sliders", sliders),
                 ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
-        Unlocked();
-        PlayerDrag(height, SliderPoint(height, 1));       // the height slider lowers the aim onto the target
+        Drag(height, SliderPoint(height, 1));       // the height slider lowers the aim onto the target
         Wait(0.6f);
-        PointAt(aim.transform.position + new Vector3(30, 30));   // a click on the aim's ring (the target lies under its centre)
-        Frames();
-        Press();
+        ClickAt(aim.transform.position + new Vector3(30, 30));   // a click on the aim's ring (the target lies under its centre)
         AssertWon(name);
         NoErrors();
     }
@@ -217,7 +209,6 @@ public partial class MgLooseTests
             ring = rings[0];
             With(stage, ("_setCircles", rings), ("_isLastStage", true));
         });
-        Unlocked();
         DragFrom(new Vector3(100, 0), new Vector3(0, 100));   // the inner ring held at its right, turned a quarter round its centre
         AssertWon(name);
         NoErrors();
@@ -251,8 +242,7 @@ public partial class MgLooseTests
                 ("_swapSounds", new AudioClip[0]));
             With(stage, ("_videoPieceManager", manager));
         });
-        Unlocked();
-        PlayerDrag(tile, ScreenPoint(new Vector3(50, 0)));    // dragged sideways: its column follows and the other tile gives way
+        Drag(tile, ScreenPoint(new Vector3(50, 0)));    // dragged sideways: its column follows and the other tile gives way
         AssertWon(name);
         NoErrors();
     }
@@ -282,7 +272,7 @@ public partial class MgLooseTests
             }
             With(stage, ("_pieceSlots", slots.ToList()), ("_mikePieces", pieces.ToList()));
         });
-        void Swap(int a, int b) { PlayerClick(slots[a]); PlayerClick(slots[b]); Wait(1.1f); }
+        void Swap(int a, int b) { Click(slots[a]); Click(slots[b]); Wait(1.1f); }
         Unlocked();
         Swap(1, 2);     // differing in both colour and shape: refused
         Assert.Same(pieces[0], slots[1].HeldPiece);
@@ -310,11 +300,10 @@ public partial class MgLooseTests
             win.transform.localPosition = new Vector3(200, 0);
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_objects", new[] { bar }), ("_target", bar), ("_winPosition", win));
         });
-        Unlocked();
-        PlayerDown(bar);     // the bar follows the pointer along its axis
+        Down(bar);     // the bar follows the pointer along its axis
         PointAt(new Vector3(200, 0));
         Wait(2);
-        PlayerUp();
+        Up();
         AssertWon(name);
         NoErrors();
     }
@@ -342,16 +331,15 @@ public partial class MgLooseTests
                 new MmgEnchantmentData { Actions = steps[1], DependsOnLight = true, IsSun = false } }),
                 ("animator", mg.gameObject.AddComponent<Animator>()), ("_sun", new List<ActionStep>()), ("_moon", new List<ActionStep>()), ("_loseSteps", new List<ActionStep>()));
         });
-        Unlocked();
-        PlayerClick(steps[0]);
-        PlayerClick(steps[1]);   // the moon step under the sun: the enchantment starts over
+        Click(steps[0]);
+        Click(steps[1]);   // the moon step under the sun: the enchantment starts over
         Frames(3);
         Assert.Contains("\"Events\":[false,false]", SaverAdapter.GetString(name));
         Unlocked();
-        PlayerClick(steps[0]);
-        PlayerClick(light);                // the moon rises
+        Click(steps[0]);
+        Click(light);                // the moon rises
         Unlocked();
-        PlayerClick(steps[1]);
+        Click(steps[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -380,10 +368,9 @@ public partial class MgLooseTests
                 ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_winSelection", new[] { 1, 2 }), ("_leverBtn", lever),
                 ("_onLeverClickSteps", new List<ActionStep>()), ("_onLeverClickEndSteps", new List<ActionStep>()));
         });
-        Unlocked();
-        for (int i = 0; i < 2; i++) PickAndDrop(weapons[i], zones[i].transform.position);
+        for (int i = 0; i < 2; i++) PickDrop(weapons[i], zones[i].transform.position);
         Assert.Same(zones[1].transform, weapons[1].transform.parent);
-        PlayerClick(lever);
+        Click(lever);
         AssertWon(name);
         NoErrors();
     }
@@ -420,10 +407,10 @@ public partial class MgLooseTests
         });
         Until(() => !manager.CardsLocked, "the shuffle");
         Unlocked();
-        PlayerClick(correct);
+        Click(correct);
         Until(() => final.gameObject.activeSelf && !manager.CardsLocked, "the final round");
         Unlocked();
-        PlayerClick(final);
+        Click(final);
         AssertWon(name);
         NoErrors();
     }
@@ -443,9 +430,8 @@ public partial class MgLooseTests
             With(stage, ("_figures", figures), ("_winPositions", new[] { 1, 0 }), ("_startPositions", new[] { 0, 1 }), ("_points", new[] { new Vector2(-100, 0), new Vector2(100, 0) }),
                 ("_canvasGroup", group));
         });
-        Unlocked();
-        PlayerClick(figures[0]);
-        PlayerClick(figures[1]);
+        Click(figures[0]);
+        Click(figures[1]);
         AssertWon(name);
         NoErrors();
     }
@@ -470,11 +456,10 @@ public partial class MgLooseTests
             }
             With(stage, ("_heartSlots", slots.ToList()), ("_setHearts", set.ToList()), ("_hearts", hearts));
         });
+        Click(slots[0]);   // take the heart
+        Click(slots[1]);   // put it here and take this one
         Unlocked();
-        PlayerClick(slots[0]);   // take the heart
-        PlayerClick(slots[1]);   // put it here and take this one
-        Unlocked();
-        PlayerClick(slots[0]);   // put that one in the emptied slot
+        Click(slots[0]);   // put that one in the emptied slot
         AssertWon(name);
         NoErrors();
     }
