@@ -349,12 +349,12 @@ namespace MG.Deduction
             var height = position1.y - position2.y;
             var width = position1.x - position2.x;
 
-            // Atan only covers -90..90 degrees, so pointing left, or straight down, needs the 180
-            // added below. For a target straight left, atan(0) = 0 becomes 180; straight down,
-            // atan(+infinity) = 90 becomes 270.
+            // Atan only covers -90..90 degrees, so pointing left, or straight up or down, needs the
+            // 180 added below. For a target straight left, atan(0) = 0 becomes 180; straight down,
+            // atan(+infinity) = 90 becomes 270; straight up, atan(-infinity) = -90 becomes 90.
             var angle = Mathf.Atan(height / width) * 180 / Mathf.PI;
 
-            angle = position1.x > position2.x || width == 0 && height > 0 ? angle + 180 : angle;
+            angle = position1.x > position2.x || width == 0 ? angle + 180 : angle;
 
             return angle;
         }
