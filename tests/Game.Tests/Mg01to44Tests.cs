@@ -400,14 +400,14 @@ public partial class Mg01to44Tests : MgTest
             }
             With(stage, ("_objects", books.ToList()), ("_startObjectsIndexes", new[] { 1, 2, 0 }), ("_objectsParent", stage.transform), ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")));
         });
+        // The player picks again as soon as the book's click lock is released after each move; a swap's
+        // lock lasts until it has ended, so the next click is a new first pick.
         Click(books[0]);
-        Wait(0.4f);
-        Assert.False(LockController.Instance.IsLocked); // the book's click lock is released after each move
+        Unlocked();
         Click(books[1]);
-        Wait(1);
-        Assert.False(LockController.Instance.IsLocked);
+        Unlocked();
         Click(books[1]);
-        Wait(0.4f);
+        Unlocked();
         Click(books[2]);
         AssertWon(name);
         NoErrors();

@@ -181,8 +181,6 @@ namespace MG.BookShelf
                             {
                                 OnStageCompleted?.Invoke();
                             }
-
-                            LockController.Instance.UnLock(obj);
                         });
                     });
                 }
