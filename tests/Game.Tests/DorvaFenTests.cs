@@ -244,47 +244,47 @@ public partial class DorvaFenTests : MgTest
     }
 
     // ---- row 141: Fight with ghosts (chain shooter) ----
-    [Fact]
-    public void Row141_FightWithGhosts_shot_into_a_same_coloured_pair_of_the_chain_defeats_the_ghost()
+    // The stage with a round for each of the health points given, each with its own ghost and path; returns its chain, gun, ghosts and health fills.
+    static (DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController game, Transform gun, Spine.Unity.SkeletonAnimation[] ghosts, GameObject[] fills) FightWithGhosts(string name, params int[] health)
     {
-        const string name = "mg_fightwithghosts";
-        DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController game = null;
-        Transform gun = null;
-        PlayMg(name, s =>
-        {
-            var stage = Staged<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsStage>(name);
-            var ball = Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBall>(Scenes.Obj("Prefabs", stage.transform, false).transform, "Ball", typeof(CircleCollider2D), typeof(Rigidbody2D));
-            ball.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-            ball.BallSize = 1;
-            With(ball, ("_circleCollider", ball.GetComponent<CircleCollider2D>()), ("_ball", Piece<Image>(ball, "Image")));
-            var spawn = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsSpawnController>(stage, "Spawn"), ("_ball", ball));
-            var points = new[] { -7f, -2f, 2f, 7f }.Select((x, i) => { var p = Piece<Transform>(stage, "Point" + i); p.position = new Vector3(x, 2); return p; }).ToList();
-            var path = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.PathController>(stage, "Path"), ("_pathContainers", new List<DorvaFen.mg_fightwithghosts.Scripts.PathContainer> {
-                With(new DorvaFen.mg_fightwithghosts.Scripts.PathContainer(), ("_controlPoints", points)) }));
-            gun = Piece<Transform>(stage, "Gun");
-            gun.position = new Vector3(0, -3);
-            // The input area over the field, in a canvas drawn over the chain's balls.
-            var field = UiCanvas(stage.transform);
-            field.GetComponent<Canvas>().sortingOrder = 1;
-            // A shot travels 800 units: a miss leaves the screen (384 units above and below the camera), slow enough to meet the small balls.
-            var shooting = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBallShootingController>(stage, "Shooting"), ("_distanceToTravel", 800), ("_spawnController", spawn),
-                ("_gundEndTransform", gun), ("_inputArea", At(Piece<PointerEventsHandler>(field, "Input", typeof(Image)), 0, 0, 600, 300)), ("_light", Piece<Image>(stage, "Light").gameObject),
-                ("_arrow", Piece<Image>(stage, "Arrow").gameObject), ("_arrowLight", Piece<Image>(stage, "ArrowLight")));
-            game = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController>(stage, "Game"), ("_timeMoveToIndexPath", 2f), ("_gapBetweenBallsSize", 0.05f),
-                ("_pathController", path), ("_spawnController", spawn), ("_shootingController", shooting));
-            var ghost = Piece<Spine.Unity.SkeletonAnimation>(stage, "Ghost");
-            With(stage, ("_turns", new List<DorvaFen.mg_fightwithghosts.Scripts.Turn> { new() { CanvasGroup = Piece<CanvasGroup>(stage, "Turn"), HealthPoints = 1,
-                    SkeletonAnimations = new() { new() { Skeleton = ghost } } } }), ("_maxPlayerShotCount", 20), ("_gameController", game), ("_shootingController", shooting),
-                ("_balls", Piece<CanvasGroup>(stage, "Balls")), ("_progressBarHpFills", new[] { Scenes.Obj("Hp", stage.transform) }), ("_progressBarTotalHps", new[] { Piece<Image>(stage, "Total") }),
-                ("_dangerScreen", Scenes.Obj("Danger", stage.transform, false)), ("_attackSounds", new List<AudioClip> { null }),
-                ("_animations", new List<DorvaFen.mg_fightwithghosts.Scripts.Animations> { new() { Skeleton = ghost, Static = "static", Attack = "attack", EndAnimation = "end" } }));
-        });
+        var stage = Staged<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsStage>(name);
+        var ball = Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBall>(Scenes.Obj("Prefabs", stage.transform, false).transform, "Ball", typeof(CircleCollider2D), typeof(Rigidbody2D));
+        ball.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+        ball.BallSize = 1;
+        With(ball, ("_circleCollider", ball.GetComponent<CircleCollider2D>()), ("_ball", Piece<Image>(ball, "Image")));
+        var spawn = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsSpawnController>(stage, "Spawn"), ("_ball", ball));
+        var points = new[] { -7f, -2f, 2f, 7f }.Select((x, i) => { var p = Piece<Transform>(stage, "Point" + i); p.position = new Vector3(x, 2); return p; }).ToList();
+        var path = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.PathController>(stage, "Path"), ("_pathContainers", health.Select(_ =>
+            With(new DorvaFen.mg_fightwithghosts.Scripts.PathContainer(), ("_controlPoints", points))).ToList()));
+        var gun = Piece<Transform>(stage, "Gun");
+        gun.position = new Vector3(0, -3);
+        // The input area over the field, in a canvas drawn over the chain's balls.
+        var field = UiCanvas(stage.transform);
+        field.GetComponent<Canvas>().sortingOrder = 1;
+        // A shot travels 800 units: a miss leaves the screen (384 units above and below the camera), slow enough to meet the small balls.
+        var shooting = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBallShootingController>(stage, "Shooting"), ("_distanceToTravel", 800), ("_spawnController", spawn),
+            ("_gundEndTransform", gun), ("_inputArea", At(Piece<PointerEventsHandler>(field, "Input", typeof(Image)), 0, 0, 600, 300)), ("_light", Piece<Image>(stage, "Light").gameObject),
+            ("_arrow", Piece<Image>(stage, "Arrow").gameObject), ("_arrowLight", Piece<Image>(stage, "ArrowLight")));
+        var game = With(Piece<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController>(stage, "Game"), ("_timeMoveToIndexPath", 2f), ("_gapBetweenBallsSize", 0.05f),
+            ("_pathController", path), ("_spawnController", spawn), ("_shootingController", shooting));
+        var ghosts = Many<Spine.Unity.SkeletonAnimation>(stage, "Ghost", health.Length);
+        var fills = Enumerable.Range(0, health.Max()).Select(i => Scenes.Obj("Hp" + i, stage.transform)).ToArray();
+        With(stage, ("_turns", health.Select((hp, i) => new DorvaFen.mg_fightwithghosts.Scripts.Turn { CanvasGroup = Piece<CanvasGroup>(stage, "Turn" + i), HealthPoints = hp,
+                SkeletonAnimations = new() { new() { Skeleton = ghosts[i] } } }).ToList()), ("_maxPlayerShotCount", 20), ("_gameController", game), ("_shootingController", shooting),
+            ("_balls", Piece<CanvasGroup>(stage, "Balls")), ("_progressBarHpFills", fills), ("_progressBarTotalHps", Many<Image>(stage, "Total", health.Length)),
+            ("_dangerScreen", Scenes.Obj("Danger", stage.transform, false)), ("_attackSounds", new List<AudioClip> { null }),
+            ("_animations", ghosts.Select(g => new DorvaFen.mg_fightwithghosts.Scripts.Animations { Skeleton = g, Static = "static", Attack = "attack", EndAnimation = "end" }).ToList()));
+        return (game, gun, ghosts, fills);
+    }
+
+    // The player shoots (at most 12 shots) until done. They see the ball in the gun and the chain's colours: aim at a ball of that colour, best one
+    // with a same-coloured neighbour (a hit), else one alone (the shot joins it, making a pair); with none, shoot away to get the next colour.
+    static void ShootGhosts(DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController game, Transform gun, Func<bool> done)
+    {
         var chainField = typeof(DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController).GetField("_balls", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
         Wait(4f);   // the chain rolls in (it reaches the path's end after 28 s)
-        for (int shot = 0; shot < 12 && !PlayerInfo.Instance.IsEventDone(name, "win_" + name); shot++)
+        for (int shot = 0; shot < 12 && !done(); shot++)
         {
-            // The player sees the ball in the gun and the chain's colours: aim at a ball of that colour, best one with a same-coloured neighbour
-            // (a hit), else one alone (the shot joins it, making a pair); with none, shoot away to get the next colour.
             var colour = gun.GetComponentInChildren<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBall>().GetColor;
             var chain = (List<DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsBall>)chainField.GetValue(game);
             bool Same(int i) => i >= 0 && i < chain.Count && chain[i].GetColor == colour;
@@ -293,7 +293,34 @@ public partial class DorvaFenTests : MgTest
             Frames(2);
             Until(() => !LockController.Instance.IsLocked, "the shot and the chain to settle");
         }
+    }
+
+    [Fact]
+    public void Row141_FightWithGhosts_shot_into_a_same_coloured_pair_of_the_chain_defeats_the_ghost()
+    {
+        const string name = "mg_fightwithghosts";
+        (DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController game, Transform gun, Spine.Unity.SkeletonAnimation[], GameObject[]) fight = default;
+        PlayMg(name, s => fight = FightWithGhosts(name, 1));
+        ShootGhosts(fight.game, fight.gun, () => PlayerInfo.Instance.IsEventDone(name, "win_" + name));
         AssertWon(name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Row141_FightWithGhosts_round_loaded_ends_its_own_ghost_and_a_reset_restores_the_next_rounds_health()
+    {
+        const string name = "mg_fightwithghosts";
+        (DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController game, Transform gun, Spine.Unity.SkeletonAnimation[] ghosts, GameObject[] fills) fight = default;
+        // The player left in the second of three rounds and comes back.
+        PlayMg(name, s => fight = FightWithGhosts(name, 1, 1, 2), new DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsStage.State { CurrentTurn = 1 });
+        ShootGhosts(fight.game, fight.gun, () => SavedState(name).GetSerializedStageState(0).Contains("\"CurrentTurn\":2"));
+        Unlocked();
+        // The ghost just beaten played its end and is gone; the first round's ghost is untouched.
+        Assert.Equal(new[] { true, false }, fight.ghosts.Take(2).Select(g => g.gameObject.activeSelf));
+
+        Click(MgReset);   // the third round starts again, its ghost at its full health of 2
+        Unlocked();
+        Assert.All(fight.fills, f => Assert.True(f.activeSelf));
         NoErrors();
     }
 

@@ -146,10 +146,6 @@ namespace DorvaFen.mg_fightwithghosts.Scripts
         public override void SetVisibleForReset(bool isVisible,
             Action onComplete)
         {
-            _currentEnemyHealthPointsCount =
-                _turns[_state.CurrentTurn].HealthPoints;
-            UpdateProgressBar();
-
             _gameController.SetPauseState(true);
             _currentPlayerShoutCount = 0;
 
@@ -165,6 +161,10 @@ namespace DorvaFen.mg_fightwithghosts.Scripts
             {
                 _currentTurn = _state.CurrentTurn;
             }
+
+            _currentEnemyHealthPointsCount =
+                _turns[_state.CurrentTurn].HealthPoints;
+            UpdateProgressBar();
 
             _turns[_state.CurrentTurn].CanvasGroup.DOFade(isVisible ? 1 : 0,
                 TWEEN_TIME).OnComplete(() =>
@@ -310,9 +310,9 @@ namespace DorvaFen.mg_fightwithghosts.Scripts
                 AudioSystem.Instance.PlayEffectSound(_ghostDissapearSound,
                     false);
 
-                // Uses _currentTurn before the increments, so the ghost just defeated plays its
+                // Uses CurrentTurn before the increments, so the ghost just defeated plays its
                 // end animation.
-                _turns[_currentTurn].SkeletonAnimations[0].SetEndAnimation();
+                _turns[_state.CurrentTurn].SkeletonAnimations[0].SetEndAnimation();
                 _currentTurn++;
                 _state.CurrentTurn++;
                 UpdateProgressBar();
