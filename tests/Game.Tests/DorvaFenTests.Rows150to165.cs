@@ -250,10 +250,11 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 156: Breaking lock 2 ----
     [Fact]
-    public void Row156_BreakingLock2_hairpin_turned_to_the_cell_angle()
+    public void Row156_BreakingLock2_hairpin_back_at_rest_after_a_reset_then_turned_to_the_cell_angle()
     {
         const string name = "mg_breakinglock2";
         PointerEventsHandler hairpin = null;
+        // The player comes back to the lock, its cell's angle 60 degrees.
         PlayMg(name, s =>
         {
             var stage = UiStaged<DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage>(name);
@@ -261,10 +262,20 @@ public partial class DorvaFenTests : MgTest
             With(stage, ("_hairClip", hairpin), ("_cells", new[] { Piece<Transform>(stage, "Cell") }), ("_brooch", Piece<Transform>(stage, "Brooch")), ("_boltez", Piece<Transform>(stage, "Boltez")),
                 ("_well", Piece<Transform>(stage, "Well")), ("_hairClipGroup", Piece<CanvasGroup>(stage, "HairGroup")), ("_arrows", Piece<CanvasGroup>(stage, "Arrows")),
                 ("_cellsGroup", Piece<CanvasGroup>(stage, "Cells")), ("_cellsMoving", new AudioClip[1]));
-        });
-        var angle = Newtonsoft.Json.JsonConvert.DeserializeObject<DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage.State>(SavedState(name).GetSerializedStageState(0)).CorrectAngles[0] * Mathf.Deg2Rad;
+        }, new DorvaFen.mmg_breakinglock2.Scripts.MmgBreakingLock2Stage.State { CellsXPositions = new() { new() }, CorrectAngles = new() { 60 } });
+        // The hairpin follows the pointer's direction, seen from it, until a press drops it.
+        void TurnTo(float degrees) => PointAt(hairpin.transform.position + Quaternion.Euler(0, 0, degrees) * Vector3.right * 200);
         Click(hairpin);
-        PointAt(hairpin.transform.position + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * 200);   // the cell's angle, seen from the hairpin
+        TurnTo(30);
+        Wait(2f);
+        Press();
+        Assert.Equal(30, Mathf.RoundToInt(hairpin.transform.eulerAngles.z));
+        Click(MgReset);
+        Unlocked();
+        Assert.Equal(0, Mathf.RoundToInt(hairpin.transform.eulerAngles.z));   // back at rest
+
+        Click(hairpin);
+        TurnTo(60);
         Wait(6f);
         AssertWon(name);
         NoErrors();

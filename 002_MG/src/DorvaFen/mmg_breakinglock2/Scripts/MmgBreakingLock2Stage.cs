@@ -63,6 +63,8 @@ namespace DorvaFen.mmg_breakinglock2.Scripts
         public override void Init()
         {
             _hairClip.OnMouseClick += StartRotationCoroutine;
+            // Stores the pick's rest rotation, before anything moves it, for UpdateState to restore.
+            _hairClipStartRotation = _hairClip.transform.localRotation;
         }
 
         /// <summary>
@@ -107,8 +109,6 @@ namespace DorvaFen.mmg_breakinglock2.Scripts
                 state.CorrectAngles.AddRange(_correctAngles);
             }
 
-            // Stores the pick's rest rotation for UpdateState to restore.
-            _hairClipStartRotation = _hairClip.transform.localRotation;
             return state;
         }
 
