@@ -330,4 +330,18 @@ public class MetaGameTests : MetaTest
         Assert.False(SaverAdapter.HasKey(ho + "_missclickcount"));
         NoErrors();
     }
+
+    [Fact]
+    public void Coins_of_a_new_profile_start_at_zero()
+    {
+        BootToMenu();
+        Shop.PlayerCurrencyController.Instance.Count = 5;   // the first player's coins
+        Click(M.ChangePlayer);
+        Click(M.Slots[2]);
+        M.NameInput.text = "Anna";
+        Click(M.NameOk);
+        Frames(30);
+        Assert.Equal(0, Shop.PlayerCurrencyController.Instance.Count);
+        NoErrors();
+    }
 }
