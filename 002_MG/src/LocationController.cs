@@ -89,7 +89,7 @@ public class LocationController : AreaController, IDebuggable
         }
 
         // The bonus room gate is placed at the world origin in both expedition and replay modes,
-        // under this location so it stays in its scene rather than the active (outgoing) one.
+        // under this location so it stays in its scene.
         Instantiate(PlayerInfo.Instance.BonusRoomGate, new Vector3(0f, 0f, 0f), Quaternion.identity, transform);
 
         if (_executeForExpedition.Count > 0)
