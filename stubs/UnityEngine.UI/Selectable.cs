@@ -80,17 +80,21 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>A horizontal slider: pressed or dragged, it takes the value at the pointer's place along its rect, min at the left, max at the right.</summary>
+    /// <summary>A slider: pressed or dragged, it takes the value at the pointer's place along its rect, min at the left (or, for a
+    /// bottom-to-top one, the bottom), max at the right (top).</summary>
     public class Slider : Selectable, IDragHandler
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
+        public enum Direction { LeftToRight, BottomToTop }
 
         [SerializeField] float _minValue;
         [SerializeField] float _maxValue = 1f;
         [SerializeField] float _value;
         [SerializeField] SliderEvent _onValueChanged = new SliderEvent();
         [SerializeField] RectTransform _handleRect;
+        [SerializeField] Direction _direction;
 
+        public Direction direction { get => _direction; set => _direction = value; }
         public RectTransform handleRect { get => _handleRect; set => _handleRect = value; }
         public SliderEvent onValueChanged { get => _onValueChanged; set => _onValueChanged = value; }
 
@@ -127,7 +131,9 @@ namespace UnityEngine.UI
             var module = eventData.pointerPressRaycast.module;
             if (rect == null || !RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, eventData.position, module != null ? module.eventCamera : null, out var local)) return;
             var area = rect.rect;
-            if (area.width > 0) value = Mathf.Lerp(_minValue, _maxValue, (local.x - area.xMin) / area.width);
+            bool up = _direction == Direction.BottomToTop;
+            float size = up ? area.height : area.width;
+            if (size > 0) value = Mathf.Lerp(_minValue, _maxValue, (up ? local.y - area.yMin : local.x - area.xMin) / size);
         }
     }
 }

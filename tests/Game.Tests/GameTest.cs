@@ -104,13 +104,14 @@ public abstract class GameTest : IDisposable
         return root.renderMode != RenderMode.ScreenSpaceOverlay && root.worldCamera != null ? root.worldCamera.WorldToScreenPoint(world) : world;
     }
 
-    /// <summary>The screen point on a horizontal slider where a player sets value: min at its rect's left, max at its right.</summary>
+    /// <summary>The screen point on a slider where a player sets value: min at its rect's left (bottom, bottom-to-top), max at its right (top).</summary>
     protected static Vector2 SliderPoint(UnityEngine.UI.Slider slider, float value)
     {
         var rect = (RectTransform)slider.transform;
         var area = rect.rect;
         var t = Mathf.InverseLerp(slider.minValue, slider.maxValue, value);
-        return UiScreenPoint(rect, rect.TransformPoint(new Vector3(area.xMin + area.width * t, area.center.y)));
+        var local = slider.direction == UnityEngine.UI.Slider.Direction.BottomToTop ? new Vector3(area.center.x, area.yMin + area.height * t) : new Vector3(area.xMin + area.width * t, area.center.y);
+        return UiScreenPoint(rect, rect.TransformPoint(local));
     }
 
     /// <summary>A UI root under parent, as the game's scenes hold their UI: a canvas drawn by the main camera (its units are the world's) with its raycaster.</summary>

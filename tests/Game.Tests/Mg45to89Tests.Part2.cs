@@ -479,20 +479,21 @@ public partial class Mg45to89Tests
     [Fact]
     public void Missingpeople_sliding_the_layer_so_the_figure_meets_its_place_wins()
     {
-        Slider horizontal = null;
+        Slider vertical = null;
         PlayMg("mg_missingpeople", _ =>
         {
             var stage = UiStaged<MG.Missingpeople.MmgMissingpeopleStage>("mg_missingpeople");
             var layer = Piece<RectTransform>(stage, "layer");
-            var target = At(Piece<Transform>(stage, "place"), 300, 0);
-            // The sliders, 400 wide, below the layer.
-            Slider Bar(string name, float y) { var bar = At(Piece<Slider>(stage, name, typeof(Image)), 0, y); ((RectTransform)bar.transform).sizeDelta = new Vector2(400, 40); return bar; }
-            horizontal = Bar("horizontal", -250);
-            With(stage, ("_horizontalMovement", 400f), ("_verticalMovement", 400f), ("_completeDistance", 50f), ("_movingLayer", layer), ("_sliderHorizontal", horizontal),
-                ("_sliderVertical", Bar("vertical", -320)), ("_items", new List<MG.Missingpeople.MmgMissingpeopleStage.Item> { new MG.Missingpeople.MmgMissingpeopleStage.Item
+            var target = At(Piece<Transform>(stage, "place"), 0, 300);
+            // The sliders, 400 long: the horizontal one below the layer, the vertical one (bottom to top) left of it.
+            vertical = At(Piece<Slider>(stage, "vertical", typeof(Image)), -550, 0, 40, 400);
+            vertical.direction = Slider.Direction.BottomToTop;
+            With(stage, ("_horizontalMovement", 400f), ("_verticalMovement", 400f), ("_completeDistance", 50f), ("_movingLayer", layer),
+                ("_sliderHorizontal", At(Piece<Slider>(stage, "horizontal", typeof(Image)), 0, -250, 400, 40)), ("_sliderVertical", vertical),
+                ("_items", new List<MG.Missingpeople.MmgMissingpeopleStage.Item> { new MG.Missingpeople.MmgMissingpeopleStage.Item
                     { ItemGameObject = Piece<Image>(layer, "figure").gameObject, TargetPlace = target, CompleteGameObject = At(Piece<Image>(stage, "found"), -400, 200).gameObject } }));
         });
-        Drag(horizontal, SliderPoint(horizontal, 0.75f));   // pressed at its middle, released three quarters along
+        Drag(vertical, SliderPoint(vertical, 0.75f));   // pressed at its middle, dragged up to three quarters
         AssertWon("mg_missingpeople");
         NoErrors();
     }
@@ -510,9 +511,10 @@ public partial class Mg45to89Tests
             aim = Piece<Transform>(stage, "aim");
             var target = Piece<Transform>(stage, "target");
             target.localPosition = new Vector3(200, 125);
-            // The two sliders, 1000 wide, one above the other below the view's centre; the shot button at the top left.
-            sliders = new[] { "vertical", "horizontal" }.Select((name, i) => At(Piece<Slider>(stage, name, typeof(Image)), 0, -200 - 100 * i)).ToArray();
-            foreach (var slider in sliders) ((RectTransform)slider.transform).sizeDelta = new Vector2(1000, 40);
+            // The sliders: the vertical one (bottom to top), 600 tall, at the right; the horizontal one, 1000 wide, below the view's
+            // centre; the shot button at the top left.
+            sliders = new[] { At(Piece<Slider>(stage, "vertical", typeof(Image)), 600, 0, 40, 600), At(Piece<Slider>(stage, "horizontal", typeof(Image)), 0, -300, 1000, 40) };
+            sliders[0].direction = Slider.Direction.BottomToTop;
             shoot = At(Piece<PointerEventsHandler>(stage, "shoot", typeof(Image)), -400, 200);
             With(stage, ("_aim", aim.gameObject), ("_target", target.gameObject), ("_sliderValues", new[] { 0, 0 }), ("_sliders", sliders),
                 ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_shootObj", shoot));
