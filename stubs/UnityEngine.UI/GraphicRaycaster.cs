@@ -16,7 +16,7 @@ namespace UnityEngine.UI
         }
 
         /// <summary>
-        /// Appends the canvas's active raycast-target Graphics whose rect contains the pointer, topmost (last drawn) first.
+        /// Appends the canvas's active raycast-target Graphics whose rect contains the pointer (on the screen), topmost (last drawn) first.
         /// Rects are taken in world space, through the event camera into screen space for camera canvases (their distance from it kept).
         /// A CanvasGroup above that blocks no raycasts (up to one ignoring its parents), or an ICanvasRaycastFilter that refuses the point, drops the hit.
         /// </summary>
@@ -25,6 +25,7 @@ namespace UnityEngine.UI
             var own = canvas;
             var cam = eventCamera;
             var point = eventData.position;
+            if (!OnScreen(point)) return;
             var graphics = GetComponentsInChildren<Graphic>();
             var corners = new Vector3[4];
             int added = 0;

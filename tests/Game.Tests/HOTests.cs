@@ -812,6 +812,7 @@ public class HOTests : GameTest
             var panel = Scenes.Obj("slotsPanel", UiCanvas(null));
             slot1 = Scenes.Obj("slot1", panel.transform);
             teapot = Draggable("teapot", stove, panel.transform);
+            teapot.transform.localPosition = Vector3.zero;   // on the panel, wherever the game shows it
             cupIcon = Scenes.Add<SpriteRenderer>("cupIcon", slot1.transform);
             var tea = new HOStageSlotsInPanel2.HOTaskSlotsInPanel2("tea", new List<HOStageSlotsInPanel2.HOSubtask> {
                 new HOStageSlotsInPanel2.HOSubtask("cup") { ListTaskGameObjects = { cup }, IconInPanelGameObjects = cupIcon.gameObject },

@@ -315,10 +315,11 @@ public partial class Mg45to89Tests : MgTest
         var stage = UiStaged<MG.Getoutofpool.MgGetoutofpoolStage>("mg_getoutofpool");
         var board = Piece<Transform>(stage, "board");
         for (int i = 0; i < 2; i++) Scenes.Obj("above" + i, board, false);
-        // The board's arrow at the top left, the surfacing arrow at the top right, the circles in a row below; the pictures aside.
+        // The board's arrow at the top left; below, underwater (on the screen once the dive lifts the stage by 344), the circles in a
+        // row and the surfacing arrow right of them; the pictures aside.
         _poolArrow = At(Btn(stage, "arrow"), -300, 200);
         _poolArrow.onClick.AddListener(() => stage.OnArrowClick(0));
-        _poolUp = At(Btn(stage, "up"), 300, 200);
+        _poolUp = At(Btn(stage, "up"), 300, -200);
         _poolUp.onClick.AddListener(stage.OnArrowUpClick);
         _poolCircles = Enumerable.Range(0, 2).Select(i =>
         {
@@ -345,6 +346,18 @@ public partial class Mg45to89Tests : MgTest
         Frames(160); // the 2.5 s dive
         ClickAll(_poolCircles[0], _poolCircles[1], _poolUp);
         AssertWon("mg_getoutofpool");
+        NoErrors();
+    }
+
+    [Fact]
+    public void Getoutofpool_the_board_arrow_lifted_off_the_screen_by_the_dive_takes_no_press()
+    {
+        PlayPool(60);
+        Click(_poolArrow);
+        Frames(160); // the 2.5 s dive
+        Click(_poolArrow);   // pressed where it now is, above the screen's top
+        Frames(60);
+        Assert.Equal(344, _poolArrow.transform.parent.localPosition.y);   // no second dive: the stage stays underwater
         NoErrors();
     }
 
