@@ -389,13 +389,19 @@ public class BonusRoomTests : MgTest
     }
 
     [Fact]
-    public void Expedition_refused_while_locked_then_revisits_the_chosen_location()
+    public void Expedition_refused_while_locked_then_revisits_the_chosen_location_until_its_last_collectible()
     {
+        CollectiblesPuzzlesController collectible = null;
         Asset("ExpeditionContainer", "{\"_previewsList\":[{\"Name\":\"rm_office\"},{\"Name\":\"rm_street\"}],\"_previewsBonusList\":[{\"Name\":\"rm_bonus\"}]}");
         OpenRoom(scenes: ("rm_street", _ =>
         {
-            var collectible = Scenes.Add<CollectiblesPuzzlesController>("Collectible");
+            // The street's one collectible, right of the game's gate at the centre; its "Clicked" animation hides it at its end.
+            collectible = Scenes.Add<CollectiblesPuzzlesController>("Collectible");
             (collectible.Type, collectible.TotalNumberOfItems) = ("Collectibles", 1);
+            collectible.transform.position = new Vector3(300, 0);
+            collectible.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(100, 100);
+            collectible.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip("Clicked", 1, ("MakeObjectInactive", 1)));
+            collectible.CollectibleData = ScriptableObject.CreateInstance<CollectibleData>();
             Scenes.Set(Scenes.Add<LocationController>("LocationController"), "_locationCollectibles", new List<GameObject> { collectible.gameObject });
         }));
         RoomButton("_expidition");
@@ -414,9 +420,12 @@ public class BonusRoomTests : MgTest
         Until(() => BootScene.CurrentSceneName == "rm_street" && !BootScene.IsLoadingInProgress, "the location");
         Assert.Equal(PlayerInfo.LevelMode.expedition, PlayerInfo.CurrentLevelMode);
         Assert.Equal("rm_street", SaverAdapter.GetString("expeditionScene"));
-        // A collectible is left there; the game's gate leads back to the room's expedition preview.
+        // Picking the last collectible there offers the way back to the room's expedition preview.
         Unlocked();
-        Click(GateIn("rm_street"));
+        Click(collectible);
+        Frames(90);
+        Assert.False(collectible.gameObject.activeSelf);
+        Click(Ok);
         Until(() => BootScene.CurrentSceneName == "BonusRoom" && !BootScene.IsLoadingInProgress, "the bonus room");
         Frames(5);
         Assert.True(Previews[BONUSROOMPREVIEWID.EXPEDITION].gameObject.activeSelf);
