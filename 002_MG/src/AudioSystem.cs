@@ -101,7 +101,7 @@ public class AudioSystem : PersistentSingleton<AudioSystem>
     private void OnSceneLoaded(string sceneName)
     {
         //this is for GUI sound positions
-        if (StaticInstance<CameraController>.Instance.Camera != null)
+        if (StaticInstance<CameraController>.Instance != null)
         {
             transform.position = StaticInstance<CameraController>.Instance.Camera.transform.position;
         }
