@@ -124,7 +124,7 @@ public partial class InteractivesTests : GameTest
         return peh;
     }
 
-    /// <summary>T on a new object under parent at the world point (x, y), out of the canvas's plane.</summary>
+    /// <summary>T on a new object under parent at the world point (x, y).</summary>
     static T At<T>(string name, Transform parent, float x, float y = 0) where T : Component
     {
         var c = Scenes.Add<T>(name, parent);

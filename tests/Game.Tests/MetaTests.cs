@@ -93,7 +93,7 @@ public abstract class MetaTest : GameTest, System.IDisposable
     }
 
     // Main menu scene parts the tests press.
-    protected class Menu
+    internal class Menu
     {
         public MainMenuScript Script;
         public Button Play, Options, Guide, MoreGames, Bonus, PlayerName, ChangePlayer, Quit;
@@ -108,14 +108,15 @@ public abstract class MetaTest : GameTest, System.IDisposable
         public Button MoreGamesBack, MoreGamesPlay;
     }
 
-    protected static Menu M;
+    internal static Menu M;
 
-    /// <summary>The "MainMenu" scene as its file would hold it; the pre-intro already played this run.</summary>
-    protected static void BuildMenu(Scene scene)
+    /// <summary>The "MainMenu" scene as its file would hold it, its UI on an overlay canvas (the game's camera is torn down on leaving
+    /// to the menu); the pre-intro already played this run.</summary>
+    internal static void BuildMenu(Scene scene)
     {
         typeof(MainMenuScript).GetField("_isPreintroPlayed", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, true);
         M = new Menu();
-        var root = UiCanvas(null);
+        var root = (RectTransform)new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster)).transform;
         M.MessageWindow = Message(root);
         var queue = Group<MessageWindowWithQueueController>("MessageQueue", root);
         Scenes.Set(Scenes.Set(Scenes.Set(Scenes.Set(queue, "_messageText", Txt("Text", queue.transform)), "_okButton", Btn("Ok", queue.transform)),
@@ -226,7 +227,7 @@ public abstract class MetaTest : GameTest, System.IDisposable
         ToMenu();
     }
 
-    protected static void ToMenu()
+    internal static void ToMenu()
     {
         FindOptions();
         Click(InterfaceController.Instance.GetButton("SettingsButton"));
@@ -330,9 +331,25 @@ public class MetaTests : MetaTest
     }
 
     [Fact]
-    public void PlayChoice_continue_reloads_the_boot_scene_and_resumes_the_saved_scene()
+    public void PlayChoice_continue_reloads_the_boot_scene_and_resumes_the_saved_scene_whose_things_take_clicks()
     {
-        Boot(null, ("MainMenu", BuildMenu), ("rm_street", _ => { }));
+        OnClickEvent note = null, door = null;
+        // rm_street: a note on its canvas and a door sprite, each saving its event when clicked.
+        Boot(null, ("MainMenu", BuildMenu), ("rm_street", _ =>
+        {
+            var location = Scenes.Add<LocationController>("Location");
+            OnClickEvent Thing(string name, Transform parent)
+            {
+                var thing = Scenes.Add<OnClickEvent>(name, parent);
+                thing.ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.SAVEACTION, String1 = name } };
+                location.AreaEvents.Add(thing.gameObject);
+                return thing;
+            }
+            (note = Thing("evt_note", UiCanvas(null))).gameObject.AddComponent<Image>();
+            door = Thing("evt_door", null);
+            (door.transform.position, door.gameObject.AddComponent<BoxCollider2D>().size) = (new Vector3(300, 0, 0), new Vector2(100, 100));
+            door.gameObject.AddComponent<SpriteRenderer>();
+        }));
         GoTo("rm_street");
         ToMenu();
         Click(M.Play);
@@ -340,6 +357,12 @@ public class MetaTests : MetaTest
         Click(M.ContinueStandard);
         Until(() => BootScene.LoadedScenes.Last() == "rm_street" && BootScene.Reached(), "the saved scene through the boot scene");
         Assert.Contains(BootScene.Name, BootScene.LoadedScenes.SkipWhile(s => s != "MainMenu"));
+        Unlocked();
+        Click(note);
+        Click(door);
+        Frames(5);
+        Assert.True(PlayerInfo.Instance.IsEventDone("rm_street", "evt_note"));
+        Assert.True(PlayerInfo.Instance.IsEventDone("rm_street", "evt_door"));
         NoErrors();
     }
 

@@ -173,7 +173,7 @@ public partial class Mg01to44Tests : MgTest
             var dragable = Piece<MG.Darkcreatures.MgDarkcreaturesDragable>(stage, "Weapon", typeof(CanvasGroup));
             dragable.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(100, 100);
             (end, weapon) = (Piece<Transform>(stage, "End"), dragable.transform);
-            end.position = 2 * CameraController.Instance.Camera.ScreenToWorldPoint(StandIn.Engine.PointerPosition);
+            end.position = 2 * (Vector2)CameraController.Instance.Camera.ScreenToWorldPoint(StandIn.Engine.PointerPosition);   // in the pointer's plane (z 0), where the game moves the weapon
             With(monsters, ("_monsterPrefabs", new[] { monster }), ("_endPositions", new[] { end }), ("_spawnDelay", 10f), ("_speedOfMonsters", 1200f),
                 ("_minDistanceToDestroyable", 1f), ("_maxDistanceToDestroyable", 100000f));
             With(stage, ("_destroyCountToWin", 1f), ("_scale", Piece<Image>(stage, "Scale")), ("_damageImages", Piece<CanvasGroup>(stage, "Damage")),

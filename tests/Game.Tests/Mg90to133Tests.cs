@@ -519,8 +519,8 @@ public partial class Mg90to133Tests : MgTest
         Assert.Equal(new Vector3(300, 0, 0), items[0].transform.localPosition);
         ClickAll(items[0], items[1]);
         Won("mg_secretorder");
-        // On its place's x and y: the game sends it along a world path through its places' local positions (the canvas's plane lies 100 deep).
-        Assert.True(((Vector2)items[0].transform.localPosition).magnitude < 0.01f);
+        // On its place: the game sends it along a world path through its places' local positions.
+        Assert.True(items[0].transform.localPosition.magnitude < 0.01f);
     }
 
     // ---- 111 Secret signs ----

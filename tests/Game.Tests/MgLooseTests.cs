@@ -301,7 +301,7 @@ public partial class MgLooseTests : MgTest
 
     // ---- row 172: Antidote preparation (potions, then the hexagon links) ----
     [Fact]
-    public void Row172_Potions_actions_in_order_after_an_out_of_order_one_then_hexagon_cells_linked()
+    public void Row172_Potions_actions_in_order_after_an_out_of_order_one_then_hexagon_link_refused_on_a_full_cell_and_linked()
     {
         const string name = "mg_antidotepreparation";
         ClickZone[] actions = null;
@@ -346,6 +346,9 @@ public partial class MgLooseTests : MgTest
         Click(actions[1]);
         Until(() => cells[3].gameObject.activeInHierarchy, "the hexagon stage");
         Unlocked();
+        PickDrop(cells[3], cells[0].transform.position);   // lifted over the first cell, which holds a link: refused, both keep theirs
+        Frames(2);
+        Assert.Equal(new[] { 1, 0, 0, 1 }, cells.Select(c => c.Connections));
         PickDrop(cells[3], cells[2].transform.position);   // the lone cell's link moves next to the first cell's
         AssertWon(name);
         NoErrors();

@@ -198,7 +198,7 @@ public class DragDropHandler<T> where T : class
       return false;
     }
 
-    var dist = ((Vector2)(target.position - item.position)).magnitude;
+    var dist = (target.position - item.position).magnitude;
     // The snap radius is half the slot width, e.g. 50 for a slot 100 wide.
     var range = target.rect.width * _slotSnapDistanceMultiplier;
     return dist <= range;
