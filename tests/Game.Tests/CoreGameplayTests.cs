@@ -209,10 +209,10 @@ public class CoreGameplayTests : GameTest
     }
 
     // ---- 242 locations & scene transitions ----
-    /// <summary>rm_office with a gate to rm_hall, and rm_hall with nothing to do.</summary>
+    /// <summary>rm_office with a gate to rm_hall and a note beside it, where the gate's name pops up; rm_hall with nothing to do.</summary>
     void OfficeWithGate(Scene _)
     {
-        Location();
+        Location().AreaEvents.Add(Clickable(Action<OnClickEvent>("evt_note", null, Step(STEPTYPE.SAVEACTION, null, "evt_note")).gameObject, 180, 50));
         var gate = Scenes.Add<GateToSceneController>("gate_hall");
         gate.SceneName = "rm_hall";
         Clickable(gate.gameObject, 300, 0);
@@ -222,7 +222,12 @@ public class CoreGameplayTests : GameTest
     public void Gate_click_loads_the_next_location_and_saves_it_as_the_current_scene()
     {
         BootWithAssets(OfficeWithGate, ("rm_hall", _ => Location()));
-        Click(GameObject.Find("gate_hall"));
+        var gate = GameObject.Find("gate_hall");
+        Hover(gate.transform, 30);
+        Assert.Equal(Vector3.one, InterfaceController.Instance.GetComponentInChildren<PopupController>().transform.localScale); // its name popped up
+        Click(GameObject.Find("evt_note"));
+        Until(() => PlayerInfo.Instance.IsEventDone("rm_office", "evt_note"), "the note beside the gate read");
+        Click(gate);
         Until(() => SceneTransition.Instance.CurrentSceneName == "rm_hall" && !SceneTransition.Instance.IsLoadingInProgress, "rm_hall loaded");
         Assert.Equal("rm_hall", PlayerInfo.Instance.GetCurrentScene());
         Assert.Equal("rm_hall", SaverAdapter.GetString(PlayerInfo.Instance.CurrentSceneKey));
@@ -234,15 +239,21 @@ public class CoreGameplayTests : GameTest
     // ---- 249 map ----
     static MapLocation OnMap(string scene) => MapManager.Instance.GetComponentsInChildren<MapLocation>(true).First(l => l.SceneID == scene);
 
-    /// <summary>In rm_hall, with tutorials skipped, opens the map from its button and clicks rm_office on it.</summary>
+    /// <summary>In rm_hall, opens the map from its button, reads the map's tutorial shown over it and clicks rm_office (at the map's centre) on it.</summary>
     void TravelByMapFromHall(Action inHall = null)
     {
         BootWithAssets(OfficeWithGate, ("rm_hall", _ => Location()));
-        TutorialsOff();
         GoTo("rm_hall");
         inHall?.Invoke();
         Click(GameObject.Find("map"));
-        Until(() => OnMap("rm_office").isActiveAndEnabled && !LockController.Instance.IsLocked, "the map open");
+        TutorialController tutorial = null;
+        Until(() => (tutorial = InterfaceController.Instance.Tutorials.GetComponentInChildren<TutorialController>()) != null && tutorial.GetComponent<CanvasGroup>().alpha == 1,
+            "the map's tutorial shown while the map pauses time");
+        Assert.Equal("InsideMapTutorial(Clone)", tutorial.name);
+        Assert.True(TimeManager.Pause);
+        Click(tutorial);
+        Until(() => OnMap("rm_office").isActiveAndEnabled && !tutorial && !LockController.Instance.IsLocked, "the map open, its tutorial read");
+        Assert.True(InterfaceController.Instance.Tutorials.IsTutorialRead("InsideMapTutorial"));
         Click(OnMap("rm_office").transform.Find("Gate"));
         Frames(60);
     }
@@ -397,13 +408,18 @@ public class CoreGameplayTests : GameTest
 
     // ---- 250 diary ----
     [Fact]
-    public void Diary_note_added_by_a_scene_action_opens_its_tab_up_to_the_note_page_and_no_further()
+    public void Diary_notes_added_by_scene_actions_open_their_tab_on_its_first_page_up_to_the_last_note_and_no_further()
     {
-        BootWithAssets(_ => Location().AreaEvents.Add(Clickable(Action<OnClickEvent>("evt_clue", null,
-            Step(STEPTYPE.DIARYNOTE, null, "Inventory", "note1"), Step(STEPTYPE.SAVEACTION, null, "evt_clue")).gameObject, 0, 0)));
+        // Two clues, where the closed diary's buttons once took their presses: each adds a note of the inventory tab, one a page.
+        GameObject Clue(int page, float x) => Clickable(Action<OnClickEvent>("evt_clue" + page, null,
+            Step(STEPTYPE.DIARYNOTE, null, "Inventory", "note" + page), Step(STEPTYPE.SAVEACTION, null, "evt_clue" + page)).gameObject, x, 280);
+        BootWithAssets(_ => Location().AreaEvents.AddRange(new[] { Clue(0, -360), Clue(1, -240) }));
         TutorialsOff();
-        Click(GameObject.Find("evt_clue"));
-        Until(() => PlayerInfo.Instance.IsEventDone("rm_office", "evt_clue"), "the clue event saved");
+        foreach (var page in new[] { 0, 1 })
+        {
+            Click(GameObject.Find("evt_clue" + page));
+            Until(() => PlayerInfo.Instance.IsEventDone("rm_office", "evt_clue" + page), "the clue event saved");
+        }
         Assert.True(SaverAdapter.GetBool("diaryState"));
         Assert.True(SaverAdapter.GetBool("Inventory"));
         Assert.Equal(1, SaverAdapter.GetInt("Inventory_lastAvailablePage"));
@@ -412,7 +428,7 @@ public class CoreGameplayTests : GameTest
         var tab = diary.Find("DiaryUI/Inventory");
         Click(DiaryManager.Instance.DiaryUIButton);
         Click(diary.Find("DiaryUI/InventoryOpen"));
-        Assert.True(tab.gameObject.activeInHierarchy);
+        Assert.True(tab.Find("Page0/note0").gameObject.activeInHierarchy); // the tab opens on its first page
         Click(tab.Find("Next"));
         Click(tab.Find("Next"));
         Frames();
@@ -468,7 +484,7 @@ public class CoreGameplayTests : GameTest
     public void Caption_step_waits_for_the_click_that_dismisses_it()
     {
         BootWithAssets(_ => Location().AreaEvents.Add(Clickable(Action<OnClickEvent>("evt_look", null,
-            Step(STEPTYPE.SHOWBBT, null, "bbt_office_dusty", null, true), Step(STEPTYPE.SAVEACTION, null, "evt_look")).gameObject, 0, 0)));
+            Step(STEPTYPE.SHOWBBT, null, "bbt_office_dusty", null, true), Step(STEPTYPE.SAVEACTION, null, "evt_look")).gameObject, 350, 340))); // under the caption's place
         var bbt = InterfaceController.Instance.BbtController;
         Click(GameObject.Find("evt_look"));
         Until(() => bbt.IsShown, "the caption shown");
@@ -655,7 +671,7 @@ public class CoreGameplayTests : GameTest
         Until(() => page.gameObject.activeInHierarchy, "the conclusions page shown");
         Frames();
         Assert.True(SaverAdapter.GetBool("Conclusions_Open"));
-        var exit = DiaryManager.Instance.transform.Find("Exit");
+        var exit = DiaryManager.Instance.transform.Find("DiaryUI/Exit");
         Click(exit);
         Assert.True(page.gameObject.activeInHierarchy);
 

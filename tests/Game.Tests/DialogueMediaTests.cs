@@ -210,6 +210,47 @@ public class DialogueMediaTests : GameTest
     }
 
     [Fact]
+    public void Dialogue_give_item_node_shows_its_tutorial_and_hint_over_the_dialogue_and_takes_the_item_dropped_on_its_spot()
+    {
+        // The key, an item of the inventory's database (there before the inventory loads), given to the player before the dialogue.
+        var key = ScriptableObject.CreateInstance<DefaultInventoryObjectData>();
+        (key.name, key.ItemSprite) = ("inv_key", Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero));
+        void Fill()
+        {
+            PlayerInfo.OnLoaded -= Fill;
+            Object.FindObjectOfType<InventorySaveSystem.InventoryLoader>(true).Database.Items.Add(key);
+        }
+        PlayerInfo.OnLoaded += Fill;
+        // The give-item node's spot, with no character, lies at the world's origin.
+        Dialogue("Gift", Node("hello", Of("Data.Nodes.NodeTransitionUseEventData", "'NextNodeIndex':1,'ActivateTutorial':true,'AttachToBoneData':{}")), Node("bye", Next(-1)));
+        var ev = DialogueLocation("dialogue_Gift", root => new[] { new ActionStep { Steptype = STEPTYPE.ADDTOINVENTORY, Obj = Scenes.Obj("key", root), InvObj = key },
+            new ActionStep { Steptype = STEPTYPE.STARTDIALOGUE, String1 = "Gift" } });
+        PlayerInfo.OnLoaded -= Fill;
+        // The spot's item, an asset the data refers to (its JSON holds no asset references).
+        ((DialogueSystem.Data.Nodes.NodeTransitionUseEventData)Resources.Load<DialogueSystem.Data.DialogueData>("Dialogues/" + BootScene.FirstSceneStandartLevel + "/Gift.asset")
+            .Nodes[0].Transition).InventoryObjectData = key;
+        ev.SetActive(true);
+
+        TutorialController tutorial = null;
+        Until(() => (tutorial = InterfaceController.Instance.Tutorials.GetComponentInChildren<TutorialController>()) != null, "the give-item tutorial");
+        Assert.Equal("DialogueUseTutorial(Clone)", tutorial.name);
+        Click(tutorial);
+        Until(() => !tutorial, "the tutorial read");
+        Assert.True(InterfaceController.Instance.Tutorials.IsTutorialRead("DialogueUseTutorial"));
+        var spot = ViewPart<CharactersContainer>("_charactersContainer").GetComponentInChildren<OnDropEvent>();
+        Click(InterfaceController.Instance.GetButton("hint"));
+        Frames(2);
+        Assert.NotNull(spot.GetComponentInChildren<HintAnimationController>());
+
+        PickDrop(Inventory.Instance.FindObjectInInventory("inv_key"), spot.transform.position);
+        Until(() => Said == "Ann: Thank you.", "the node after the gift");
+        Assert.Null(Inventory.Instance.FindObjectInInventory("inv_key"));
+        Click(Continue);
+        Until(() => SavedDialogues.IsCompleted(BootScene.FirstSceneStandartLevel, "Gift"), "the dialogue's end");
+        NoErrors();
+    }
+
+    [Fact]
     public void Companion_once_received_offers_the_dialogue_its_activator_brings()
     {
         Dialogue("Advice", Node("hello", Next(-1)));

@@ -212,7 +212,7 @@ public abstract class GameTest : IDisposable
         Press();
     }
 
-    /// <summary>Fills the boot scene's map level with a location for each scene, 200 apart in a row through the map's centre:
+    /// <summary>Fills the boot scene's map level with a location for each scene, 200 apart in a row from the map's centre to its right:
     /// its gate (a picture to click), the player's image above it and five statuses.</summary>
     protected static Map.MapLevel MapLocations(params string[] scenes)
     {
@@ -220,7 +220,7 @@ public abstract class GameTest : IDisposable
         Scenes.Set(level, "_locations", scenes.Select((scene, i) =>
         {
             var location = Scenes.Add<Map.MapLocation>(scene, level.transform);
-            ((RectTransform)location.transform).anchoredPosition = new Vector2(200 * i - 100 * (scenes.Length - 1), 0);
+            ((RectTransform)location.transform).anchoredPosition = new Vector2(200 * i, 0);
             var gate = Scenes.Add<PointerEventsHandler>("Gate", location.transform);
             gate.gameObject.AddComponent<PointerEnterHandler>();
             gate.gameObject.AddComponent<UnityEngine.UI.Image>();

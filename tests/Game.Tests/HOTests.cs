@@ -366,7 +366,6 @@ public class HOTests : GameTest
         GameObject vase = null, floor = null;
         PlayHo(() => { vase = Item("vase"); return new HOStageBase[] { ItemStage("s1", Task("vase", vase)) }; }, more: () =>
         {
-            Scenes.Add<WIGetMoneyManager>("WIGetMoneyManager");
             floor = Zone("floor");
             floor.AddComponent<HOMissClicksZone>();
         });

@@ -297,7 +297,6 @@ public class MetaGameTests : MetaTest
         GameObject item = null, empty = null;
         Boot(null, (ho, scene =>
         {
-            Scenes.Add<WIGetMoneyManager>("WIGetMoneyManager");
             var win = WinEvent("win_" + ho);
             var location = Scenes.Add<LocationController>("Location");
             foreach (var f in new[] { "_areaMmgs", "_areaMhos", "_areaInteractives", "_locationCollectibles" }) Scenes.Set(location, f, new List<GameObject>());

@@ -727,18 +727,17 @@ public partial class Mg90to133Tests
     /// Sprites along a ground (its top at y -50): the figure falls from its spawn at x -550 onto it and walks right at 100 a second. The map
     /// tiles are 300 x 300 cells in slots at x -150, 150 and 450, each a trigger (the tiles find each other by it when one is dragged, and the
     /// figure's tile by its shape) with its art and lock sprites: the one at -150 holds a death trap on the path, the one at 150 the exit,
-    /// the one at 450 is locked. As the scene keeps them, the figure's layer (8) and the tiles' (9) don't collide: Figurine reads an Obstacle
-    /// off every trigger it enters.
+    /// the one at 450 is locked. The figure and the tiles are on the project's layers that don't collide (Figure, Tiles): Figurine reads an
+    /// Obstacle off every trigger it enters.
     /// </summary>
     Component[] PastTwo()
     {
         Component[] parts = null;
         PlayMg("mg_pasttwo", _ =>
         {
-            StandIn.Engine.IgnoreLayerCollision2D(8, 9);
             var stage = Staged<MG.PastTwo.MgPastTwoController>("mg_pasttwo");
             var figure = With(Piece<MG.PastTwo.Figurine>(stage, "figure", typeof(BoxCollider2D), typeof(Rigidbody2D)), ("_direction", MG.PastTwo.Direction.left), ("_walkSpeed", 100), ("_gravity", 300));
-            (figure.GetComponent<BoxCollider2D>().size, figure.gameObject.layer) = (new Vector2(40, 40), 8);
+            (figure.GetComponent<BoxCollider2D>().size, figure.gameObject.layer) = (new Vector2(40, 40), BootScene.Layers.Figure);
             var ground = Piece<BoxCollider2D>(stage, "ground");
             (ground.transform.position, ground.size) = (new Vector3(0, -75, 0), new Vector2(1200, 50));
             figure._animation = new MG.PastTwo.PlyerAnimationsNames { walk = "walk", fall = "fall", win = "win", death = "death", animator = Piece<Spine.Unity.SkeletonAnimation>(figure, "skeleton") };
@@ -746,7 +745,7 @@ public partial class Mg90to133Tests
             var tiles = new[] { MG.PastTwo.ObstacleType.deathTrigger, MG.PastTwo.ObstacleType.winTrigger, default }.Select((type, i) =>
             {
                 var tile = Body<MG.PastTwo.MapPiceController>(slots[i], "tile" + i, typeof(PointerEnterHandler));
-                (tile.GetComponent<BoxCollider2D>().isTrigger, tile.GetComponent<BoxCollider2D>().size, tile.gameObject.layer) = (true, new Vector2(300, 300), 9);
+                (tile.GetComponent<BoxCollider2D>().isTrigger, tile.GetComponent<BoxCollider2D>().size, tile.gameObject.layer) = (true, new Vector2(300, 300), BootScene.Layers.Tiles);
                 With(tile, ("_lockSprite", Piece<SpriteRenderer>(tile, "lock")), ("_sprites", new List<SpriteRenderer> { Piece<SpriteRenderer>(tile, "art") }), ("_isLocked", i == 2));
                 if (i < 2) With(Zone<MG.PastTwo.Obstacle>(tile, "obstacle", new Vector3(slots[i].position.x, 0, 0)), ("_type", type)).GetComponent<BoxCollider2D>().size = new Vector2(40, 100);
                 return tile;
