@@ -471,15 +471,21 @@ public class AchievementsController : MonoBehaviour
             // A time of 0 passes every time limit. The calls run in order: record, then save the
             // time, then grant.
             CheckTimeAchievement(miniGameName, 0f);
-            GiveHintSkipAchievement(miniGameName);
-            GiveTimeAchievements(miniGameName);
+            if (InterfaceController.Instance != null)
+            {
+                GiveHintSkipAchievement(miniGameName);
+                GiveTimeAchievements(miniGameName);
+            }
         }
         foreach (string hoName in _mgHoNamesContainer.HoNames)
         {
             SaveHintSkipBool(hoName, false);
             CheckTimeAchievement(hoName, 0f);
-            GiveHintSkipAchievement(hoName);
-            GiveTimeAchievements(hoName);
+            if (InterfaceController.Instance != null)
+            {
+                GiveHintSkipAchievement(hoName);
+                GiveTimeAchievements(hoName);
+            }
         }
 
         // ƒаем игроку все ачивки, которые еще не были выданны ранее
