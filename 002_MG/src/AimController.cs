@@ -39,7 +39,7 @@ public class AimController : MonoBehaviour
     }
     private void OnTriggerExit2D(Collider2D other)
     {
-        if(other.gameObject.TryGetComponent(out _setAim))
+        if(other.gameObject.TryGetComponent(out AimTarget exited) && exited == _setAim)
         {
             _setAim = null;
         }
