@@ -56,6 +56,8 @@ namespace Audio.AudioSystem
                         {
                             lockers.Add(request);
                         }
+                        // The callback fires when the running load finishes.
+                        return;
                     }
                     else
                     {
@@ -66,8 +68,8 @@ namespace Audio.AudioSystem
                 }
             }
 
-            // Reached when the clip is already preloaded, is already loading with this request
-            // queued, or does not load in background. Only the first and last complete at once.
+            // Reached when the clip is already preloaded or does not load in background. Both
+            // complete at once.
             onComplete?.Invoke();
         }
 
@@ -84,8 +86,9 @@ namespace Audio.AudioSystem
                 lockers.Remove(locker);
                 if (lockers.Count == 0)
                 {
-                    // The clip stays in _preloadedClips after unloading, so later LoadClip calls
-                    // treat it as preloaded and do not reload it.
+                    // The clip leaves _preloadedClips when unloading, so later LoadClip calls
+                    // reload it.
+                    _preloadedClips.Remove(clip);
                     _parentComponent.StartCoroutine(UnloadClip(clip));
                 }
             }
@@ -107,7 +110,7 @@ namespace Audio.AudioSystem
             _preloadedClips.Add(clip, lockers.ToList());
             foreach (var request in _loadingClips[clip])
             {
-                request.OnComplete();
+                request.OnComplete?.Invoke();
             }
 
             _loadingClips.Remove(clip);
