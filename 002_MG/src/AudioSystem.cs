@@ -227,9 +227,9 @@ public class AudioSystem : PersistentSingleton<AudioSystem>
             yield break;
         }
 
-        // Polls each frame until playback is within 0.01 s of the end; a 120 s clip ends the wait
-        // once time passes 119.99.
-        while (_musicSource.clip.length - 0.01f >= _musicSource.time)
+        // Polls each frame until playback stops or is within 0.01 s of the end; a 120 s clip ends
+        // the wait once time passes 119.99 at the latest.
+        while (_musicSource.isPlaying && _musicSource.clip.length - 0.01f >= _musicSource.time)
         {
             yield return null;
         }
@@ -237,7 +237,7 @@ public class AudioSystem : PersistentSingleton<AudioSystem>
         if (isLooping)
         {
             // Looping replays the same clip instead of picking a random one.
-            StartCoroutine(PlayNextMusic(clip, isLooping));
+            _musicAutoplayCoroutine = StartCoroutine(PlayNextMusic(clip, isLooping));
             yield break;
         }
 
