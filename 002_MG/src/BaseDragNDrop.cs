@@ -59,8 +59,13 @@ public static class BaseDragNDrop
         {
             _currentDragObject.StopCoroutine(_coroutine);
         }
+        else if (_notUIDragObject != null && _coroutine != null)
+        {
+            _notUIDragObject.StopCoroutine(_coroutine);
+        }
         _coroutine = null;
         _currentDragObject = null;
+        _notUIDragObject = null;
         _zPosition = 0;
         Cursor.visible = true;
     }
