@@ -181,9 +181,9 @@ namespace BonusContent.SecretRoomAndCollectibles.SecretRoom
             // back to hidden and its state stays unchanged.
             if (Vector2.Distance(_draggingPuzzleStartCoordinates, _draggingPuzzle.position) < 50f)
             {
-                // Icon child 1 is swapped for child 2 to match the placed state without a full
-                // Load.
-                _clickedPuzzle.transform.GetChild(1).gameObject.SetActive(false);
+                // The icon child of the current state is swapped for child 2 to match the placed
+                // state without a full Load.
+                _clickedPuzzle.transform.GetChild(_save[_draggingPuzzleSiblingIndex]).gameObject.SetActive(false);
                 _clickedPuzzle.transform.GetChild(2).gameObject.SetActive(true);
 
                 _save[_draggingPuzzleSiblingIndex] = 2;
