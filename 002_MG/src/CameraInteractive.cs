@@ -66,11 +66,11 @@ public class CameraInteractive : InteractiveManager
         {
             var position = CameraController.Instance.Camera.transform.position;
             var mousePosition = (Vector3) Utilities.Helpers.GetPointerPosition();
-            // The previous pointer position is never updated here, so the camera target is its
-            // current position plus the pointer's total offset from the start, applied again every
-            // frame.
+            // The camera target is its current position plus the pointer's movement since the
+            // previous frame.
             var DeltaX = mousePosition.x - _prevMousePosition.x;
             var DeltaY = mousePosition.y - _prevMousePosition.y;
+            _prevMousePosition = mousePosition;
             var newPos = new Vector3(position.x + DeltaX, position.y + DeltaY, position.z);
             CameraController.Instance.Camera.transform.DOMove(newPos, _moveTime);
             // The focus test ray goes through the screen centre.

@@ -555,15 +555,12 @@ public partial class InteractivesTests
     }
 
     /// <summary>
-    /// While a camera interactive runs, the camera follows the pointer's offset from where it was when the interactive started:
-    /// the pointer is held off that point until the target lies under the screen's centre, then brought back.
+    /// While a camera interactive runs, the camera follows the pointer's movement: the pointer is moved a step a frame until the
+    /// target lies under the screen's centre.
     /// </summary>
     void PanOnto(Component it)
     {
-        var start = Engine.PointerPosition;
-        Engine.PointerPosition = start + new Vector2(10, 0);
-        Until(() => it.transform.Find("focused").gameObject.activeSelf, "the target in focus", 60);
-        Engine.PointerPosition = start;
+        Until(() => { Engine.PointerPosition += new Vector2(10, 0); return it.transform.Find("focused").gameObject.activeSelf; }, "the target in focus", 60);
         Frames();
     }
 
