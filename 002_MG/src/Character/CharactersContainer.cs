@@ -110,8 +110,8 @@ namespace Character
         }
 
         /// <summary>
-        /// Destroys the view and releases its asset. The dictionary entry is left in place, so
-        /// callers other than Clear still hold the id afterwards.
+        /// Destroys the view and releases its asset. The dictionary entry is removed at once, even
+        /// when fading.
         /// </summary>
         public void RemoveCharacter(string characterId, bool needFade = true)
         {
@@ -120,6 +120,8 @@ namespace Character
                 Log.Error(Log.LogType.All, $"Requested character ({characterId}) was not instantiated yet", this);
                 return;
             }
+
+            _characterInstances.Remove(characterId);
 
             // Character disappearance animation
             if (needFade)
@@ -156,7 +158,7 @@ namespace Character
             }
 
             // Destroy the character view and dispose the addressable asset
-            foreach (var (key, instance) in _characterInstances)
+            foreach (var (key, instance) in _characterInstances.ToList())
             {
                 // Without a fade, removal happens immediately, so the dictionary is cleared only
                 // after every view is destroyed.
@@ -434,13 +436,16 @@ namespace Character
         private IEnumerator WaitToDestroyEventObject(GameObject objToDestroy)
         {
             // Polls every frame; the object is destroyed only after something sets it inactive.
-            while (objToDestroy.activeSelf)
+            while (objToDestroy != null && objToDestroy.activeSelf)
             {
                 yield return null;
             }
             
             _activeAttachedObjects.Remove(objToDestroy);
-            Destroy(objToDestroy);
+            if (objToDestroy != null)
+            {
+                Destroy(objToDestroy);
+            }
         }
 
         /// <summary>
