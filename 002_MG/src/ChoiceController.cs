@@ -206,7 +206,12 @@ public class ChoiceController : MonoBehaviour, ISelfLoadingEvent
 
         if (SaverAdapter.HasKey(gameObject.name + "_timer"))
         {
-            _timeLeft = SaverAdapter.GetInt(gameObject.name + "_timer", 0);
+            // The key holds whole seconds remaining; 0 is only the initial seed.
+            int savedRemaining = SaverAdapter.GetInt(gameObject.name + "_timer", 0);
+            if (savedRemaining > 0)
+            {
+                _timeLeft = _timeLimit - savedRemaining;
+            }
         }
     }
 
