@@ -68,6 +68,7 @@ public class CursorManager : SerializedMonoBehaviour
         if (Instance != null && Instance != this)
         {
             Destroy(this.gameObject);
+            return;
         }
         else
         {
