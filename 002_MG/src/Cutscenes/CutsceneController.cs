@@ -61,6 +61,7 @@ namespace Cutscenes
             gameObject.SetActive(true);
             _onComplete = onComplete;
             
+            _skipButton.onClick.RemoveListener(OnSkipClick);
             _skipButton.onClick.AddListener(OnSkipClick);
 
             _textOutput.gameObject.SetActive(true);
