@@ -18,6 +18,8 @@ namespace Cutscenes
         [SerializeField]
         private string _soundType;
 
+        private bool _executed;
+
         public override void Execute(Action onComplete)
         {
             AudioSystem audioSystem = StaticInstance<AudioSystem>.Instance;
@@ -29,6 +31,8 @@ namespace Cutscenes
                 onComplete?.Invoke();
                 return;
             }
+
+            _executed = true;
 
             switch (_soundType)
             {
@@ -62,8 +66,8 @@ namespace Cutscenes
         /// </summary>
         public override void Skip()
         {
-            // Without a clip, Execute played nothing, so there is nothing to stop.
-            if (_sound == null)
+            // Without a clip, or before Execute has run, nothing was played, so there is nothing to stop.
+            if (_sound == null || !_executed)
             {
                 return;
             }
