@@ -37,14 +37,13 @@ namespace Cutscenes
 			}
 
 			_sequence = DOTween.Sequence();
-			// position.z is read as the target orthographic size before line 324 overwrites it
-			// with the camera depth; keep this order.
+			// position.z is read as the target orthographic size.
 			_sequence.Append(mainCamera.DOOrthoSize(position.z, _duration).SetEase(Ease.InOutSine));
 
-			// This overwrites the serialized field, so after one run position.z holds the camera
-			// depth and no longer the size.
-			position.z = mainCamera.transform.position.z;
-			_sequence.Join(mainCamera.transform.DOMove(position, _duration).SetEase(Ease.InOutSine));
+			// The move target is a copy that keeps the camera depth, so the serialized size is kept.
+			Vector3 target = position;
+			target.z = mainCamera.transform.position.z;
+			_sequence.Join(mainCamera.transform.DOMove(target, _duration).SetEase(Ease.InOutSine));
 
 			_sequence.OnComplete(() =>
 			{
