@@ -40,8 +40,8 @@ public class DialogueInteractiveScale : MonoBehaviour
         
         _state = value;
 
-        // Values above _images.Count would index past the list here, unlike SetState.
-        for (var i = c0; i < c1; i++)
+        // Values above _images.Count only reach the last image here, as in SetState.
+        for (var i = c0; i < c1 && i < _images.Count; i++)
         {
             var c = _images[i].color;
             
