@@ -16,11 +16,11 @@ namespace DialogueSystem.Data.Nodes.Answers
         public int NextDialogueNode;
         
         [SerializeReference]
-        [ShowIf("UseDependency")]
+        [ShowIf("@Dependencies != null")]
         [ListDrawerSettings(DefaultExpandedState = true)]
         public Dependencies.ADependency[] Dependencies;
         /// <summary>
-        /// Only decides whether the inspector shows the list; CheckDependencies does not read it.
+        /// Reports whether any dependencies are set; CheckDependencies does not read it.
         /// </summary>
         public bool UseDependency => Dependencies.Length > 0;
 
