@@ -123,7 +123,10 @@ namespace DialogueSystem
             if (_activeDialogue != null)
             {
                 _nodeTasksQueue.InterruptActive();
-                _nodeTransitionExecutor.FinalizeTaskExecutor(_currentNode.Transition);
+                if (_currentNode != null)
+                {
+                    _nodeTransitionExecutor.FinalizeTaskExecutor(_currentNode.Transition);
+                }
                 FinalizeActiveDialogue();
                 _view.ForceHide();
                 _isDebugMode = false;
@@ -240,6 +243,7 @@ namespace DialogueSystem
             if (!_activeDialogue.IsValid)
             {
                 Log.Error(Log.LogType.All, $"Dialogue {dialogueId} not loaded! IsCommon: {isCommon}", this);
+                FinalizeActiveDialogue();
                 yield break;
             }
             // Handles are compared by loaded asset, so replaying a dialogue does not add a second
@@ -486,6 +490,11 @@ namespace DialogueSystem
                 return;
             }
             DialogueNode newNode = _activeDialogue.GetNodeByIndexOrNextChecked(_state.RequestedNextNodeIndex);
+            if (newNode == null)
+            {
+                OnDialogueCompleted();
+                return;
+            }
             StartNode(newNode);
         }
 
