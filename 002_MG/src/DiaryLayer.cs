@@ -117,6 +117,9 @@ public class DiaryLayer : SerializedMonoBehaviour
     public void SetPages()
     {
         int lastAvailable = SaverAdapter.GetInt(_setName + "_lastAvailablePage");
+
+        if (_nextPage == null || _previousPage == null)
+            return;
         
         // A tab with a single unlocked page shows no navigation at all.
         if (lastAvailable == 0)
