@@ -55,6 +55,7 @@ namespace DorvaFen.mg_album_7.Scripts
             }
             else
             {
+                _puzzlePieceInfo.RotationBlockState = false;
                 _pointerEnterHandler.CursorType = CURSORTYPE.FINGER;
                 if (_correctAdd != null)
                 {
