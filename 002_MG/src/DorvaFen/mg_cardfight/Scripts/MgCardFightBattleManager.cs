@@ -289,8 +289,9 @@ namespace DorvaFen.mg_cardfight.Scripts
 
         private void EndMove()
         {
-            // On a win the turn does not pass; the lock is released and win handlers run.
-            if (CheckWin())
+            // On a win the turn does not pass and the lock is released; UpdateScoreTable has
+            // already run the win handlers.
+            if (_playerScore >= _maxScore || _enemyScore >= _maxScore)
             {
                 LockController.Instance.UnLock(this);
                 return;
