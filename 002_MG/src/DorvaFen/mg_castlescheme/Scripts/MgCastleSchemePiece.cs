@@ -49,6 +49,7 @@ namespace DorvaFen.mg_castlescheme.Scripts
         public void MoveToCorrectSlot(Transform correctSlot, float tweenTime, Action onComplete = null)
         {
             _isFinalMove = true;
+            _isMoving = false;
             if (PieceInfo.CurrentId == PieceInfo.CorrectSlotId)
             {
                 onComplete?.Invoke();
@@ -107,8 +108,8 @@ namespace DorvaFen.mg_castlescheme.Scripts
         {
             while (_isMoving)
             {
-                // Runs until StopMovement clears the flag; the speed argument is used, not the
-                // _speed constant.
+                // Runs until StopMovement or a final move clears the flag; the speed argument is
+                // used, not the _speed constant.
                 transform.position += (Vector3)direction * Time.deltaTime * speed;
                 yield return null;
             }
@@ -126,7 +127,7 @@ namespace DorvaFen.mg_castlescheme.Scripts
         {
             LockController.Instance.UnLock(this);
 
-            if (_isFinalMove)
+            if (_isFinalMove || !_isMoving)
             {
                 return;
             }
