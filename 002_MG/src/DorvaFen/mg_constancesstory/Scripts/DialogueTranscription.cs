@@ -49,6 +49,7 @@ namespace DorvaFen.mg_constancesstory.Scripts
         public void SetDialogueIndex(int index)
         {
             _currentDialogueLineIndex = 0;
+            _lastDialogueLineIndex = 0;
             _currentDialogueIndex = index;
         }
 
