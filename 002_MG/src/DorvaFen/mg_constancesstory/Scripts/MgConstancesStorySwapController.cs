@@ -56,8 +56,9 @@ namespace DorvaFen.mg_constancesstory.Scripts
             LockController.Instance.Lock(this);
             _isSwapping = true;
             // Shared by all the move callbacks; the unlock only runs when the count equals the
-            // total item count.
+            // number of items being moved.
             var movedItemsCount = 0;
+            var itemsToMoveCount = _swapItems.FindAll(i => i.GetSwapItemInfo.CurrentContainerNumber != i.GetCorrectContainerNumber()).Count;
             
             foreach (var item in _swapItems)
             {
@@ -74,7 +75,7 @@ namespace DorvaFen.mg_constancesstory.Scripts
                     {
                         movedItemsCount++;
 
-                        if (movedItemsCount == _swapItems.Count)
+                        if (movedItemsCount == itemsToMoveCount)
                         {
                             _isSwapping = false;
                             OnSwap?.Invoke();
@@ -91,6 +92,10 @@ namespace DorvaFen.mg_constancesstory.Scripts
         /// </summary>
         public void MoveToStartPositions()
         {
+            // Shared by all the move callbacks; the unlock only runs when every moved item is done.
+            var movedItemsCount = 0;
+            var itemsToMoveCount = _swapItems.FindAll(i => i.GetSwapItemInfo.CurrentContainerNumber != i.GetSwapItemInfo.StartContainerNumber).Count;
+
             foreach (var item in _swapItems)
             {
                 var itemStartContainerNumber = item.GetSwapItemInfo.StartContainerNumber;
@@ -107,15 +112,11 @@ namespace DorvaFen.mg_constancesstory.Scripts
                         item.OnMouseClick += CheckClick;
                     }
 
-                    // Declared inside the loop, so each item gets its own counter; it reaches 1
-                    // per callback, never the full item count unless there is only one item.
-                    var movedItemsCount = 0;
-                    
                     MoveToNewPosition(item, container.transform, itemStartContainerNumber, () =>
                     {
                         movedItemsCount++;
 
-                        if (movedItemsCount == _swapItems.Count)
+                        if (movedItemsCount == itemsToMoveCount)
                         {
                             _isSwapping = false;
                             OnSwap?.Invoke();
