@@ -331,6 +331,7 @@ namespace DorvaFen.mg_dogassembling.Scripts
             // Array.FindIndex returns -1 when the piece is not in _boneDependencies, and that
             // index then throws.
             var index = Array.FindIndex(_boneDependencies, x => x.PuzzlePiece == piece);
+            piece.GetPuzzlePieceInfo.IsPlaced = true;
             _state.PuzzlePieceInfo[index].IsPlaced = true;
             
             OnStateUpdate?.Invoke(_state);
