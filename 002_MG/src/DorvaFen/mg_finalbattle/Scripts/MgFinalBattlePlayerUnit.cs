@@ -92,6 +92,10 @@ namespace DorvaFen.mg_finalbattle.Scripts
                 PlayerUnitInfo.IsPlaced = false;
                 _isReplaced = true;
             }
+            else
+            {
+                _isReplaced = false;
+            }
 
             StaticInstance<AudioSystem>.Instance.PlayEffectSound(_firstClick);
             
@@ -147,6 +151,7 @@ namespace DorvaFen.mg_finalbattle.Scripts
         private void ReturnToStart()
         {
             LockController.Instance.Lock(this);
+            PlayerUnitInfo.IsPlaced = _isReplaced;
             _zoneNormal.gameObject.SetActive(_isReplaced);
             _zoneRed.gameObject.SetActive(false);
             transform.DOMove(_startPos, TWEEN_TIME).OnComplete(() =>
