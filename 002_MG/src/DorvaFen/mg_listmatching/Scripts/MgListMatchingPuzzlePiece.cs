@@ -88,7 +88,7 @@ namespace DorvaFen.mg_listmatching.Scripts
             {
                 // Rounding removes float drift, for example 89.9998 becomes 90, so exact
                 // comparison with 0 works. eulerAngles keeps the value in 0 to 360.
-                _puzzlePieceInfo.CurrentAngle = Mathf.RoundToInt(transform.eulerAngles.z);
+                _puzzlePieceInfo.CurrentAngle = Mathf.RoundToInt(transform.eulerAngles.z) % 360;
                 OnMouseClick?.Invoke(this);
                 onComplete?.Invoke();
             });
