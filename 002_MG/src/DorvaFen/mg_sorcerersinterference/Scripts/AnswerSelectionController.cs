@@ -77,6 +77,7 @@ namespace  DorvaFen.mg_sorcerersinterference.Scripts
         }
         private void ArrowSelected(ArrowType type)
         {
+            if (_playerSequence.Count >= _turns[_currentTurn].GetTurnSequence().Count) return;
            StaticInstance<AudioSystem>.Instance.PlayEffectSound(_clickSound, false, 1f, 1f);
             var target = _turns[_currentTurn].GetTurnSequence();
             _playerSequence.Add(type);
