@@ -234,8 +234,8 @@ namespace DorvaFen.mg_sorcerersinterference.Scripts
             // track.
             SetAnimation(_stageTwoStart,_main,_stageTwoAttack);
             Executor.Execute(_finalActionSteps, gameObject);
-            // Waits only for the attack's length, measured from when the start animation begins.
-            yield return new WaitForSeconds(_stageTwoAttack.Duration);
+            // Waits for the start animation and the queued attack to both finish.
+            yield return new WaitForSeconds(_stageTwoStart.Duration + _stageTwoAttack.Duration);
             SetAnimation(_stageTwoStatic, _main);
             LockController.Instance.UnLock(this);
             _state.StageEnd = true;
