@@ -98,9 +98,14 @@ namespace  DorvaFen.mg_storyofsorrow.Scripts
             // The tweens are started before the state is rewritten. MoveToCorrectPositions raises
             // completion itself once every misplaced item has arrived.
             MoveToCorrectPositions();
-            foreach (var item in _state.ItemInfos)
+            for (int i = 0; i < _groups.Length; i++)
             {
+                var item = _state.ItemInfos[i];
                 item.CurrentSlotId = item.CorrectSlotId;        
+                // Saved in the item's local space, as SetPosition saves it and Init restores it.
+                var position = _groups[i].GetItem.transform.parent.InverseTransformPoint(_slots[item.CorrectSlotId].transform.position);
+                item.X = position.x;
+                item.Y = position.y;
             }
             OnStateUpdate?.Invoke(_state);
             yield return null;    
@@ -159,6 +164,10 @@ namespace  DorvaFen.mg_storyofsorrow.Scripts
             {
                 StopCoroutine(_dragCoroutine);
                 _currentItem.SetPosition(false);
+                if (_currentItem.ItemInfo.CurrentSlotId != -1)
+                {
+                    _slots[_currentItem.ItemInfo.CurrentSlotId].SetState(true, _currentItem.ItemInfo.CurrentSlotId == _currentItem.ItemInfo.CorrectSlotId);
+                }
                 _currentItem = null;
                 return;
             }
