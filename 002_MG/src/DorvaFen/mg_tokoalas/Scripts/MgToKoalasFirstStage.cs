@@ -97,7 +97,8 @@ namespace DorvaFen.mg_tokoalas.Scripts
 
         public override void UpdateState(State state)
         {
-            // _state is read here without being assigned from the parameter.
+            // _state is taken from the parameter before being read.
+            _state = state;
             gameObject.SetActive(true);
 
             // Crossings are hidden while being repositioned, then shown again at their saved
