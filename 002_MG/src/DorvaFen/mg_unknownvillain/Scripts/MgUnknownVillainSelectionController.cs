@@ -48,6 +48,7 @@ namespace DorvaFen.mg_unknownvillain.Scripts
             for (var i = 0; i < _turns[_currentTurn].GetCorrectAnswersCount(); i++)
                 sequence[i].SetCorrectState(true);
             _lastPlayerSequenceIndex = 0;
+            _playerSequence.Clear();
             
             // The delay lets the correct lights show before the turn ends.
             DOVirtual.DelayedCall(TWEEN_TIME,
