@@ -99,16 +99,17 @@ namespace DorvaFen.mg_unknownvillain.Scripts
 
         private void MakeEndOfTurnAction()
         {
-            // The fade-out runs on the turn that just ended; the closure reads _state.CurrentTurn
-            // later, after the increment below may have moved it on.
-            _turns[_state.CurrentTurn].GetContainerPack.DOFade(0, TWEEN_TIME).OnComplete(() =>
+            // The fade-out runs on the turn that just ended; the closure uses the index captured
+            // here, before the increment below moves it on.
+            var endedTurn = _state.CurrentTurn;
+            _turns[endedTurn].GetContainerPack.DOFade(0, TWEEN_TIME).OnComplete(() =>
             {
-                foreach (var container in _turns[_state.CurrentTurn].GetTurnSequence())
+                foreach (var container in _turns[endedTurn].GetTurnSequence())
                 {
                     container.StopRotation();
                 }
                 
-                _turns[_state.CurrentTurn].GetContainerPack.gameObject.SetActive(false);
+                _turns[endedTurn].GetContainerPack.gameObject.SetActive(false);
             });
             // The last turn plays the closing dialogue, which is the last entry of that turn's
             // dialogue list, instead of advancing.
@@ -174,7 +175,7 @@ namespace DorvaFen.mg_unknownvillain.Scripts
 
                 if (line.IsLipsync && _skeleton != null)
                 {
-                    PlayLipSyncAnimation(line.LipsingAnimationName, line.LineVoice.length);
+                    StartCoroutine(PlayLipSyncAnimation(line.LipsingAnimationName, line.LineVoice.length));
                 }
                 // Each line waits for its voice clip length, so every line needs a clip.
                 yield return new WaitForSeconds(line.LineVoice.length);
@@ -185,6 +186,8 @@ namespace DorvaFen.mg_unknownvillain.Scripts
         private IEnumerator PlayLipSyncAnimation(string lipsyncAnimationName, float voiceLength)
         {
             LockController.Instance.Lock(this);
+            if (_static == null)
+                _static = _skeleton.AnimationState.GetCurrent(0)?.Animation;
             _skeleton.AnimationState.SetAnimation(0, lipsyncAnimationName, false);
             yield return new WaitForSeconds(voiceLength);
             _skeleton.AnimationState.SetAnimation(0, _static, true);
