@@ -77,7 +77,7 @@ namespace DorvaFen.mmg_breakinglock2.Scripts
             {
                 for (int i = 0; i < _cells.Length; i++)
                 {
-                    _cells[i].position = new Vector3(_state.CellsXPositions[i].StartCellX, _cells[i].position.y);
+                    _cells[i].localPosition = new Vector3(_state.CellsXPositions[i].StartCellX, _cells[i].localPosition.y);
                 }
             }
 
@@ -160,7 +160,7 @@ namespace DorvaFen.mmg_breakinglock2.Scripts
             _state.CurrentTurn = _cells.Length;
             for (int i = 0; i < _state.CellsXPositions.Count; i++)
             {
-                _state.CellsXPositions[i].CurrentCellX = _cells[i].position.x;
+                _state.CellsXPositions[i].CurrentCellX = _cells[i].localPosition.x;
             }
             OnStateUpdate?.Invoke(_state);
             RotateBrooch(() =>
@@ -170,13 +170,16 @@ namespace DorvaFen.mmg_breakinglock2.Scripts
                 // when the count reaches the cell total.
                 for (int i = 0; i < _cells.Length; i++)
                 {
+                    int index = i;
                     if (_cells[i].transform.localPosition.x == _state.CellsXPositions[i].StartCellX)
                     {
                         MoveCell(_cells[i], () =>
                         {
+                            _state.CellsXPositions[index].CurrentCellX = _cells[index].localPosition.x;
                             movedCellsCount++;
                             if (movedCellsCount == _cells.Length)
                             {
+                                OnStateUpdate?.Invoke(_state);
                                 MakeFinalLockAnimation(() =>
                                 {
                                     OnStageCompleted?.Invoke();
@@ -309,7 +312,7 @@ namespace DorvaFen.mmg_breakinglock2.Scripts
             {
                 MoveCell(_cells[_state.CurrentTurn], () =>
                 {
-                    _state.CellsXPositions[_state.CurrentTurn].CurrentCellX = _cells[_state.CurrentTurn].position.x;
+                    _state.CellsXPositions[_state.CurrentTurn].CurrentCellX = _cells[_state.CurrentTurn].localPosition.x;
                     onComplete?.Invoke();
                 });
             });
@@ -378,7 +381,7 @@ namespace DorvaFen.mmg_breakinglock2.Scripts
         {
             for (int i = 0; i < _cells.Length; i++)
             {
-                // CurrentCellX is written back as local X, though turn completion records world X.
+                // CurrentCellX is written back as local X, as turn completion records it.
                 _cells[i].localPosition = new Vector3(_state.CellsXPositions[i].CurrentCellX, _cells[i].localPosition.y);
             }
         }
