@@ -126,6 +126,7 @@ namespace DorvaFen.mmg_curiosities.Scripts
             // Waits for the 1 second snap tweens, then reports completion only if the layout now
             // checks as solved.
             StageComplete();
+            SetState();
 
             yield return new WaitForSeconds(1.5f);
 
