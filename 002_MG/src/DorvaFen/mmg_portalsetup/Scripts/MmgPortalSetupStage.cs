@@ -274,6 +274,8 @@ namespace DorvaFen.mmg_portalsetup.Scripts
                         _lensSequence[i - 1].GetLens.SetReflectedRayState(false);
                     }
 
+                    bool isLastLens = i == _lensSequence.Length - 1;
+
                     if (lightGroupCurrentAngle.GetFlowerLit != null)
                     {
                         // Input is locked during the flower fade and released when it ends;
@@ -284,13 +286,15 @@ namespace DorvaFen.mmg_portalsetup.Scripts
                             .OnComplete(() =>
                             {
                                 LockController.Instance.UnLock(this);
-                                OnStageCompleted?.Invoke();
+                                if (isLastLens)
+                                {
+                                    OnStageCompleted?.Invoke();
+                                }
                             });
                     }
-                    else
+                    else if (isLastLens)
                     {
-                        // Completion is raised for every lit lens without a flower, so it can fire
-                        // more than once per check.
+                        // Completion is raised once, when the last lens in the chain is lit.
                         OnStageCompleted?.Invoke();
                     }
                 }
