@@ -96,7 +96,10 @@ namespace DorvaFen.mmg_sunrays.Scripts
                 var inactiveRotations = _lensRotations.FindAll(x => x.Angle != angle);
                 foreach (var inactiveRotation in inactiveRotations)
                 {
-                    inactiveRotation._coreRay.SetActive(false);
+                    if (inactiveRotation._coreRay != null)
+                    {
+                        inactiveRotation._coreRay.SetActive(false);
+                    }
                     inactiveRotation._reflectedRay.SetActive(false);
                 }
             }
