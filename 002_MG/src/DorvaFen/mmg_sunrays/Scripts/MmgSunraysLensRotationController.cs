@@ -67,9 +67,8 @@ namespace DorvaFen.mmg_sunrays.Scripts
             for (int i = 0; i < _turnSequences.Count; i++)
             {
                 _turnSequences[i].FlowerDim.gameObject.SetActive(i >= currentTurn);
-                // The first flower is never made lit here, though CheckTurnAtStart lights earlier
-                // flowers.
-                _turnSequences[i].FlowerLit.gameObject.SetActive(i != 0 && i < currentTurn);
+                // Earlier flowers stay lit here, matching what CheckTurnAtStart lit.
+                _turnSequences[i].FlowerLit.gameObject.SetActive(i < currentTurn);
             }
 
             foreach (var lens in _lenses)
