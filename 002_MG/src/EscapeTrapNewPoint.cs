@@ -34,7 +34,12 @@ public class EscapeTrapNewPoint : MonoBehaviour, IPointerDownHandler
         {
             return;
         }
-        _setCursor.transform.DOMove(transform.position, 0.5f).OnComplete(MoveEndAction);
+        // Taps are ignored while the cursor is still moving to a point.
+        if (DOTween.IsTweening(_setCursor))
+        {
+            return;
+        }
+        _setCursor.transform.DOMove(transform.position, 0.5f).SetId(_setCursor).OnComplete(MoveEndAction);
     }
 
     private void MoveEndAction()

@@ -128,6 +128,11 @@ namespace DG.Tweening
             targetOrId == null ? 0 : TweenManager.KillWhere(t => Equals(t.target, targetOrId) || Equals(t.id, targetOrId), complete);
 
         public static int KillAll(bool complete = false) => TweenManager.KillWhere(t => true, complete);
+
+        /// <summary>Whether a root tween whose target or id is targetOrId is active (and playing, when asked).</summary>
+        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false) =>
+            targetOrId != null && TweenManager.roots.Exists(t => t.active && (!alsoCheckIfIsPlaying || t.playing) &&
+                (Equals(t.target, targetOrId) || Equals(t.id, targetOrId)));
     }
 
     public static class DOVirtual
