@@ -83,6 +83,7 @@ public class Executor : MonoBehaviour, GameSystems.IGameSystem
     public void Unload()
     {
         StopAllCoroutines();
+        _executionsInProgress = 0;
         IsLoaded = false;
     }
 
