@@ -236,9 +236,9 @@ public class FirstStageFightController : AMgStageController<FirstStageFightContr
 
         _movementVector = Vector3.ClampMagnitude(_movementVector, 180);
 
-        // Stepping by 0.1 in float rarely hits exactly 0, so the loop can flip around zero. Only
-        // the final assignment guarantees a clean zero.
-        while (Vector3.Distance(_movementVector, Vector3.zero) > 0)
+        // Stepping by 0.1 in float rarely hits exactly 0, so the loop stops within one step of
+        // zero. Only the final assignment guarantees a clean zero.
+        while (Vector3.Distance(_movementVector, Vector3.zero) > 0.1f)
         {
             _movementVector.x = _movementVector.x > 0 ? (_movementVector.x - 0.1f) : (_movementVector.x + 0.1f);
             yield return new WaitForSeconds(0.1f);
