@@ -30,6 +30,7 @@ public class FlashbackController : MonoBehaviour, IPointerClickHandler
     private RawImage _videoOutputImage;
     private DG.Tweening.Tween[] _tweens;
     private static FlashbackController _currentFlashback;
+    private string _baseSaveKey;
 
     public static void SkipCurrentFlashback()
     {
@@ -41,9 +42,10 @@ public class FlashbackController : MonoBehaviour, IPointerClickHandler
 
     private void OnEnable()
     {
-        // Appends to the serialized value, so every OnEnable grows the key; the object name plus
-        // scene name keep keys on one scene apart.
-        _saveKey += gameObject.name + SceneTransition.Instance.CurrentSceneName;
+        // Builds on the original serialized value, so the key stays the same on every OnEnable; the
+        // object name plus scene name keep keys on one scene apart.
+        if (_baseSaveKey == null) _baseSaveKey = _saveKey;
+        _saveKey = _baseSaveKey + gameObject.name + SceneTransition.Instance.CurrentSceneName;
         if (SaverAdapter.HasKey(_saveKey))
         {
             _back.SetActive(false);
