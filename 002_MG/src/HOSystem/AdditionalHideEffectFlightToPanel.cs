@@ -118,6 +118,10 @@ namespace HOSystem
                     }
                 });
             }
+            else
+            {
+                ProgramAnimationsManager.StartTimer(ANIM_TIME, () => fullyEndFunction?.Invoke());
+            }
         }
 
         /// <summary>
