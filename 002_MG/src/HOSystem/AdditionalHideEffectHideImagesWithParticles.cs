@@ -97,6 +97,10 @@ namespace HOSystem
                     }
                 });
             }
+            else
+            {
+                ProgramAnimationsManager.StartTimer(HIDE_TIME, fullyEndFunction);
+            }
         }
 
         /// <summary>
