@@ -267,8 +267,8 @@ namespace HOSystem
                 {
                     currentRowNumber--;
                 }
-                // Rows are clamped the same way; after a row change the column is not re-clamped,
-                // so a shorter row must still hold currentColumnNumber.
+                // Rows are clamped the same way; after a row change the column is re-clamped
+                // to the length of the new row.
                 if (currentRowNumber >= Pages.Count)
                 {
                     currentRowNumber = Pages.Count - 1;
@@ -276,6 +276,10 @@ namespace HOSystem
                 else if (currentRowNumber < 0)
                 {
                     currentRowNumber = 0;
+                }
+                if (currentColumnNumber >= Pages[currentRowNumber].Count)
+                {
+                    currentColumnNumber = Pages[currentRowNumber].Count - 1;
                 }
 
                 if (_startRowNumber != currentRowNumber)
