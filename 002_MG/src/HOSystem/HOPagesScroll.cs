@@ -66,10 +66,9 @@ namespace HOSystem
                 List<Transform> ts = new List<Transform>();
                 foreach (var item in Pages[i].PageGameObjects)
                 {
-                    // Unlike the other page types, inactive children are left out here; Init's
-                    // UpdatePage runs afterwards, so whatever is inactive at this point is not
-                    // collected.
-                    Transform[] tss = item.transform.GetComponentsInChildren<Transform>();
+                    // Inactive children are collected too; Init's UpdatePage runs afterwards,
+                    // so whatever is inactive at this point is still registered for its page.
+                    Transform[] tss = item.transform.GetComponentsInChildren<Transform>(true);
                     ts.AddRange(tss);
                 }
                 GameObjectsOnPages.Add(Pages[i], ts);
