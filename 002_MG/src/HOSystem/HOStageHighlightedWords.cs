@@ -573,6 +573,11 @@ namespace HOSystem
                 {
                     entry.Interrupt -= OnInterrupt;
                     Log.Warning(Log.LogType.Developer, "Animation was interrupted!", _spineObject);
+                    if (_waitLipsincCompleteCoroutine != null)
+                    {
+                        _hOController.StopCoroutine(_waitLipsincCompleteCoroutine);
+                        _waitLipsincCompleteCoroutine = null;
+                    }
                     StopVoiceWithLipsync();
                 }
 
