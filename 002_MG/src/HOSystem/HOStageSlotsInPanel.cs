@@ -967,12 +967,12 @@ namespace HOSystem
             }
             else if (_substage1Type == Substage1Type.IdenticalItems)
             {
-                // The first drop zone the item overlaps is taken, even if that slot's drop is
-                // already done. Done drop zones have input off, but the overlap test here does not
-                // check that.
+                // The first drop zone the item overlaps is taken, skipping any slot whose drop is
+                // already done.
                 for (int i = 0; i < TaskList.Count; i++)
                 {
-                    if (DraggableObjectsController.IsGameObjectsIntersects(draggableObject.gameObject, TaskList[i].DropZoneForItemInSceneGameObjects))
+                    if (!IsEventDone(TaskList[i].DropZoneForItemInSceneGameObjects.name)
+                        && DraggableObjectsController.IsGameObjectsIntersects(draggableObject.gameObject, TaskList[i].DropZoneForItemInSceneGameObjects))
                     {
                         HOManager.SetVisibleGameObject(draggableObject.gameObject, false);
                         HOManager.SetInputGameObject(draggableObject.gameObject, false);
