@@ -626,9 +626,9 @@ namespace HOSystem
                 variants.AddRange(this.PageComponent.GetHintPositionsForObjects(possibleHints));
             }
 
-            // Takes the first variant as it is rather than picking one at random. This assumes at
-            // least one variant exists.
-            if (_isWithoutRandomHint)
+            // Takes the first variant as it is rather than picking one at random, when at least
+            // one variant exists.
+            if (_isWithoutRandomHint && variants.Count > 0)
             {
                 var hintList = new List<GameObject>();
                 foreach (GameObject obj in variants[0])
