@@ -288,6 +288,9 @@ namespace HOSystem.HoRitual {
             // Health only drops after the damage animation finishes, so fast misses each wait
             // their turn before their heart is removed.
             Executor.Execute(_receiveDamageActionList, _hOController.gameObject, () => {
+                if (_currentHealth <= 0) {
+                    return;
+                }
                 _currentHealth--;
                 // Saving right away keeps lost hearts even if the game closes before the HO ends.
                 SaverAdapter.SetInt(MissClicksStateKey, _playerMaxHealth - _currentHealth);
