@@ -47,17 +47,18 @@ namespace HOSystem.HoRitual {
             // Progress is rebuilt from saved events; leftover found parts stay in _foundSubtasks
             // for the current task.
             _currentTask = 0;
+            int taskIndex = -1;
             foreach (HOTask task in TaskList) {
+                bool isCurrent = ++taskIndex == _currentTask;
                 foreach (GameObject taskObj in task.ListTaskGameObjects) {
                     HOManager.SetVisibleGameObjectByName(taskObj.name, true);
-                    if (IsEventDone(taskObj.name)) {
+                    if (isCurrent && IsEventDone(taskObj.name)) {
                         _foundSubtasks++;
                     }
                 }
 
-                // Tasks count as done in list order; a task after an unfinished one still adds to
-                // the count if found.
-                if (task.ListTaskGameObjects.Count == _foundSubtasks) {
+                // Tasks count as done in list order; tasks after an unfinished one are not counted.
+                if (isCurrent && task.ListTaskGameObjects.Count == _foundSubtasks) {
                     _currentTask++;
                     _foundSubtasks = 0;
                 }
