@@ -137,7 +137,7 @@ namespace HOSystem
                     countGameObjects.transform.SetParent(rootGameObjects.transform);
 
                     // A count of 1 needs no "x1" label, so the counter starts hidden.
-                    if (count > 1)
+                    if (count > 1 && _isTaskCountIndicatorsVisibleInPanel)
                     {
                         countGameObjects.SetActive(true);
                         countGameObjects.GetComponent<TextMeshProUGUI>().text = "x" + count.ToString();
@@ -343,7 +343,10 @@ namespace HOSystem
             {
                 // Fraction found so far: e.g. StartCount 4, Count 1 gives 0.75. A StartCount of 0
                 // divides by zero.
-                taskItemPanelObject.FillImage.fillAmount = 1 - (float)taskItemPanelObject.Count/(float)taskItemPanelObject.StartCount;
+                if (taskItemPanelObject.FillImage != null)
+                {
+                    taskItemPanelObject.FillImage.fillAmount = 1 - (float)taskItemPanelObject.Count/(float)taskItemPanelObject.StartCount;
+                }
                 
                 if (taskItemPanelObject.Count == 0 && taskItemPanelObject.IsRemoveFromPanelAfterFullFill)
                 {
