@@ -606,9 +606,12 @@ namespace HOSystem
                 {
                     // The bar shows the found fraction. Example: with StartCount 4 and Count 1,
                     // fillAmount is 0.75.
-                    itemPanelObject.FillImage.fillAmount = 1f -
-                                                           (float)itemPanelObject.Count /
-                                                           (float)itemPanelObject.StartCount;
+                    if (itemPanelObject.FillImage != null)
+                    {
+                        itemPanelObject.FillImage.fillAmount = 1f -
+                                                               (float)itemPanelObject.Count /
+                                                               (float)itemPanelObject.StartCount;
+                    }
 
                     if (itemPanelObject.Count == 0 && itemPanelObject.IsRemoveFromPanelAfterFullFill)
                     {
