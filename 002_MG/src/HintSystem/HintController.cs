@@ -207,6 +207,11 @@ namespace HintSystem
             }
 
             _isHintSettingOn = Settings.Instance.BoolGamemodeOptions[BOOLOPTIONS.HINT];
+            if (PlayerInfo.CurrentLevelMode == PlayerInfo.LevelMode.expedition)
+            {
+                return;
+            }
+
             _mode.SetMode(_isHintSettingOn ? Mode.Standard : Mode.Hardcore);
             if (!_isHintSettingOn)
             {
