@@ -79,6 +79,7 @@ namespace HintSystem
                     availableLocationsActionKeys.Add(order.Length);
                     continue;
                 }
+                int keysBefore = availableLocationsActionKeys.Count;
                 for (int i = 0; i < order.Length; i++)
                 {
                     //if there is one of a kind in the current location, add index of this kind
@@ -103,6 +104,9 @@ namespace HintSystem
                         break;
                     }
                 }
+                // A location with no qualifying event still gets a key to keep keys aligned.
+                if (availableLocationsActionKeys.Count == keysBefore)
+                    availableLocationsActionKeys.Add(order.Length);
             }
             //if there is no more actions, add a pseudo hint to the list to show player that insted of some event in this location, he should go and finish some event in the other location
             if (availableLocationsActionKeys.Count > 0)
