@@ -37,14 +37,14 @@ namespace Interacitve.Breackingng
         {
             get
             {
-                // The angle is cut to an int. An angle that is not whole, such as 89.9, reads as
-                // 89 and so never matches _rightAngle.
-                return (int)_root.localEulerAngles.z;
+                // The angle is rounded to the nearest int and kept in 0..359, so an angle such as
+                // 89.9 reads as 90.
+                return Mathf.RoundToInt(_root.localEulerAngles.z) % 360;
             }
             set
             {
                 _root.localEulerAngles = new Vector3(0, 0, value);
-                if ((int)_root.localEulerAngles.z == _rightAngle)
+                if (Mathf.RoundToInt(_root.localEulerAngles.z) % 360 == _rightAngle)
                     _isInRightPosition = true;
                 else
                     _isInRightPosition = false;
