@@ -51,7 +51,7 @@ namespace Interacitve.Breackingng
         {
             for (int i = 0; i < _elements.Count; i++)
             {
-                if (_elements[i].IsInRightPosition)
+                if (!_elements[i].IsInRightPosition)
                 {
                     var list = new List<GameObject>
                     {
@@ -136,8 +136,11 @@ namespace Interacitve.Breackingng
                         _elements[i].SetInput(false);
                     }
                 }
-                // Turns the stick back to the saved angle.
-                Animate(_state.CurrentStickIndex);
+                _rightInARow = 0;
+                while (_rightInARow < _elements.Count && _elements[_rightInARow].IsInRightPosition)
+                    _rightInARow++;
+                // Turns the stick to the angle for the loaded leading run.
+                Animate(_rightInARow);
             }
             else
             {
