@@ -156,8 +156,8 @@ namespace Interactive.Scales
             {
                 Init();
             }
-            // Uses the totals from the previous UpdateScalesTotalValues call; on the first load
-            // these are still zero, so this returns false.
+            // Totals are computed from the loaded state before judging the win.
+            UpdateScalesTotalValues();
             bool isWin = CheckWin();
 
             for (int i = 0; i < _weights.Length; i++)
