@@ -23,9 +23,12 @@ public class InteractiveFindClues : InteractiveWithState<InteractiveFindClues.St
     {
         List<GameObject> hintObjects = new List<GameObject>();
 
-        // Points at the first unfound clue; when all are found IndexOf gives -1 and the index
-        // throws.
-        hintObjects.Add(_objectsToClick[Array.IndexOf(_state.ObjectsState, 0)]);
+        // Points at the first unfound clue; when all are found no hint object is returned.
+        int firstUnfound = Array.IndexOf(_state.ObjectsState, 0);
+        if (firstUnfound != -1)
+        {
+            hintObjects.Add(_objectsToClick[firstUnfound]);
+        }
 
         return hintObjects;
     }
@@ -76,8 +79,12 @@ public class InteractiveFindClues : InteractiveWithState<InteractiveFindClues.St
 
         if (index != -1)
         {
-            // Clicking an already found clue again decrements the counter again, since there is no
-            // check on its stored state.
+            // Clicking an already found clue again does nothing.
+            if (_state.ObjectsState[index] == 1)
+            {
+                return;
+            }
+
             _state.ObjectsState[index] = 1;
             _objectsLeft--;
             UpdateObjectsToFindAmount();
