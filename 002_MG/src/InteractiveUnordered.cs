@@ -27,12 +27,13 @@ public class InteractiveUnordered : InteractiveManager
         if (_objectsToClick.Contains(number))
         {
             _clickedObject = number;
-            Executor.Execute(ObtainClickedObjectActionList(), gameObject);
             // Clicked objects are removed from the serialized list itself, so a second click on
             // the same object counts as a wrong click.
             _objectsToClick.Remove(number);
             if (HasWonInteractive())
                 Executor.Execute(GenerateWonActionList(), gameObject);
+            else
+                Executor.Execute(ObtainClickedObjectActionList(), gameObject);
         }
         else
         {
