@@ -177,8 +177,8 @@ public class InteractiveClicks : InteractiveWithState<InteractiveClicks.State>
 	}
 
 	/// <summary>
-	/// The lock taken here is released only inside ResetInteractive, so it stays held when reset is
-	/// off or no wrong steps are set.
+	/// The lock taken here is released by ResetInteractive when reset is on, otherwise directly once
+	/// the wrong steps finish or when no wrong steps are set.
 	/// </summary>
 	public void OnFakeClick(int id)
 	{
@@ -195,6 +195,10 @@ public class InteractiveClicks : InteractiveWithState<InteractiveClicks.State>
 				{
 					ResetInteractive();
 				}
+				else
+				{
+					LockController.Instance.UnLock(this);
+				}
 			});
 			return;
 		}
@@ -207,8 +211,15 @@ public class InteractiveClicks : InteractiveWithState<InteractiveClicks.State>
 				{
 					ResetInteractive();
 				}
+				else
+				{
+					LockController.Instance.UnLock(this);
+				}
 			});
+			return;
 		}
+
+		LockController.Instance.UnLock(this);
 	}
 
 	/// <summary>
@@ -267,8 +278,10 @@ public class InteractiveClicks : InteractiveWithState<InteractiveClicks.State>
 						OnClickEnd(id, false);
 					}
 				});
+				return;
 			}
 
+			OnClickEnd(id, false);
 			return;
 		}
 
@@ -318,7 +331,10 @@ public class InteractiveClicks : InteractiveWithState<InteractiveClicks.State>
 							OnClickEnd(id, false);
 						}
 					});
+					return;
 				}
+
+				OnClickEnd(id, false);
 			}
 		}
 		else
@@ -362,6 +378,14 @@ public class InteractiveClicks : InteractiveWithState<InteractiveClicks.State>
 	/// </summary>
 	private void ResetInteractive()
 	{
+		if (_isDisableCorrectClicks)
+		{
+			for (int i = 0; i < _objectsToClick.Length; i++)
+			{
+				_objectsToClick[i].Handler.GetComponent<Image>().raycastTarget = true;
+			}
+		}
+
 		if ((_stepsOnReset != null) && (_stepsOnReset.Count != 0))
 		{
 			Executor.Execute(_stepsOnReset, gameObject, () =>
