@@ -249,8 +249,7 @@ namespace InteractivesLibrary.InteractiveDialogueDragDrop.Scripts
                 return;
             }
             
-            // World position is saved here while loading writes it back as localPosition, so the
-            // two agree only when the parent has no offset.
+            // A placed card keeps its slot's world position; loading puts it back as such.
             item.ItemInfo.CurrentPosition.XPos = slot.transform.position.x;
             item.ItemInfo.CurrentPosition.YPos = slot.transform.position.y;
             item.SetCorrectState(true);
@@ -285,7 +284,14 @@ namespace InteractivesLibrary.InteractiveDialogueDragDrop.Scripts
             }
             
             _state.CurrentTurn++;
-            SaveState();
+            if (CheckWin())
+            {
+                SaveState();
+            }
+            else
+            {
+                SaveItemPositions();
+            }
             // The lock is released at the end of PlayCharacterLines.
             LockController.Instance.Lock(this);
             
@@ -397,7 +403,15 @@ namespace InteractivesLibrary.InteractiveDialogueDragDrop.Scripts
             {
                 var item = currentTurn.Items[i];
                 item.ItemInfo = _state.ItemInfos[i];
-                item.transform.localPosition = new Vector3(item.ItemInfo.CurrentPosition.XPos, item.ItemInfo.CurrentPosition.YPos);
+                var position = new Vector3(item.ItemInfo.CurrentPosition.XPos, item.ItemInfo.CurrentPosition.YPos);
+                if (item.ItemInfo.IsCorrect)
+                {
+                    item.transform.position = position;
+                }
+                else
+                {
+                    item.transform.localPosition = position;
+                }
             }
         }
 
