@@ -297,7 +297,7 @@ namespace InteractivesLibrary.InteractiveDialogueDragDrop.Scripts
                 });
                 return;
             }
-            // World position is saved here while loading applies it as localPosition.
+            // A placed item keeps its slot's world position; loading puts it back as such.
             item.ItemInfo.CurrentPosition.XPos = slot.transform.position.x;
             item.ItemInfo.CurrentPosition.YPos = slot.transform.position.y;
             item.SetCorrectState(true);
@@ -331,7 +331,10 @@ namespace InteractivesLibrary.InteractiveDialogueDragDrop.Scripts
             // mid-transition starts in the next turn.
             _state.CurrentTurn++;
 
-            SaveState();
+            if (CheckWin())
+                SaveState();
+            else
+                SaveItemPositions();
 
             LockController.Instance.Lock(this);
 
@@ -414,7 +417,11 @@ namespace InteractivesLibrary.InteractiveDialogueDragDrop.Scripts
 
                 item.ItemInfo = _state.ItemInfos[i];
 
-                item.transform.localPosition = new Vector3(item.ItemInfo.CurrentPosition.XPos, item.ItemInfo.CurrentPosition.YPos);
+                var position = new Vector3(item.ItemInfo.CurrentPosition.XPos, item.ItemInfo.CurrentPosition.YPos);
+                if (item.ItemInfo.IsCorrect)
+                    item.transform.position = position;
+                else
+                    item.transform.localPosition = position;
             }
         }
     }
