@@ -128,10 +128,10 @@ public class InterfaceController : MonoBehaviour, IGameSystem
 
     public void Initialize()
     {
-        // A second instance destroys the existing one instead of itself, and stays uninitialized.
+        // A second instance destroys itself and stays uninitialized, keeping the existing one.
         if (Instance != null)
         {
-            Instance.StopAndDestroy();
+            Destroy(gameObject);
             return;
         }
 
@@ -205,7 +205,7 @@ public class InterfaceController : MonoBehaviour, IGameSystem
     private void Awake()
     {
         Initialize();
-        Load();
+        if (IsInitialized) Load();
     }
     
 #endregion
@@ -580,7 +580,7 @@ public class InterfaceController : MonoBehaviour, IGameSystem
                     Debug.LogWarning(result);
                 }
 
-                _requests.RemoveAt(0);
+                _requests.Remove(_currentRequest);
             }
             yield return null;
         }
