@@ -490,7 +490,7 @@ public class InvZoneController : ZoneControllerBase
         ActionList eventAL;
         // AUTOGET targets of running events are added as running too, so they are not executed
         // twice.
-        foreach(var i in _actionsInExecution)
+        foreach(var i in new List<GameObject>(_actionsInExecution))
         {
             eventAL = i.GetComponent<ActionList>();
             if (eventAL != null)
