@@ -87,14 +87,16 @@ public class InvZonesInstancesController : AreaController, GameSystems.IGameSyst
             return;
         }
         
-        // The last zone is created outside the loop so that only its callback signals completion;
-        // zones finish asynchronously, so others may still be loading at that point.
+        // The last zone is created outside the loop; zones finish asynchronously, so completion
+        // is signalled only after every zone's callback has run.
+        int remaining = invZoneEvents.Count;
+        Action onZoneLoaded = () => { if (--remaining == 0) onComplete?.Invoke(); };
         for (int i = 0; i < invZoneEvents.Count - 1; i++)
         {
-            CreateNewInvZone(invZoneEvents[i], invZoneEvents[i].gameObject.name);
+            CreateNewInvZone(invZoneEvents[i], invZoneEvents[i].gameObject.name, onZoneLoaded);
         }
         
-        CreateNewInvZone(invZoneEvents[invZoneEvents.Count - 1], invZoneEvents[invZoneEvents.Count - 1].gameObject.name, () => onComplete?.Invoke());
+        CreateNewInvZone(invZoneEvents[invZoneEvents.Count - 1], invZoneEvents[invZoneEvents.Count - 1].gameObject.name, onZoneLoaded);
     }
 
     public void CreateNewInvZone(ComplexIconController iconController, string name, Action onComplete = null)
