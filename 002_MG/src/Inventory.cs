@@ -625,14 +625,20 @@ public class Inventory : MonoBehaviour, IGameSystem
         // AddAndScaleItem appends the replacer to the end of the list. The replacer is written
         // into the old index and the duplicate last entry is removed, which keeps the order
         // intact.
+        int countBeforeAdd = _inventoryList.Count;
         replacer = AddAndScaleItem(invObjectReplacer, false, false, false);
         // The old slot is destroyed, but its save bit is cleared only after the replacer has been
         // added.
         Destroy(objToDestroy);
-        replacer.transform.parent.SetSiblingIndex(newSiblingIndex == -1 ? indexToReplace : newSiblingIndex);
+        if (_inventoryList.Count > countBeforeAdd)
+        {
+            replacer.transform.parent.SetSiblingIndex(newSiblingIndex == -1 ? indexToReplace : newSiblingIndex);
 
-        _inventoryList[indexToReplace] = replacer;
-        _inventoryList.RemoveAt(_inventoryList.Count - 1);
+            _inventoryList[indexToReplace] = replacer;
+            _inventoryList.RemoveAt(_inventoryList.Count - 1);
+        }
+        else
+            _inventoryList.RemoveAt(indexToReplace);
         SaveInvDeletion(invObjectToReplace.name, _currentInventoryName);
         CheckButtonsActivity();
     }
