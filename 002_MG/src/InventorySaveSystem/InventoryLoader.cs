@@ -20,16 +20,17 @@ namespace InventorySaveSystem
         private void Awake()
         {
             Initialize();
-            Load();
+            if (IsInitialized)
+                Load();
         }
 
         public void Initialize()
         {
-            // If an instance already exists, that existing one is destroyed and this one does not
-            // register itself.
+            // If an instance already exists, this duplicate is destroyed and does not register
+            // itself.
             if (Instance != null)
             {
-                Instance.StopAndDestroy();
+                Destroy(gameObject);
                 return;
             }
 
