@@ -92,6 +92,7 @@ public class KnotMovement : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
     public void ResetPathsAndSegments()
     {
         _setPosition = _initialPosition;
+        pathsPassed = 0;
         // Colliders are off during the return so passing over segments or off the path does not
         // register.
         _knotCollider.enabled = false;
