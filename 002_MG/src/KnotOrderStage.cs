@@ -133,12 +133,15 @@ public class KnotOrderStage : EscapeTrapStage
     }
 
     /// <summary>
-    /// Snaps each saved knot to its saved point without animation; a -1 index throws.
+    /// Snaps each saved knot to its saved point without animation; a -1 index is skipped.
     /// </summary>
     public override void LoadStage(Dictionary<int, int> setStageState)
     {
         foreach (var state in setStageState)
         {
+            if (state.Value < 0)
+                continue;
+
             var knot = _knotElements[state.Key];
             var dropPoint = _dropPoints[state.Value];
 
