@@ -65,7 +65,11 @@ public class KnotPermutationStage : EscapeTrapStage
         foreach (var item in setStageState)
         {
             // Keys index _stageKnots and values index _stagePaths, matching what CheckComplete
-            // saves; a -1 value would throw here.
+            // saves; a -1 value has no listed point and is skipped.
+            if (item.Value < 0)
+            {
+                continue;
+            }
             _stageKnots[item.Key].SetPath(_stagePaths[item.Value], false);
         }
     }
