@@ -161,7 +161,7 @@ public class LensController : MonoBehaviour, IGameSystem, IPointerDownHandler
         {
             // The prefab is put first among the lens root children so it renders behind the lens.
             _back = Instantiate(prefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
-            _back.transform.SetParent(_lensRoot);
+            _back.transform.SetParent(_lensRoot, false);
             _back.transform.localPosition = new Vector3(0f, 0f, 0f);
             _back.transform.SetAsFirstSibling();
             ShowLens(() =>
