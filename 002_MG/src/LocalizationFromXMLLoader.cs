@@ -41,7 +41,7 @@ public class LocalizationFromXMLLoader
                 {
                     // Expected layout: each root child is a table element with a "name" attribute,
                     // holding key elements that each have "id" and "text" children.
-                    foreach (XmlElement stringTableNode in root)
+                    foreach (XmlElement stringTableNode in root.SelectNodes("*"))
                     {
                         string tableName = stringTableNode.GetAttribute("name");
 
@@ -57,7 +57,7 @@ public class LocalizationFromXMLLoader
 
                         if (stringTable != null)
                         {
-                            foreach (XmlElement keyNode in stringTableNode)
+                            foreach (XmlElement keyNode in stringTableNode.SelectNodes("*"))
                             {
                                 // A key element without "id" or "text" throws here, and the catch
                                 // below ends processing of the whole file at that point.
