@@ -338,15 +338,14 @@ public class LocationController : AreaController, IDebuggable
                     {
                         objectsWithDependencies.Add(onEnableEvent);
                         int size = 0;
-                        // The loop runs while steps are logic steps, but it only indexes by size,
-                        // which grows only on a matching "use_" step in this area. It has no bound
-                        // of its own and relies on a non-logic step coming later.
-                        for (int i = 0; onEnableEvent.ActionSteps[i].IsLogicStep(); ++i)
+                        // The loop runs while steps are logic steps, up to the last step, and size
+                        // grows only on a matching "use_" step in this area.
+                        for (int i = 0; i < onEnableEvent.ActionSteps.Count() && onEnableEvent.ActionSteps[i].IsLogicStep(); ++i)
                         {
-                            if (onEnableEvent.ActionSteps[size].String2 == _areaName &&
-                                onEnableEvent.ActionSteps[size].String1.StartsWith("use_"))
+                            if (onEnableEvent.ActionSteps[i].String2 == _areaName &&
+                                onEnableEvent.ActionSteps[i].String1.StartsWith("use_"))
                             {
-                                dependencies.Add(onEnableEvent.ActionSteps[size].String1);
+                                dependencies.Add(onEnableEvent.ActionSteps[i].String1);
                                 ++size;
                             }
                         }
