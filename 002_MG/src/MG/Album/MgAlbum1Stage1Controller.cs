@@ -111,6 +111,10 @@ namespace MG.Album
         private void OnHandlerClick(PointerEventsHandler handler)
         {
             MgAlbum1Stage1Item item = handler as MgAlbum1Stage1Item;
+            if (!item.IsClickable)
+            {
+                return;
+            }
             
             ProcessBubbleClick(item);
             
@@ -132,8 +136,8 @@ namespace MG.Album
             item.SetClicked(true);
             _state.Steps[clickedIndex] = 1;
             OnStateUpdate?.Invoke(_state);
-            // The count rises on every call, so callers must only pass untapped items; the raycast
-            // switch in SetClicked stops repeat taps.
+            // The count rises on every call, so callers must only pass untapped items; the IsClickable
+            // checks in the callers stop repeat taps.
             _clickedCount++;
         }
 
