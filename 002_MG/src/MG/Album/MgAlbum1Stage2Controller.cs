@@ -314,9 +314,13 @@ namespace MG.Album
             // Must run before CheckWin so the panel highlighter moves even on the final step.
             SelectNextTask();
 
-            CheckWin(currentStepTileCol, currentStepTileRow);
-            // Runs after CheckWin, so a dead end after completion may still fire the failure
-            // event.
+            if (CheckWin(currentStepTileCol, currentStepTileRow))
+            {
+                HideTileHighlights();
+
+                return;
+            }
+            // Runs after CheckWin and only while the route is incomplete.
             HighlightNearTiles(currentStepTileCol, currentStepTileRow);
         }
 
