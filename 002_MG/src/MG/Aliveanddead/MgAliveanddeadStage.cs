@@ -356,7 +356,7 @@ namespace MG.Aliveanddead
                 {
                     // C# % keeps the sign of the dividend, so a negative result is lifted by one
                     // count below.
-                    _tilesStartIndexOffsets[i][j] += (_layers[i].Tiles[_state.Layers[i][j]].CenterWinAngle - _state.CenterAngle) / _angleStep % _tileInOneLayerCount;
+                    _tilesStartIndexOffsets[i][j] = (_tilesStartIndexOffsets[i][j] + (_layers[i].Tiles[_state.Layers[i][j]].CenterWinAngle - _state.CenterAngle) / _angleStep % _tileInOneLayerCount) % _tileInOneLayerCount;
                     
                     if (_tilesStartIndexOffsets[i][j] < 0)
                     {
