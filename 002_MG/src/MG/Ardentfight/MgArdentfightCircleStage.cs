@@ -91,7 +91,10 @@ namespace MG.Ardentfight
             if (isGood)
             {
                 // Each good arrival fills the scale at the current index before incrementing it.
-                _scales[_currentState].DOFade(1, .4f);
+                if (_currentState < _scales.Length)
+                {
+                    _scales[_currentState].DOFade(1, .4f);
+                }
                 _currentState++;
             }
             
@@ -100,16 +103,16 @@ namespace MG.Ardentfight
 
         /// <summary>
         /// Chooses a good prefab about _goodCirclesPercent percent of the time. The int Range
-        /// excludes its upper bound, so the last prefab of each group is never picked.
+        /// excludes its upper bound, so each group's end index is passed as that bound.
         /// </summary>
         private int CustomRandom()
         {
             if (UnityEngine.Random.Range(0, 100) > _goodCirclesPercent)
             {
-                return UnityEngine.Random.Range(_goodCirclesCount, _setCircles.Length-1);
+                return UnityEngine.Random.Range(_goodCirclesCount, _setCircles.Length);
             }
 
-            return UnityEngine.Random.Range(0, _goodCirclesCount-1);
+            return UnityEngine.Random.Range(0, _goodCirclesCount);
         }
     }
 }
