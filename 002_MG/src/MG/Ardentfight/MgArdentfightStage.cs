@@ -158,6 +158,10 @@ namespace MG.Ardentfight
                     Executor.Execute(_onBadCircleClick[randomBattleEvent].actionSteps, gameObject,
                         () => { EnemyHitsUs(circleStage); });
                 }
+                else
+                {
+                    EnemyHitsUs(circleStage);
+                }
             }
         }
         
