@@ -113,6 +113,7 @@ namespace MG.Base.Tasks
 
                     yield return null;
                 }
+                yield return null;
                 currentDialogueIndex++;
             }
         }
