@@ -59,6 +59,7 @@ namespace MG.CCTVRecording
             }
 
             _selectionAdd.color = isSelected ? Color.white : new Color(1, 1, 1, 0);
+            _selectionAdd.gameObject.SetActive(isSelected);
         }
 
         private void SetSelectionVisible(bool isVisible)
