@@ -84,6 +84,7 @@ namespace MG.Chessburglaryplan
             var maxCellIndex = -1;
             var hasEmptyCell = false;
             var hasFilledCell = false;
+            var hasCompletionCell = false;
 
             // Only the first cell of each line is checked. If every first cell is filled, no
             // highlight tween carries the unlock callback, so the unlock happens at the end of the
@@ -142,11 +143,12 @@ namespace MG.Chessburglaryplan
                     }
 
                     // Picks the single cell whose ShowAdd callback unlocks the piece and calls
-                    // onComplete. When none of these conditions match, onComplete never runs.
+                    // onComplete. When none of these conditions match, onComplete runs at the end.
                     if ((j == maxLayerIndex && i + 1== maxCellIndex) && hasFilledCell 
                         || (j + 1== maxLayerIndex && maxCellIndex == 0) && hasFilledCell
                         || (j == maxLayerIndex && i == maxCellIndex && !hasFilledCell))
                     {
+                        hasCompletionCell = true;
                         _move[j][i].ShowAdd(state, () =>
                         {
                             LockController.Instance.UnLock(this);
@@ -160,7 +162,7 @@ namespace MG.Chessburglaryplan
                 }
             }
 
-            if (!hasEmptyCell)
+            if (!hasCompletionCell)
             {
                 LockController.Instance.UnLock(this);
                 onComplete?.Invoke();
@@ -260,8 +262,15 @@ namespace MG.Chessburglaryplan
                             {
                                 _rightMove.IsEmpty = false;
                             }
+                            else
+                            {
+                                OnMove?.Invoke(false);
+                                LockController.Instance.UnLock(this);
+                                onComplete?.Invoke();
+                                return;
+                            }
 
-                            // _onRightMove runs after every move, not only after a correct one.
+                            // _onRightMove runs only after a correct move.
                             // OnMove reports whether the move was correct.
                             Executor.Execute(_onRightMove, onComplete: () =>
                             {
@@ -278,8 +287,8 @@ namespace MG.Chessburglaryplan
         public void Skip(Action onComplete)
         {
             OnSelect?.Invoke(this);
-            // On skip the right-move steps run a second time, after the same steps inside Move.
-            Move(_rightMove.transform, _rightMove, () => Executor.Execute(_onRightMove, onComplete: onComplete));
+            // On skip the right-move steps run once, inside Move.
+            Move(_rightMove.transform, _rightMove, onComplete);
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)
