@@ -20,6 +20,7 @@ namespace MG.Cleansingsnakesandyourself
 
 		#region Fields
 		private MmgCleansingsnakesandyourselfStage _mmgCleansingsnakesandyourselfStage;
+		private bool _isExecutingCompleteSteps;
 		#endregion
 
 		#region Properties
@@ -34,10 +35,16 @@ namespace MG.Cleansingsnakesandyourself
 
         public void OnPointerDown(PointerEventData eventData)
 		{
+			if (_isExecutingCompleteSteps)
+			{
+				return;
+			}
+			_isExecutingCompleteSteps = true;
 			// The stage is told only after the complete steps finish, so the state updates after
 			// the animation.
 			ExecuteCompleteSteps(() =>
 			{
+				_isExecutingCompleteSteps = false;
 				_mmgCleansingsnakesandyourselfStage.SetClickEventDone(this);
 			});
 		}
