@@ -71,7 +71,7 @@ namespace MG.Crest
         {
             return new State()
             {
-                Puzzles = _defaultState.ToArray() //Default state of matrix that denotes which puzzle element should be in each of the places
+                Puzzles = _defaultState.Select(l => new List<int>(l)).ToArray() //Default state of matrix that denotes which puzzle element should be in each of the places
             };
         }
 
