@@ -119,6 +119,14 @@ namespace MG.Criminalsymbols
             _figurines[last].SetVisible(false, () =>
             {
                 _figurines[last].SetWinPositions();
+                for (int i = 0; i < _figurines.Length; i++)
+                {
+                    // Only figurines that count for the win are moved to their win cell below.
+                    if (!_figurines[i].IsImportantForWin)
+                        continue;
+                    _state.FigurineCoordinates[i * 2] = _figurines[i].X;
+                    _state.FigurineCoordinates[i * 2 + 1] = _figurines[i].Y;
+                }
                 OnStateUpdate?.Invoke(this._state);
                 for (int i = 0; i < _figurines.Length; i++)
                 {
