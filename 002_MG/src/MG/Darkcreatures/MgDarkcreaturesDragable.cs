@@ -26,6 +26,7 @@ namespace MG.Darkcreatures
             {
                 StopCoroutine(_dragCoroutine);
                 GetComponent<CanvasGroup>().alpha = 0;
+                Cursor.visible = true;
                 _dragCoroutine = null;
             }
         }
