@@ -109,6 +109,7 @@ namespace MG.Darkcreatures
         {
             // State is published and the win checked only after the fill animation ends, so the
             // bar is full when the stage completes.
+            _scale.DOKill();
             _scale.DOFillAmount(_state.ScaleValue / _destroyCountToWin, 0.3f).OnComplete(() =>
             {
                 OnStateUpdate?.Invoke(_state);
