@@ -163,9 +163,9 @@ namespace MG.Deduction
                     return;
                 }
 
-                // Fades arrows 1..CurrentIndex without a callback; only arrow 0 reports
-                // completion. With all arrows placed, i reaches _arrows.Length, one past the end.
-                for (int i = 1; i <= _state.CurrentIndex; i++)
+                // Fades the placed arrows 1..CurrentIndex-1 without a callback; only arrow 0
+                // reports completion.
+                for (int i = 1; i < _state.CurrentIndex; i++)
                 {
                     _arrows[i].ChangeAlpha(0, true);
                 }
