@@ -394,19 +394,19 @@ namespace MG.Defense
 
         /// <summary>
         /// Returns the nearest cell that is free or already held by this dot, and records the move
-        /// if the cell changed. Cell 0 is the starting candidate, and it is kept when no closer
-        /// cell is found.
+        /// if the cell changed. The dot's current cell is the starting candidate, and it is kept
+        /// when no closer cell is found.
         /// </summary>
         public Vector2 GetClosestCell(Transform dot)
         {
             var pointAboveCells = dot.position;
             var dotIndex = _dots.IndexOf(dot);
 
-            var cellIndex = 0;
-            var closestCell = _cells[0];
+            var cellIndex = _stateController.State[dotIndex];
+            var closestCell = _cells[cellIndex];
             var closestDistance = Vector2.Distance(pointAboveCells, closestCell);
             
-            for (var i = 1; i < _cells.Count; i++)
+            for (var i = 0; i < _cells.Count; i++)
             {
                 var currentDistance = Vector2.Distance(pointAboveCells, _cells[i]);
                 
