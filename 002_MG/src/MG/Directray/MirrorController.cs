@@ -95,6 +95,7 @@ namespace MG.Directray
                 var pointerPos = DragDropHelpMethods.GetPointerPosition();
                 var p0ToPoint = Vector2.Distance(point0.transform.position, pointerPos);
                 var p3ToPoint = Vector2.Distance(point3.transform.position, pointerPos);
+                _p0top3dist = Vector2.Distance(point0.transform.position, point3.transform.position);
 
                 // Pointer beyond the far end of the track snaps to t = 1; beyond the near end
                 // snaps to 0.
