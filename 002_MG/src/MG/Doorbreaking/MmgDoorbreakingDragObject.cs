@@ -127,7 +127,7 @@ namespace MG.Doorbreaking
                 if (Vector2.Distance(_positions[i], transform.localPosition) < MIN_DROP_DISTANCE && !_mgManager.IsRotationObjectOccupied(_connections[i].Id))
                 {
                     StaticInstance<AudioSystem>.Instance.PlayEffectSound(_wireConnectionSound);
-                    SetPositionAndAngle(i);
+                    SetPositionAndAngle(_connections[i].Id);
                     _mgManager.SaveDragPosition(_id, _connections[i].Id);
                     SetSortingLayer(true);
                     
