@@ -273,11 +273,14 @@ namespace MG.Doorbreaking
 
         private void HideConnectionVfx(int index)
         {
-            for (var i = index; i < _connectionVfxObjects.Length; i++)
+            // A broken piece link takes the later links and the finish link with it; a wire slot
+            // hides only its own effect.
+            var last = index < _rotatingObjectsInfo.Length ? _rotatingObjectsInfo.Length : index;
+            for (var i = index; i <= last; i++)
             {
-                if (_connectionVfxObjects[index] != null)
+                if (_connectionVfxObjects[i] != null)
                 {
-                    _connectionVfxObjects[index].SetActive(false);
+                    _connectionVfxObjects[i].SetActive(false);
                 }
             }
         }
