@@ -28,6 +28,7 @@ namespace MG.DragWithWires
         private Vector3[] _positions;
         private Color _currentColor;
         private float _previousCanvasAlpha;
+        private Coroutine _redrawCoroutine;
         private void Start()
         {
             _lineRenderer = GetComponent<LineRenderer>();
@@ -43,6 +44,12 @@ namespace MG.DragWithWires
             Draw();
         }
 
+        private void OnDisable()
+        {
+            // Deactivation stops coroutines, so the redraw loop can be started again later.
+            _redrawCoroutine = null;
+        }
+
         /// <summary>
         /// Multiplies the line color by the canvas alpha every frame so the wire fades with the UI;
         /// an alpha change also starts a redraw.
@@ -55,8 +62,8 @@ namespace MG.DragWithWires
             _lineRenderer.endColor = color;
             if (_previousCanvasAlpha != alpha)
             {
-                // Each call starts another endless redraw coroutine; they all stop only on
-                // UpdateLine(false).
+                // Starts the endless redraw coroutine if it is not already running; it stops only
+                // on UpdateLine(false).
                 UpdateLine(true);
             }
 
@@ -71,12 +78,16 @@ namespace MG.DragWithWires
 
             if (toUpdate)
             {
-                StartCoroutine(CalculateAndDraw());
+                if (_redrawCoroutine == null)
+                {
+                    _redrawCoroutine = StartCoroutine(CalculateAndDraw());
+                }
             }
             else
             {
                 // Stops every running redraw loop, then draws the final shape once.
                 StopAllCoroutines();
+                _redrawCoroutine = null;
                 _point1.position = CalculateMiddlePoint();
                 DrawQuadraticCurve();
             }
