@@ -155,15 +155,15 @@ namespace MG.Enigmadeciphering
             int counter = 0;
             int realLength = data.Length;
 
-            // Walks from the farthest cell back toward the button; counter is how far a gear found
-            // there would travel.
+            // Walks from the farthest cell back toward the button; a gear found at cell i would
+            // travel realLength - i cells, up to the current reach.
             for (int i = _movableCells.Count - 1; i > -1; i--)
             {
                 counter++;
                 var gearIndex = Array.IndexOf(_tempState, _movableCells[i]);
                 if (gearIndex != -1)
                 {
-                    realLength = TryToCalculateMovement(counter, _movableCells[i], gearIndex, realLength, data.MovementType, sign);
+                    realLength = TryToCalculateMovement(realLength - i, _movableCells[i], gearIndex, realLength, data.MovementType, sign);
                     // Zero reach means nothing nearer can move, so the scan stops.
                     if (realLength == 0)
                         break;
