@@ -135,8 +135,8 @@ namespace MG.Escape
         {
             foreach (var button in this._buttons)
             {
-                // The list must not be null despite the default, because Contains is called on it.
-                button.Value.SetVisible(avalibleDirection.Contains(button.Key));
+                // A null list shows no direction buttons.
+                button.Value.SetVisible(avalibleDirection != null && avalibleDirection.Contains(button.Key));
             }
         }
 
