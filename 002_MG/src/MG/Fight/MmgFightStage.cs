@@ -66,6 +66,7 @@ namespace MG.Fight
             // by reversing them first.
             if (_state.IsSymbolReversed)
             {
+                _state.IsSymbolReversed = false;
                 ReverseSymbol();
             }
 
@@ -158,7 +159,7 @@ namespace MG.Fight
             Array.Reverse(_pointsInOrderToClick);
             Array.Reverse(_strokesInOrderToAppear);
             _nextPoint = _pointsInOrderToClick.First();
-            _state.IsSymbolReversed = true;
+            _state.IsSymbolReversed = !_state.IsSymbolReversed;
 
             OnStateUpdate?.Invoke(_state);
         }
