@@ -28,6 +28,7 @@ namespace MG.Fightingthedragon
         [SerializeField] private bool _isBlockObjectOnCorrectZone;
         [SerializeField] private List<DragObjectFightingthedragon> dragObjectFightingthedragons;
         [SerializeField] private List<DropZoneFightingthedragon> dropZoneFightingthedragons;
+        private bool _isCompleting;
 
         public bool IsBlockObjectOnCorrectZone => _isBlockObjectOnCorrectZone;
 
@@ -61,14 +62,16 @@ namespace MG.Fightingthedragon
 
         public void CheckWinAndComplete()
         {
-            if (CheckWin())
+            if (CheckWin() && !_isCompleting)
             {
+                _isCompleting = true;
                 // The lock holds input for the one second between the winning drop and the
                 // completion event, so no piece can be moved while the stage completes.
                 LockController.Instance.Lock(this);
                 ProgramAnimationsManager.StartTimer(1f, (() =>
                 {
                     LockController.Instance.UnLock(this);
+                    _isCompleting = false;
                     OnStageCompleted?.Invoke();
                 }));
             }
@@ -139,7 +142,7 @@ namespace MG.Fightingthedragon
             _canvasGroup.DOFade(1f, 0.5f);
             yield return new WaitForSeconds(0.5f);
             // After the win layout is written this is true, so the stage completes.
-            if (CheckWin())
+            if (CheckWin() && !_isCompleting)
             {
                 OnStageCompleted?.Invoke();
             }
