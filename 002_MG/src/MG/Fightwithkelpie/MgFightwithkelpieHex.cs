@@ -103,7 +103,7 @@ namespace MG.Fightwithkelpie
         {
             foreach (MgFightwithkelpieHex hex in _adjacentHexes)
             {
-                if (hex.CurrentSpriteIndex == _currentSpriteIndex)
+                if (hex.CurrentSpriteIndex == _currentSpriteIndex && hex.IsOccupied == false)
                 {
                     hex.SwitchRaycast(newValue);
                 }
