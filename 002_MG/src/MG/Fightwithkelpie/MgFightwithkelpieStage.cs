@@ -143,7 +143,7 @@ namespace MG.Fightwithkelpie
                 // The stage fails only when no token anywhere has a matching neighbour.
                 if (_hexes[_state.ObjectsPositions[i]].IsAnyMoveAvailable() == true) isAnyMoveAvailable = true;
             }
-            if (isAnyMoveAvailable == false)
+            if (isAnyMoveAvailable == false && _state.ObjectsPositions.SequenceEqual(_winHexIndexes) == false)
             {
                 // The win check below still runs after this event is raised.
                 OnStageFailed?.Invoke();
