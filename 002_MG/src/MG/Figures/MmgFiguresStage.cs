@@ -225,6 +225,14 @@ namespace MG.Figures
             // holds the old slots while the tweens above read it.
             _shadows[clickedFigureIndex].DOLocalMove(_shadowsCoordinates[_state.CurrentOrder[_selectedFigureIndex]], TWEEN_DURATION, false).OnComplete(() =>
             {
+                // A skip, reset or disable during the tweens clears the selection; the swap is
+                // then dropped, as they set the order anew.
+                if (_selectedFigureIndex == -1)
+                {
+                    LockController.Instance.UnLock(this);
+                    return;
+                }
+
                 (_state.CurrentOrder[_selectedFigureIndex], _state.CurrentOrder[clickedFigureIndex])
                     = (_state.CurrentOrder[clickedFigureIndex], _state.CurrentOrder[_selectedFigureIndex]);
 
