@@ -51,7 +51,7 @@ namespace MG.Finalriddle
         public override IMgStageState GetDefaultState() =>
             new State
             {
-                Position = _defaultState
+                Position = (int[])_defaultState.Clone()
             };
 
         public override void UpdateState(State state)
@@ -133,17 +133,18 @@ namespace MG.Finalriddle
 
             // The tapped piece jumps two slots ahead along its long path while the other two each
             // step back one slot, a three-way rotation.
-            var selectedObjectPath = GetPath(_winPositions[state], _longWays[state].position, _winPositions[nextNextState]);
+            var itemsParent = _items[objectId].transform.parent;
+            var selectedObjectPath = GetPath(_winPositions[state], itemsParent.InverseTransformPoint(_longWays[state].position), _winPositions[nextNextState]);
             var objectInWaitingPathOne =
-                GetPath(_winPositions[nextState], _circleWays[nextState].position, _winPositions[state]);
+                GetPath(_winPositions[nextState], itemsParent.InverseTransformPoint(_circleWays[nextState].position), _winPositions[state]);
             var objectInWaitingPathTwo =
-                GetPath(_winPositions[nextNextState], _circleWays[nextNextState].position, _winPositions[nextState]);
+                GetPath(_winPositions[nextNextState], itemsParent.InverseTransformPoint(_circleWays[nextNextState].position), _winPositions[nextState]);
 
             LockController.Instance.Lock(this);
             var sequence = DOTween.Sequence();
-            sequence.Append(_items[objectId].transform.DOPath(selectedObjectPath, 1f, PathType.CubicBezier));
-            sequence.Join(_items[_state.Position[nextState]].transform.DOPath(objectInWaitingPathOne, 1f, PathType.CubicBezier));
-            sequence.Join(_items[_state.Position[nextNextState]].transform.DOPath(objectInWaitingPathTwo, 1f, PathType.CubicBezier,
+            sequence.Append(_items[objectId].transform.DOLocalPath(selectedObjectPath, 1f, PathType.CubicBezier));
+            sequence.Join(_items[_state.Position[nextState]].transform.DOLocalPath(objectInWaitingPathOne, 1f, PathType.CubicBezier));
+            sequence.Join(_items[_state.Position[nextNextState]].transform.DOLocalPath(objectInWaitingPathTwo, 1f, PathType.CubicBezier,
                 PathMode.Ignore));
             sequence.OnComplete(() =>
             {
