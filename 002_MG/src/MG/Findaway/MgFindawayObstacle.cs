@@ -34,10 +34,10 @@ namespace MG.Findaway
 
             if (_skeleton != null)
             {
-                SpineUtils.TryPlayAnimation(_skeleton, _activationAnimName, out var entry, false, gameObject);
-                // Reads entry without checking the return value of TryPlayAnimation, so the length
-                // comes from whatever entry it gives back.
-                maxTime = Math.Max(maxTime, entry.AnimationEnd);
+                // Reads entry only when TryPlayAnimation succeeds, so the length
+                // comes from the entry it gives back.
+                if (SpineUtils.TryPlayAnimation(_skeleton, _activationAnimName, out var entry, false, gameObject))
+                    maxTime = Math.Max(maxTime, entry.AnimationEnd);
             }
 
             yield return WaitForSecondsHelper.WaitRoutine(maxTime);
