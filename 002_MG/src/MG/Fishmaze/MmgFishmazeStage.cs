@@ -279,7 +279,7 @@ namespace MG.Fishmaze
         public void SaveState()
         {
             _state.PlayerPosition = new[] { _fish.transform.localPosition.x, _fish.transform.localPosition.y };
-            _state.MazeAngle = (int)_maze.eulerAngles.z;
+            _state.MazeAngle = Mathf.RoundToInt(_maze.eulerAngles.z);
             for (int i = 0; i < _obstacles.Length; i++)
             {
                 // Angles are truncated to whole degrees; this is exact because rotations end on a
