@@ -83,12 +83,13 @@ namespace MG.Friendsfears
 
         public override System.Collections.IEnumerator Skip(bool isChained)
         {
-            // Each cell gets its own animation and win check. Whichever check runs after all cells
-            // match raises OnStageCompleted, which can happen more than once.
+            // Each cell gets its own animation. Only the last cell's animation runs the win check,
+            // so OnStageCompleted is raised once.
             for (var i = 0; i < this._state.CellsState.Length; i++)
             {
                 this._state.CellsState[i] = this.winState[i];
-                StartCoroutine(this.AnimUpdateCell(i, () => { if (this.CheckWin()) { OnStageCompleted?.Invoke(); } }));
+                var isLast = i == this._state.CellsState.Length - 1;
+                StartCoroutine(this.AnimUpdateCell(i, () => { if (isLast && this.CheckWin()) { OnStageCompleted?.Invoke(); } }));
             }
 
             yield return null;
@@ -130,7 +131,7 @@ namespace MG.Friendsfears
             // State is published before the animation so saved progress matches the value even if
             // the animation is interrupted.
             OnStateUpdate?.Invoke(this._state);
-            StartCoroutine(this.AnimUpdateCell(buttonId, () => { if (this.CheckWin()) { OnStageCompleted?.Invoke(); } }));
+            StartCoroutine(this.AnimUpdateCell(buttonId, () => { if (recurced && this.CheckWin()) { OnStageCompleted?.Invoke(); } }));
             if (recurced)
             {
                 foreach (var i in this.cellInfos[buttonId].Relations)
