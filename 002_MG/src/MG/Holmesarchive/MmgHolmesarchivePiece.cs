@@ -95,7 +95,7 @@ namespace MG.Holmesarchive
                 LockController.Instance.Lock(this);
                 // Rejected drops fly back in the drag layer, then return to the original parent
                 // and order.
-                transform.DOLocalMove(_startCoords, FLY_BACK_DURATION).OnComplete(() =>
+                transform.DOMove(_initialParent.TransformPoint(_startCoords), FLY_BACK_DURATION).OnComplete(() =>
                 {
                     SetInitialParent();
                     StopDragging();
