@@ -82,6 +82,16 @@ namespace MG.Intosecondstory
             _cosmosController.OnPositionChanged += OnPositionChanged;
         }
 
+        private void OnDisable()
+        {
+            for (int i = 0; i < _stars.Length; i++)
+            {
+                _stars[i].OnMouseClick -= OnStarClick;
+            }
+
+            _cosmosController.OnPositionChanged -= OnPositionChanged;
+        }
+
         public override void Init()
         {
            
