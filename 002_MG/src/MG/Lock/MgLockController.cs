@@ -103,9 +103,10 @@ namespace MG.Lock
                 _triggers[i].SetActive(false);
             }
             
-            // Only the trigger at Unlocked is active; Unlocked equal to the trigger count would
-            // index past the list.
-            _triggers[_state.Unlocked].SetActive(true);
+            // Only the trigger at Unlocked is active; none is active once every trigger is
+            // cleared.
+            if (_state.Unlocked < _triggers.Count)
+                _triggers[_state.Unlocked].SetActive(true);
 
             _follower.transform.position = new Vector3(_state.X, _state.Y, _follower.transform.position.z);
             _follower.InTrigger = _state.InTrigger;
