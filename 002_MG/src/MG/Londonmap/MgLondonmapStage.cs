@@ -133,6 +133,8 @@ namespace MG.Londonmap
 
 			if (_currentPoint != null)
 			{
+				if (_isLineDrag)
+					StopDrag();
 				_currentPoint.SetCurrentPoint(false);
 				_currentPoint = null;
 			}
