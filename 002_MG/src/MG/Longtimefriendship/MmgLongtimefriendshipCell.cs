@@ -36,8 +36,8 @@ namespace MG.Longtimefriendship
             SetWrongLight(false, false);
             if (springImage != null)
             {
-                // Without a spring image the stored size stays zero and UpdateSpringImage would
-                // fail on the null image.
+                // Without a spring image the stored size stays zero and UpdateSpringImage
+                // skips the resize.
                 _defaultSpringImageSizeDelta = springImage.sizeDelta;
             }
         }
@@ -151,6 +151,7 @@ namespace MG.Longtimefriendship
 
         public void UpdateSpringImage(Vector3 currentCellPosition, bool isWithAnimation)
         {
+            if (springImage == null) return;
             // Positive when the cell sank; the spring image shortens by the same amount.
             var offset = _defaultLocalPosition.y - currentCellPosition.y;
             if (isWithAnimation)
