@@ -229,6 +229,7 @@ namespace MG.MayorsCatEscaped
                 foreach (MgMayorsCatEscapedCardView view in _selectedCards)
                 {
                     int index = _playerCards.IndexOf(view);
+                    _state.CardsInHandSelected[index] = false;
                     Transform position = _playerHandSlots[index];
                     view.transform.SetParent(position);
                     view.transform.localPosition = Vector3.zero;
@@ -329,6 +330,8 @@ namespace MG.MayorsCatEscaped
                 showdownFinishedSequence.Append(_opponentCardsGroup.DOFade(0, 0.5f));
                 showdownFinishedSequence.Join(_playerCardsGroup.DOFade(0, 0.5f));
 
+                showdownFinishedSequence.AppendCallback(() =>
+                {
                 if (isWin)
                 {
                     // CheckWin reads this flag, so it is set before the completion steps run.
@@ -348,6 +351,7 @@ namespace MG.MayorsCatEscaped
                         OnStageFailed?.Invoke();
                     });
                 }
+                });
             });
         }
 
