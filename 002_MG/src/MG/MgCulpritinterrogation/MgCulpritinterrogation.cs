@@ -114,7 +114,7 @@ namespace MG.MgCulpritinterrogation
 			_state.Angles[index] = angle;
 
 			OnStateUpdate?.Invoke(this._state);
-			if (_state.IsWin || (!_state.IsWin && CheckWin()))
+			if (!_state.IsWin && CheckWin())
 			{
 				OnStageCompleted?.Invoke();
 			}
