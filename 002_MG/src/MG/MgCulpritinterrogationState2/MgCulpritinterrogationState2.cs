@@ -122,7 +122,7 @@ namespace MG.MgCulpritinterrogationState2
 		{
 			// Clicks from elements that are not in the list are ignored.
 			int index = _elemtnts.FindIndex(x => x == current);
-			if (index > -1)
+			if (index > -1 && !_state.Clicked[index])
 			{
 				_state.Clicked[index] = true;
 				OnStateUpdate?.Invoke(this._state);
