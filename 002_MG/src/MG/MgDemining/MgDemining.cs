@@ -117,7 +117,7 @@ namespace MG.MgDemining
                         {
                             holder.ContainedPiece = piece;
                             piece.transform.SetParent(holder.transform);
-                            piece.Parent = transform;
+                            piece.Parent = holder.transform;
                             piece.transform.localPosition = Vector3.zero;
                         }
 
