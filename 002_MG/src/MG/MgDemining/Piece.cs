@@ -113,7 +113,7 @@ namespace MG.MgDemining
                 var dist = 10000f;
                 for (var i = 0; i < tempHolders.Count; i++)
                 {
-                    dist = Vector3.Distance(tempPos, tempHolders[i].transform.localPosition);
+                    dist = Vector3.Distance(tempPos, tempHolders[i].transform.position);
                     if (tempFloat > dist)
                     {
                         tempFloat = dist;
