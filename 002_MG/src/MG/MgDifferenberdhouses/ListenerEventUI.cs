@@ -45,6 +45,11 @@ namespace MG.MgDifferenberdhouses
 
             if (_value > 0.9f)
             {
+                foreach (var item in _listenEvents)
+                {
+                    item.OnChangeValue -= Check;
+                }
+                
                 if (isLoading)
                 {
                     Executor.Load(_onComplete);
