@@ -92,6 +92,7 @@ namespace MG.MgGhoulbattle
                 isAnimationPlaying = true;
                 _selected.GetComponent<Image>().DOFade(1f, 0.3f).OnComplete(() => isAnimationPlaying = false);
                 yield return new WaitWhile(() => isAnimationPlaying);
+                _state.Selected.Add(0);
             }
 
             int current = _state.Selected.Count > 0 ? _state.Selected[_state.Selected.Count - 1] : 0;
@@ -109,7 +110,7 @@ namespace MG.MgGhoulbattle
                 _selected.transform.DOMove(_points[key.Value].transform.position, 0.3f);
                 yield return new WaitWhile(() => isAnimationPlaying);
 
-                _state.Selected.Add(current);
+                _state.Selected.Add(key.Value);
                 OnStateUpdate?.Invoke(_state);
                 previous = current;
                 current = key.Value;
