@@ -171,7 +171,7 @@ namespace MG.Mushrooms
                     // Win is checked before fail because a finished board also has no free link
                     // left.
                     if (CheckWin()) OnStageCompleted?.Invoke();
-                    if (CheckFail()) OnStageFailed?.Invoke();
+                    else if (CheckFail()) OnStageFailed?.Invoke();
                 });
         }
 
