@@ -222,11 +222,12 @@ namespace MG.Negotiation
 
             for (int i = 0; i < button.Relations.Length; i++)
             {
-                // Overflowing targets are not animated because they have no fill entry. The bar
-                // stays at its old fill until the fail shows.
-                if (_state.ScalesState[i] + button.Relations[i] <= _maxScalesValue)
+                // Targets past the max on overflowing scales are not animated because they have no
+                // fill entry. The bar stays at its old fill until the fail shows. Other scales fill
+                // to the max, matching the clamp applied to the state.
+                if (_state.ScalesState[i] + button.Relations[i] <= _maxScalesValue || !_overflowingScales.Contains(i))
                     _scales[i].DOFillAmount(
-                        _scalesFillAmounts[_state.ScalesState[i] + button.Relations[i]],
+                        _scalesFillAmounts[Math.Min(_state.ScalesState[i] + button.Relations[i], _maxScalesValue)],
                         _animationDuration
                     );
             }
