@@ -59,7 +59,7 @@ namespace DG.Tweening
         internal bool TargetGone => target is UnityEngine.Object o && o == null;
 
         internal bool LinkSaysKill => !ReferenceEquals(link, null) &&
-            (link == null || (linkBehaviour == LinkBehaviour.KillOnDisable && !link.activeInHierarchy));
+            (link == null || (linkBehaviour != LinkBehaviour.KillOnDestroy && !link.activeInHierarchy));
 
         internal void Kill(bool complete)
         {
@@ -167,7 +167,11 @@ namespace DG.Tweening
             foreach (var t in roots.ToArray())
             {
                 if (!t.active) continue;
-                if (t.LinkSaysKill || t.TargetGone) { t.Kill(false); continue; }
+                if (t.LinkSaysKill || t.TargetGone)
+                {
+                    t.Kill(t.link != null && t.linkBehaviour == LinkBehaviour.CompleteAndKillOnDisable);
+                    continue;
+                }
                 if (t.playing) t.Advance(t.unscaled ? udt : dt);
             }
             roots.RemoveAll(t => !t.active);

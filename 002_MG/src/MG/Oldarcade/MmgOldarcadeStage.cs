@@ -320,9 +320,9 @@ namespace MG.Oldarcade
         imageBlinksSequence.Append(_winImage.DOFade(0, 0.25f));
         imageBlinksSequence.Append(_winImage.DOFade(1, 0.25f));
 
-        // The sequence is killed if this object is disabled, in which case the unlock and base
-        // EndStage never run.
-        imageBlinksSequence.Play().SetLink(this.gameObject,LinkBehaviour.KillOnDisable).OnComplete(() =>
+        // The sequence is completed and killed if this object is disabled, so the unlock and base
+        // EndStage still run.
+        imageBlinksSequence.Play().SetLink(this.gameObject,LinkBehaviour.CompleteAndKillOnDisable).OnComplete(() =>
         {
           LockController.Instance.UnLock(this);
           base.EndStage(onComplete);
