@@ -187,9 +187,9 @@ namespace MG.Organizationformermember
 			}
 			else
 			{
-				// Stores world position although the default and restore use local positions.
-				_state.Positions[index].x = puzzle.transform.position.x;
-				_state.Positions[index].y = puzzle.transform.position.y;
+				// Stores local position, as the default and restore use local positions.
+				_state.Positions[index].x = puzzle.transform.localPosition.x;
+				_state.Positions[index].y = puzzle.transform.localPosition.y;
 
 				OnStateUpdate?.Invoke(_state);
 			}
