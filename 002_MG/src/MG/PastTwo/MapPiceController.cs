@@ -74,6 +74,10 @@ namespace MG.PastTwo
             // Stops the CheckCondidate loop before reporting, so the candidate cannot change
             // mid-swap; a null candidate means no swap, only a return to the slot.
             StopAllCoroutines();
+            foreach (var sprite in _sprites)
+            {
+                sprite.sortingOrder -= _plusLayerWhileDrag;
+            }
             OnSwap?.Invoke(this, _currentCondidate);
         }
 
