@@ -28,7 +28,7 @@ namespace MG.PastTwo
             {
                 _alpha.interactable = true;
                 _alpha.blocksRaycasts = true;
-                // Lock is called with an int here but with this in Hide; isLock picks 1 or 0.
+                // The lock's key is an int, 1 or 0 as isLock picks; Hide releases it.
                 LockController.Instance.Lock(isLock ? 1 : 0);
             });
         }
@@ -36,11 +36,12 @@ namespace MG.PastTwo
         {
             // Hide disables interaction at once, before the fade ends, so a second click cannot
             // start a second hide.
-            LockController.Instance.Lock(this);
             _alpha.interactable = false;
             _alpha.blocksRaycasts = false;
             _alpha.DOFade(0, 0.3f).OnComplete(() =>
             {
+                LockController.Instance.UnLock(1);
+                LockController.Instance.UnLock(0);
                 // An explicit callback replaces the stored one; both never run.
                 if (onComplete != null)
                 {
