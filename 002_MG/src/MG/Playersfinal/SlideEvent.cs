@@ -31,6 +31,7 @@ namespace MG.Playersfinal
         private bool _isSliding;
         private bool _isHorizontal;
         private float _percent;
+        private bool _snapFired;
 
         public event Action<IEventBase> OnChangeValue;
 
@@ -96,13 +97,18 @@ namespace MG.Playersfinal
         public void OnPointerDown(PointerEventData pointerEventData)
         {
             _isSliding = true;
+            _snapFired = false;
         }
 
         public void OnPointerUp(PointerEventData pointerEventData)
         {
             _isSliding = false;
-            OnChangeValue?.Invoke(this);
-            OnValueChange();
+            if (!_snapFired)
+            {
+                OnChangeValue?.Invoke(this);
+                OnValueChange();
+            }
+            _snapFired = false;
         }
 
         public void OnPointerMove(PointerEventData pointerEventData)
@@ -116,13 +122,22 @@ namespace MG.Playersfinal
                 nrmValue = nrmValue < .15f ? 0 : nrmValue;
                 nrmValue = nrmValue > .85f ? .99f : nrmValue;
                 _animator.Play("slide", 0, nrmValue);
+                var previous = _value;
                 _value = nrmValue;
                 // Events fire only when snapped to an end; drag positions in between change
                 // nothing until release.
                 if (_value == 0 || _value == 0.99f)
                 {
-                    OnChangeValue?.Invoke(this);
-                    OnValueChange();
+                    if (!_snapFired || _value != previous)
+                    {
+                        _snapFired = true;
+                        OnChangeValue?.Invoke(this);
+                        OnValueChange();
+                    }
+                }
+                else
+                {
+                    _snapFired = false;
                 }
             }
         }
