@@ -381,7 +381,13 @@ namespace MG.Poweroflight
                 for (int i = 0; i < allIds.Count; i++)
                 {
                     List<int> item = allIds[i];
-                    currentMap[item[0] - delta[0]][item[1] - delta[1]] = currentFigures[i].Id;
+                    int x = item[0] - delta[0];
+                    int y = item[1] - delta[1];
+                    if (x < 0 || x >= currentMap.Length || y < 0 || y >= currentMap[x].Length)
+                    {
+                        return true;
+                    }
+                    currentMap[x][y] = currentFigures[i].Id;
                 }
                 if (!CheckWinCustom(currentMap))
                 {
