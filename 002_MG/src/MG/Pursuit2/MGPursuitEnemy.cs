@@ -108,6 +108,10 @@ namespace MG.Pursuit2
                 }
             }
 
+            if (allPosibleWay.Count == 0 || allPosibleWay[minIter].Count < 2)
+            {
+                return _position;
+            }
             List<Position> way = allPosibleWay[minIter];
             // The first entry is the current tile; after trimming at most two steps remain to be
             // walked.
