@@ -229,7 +229,7 @@ namespace MG.Pursuit2
                 else
                 {
                     //reset animlator
-                    item.Animator.Rebind();
+                    if (item.Animator != null) item.Animator.Rebind();
                 }
                 if (item.ItemOnInterface != null) item.ItemOnInterface.alpha = onInterfaceAlpha;
                 if (item.ItemOnMap != null) item.ItemOnMap.alpha = onMapAlpha;
