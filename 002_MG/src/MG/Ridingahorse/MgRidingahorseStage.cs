@@ -284,10 +284,11 @@ namespace MG.Ridingahorse
             // carrying the last index.
             for (int i = 0; i < view.Animators.Length; i++)
             {
+                int index = i;
                 PlayAnimation(view.Animators[i], view.Functions[i], out var length, () =>
                 {
-                    // The lambda captures the loop variable itself, not a per-iteration copy.
-                    if (i >= view.Animators.Length - 1)
+                    // The lambda captures a per-iteration copy of the loop variable.
+                    if (index >= view.Animators.Length - 1)
                         OnAnimationsComplete();
                 });
             }
@@ -353,6 +354,12 @@ namespace MG.Ridingahorse
                     Log.Warning(Log.LogType.All, $"not found unity animator or Spine on GameObject", animatorGO);
                     length = 0;
                 }
+            }
+
+            if (onComplete != null)
+            {
+                var delay = length;
+                DOVirtual.DelayedCall(delay, () => onComplete());
             }
         }
 
