@@ -42,6 +42,7 @@ namespace MG.RoadToParis {
                 pathUnavailable = true;
 
                 SetPath(path);
+                break;
             }
 
             if (!pathUnavailable) StaticInstance<AudioSystem>.Instance.PlayEnvironmentSound(_noPathAvailable, false);
