@@ -12,6 +12,8 @@ namespace MG.RoadToParis {
         [SerializeField] MmgRoadToParisPin[] _setPins;
         [SerializeField] MmgRoadToParisPath[] _setPaths;
 
+        private bool _isSkipping;
+
         public override void Init() {
             foreach (MmgRoadToParisPin pin in _setPins) {
                 pin.SetStage = this;
@@ -43,7 +45,7 @@ namespace MG.RoadToParis {
                     pin.StagePassed = true;
                 }
 
-                StartCoroutine(CompleteAfterDelay());
+                if (!_isSkipping) StartCoroutine(CompleteAfterDelay());
             }
         }
 
@@ -81,12 +83,14 @@ namespace MG.RoadToParis {
         }
 
         public override IEnumerator Skip(bool isChained) {
+            _isSkipping = true;
             foreach (MmgRoadToParisPin pin in _setPins) {
                 pin.SetPath(pin.CorrectPathPoint, true);
             }
 
             SaveState();
             yield return new WaitForSeconds(1f);
+            _isSkipping = false;
             if (CheckWin()) OnStageCompleted?.Invoke();
         }
 
