@@ -59,11 +59,11 @@ namespace MG.Sandstormghosts
                 if (_state.HexagonsState[i])
                 {
                     // A zero-duration tween puts the hexagon in place at once.
-                    _hexagons[i].transform.DOMove(_hexagons[i].CenterPos, 0);
+                    _hexagons[i].transform.DOLocalMove(_hexagons[i].CenterPos, 0);
                 }
                 else
                 {
-                    _hexagons[i].transform.DOMove(_hexagons[i].StartPos, 0);
+                    _hexagons[i].transform.DOLocalMove(_hexagons[i].StartPos, 0);
                 }
             }
         }
