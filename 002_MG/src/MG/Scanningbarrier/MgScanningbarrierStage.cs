@@ -181,6 +181,7 @@ namespace MG.Scanningbarrier
         
         private IEnumerator FlyTo(Vector2 start, Vector2 end, bool checkLogic, int row = -1)
         {
+            var isSkipFlight = row != -1;
             if (row == -1)
             {
                 row = _currentRow;
@@ -220,7 +221,7 @@ namespace MG.Scanningbarrier
                 _buttons[_currentRow].Uncomplited.DOFade(1, 0.2f);
             }
 
-            if (CheckWin())
+            if (!isSkipFlight && CheckWin())
             {
                 OnStageCompleted?.Invoke();
             }
