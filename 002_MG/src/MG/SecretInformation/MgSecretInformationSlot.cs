@@ -40,7 +40,8 @@ namespace MG.SecretInformation
             // 0.
             return Math.Abs(item.Rotation - _targetRotation) < TARGET_ROTATION_TOLERANCE ||
                    // 350 ~ -10 etc
-                   Math.Abs(item.Rotation + (360 - _targetRotation)) < TARGET_ROTATION_TOLERANCE;
+                   Math.Abs(item.Rotation + (360 - _targetRotation)) < TARGET_ROTATION_TOLERANCE ||
+                   Math.Abs(Mathf.DeltaAngle(item.Rotation, _targetRotation)) < TARGET_ROTATION_TOLERANCE;
         }
 
         public void UpdateCorrectState()
