@@ -178,11 +178,12 @@ namespace MG.Secretorder
             int id2 = Array.IndexOf(_state.CurrentState, wp2);
             MgSecretorderItem item1 = _items[id1];
             MgSecretorderItem item2 = _items[id2];
-            Vector3[] path1 = GetPath(_winPositions[wp1], relation.WayPoint1.position, _winPositions[wp2]);
-            Vector3[] path2 = GetPath(_winPositions[wp2], relation.WayPoint2.position, _winPositions[wp1]);
+            Transform space = item1.transform.parent;
+            Vector3[] path1 = GetPath(_winPositions[wp1], space.InverseTransformPoint(relation.WayPoint1.position), _winPositions[wp2]);
+            Vector3[] path2 = GetPath(_winPositions[wp2], space.InverseTransformPoint(relation.WayPoint2.position), _winPositions[wp1]);
             var seq = DOTween.Sequence();
-            seq.Append(item1.transform.DOPath(path1, time, PathType.CubicBezier));
-            seq.Join(item2.transform.DOPath(path2, time, PathType.CubicBezier));
+            seq.Append(item1.transform.DOLocalPath(path1, time, PathType.CubicBezier));
+            seq.Join(item2.transform.DOLocalPath(path2, time, PathType.CubicBezier));
             seq.OnComplete(() =>
             {
                 onComplete?.Invoke();
