@@ -24,7 +24,9 @@ namespace MG {
         }
 
         private void OnDisable() {
+            bool wasSelected = _isSelected;
             SetSelected(false, true);
+            _isSelected = wasSelected;
         }
 
         private void OnMouseEnter() {
