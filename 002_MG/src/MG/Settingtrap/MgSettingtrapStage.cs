@@ -215,6 +215,7 @@ namespace MG.Settingtrap
                     {
                         var value = _progressBarStartValue - _progressBarStep * _progressEvents[i].NumberOfCorrectClicks;
                         yield return StartCoroutine(MoveProgressBar(value, false));
+                        _isProgressEventExecuted[i] = true;
                         Executor.Execute(_progressEvents[i].Steps, null, 
                             () => { readyForTheNextStep = true; });
                     }
