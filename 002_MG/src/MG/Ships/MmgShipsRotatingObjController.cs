@@ -57,7 +57,7 @@ namespace MG.Ships {
     /// Plays a short 10 degree nudge and back to show a blocked rotation; the angle never changes.
     /// </summary>
     public void TryRotate(int direction) {
-      LockController.Instance.UnLock(this);
+      LockController.Instance.Lock(this);
       
       var currentAngle = transform.localEulerAngles.z;
 
