@@ -82,7 +82,7 @@ namespace MG.Snakecatch
         public void Reset()
         {
             SetInput(true);
-            _type = _startType;
+            _type = _startType == cellType.figurine ? cellType.empty : _startType;
             _animator.Rebind();
         }
 
