@@ -63,6 +63,10 @@ namespace MG.SnatchyNote
 
         public virtual void ResetPosition()
         {
+            if (_currentLayer)
+            {
+                this.transform.SetParent(_currentLayer);
+            }
             transform.localPosition = _startCoordinates;
             transform.localEulerAngles = new Vector3(0, 0, startRotation);
             GetComponent<Image>().raycastTarget = true;
