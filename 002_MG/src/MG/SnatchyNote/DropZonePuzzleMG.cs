@@ -48,7 +48,7 @@ namespace MG.SnatchyNote
         public bool CheckObject(DragObjectPuzzleMG objectToCheck)
         {
             // If revolved, no check complete
-            if (objectToCheck.transform.localEulerAngles != Vector3.zero)
+            if (Quaternion.Angle(objectToCheck.transform.localRotation, Quaternion.identity) > 1f)
             {
                 isComplete = false;
             }
