@@ -58,14 +58,14 @@ namespace MG.Stash
 
 		/// <summary>
 		/// Right item and rotation within tolerance; the second test matches a negative target
-		/// written as its positive equivalent, e.g. target -90 and z 270 gives 270 + 450, which
-		/// fails, while target 90 with z 90 passes the first test.
+		/// written as its positive equivalent, e.g. target -90 and z 270 gives 270 - 270, which
+		/// passes, while target 90 with z 90 passes the first test.
 		/// </summary>
 		public bool IsCorrectState =>
 			ItemInSlot == _targetItem &&
 			(
 				Math.Abs(ItemInSlot.transform.localEulerAngles.z - _targetRotation) < TARGET_ROTATION_TOLERANCE ||
-				Math.Abs(ItemInSlot.transform.localEulerAngles.z + (360 - _targetRotation)) < TARGET_ROTATION_TOLERANCE
+				Math.Abs(ItemInSlot.transform.localEulerAngles.z - (360 + _targetRotation)) < TARGET_ROTATION_TOLERANCE
 			);
 		#endregion
 
