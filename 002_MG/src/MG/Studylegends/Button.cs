@@ -24,7 +24,7 @@ namespace MG.Studylegends
                 _state = value;
 
                 _image.raycastTarget = !_state;
-                if (_steps.Count > 0)
+                if (_state && _steps.Count > 0)
                 {
                     // Restoring the state applies the steps at once through Load; a click runs
                     // them through Execute.
@@ -39,6 +39,7 @@ namespace MG.Studylegends
         {
             // Only the field is set, so the setter's raycast change and Load are skipped on a live
             // click.
+            if (_state) return;
             _state = true;
             if (_steps.Count > 0)
             {
