@@ -78,7 +78,7 @@ namespace MG.Studylegends
         {
             // Runs after any dependency finishes and ends the map only when none are still
             // unfinished; an empty list ends it on the first call.
-            if (_dependencies.Find(x => !x.State) == null)
+            if (!_state && _dependencies.Find(x => !x.State) == null)
             {
                 _state = true;
                 if (_steps.Count > 0)
