@@ -75,11 +75,17 @@ namespace MG.SubdueGhoul
 
         public override IMgStageState GetDefaultState()
         {
-            // The default state is all zeros, not ParameterData.Default, even though the controls
-            // were initialised with Default.
+            // The default state uses ParameterData.Default, matching the values the controls
+            // were initialised with.
+            var parameters = new float[_parameters.Length];
+            for (int i = 0; i < _parameters.Length; i++)
+            {
+                parameters[i] = _parameters[i].Default;
+            }
+
             return new State()
             {
-                Parameters = new float[_parameters.Length]
+                Parameters = parameters
             };
         }
 
