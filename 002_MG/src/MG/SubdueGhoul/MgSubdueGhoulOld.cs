@@ -91,7 +91,7 @@ namespace MG.SubdueGhoul
             base.BeginStage(onComplete);
 
             // Clicks are accepted only between BeginStage and EndStage, and not after a win.
-            _isInteractable = true;
+            _isInteractable = !CheckWin();
         }
 
         public override void EndStage(Action onComplete)
