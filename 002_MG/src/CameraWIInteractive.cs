@@ -118,6 +118,7 @@ public class CameraWIInteractive : InteractiveManager
             
             var currentPosition = StaticInstance<CameraController>.Instance.Camera.transform.position;
             var difference = Helpers.GetPointerPosition() - (Vector2)_prevMousePosition;
+            _prevMousePosition = Helpers.GetPointerPosition();
 
             // The sign looks one _maxStep ahead in the drag direction, so movement stops before
             // the camera crosses a third of the screen size from the origin. Example: width 1920
