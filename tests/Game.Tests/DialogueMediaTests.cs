@@ -210,6 +210,19 @@ public class DialogueMediaTests : GameTest
     }
 
     [Fact]
+    public void Dialogue_whose_last_node_is_skipped_by_its_dependency_ends_after_the_line_before()
+    {
+        Dialogue("Farewell", Node("hello", Next(1)), "{'Tasks':[" + Line("bye") + "],'Dependencies':[" +
+            Of("Data.Nodes.Dependencies.DependencyPlayerIntValue", "'SaveKey':'saw_him','Value':1") + "],'Transition':" + Next(-1) + "}");
+        StartDialogue("Farewell");
+        Until(() => Said == "Ann: Hello." && Continue.gameObject.activeSelf, "the first line");
+        Click(Continue);
+        Until(() => SavedDialogues.IsCompleted(BootScene.FirstSceneStandartLevel, "Farewell"), "the dialogue's end");
+        Assert.False(DialogueManager.Instance.IsDialogueActive);
+        NoErrors();
+    }
+
+    [Fact]
     public void Dialogue_give_item_node_shows_its_tutorial_and_hint_over_the_dialogue_and_takes_the_item_dropped_on_its_spot()
     {
         // The key, an item of the inventory's database (there before the inventory loads), given to the player before the dialogue.
