@@ -223,6 +223,29 @@ public class DialogueMediaTests : GameTest
     }
 
     [Fact]
+    public void Dialogue_character_taken_out_and_brought_back_is_shown_again()
+    {
+        Asset("Characters/Ann.prefab", "{}");
+        static string Ann(string task, string more = "") => Of("Tasks.TaskCharacter" + task + "Data", "'CharacterId':'Ann'" + more);
+        static string Beat(string task, string line, int next) => "{'Tasks':[" + task + "," + Line(line) + "],'Transition':" + Next(next) + "}";
+        Dialogue("Return", Beat(Ann("Add", ",'PositionX':0"), "hello", 1), Beat(Ann("Remove"), "question", 2), Beat(Ann("Add", ",'PositionX':0"), "bye", -1));
+        StartDialogue("Return", root =>
+        {
+            var ann = Ui<CharacterView>("Ann", Scenes.Obj("Prefabs", root, false).transform); // the asset stays asleep
+            Scenes.Set(ann, "_canvasGroup", ann.gameObject.AddComponent<CanvasGroup>());
+            Engine.RegisterPrefab("Characters/Ann.prefab", ann.gameObject);
+        });
+        Until(() => Said == "Ann: Hello." && Continue.gameObject.activeSelf, "the first line");
+        Click(Continue);
+        Until(() => Said == "Ann: Did you see him?" && Continue.gameObject.activeSelf, "the second line");
+        Click(Continue);
+        Until(() => Said == "Ann: Thank you.", "the third line");
+        var container = ViewPart<CharactersContainer>("_charactersContainer");
+        Until(() => container.GetComponentsInChildren<CharacterView>().Length == 1, "Ann back, alone");
+        NoErrors();
+    }
+
+    [Fact]
     public void Dialogue_give_item_node_shows_its_tutorial_and_hint_over_the_dialogue_and_takes_the_item_dropped_on_its_spot()
     {
         // The key, an item of the inventory's database (there before the inventory loads), given to the player before the dialogue.
