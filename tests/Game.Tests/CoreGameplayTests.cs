@@ -609,6 +609,27 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
+    [Fact]
+    public void Looping_music_stopped_by_a_scene_action_after_its_first_round_stays_stopped()
+    {
+        var music = AudioClip.Create("theme", 44630, 1, 44100, false); // 1.012 s: its last 0.01 s falls between two frames
+        BootWithAssets(_ =>
+        {
+            var loc = Location();
+            loc.AreaEvents.Add(Clickable(Action<OnClickEvent>("evt_radio", null, Step(STEPTYPE.PLAYSOUND, null, "Music", null, true)).gameObject, -200, 0));
+            loc.AreaEvents.Add(Clickable(Action<OnClickEvent>("evt_radio_off", null, Step(STEPTYPE.STOPSOUND, null, "Music", null, true)).gameObject, 200, 0));
+        });
+        GameObject.Find("evt_radio").GetComponent<OnClickEvent>().ActionSteps[0].Sound = music;
+        var musicSource = AudioSystem.Instance.MusicSource;
+        Click(GameObject.Find("evt_radio"));
+        Frames(100); // past the clip's first end: it starts again
+        Assert.True(musicSource.isPlaying);
+        Click(GameObject.Find("evt_radio_off"));
+        Frames(30);
+        Assert.False(musicSource.isPlaying);
+        NoErrors();
+    }
+
     // ---- 259 custom cursors ----
     [Fact]
     public void Hovering_a_thing_to_take_shows_the_hand_cursor_but_a_disabled_button_keeps_the_arrow()
