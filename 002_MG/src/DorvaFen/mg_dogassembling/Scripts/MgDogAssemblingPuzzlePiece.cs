@@ -105,9 +105,9 @@ namespace DorvaFen.mg_dogassembling.Scripts
             
             transform.DORotate(new Vector3(0, 0, zAngle), duration).OnComplete(() =>
             {
-                // Reads back the rotation as a whole number of degrees; eulerAngles is in 0..360,
-                // so a 360 result would not count as correct.
-                _puzzlePieceInfo.CurrentAngle = Mathf.RoundToInt(transform.eulerAngles.z);
+                // Reads back the rotation as a whole number of degrees; an upright piece that reads
+                // just under 360 rounds to 360, which is wrapped to 0 so it counts as correct.
+                _puzzlePieceInfo.CurrentAngle = Mathf.RoundToInt(transform.eulerAngles.z) % 360;
 
                 // The lock is released after the callback, so the callback runs while input is
                 // still locked.

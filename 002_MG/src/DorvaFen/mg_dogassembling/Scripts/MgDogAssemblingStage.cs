@@ -263,8 +263,7 @@ namespace DorvaFen.mg_dogassembling.Scripts
             {
                 if (item.PuzzlePiece.isActiveAndEnabled)
                 {
-                    // Angles accumulate without wrapping; for example 300 + 60 stores 360 rather
-                    // than 0.
+                    // The target is not wrapped (300 + 60 turns to 360); the piece stores it as 0.
                     item.PuzzlePiece.Rotate(item.PuzzlePiece.GetPuzzlePieceInfo.CurrentAngle + zAngle, TWEEN_TIME_LONG);
                 }
             }
