@@ -136,24 +136,24 @@ public partial class DorvaFenTests : MgTest
     }
 
     // ---- row 138: Constance's story (two stages: story, then swaps) ----
-    static (PointerEventsHandler next, DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItem[] items) StoryStage<S>(MgManager mg, string stageName, object animationNames, float y)
+    static (PointerEventsHandler next, DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItem[] items) StoryStage<S>(MgManager mg, string stageName, object animationNames, float y, int count = 2)
         where S : AMgStageControllerBase
     {
         // The pictures side by side at height y, the next-line button right of them.
         var stage = Stage<S>(mg, stageName);
         var swap = With(Piece<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapController>(stage, "Swap"), ("_tempParent", stage.transform), ("_wrongZone", Piece<PointerEventsHandler>(stage, "WrongZone")));
-        var containers = Many<DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryContainer>(stage, "Container", 2).Select((c, i) => At(c, 300 * i - 150, y)).ToArray();
+        var containers = Many<DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryContainer>(stage, "Container", count).Select((c, i) => At(c, 300 * i - 150 * (count - 1), y)).ToArray();
         var items = containers.Select(c => With(Piece<DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItem>(c, "Picture", typeof(Image)), ("_pointerEnterHandler", Piece<PointerEnterHandler>(c, "Enter")),
             ("_swapItemInfo", new DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItemInfo()), ("_outLine", Scenes.Obj("Outline", c.transform)), ("_light", Scenes.Obj("Light", c.transform)),
             ("_correctOutLine", Scenes.Obj("CorrectOutline", c.transform, false)), ("_correctLight", Scenes.Obj("CorrectLight", c.transform, false)), ("_clickLight", Scenes.Obj("Click", c.transform, false)))).ToArray();
-        for (int i = 0; i < 2; i++) With(containers[i], ("_swapItem", items[i]));
+        for (int i = 0; i < count; i++) With(containers[i], ("_swapItem", items[i]));
         var next = At(Piece<PointerEventsHandler>(stage, "Next", typeof(Image)), 400, y);
         var dialogue = With(Piece<DorvaFen.mg_constancesstory.Scripts.DialogueTranscription>(stage, "Transcription"), ("_textField", Piece<TMPro.TextMeshProUGUI>(stage, "Text")),
             ("_nextDialogueLineButton", next), ("_previousDialogueLineButton", Piece<PointerEventsHandler>(stage, "Previous")), ("_nextDialogueLineButtonLight", Scenes.Obj("NextLight", stage.transform, false)),
             ("_dialogues", new List<DorvaFen.mg_constancesstory.Scripts.Dialogue> { With(new DorvaFen.mg_constancesstory.Scripts.Dialogue(), ("_audioClips", new List<AudioClip>()), ("_localizationKeys", new List<string> { "line" })) }));
         foreach (var f in animationNames.GetType().GetFields()) f.SetValue(animationNames, f.FieldType == typeof(string) ? f.Name : new[] { "lipsync" });
         With(stage, ("_swapElements", Piece<CanvasGroup>(stage, "SwapElements")), ("_dialoguePanel", Piece<CanvasGroup>(stage, "DialoguePanel")), ("_swapController", swap),
-            ("_containersInfo", containers.Select((c, i) => new DorvaFen.mg_constancesstory.Scripts.ContainersInfo { Container = c, CorrectContainer = containers[1 - i] }).ToList()),
+            ("_containersInfo", containers.Select((c, i) => new DorvaFen.mg_constancesstory.Scripts.ContainersInfo { Container = c, CorrectContainer = containers[(i + 1) % count] }).ToList()),
             (typeof(S) == typeof(DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryFirstStage) ? "_firstStageAnimationNames" : "_secondStageAnimationNames", animationNames),
             ("_main", Piece<Spine.Unity.SkeletonAnimation>(stage, "Constance")), ("_dialogueTranscription", dialogue));
         return (next, items);
@@ -180,6 +180,25 @@ public partial class DorvaFenTests : MgTest
             Wait(2f);
         }
         AssertWon(name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Row138_ConstancesStory_one_of_three_pictures_placed_then_skipped_leaves_the_game_unlocked()
+    {
+        const string name = "mg_constancesstory";
+        (PointerEventsHandler next, DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItem[] items) stage = default;
+        PlayMg(name, s => stage = StoryStage<DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryFirstStage>(UiMg<DorvaFen.mg_constancesstory.Scripts.MgConstancesStoryStagedManager>(name),
+            "Stage1", new DorvaFen.mg_constancesstory.Scripts.FirstStageAnimationNames(), 150, 3));
+        Click(stage.next);
+        Wait(2f);
+        Click(stage.items[0]);   // the first picture into its place, the second into the first's
+        Click(stage.items[1]);
+        Wait(2f);
+        Until(SkipHintTimerManager.IsSkipLoaded, "the skip charge", 20000);
+        Click(MgSkip);           // the two left move to their places
+        AssertWon(name);
+        Unlocked();
         NoErrors();
     }
 
