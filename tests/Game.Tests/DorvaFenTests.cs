@@ -262,6 +262,39 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
+    [Fact]
+    public void Row140_DogAssembling_bone_placed_then_arrow_pressed_stays_placed_after_a_return()
+    {
+        const string name = "mg_dogassembling";
+        DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingPuzzlePiece[] bones = null;
+        DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingBaseZone[] zones = null;
+        Button right = null;
+        var saved = new DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingStage.State { IsStartAnimationPlayed = true,   // the first bone upright, the second turned
+            PuzzlePieceInfo = new() { new() { CurrentAngle = 0 }, new() { CurrentAngle = 60 } } };
+        PlayMg(name, s =>
+        {
+            var stage = UiStaged<DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingStage>(name);
+            // The bones left, their places on the skeleton right, the turn buttons below.
+            var holders = Many<RectTransform>(stage, "BoneHolder", 2).Select((h, i) => At(h, -200, 150 - 300 * i)).ToArray();
+            bones = holders.Select(h => Piece<DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingPuzzlePiece>(h, "Bone", typeof(PointerEnterHandler))).ToArray();
+            for (int i = 0; i < 2; i++) With(bones[i], ("_puzzlePieceInfo", new DorvaFen.mg_dogassembling.Scripts.PuzzlePieceInfo()), ("_image", Piece<Image>(bones[i], "Image")), ("_parent", holders[i]));
+            zones = Many<DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingBaseZone>(stage, "Zone", 2, typeof(Image)).Select((z, i) => At(z, 200, 150 - 300 * i)).ToArray();
+            With(stage, ("_puzzleGroup", Piece<CanvasGroup>(stage, "Puzzle")), ("_dog", Piece<CanvasGroup>(stage, "DogGroup")), ("_collar", Piece<Image>(stage, "Collar")),
+                ("_boneDependencies", Enumerable.Range(0, 2).Select(i => new DorvaFen.mg_dogassembling.Scripts.BoneDependency { PuzzlePiece = bones[i], Bone = Piece<Image>(stage, "Skeleton" + i), Zone = zones[i] }).ToArray()),
+                ("_leftButton", At(Btn(stage, "Left"), -100, -330)), ("_rightButton", right = At(Btn(stage, "Right"), 100, -330)));
+        }, saved);
+        PickDrop(bones[0], zones[0]);
+        Wait(0.5f);
+        Click(right);   // the second bone turns, and the bones are saved
+        Wait(0.6f);
+        GoTo(BootScene.FirstSceneStandartLevel);
+        GoTo(name);
+        Frames(5);
+        Unlocked();
+        Assert.False(bones[0].gameObject.activeSelf, "the placed bone is back among the loose ones");
+        NoErrors();
+    }
+
     // ---- row 141: Fight with ghosts (chain shooter) ----
     // The stage with a round for each of the health points given, each with its own ghost and path; returns its chain, gun, ghosts and health fills.
     static (DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController game, Transform gun, Spine.Unity.SkeletonAnimation[] ghosts, GameObject[] fills) FightWithGhosts(string name, params int[] health)
