@@ -76,7 +76,7 @@ namespace HOSystem
 
                 foreach (GameObject go in Pages[i].PageGameObjects)
                 {
-                    Transform[] tArr = go.transform.GetComponentsInChildren<Transform>();
+                    Transform[] tArr = go.transform.GetComponentsInChildren<Transform>(true);
                     objToFind.AddRange(tArr);
                 }
                 GameObjectsOnPages.Add(Pages[i], objToFind);
