@@ -497,6 +497,31 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
+    [Fact]
+    public void Row164_Sunrays_lens_with_a_ray_for_each_angle_turned_to_light_the_flower()
+    {
+        const string name = "mg_sunrays";
+        DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens lens = null;
+        GameObject ray90 = null;
+        PlayMg(name, _ =>
+        {
+            var stage = UiStaged<DorvaFen.mmg_sunrays.Scripts.MmgSunraysStage>(name);
+            ray90 = Scenes.Obj("Ray90", stage.transform, false);
+            lens = With(At(Piece<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens>(stage, "Lens", typeof(Image)), -200, 0), ("_rotationPoint", Piece<Transform>(stage, "Point")),
+                ("_lensInfo", new DorvaFen.mmg_sunrays.Scripts.MmgSunraysLensInfo()), ("_lensRotations", new List<DorvaFen.mmg_sunrays.Scripts.LensRotation> {
+                    new() { Angle = 0, _reflectedRay = Scenes.Obj("Ray0", stage.transform) }, new() { Angle = 90, _reflectedRay = ray90 } }));
+            var rotation = With(Piece<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLensRotationController>(stage, "Rotation"),
+                ("_lensConditions", new List<DorvaFen.mmg_sunrays.Scripts.LensCondition>()), ("_turnSequences", new List<DorvaFen.mmg_sunrays.Scripts.TurnSequence> {
+                    new() { Lens = lens, CorrectAngles = new() { 90 }, FlowerDim = Piece<CanvasGroup>(stage, "Dim"), FlowerLit = Piece<CanvasGroup>(stage, "Lit") } }));
+            With(stage, ("_rotationController", rotation), ("_lenses", new List<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens> { lens }));
+        });
+        Click(lens);
+        Wait(1f);
+        Assert.True(ray90.activeSelf);
+        AssertWon(name);
+        NoErrors();
+    }
+
     // ---- row 165: Theremin playing ----
     [Fact]
     public void Row165_Theremin_arrow_sequence_repeated()
