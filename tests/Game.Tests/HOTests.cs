@@ -182,6 +182,27 @@ public class HOTests : GameTest
         NoErrors();
     }
 
+    [Fact]
+    public void Item_panel_task_hiding_a_picture_with_particles_when_found_wins()
+    {
+        GameObject a = null;
+        Image picture = null;
+        PlayHo(() =>
+        {
+            a = Item("a");
+            picture = Scenes.Add<Image>("picture");
+            var task = Task("ta", a);
+            var effects = new AdditionalHideEffectsList();
+            effects.Add(new AdditionalHideEffectHideImagesWithParticles(false, new[] { picture }, new TextMeshProUGUI[0]));
+            Scenes.Set(task, "_completeEffectsList", effects);
+            return new HOStageBase[] { ItemStage("s1", task) };
+        });
+        Click(a);
+        Until(() => Won, "the win event");
+        Assert.False(picture.enabled);
+        NoErrors();
+    }
+
     static GameObject Label(string task) => HOManager.Instance.FindObjectsByName(task + "LabelText");
 
     [Fact] // 221
