@@ -248,6 +248,37 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
+    [Fact]
+    public void Row155_UnknownVillain_ring_clicked_turn_skipped_then_next_turn_played()
+    {
+        const string name = "mg_unknownvillain";
+        DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainContainer[] rings = null;
+        PlayMg(name, s =>
+        {
+            var mg = UiMg<MgStagedManager>(name);
+            var stage = Stage<DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainStage>(mg);
+            rings = Enumerable.Range(0, 3).Select(i => With(At(Piece<DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainContainer>(stage, "Ring" + i, typeof(Image)), 200 * i - 200, 0),
+                ("_correctLight", Scenes.Obj("Correct" + i, stage.transform, false)), ("_wrongLight", Scenes.Obj("Wrong" + i, stage.transform, false)),
+                ("_innerCircle", Scenes.Obj("Inner" + i, stage.transform)), ("_outerCircle", Scenes.Obj("Outer" + i, stage.transform)),
+                ("_pointerEnterHandler", Piece<PointerEnterHandler>(stage, "Enter" + i)))).ToArray();
+            var line = With(new DorvaFen.mg_unknownvillain.Scripts.CharacterLine(), ("_lineVoice", AudioClip.Create("line", 100, 1, 1000, false)), ("_lineBbT", "line"));
+            var dialogue = With(new DorvaFen.mg_unknownvillain.Scripts.DialogueSequence(), ("_charactersLines", new List<DorvaFen.mg_unknownvillain.Scripts.CharacterLine> { line }));
+            DorvaFen.mg_unknownvillain.Scripts.Turn Turn(int count, params DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainContainer[] sequence) => With(new DorvaFen.mg_unknownvillain.Scripts.Turn(),
+                ("_turnSequence", sequence.ToList()), ("_dialogueSequences", new List<DorvaFen.mg_unknownvillain.Scripts.DialogueSequence> { dialogue }),
+                ("_containersPack", Piece<CanvasGroup>(stage, "Pack" + count)), ("_correctAnswersCount", count));
+            With(stage, ("_selectionController", new DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainSelectionController()),
+                ("_turns", new List<DorvaFen.mg_unknownvillain.Scripts.Turn> { Turn(2, rings[0], rings[1]), Turn(1, rings[2]) }), ("_screens", Piece<CanvasGroup>(stage, "Screens")), ("_manager", mg));
+        });
+        Wait(0.5f);
+        Click(rings[0]);
+        Until(SkipHintTimerManager.IsSkipLoaded, "the skip charge", 20000);
+        Click(MgSkip);
+        Wait(1.5f);
+        Click(rings[2]);
+        AssertWon(name);
+        NoErrors();
+    }
+
     // ---- row 156: Breaking lock 2 ----
     [Fact]
     public void Row156_BreakingLock2_hairpin_back_at_rest_after_a_reset_then_turned_to_the_cell_angle()
