@@ -788,6 +788,45 @@ public class HOTests : GameTest
         NoErrors();
     }
 
+    [Fact]
+    public void Map_scrolled_right_then_down_into_a_shorter_row_shows_its_page()
+    {
+        GameObject right = null, down = null, page = null, vase = null;
+        PlayHo(() =>
+        {
+            var map = Scenes.Add<HOMapScroll>("Map");
+            (right, down) = (Zone("right"), Zone("down"));
+            Scenes.Set(map, "_rootObject", map.gameObject);
+            Scenes.Set(map, "_leftButton", Zone("left"));
+            Scenes.Set(map, "_rightButton", right);
+            Scenes.Set(map, "_upButton", Zone("up"));
+            Scenes.Set(map, "_downButton", down);
+            page = Scenes.Obj("page10", map.transform);
+            vase = Item("vase", page.transform);
+            Utilities.ListWrapper<HOMapScroll.PageForScroll> Row(params HOMapScroll.PageForScroll[] pages)
+            {
+                var row = new Utilities.ListWrapper<HOMapScroll.PageForScroll>();
+                foreach (var p in pages) row.Add(p);
+                return row;
+            }
+            map.Pages = new List<Utilities.ListWrapper<HOMapScroll.PageForScroll>> {
+                Row(new HOMapScroll.PageForScroll { PageGameObjects = new[] { Scenes.Obj("page00", map.transform) } },
+                    new HOMapScroll.PageForScroll { PageGameObjects = new[] { Scenes.Obj("page01", map.transform) }, PosX = -100 }),
+                Row(new HOMapScroll.PageForScroll { PageGameObjects = new[] { page }, PosY = -100 }) };
+            var stage = ItemStage("s1", Task("vase", vase));
+            stage.PageComponent = map;
+            return new HOStageBase[] { stage };
+        });
+        Click(right);
+        Frames(30);
+        Click(down);
+        Frames(30);
+        Assert.True(page.activeSelf);
+        Click(vase);
+        Until(() => Won, "the win event");
+        NoErrors();
+    }
+
     [Fact] // 226
     public void Correlate_stage_marks_a_wrong_zone_with_a_cross_and_takes_each_item_in_its_own_zone()
     {
