@@ -281,20 +281,37 @@ public partial class InteractivesTests
     public void Dialogue_drag_drop_turns_filled_in_turn_win()
     {
         var turns = new Turn[2];
-        var it = Play<InteractiveDialogueDragDrop>((d, t) =>
-        {
-            for (int i = 0; i < 2; i++)
-            {
-                var item = DialogueLine(t, "turn" + i, out var group);
-                turns[i] = new Turn { Items = new[] { item }, Slots = new[] { new DropSlot { Slot = item.TargetRect, Item = item } }, ItemsGroup = group, CharacterLines = new List<CharacterLine>() };
-            }
-            Scenes.Set(d, "_turns", turns);
-            Scenes.Set(d, "_wrongDragSteps", Steps());
-        });
+        var it = Play<InteractiveDialogueDragDrop>((d, t) => DialogueTurns(d, t, turns));
         Assert.False(turns[1].ItemsGroup.gameObject.activeSelf);
         foreach (var turn in turns) DragCard(turn.Items[0]);
         Assert.True(turns[1].Items[0].ItemInfo.IsCorrect);
         Assert.Equal(2, (int)Won(it)["CurrentTurn"]);
+    }
+
+    [Fact] // row 209
+    public void Dialogue_drag_drop_left_after_a_turn_and_reopened_plays_the_next_turn_to_the_win()
+    {
+        var turns = new Turn[2];
+        var it = Play<InteractiveDialogueDragDrop>((d, t) => DialogueTurns(d, t, turns));
+        DragCard(turns[0].Items[0]);
+        Unlocked();
+        it.gameObject.SetActive(false);
+        it.gameObject.SetActive(true);
+        Frames(30);
+        DragCard(turns[1].Items[0]);
+        Assert.Equal(2, (int)Won(it)["CurrentTurn"]);
+    }
+
+    /// <summary>Fills turns with one dialogue card each, in its own group, and wires them into the puzzle.</summary>
+    static void DialogueTurns(InteractiveDialogueDragDrop d, Transform t, Turn[] turns)
+    {
+        for (int i = 0; i < turns.Length; i++)
+        {
+            var item = DialogueLine(t, "turn" + i, out var group);
+            turns[i] = new Turn { Items = new[] { item }, Slots = new[] { new DropSlot { Slot = item.TargetRect, Item = item } }, ItemsGroup = group, CharacterLines = new List<CharacterLine>() };
+        }
+        Scenes.Set(d, "_turns", turns);
+        Scenes.Set(d, "_wrongDragSteps", Steps());
     }
 
     /// <summary>A turn's group with one dialogue card at (-150, 0) and its slot at (150, 0).</summary>
