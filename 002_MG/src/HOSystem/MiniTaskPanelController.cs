@@ -316,9 +316,7 @@ namespace HOSystem
 
                     GameObject counter = Instantiate(_counterPrefab, newItemCell.transform);
                     counter.name = taskList[i].TaskName + "Counter";
-                    // The counter text is shown even when the count indicator flag is false.
-                    // UpdateTaskCountIndication hides it only after the first change.
-                    if (count > 1)
+                    if (count > 1 && _isTaskCountIndicatorsVisibleInPanel)
                     {
                         counter.SetActive(true);
                         counter.GetComponent<TMPro.TextMeshProUGUI>().text = "x" + count.ToString();
@@ -381,7 +379,7 @@ namespace HOSystem
                 {
                     counter = Instantiate(_counterPrefab, newItemCell.transform);
                     counter.name = taskList[i].TaskName + "Counter";
-                    if (count > 1)
+                    if (count > 1 && _isTaskCountIndicatorsVisibleInPanel)
                     {
                         counter.SetActive(true);
                         counter.GetComponent<TMPro.TextMeshProUGUI>().text =
