@@ -307,6 +307,23 @@ public partial class InteractivesTests : GameTest
         Assert.Equal(new[] { true, true }, Won(it)["IsClicked"].ToObject<bool[]>());
     }
 
+    [Fact] // row 196
+    public void Clicks_on_a_fake_object_without_wrong_steps_leave_the_puzzle_playable_to_the_win()
+    {
+        var h = new PointerEventsHandler[2];
+        PointerEventsHandler fake = null;
+        var it = Play<InteractiveClicks>((c, t) =>
+        {
+            for (int i = 0; i < 2; i++) h[i] = Ui<PointerEventsHandler>("clue" + i, t, 200 * i - 100);
+            fake = Ui<PointerEventsHandler>("fake", t, 0, 200);
+            Scenes.Set(c, "_objectsToClick", h.Select(x => new InteractiveClicks.TrueClickObject { Handler = x, StepsOnRightClick = Steps() }).ToArray());
+            Scenes.Set(c, "_fakeObjects", new[] { new InteractiveClicks.ClickObject { Handler = fake } });
+        });
+        Click(fake); Frames(2);
+        Click(h[0]); Frames(2); Click(h[1]);
+        Assert.Equal(new[] { true, true }, Won(it)["IsClicked"].ToObject<bool[]>());
+    }
+
     [Fact] // row 197
     public void Gaze_turns_win_when_the_looked_at_object_is_clicked_and_a_wrong_one_turns_red()
     {
