@@ -417,18 +417,7 @@ public partial class InteractivesTests : GameTest
     {
         var elements = new ElementController[2];
         Transform stick = null;
-        var it = Play<InteractiveBreacking>((b, t) =>
-        {
-            for (int i = 0; i < 2; i++)
-            {
-                elements[i] = Ui<ElementController>("element" + i, t, 200 * i - 100);
-                foreach (var (n, v) in new (string, object)[] { ("_root", Scenes.Obj("root", elements[i].transform).transform), ("_rotateStep", 90), ("_rightAngle", 90 * (i + 1)) })
-                    Scenes.Set(elements[i], n, v);
-            }
-            Scenes.Set(b, "_elements", elements.ToList());
-            Scenes.Set(b, "_stickRoot", stick = Scenes.Obj("stick", t).transform);
-            Scenes.Set(b, "_stickAngles", new List<float> { 0, 30, 60 });
-        });
+        var it = Play<InteractiveBreacking>((b, t) => stick = BreackingParts(b, t, elements));
         foreach (var e in new[] { 1, 1 }) { Click(elements[e]); Frames(40); }
         Assert.True(elements[1].IsInRightPosition && elements[1].GetComponent<Image>().raycastTarget);
         Assert.Equal(0, Mathf.RoundToInt(stick.localEulerAngles.z));
@@ -436,6 +425,32 @@ public partial class InteractivesTests : GameTest
         Assert.Equal(new[] { 90, 180 }, Won(it)["ElementStates"].ToObject<int[]>());
         Assert.Equal(60, Mathf.RoundToInt(stick.localEulerAngles.z));
         Assert.False(elements[1].GetComponent<Image>().raycastTarget);
+    }
+
+    [Fact] // row 199
+    public void Breacking_left_with_every_element_right_before_the_stick_turned_wins_on_reopening()
+    {
+        var elements = new ElementController[2];
+        Transform stick = null;
+        var it = Play<InteractiveBreacking>((b, t) => stick = BreackingParts(b, t, elements), "{\"ElementStates\":[90,180],\"CurrentStickIndex\":1}");
+        Assert.Equal(2, (int)Won(it)["CurrentStickIndex"]);
+        Assert.Equal(60, Mathf.RoundToInt(stick.localEulerAngles.z));
+    }
+
+    /// <summary>Two elements turning by 90, right at 90 and 180, and a stick turning 0, 30, 60; returns the stick.</summary>
+    static Transform BreackingParts(InteractiveBreacking b, Transform t, ElementController[] elements)
+    {
+        for (int i = 0; i < 2; i++)
+        {
+            elements[i] = Ui<ElementController>("element" + i, t, 200 * i - 100);
+            foreach (var (n, v) in new (string, object)[] { ("_root", Scenes.Obj("root", elements[i].transform).transform), ("_rotateStep", 90), ("_rightAngle", 90 * (i + 1)) })
+                Scenes.Set(elements[i], n, v);
+        }
+        Scenes.Set(b, "_elements", elements.ToList());
+        Scenes.Set(b, "_stickAngles", new List<float> { 0, 30, 60 });
+        var stick = Scenes.Obj("stick", t).transform;
+        Scenes.Set(b, "_stickRoot", stick);
+        return stick;
     }
 
     [Fact] // row 200
