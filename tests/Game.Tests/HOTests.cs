@@ -686,24 +686,9 @@ public class HOTests : GameTest
         HoRitualHealthView player = null, enemy = null;
         PlayHo<HoControllerCustomRitual>(() =>
         {
-            (p1, p2, decoy, knife) = (Item("p1"), Item("p2"), Item("decoy"), Item("knife"));
-            (player, enemy) = (Hearts("player", 3), Hearts("enemy", 6));
-            var panel = Scenes.Add<HoRitualStage1ItemTaskPanel>("RitualPanel");
-            var symbolType = typeof(HoRitualStage1ItemTaskPanel).GetNestedType("TasksInSymbol", System.Reflection.BindingFlags.NonPublic);
-            var symbol = Activator.CreateInstance(symbolType);
-            symbolType.GetField("CanvasGroup").SetValue(symbol, Scenes.Add<CanvasGroup>("symbol", panel.transform));
-            symbolType.GetField("Tasks").SetValue(symbol, new[] { "t1", "t2" }.Select(n => With(Scenes.Add<HoRitualItemPanelView>(n, panel.transform), ("_addImg", Scenes.Add<Image>("add", panel.transform)))).ToArray());
-            var symbols = Array.CreateInstance(symbolType, 1);
-            symbols.SetValue(symbol, 0);
-            With(panel, ("_canvasGroup", panel.gameObject.AddComponent<CanvasGroup>()), ("_symbols", symbols));
-            var duel = Stage(new HoRitualStage1Controller(), "s1");
-            foreach (var (f, v) in new (string, object)[] { ("_receiveDamageActionList", new List<ActionStep>()), ("_attackActionList", new List<ActionStep>()), ("_failActionSteps", new List<ActionStep>()),
-                ("_playerHealthView", player), ("_enemyHealthView", enemy), ("_taskPanel", panel), ("_playerMaxHealth", 3), ("_misleadingTasks", new[] { decoy }),
-                ("_tasksBySymbol", new[] { new TasksBySymbol { Tasks = new[] { Task("t1", p1), Task("t2", p2) } } }) }) Scenes.Set(duel, f, v);
-            var timed = Stage(new HoRitualStage2Controller { TaskList = new List<HOTask> { Task("knife", knife) } }, "s2");
-            foreach (var (f, v) in new (string, object)[] { ("_timerGroup", Scenes.Add<CanvasGroup>("timer")), ("_timerTxt", Scenes.Add<TextMeshProUGUI>("timerText")), ("_enemyHealthView", enemy),
-                ("_timerSeconds", 60), ("_firstDeadlineSeconds", 30), ("_firstDeadlineActionList", new List<ActionStep>()), ("_finalDeadlineActionList", new List<ActionStep>()) }) Scenes.Set(timed, f, v);
-            return new HOStageBase[] { duel, timed };
+            HOStageBase[] stages;
+            (stages, p1, p2, decoy, knife, player, enemy) = Ritual(3, new List<ActionStep>());
+            return stages;
         });
         Click(decoy);
         Frames(5);
@@ -719,6 +704,50 @@ public class HOTests : GameTest
         Click(knife);
         Until(() => Won, "the win event");
         NoErrors();
+    }
+
+    [Fact] // 235
+    public void Ritual_duel_with_a_heart_left_missed_twice_during_the_damage_animation_fails_once_without_errors()
+    {
+        GameObject decoy = null;
+        PlayHo<HoControllerCustomRitual>(() =>
+        {
+            var (stages, _, _, misleading, _, _, _) = Ritual(1, new List<ActionStep> { Scenes.Set(new ActionStep { Steptype = STEPTYPE.WAITFORSECONDS }, "_float1", 0.5f) });
+            decoy = misleading;
+            return stages;
+        });
+        Click(decoy);
+        Click(decoy);
+        Until(() => HOManager.CurrentHO == null, "the HO closed on the failure");
+        Frames(60);
+        Assert.Equal(1, SaverAdapter.GetInt(Ho + "_misses"));
+        NoErrors();
+    }
+
+    /// <summary>
+    /// A ritual HO: a duel stage (player hearts, six enemy hearts, one symbol of parts p1 and p2, a misleading decoy,
+    /// the given damage animation) and a timed stage asking for the knife.
+    /// </summary>
+    static (HOStageBase[], GameObject, GameObject, GameObject, GameObject, HoRitualHealthView, HoRitualHealthView) Ritual(int hearts, List<ActionStep> damage)
+    {
+        var (p1, p2, decoy, knife) = (Item("p1"), Item("p2"), Item("decoy"), Item("knife"));
+        var (player, enemy) = (Hearts("player", hearts), Hearts("enemy", 6));
+        var panel = Scenes.Add<HoRitualStage1ItemTaskPanel>("RitualPanel");
+        var symbolType = typeof(HoRitualStage1ItemTaskPanel).GetNestedType("TasksInSymbol", System.Reflection.BindingFlags.NonPublic);
+        var symbol = Activator.CreateInstance(symbolType);
+        symbolType.GetField("CanvasGroup").SetValue(symbol, Scenes.Add<CanvasGroup>("symbol", panel.transform));
+        symbolType.GetField("Tasks").SetValue(symbol, new[] { "t1", "t2" }.Select(n => With(Scenes.Add<HoRitualItemPanelView>(n, panel.transform), ("_addImg", Scenes.Add<Image>("add", panel.transform)))).ToArray());
+        var symbols = Array.CreateInstance(symbolType, 1);
+        symbols.SetValue(symbol, 0);
+        With(panel, ("_canvasGroup", panel.gameObject.AddComponent<CanvasGroup>()), ("_symbols", symbols));
+        var duel = Stage(new HoRitualStage1Controller(), "s1");
+        foreach (var (f, v) in new (string, object)[] { ("_receiveDamageActionList", damage), ("_attackActionList", new List<ActionStep>()), ("_failActionSteps", new List<ActionStep>()),
+            ("_playerHealthView", player), ("_enemyHealthView", enemy), ("_taskPanel", panel), ("_playerMaxHealth", hearts), ("_misleadingTasks", new[] { decoy }),
+            ("_tasksBySymbol", new[] { new TasksBySymbol { Tasks = new[] { Task("t1", p1), Task("t2", p2) } } }) }) Scenes.Set(duel, f, v);
+        var timed = Stage(new HoRitualStage2Controller { TaskList = new List<HOTask> { Task("knife", knife) } }, "s2");
+        foreach (var (f, v) in new (string, object)[] { ("_timerGroup", Scenes.Add<CanvasGroup>("timer")), ("_timerTxt", Scenes.Add<TextMeshProUGUI>("timerText")), ("_enemyHealthView", enemy),
+            ("_timerSeconds", 60), ("_firstDeadlineSeconds", 30), ("_firstDeadlineActionList", new List<ActionStep>()), ("_finalDeadlineActionList", new List<ActionStep>()) }) Scenes.Set(timed, f, v);
+        return (new HOStageBase[] { duel, timed }, p1, p2, decoy, knife, player, enemy);
     }
 
     [Fact] // 239
