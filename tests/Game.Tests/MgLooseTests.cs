@@ -172,6 +172,35 @@ public partial class MgLooseTests : MgTest
         NoErrors();
     }
 
+    [Fact]
+    public void Row168_EscapeTrap_knot_put_back_on_its_start_is_restored_when_the_game_is_reopened()
+    {
+        const string name = "mg_escapetrap";
+        KnotElement knot = null;
+        PlayMg(name, _ =>
+        {
+            var mg = BuildMg<MgEscapeTrapManager>(name);
+            var order = With(Piece<KnotOrderStage>(mg, "Order"), ("mgInfo", ""), ("_escapeTrapManager", mg), ("stageChangeSprites", new List<SpriteRenderer>()));
+            var start = Body<EscapeDropPoint>(order, "Start", Vector3.zero, size: 80);   // not one of the stage's drop points
+            start.IsBusy = true;
+            knot = Body<KnotElement>(order, "Knot", Vector3.zero, true, 80);
+            knot.gameObject.AddComponent<SpriteRenderer>().sortingOrder = 1;
+            With(knot, ("_intialDropPoint", start), ("_setDropPoint", start), ("_correctDropPoint", start), ("_knotOrderStage", order), ("_selectionRing", Scenes.Obj("Ring", knot.transform)));
+            var lines = Many<LineRenderer>(order, "Line", 2);   // crossing at their middles: the order is not right yet
+            for (int i = 0; i < 2; i++) lines[i].SetPositions(new[] { new Vector3(-300, 100 - 200 * i), new Vector3(300, -100 + 200 * i) });
+            With(order, ("_knotBackground", Scenes.Obj("Background", order.transform)), ("_knotElements", new List<KnotElement> { knot }),
+                ("_dropPoints", new List<EscapeDropPoint> { Body<EscapeDropPoint>(order, "Point", new Vector3(300, 0), size: 80) }), ("_setLines", lines.ToList()));
+            With(mg, ("_mgStages", new List<EscapeTrapStage> { order }));
+        });
+        PickDrop(knot, Vector3.zero);   // picked up and put back where it was
+        Until(() => SaverAdapter.GetString(name).Contains("-1"), "the knot's place saved");
+        GoTo(BootScene.FirstSceneStandartLevel);
+        GoTo(name);
+        Frames(5);
+        Assert.Equal(Vector3.zero, knot.transform.position);
+        NoErrors();
+    }
+
     // ---- row 169: New escape trap (points) ----
     [Fact]
     public void Row169_NewEscapeTrap_route_through_every_point_after_reaching_the_end_too_early()
