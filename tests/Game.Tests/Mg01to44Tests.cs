@@ -201,6 +201,26 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
+    [Fact]
+    public void Row05_Ardentfight_good_circles_still_flying_when_the_last_scale_fills()
+    {
+        const string name = "mg_ardentfight";
+        PlayMg(name, _ =>
+        {
+            var stage = UiStaged<MG.Ardentfight.MgArdentfightStage>(name);
+            var circles = Piece<MG.Ardentfight.MgArdentfightCircleStage>(stage, "Circles", typeof(CanvasGroup));
+            var good = With(Piece<MG.Ardentfight.MgArdentfightCircle>(Scenes.Obj("Prefabs", stage.transform, false).transform, "Good", typeof(Image)), ("_isGood", true));
+            With(circles, ("_innerCircle", Scenes.Obj("Inner", circles.transform)), ("_spawnDelay", 1f), ("_maxRadius", 300f), ("_scales", Many<Image>(circles, "Scale", 3)),
+                ("_setCircles", new[] { good }), ("_goodCirclesPercent", 100), ("_goodCirclesCount", 1));
+            MG.Ardentfight.MgArdentfightStage.BattleEvent[] Events() => new[] { new MG.Ardentfight.MgArdentfightStage.BattleEvent { actionSteps = new() } };
+            With(stage, ("_ourMaxHp", 1f), ("_ourScale", Piece<Image>(stage, "Ours")), ("_enemyScale", Piece<Image>(stage, "Enemy")), ("_circleStages", new[] { circles }),
+                ("_canvasGroup", Piece<CanvasGroup>(stage, "Fight")), ("_onCircleStageWin", Events()), ("_onBadCircleClick", Events()));
+        });
+        AssertWon(name);
+        Wait(3);   // the circles still on their way reach the centre
+        NoErrors();
+    }
+
     // ---- row 6: Author's dream letters ----
     [Fact]
     public void Row06_Authordream_letters_pressed_in_order()
