@@ -63,6 +63,33 @@ public class MgFrameworkTests : MgTest
     }
 
     [Fact]
+    public void Stage_opening_dialogue_moves_on_one_line_a_tap()
+    {
+        Asset("Localization/MgLines", "{\"line0\":\"First\",\"line1\":\"Second\",\"line2\":\"Third\"}");
+        Boot(null, (Name, _ =>
+        {
+            var stage = Stage<MmgClicksInTheRightOrderStage>(BuildMg<MgStagedManager>(Name));
+            var piece = Piece<MmgClicksInTheRightOrderObject>(UiCanvas(stage.transform), "a", typeof(CanvasGroup), typeof(UnityEngine.UI.Image));
+            Scenes.Set(stage, "_clicksInTheRightOrder", new[] { new MmgClicksInTheRightOrderStage.CorrectClick { ObjToClick = piece, ActionSteps = new() } });
+            Scenes.Set(stage, "_wrongClicks", new MmgClicksInTheRightOrderStage.WrongClick[0]);
+            var lines = Enumerable.Range(0, 3).Select(i => new MG.Base.Tasks.MgStageTaskCharacterDialogue.CharacterLine
+                { SpeechText = new UnityEngine.Localization.LocalizedString("MgLines", "line" + i), AutoPlayNext = false }).ToArray();
+            Scenes.Set(stage, "_beginTasks", new MG.Base.Tasks.AMgStageTask[] { Scenes.Set(new MG.Base.Tasks.MgStageTaskCharacterDialogue(), "_dialogueLines", lines) });
+        }));
+        TutorialsOff();
+        GoTo(Name);
+        var text = InterfaceController.Instance.BbtController.GetComponentInChildren<TMPro.TextMeshProUGUI>(true);
+        foreach (var line in new[] { "First", "Second", "Third" })
+        {
+            Until(() => text.text == line && InterfaceController.Instance.BbtController.IsShown, "the line " + line);
+            Assert.True(LockController.Instance.IsLocked, "the dialogue goes on");
+            Press();
+        }
+        Unlocked();
+        NoErrors();
+    }
+
+    [Fact]
     public void Half_played_state_restored()
     {
         Play();
