@@ -648,6 +648,37 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
+    [Fact]
+    public void Row42_Fightwithkelpie_token_reaching_its_target_with_no_move_left_stays_won()
+    {
+        const string name = "mg_fightwithkelpie";
+        MG.Fightwithkelpie.MgFightwithkelpieHex[] hexes = null;
+        PlayMg(name, _ =>
+        {
+            var stage = UiStaged<MG.Fightwithkelpie.MgFightwithkelpieStage>(name);
+            stage.gameObject.AddComponent<CanvasGroup>();
+            // A row of three hexes: start, one step, the target; from the target no matching neighbour is left.
+            hexes = new[] { 0, 80, 160 }.Select((x, i) =>
+            {
+                var hex = Piece<MG.Fightwithkelpie.MgFightwithkelpieHex>(stage, "Hex" + i, typeof(Image), typeof(Button), typeof(PolygonCollider2D));
+                At(hex, x, 0).GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-50, -50), new Vector2(50, -50), new Vector2(50, 50), new Vector2(-50, 50) };
+                Piece<Image>(hex, "Sprite");
+                hex.GetComponent<Button>().onClick.AddListener(() => stage.OnHexClick(hex));
+                return hex;
+            }).ToArray();
+            var token = Piece<MG.Fightwithkelpie.MgFightwithkelpieMovingObject>(stage, "Token");
+            With(token, ("_indexOfSpriteLeftBehind", 1), ("_targetHex", hexes[2]), ("_defaultHex", hexes[0]));
+            With(stage, ("_redIndicator", Piece<Image>(stage, "Moves")), ("_numberOfMovesAllowed", 5), ("_changingSprites", new Sprite[2]),
+                ("_movingObjects", new[] { token }), ("_hexes", hexes), ("_redFilter", Piece<Image>(stage, "Red")), ("_blackFilter", Piece<Image>(stage, "Black")));
+        });
+        ClickAll(hexes[0], hexes[1]);
+        ClickAll(hexes[2]);   // on its target, with no move left: a win, not a failed fight
+        AssertWon(name);
+        Frames(120);
+        Assert.Contains("\"ObjectsPositions\":[2]", StageJson(name));
+        NoErrors();
+    }
+
     // ---- row 43: Figures and shadows ----
     [Fact]
     public void Row43_Figures_swapped_into_win_order()
