@@ -727,4 +727,26 @@ public partial class Mg01to44Tests : MgTest
 
         NoErrors();
     }
+
+    [Fact]
+    public void Row44_Finalriddle_pieces_rotated_in_a_stage_off_the_centre_land_on_their_slots()
+    {
+        const string name = "mg_finalriddle";
+        MG.Finalriddle.MgFinalriddleItem[] items = null;
+        PlayMg(name, _ =>
+        {
+            var stage = At(UiStaged<MG.Finalriddle.MgFinalriddleStage>(name), 100, 50);   // off the canvas's centre
+            items = Many<MG.Finalriddle.MgFinalriddleItem>(stage, "Item", 3, typeof(Image));
+            foreach (var i in items) With(At(i, 150 * Array.IndexOf(items, i) - 150, 0), ("_winGroup", Piece<CanvasGroup>(i, "Win")));
+            With(stage, ("_items", items), ("_longWays", Many<Transform>(stage, "Long", 3)), ("_circleWays", Many<Transform>(stage, "Circle", 3)),
+                ("_defaultState", new[] { 1, 2, 0 }));
+        });
+        Click(items[1]);   // slot 0 holds item 1: it jumps to slot 2, the others step back
+        Unlocked();
+        void InSlot(int item, int slot) => Assert.True(Vector3.Distance(new Vector3(150 * slot - 150, 0), items[item].transform.localPosition) < 0.1f, $"item {item} in slot {slot}");
+        InSlot(1, 2);
+        InSlot(2, 0);
+        InSlot(0, 1);
+        NoErrors();
+    }
 }
