@@ -437,6 +437,23 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
+    [Fact]
+    public void Holmesarchive_piece_dropped_away_from_its_slot_flies_back_to_its_start()
+    {
+        MG.Holmesarchive.MmgHolmesarchivePiece piece = null;
+        PlayMg("mg_holmesarchive", _ =>
+        {
+            var pieces = UiStaged<MG.Holmesarchive.MmgHolmesarchiveStage>("mg_holmesarchive");
+            piece = Piece<MG.Holmesarchive.MmgHolmesarchivePiece>(pieces, "piece", typeof(Image), typeof(PointerEnterHandler));
+            With(pieces, ("_pieces", new[] { piece }), ("_winParent", Piece<Transform>(pieces, "slots")), ("_winCoordinates", new[] { new Vector2(300, 0) }),
+                ("_dragLayer", At(Piece<Transform>(pieces, "drag"), 200, 100)), ("_pieceDropDistance", 50f));
+        });
+        PickDrop(piece, new Vector3(-300, -200));   // far from the slot: refused
+        Unlocked();
+        Assert.Equal(Vector3.zero, piece.transform.localPosition);
+        NoErrors();
+    }
+
     // ---- 57 Into second story ----
     MG.Intosecondstory.MgIntosecondstoryStar[] _stars;
 
