@@ -680,14 +680,13 @@ public partial class Mg01to44Tests : MgTest
     }
 
     // ---- row 43: Figures and shadows ----
-    [Fact]
-    public void Row43_Figures_swapped_into_win_order()
+    /// <summary>Two figures side by side, whose win order is the reverse of their start.</summary>
+    Button[] PlayFigures()
     {
-        const string name = "mg_figures";
         Button[] figures = null;
-        PlayMg(name, _ =>
+        PlayMg("mg_figures", _ =>
         {
-            var stage = UiStaged<MG.Figures.MmgFiguresStage>(name);
+            var stage = UiStaged<MG.Figures.MmgFiguresStage>("mg_figures");
             figures = Enumerable.Range(0, 2).Select(i =>
             {
                 var f = Piece<Button>(stage, "Figure" + i, typeof(Image), typeof(PointerEnterHandler));
@@ -699,9 +698,28 @@ public partial class Mg01to44Tests : MgTest
             With(stage, ("_figures", figures.Select(f => f.transform).ToArray()), ("_shadows", Many<Transform>(stage, "Shadow", 2)),
                 ("_winFiguresOrder", figures.Reverse().Select(f => f.transform).ToArray()));
         });
+        return figures;
+    }
+
+    [Fact]
+    public void Row43_Figures_swapped_into_win_order()
+    {
+        var figures = PlayFigures();
         Click(figures[0]);
         Click(figures[1]);
-        AssertWon(name);
+        AssertWon("mg_figures");
+        NoErrors();
+    }
+
+    [Fact]
+    public void Row43_Figures_skipped_while_a_swap_moves_wins()
+    {
+        var figures = PlayFigures();
+        Until(SkipHintTimerManager.IsSkipLoaded, "the skip charge", 20000);
+        Click(figures[0]);
+        Click(figures[1]);   // the two figures start to swap
+        Click(MgSkip);
+        AssertWon("mg_figures");
         NoErrors();
     }
 
