@@ -238,38 +238,68 @@ public partial class Mg01to44Tests : MgTest
     }
 
     // ---- row 30: Defense dots ----
-    [Fact]
-    public void Row30_Defense_dots_picked_and_dropped_into_the_symbol()
+    /// <summary>One row of four cells and two dots, on random cells; the symbol is the first dot left of the second, on the same row
+    /// (or, if above, on the row above, which this board never forms).</summary>
+    MG.Defense.MgDefenseDotController[] PlayDefense(bool above = false)
     {
-        const string name = "mg_defense";
         MG.Defense.MgDefenseDotController[] dots = null;
-        PlayMg(name, _ =>
+        PlayMg("mg_defense", _ =>
         {
-            var mg = BuildMg<MG.Defense.MgDefense>(name);
+            var mg = BuildMg<MG.Defense.MgDefense>("mg_defense");
             var (topLeft, bottomRight) = (Piece<Transform>(mg, "TopLeft"), Piece<Transform>(mg, "BottomRight"));
             bottomRight.position = new Vector3(400, -100);   // one row of four cells
             dots = Many<MG.Defense.MgDefenseDotController>(mg, "Dot", 2, typeof(BoxCollider2D));
             foreach (var d in dots) With(d, ("_mgManager", mg)).GetComponent<BoxCollider2D>().size = new Vector2(80, 80);
             // The symbol: the first dot left of the second, on the same row.
             var symbol = ScriptableObject.CreateInstance<MG.Defense.WinPositions>();
-            symbol.Combinations = new() { new() { new() { new() { MG.Defense.DOTPOSITION.LEFT, MG.Defense.DOTPOSITION.EQUAL } }, new() { new() { MG.Defense.DOTPOSITION.RIGHT, MG.Defense.DOTPOSITION.EQUAL } } } };
+            var (row1, row2) = above ? (MG.Defense.DOTPOSITION.UP, MG.Defense.DOTPOSITION.DOWN) : (MG.Defense.DOTPOSITION.EQUAL, MG.Defense.DOTPOSITION.EQUAL);
+            symbol.Combinations = new() { new() { new() { new() { MG.Defense.DOTPOSITION.LEFT, row1 } }, new() { new() { MG.Defense.DOTPOSITION.RIGHT, row2 } } } };
             With(mg, ("_topLeftCorner", topLeft), ("_bottomRightCorner", bottomRight), ("_rowsCounter", 1), ("_columnsCounter", 4), ("_dots", dots.Select(d => d.transform).ToList()),
                 ("_symbols", new List<SpriteRenderer> { Piece<SpriteRenderer>(mg, "Symbol") }), ("_symbolsLights", new List<SpriteRenderer> { Piece<SpriteRenderer>(mg, "Light") }),
                 ("_progressBar", Piece<RectMask2D>(mg, "Progress")), ("_stagesWinActions", new List<MG.Defense.StageWinSteps> { new MG.Defense.StageWinSteps { Steps = new() } }),
                 ("_winPositions", symbol));
         });
+        return dots;
+    }
+
+    static int[] DefenseCells() => Newtonsoft.Json.Linq.JObject.Parse(SaverAdapter.GetString("mg_defense"))["State"].ToObject<int[]>();
+
+    /// <summary>Picks the dot up, moves the pointer over the cell and drops it there.</summary>
+    static void MoveDot(MG.Defense.MgDefenseDotController dot, int cell)
+    {
+        Unlocked();
+        Click(dot);   // picked up, it follows the pointer
+        Hover(new Vector3(50 + 100 * cell, -50), 3);
+        Click(dot);   // dropped on the cell
+        Unlocked();   // the dot settling
+    }
+
+    [Fact]
+    public void Row30_Defense_dots_picked_and_dropped_into_the_symbol()
+    {
+        const string name = "mg_defense";
+        var dots = PlayDefense();
         // The dots start on random cells: the player moves them until the symbol forms.
         for (int move = 0; move < 3 && !Won(name); move++)
         {
-            var cells = Newtonsoft.Json.Linq.JObject.Parse(SaverAdapter.GetString(name))["State"].ToObject<int[]>();
+            var cells = DefenseCells();
             var (dot, cell) = cells[0] != 0 && cells[1] != 0 ? (0, 0) : (1, Enumerable.Range(0, 4).Last(c => !cells.Contains(c)));
-            Unlocked();
-            Click(dots[dot]);   // picked up, it follows the pointer
-            Hover(new Vector3(50 + 100 * cell, -50), 3);
-            Click(dots[dot]);   // dropped on the cell
-            Unlocked();   // the dot settling
+            MoveDot(dots[dot], cell);
         }
         AssertWon(name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Row30_Defense_dot_dropped_on_the_other_dots_cell_0_takes_the_nearest_free_cell()
+    {
+        var dots = PlayDefense(above: true);   // no move forms the symbol
+        MoveDot(dots[1], 0);   // no dot starts on cell 0
+        Click(dots[0]);
+        Hover(new Vector3(95, -50), 3);   // nearer cell 0 than cell 1, beside the dot on cell 0
+        Click(dots[0]);
+        Frames(60);
+        Assert.Equal(new[] { 1, 0 }, DefenseCells());
         NoErrors();
     }
 
