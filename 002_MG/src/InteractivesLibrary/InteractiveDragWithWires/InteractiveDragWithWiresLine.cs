@@ -29,6 +29,7 @@ namespace InteractivesLibrary.InteractiveDragWithWires
         private Vector3[] _positions;
         private Color _currentColor;
         private float _previousCanvasAlpha;
+        private Coroutine _redrawCoroutine;
 
         private void Start()
         {
@@ -47,6 +48,12 @@ namespace InteractivesLibrary.InteractiveDragWithWires
             Draw();
         }
 
+        private void OnDisable()
+        {
+            // Deactivation stops coroutines, so the redraw loop can be started again later.
+            _redrawCoroutine = null;
+        }
+
         private void Draw()
         {
             float canvasAlpha = _canvasRenderer.GetInheritedAlpha();
@@ -54,7 +61,8 @@ namespace InteractivesLibrary.InteractiveDragWithWires
             _lineRenderer.startColor = startColor;
             _lineRenderer.endColor = startColor;
 
-            // A change in canvas alpha (a fade) starts a per-frame redraw coroutine.
+            // A change in canvas alpha (a fade) starts the per-frame redraw coroutine if it is not
+            // already running.
             if (_previousCanvasAlpha != canvasAlpha)
             {
                 UpdateLine(true);
@@ -76,11 +84,15 @@ namespace InteractivesLibrary.InteractiveDragWithWires
             
             if (toUpdate)
             {
-                StartCoroutine(CalculateAndDraw());
+                if (_redrawCoroutine == null)
+                {
+                    _redrawCoroutine = StartCoroutine(CalculateAndDraw());
+                }
             }
             else
             {
                 StopAllCoroutines();
+                _redrawCoroutine = null;
                 _point1.position = CalculateMiddlePoint();
                 DrawQuadraticCurve();
             }
