@@ -730,7 +730,7 @@ public partial class Mg90to133Tests
     /// the one at 450 is locked. The figure and the tiles are on the project's layers that don't collide (Figure, Tiles): Figurine reads an
     /// Obstacle off every trigger it enters.
     /// </summary>
-    Component[] PastTwo()
+    Component[] PastTwo(bool message = false)
     {
         Component[] parts = null;
         PlayMg("mg_pasttwo", _ =>
@@ -753,6 +753,14 @@ public partial class Mg90to133Tests
             With(stage, ("_player", figure), ("_mapPices", tiles), ("_slots", slots), ("_spawn", At(Piece<Transform>(stage, "spawn"), -550, 0)), ("_winObject", tiles[1].transform.Find("obstacle")),
                 ("_loot", new List<MG.PastTwo.Obstacle>()));
             parts = new Component[] { figure, tiles[0], tiles[1], tiles[2] };
+            if (!message) return;
+            // The exit's message: hidden, above the interface, clear of the tiles.
+            var ui = UiCanvas(stage.transform);
+            ui.GetComponent<Canvas>().sortingOrder = 120;
+            var window = At(Piece<MG.PastTwo.MessageWindowController>(ui, "message", typeof(Image), typeof(CanvasGroup)), 0, 300, 300, 100);
+            (window.GetComponent<CanvasGroup>().alpha, window.GetComponent<CanvasGroup>().blocksRaycasts) = (0, false);
+            With(stage, ("_message", With(window, ("_alpha", window.GetComponent<CanvasGroup>()))));
+            parts = parts.Append(window).ToArray();
         });
         return parts;
     }
@@ -769,6 +777,19 @@ public partial class Mg90to133Tests
         Frames(30);
         Assert.Equal(new Vector3(-150, 0, 0), p[2].transform.position);
         Won("mg_pasttwo");
+    }
+
+    [Fact]
+    public void Pasttwo_exit_message_clicked_away_wins_and_frees_the_input()
+    {
+        var p = PastTwo(message: true);
+        Click(p[2]);
+        ClickAt(p[1].transform.position);
+        Until(() => p[4].GetComponent<CanvasGroup>().blocksRaycasts, "the exit's message");
+        Click(p[4]);
+        AssertWon("mg_pasttwo");
+        Unlocked();
+        NoErrors();
     }
 
     [Fact]
