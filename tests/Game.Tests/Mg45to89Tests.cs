@@ -580,8 +580,8 @@ public partial class Mg45to89Tests : MgTest
     }
 
     // ---- 62 Lock pin ----
-    [Fact]
-    public void Lock_click_while_the_follower_is_in_the_trigger_unlocks_it()
+    /// <summary>One trigger at (200, 0), the follower and the pin the pointer carries.</summary>
+    (MG.Lock.PinController pin, MG.Lock.PinFollower follower) PlayLock()
     {
         MG.Lock.PinController pin = null;
         MG.Lock.PinFollower follower = null;
@@ -600,9 +600,31 @@ public partial class Mg45to89Tests : MgTest
             With(follower, ("_leader", pin));
             With(stage, ("_triggers", new List<GameObject> { trigger.gameObject }), ("_pin", pin), ("_follower", follower), ("_time", 5f));
         });
+        return (pin, follower);
+    }
+
+    [Fact]
+    public void Lock_click_while_the_follower_is_in_the_trigger_unlocks_it()
+    {
+        var (pin, follower) = PlayLock();
         PointAt(new Vector3(200, 0));
         Until(() => follower.InTrigger && Vector2.Distance(follower.transform.position, pin.transform.position) < 30, "the follower in the trigger, by the pin");
         Click(pin);
+        AssertWon("mg_lock");
+        NoErrors();
+    }
+
+    [Fact]
+    public void Lock_save_with_every_trigger_cleared_is_restored_and_wins()
+    {
+        PlayLock();
+        GoTo(BootScene.FirstSceneStandartLevel);
+        // The save of a session left while the win played out: every trigger cleared.
+        var saved = new MgStagedState();
+        saved.Initialize(1);
+        saved.SerializeCurrentStageState(new MG.Lock.MgLockController.State { Unlocked = 1 });
+        SaverAdapter.SetString("mg_lock", Newtonsoft.Json.JsonConvert.SerializeObject(saved));
+        GoTo("mg_lock");
         AssertWon("mg_lock");
         NoErrors();
     }
