@@ -367,6 +367,20 @@ public partial class Mg45to89Tests
     }
 
     [Fact]
+    public void Ghoulbattle_skipped_after_a_tap_wins_and_its_scene_opens_again()
+    {
+        PlayGhoul();
+        ClickAll(_ghoulPoints[0]);
+        Until(SkipHintTimerManager.IsSkipLoaded, "the skip charge", 20000);
+        Click(MgSkip);
+        AssertWon("mg_ghoulbattle");
+        GoTo(BootScene.FirstSceneStandartLevel);
+        GoTo("mg_ghoulbattle");
+        Frames(60);
+        NoErrors();
+    }
+
+    [Fact]
     public void Ghoulbattle_tapping_a_point_not_next_to_the_last_fails_and_clears_the_loop()
     {
         PlayGhoul();
