@@ -277,6 +277,22 @@ public partial class Mg90to133Tests
         Won("mg_stash");
     }
 
+    [Fact]
+    public void Stash_item_turned_onto_a_negative_target_angle_wins()
+    {
+        Button rotate = null;
+        PlayMg("mg_stash", _ =>
+        {
+            var stage = UiStaged<MG.Stash.MmgStashStage>("mg_stash");
+            var item = Piece<Image>(stage, "item").transform;
+            var slot = At(Piece<MG.Stash.MmgStashSlot>(stage, "slot", typeof(Image)), 0, 0);
+            With(slot, ("_targetItem", item), ("_targetRotation", -90f), ("_rotateBtn", rotate = At(Btn(slot, "rotate"), 0, -120)), ("_deltaRotation", 90f), ("_selectionAdd", Piece<Image>(slot, "glow")));
+            With(stage, ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_items", new[] { item }), ("_slots", new[] { slot }));
+        });
+        ClickAll(rotate, rotate, rotate);   // three quarter turns: 270, the same as -90
+        Won("mg_stash");
+    }
+
     // ---- 122 Study legends ----
     [Fact]
     public void Studylegends_piece_dropped_on_its_map_cell_fills_the_cell()
