@@ -340,6 +340,27 @@ public partial class Mg90to133Tests
         Won("mg_subdueghoul");
     }
 
+    [Fact]
+    public void Subdueghoul_slider_starts_at_its_default_and_a_target_near_zero_is_not_won_before_play()
+    {
+        Slider slider = null;
+        PlayMg("mg_subdueghoul", _ =>
+        {
+            var stage = Staged<MG.SubdueGhoul.MgSubdueGhoul>("mg_subdueghoul");
+            slider = Piece<Slider>(UiCanvas(stage.transform), "slider", typeof(Image));
+            ((RectTransform)slider.transform).sizeDelta = new Vector2(400, 40);
+            MG.SubdueGhoul.SinewaveLine Line(string name) => With(Piece<MG.SubdueGhoul.SinewaveLine>(stage, name, typeof(LineRenderer)), ("_length", 1f), ("_pointsPerLength", 0.1f));
+            With(stage, ("_parameters", new[] { new MG.SubdueGhoul.MgSubdueGhoul.ParameterData { MinMax = new Vector2(0, 5), Target = 0.3f, Default = 4, ValueErrorRange = 0.5f,
+                Control = With(Piece<MG.SubdueGhoul.ValueSliderControl>(stage, "control"), ("_slider", slider)) } }), ("_sineWaveRenderer", Line("wave")), ("_sineWaveTargetRenderer", Line("target")));
+        });
+        Frames(60);
+        Assert.Equal(4f, slider.value, 1);
+        Assert.False(SaverAdapter.CommonPlayerGetBool("replay_unlocked_mg_subdueghoul"));
+        Drag(slider, SliderPoint(slider, 0.3f));
+        Frames(60);
+        Won("mg_subdueghoul");
+    }
+
     // ---- 124 Tarot cards ----
     [Fact]
     public void Tarotcards_wrong_card_turns_the_wheel_and_cards_in_the_shown_order_win()
