@@ -840,8 +840,8 @@ public partial class Mg90to133Tests
     }
 
     // ---- 99 Pursuit 2 ----
-    /// <summary>One row of hexes: the start (0,0), the goal (1,0), a hole (2,0).</summary>
-    MG.Pursuit2.MgPursuitActiveTile[] Pursuit()
+    /// <summary>One row of hexes: the start (0,0), the goal (1,0), a hole (2,0), or the types given; more adds to the stage.</summary>
+    MG.Pursuit2.MgPursuitActiveTile[] Pursuit(int[] types = null, Action<MG.Pursuit2.MgPursuitStage> more = null)
     {
         MG.Pursuit2.MgPursuitActiveTile[] tiles = null;
         PlayMg("mg_pursuit2", _ =>
@@ -849,18 +849,19 @@ public partial class Mg90to133Tests
             var stage = UiStaged<MG.Pursuit2.MgPursuitStage>("mg_pursuit2");
             var map = Piece<MG.Pursuit2.MgPursuitMapController>(stage, "map");
             var board = Piece<MG.Pursuit2.MgPursuitBoard>(map, "board");
-            tiles = new[] { 0, 0, 2 }.Select((type, x) =>
+            tiles = (types ?? new[] { 0, 0, 2 }).Select((type, x) =>
             {
                 var t = Piece<MG.Pursuit2.MgPursuitActiveTile>(board, "hex" + x, typeof(Image));
                 t.X = x; t.Type = type;
                 t.transform.localPosition = new Vector3(200 * x - 200, 0, 0);
                 return With(t, ("_darkTile", Piece<CanvasGroup>(t, "dark")));
             }).ToArray();
-            board.CustomCellDrawing = new int[3, 1];
-            With(board, ("_rowsCount", 1), ("_columnsCount", 3), ("_tiles", tiles.Cast<MG.Pursuit2.MgPursuitTile>().ToList()));
+            board.CustomCellDrawing = new int[tiles.Length, 1];
+            With(board, ("_rowsCount", 1), ("_columnsCount", tiles.Length), ("_tiles", tiles.Cast<MG.Pursuit2.MgPursuitTile>().ToList()));
             With(stage, ("_board", board), ("_calculator", Piece<MG.Pursuit2.MgPursuitTilesCalculator>(stage, "calculator")), ("_mapController", map),
                 ("_enemies", new MG.Pursuit2.MgPursuitEnemy[0]), ("_character", Piece<CanvasGroup>(board, "hero")), ("_events", new MG.Pursuit2.MgPursuitStage.MgEvent[0]),
                 ("_winPosition", new MG.Pursuit2.Position(1, 0)), ("_defaultPosition", new MG.Pursuit2.Position(0, 0)));
+            more?.Invoke(stage);
         });
         return tiles;
     }
@@ -869,6 +870,18 @@ public partial class Mg90to133Tests
     public void Pursuit2_walking_to_the_goal_hex_wins()
     {
         var hexes = Pursuit();
+        ClickAll(hexes[1]);
+        Won("mg_pursuit2");
+    }
+
+    [Fact]
+    public void Pursuit2_enemy_walled_in_by_an_event_without_animation_stays_put_and_the_goal_wins()
+    {
+        // The enemy on (3,0) is seen from the start; the event's block on (2,0) leaves it no step.
+        var hexes = Pursuit(new[] { 0, 0, 0, 3 }, stage => With(stage,
+            ("_enemies", new[] { Piece<MG.Pursuit2.MgPursuitEnemy>(stage, "enemy", typeof(CanvasGroup)) }),
+            ("_events", new[] { new MG.Pursuit2.MgPursuitStage.MgEvent { ThreeCellsLockIds = new MG.Pursuit2.Position[0], ItemIds = new MG.Pursuit2.Position[0],
+                UseAreaIds = new MG.Pursuit2.Position[0], BlockIds = new[] { new MG.Pursuit2.Position(2, 0) } } })));
         ClickAll(hexes[1]);
         Won("mg_pursuit2");
     }
