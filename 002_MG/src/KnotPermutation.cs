@@ -68,14 +68,14 @@ public class KnotPermutation : MonoBehaviour, IPointerDownHandler, IPointerEnter
 
         bool canMove = false;
 
-        // Every free neighbour is taken in turn, so with two free neighbours the knot ends on the
-        // last one in list order.
+        // The knot moves to the first free neighbour in list order.
         foreach (PossibleKnotPaths path in _currentPathPoint.PossiblePaths)
         {   
             if (path.SetKnot == null)
             {
                 canMove = true;
                 SetPath(path);               
+                break;
             }           
         }
        
