@@ -477,10 +477,11 @@ public partial class Mg90to133Tests : MgTest
     }
 
     // ---- 109 Secret information ----
-    [Fact]
-    public void Secretinformation_picked_tile_swapped_into_the_other_slot_and_the_other_put_down_wins()
+    /// <summary>Two slots 300 apart, each targeting the other's tile upright; the rotate button turns the picked tile by delta.</summary>
+    (MG.SecretInformation.MgSecretInformationSlot[] slots, Button rotate) SecretInformation(float delta)
     {
         MG.SecretInformation.MgSecretInformationSlot[] slots = null;
+        Button rotate = null;
         PlayMg("mg_secretinformation", _ =>
         {
             var stage = UiStaged<MG.SecretInformation.MgSecretInformationStage>("mg_secretinformation");
@@ -493,9 +494,26 @@ public partial class Mg90to133Tests : MgTest
             At(slots[1], 300, 0);
             foreach (var slot in slots) slot.gameObject.AddComponent<Image>();
             With(stage, ("_backgroundBtn", background), ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_items", items), ("_slots", slots),
-                ("_rotateBtn", At(Btn(stage, "rotate"), 150, -250)), ("_deltaRotation", 90f), ("_dragRoot", Piece<Transform>(stage, "drag")), ("_piecesRoot", pieces));
+                ("_rotateBtn", rotate = At(Btn(stage, "rotate"), 150, -250)), ("_deltaRotation", delta), ("_dragRoot", Piece<Transform>(stage, "drag")), ("_piecesRoot", pieces));
         });
+        return (slots, rotate);
+    }
+
+    [Fact]
+    public void Secretinformation_picked_tile_swapped_into_the_other_slot_and_the_other_put_down_wins()
+    {
+        var (slots, _) = SecretInformation(90f);
         ClickAll(slots[0], slots[1], slots[0]);
+        Won("mg_secretinformation");
+    }
+
+    [Fact]
+    public void Secretinformation_picked_tile_turned_a_full_round_is_still_taken_upright()
+    {
+        var (slots, rotate) = SecretInformation(-45f);
+        ClickAll(slots[0]);
+        for (int i = 0; i < 8; i++) ClickAll(rotate);
+        ClickAll(slots[1], slots[0]);
         Won("mg_secretinformation");
     }
 
