@@ -207,6 +207,27 @@ public partial class Mg90to133Tests
         Won("mg_snatchynotes");
     }
 
+    [Fact]
+    public void Snatchynotes_reset_sends_a_placed_piece_back_to_its_start()
+    {
+        MG.SnatchyNote.DragObjectPuzzleMG[] pieces = null;
+        PlayMg("mg_snatchynotes", _ =>
+        {
+            var stage = UiStaged<MG.SnatchyNote.MmgSnatchyNotesStage>("mg_snatchynotes");
+            pieces = Enumerable.Range(0, 2).Select(i => With(Body<MG.SnatchyNote.DragObjectPuzzleMG>(stage, "piece" + i, typeof(Image)), ("clickSounds", new List<AudioClip>()),
+                ("_startCoordinates", new Vector3(-300, 200 - 300 * i, 0)), ("_currentLayer", stage.transform))).ToArray();
+            stage.PuzzlePieces = pieces.ToList();
+            stage.PuzzleSlots = pieces.Select((piece, i) => With(Zone<MG.SnatchyNote.DropZonePuzzleMG>(stage, "slot" + i, new Vector3(300, 200 - 300 * i, 0)), ("_objectToWaitingFor", piece))).ToList();
+            stage.canvasGroup = stage.gameObject.AddComponent<CanvasGroup>();
+        });
+        Drag(pieces[0], ScreenPoint(new Vector3(300, 200, 0)));
+        Frames(30);
+        Assert.Equal(new Vector3(300, 200, 0), pieces[0].transform.position);
+        Click(MgReset);
+        Wait(2);
+        Assert.Equal(new Vector3(-300, 200, 0), pieces[0].transform.position);
+    }
+
     // ---- 119 Staff complaints ----
     [Fact]
     public void Staffcomplaints_only_a_tile_beside_the_gap_slides_into_it()
