@@ -102,7 +102,7 @@ namespace HOSystem
                     {
                         // Includes each page object itself and all its children, inactive ones
                         // too, so nested targets match.
-                        Transform[] tArr = go.transform.GetComponentsInChildren<Transform>();
+                        Transform[] tArr = go.transform.GetComponentsInChildren<Transform>(true);
                         objToFind.AddRange(tArr);
                     }
                     GameObjectsOnMap[i].Add(Pages[i][j], objToFind);
