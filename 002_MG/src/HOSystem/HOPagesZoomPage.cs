@@ -82,9 +82,8 @@ namespace HOSystem
 
             foreach (var item in GameObjects)
             {
-                // Without the includeInactive argument, objects that are inactive during Init are
-                // not recorded as being on this page.
-                Transform[] tss = item.GetComponentsInChildren<Transform>();
+                // Objects that are inactive during Init are recorded as being on this page too.
+                Transform[] tss = item.GetComponentsInChildren<Transform>(true);
                 for (int j = 0; j < tss.Length; j++)
                 {
                     _gameObjectsOnPage.Add(tss[j].gameObject);
