@@ -86,7 +86,7 @@ namespace DorvaFen.mg_album_7.Scripts
 
             transform.DORotate(new Vector3(0f, 0f, zAngle), ROTATION_DURATION).OnComplete(() =>
             {
-                _puzzlePieceInfo.CurrentAngle = Mathf.RoundToInt(transform.eulerAngles.z);
+                _puzzlePieceInfo.CurrentAngle = Mathf.RoundToInt(transform.eulerAngles.z) % 360;
                 OnRotationEnd?.Invoke(this);
             });
         }
