@@ -151,9 +151,8 @@ namespace MG.Ardentfight
 
                 if (_onBadCircleClick != null && _onBadCircleClick.Length > 0)
                 {
-                    // The int Range excludes its upper bound, so the last event is never chosen
-                    // when more than one exists.
-                    var randomBattleEvent = UnityEngine.Random.Range(0, _onBadCircleClick.Length - 1);
+                    // The int Range excludes its upper bound, so the length is passed as that bound.
+                    var randomBattleEvent = UnityEngine.Random.Range(0, _onBadCircleClick.Length);
 
                     Executor.Execute(_onBadCircleClick[randomBattleEvent].actionSteps, gameObject,
                         () => { EnemyHitsUs(circleStage); });
