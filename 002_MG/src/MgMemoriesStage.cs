@@ -40,10 +40,9 @@ public class MgMemoriesStage : AMgStageController<MgMemoriesStage.State>
         for (int i = 0; i < _memoryPieces.Length; i++)
         {
             MemoryPiece memoryPiece = _memoryPieces[i];
-            // Local start positions are saved, yet resets and returns pass them to the world-space
-            // DOMove, so this only matches when the piece's parent sits at the origin with no
-            // scale.
-            _piecesStartPositions[i] = memoryPiece.transform.localPosition;
+            // World start positions are saved, as resets and returns pass them to the world-space
+            // DOMove.
+            _piecesStartPositions[i] = memoryPiece.transform.position;
             memoryPiece.OnStartDrag += OnStartDrag;
             memoryPiece.OnDrag += OnDrag;
             memoryPiece.OnDragDrop += OnDragDrop;
