@@ -507,21 +507,28 @@ public partial class DorvaFenTests : MgTest
     }
 
     // ---- row 164: Sun rays lenses ----
-    [Fact]
-    public void Row164_Sunrays_lens_turned_to_light_the_flower()
+    /// <summary>One lens at (-200, 0) whose turn to 90 lights the flower; its rotations and their rays, under the stage, come from rays (none if null).</summary>
+    DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens PlaySunrays(Func<Transform, List<DorvaFen.mmg_sunrays.Scripts.LensRotation>> rays = null)
     {
-        const string name = "mg_sunrays";
         DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens lens = null;
-        PlayMg(name, _ =>
+        PlayMg("mg_sunrays", _ =>
         {
-            var stage = UiStaged<DorvaFen.mmg_sunrays.Scripts.MmgSunraysStage>(name);
+            var stage = UiStaged<DorvaFen.mmg_sunrays.Scripts.MmgSunraysStage>("mg_sunrays");
             lens = With(At(Piece<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens>(stage, "Lens", typeof(Image)), -200, 0), ("_rotationPoint", Piece<Transform>(stage, "Point")),
-                ("_lensInfo", new DorvaFen.mmg_sunrays.Scripts.MmgSunraysLensInfo()), ("_lensRotations", new List<DorvaFen.mmg_sunrays.Scripts.LensRotation>()));
+                ("_lensInfo", new DorvaFen.mmg_sunrays.Scripts.MmgSunraysLensInfo()), ("_lensRotations", rays?.Invoke(stage.transform) ?? new List<DorvaFen.mmg_sunrays.Scripts.LensRotation>()));
             var rotation = With(Piece<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLensRotationController>(stage, "Rotation"),
                 ("_lensConditions", new List<DorvaFen.mmg_sunrays.Scripts.LensCondition>()), ("_turnSequences", new List<DorvaFen.mmg_sunrays.Scripts.TurnSequence> {
                     new() { Lens = lens, CorrectAngles = new() { 90 }, FlowerDim = Piece<CanvasGroup>(stage, "Dim"), FlowerLit = Piece<CanvasGroup>(stage, "Lit") } }));
             With(stage, ("_rotationController", rotation), ("_lenses", new List<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens> { lens }));
         });
+        return lens;
+    }
+
+    [Fact]
+    public void Row164_Sunrays_lens_turned_to_light_the_flower()
+    {
+        const string name = "mg_sunrays";
+        var lens = PlaySunrays();
         Click(lens);
         Wait(1f);
         AssertWon(name);
@@ -532,20 +539,8 @@ public partial class DorvaFenTests : MgTest
     public void Row164_Sunrays_lens_with_a_ray_for_each_angle_turned_to_light_the_flower()
     {
         const string name = "mg_sunrays";
-        DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens lens = null;
         GameObject ray90 = null;
-        PlayMg(name, _ =>
-        {
-            var stage = UiStaged<DorvaFen.mmg_sunrays.Scripts.MmgSunraysStage>(name);
-            ray90 = Scenes.Obj("Ray90", stage.transform, false);
-            lens = With(At(Piece<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens>(stage, "Lens", typeof(Image)), -200, 0), ("_rotationPoint", Piece<Transform>(stage, "Point")),
-                ("_lensInfo", new DorvaFen.mmg_sunrays.Scripts.MmgSunraysLensInfo()), ("_lensRotations", new List<DorvaFen.mmg_sunrays.Scripts.LensRotation> {
-                    new() { Angle = 0, _reflectedRay = Scenes.Obj("Ray0", stage.transform) }, new() { Angle = 90, _reflectedRay = ray90 } }));
-            var rotation = With(Piece<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLensRotationController>(stage, "Rotation"),
-                ("_lensConditions", new List<DorvaFen.mmg_sunrays.Scripts.LensCondition>()), ("_turnSequences", new List<DorvaFen.mmg_sunrays.Scripts.TurnSequence> {
-                    new() { Lens = lens, CorrectAngles = new() { 90 }, FlowerDim = Piece<CanvasGroup>(stage, "Dim"), FlowerLit = Piece<CanvasGroup>(stage, "Lit") } }));
-            With(stage, ("_rotationController", rotation), ("_lenses", new List<DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens> { lens }));
-        });
+        var lens = PlaySunrays(t => { ray90 = Scenes.Obj("Ray90", t, false); return new() { new() { Angle = 0, _reflectedRay = Scenes.Obj("Ray0", t) }, new() { Angle = 90, _reflectedRay = ray90 } }; });
         Click(lens);
         Wait(1f);
         Assert.True(ray90.activeSelf);

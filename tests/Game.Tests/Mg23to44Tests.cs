@@ -645,17 +645,15 @@ public partial class Mg01to44Tests : MgTest
     }
 
     // ---- row 42: Fight with kelpie hexes ----
-    [Fact]
-    public void Row42_Fightwithkelpie_dead_end_restarts_then_token_reaches_target()
+    /// <summary>A row of hexes 100 wide at the given x positions, neighbours' colliders overlapping; the token starts on hexes[start] and its target is hexes[target].</summary>
+    MG.Fightwithkelpie.MgFightwithkelpieHex[] PlayFightwithkelpie(int[] xs, int start, int target)
     {
-        const string name = "mg_fightwithkelpie";
         MG.Fightwithkelpie.MgFightwithkelpieHex[] hexes = null;
-        PlayMg(name, _ =>
+        PlayMg("mg_fightwithkelpie", _ =>
         {
-            var stage = UiStaged<MG.Fightwithkelpie.MgFightwithkelpieStage>(name);
+            var stage = UiStaged<MG.Fightwithkelpie.MgFightwithkelpieStage>("mg_fightwithkelpie");
             stage.gameObject.AddComponent<CanvasGroup>();
-            // A row of hexes 100 wide: dead end, start, two steps, the target, one beyond; neighbours' colliders overlap.
-            hexes = new[] { -80, 0, 80, 160, 240 }.Select((x, i) =>
+            hexes = xs.Select((x, i) =>
             {
                 var hex = Piece<MG.Fightwithkelpie.MgFightwithkelpieHex>(stage, "Hex" + i, typeof(Image), typeof(Button), typeof(PolygonCollider2D));
                 At(hex, x, 0).GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-50, -50), new Vector2(50, -50), new Vector2(50, 50), new Vector2(-50, 50) };
@@ -664,10 +662,19 @@ public partial class Mg01to44Tests : MgTest
                 return hex;
             }).ToArray();
             var token = Piece<MG.Fightwithkelpie.MgFightwithkelpieMovingObject>(stage, "Token");
-            With(token, ("_indexOfSpriteLeftBehind", 1), ("_targetHex", hexes[3]), ("_defaultHex", hexes[1]));
+            With(token, ("_indexOfSpriteLeftBehind", 1), ("_targetHex", hexes[target]), ("_defaultHex", hexes[start]));
             With(stage, ("_redIndicator", Piece<Image>(stage, "Moves")), ("_numberOfMovesAllowed", 5), ("_changingSprites", new Sprite[2]),
                 ("_movingObjects", new[] { token }), ("_hexes", hexes), ("_redFilter", Piece<Image>(stage, "Red")), ("_blackFilter", Piece<Image>(stage, "Black")));
         });
+        return hexes;
+    }
+
+    [Fact]
+    public void Row42_Fightwithkelpie_dead_end_restarts_then_token_reaches_target()
+    {
+        const string name = "mg_fightwithkelpie";
+        // Dead end, start, two steps, the target, one beyond.
+        var hexes = PlayFightwithkelpie(new[] { -80, 0, 80, 160, 240 }, start: 1, target: 3);
         void Move(int from, int to) { Unlocked(); Click(hexes[from]); Unlocked(); Click(hexes[to]); }
         Move(1, 0);   // into the dead end: no move is left, the fight restarts
         Until(() => hexes[1].OccupyingObject != null && StageJson(name).Contains("\"ObjectsPositions\":[1],\"MovesCounter\":0"), "the token back at the start");
@@ -682,25 +689,8 @@ public partial class Mg01to44Tests : MgTest
     public void Row42_Fightwithkelpie_token_reaching_its_target_with_no_move_left_stays_won()
     {
         const string name = "mg_fightwithkelpie";
-        MG.Fightwithkelpie.MgFightwithkelpieHex[] hexes = null;
-        PlayMg(name, _ =>
-        {
-            var stage = UiStaged<MG.Fightwithkelpie.MgFightwithkelpieStage>(name);
-            stage.gameObject.AddComponent<CanvasGroup>();
-            // A row of three hexes: start, one step, the target; from the target no matching neighbour is left.
-            hexes = new[] { 0, 80, 160 }.Select((x, i) =>
-            {
-                var hex = Piece<MG.Fightwithkelpie.MgFightwithkelpieHex>(stage, "Hex" + i, typeof(Image), typeof(Button), typeof(PolygonCollider2D));
-                At(hex, x, 0).GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-50, -50), new Vector2(50, -50), new Vector2(50, 50), new Vector2(-50, 50) };
-                Piece<Image>(hex, "Sprite");
-                hex.GetComponent<Button>().onClick.AddListener(() => stage.OnHexClick(hex));
-                return hex;
-            }).ToArray();
-            var token = Piece<MG.Fightwithkelpie.MgFightwithkelpieMovingObject>(stage, "Token");
-            With(token, ("_indexOfSpriteLeftBehind", 1), ("_targetHex", hexes[2]), ("_defaultHex", hexes[0]));
-            With(stage, ("_redIndicator", Piece<Image>(stage, "Moves")), ("_numberOfMovesAllowed", 5), ("_changingSprites", new Sprite[2]),
-                ("_movingObjects", new[] { token }), ("_hexes", hexes), ("_redFilter", Piece<Image>(stage, "Red")), ("_blackFilter", Piece<Image>(stage, "Black")));
-        });
+        // Start, one step, the target; from the target no matching neighbour is left.
+        var hexes = PlayFightwithkelpie(new[] { 0, 80, 160 }, start: 0, target: 2);
         ClickAll(hexes[0], hexes[1]);
         ClickAll(hexes[2]);   // on its target, with no move left: a win, not a failed fight
         AssertWon(name);

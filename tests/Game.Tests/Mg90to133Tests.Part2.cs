@@ -340,8 +340,8 @@ public partial class Mg90to133Tests
     }
 
     // ---- 123 Subdue ghoul ----
-    [Fact]
-    public void Subdueghoul_slider_set_to_the_target_frequency_matches_the_wave()
+    /// <summary>One slider 400 wide over 0..5, starting at start, whose target is target give or take errorRange.</summary>
+    Slider PlaySubdueghoul(float target, float errorRange, float start = 0)
     {
         Slider slider = null;
         PlayMg("mg_subdueghoul", _ =>
@@ -350,9 +350,16 @@ public partial class Mg90to133Tests
             slider = Piece<Slider>(UiCanvas(stage.transform), "slider", typeof(Image));
             ((RectTransform)slider.transform).sizeDelta = new Vector2(400, 40);
             MG.SubdueGhoul.SinewaveLine Line(string name) => With(Piece<MG.SubdueGhoul.SinewaveLine>(stage, name, typeof(LineRenderer)), ("_length", 1f), ("_pointsPerLength", 0.1f));
-            With(stage, ("_parameters", new[] { new MG.SubdueGhoul.MgSubdueGhoul.ParameterData { MinMax = new Vector2(0, 5), Target = 2, ValueErrorRange = 0.1f,
+            With(stage, ("_parameters", new[] { new MG.SubdueGhoul.MgSubdueGhoul.ParameterData { MinMax = new Vector2(0, 5), Target = target, Default = start, ValueErrorRange = errorRange,
                 Control = With(Piece<MG.SubdueGhoul.ValueSliderControl>(stage, "control"), ("_slider", slider)) } }), ("_sineWaveRenderer", Line("wave")), ("_sineWaveTargetRenderer", Line("target")));
         });
+        return slider;
+    }
+
+    [Fact]
+    public void Subdueghoul_slider_set_to_the_target_frequency_matches_the_wave()
+    {
+        var slider = PlaySubdueghoul(2, 0.1f);
         Drag(slider, SliderPoint(slider, 4));   // pressed at its middle (2.5) and dragged away from the target
         Frames(30);
         Assert.False(SaverAdapter.CommonPlayerGetBool("replay_unlocked_mg_subdueghoul"));
@@ -364,16 +371,7 @@ public partial class Mg90to133Tests
     [Fact]
     public void Subdueghoul_slider_starts_at_its_default_and_a_target_near_zero_is_not_won_before_play()
     {
-        Slider slider = null;
-        PlayMg("mg_subdueghoul", _ =>
-        {
-            var stage = Staged<MG.SubdueGhoul.MgSubdueGhoul>("mg_subdueghoul");
-            slider = Piece<Slider>(UiCanvas(stage.transform), "slider", typeof(Image));
-            ((RectTransform)slider.transform).sizeDelta = new Vector2(400, 40);
-            MG.SubdueGhoul.SinewaveLine Line(string name) => With(Piece<MG.SubdueGhoul.SinewaveLine>(stage, name, typeof(LineRenderer)), ("_length", 1f), ("_pointsPerLength", 0.1f));
-            With(stage, ("_parameters", new[] { new MG.SubdueGhoul.MgSubdueGhoul.ParameterData { MinMax = new Vector2(0, 5), Target = 0.3f, Default = 4, ValueErrorRange = 0.5f,
-                Control = With(Piece<MG.SubdueGhoul.ValueSliderControl>(stage, "control"), ("_slider", slider)) } }), ("_sineWaveRenderer", Line("wave")), ("_sineWaveTargetRenderer", Line("target")));
-        });
+        var slider = PlaySubdueghoul(0.3f, 0.5f, start: 4);
         Frames(60);
         Assert.Equal(4f, slider.value, 1);
         Assert.False(SaverAdapter.CommonPlayerGetBool("replay_unlocked_mg_subdueghoul"));
