@@ -125,14 +125,13 @@ namespace DG.Tweening
 
         /// <summary>Kills the root tweens whose target or id is targetOrId.</summary>
         public static int Kill(object targetOrId, bool complete = false) =>
-            targetOrId == null ? 0 : TweenManager.KillWhere(t => Equals(t.target, targetOrId) || Equals(t.id, targetOrId), complete);
+            targetOrId == null ? 0 : TweenManager.KillWhere(t => t.Is(targetOrId), complete);
 
         public static int KillAll(bool complete = false) => TweenManager.KillWhere(t => true, complete);
 
         /// <summary>Whether a root tween whose target or id is targetOrId is active (and playing, when asked).</summary>
         public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false) =>
-            targetOrId != null && TweenManager.roots.Exists(t => t.active && (!alsoCheckIfIsPlaying || t.playing) &&
-                (Equals(t.target, targetOrId) || Equals(t.id, targetOrId)));
+            targetOrId != null && TweenManager.roots.Exists(t => t.active && (!alsoCheckIfIsPlaying || t.playing) && t.Is(targetOrId));
     }
 
     public static class DOVirtual

@@ -57,6 +57,7 @@ namespace DG.Tweening
         }
 
         internal bool TargetGone => target is UnityEngine.Object o && o == null;
+        internal bool Is(object targetOrId) => Equals(target, targetOrId) || Equals(id, targetOrId);
 
         internal bool LinkSaysKill => !ReferenceEquals(link, null) &&
             (link == null || (linkBehaviour != LinkBehaviour.KillOnDestroy && !link.activeInHierarchy));
