@@ -41,6 +41,8 @@ namespace MG.SubdueGhoul
             }
 
             float result = _value + delta;
+            if (Mathf.Abs(result - _maxValue) < Mathf.Abs(delta) * 0.01f) result = _maxValue;
+            if (Mathf.Abs(result - _minValue) < Mathf.Abs(delta) * 0.01f) result = _minValue;
 
             // A step that would leave [min, max] is ignored entirely, not clamped. With step 0.3
             // from 0.9 and max 1, nothing happens.
