@@ -154,7 +154,7 @@ namespace MG.Tracker
 
                         if (x == 0)
                         {
-                            answers[q] = (float)AnswerX;
+                            answers[q] = (float)Math.Abs(AnswerX);
                         }
 
                         if (y >= 0 && x < 0)
@@ -220,12 +220,17 @@ namespace MG.Tracker
         private float GetValue(Vector2 currentPosition)
         {
             Vector2 origin = _properties.CurvePositions[_currentPoints].position;
-            float distance = Vector2.Distance(origin, currentPosition);
+            Transform parent = _properties.CurvePositions[_currentPoints].parent;
+            Vector2 currentDirection = currentPosition - origin;
+            if (parent != null)
+            {
+                currentDirection = parent.InverseTransformVector(currentDirection);
+            }
+            float distance = currentDirection.magnitude;
             // Distance from the segment's start, added to the start fraction, or subtracted when
             // the point lies behind the start along any axis.
             float fillFactor = _borderValues[_currentPoints] + (distance / _fullDistance);
 
-            Vector2 currentDirection = currentPosition - origin;
             if ((_axis[_currentPoints].x < 0 && currentDirection.x > 0) ||
                 (_axis[_currentPoints].x > 0 && currentDirection.x < 0) ||
                 (_axis[_currentPoints].y < 0 && currentDirection.y > 0) ||
