@@ -56,7 +56,9 @@ namespace MG.Tracker
         public override void SetValue(float value, float duration = 0f, Action OnComplete = null)
         {
             base.SetValue(value, duration, OnComplete);
-            float angele = _minrotation.z+(_maxrotation.z-_minrotation.z)*value;
+            _maxrotation = Quaternion.FromToRotation(_properties.TopPosition.position - transform.position, new Vector3(0,1));
+            _minrotation = Quaternion.FromToRotation(_properties.BottomPosition.position - transform.position, new Vector3(0,1));
+            float angele = 2f * Mathf.Asin(Mathf.Clamp(_minrotation.z+(_maxrotation.z-_minrotation.z)*value, -1f, 1f)) * Mathf.Rad2Deg;
             angele = -angele;
             transform.DOLocalRotate(new Vector3(0,0,angele), duration);
         }
