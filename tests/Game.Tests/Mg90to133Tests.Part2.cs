@@ -685,8 +685,8 @@ public partial class Mg90to133Tests
 
     // ---- 129 Trespasser ----
     /// <summary>Sprites: ladder slots on floors 100 apart from y -200 at x 0 (the top one empty, its ladder in a spare slot at x 400), the player
-    /// at the foot (drawn above the slots), one life, the enemy throwing stones from 200 above the player's floor at x = enemyX.</summary>
-    Component[] Trespasser(float enemyX)
+    /// at the foot (drawn above the slots), one life (or lives), the enemy throwing stones from 200 above the player's floor at x = enemyX.</summary>
+    Component[] Trespasser(float enemyX, int lives = 1)
     {
         Component[] parts = null;
         PlayMg("mg_trespasser", _ =>
@@ -706,7 +706,7 @@ public partial class Mg90to133Tests
                 ("_rightRangeTransform", At("eRight", enemyX, 0)), ("_setProjectile", stone.gameObject));
             With(enemy, ("_setAnimator", enemy.GetComponent<Animator>()));
             var heart = Scenes.Obj("heart", stage.transform);
-            With(stage, ("_setPlayer", player), ("_setEnemy", enemy), ("_minSnapDistance", 0.5f), ("_healthSlot", new List<GameObject> { heart }), ("_setLadders", ladders),
+            With(stage, ("_setPlayer", player), ("_setEnemy", enemy), ("_minSnapDistance", 0.5f), ("_healthSlot", new[] { heart }.Concat(Enumerable.Range(1, lives - 1).Select(i => Scenes.Obj("heart" + i, stage.transform))).ToList()), ("_setLadders", ladders),
                 ("_ladderSlots", slots), ("_movePoint", At("top", 0, 200)));
             parts = new Component[] { player, slots[3], slots[4], heart.transform };
         });
@@ -739,6 +739,18 @@ public partial class Mg90to133Tests
         Until(() => heart.activeSelf, "the restart");
         Assert.Equal(new Vector3(0, -200, 0), p[0].transform.position);
         Assert.Equal(1, Newtonsoft.Json.JsonConvert.DeserializeObject<MG.Trespasser.MgTrespasserStage.State>(SavedState("mg_trespasser").GetSerializedCurrentStageState()).PlayerHealth);
+    }
+
+    [Fact]
+    public void Trespasser_a_stone_hits_again_after_the_cooldown_when_the_player_was_set_down_off_the_ladders()
+    {
+        var p = Trespasser(0, 2);
+        var heart = p[3].gameObject;
+        Until(() => !p[3].transform.parent.Find("heart1").gameObject.activeSelf, "the first hit");
+        Click(p[0]);                          // takes the player within the second the hits are locked
+        Hover(new Vector3(30, -200, 0), 5);   // still under the stones, clear of the ladder
+        Press();                              // sets it down there: no ladder to climb
+        Until(() => !heart.activeSelf, "the second hit", 600);
     }
 
     // ---- 127 Traces examination ----

@@ -30,6 +30,7 @@ namespace MG.Trespasser
         public Vector3 InitialPosition { get; private set; }
 
         private bool _isHeld;
+        private Coroutine _moveCoroutine;
 
         private Sequence _climbSequence;
         public bool HitLocked { get; set; }
@@ -70,7 +71,7 @@ namespace MG.Trespasser
         {
             HitLocked = true;
             yield return new WaitForSeconds(1f);
-            HitLocked = false;
+            HitLocked = _climbSequence != null && _climbSequence.IsActive();
             yield break;
         }
 
@@ -83,13 +84,12 @@ namespace MG.Trespasser
 
             _isHeld = true;
             StageController.SetPickedPlayer(this);
-            StartCoroutine(MovePlayer());
+            _moveCoroutine = StartCoroutine(MovePlayer());
         }
 
         private void TryClimbLadder()
         {
-            // Releasing stops all coroutines on this object, including a running hit cooldown, so
-            // HitLocked is set afresh here for the climb.
+            // Releasing stops the drag coroutine; HitLocked is set here for the climb.
             ReleasePlayer();
             MgTrespasserLadderSlot closestLadder = StageController.GetClosestLadder(transform);
             if (closestLadder == null)
@@ -131,8 +131,12 @@ namespace MG.Trespasser
 
             StageController.SetPickedPlayer(null);
             _isHeld = false;
-            // Also ends a pending LockHit coroutine, which would leave HitLocked true.
-            StopAllCoroutines();
+            // Ends only the drag coroutine, so a pending LockHit still clears HitLocked.
+            if (_moveCoroutine != null)
+            {
+                StopCoroutine(_moveCoroutine);
+                _moveCoroutine = null;
+            }
         }
 
         private IEnumerator MovePlayer()
