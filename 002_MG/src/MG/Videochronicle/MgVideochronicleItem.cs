@@ -64,6 +64,7 @@ namespace MG.Videochronicle
                 }
                 
                 _selectionAdd.color = isSelected ? Color.white : new Color(1, 1, 1, 0);
+                _selectionAdd.gameObject.SetActive(isSelected);
             }
         }
 
