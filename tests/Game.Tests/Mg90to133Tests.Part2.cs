@@ -565,6 +565,31 @@ public partial class Mg90to133Tests
         Won("mg_videochronicle");
     }
 
+    [Fact]
+    public void Videochronicle_a_tile_hidden_in_its_place_stays_unclickable_on_a_layer_with_blocked_slots()
+    {
+        MG.Videochronicle.MgVideochronicleItem[] tiles = null;
+        PointerEventsHandler lever = null;
+        PlayMg("mg_videochronicle", _ =>
+        {
+            var stage = UiStaged<MG.Videochronicle.MgVideochronicleStage>("mg_videochronicle");
+            var grid = Piece<Transform>(stage, "grid");
+            // Tiles 0 and 1 sit in each other's slots; tile 2 starts in its own, so it is hidden.
+            tiles = new[] { 1, 0, 2 }.Select((index, i) =>
+            {
+                var t = At(Piece<MG.Videochronicle.MgVideochronicleItem>(grid, "tile" + i, typeof(PointerEnterHandler)), 300 * i - 300, 0);
+                return With(t, ("_index", index), ("_selectionAdd", Piece<Image>(t, "glow")), ("_image", Piece<Image>(t, "image")), ("_pointerEnterHandler", t.GetComponent<PointerEnterHandler>()));
+            }).ToArray();
+            With(stage, ("_canvasGroup", stage.gameObject.AddComponent<CanvasGroup>()), ("_tiles", tiles), ("_gridRoot", grid), ("_swapRoot", Piece<Transform>(stage, "swap")),
+                ("_firstLayer", new Image[0]), ("_secondLayer", new Image[0]), ("_lever", lever = At(Piece<PointerEventsHandler>(stage, "lever", typeof(Image)), -300, -200)),
+                ("_blockSpotsOnFirstLayer", new int[0]), ("_blockSpotsOnSecondLayer", new[] { 1 }), ("_stageCompleteSteps", new List<ActionStep>()),
+                ("_onLeverDown", new List<ActionStep>()), ("_onLeverUp", new List<ActionStep>()));
+        });
+        ClickAll(lever);
+        ClickAll(tiles[2], tiles[1]);
+        Assert.Equal(300f, tiles[2].transform.localPosition.x);
+    }
+
     // ---- 93 Paul's trips ----
     [Fact]
     public void Paultrips_dots_listed_then_the_wrong_address_struck_then_the_right_one_found()

@@ -305,9 +305,10 @@ namespace MG.Videochronicle
 
             for (var i = 0; i < _state.Tiles.Length; i++)
             {
-                // A tile is disabled when the slot it now sits in is blocked, even if it was
+                // A tile is disabled when the slot it now sits in is blocked, or when it is
                 // hidden as correct.
-                _tiles[i].SetInteractive(!Array.Exists(blockSpots, x => x == _state.Tiles[i]));
+                _tiles[i].SetInteractive(!(_hideCorrectTiles && _correctTiles[i]) &&
+                                         !Array.Exists(blockSpots, x => x == _state.Tiles[i]));
             }
         }
 
