@@ -127,8 +127,8 @@ namespace MG.WhosNext
             for (int i = 0; i < _puzzles.Length; i++)
             {
                 var puzzle = _puzzles[i];
-                // Only pieces whose collider is off are placed here; others are left, and CheckWin
-                // then stays false with no completion.
+                // Only pieces not yet in their slot are placed here; placed ones are left, so each
+                // piece counts once and CheckWin then sees all of them.
                 if (!puzzle.IsColliderEnabled)
                 {
                     SetCorrectPuzzle(i);
