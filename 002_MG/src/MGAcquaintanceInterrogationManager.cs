@@ -121,6 +121,7 @@ public class MGAcquaintanceInterrogationManager : MgManager
             suspect.DialogueManager.gameObject.SetActive(false);
         }
 
+        CancelInvoke(nameof(Win));
         SetDefaultState();
         SaveState();
         StartCoroutine(WaitResetDelay());
