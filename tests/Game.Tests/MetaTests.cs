@@ -313,6 +313,20 @@ public class MetaTests : MetaTest
         NoErrors();
     }
 
+    [Fact]
+    public void Profiles_name_typed_past_twelve_letters_keeps_the_first_twelve()
+    {
+        BootToMenu();
+        Click(M.ChangePlayer);
+        Click(M.Slots[2]);
+        M.NameInput.text = "";
+        foreach (var c in "Alexandrinetta") M.NameInput.text += c;   // typed key by key
+        Click(M.NameOk);
+        Frames(30);
+        Assert.Equal("Alexandrinet", Common()["saveSlot2"]);
+        NoErrors();
+    }
+
     // ---- 275 Play choice: reset ----
     [Fact]
     public void PlayChoice_reset_clears_standard_progress()

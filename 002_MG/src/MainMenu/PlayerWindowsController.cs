@@ -219,7 +219,7 @@ namespace MainMenu
         private static bool IsProfileNameValid(string text)
         {
             // Rejects null and empty text; the pattern accepts only word characters.
-            return !string.IsNullOrEmpty(text) && Regex.IsMatch(text, @"^(\w*){1,12}$");
+            return !string.IsNullOrEmpty(text) && Regex.IsMatch(text, @"^\w{1,12}$");
         }
 
         private void SetWindowState(CanvasGroup window, bool state)
