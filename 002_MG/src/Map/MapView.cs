@@ -81,8 +81,8 @@ namespace Map
 
         public void ShowMap(MapLevel level)
         {
-            // This lock, together with the one taken in SetVisible, has to be matched by UnLock
-            // calls. Only SetVisible's completion callback unlocks.
+            // SetVisible locks with the same locker again, which Lock ignores, so its completion
+            // callback's UnLock releases this lock.
             LockController.Instance.Lock(this);
             gameObject.SetActive(true);
             if (_openCloseGraphic)
