@@ -99,7 +99,7 @@ public class MgCluesresearch : MgManager
             _stateController.Stage = _cluesresearchStages.Count - 1;
             CluesresearchStage stage = _cluesresearchStages[_stateController.Stage];
             // Scrolls by minus the last stage's y, which brings that stage to the origin.
-            StartCoroutine(ChangeStageCoroutine(new Vector3(0, -1 * stage.transform.position.y, 0), ChangeStage));
+            StartCoroutine(ChangeStageCoroutine(transform.position + new Vector3(0, -1 * stage.transform.position.y, 0), ChangeStage));
             return;
         }
 
