@@ -99,8 +99,8 @@ public class MgDeduction1 : MgManager
     public override void ResetMg()
     {        
         // The loop uses <=, so it also fades the arrow being drawn at index _state; after a win
-        // that index equals _arrows.Count.
-        for (int i = 0; i <= _state; i++)
+        // that index equals _arrows.Count and is skipped.
+        for (int i = 0; i <= _state && i < _arrows.Count; i++)
         {
             StartCoroutine(RemoveArrow(_arrows[i]));
         }
