@@ -145,8 +145,8 @@ public class MgGhostFightManager : MgManager
                 _enemyPanel.FillRow(item.SetPieceType, _stateController.enemyPanel[item.SetPieceType]);
 
                 bool isAnimationPlaying = false;
-                isAnimationPlaying |= PlayAnimation(_playerAnimation, _enemyAttackName, _enemyStaticName, false, 1f);
-                isAnimationPlaying |= PlayAnimation(_enemyAnimation, _playerAttackedName, _playerStaticName, false, 1f);
+                isAnimationPlaying |= PlayAnimation(_enemyAnimation, _enemyAttackName, _enemyStaticName, false, 1f);
+                isAnimationPlaying |= PlayAnimation(_playerAnimation, _playerAttackedName, _playerStaticName, false, 1f);
                 this.isAnimationPlaying = isAnimationPlaying;
 
                 PlayVFX(_enemyParticle);
