@@ -110,6 +110,12 @@ public class MgLightPowerStage : AMgStageController<MgLightPowerStage.State>
 			}
 		}
 
+		if (_selectedCell != null)
+		{
+			_selectedCell.SelectCell(false);
+			_selectedCell = null;
+		}
+
 		for (var i = 0; i < _winConnections.Length; i++)
 		{
 			OnCellClick(_cells[(int)_winConnections[i].x]);
@@ -181,16 +187,21 @@ public class MgLightPowerStage : AMgStageController<MgLightPowerStage.State>
 				return;
 			}
 			
+			// Nothing is connected if every slot is in use, so the number of lines caps how many
+			// connections can exist.
+			int availableLine = Array.IndexOf(_state.Connections,
+				_state.Connections.FirstOrDefault(e => e == null));
+			if (availableLine < 0)
+			{
+				return;
+			}
+
 			_selectedCell.SelectCell(false);
 			_selectedCell.ConnectionCreated();
 			curCell.ConnectionCreated();
 			_state.Cells[cell_1] = _selectedCell.LineCount;
 			_state.Cells[cell_2] = curCell.LineCount;
 
-			// First throws if every slot is in use, so the number of lines caps how many
-			// connections can exist.
-			int availableLine = Array.IndexOf(_state.Connections,
-				_state.Connections.First(e => e == null));
 			_state.Connections[availableLine] = new[] { cell_1, cell_2 };
 
 			PlaceLine(_selectedCell, curCell, availableLine);

@@ -597,10 +597,8 @@ public partial class MgLooseTests : MgTest
     }
 
     // ---- row 179: Light power lines ----
-    [Fact]
-    public void Row179_LightPower_lines_placed_so_each_cell_has_its_count_after_removing_a_wrong_one()
+    (MgLightPowerCell[] cells, MgLightPowerLine[] lines) PlayLightPower(string name)
     {
-        const string name = "mg_lightpower";
         MgLightPowerCell[] cells = null;
         MgLightPowerLine[] lines = null;
         PlayMg(name, _ =>
@@ -620,12 +618,32 @@ public partial class MgLooseTests : MgTest
             With(stage, ("_cells", cells), ("_lines", lines), ("_winConnections", new[] { new Vector2(0, 1), new Vector2(1, 2) }), ("_winSteps", new List<ActionStep>()),
                 ("_canvasGroup", group));
         });
+        return (cells, lines);
+    }
+
+    [Fact]
+    public void Row179_LightPower_lines_placed_so_each_cell_has_its_count_after_removing_a_wrong_one()
+    {
+        const string name = "mg_lightpower";
+        var (cells, lines) = PlayLightPower(name);
         Click(cells[0]);
         Click(cells[2]);   // a line the end cells allow but the middle one is left without
         Assert.True(lines[0].gameObject.activeSelf);
         Click(lines[0]);   // clicking the line removes it
         Assert.False(lines[0].gameObject.activeSelf);
         foreach (var c in new[] { 0, 1, 1, 2 }) Click(cells[c]);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Row179_LightPower_skipped_while_a_cell_is_selected_wins()
+    {
+        const string name = "mg_lightpower";
+        var (cells, _) = PlayLightPower(name);
+        Until(SkipHintTimerManager.IsSkipLoaded, "the skip charge", 20000);
+        Click(cells[2]);
+        Click(MgSkip);
         AssertWon(name);
         NoErrors();
     }
