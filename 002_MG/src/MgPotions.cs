@@ -91,12 +91,15 @@ public class MgPotions : MgManager
             }
             else
             {
-                // Advancing hides the finished stage and saves the new index before showing the
-                // next one, so its OnEnable sees the updated index.
+                // Advancing hides the finished stage and updates (in story mode also saves) the new
+                // index before showing the next one, so its OnEnable sees the updated index.
                 _stages[_stateController.CurrentState].gameObject.SetActive(false);
                 _stateController.CurrentState++;
-                SaverAdapter.SetString(_mgName, JsonConvert.SerializeObject(_stateController));
-                SaverAdapter.Save();
+                if (PlayerInfo.Instance.IsStoryMode)
+                {
+                    SaverAdapter.SetString(_mgName, JsonConvert.SerializeObject(_stateController));
+                    SaverAdapter.Save();
+                }
                 _stages[_stateController.CurrentState].gameObject.SetActive(true);
             }
         }
