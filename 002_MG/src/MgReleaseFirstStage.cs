@@ -43,6 +43,10 @@ public class MgReleaseFirstStage : AMgStageController<MgReleaseFirstStage.State>
     /// </summary>
     public void CheckAxes()
     {
+        if (_setAxes[0].Y >= _setBoard.Rows)
+        {
+            return;
+        }
         foreach (var axe in _setAxes)
         {
             if (axe.Y != _setAxes[0].Y)
@@ -94,8 +98,11 @@ public class MgReleaseFirstStage : AMgStageController<MgReleaseFirstStage.State>
             {
                 axe.transform.position += Vector3.down * _setBoard.Scaler * (axe.Y + 1);
             }
-            // On a won state the blades are moved one more cell, to the spot below the board.
-            if (CheckWin())
+        }
+        // On a won state the blades are moved one more cell, to the spot below the board.
+        if (CheckWin())
+        {
+            foreach (var axe in _setAxes)
             {
                 axe.transform.position += Vector3.down * _setBoard.Scaler;
             }
