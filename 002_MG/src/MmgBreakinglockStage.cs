@@ -84,9 +84,8 @@ public class MmgBreakinglockStage : AMgStageController<MmgBreakinglockStage.Stat
 
    public override bool CheckWin()
    {
-      // The win point is passed as a local position while OverlapPoint expects world space, so the
-      // check relies on both frames matching.
-      if (_target.GetComponent<BoxCollider2D>().OverlapPoint(_winPosition.transform.localPosition))
+      // The win point is passed as a world position, since OverlapPoint expects world space.
+      if (_target.GetComponent<BoxCollider2D>().OverlapPoint(_winPosition.transform.position))
          return true;
 
       return false;

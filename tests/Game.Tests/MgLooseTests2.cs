@@ -283,8 +283,10 @@ public partial class MgLooseTests
     }
 
     // ---- row 189: Breaking lock (bars) ----
-    [Fact]
-    public void Row189_Breakinglock_bar_dragged_until_the_target_covers_the_win_point()
+    [Theory]
+    [InlineData(0, 0)]
+    [InlineData(150, 100)]   // the stage away from the origin
+    public void Row189_Breakinglock_bar_dragged_until_the_target_covers_the_win_point(float x, float y)
     {
         const string name = "mg_breakinglock";
         MmgBreakinglockObject bar = null;
@@ -299,9 +301,10 @@ public partial class MgLooseTests
             var win = Scenes.Obj("WinPoint", stage.transform);
             win.transform.localPosition = new Vector3(200, 0);
             With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_objects", new[] { bar }), ("_target", bar), ("_winPosition", win));
+            stage.transform.position = new Vector3(x, y);
         });
         Down(bar);     // the bar follows the pointer along its axis
-        PointAt(new Vector3(200, 0));
+        PointAt(new Vector3(200 + x, y));
         Wait(2);
         Up();
         AssertWon(name);
