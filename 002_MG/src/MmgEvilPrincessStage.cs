@@ -109,6 +109,9 @@ public class MmgEvilPrincessStage : AMgStageController<MmgEvilPrincessStage.Stat
 
     public override void UpdateState(State state)
     {
+        for (int i = 0; i < _dropZones.Length; i++)
+            _dropZones[i].isFree = _state.Selected[i] == 0;
+
         for (int i = 0; i < _draggableObjects.Length; i++)
         {
             // Values are offset by one so 0 can mean an empty slot; weapon i is stored as i + 1.

@@ -355,27 +355,45 @@ public partial class MgLooseTests
         MmgEvilPrincessDraggableObject[] weapons = null;
         MmgEvilPrincessDropZone[] zones = null;
         Button lever = null;
-        PlayMg(name, _ =>
-        {
-            var stage = Stage<MmgEvilPrincessStage>(BuildMg<MgStagedManager>(name));
-            weapons = Enumerable.Range(0, 2).Select(i => Body<MmgEvilPrincessDraggableObject>(Scenes.Obj("Rack" + i, stage.transform).transform, "Weapon", new Vector3(-200, 150 * i - 75), true, 80)).ToArray();
-            zones = Enumerable.Range(0, 2).Select(i =>
-            {
-                var z = Body<MmgEvilPrincessDropZone>(stage, "Zone" + i, new Vector3(200, 150 * i - 75), size: 100);
-                z._correctSteps = new List<ActionStep>();
-                z._wrongSteps = new List<ActionStep>();
-                return z;
-            }).ToArray();
-            lever = At(Btn(UiCanvas(stage.transform), "Lever"), 0, -250);
-            With(stage, ("_draggableObjects", weapons), ("_dropZones", zones), ("_weapons", Many<CanvasGroup>(stage, "WeaponView", 2)), ("_enemies", Many<CanvasGroup>(stage, "Enemy", 2)),
-                ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_winSelection", new[] { 1, 2 }), ("_leverBtn", lever),
-                ("_onLeverClickSteps", new List<ActionStep>()), ("_onLeverClickEndSteps", new List<ActionStep>()));
-        });
+        PlayMg(name, _ => lever = EvilPrincess(name, out weapons, out zones));
         for (int i = 0; i < 2; i++) PickDrop(weapons[i], zones[i].transform.position);
         Assert.Same(zones[1].transform, weapons[1].transform.parent);
         Click(lever);
         AssertWon(name);
         NoErrors();
+    }
+
+    [Fact]
+    public void Row191_EvilPrincess_zone_holding_a_saved_weapon_turns_a_second_one_away()
+    {
+        const string name = "mg_evilprincess";
+        MmgEvilPrincessDraggableObject[] weapons = null;
+        MmgEvilPrincessDropZone[] zones = null;
+        PlayMg(name, _ => EvilPrincess(name, out weapons, out zones), new MmgEvilPrincessStage.State { Selected = new[] { 1, 0, 0, 0 } });
+        Assert.Same(zones[0].transform, weapons[0].transform.parent);
+        PickDrop(weapons[1], zones[0].transform.position);
+        Assert.Same(zones[0].transform, weapons[0].transform.parent);
+        Assert.NotSame(zones[0].transform, weapons[1].transform.parent);
+        NoErrors();
+    }
+
+    /// <summary>Two weapons on their racks, two drop zones (weapon i wins in zone i) and the lever, which is returned.</summary>
+    static Button EvilPrincess(string name, out MmgEvilPrincessDraggableObject[] weapons, out MmgEvilPrincessDropZone[] zones)
+    {
+        var stage = Stage<MmgEvilPrincessStage>(BuildMg<MgStagedManager>(name));
+        weapons = Enumerable.Range(0, 2).Select(i => Body<MmgEvilPrincessDraggableObject>(Scenes.Obj("Rack" + i, stage.transform).transform, "Weapon", new Vector3(-200, 150 * i - 75), true, 80)).ToArray();
+        zones = Enumerable.Range(0, 2).Select(i =>
+        {
+            var z = Body<MmgEvilPrincessDropZone>(stage, "Zone" + i, new Vector3(200, 150 * i - 75), size: 100);
+            z._correctSteps = new List<ActionStep>();
+            z._wrongSteps = new List<ActionStep>();
+            return z;
+        }).ToArray();
+        var lever = At(Btn(UiCanvas(stage.transform), "Lever"), 0, -250);
+        With(stage, ("_draggableObjects", weapons), ("_dropZones", zones), ("_weapons", Many<CanvasGroup>(stage, "WeaponView", 2)), ("_enemies", Many<CanvasGroup>(stage, "Enemy", 2)),
+            ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_winSelection", new[] { 1, 2 }), ("_leverBtn", lever),
+            ("_onLeverClickSteps", new List<ActionStep>()), ("_onLeverClickEndSteps", new List<ActionStep>()));
+        return lever;
     }
 
     // ---- row 192: Game with ghosts (shell game) ----
