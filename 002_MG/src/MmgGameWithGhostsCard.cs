@@ -94,6 +94,7 @@ public class MmgGameWithGhostsCard : MonoBehaviour, IPointerDownHandler
     /// </summary>
     private IEnumerator ShowCardFinal()
     {
+        var ownFront = _frontSprite;
         _frontSprite = _frontFakeSprite;
         
         yield return ShowRoutine(this);
@@ -102,10 +103,12 @@ public class MmgGameWithGhostsCard : MonoBehaviour, IPointerDownHandler
         
         // Needs at least two cards in SetCards, since the picked card is excluded.
         var setCard = SetManager.SetCards.GetRandomElementExcept(new [] {this});
+        var setCardFront = setCard._frontSprite;
         setCard._frontSprite = setCard._frontCorrectSprite;
         
         yield return ShowRoutine(setCard);
-        setCard._frontSprite = setCard._frontCorrectSprite;
+        setCard._frontSprite = setCardFront;
+        _frontSprite = ownFront;
         
         SetManager.MoveNextStage(false);
     }
