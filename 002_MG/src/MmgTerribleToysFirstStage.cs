@@ -27,6 +27,7 @@ public class MmgTerribleToysFirstStage : AMgStageController<MmgTerribleToysFirst
     /// </summary>
     public Coroutine DragRoutine;
     private Coroutine _dragRoutine;
+    private bool _isSkipping;
 
     public Transform GetHearts
     {
@@ -129,7 +130,9 @@ public class MmgTerribleToysFirstStage : AMgStageController<MmgTerribleToysFirst
             slot.SetCorrect();
         }
 
+        _isSkipping = true;
         SetHearts();
+        _isSkipping = false;
 
         OnStateUpdate?.Invoke(_state);
         yield return new WaitForSeconds(1);
@@ -150,7 +153,14 @@ public class MmgTerribleToysFirstStage : AMgStageController<MmgTerribleToysFirst
             // resumes as a placed heart.
             if (heartIndex == -1)
             {
-                _heartSlots[i].SetHeart = _setHearts[_state.healdHeartIndex];
+                int heldIndex = _state.healdHeartIndex;
+                if (heldIndex < 0 || _state.slotHearts.Contains(heldIndex))
+                {
+                    _heartSlots[i].SetHeart = null;
+                    continue;
+                }
+
+                _heartSlots[i].SetHeart = _setHearts[heldIndex];
                 _heartSlots[i].SetHeart.transform.localPosition = _heartSlots[i].transform.localPosition;
                 _heartSlots[i].SetHeart.transform.localScale = Vector3.one;
                 continue;
@@ -185,6 +195,8 @@ public class MmgTerribleToysFirstStage : AMgStageController<MmgTerribleToysFirst
                 _state.slotHearts.Add(-1);
             }
         }
+
+        if (_isSkipping) return;
 
         CheckHeartHighlight();
         OnStateUpdate?.Invoke(_state);

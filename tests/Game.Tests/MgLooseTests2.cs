@@ -463,25 +463,44 @@ public partial class MgLooseTests
     {
         const string name = "mg_terribletoys";
         MmgTerribleToysSlot[] slots = null;
-        PlayMg(name, _ =>
-        {
-            var stage = Stage<MmgTerribleToysFirstStage>(BuildMg<MgStagedManager>(name));
-            var hearts = Piece<Transform>(stage, "Hearts");
-            var set = Many<MmgTerribleToysHeart>(hearts, "Heart", 2);
-            foreach (var h in set) With(h, ("_highlightImage", Piece<Image>(h, "Highlight")));
-            slots = Enumerable.Range(0, 2).Select(i => Body<MmgTerribleToysSlot>(stage, "Slot" + i, new Vector3(200 * i - 100, 0), size: 120)).ToArray();
-            for (int i = 0; i < 2; i++)
-            {
-                set[i].transform.localPosition = slots[i].transform.localPosition;
-                With(slots[i], ("_setHeart", set[i]), ("_initialHeart", set[i]), ("_correctHeart", set[1 - i]));
-            }
-            With(stage, ("_heartSlots", slots.ToList()), ("_setHearts", set.ToList()), ("_hearts", hearts));
-        });
+        PlayMg(name, _ => slots = TerribleToys(name, 2));
         Click(slots[0]);   // take the heart
         Click(slots[1]);   // put it here and take this one
         Unlocked();
         Click(slots[0]);   // put that one in the emptied slot
         AssertWon(name);
         NoErrors();
+    }
+
+    [Fact]
+    public void Row194_TerribleToys_saved_with_a_slot_emptied_and_no_heart_held_resumes_and_is_solved()
+    {
+        const string name = "mg_terribletoys";
+        MmgTerribleToysSlot[] slots = null;
+        // the first heart was moved to the spare slot before the save
+        PlayMg(name, _ => slots = TerribleToys(name, 3), new MmgTerribleToysFirstStage.State { slotHearts = new List<int> { -1, 1, 0 }, healdHeartIndex = -1 });
+        Click(slots[2]);   // take it back
+        Click(slots[1]);   // put it here and take this one
+        Unlocked();
+        Click(slots[0]);   // put that one in the emptied slot
+        AssertWon(name);
+        NoErrors();
+    }
+
+    /// <summary>Two hearts in the first two of slotCount slots, each slot wanting the other's heart; further slots are spare, wanting none.</summary>
+    static MmgTerribleToysSlot[] TerribleToys(string name, int slotCount)
+    {
+        var stage = Stage<MmgTerribleToysFirstStage>(BuildMg<MgStagedManager>(name));
+        var hearts = Piece<Transform>(stage, "Hearts");
+        var set = Many<MmgTerribleToysHeart>(hearts, "Heart", 2);
+        foreach (var h in set) With(h, ("_highlightImage", Piece<Image>(h, "Highlight")));
+        var slots = Enumerable.Range(0, slotCount).Select(i => Body<MmgTerribleToysSlot>(stage, "Slot" + i, new Vector3(200 * i - 100, 0), size: 120)).ToArray();
+        for (int i = 0; i < 2; i++)
+        {
+            set[i].transform.localPosition = slots[i].transform.localPosition;
+            With(slots[i], ("_setHeart", set[i]), ("_initialHeart", set[i]), ("_correctHeart", set[1 - i]));
+        }
+        With(stage, ("_heartSlots", slots.ToList()), ("_setHearts", set.ToList()), ("_hearts", hearts));
+        return slots;
     }
 }
