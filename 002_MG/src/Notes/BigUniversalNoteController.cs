@@ -291,9 +291,8 @@ namespace Notes
         {
             Vector3 bigNoteScale = toShow ? Vector3.one : Vector3.zero;
             // When hiding, the note flies to the small note's position. The world point is
-            // converted with InverseTransformPoint before being used as a local move target.
-            Vector2 bigNotePosition = toShow ? new Vector2(0, 0) : _smallNote.transform.position;
-            bigNotePosition = transform.InverseTransformPoint(bigNotePosition);
+            // converted into the parent's space before being used as a local move target.
+            Vector2 bigNotePosition = toShow ? new Vector2(0, 0) : (Vector2)transform.parent.InverseTransformPoint(_smallNote.transform.position);
 
             StaticInstance<AudioSystem>.Instance.PlayEffectSound(toShow ? _showSound : _hideSound, false);
 
