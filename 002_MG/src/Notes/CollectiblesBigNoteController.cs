@@ -33,8 +33,8 @@ namespace Notes
             // The backdrop fades alongside the note and is killed if this object is disabled.
             _backscreenCanvasGroup.DOFade(toOpen == true ? 1 : 0, 0.4f).SetLink(this.gameObject, LinkBehaviour.KillOnDisable);
 
-            // The completion callback is dropped here, not passed on.
-            base.ChangeBigNoteState(toOpen, null);
+            // The completion callback is passed on to the base transition.
+            base.ChangeBigNoteState(toOpen, onComplete);
 
             BonusRoomController.openNote = toOpen ? this : null;
 
