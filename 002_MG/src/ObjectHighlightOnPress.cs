@@ -84,6 +84,8 @@ public class ObjectHighlightOnPress : MonoBehaviour, IPointerDownHandler, IPoint
     /// </summary>
     private void FadeIn()
     {
+        fadeTweener?.Kill();
+
         if (_spriteRenderer != null)
         {
             _spriteRenderer.DOFade(1f, _fadeInDuration);
@@ -101,11 +103,11 @@ public class ObjectHighlightOnPress : MonoBehaviour, IPointerDownHandler, IPoint
     {
         if (_spriteRenderer != null)
         {
-            _spriteRenderer.DOFade(0f, _fadeOutDuration).OnComplete(() => _targetObject.SetActive(false));
+            fadeTweener = _spriteRenderer.DOFade(0f, _fadeOutDuration).OnComplete(() => _targetObject.SetActive(false));
         }
         else if (_uiImage != null)
         {
-            _uiImage.DOFade(0f, _fadeOutDuration).OnComplete(() => _targetObject.SetActive(false));
+            fadeTweener = _uiImage.DOFade(0f, _fadeOutDuration).OnComplete(() => _targetObject.SetActive(false));
         }
     }
 }
