@@ -27,6 +27,7 @@ namespace ProjectsFeatures.CF
         {
             // Removed only in OnDestroy, so the handler keeps running while this component is
             // disabled.
+            Inventory.OnAddToInventory -= CheckAndActivateSpecialComplexItem;
             Inventory.OnAddToInventory += CheckAndActivateSpecialComplexItem;
         }
 
