@@ -101,6 +101,6 @@ namespace ProjectsFeatures.IHH
         }
 
         private float GetContentPosition(float normalPosition)
-            => (_scrollRect.viewport.rect.width - _scrollRect.content.rect.width) * normalPosition;
+            => (_scrollRect.viewport.rect.height - _scrollRect.content.rect.height) * normalPosition;
     }
 }
