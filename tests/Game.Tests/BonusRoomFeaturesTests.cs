@@ -184,6 +184,39 @@ public class BonusRoomFeaturesTests : GameTest
         NoErrors();
     }
 
+    [Fact]
+    public void Phone_pressed_again_during_a_video_call_ends_the_call_once()
+    {
+        Asset("Localization/Dialogue", "{\"hello\":\"Hello.\"}");
+        Asset("Dialogues/" + Office + "/call_ann.asset", "{\"StartNodeIndex\":0,\"Nodes\":[{\"Tasks\":[{\"$type\":\"DialogueSystem.Tasks.TaskSetTextLineData\"," +
+            "\"CharacterName\":\"Ann\",\"SpeechLine\":{\"_table\":{\"_name\":\"Dialogue\"},\"_entry\":{\"_key\":\"hello\"}}}]," +
+            "\"Transition\":{\"$type\":\"DialogueSystem.Data.Nodes.NodeTransitionCommonData\",\"NextNodeIndex\":-1}}]}");
+        Boot(_ =>
+        {
+            var win = WinEvent("win_phone");
+            Location(win);
+            Scenes.Set(Scenes.Add<IHHPhoneStateSetter>("PhoneOn"), "_state", IHHPhoneManager.ButtonState.Default);
+            var interactive = Scenes.Add<IHHPhoneInteractive>("PhoneInteractive", null, false);
+            Scenes.Set(interactive, "_winAction", win);
+            Scenes.Set(interactive, "_tasks", new[] { new IHHPhoneManager.Task { Id = "call_ann", Type = IHHPhoneManager.ActionType.VideoCallIncoming, String2 = "call_ann" } });
+        });
+        TutorialsOff();
+        var phone = InterfaceController.Instance.GetButton("phone");
+        var next = DialogueSystem.DialogueManager.Instance.transform.GetComponentsInChildren<Button>(true).First(b => b.name == "Continue").gameObject;
+        Object.FindObjectOfType<IHHPhoneStateSetter>().SetState();
+        Object.FindObjectOfType<IHHPhoneInteractive>(true).gameObject.SetActive(true);
+        Frames(5);
+        Click(phone);
+        Until(() => next.activeInHierarchy, "the call's line");
+        Click(phone);   // pressed again while the call runs
+        Frames(5);
+        Until(() => next.activeInHierarchy, "the call's line");
+        Click(next);
+        Until(() => PlayerInfo.Instance.IsEventDone(Office, "win_phone"), "the phone interactive's win");
+        Assert.Contains("call_ann", SaverAdapter.GetString("phone_state"));
+        NoErrors();
+    }
+
     static T Item<T>(string name) where T : InventoryObjectData
     {
         var item = ScriptableObject.CreateInstance<T>();

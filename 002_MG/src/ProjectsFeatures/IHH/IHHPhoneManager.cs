@@ -167,7 +167,10 @@ namespace ProjectsFeatures.IHH
                 }
             }
 
-            TryStartNextTask();
+            if (_currentTask == null)
+            {
+                TryStartNextTask();
+            }
         }
 
         /// <summary>
@@ -375,6 +378,7 @@ namespace ProjectsFeatures.IHH
         private void StartCallDialogue(string dialogueId, Action onComplete)
         {
             DialogueManagerWrapper.Instance.StartDialogue(dialogueId, false);
+            DialogueManagerWrapper.OnDialogueFinish -= OnDialogueFinish;
             DialogueManagerWrapper.OnDialogueFinish += OnDialogueFinish;
             _dialogueCompleteCallback = onComplete;
         }
