@@ -150,26 +150,13 @@ public class BonusRoomFeaturesTests : GameTest
     [Fact]
     public void Phone_tasks_done_one_by_one_win_the_phone_interactive()
     {
-        Boot(_ =>
+        PhoneWithCall(win => new[]
         {
-            var win = WinEvent("win_phone");
-            Location(win);
-            Scenes.Set(Scenes.Add<IHHPhoneStateSetter>("PhoneOn"), "_state", IHHPhoneManager.ButtonState.Default);
-            var interactive = Scenes.Add<IHHPhoneInteractive>("PhoneInteractive", null, false);
-            Scenes.Set(interactive, "_winAction", win);
-            Scenes.Set(interactive, "_tasks", new[]
-            {
-                new IHHPhoneManager.Task { Id = "answer", Type = IHHPhoneManager.ActionType.ClickPhoneButton },
-                new IHHPhoneManager.Task { Id = "photo_door", Type = IHHPhoneManager.ActionType.Photography, Transform = win.transform },
-            });
+            new IHHPhoneManager.Task { Id = "answer", Type = IHHPhoneManager.ActionType.ClickPhoneButton },
+            new IHHPhoneManager.Task { Id = "photo_door", Type = IHHPhoneManager.ActionType.Photography, Transform = win.transform },
         });
-        TutorialsOff();
         var phone = InterfaceController.Instance.GetButton("phone");
         var shot = InterfaceController.Instance.transform.Find("PhoneView/Photography/Shot").gameObject;
-        // A scene event shows the phone button, then the phone interactive is enabled.
-        Object.FindObjectOfType<IHHPhoneStateSetter>().SetState();
-        Object.FindObjectOfType<IHHPhoneInteractive>(true).gameObject.SetActive(true);
-        Frames(5);
         Assert.True(phone.activeInHierarchy);
         Click(phone);
         Frames(5);
@@ -184,8 +171,8 @@ public class BonusRoomFeaturesTests : GameTest
         NoErrors();
     }
 
-    [Fact]
-    public void Phone_pressed_again_during_a_video_call_ends_the_call_once()
+    /// <summary>Boots with the phone interactive on tasks (built from the win object), the call dialogue "call_ann" one line long; returns its continue button.</summary>
+    GameObject PhoneWithCall(Func<GameObject, IHHPhoneManager.Task[]> tasks)
     {
         Asset("Localization/Dialogue", "{\"hello\":\"Hello.\"}");
         Asset("Dialogues/" + Office + "/call_ann.asset", "{\"StartNodeIndex\":0,\"Nodes\":[{\"Tasks\":[{\"$type\":\"DialogueSystem.Tasks.TaskSetTextLineData\"," +
@@ -198,14 +185,21 @@ public class BonusRoomFeaturesTests : GameTest
             Scenes.Set(Scenes.Add<IHHPhoneStateSetter>("PhoneOn"), "_state", IHHPhoneManager.ButtonState.Default);
             var interactive = Scenes.Add<IHHPhoneInteractive>("PhoneInteractive", null, false);
             Scenes.Set(interactive, "_winAction", win);
-            Scenes.Set(interactive, "_tasks", new[] { new IHHPhoneManager.Task { Id = "call_ann", Type = IHHPhoneManager.ActionType.VideoCallIncoming, String2 = "call_ann" } });
+            Scenes.Set(interactive, "_tasks", tasks(win));
         });
         TutorialsOff();
-        var phone = InterfaceController.Instance.GetButton("phone");
-        var next = DialogueSystem.DialogueManager.Instance.transform.GetComponentsInChildren<Button>(true).First(b => b.name == "Continue").gameObject;
+        // A scene event shows the phone button, then the phone interactive is enabled.
         Object.FindObjectOfType<IHHPhoneStateSetter>().SetState();
         Object.FindObjectOfType<IHHPhoneInteractive>(true).gameObject.SetActive(true);
         Frames(5);
+        return DialogueSystem.DialogueManager.Instance.transform.GetComponentsInChildren<Button>(true).First(b => b.name == "Continue").gameObject;
+    }
+
+    [Fact]
+    public void Phone_pressed_again_during_a_video_call_ends_the_call_once()
+    {
+        var next = PhoneWithCall(_ => new[] { new IHHPhoneManager.Task { Id = "call_ann", Type = IHHPhoneManager.ActionType.VideoCallIncoming, String2 = "call_ann" } });
+        var phone = InterfaceController.Instance.GetButton("phone");
         Click(phone);
         Until(() => next.activeInHierarchy, "the call's line");
         Click(phone);   // pressed again while the call runs
@@ -214,6 +208,29 @@ public class BonusRoomFeaturesTests : GameTest
         Click(next);
         Until(() => PlayerInfo.Instance.IsEventDone(Office, "win_phone"), "the phone interactive's win");
         Assert.Contains("call_ann", SaverAdapter.GetString("phone_state"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void Phone_recording_screen_is_gone_when_the_next_screen_opens()
+    {
+        var next = PhoneWithCall(win => new[]
+        {
+            new IHHPhoneManager.Task { Id = "record_ann", Type = IHHPhoneManager.ActionType.Recording, String1 = "ann", String2 = "call_ann" },
+            new IHHPhoneManager.Task { Id = "photo_door", Type = IHHPhoneManager.ActionType.Photography, Transform = win.transform },
+        });
+        var phone = InterfaceController.Instance.GetButton("phone");
+        var recording = InterfaceController.Instance.transform.Find("PhoneView/Recording").gameObject;
+        Click(phone);
+        Frames(5);
+        Click(recording.transform.Find("Record").gameObject);
+        Until(() => next.activeInHierarchy, "the recorded call's line");
+        Click(next);
+        Frames(5);
+        Click(phone);
+        Frames(30);
+        Assert.True(InterfaceController.Instance.transform.Find("PhoneView/Photography").gameObject.activeInHierarchy, "the camera is open");
+        Assert.False(recording.activeInHierarchy, "the recording screen is closed");
         NoErrors();
     }
 

@@ -22,10 +22,11 @@ namespace ProjectsFeatures.IHH
         }
 
         /// <summary>
-        /// Closing leaves the view active, so the timer shown on the record tap stays on screen.
+        /// Closing hides the view; the timer is hidden again on the next Show.
         /// </summary>
         public override void CloseWithoutNotify()
         {
+            gameObject.SetActive(false);
         }
 
         public override void Close()
