@@ -15,11 +15,11 @@ namespace Raldator.MergeDice
         }
 
         /// <summary>
-        /// True when at least one tile has a selectable group of the minimum size.
+        /// True when no tile has a selectable group of the minimum size.
         /// </summary>
         public bool IsGameOver()
         {
-            return PossibleCombinations.HasCombination(gameBoard, gameBoard, selectableCounter);
+            return !PossibleCombinations.HasCombination(gameBoard, gameBoard, selectableCounter);
         }
     }
 }
