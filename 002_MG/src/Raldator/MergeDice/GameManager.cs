@@ -76,7 +76,10 @@ namespace Raldator.MergeDice
 		private void OnDestroy()
 		{
 			// Clearing the reference lets a later manager claim Instance.
-			_instance = null;
+			if (_instance == this)
+			{
+				_instance = null;
+			}
 		}
 
 		/// <summary>
