@@ -15,8 +15,7 @@ namespace Raldator.MergeDice.Notifications
         private NotificationBase notificationBase;
 
         /// <summary>
-        /// Set only when GameManager initializes its children. If OnEnable ran before this, nothing
-        /// was subscribed, and content changes are missed until the object is re-enabled.
+        /// Also set in OnEnable, so a clone that GameManager never initializes still subscribes.
         /// </summary>
         void IInitializable.Initialize()
         {
@@ -38,6 +37,7 @@ namespace Raldator.MergeDice.Notifications
 
         private void OnEnable()
         {
+            notificationBase = GetComponent<NotificationBase>();
             if(notificationBase != null)
             {
                 notificationBase.OnContentChanged += OnContentChanged;
