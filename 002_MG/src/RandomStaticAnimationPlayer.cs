@@ -38,6 +38,7 @@ public class RandomStaticAnimationPlayer : MonoBehaviour
 
     private Spine.Animation[] _animations;
     private bool _hasAnimEnded;
+    private TrackEntry _currentEntry;
 
     private AudioClip _currentPlayingAudio;
 
@@ -151,6 +152,12 @@ public class RandomStaticAnimationPlayer : MonoBehaviour
             AudioSystem.Instance.StopEffect(_currentPlayingAudio);
         }
 
+        if (_currentEntry != null)
+        {
+            _currentEntry.Complete -= OnEntryComplete;
+            _currentEntry = null;
+        }
+
         StopAllCoroutines();
     }
 
@@ -173,6 +180,7 @@ public class RandomStaticAnimationPlayer : MonoBehaviour
             entry.TrackTime = 0;
 
             entry.Complete += OnEntryComplete;
+            _currentEntry = entry;
             // Waits until OnEntryComplete fires; the random animation is non-looping, so Complete
             // fires once it ends.
             yield return new WaitWhile(() => _hasAnimEnded == false);
