@@ -54,8 +54,8 @@ namespace SaveSystem.Migration
 
 		public static bool operator ==(Version m, Version v)
 		{
-			// A null left side is never equal, even to null, so null == null is false.
-			return m is not null && m.Equals(v);
+			// Two null references are equal; a null and a non-null reference are not.
+			return m is null ? v is null : m.Equals(v);
 		}
 
 		public static bool operator !=(Version m, Version v)
@@ -91,7 +91,7 @@ namespace SaveSystem.Migration
 
 		public static bool operator >=(Version m, Version v)
 		{
-			// If m is null, both this and <= return false.
+			// If m is null and v is not, both this and <= return false.
 			return m > v || m == v;
 		}
 
