@@ -65,7 +65,14 @@ namespace Shop
 
         void LoadState()
         {
-            _state = JsonConvert.DeserializeObject<State>(SaverAdapter.CommonPlayerGetString(SAVE_KEY));
+            try
+            {
+                _state = JsonConvert.DeserializeObject<State>(SaverAdapter.CommonPlayerGetString(SAVE_KEY));
+            }
+            catch (JsonException)
+            {
+                _state = null;
+            }
 
             // A missing or unreadable save deserializes to null and starts from 0 coins, saved at
             // once.
