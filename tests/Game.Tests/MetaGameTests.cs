@@ -174,6 +174,22 @@ public class MetaGameTests : MetaTest
         NoErrors();
     }
 
+    [Fact]
+    public void Shop_coins_info_reopened_right_after_closing_stays_open()
+    {
+        Boot(null, ("ShopScreen", BuildShop));
+        ShopLots();
+        GoToHub("ShopScreen");
+        var info = Object.FindObjectOfType<Shop.ShopCoinsInfoWindow>(true);
+        Click(ShopRoot.transform.Find("CoinsInfo").gameObject);
+        Frames(40);
+        Click(info.transform.Find("Close").gameObject);
+        Click(ShopRoot.transform.Find("CoinsInfo").gameObject); // within the half-second fade-out
+        Frames(40);
+        Assert.True(info.gameObject.activeInHierarchy, "the coins info is open");
+        NoErrors();
+    }
+
     // ---- 278 Export files to disk: the shop's free gift wallpaper saved as PNG in Documents ----
     [Fact]
     public void Export_free_wallpaper_to_documents_as_png()

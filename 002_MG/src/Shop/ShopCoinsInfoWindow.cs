@@ -46,8 +46,9 @@ namespace Shop
             _canvasGroup.alpha = isShow ? 0 : 1;
             float endValue = isShow ? 1 : 0;
 
-            // The previous tween is not killed, so an older sequence can still finish and
+            // The previous tween is killed, so an older sequence cannot finish and
             // deactivate the object.
+            _showHideTween?.Kill();
             _showHideTween = DOTween.Sequence();
 
             _showHideTween.Append(_canvasGroup.DOFade(endValue, 0.5f));
