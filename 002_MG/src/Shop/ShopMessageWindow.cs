@@ -31,7 +31,7 @@ namespace Shop
             // closing fade cannot hide a freshly opened message.
             if(_showHideTween != null && _showHideTween.IsActive())
             {
-                _showHideTween.AppendCallback(() => UpdateMessage(message, toShowOnlyOkButton, buttonOkYesListener));
+                _showHideTween.OnComplete(() => UpdateMessage(message, toShowOnlyOkButton, buttonOkYesListener));
             }
             else
             {
