@@ -162,7 +162,10 @@ public class ShowHidePanelHandler : InterfaceRequestHandler
     /// </summary>
     public void HideImmediately()
     {
-        _lastPanel = _activePanel;
+        if (_activePanel != null)
+        {
+            _lastPanel = _activePanel;
+        }
         
         if (_activePanel == _panels.Inventory)
         {
