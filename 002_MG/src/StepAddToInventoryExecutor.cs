@@ -191,8 +191,11 @@ public class StepAddToInventoryExecutor : IStepExecutor
             yield return null;
         }
 
-        // This line reads invObject, so it throws if the slot was destroyed during the flight.
-        objTransform.position = invObject.transform.position;
+        // The final snap is skipped if the slot was destroyed during the flight.
+        if (invObject != null)
+        {
+            objTransform.position = invObject.transform.position;
+        }
     }
 
     private static Vector2 GetFlyDestination(Transform invObjectTransform, Transform leftButton, Transform rightButton)
