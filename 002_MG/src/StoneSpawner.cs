@@ -57,7 +57,7 @@ public class StoneSpawner : MonoBehaviour
 
     public void DestroyStone(bool spawnNext = true)
     {
-        if (_inputLocked) return;
+        if (_inputLocked || _spawnedStone == null) return;
         _inputLocked = true;
         
         AudioSystem.Instance.PlayEffectSound(_destroyStone);
@@ -73,9 +73,10 @@ public class StoneSpawner : MonoBehaviour
         // Stops the stone's flight tween so its damage-and-respawn callback never runs for a
         // dodged stone.
         _spawnedStone.transform.DOKill();
-        _spawnedStone.transform.DOMove(dodgePosition, 0.5f).SetEase(Ease.Flash).OnComplete(() =>
+        var dodgedStone = _spawnedStone;
+        dodgedStone.transform.DOMove(dodgePosition, 0.5f).SetEase(Ease.Flash).OnComplete(() =>
         {
-            _spawnedStone.Kill();
+            dodgedStone.Kill();
         });
 
         // With spawnNext false the side is not flipped and input stays locked.

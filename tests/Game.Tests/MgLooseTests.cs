@@ -75,14 +75,15 @@ public partial class MgLooseTests : MgTest
     }
 
     // ---- row 167: Dodging stones ----
-    [Fact]
-    public void Row167_DodgingStones_four_stones_shot_while_the_aim_is_on_a_target()
+    /// <summary>Builds and starts the dodging-stones game (the start tap given); returns its shoot button and root.</summary>
+    (Button shoot, Transform root) PlayDodgingStones(string name)
     {
-        const string name = "mg_dodgingstones";
         Button shoot = null;
+        Transform root = null;
         PlayMg(name, _ =>
         {
             var mg = BuildMg<MgDodgingStonesManager>(name);
+            root = mg.transform;
             var spawner = Piece<StoneSpawner>(mg, "Spawner");
             var aimManager = Piece<AimManager>(mg, "AimManager");
             var aim = Body<AimController>(mg, "Aim", Vector3.zero, true);
@@ -100,8 +101,32 @@ public partial class MgLooseTests : MgTest
         });
         Until(() => InterfaceController.Instance.GetQueueSize() == 0, "the start caption");
         ClickAt(Vector3.zero);   // the tap that starts the stones
+        return (shoot, root);
+    }
+
+    [Fact]
+    public void Row167_DodgingStones_four_stones_shot_while_the_aim_is_on_a_target()
+    {
+        const string name = "mg_dodgingstones";
+        var (shoot, _) = PlayDodgingStones(name);
         for (int i = 0; i < 4; i++) { Wait(1.6f); Click(shoot); }
         AssertWon(name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Row167_DodgingStones_shot_right_after_a_hit_dodges_nothing()
+    {
+        var (shoot, root) = PlayDodgingStones("mg_dodgingstones");
+        var stones = root.Find("Spawner");
+        for (int i = 0; i < 2; i++)   // the first hit moves the aim over; the second leaves it on its target
+        {
+            Until(() => stones.childCount == 1, "a stone");
+            Until(() => stones.childCount == 0, "its hit");
+        }
+        Click(shoot);   // within the next stone's spawn delay
+        Wait(1.1f);
+        Assert.Equal(0f, root.Find("Fill").GetComponent<Image>().fillAmount);
         NoErrors();
     }
 
