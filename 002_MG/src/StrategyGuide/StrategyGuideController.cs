@@ -53,9 +53,10 @@ namespace StrategyGuide
             // -1 (the contents screen) is both the default and what closing to the contents
             // stores.
             _currentPageIndex = SaverAdapter.CommonPlayerGetInt(SAVE_CURRENT_PAGE_KEY,-1);
-            // With no saved page the guide stays on the contents and IsInitialized stays false.
+            // With no saved page the guide stays on the contents.
             if (_currentPageIndex == -1)                
             {                
+                IsInitialized = true;
                 return;
             }
             _startPanel.SetActive(false);
@@ -244,10 +245,9 @@ namespace StrategyGuide
         {
             HideCurrentPage();
             passedChapter.gameObject.SetActive(true);
-            var firstPage = passedChapter.Pages[0];
+            var firstPage = passedChapter.Pages.FirstOrDefault(p => _allPages.Contains(p)) ?? passedChapter.Pages[0];
             firstPage.gameObject.SetActive(true);
-            // Becomes -1 when the first page was left out of _allPages, for example a page
-            // disabled in the demo.
+            // Becomes -1 only when no page of the chapter is in _allPages.
             _currentPageIndex = _allPages.IndexOf(firstPage);
             SaveCurrentPageIndex(_currentPageIndex);
         }
