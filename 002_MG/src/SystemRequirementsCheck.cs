@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 
@@ -37,6 +39,17 @@ public static class SystemRequirementsCheck
     private static bool CheckOSVersion()
     {
         string osVersionString = SystemInfo.operatingSystem;
+
+        if (SystemInfo.operatingSystemFamily == OperatingSystemFamily.MacOSX)
+        {
+            Match match = Regex.Match(osVersionString, @"\d+(\.\d+)?");
+            Version macVersion;
+            if (!match.Success || !Version.TryParse(match.Groups[1].Success ? match.Value : match.Value + ".0", out macVersion))
+                return false;
+            return macVersion >= new Version(MIN_MAC_OS_VERSION.ToString(CultureInfo.InvariantCulture));
+        }
+        if (SystemInfo.operatingSystemFamily != OperatingSystemFamily.Windows)
+            return true;
 
         // If "Windows " is missing, IndexOf returns -1 and the search starts at 7; a missing "("
         // or non-numeric text makes Substring or float.Parse throw.
