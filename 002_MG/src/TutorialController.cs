@@ -113,11 +113,16 @@ public class TutorialController : UIController, IPointerDownHandler
         for (int i = 0; i < _objectToShow.Count; i++)
         {
             var go = _objectToShow[i];
-            // A missing or inactive target saves the tutorial as read, but a mask and arrow are
-            // still created for it.
+            // A missing or inactive target saves the tutorial as read; a missing one is dropped,
+            // while an inactive one still gets a mask and arrow.
             if (go == null || !go.activeInHierarchy)
             {
                 InterfaceController.Instance.Tutorials.MarkAsRead(this);
+                if (go == null)
+                {
+                    _objectToShow.RemoveAt(i--);
+                    continue;
+                }
             }
             var tautoobj = Instantiate(mask, new Vector3(0, 0, 0), Quaternion.identity, _back);
             _masks.Add(tautoobj.GetComponent<MaskClickHandler>());
