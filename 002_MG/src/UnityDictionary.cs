@@ -111,8 +111,14 @@ public class CharacterRelationshipsDictionary : UnitySerializedDictionary<CHARAC
 public class CharacterInfoDictionary : UnitySerializedDictionary<string, string>
 {
 	/// <summary>
-	/// This is the only constructor, so the type has no parameterless one.
+	/// A parameterless constructor is kept so serializers can create the type.
 	/// </summary>
+	public CharacterInfoDictionary() : base()
+	{
+		keyData = new List<string>();
+		valueData = new List<string>();
+	}
+
 	public CharacterInfoDictionary(int size) : base()
 	{
 		keyData = new List<string>(size);
