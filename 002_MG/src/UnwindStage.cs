@@ -20,7 +20,7 @@ public class UnwindStage : EscapeTrapStage
     {
       _passedCount++;
       
-      // Three knots complete the stage; the count is not reset, even by ResetStage.
+      // Three knots complete the stage; the count is cleared by ResetStage.
       if (_passedCount < 3) return;
       
       AudioSystem.Instance.PlayEnvironmentSound(_winStage);
@@ -30,6 +30,7 @@ public class UnwindStage : EscapeTrapStage
     public override void ResetStage()
     {
         base.ResetStage();
+        _passedCount = 0;
         
         foreach (var knot in _passedKnots)
         {
