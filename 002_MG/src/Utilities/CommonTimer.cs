@@ -34,8 +34,12 @@ public class CommonTimer
   public void SetSecondsLeftFunc(Func<TimeSpan> secondsLeftFunction)
   {
     SecondsLeft = secondsLeftFunction;
-    // An active timer ticks at once so listeners and the interval follow the new function.
-    if (_isActive) ForceTick();
+    // An active timer restarts and ticks at once so listeners and the pending wait follow the new function.
+    if (_isActive)
+    {
+      Stop();
+      StartTimerCoroutine();
+    }
   }
 
   public virtual void Start()
