@@ -377,7 +377,8 @@ public class ObjectCallback
     // all fire about 1 s later, not one after another.
     if (SetBehaviour != null) return MonoCallback(action);
 
-    return AsyncCallback(action).Result;
+    _ = AsyncCallback(action);
+    return new ObjectCallback(SetDelay);
   }
 
   private ObjectCallback MonoCallback(Action action)
