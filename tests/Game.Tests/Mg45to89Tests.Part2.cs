@@ -460,8 +460,9 @@ public partial class Mg45to89Tests
     }
 
     // ---- 81 Traps ----
-    [Fact]
-    public void Traps_scrolling_the_reel_down_to_the_win_picture_wins()
+    /// <summary>The reel with its arrows beside its pictures, up above down (stretched: each fills a holder of 100 x 100 by its anchors,
+    /// its collider dropped at start as the game's default does, so its shape alone takes the pointer); returns the down arrow.</summary>
+    MG.MgTraps.DirectionButton PlayTraps(bool stretched = false)
     {
         MG.MgTraps.DirectionButton down = null;
         PlayMg("mg_traps", _ =>
@@ -469,11 +470,14 @@ public partial class Mg45to89Tests
             var stage = UiStaged<MG.MgTraps.MgTrapsController>("mg_traps");
             var reel = Piece<MG.MgTraps.Scroller>(stage, "reel");
             // The reel's arrows beside its pictures, up above down.
-            var buttons = new[] { "up", "down" }.Select((n, i) => With(At(Piece<MG.MgTraps.DirectionButton>(reel, n), 200, 100 - 200 * i), ("_enableOnStart", true))).ToArray();
+            var buttons = new[] { "up", "down" }.Select((n, i) => With(stretched
+                ? Piece<MG.MgTraps.DirectionButton>(At(Piece<RectTransform>(reel, n + "Holder"), 200, 100 - 200 * i), n)
+                : At(Piece<MG.MgTraps.DirectionButton>(reel, n), 200, 100 - 200 * i), ("_enableOnStart", true))).ToArray();
             foreach (var b in buttons)
             {
+                if (stretched) (((RectTransform)b.transform).anchorMin, ((RectTransform)b.transform).anchorMax, ((RectTransform)b.transform).sizeDelta) = (Vector2.zero, Vector2.one, Vector2.zero);
                 b.GetComponent<PolygonCollider2D>().points = Square(40);
-                With(b.GetComponent<Utilities.UIRaycastHandlerCollider2D>(), ("_autoDestroyCollider", false));
+                With(b.GetComponent<Utilities.UIRaycastHandlerCollider2D>(), ("_autoDestroyCollider", stretched));
             }
             down = buttons[1];
             var slider = Piece<Transform>(reel, "slider");
@@ -484,7 +488,21 @@ public partial class Mg45to89Tests
                     PlaceHolders = Enumerable.Range(0, 4).Select(i => Piece<Image>(slider, "picture" + i)).ToArray() }));
             With(stage, ("_scrollers", new[] { reel }));
         });
-        ClickAll(down);
+        return down;
+    }
+
+    [Fact]
+    public void Traps_scrolling_the_reel_down_to_the_win_picture_wins()
+    {
+        ClickAll(PlayTraps());
+        AssertWon("mg_traps");
+        NoErrors();
+    }
+
+    [Fact]
+    public void Traps_arrows_stretched_over_their_holders_take_the_click_and_win()
+    {
+        ClickAll(PlayTraps(stretched: true));
         AssertWon("mg_traps");
         NoErrors();
     }

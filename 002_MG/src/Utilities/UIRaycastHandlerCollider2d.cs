@@ -36,7 +36,7 @@ namespace Utilities
         private void Init()
         {
             // Size at capture time; hit tests rescale by how the rect has changed since.
-            _cachedSize = (transform as RectTransform).sizeDelta;
+            _cachedSize = (transform as RectTransform).rect.size;
             _cachedMesh = GetMeshFromCollider();
         }
 
@@ -101,8 +101,8 @@ namespace Utilities
                     return isValid;
                 }
 
-                // sizeDelta equals the rect size only when the anchors coincide.
-                var rectSize = rectTransform.sizeDelta;
+                // Actual rect size, whatever the anchors.
+                var rectSize = rectTransform.rect.size;
 
                 // Maps the point back to the captured size, e.g. captured 200 wide, now 400: local
                 // x 100 becomes 50. A zero size axis divides by zero.
