@@ -87,7 +87,9 @@ namespace VideoSystem
 
             yield return new WaitForSeconds(waitTime);
 
-            _onComplete?.Invoke();
+            var onComplete = _onComplete;
+            _onComplete = null;
+            onComplete?.Invoke();
         }
 
         /// <summary>
@@ -98,7 +100,9 @@ namespace VideoSystem
         {
             AudioSystem.Instance.StopAllEffects();
             StopCoroutine(_playAnimationCoroutine);
-            _mainCanvas.DOFade(0, 0.5f).OnComplete(() =>_onComplete?.Invoke());
+            var onComplete = _onComplete;
+            _onComplete = null;
+            _mainCanvas.DOFade(0, 0.5f).OnComplete(() =>onComplete?.Invoke());
         }
     }
 }
