@@ -18,6 +18,11 @@ public class WIAlbumController : MonoBehaviour
 
     private int _curPage = 0;
 
+    private void OnEnable()
+    {
+        TimeManager.Pause = true;
+    }
+
 
     public void Start()
     {
