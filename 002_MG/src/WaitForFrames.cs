@@ -7,7 +7,7 @@ public class WaitForFrames : CustomYieldInstruction
 
     /// <summary>
     /// Waits numberOfFrames frames. With isLock the LockController is held, and it is released once
-    /// keepWaiting is polled exactly on the target frame.
+    /// keepWaiting is polled on or after the target frame.
     /// </summary>
     public WaitForFrames(int numberOfFrames, bool isLock = false)
     {
@@ -23,12 +23,13 @@ public class WaitForFrames : CustomYieldInstruction
     {
         get
         {
-            if (Time.frameCount == _frameCount && LockController.Instance)
+            if (_isLock && Time.frameCount >= _frameCount && LockController.Instance)
             {
                 LockController.Instance.UnLock(this);
+                _isLock = false;
             }
 
-            // Zero or negative frames finish at once, and then no unlock happens.
+            // Zero or negative frames finish at once, and the lock is released on that poll.
             return Time.frameCount < _frameCount;
         }
     }
