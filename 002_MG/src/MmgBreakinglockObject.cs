@@ -38,12 +38,11 @@ public class MmgBreakinglockObject: MonoBehaviour, IPointerDownHandler, IPointer
             switch (_dragDirection)
             {
                 case DragDirection.Horizontal:
-                    // Mouse position is in world space but compared to localPosition, so this only
-                    // tracks correctly while the parent sits at the world origin.
-                    _rigidBody.velocity = new Vector3((mousePosition.x - transform.localPosition.x) * 5, 0);
+                    // Mouse position is in world space, so it is compared to the world position.
+                    _rigidBody.velocity = new Vector3((mousePosition.x - transform.position.x) * 5, 0);
                     break;
                 case DragDirection.Vertical:
-                    _rigidBody.velocity = new Vector3(0, (mousePosition.y - transform.localPosition.y) * 5);
+                    _rigidBody.velocity = new Vector3(0, (mousePosition.y - transform.position.y) * 5);
                     break;
             }
         }
