@@ -144,7 +144,10 @@ namespace HintSystem
         /// </summary>
         private void OnDestroy()
         {
-            Instance = null;
+            if (Instance == this)
+            {
+                Instance = null;
+            }
             Settings.Instance.OnGameModeSettingsChanged -= OnSettingsChange;
         }
 
