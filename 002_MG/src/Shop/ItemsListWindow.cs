@@ -49,6 +49,8 @@ namespace Shop
       // Views are pulled from the pool in order, and InitLotView gets indexes 0 to Count-1.
       _settings = settings;
 
+      // A fade-out still running is completed first, so it pools the old views, not these.
+      _canvasGroup.DOKill(true);
       PrepareLots();
 
       _canvasGroup.blocksRaycasts = true;
