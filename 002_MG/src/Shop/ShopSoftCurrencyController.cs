@@ -85,7 +85,14 @@ namespace Shop
 
     private void LoadState()
     {
-      _state = JsonConvert.DeserializeObject<State>(SaverAdapter.CommonPlayerGetString(SAVE_KEY));
+      try
+      {
+        _state = JsonConvert.DeserializeObject<State>(SaverAdapter.CommonPlayerGetString(SAVE_KEY));
+      }
+      catch (JsonException)
+      {
+        _state = null;
+      }
       // Missing or unreadable save data gives null, so an empty state is created and written at
       // once.
       if (_state == null)
