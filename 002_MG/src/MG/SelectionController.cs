@@ -56,9 +56,9 @@ namespace MG {
                     _selectionAddTween = null;
                 }
 
-                // Instant path: alpha 1 when selected, 0 otherwise; the image's active flag is
-                // left as it is.
+                // Instant path: alpha 1 and active when selected, alpha 0 and inactive otherwise.
                 _selectionAdd.color = isSelected ? Color.white : new Color(1f, 1f, 1f, 0f);
+                _selectionAdd.gameObject.SetActive(isSelected);
             }
         }
 
