@@ -189,8 +189,7 @@ public class MgLightPowerStage : AMgStageController<MgLightPowerStage.State>
 			
 			// Nothing is connected if every slot is in use, so the number of lines caps how many
 			// connections can exist.
-			int availableLine = Array.IndexOf(_state.Connections,
-				_state.Connections.FirstOrDefault(e => e == null));
+			int availableLine = Array.IndexOf(_state.Connections, null);
 			if (availableLine < 0)
 			{
 				return;

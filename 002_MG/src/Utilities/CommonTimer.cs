@@ -35,11 +35,7 @@ public class CommonTimer
   {
     SecondsLeft = secondsLeftFunction;
     // An active timer restarts and ticks at once so listeners and the pending wait follow the new function.
-    if (_isActive)
-    {
-      Stop();
-      StartTimerCoroutine();
-    }
+    if (_isActive) Restart();
   }
 
   public virtual void Start()

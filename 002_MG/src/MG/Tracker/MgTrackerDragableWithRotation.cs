@@ -16,15 +16,20 @@ namespace MG.Tracker
         private Quaternion _maxrotation;
 
         /// <summary>
-        /// The limits are recomputed on every press from the current target positions relative to
-        /// the handle.
+        /// The limits are recomputed on every press and on SetValue, from the current target
+        /// positions relative to the handle.
         /// </summary>
         public override void OnPointerDown(PointerEventData eventData)
         {
-            _maxrotation = Quaternion.FromToRotation(_properties.TopPosition.position - transform.position, new Vector3(0,1));
-            _minrotation = Quaternion.FromToRotation(_properties.BottomPosition.position - transform.position, new Vector3(0,1));
+            UpdateLimits();
             
             base.OnPointerDown(eventData);
+        }
+
+        private void UpdateLimits()
+        {
+            _maxrotation = Quaternion.FromToRotation(_properties.TopPosition.position - transform.position, new Vector3(0,1));
+            _minrotation = Quaternion.FromToRotation(_properties.BottomPosition.position - transform.position, new Vector3(0,1));
         }
 
         public override void OnDraging(DRAGTYPE type)
@@ -56,8 +61,7 @@ namespace MG.Tracker
         public override void SetValue(float value, float duration = 0f, Action OnComplete = null)
         {
             base.SetValue(value, duration, OnComplete);
-            _maxrotation = Quaternion.FromToRotation(_properties.TopPosition.position - transform.position, new Vector3(0,1));
-            _minrotation = Quaternion.FromToRotation(_properties.BottomPosition.position - transform.position, new Vector3(0,1));
+            UpdateLimits();
             float angele = 2f * Mathf.Asin(Mathf.Clamp(_minrotation.z+(_maxrotation.z-_minrotation.z)*value, -1f, 1f)) * Mathf.Rad2Deg;
             angele = -angele;
             transform.DOLocalRotate(new Vector3(0,0,angele), duration);
