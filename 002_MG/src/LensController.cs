@@ -99,7 +99,7 @@ public class LensController : MonoBehaviour, IGameSystem, IPointerDownHandler
         // Subscriptions happen whether or not the lens is received, so Open can still be triggered
         // later.
         _locker.OnMouseClick += OnLockerClick;
-        LensActivator.MagicValueChange += OnMagicValueСhange;
+        LensActivator.MagicValueChange += OnMagicValueChange;
         LensActivator.InteractiveStart += OnInteractiveStart;
         InteractiveLens.ChangeTask += OnChangeTask;
         InterfaceButtonOptions.LensOpen += Open;
@@ -110,7 +110,7 @@ public class LensController : MonoBehaviour, IGameSystem, IPointerDownHandler
     public void Unload()
     {
         _locker.OnMouseClick -= OnLockerClick;
-        LensActivator.MagicValueChange -= OnMagicValueСhange;
+        LensActivator.MagicValueChange -= OnMagicValueChange;
         LensActivator.InteractiveStart -= OnInteractiveStart;
         InteractiveLens.ChangeTask -= OnChangeTask;
         InterfaceButtonOptions.LensOpen -= Open;
@@ -154,7 +154,7 @@ public class LensController : MonoBehaviour, IGameSystem, IPointerDownHandler
     /// Runs once per activator: after the full sequence finishes the scene_name key is set and
     /// later events are ignored.
     /// </summary>
-    private void OnMagicValueСhange (GameObject activator, int magicValue, GameObject prefab)
+    private void OnMagicValueChange (GameObject activator, int magicValue, GameObject prefab)
     {
         var key = GetSaveKey(activator);
         if (!SaverAdapter.HasKey(key))
