@@ -41,7 +41,7 @@ public class ChoiceController : MonoBehaviour, ISelfLoadingEvent
 
     public float TimeLimit { get => _timeLimit; set => _timeLimit = value; }
     public int AutoChoice { get => _autoChoice; set => _autoChoice = value; }
-    public List<SerializableActionList> Choiсes { get => _choiсes; set => _choiсes = value; }
+    public List<SerializableActionList> Choices { get => _choiсes; set => _choiсes = value; }
     public List<Image> ProgressBars { get => _progressBars; set => _progressBars = value; }
     public CanvasGroup CanvasGroup { get => _canvasGroup; set => _canvasGroup = value; }
 

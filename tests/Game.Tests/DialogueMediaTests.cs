@@ -391,7 +391,7 @@ public class DialogueMediaTests : GameTest
             choice.CanvasGroup = choice.gameObject.AddComponent<CanvasGroup>();
             choice.TimeLimit = 10;
             choice.ProgressBars = new[] { "TruthButton", "LieButton" }.Select(b => Ui<Image>("Bar", Ui<Button>(b, choice.transform).transform)).ToList();
-            choice.Choiсes = new List<SerializableActionList> { new SerializableActionList { ActionSteps = new List<ActionStep>() },
+            choice.Choices = new List<SerializableActionList> { new SerializableActionList { ActionSteps = new List<ActionStep>() },
                 new SerializableActionList { ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.SAVEACTION, String1 = "lied_to_police" } } } };
             return new ActionStep[0];
         });
