@@ -349,7 +349,7 @@ namespace HOSystem
             // steps whose objects lie in that note's zone are unlocked.
             if (HOManager.CurrentOpenedNote != null)
             {
-                openedZone = ((Component)HOManager.CurrentOpenedNote).GetComponent<HOZoneComponent>();
+                openedZone = HOManager.CurrentOpenedNote.GetComponent<HOZoneComponent>();
             }
             if (openedZone != null)
             {
