@@ -175,7 +175,7 @@ namespace InteractivesLibrary.InteractiveDragWithWires
 
             while (dot.IsDragging)
             {
-                dot.transform.position = (Vector2)DragDropHelpMethods.GetPointerPosition();
+                dot.transform.position = DragDropHelpMethods.GetPointerPosition();
 
                 // Leaving the bounding area ends the drag as a drop does, and the same lock is
                 // taken so the unlock below balances it.
