@@ -81,7 +81,7 @@ public class Inventory : MonoBehaviour, IGameSystem
         // The slot prefab width stands for every slot, so all slot prefabs are assumed to share
         // it.
         _distanceBetweenIcons = (_slotPrefab.GetComponent<RectTransform>().sizeDelta.x +
-                                     ((HorizontalLayoutGroup) GetComponent<HorizontalLayoutGroup>())
+                                     GetComponent<HorizontalLayoutGroup>()
                                      .spacing);
         _canvasesWithLockableInput[0] = GetComponent<CanvasGroup>();
         _canvasesWithLockableInput[1] = _rightButton.GetComponent<CanvasGroup>();
