@@ -53,7 +53,7 @@ namespace MG.Demonicball
             foreach (var iteratedGameObject in _defaultViews) iteratedGameObject.SetActive(true);
             foreach (var iteratedGameObject in _inZoneViews) iteratedGameObject.SetActive(false);
 
-            BaseDragNDrop.StartDrag((DragObjectBase)this, 0);
+            BaseDragNDrop.StartDrag(this, 0);
 
             transform.SetAsLastSibling();
         }
