@@ -80,7 +80,7 @@ public class MgLightPowerStage : AMgStageController<MgLightPowerStage.State>
 		LockController.Instance.Lock(this);
 
 		// The win steps run first, and the fade-out and base EndStage follow once they complete.
-		Executor.Execute(_winSteps, (GameObject)null, () =>
+		Executor.Execute(_winSteps, null, () =>
 			_canvasGroup
 				.DOFade(0, 0.5f)
 				.OnComplete(() =>
