@@ -41,7 +41,7 @@ namespace Utilities
             {
                 // Destroys only the component, not its GameObject, and only items still in the
                 // pool.
-                UnityEngine.Object.Destroy((UnityEngine.Object)item);
+                UnityEngine.Object.Destroy(item);
             }
         }
     }
