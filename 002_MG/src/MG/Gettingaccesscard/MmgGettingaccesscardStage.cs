@@ -57,9 +57,9 @@ namespace MG.Gettingaccesscard
         public override void Init()
         {
             var mmgGettingaccesscardItems = GetComponentsInChildren<MmgGettingaccesscardItem>();
-            foreach (var VARIABLE in mmgGettingaccesscardItems)
+            foreach (var item in mmgGettingaccesscardItems)
             {
-                VARIABLE.Init(this);
+                item.Init(this);
             }
         }
 
