@@ -97,15 +97,12 @@ public class MmgLongtimefriendshipStage : AMgStageController<MmgLongtimefriendsh
 	{
 		for (int i = 0; i < _items.Length; i++)
 		{
-			// Captured copy of the loop index.
-			int _i = i;
-			_items[_i].Init(this);
+			_items[i].Init(this);
 		}
 
 		for (int j = 0; j < _cells.Length; j++)
 		{
-			int _j = j;
-			_cells[_j].Init(this);
+			_cells[j].Init(this);
 		}
 	}
 
