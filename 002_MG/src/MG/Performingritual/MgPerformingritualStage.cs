@@ -260,8 +260,7 @@ namespace MG.Performingritual
 		private MgPerformingritualLine GetCommonLineBetweenCrystals(MgPerformingritualCrystal crystal1, MgPerformingritualCrystal crystal2)
 		{
 			// Returns the first line found in both crystals' lists, or null when they share none.
-			var commonLine = crystal1.Lines.Find(x => crystal2.Lines.Contains(x));
-			return commonLine;
+			return crystal1.Lines.Find(x => crystal2.Lines.Contains(x));
 		}
 
 
