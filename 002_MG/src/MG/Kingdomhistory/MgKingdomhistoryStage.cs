@@ -230,9 +230,8 @@ namespace MG.Kingdomhistory
                 for (int i = 0; i < counter; i++)
                 {
                     OnArrowClick(-1);
-                    // Waits the same 0.5 s as TWEEN_TIME so each scroll finishes before the next
-                    // starts.
-                    yield return new WaitForSeconds(0.5f);
+                    // Waits TWEEN_TIME so each scroll finishes before the next starts.
+                    yield return new WaitForSeconds(TWEEN_TIME);
                 }
             }
             
