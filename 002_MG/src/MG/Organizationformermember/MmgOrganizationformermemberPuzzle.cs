@@ -91,8 +91,7 @@ namespace MG.Organizationformermember
 
         private void UpdateDragPosition(DRAGTYPE dragType)
         {
-            var pointerpos = DragDropHelpMethods.GetPointerPosition();
-            transform.position = pointerpos;
+            transform.position = DragDropHelpMethods.GetPointerPosition();
             Cursor.visible = false;
             // Leaving the allowed rect forces the drag to end and pulls the piece back.
             if (_avalibleRect != null && !_avalibleRect.IsPointerInRect())
