@@ -146,8 +146,7 @@ namespace MG.PastTwo
                 _loot[i].gameObject.SetActive(!_state.Loot[i]);
             }
             _winObject.GetComponent<Obstacle>().SetInteractable(_loot.Find(x => x.gameObject.activeSelf) == null);
-            var pos = new Vector3(_state.X, _state.Y, _player.transform.position.z);
-            _player.transform.position = pos;
+            _player.transform.position = new Vector3(_state.X, _state.Y, _player.transform.position.z);
             _player.Direction = (Direction)_state.Direction;
             _player.SetPause(false);
             if (_state.IsSkipped)
