@@ -568,8 +568,7 @@ namespace MG.RoadMap
         {
             while (true)
             {
-                Vector3 mousePos = Helpers.GetMouseWorldPositionZeroZ();
-                _selectorCursor.position = mousePos;
+                _selectorCursor.position = Helpers.GetMouseWorldPositionZeroZ();
                 yield return null;
             }
         }
