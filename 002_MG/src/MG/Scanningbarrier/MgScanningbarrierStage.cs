@@ -287,11 +287,9 @@ namespace MG.Scanningbarrier
                 {
                     Vector2 tilePosition = new Vector2(_pivot.transform.position.x + i * _xOffset + _xOffset / 2, _pivot.transform.position.y + -j * _yOffset);
                     
-                    var red = Instantiate(_redTile, tilePosition, Quaternion.identity, _tilesRoot);
-                    _redTiles[i, j] = red;
+                    _redTiles[i, j] = Instantiate(_redTile, tilePosition, Quaternion.identity, _tilesRoot);
 
-                    var green = Instantiate(_greenTile, tilePosition, Quaternion.identity, _tilesRoot);
-                    _greenTiles[i, j] = green;
+                    _greenTiles[i, j] = Instantiate(_greenTile, tilePosition, Quaternion.identity, _tilesRoot);
                 }
             }
         }
