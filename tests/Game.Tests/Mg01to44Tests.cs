@@ -45,7 +45,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 1: Album 1 ----
     [Fact]
-    public void Row01_Album_reveal_then_route_wrong_turn_restarts_route()
+    public void Album_reveal_then_route_wrong_turn_restarts_route()
     {
         const string name = "mg_album1";
         MG.Album.MgAlbum1Stage1Item item = null;
@@ -81,7 +81,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 2: Alive and dead rings ----
     [Fact]
-    public void Row02_Aliveanddead_tile_sent_in_once_the_centre_is_turned()
+    public void Aliveanddead_tile_sent_in_once_the_centre_is_turned()
     {
         const string name = "mg_aliveanddead";
         Button tile = null, rotate = null;
@@ -109,7 +109,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 3: Apply make-up ----
     [Fact]
-    public void Row03_Applymakeup_item_from_menu_dragged_onto_face()
+    public void Applymakeup_item_from_menu_dragged_onto_face()
     {
         const string name = "mg_applymakeup";
         MG.Applymakeup.MmgApplymakeupDropDownMenu menu = null;
@@ -138,7 +138,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 4: On the boat ----
     [Fact]
-    public void Row04_Ontheboat_crash_sinks_boat_then_lane_change_passes_barrier()
+    public void Ontheboat_crash_sinks_boat_then_lane_change_passes_barrier()
     {
         const string name = "mg_ontheboat";
         Button right = null;
@@ -167,7 +167,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 5: Ardent fight ----
     [Fact]
-    public void Row05_Ardentfight_bad_circle_through_restarts_then_tapping_bad_ones_wins()
+    public void Ardentfight_bad_circle_through_restarts_then_tapping_bad_ones_wins()
     {
         const string name = "mg_ardentfight";
         MG.Ardentfight.MgArdentfightCircleStage circles = null;
@@ -202,7 +202,7 @@ public partial class Mg01to44Tests : MgTest
     }
 
     [Fact]
-    public void Row05_Ardentfight_good_circles_still_flying_when_the_last_scale_fills()
+    public void Ardentfight_good_circles_still_flying_when_the_last_scale_fills()
     {
         const string name = "mg_ardentfight";
         PlayMg(name, _ =>
@@ -223,7 +223,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 6: Author's dream letters ----
     [Fact]
-    public void Row06_Authordream_letters_pressed_in_order()
+    public void Authordream_letters_pressed_in_order()
     {
         const string name = "mg_authordream";
         Button[] buttons = null;
@@ -252,7 +252,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 7: Barbed wire ----
     [Fact]
-    public void Row07_Barbedwire_wires_cut_in_order()
+    public void Barbedwire_wires_cut_in_order()
     {
         const string name = "mg_barbedwire";
         var zones = new List<MG.BarbedWire.MmgBarbedwireClickZone>();
@@ -283,7 +283,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 8: Basement labyrinth ----
     [Fact]
-    public void Row08_Basementlabyrinth_enemy_restarts_key_opens_door_to_exit()
+    public void Basementlabyrinth_enemy_restarts_key_opens_door_to_exit()
     {
         const string name = "mg_basementlabyrinth";
         Button down = null, right = null;
@@ -316,7 +316,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 9: Battle with ghosts near arch ----
     [Fact]
-    public void Row09_Battlewithghosts_tile_clicked_when_the_rings_meet()
+    public void Battlewithghosts_tile_clicked_when_the_rings_meet()
     {
         const string name = "mg_battlewithghosts";
         Transform inner = null, outer = null;
@@ -345,7 +345,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 10: Battle with trickster ----
     [Fact]
-    public void Row10_Battlewithtrickster_losing_move_restarts_then_capture_wins()
+    public void Battlewithtrickster_losing_move_restarts_then_capture_wins()
     {
         const string name = "mg_battlewithtrickster";
         Transform board = null;
@@ -381,7 +381,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 11: Bloody altar ----
     [Fact]
-    public void Row11_Bloodyaltar_figures_slide_together_obstacle_holds_one()
+    public void Bloodyaltar_figures_slide_together_obstacle_holds_one()
     {
         const string name = "mg_bloodyaltar";
         Button right = null;
@@ -405,7 +405,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 12: Book shelf ----
     [Fact]
-    public void Row12_Bookshelf_books_swapped_into_order()
+    public void Bookshelf_books_swapped_into_order()
     {
         const string name = "mg_bookshelf";
         MG.BookShelf.SwapObject[] books = null;
@@ -435,7 +435,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 13: Breaking lock 3 ----
     [Fact]
-    public void Row13_Breakinglock3_lockparts_touched_in_order()
+    public void Breakinglock3_lockparts_touched_in_order()
     {
         const string name = "mg_breakinglock3";
         Button left = null, touch = null;
@@ -458,7 +458,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 14: Breaking the iron maiden ----
     [Fact]
-    public void Row14_Breakingtheironmaiden_number_moves_token_to_finish()
+    public void Breakingtheironmaiden_number_moves_token_to_finish()
     {
         const string name = "mg_breakingtheironmaiden";
         MG.Breakingtheironmaiden.MmgBreakingtheironmaidenNumber two = null;
@@ -481,7 +481,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 15: Bridge crossing ----
     [Fact]
-    public void Row15_Bridgecrossing_stones_swapped_into_place()
+    public void Bridgecrossing_stones_swapped_into_place()
     {
         const string name = "mg_bridgecrossing";
         Button stone = null;
@@ -507,7 +507,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 16: CCTV recording tiles ----
     [Fact]
-    public void Row16_CCTVRecording_tiles_swapped_into_place()
+    public void CCTVRecording_tiles_swapped_into_place()
     {
         const string name = "mg_cctvrecording";
         MG.CCTVRecording.MgCCTVRecordingItem[] tiles = null;
@@ -532,7 +532,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 17: CCTV cameras ----
     [Fact]
-    public void Row17_Cctvcameras_cell_cycled_to_win_value()
+    public void Cctvcameras_cell_cycled_to_win_value()
     {
         const string name = "mg_cctvcameras";
         PointerEventsHandler up = null;
@@ -551,7 +551,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 18: Dice merge chain (Raldator MergeDice) ----
     [Fact]
-    public void Row18_Chain_three_dice_dragged_over_and_merged()
+    public void Chain_three_dice_dragged_over_and_merged()
     {
         const string name = "mg_chain";
         Transform board = null;
@@ -597,7 +597,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 19: Chess burglary plan ----
     [Fact]
-    public void Row19_Chess_wrong_cell_restarts_then_right_cell_wins()
+    public void Chess_wrong_cell_restarts_then_right_cell_wins()
     {
         const string name = "mg_chess";
         MG.Chessburglaryplan.ChessFigurine piece = null;
@@ -632,7 +632,7 @@ public partial class Mg01to44Tests : MgTest
     }
 
     [Fact]
-    public void Row19_Chess_piece_whose_last_line_is_taken_at_its_first_cell_still_moves()
+    public void Chess_piece_whose_last_line_is_taken_at_its_first_cell_still_moves()
     {
         const string name = "mg_chess";
         MG.Chessburglaryplan.ChessFigurine piece = null;
@@ -662,7 +662,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 20: Cleansing snakes ----
     [Fact]
-    public void Row20_Cleansingsnakes_first_object_unblocks_the_next()
+    public void Cleansingsnakes_first_object_unblocks_the_next()
     {
         const string name = "mg_cleansingsnakes";
         MG.Cleansingsnakesandyourself.ClickObjectCleansingsnakesandyourself[] objects = null;
@@ -686,7 +686,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 21: Clicks in the right order ----
     [Fact]
-    public void Row21_Clicks_in_right_order_wrong_click_resets()
+    public void Clicks_in_right_order_wrong_click_resets()
     {
         const string name = "mg_clicks";
         MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderObject[] pieces = null;
@@ -714,7 +714,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 22: Clues location ----
     [Fact]
-    public void Row22_Clueslocation_win_tile_swapped_inside()
+    public void Clueslocation_win_tile_swapped_inside()
     {
         const string name = "mg_clueslocation";
         Button inner = null;
