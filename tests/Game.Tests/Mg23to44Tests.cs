@@ -12,7 +12,7 @@ public partial class Mg01to44Tests : MgTest
 {
     // ---- row 23: Connections (notes) ----
     [Fact]
-    public void Row23_Connections_two_notes_chosen_and_connected()
+    public void Connections_two_notes_chosen_and_connected()
     {
         const string name = "mg_connections";
         GateToZzController gate = null;
@@ -68,7 +68,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 24: Corners chips ----
     [Fact]
-    public void Row24_Corners_chip_moved_into_its_corner()
+    public void Corners_chip_moved_into_its_corner()
     {
         const string name = "mg_corners";
         PointerEventsHandler chip = null, left = null;
@@ -106,7 +106,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 25: Crest puzzle ----
     [Fact]
-    public void Row25_Crest_pieces_of_a_type_swapped_into_place()
+    public void Crest_pieces_of_a_type_swapped_into_place()
     {
         const string name = "mg_crest";
         MG.Crest.MgCrestPuzzle[] pieces = null;
@@ -129,7 +129,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 26: Criminal symbols ----
     [Fact]
-    public void Row26_Criminalsymbols_figurine_slid_to_its_place()
+    public void Criminalsymbols_figurine_slid_to_its_place()
     {
         const string name = "mg_criminalsymbols";
         MG.Criminalsymbols.FigurineController figurine = null;
@@ -158,7 +158,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 27: Dark creatures ----
     [Fact]
-    public void Row27_Darkcreatures_weapon_held_on_the_monsters_path()
+    public void Darkcreatures_weapon_held_on_the_monsters_path()
     {
         const string name = "mg_darkcreatures";
         Transform end = null, weapon = null;
@@ -186,7 +186,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 28: Debunker's past ----
     [Fact]
-    public void Row28_Debunkerspast_row_shifted_restores_picture()
+    public void Debunkerspast_row_shifted_restores_picture()
     {
         const string name = "mg_debunkerspast";
         Button shift = null;
@@ -210,7 +210,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 29: Deduction arrows ----
     [Fact]
-    public void Row29_Deduction_arrows_drawn_down_then_up_between_circles()
+    public void Deduction_arrows_drawn_down_then_up_between_circles()
     {
         const string name = "mg_deduction";
         MG.Deduction.MgDeductionCircle[] circles = null;
@@ -275,7 +275,7 @@ public partial class Mg01to44Tests : MgTest
     }
 
     [Fact]
-    public void Row30_Defense_dots_picked_and_dropped_into_the_symbol()
+    public void Defense_dots_picked_and_dropped_into_the_symbol()
     {
         const string name = "mg_defense";
         var dots = PlayDefense();
@@ -291,7 +291,7 @@ public partial class Mg01to44Tests : MgTest
     }
 
     [Fact]
-    public void Row30_Defense_dot_dropped_on_the_other_dots_cell_0_takes_the_nearest_free_cell()
+    public void Defense_dot_dropped_on_the_other_dots_cell_0_takes_the_nearest_free_cell()
     {
         var dots = PlayDefense(above: true);   // no move forms the symbol
         MoveDot(dots[1], 0);   // no dot starts on cell 0
@@ -305,7 +305,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 31: Demonic ball ----
     [Fact]
-    public void Row31_Demonicball_ball_dragged_into_its_slot()
+    public void Demonicball_ball_dragged_into_its_slot()
     {
         const string name = "mg_demonicball";
         MG.Demonicball.DragObjectDemonicball ball = null;
@@ -328,7 +328,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 32: Direct ray mirrors ----
     [Fact]
-    public void Row32_Directray_mirror_held_into_the_beam_reflects_it_to_the_finish()
+    public void Directray_mirror_held_into_the_beam_reflects_it_to_the_finish()
     {
         const string name = "mg_directray";
         MG.Directray.MirrorController mirror = null;
@@ -355,7 +355,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 33: Distracting machine ----
     [Fact]
-    public void Row33_Distractingmachine_long_conductor_swapped_in_then_tested()
+    public void Distractingmachine_long_conductor_swapped_in_then_tested()
     {
         const string name = "mg_distractingmachine";
         MG.Distractingmachine.SlotController[] slots = null;
@@ -397,7 +397,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 34: Door breaking circuit ----
     [Fact]
-    public void Row34_Doorbreaking_piece_turned_into_circuit_then_wire_end_snapped()
+    public void Doorbreaking_piece_turned_into_circuit_then_wire_end_snapped()
     {
         const string name = "mg_doorbreaking";
         MG.Doorbreaking.MmgDoorbreakingRotatingObject piece = null;
@@ -437,7 +437,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 35: Drag with wires ----
     [Fact]
-    public void Row35_DragWithWires_dot_picked_and_dropped_on_its_zone()
+    public void DragWithWires_dot_picked_and_dropped_on_its_zone()
     {
         const string name = "mg_dragwithwires";
         MG.DragWithWires.MmgDragWithWiresDot dot = null;
@@ -465,7 +465,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 36: Enigma deciphering gears ----
     [Fact]
-    public void Row36_Enigmadeciphering_wire_pushes_gear_onto_win_cell()
+    public void Enigmadeciphering_wire_pushes_gear_onto_win_cell()
     {
         const string name = "mg_enigmadeciphering";
         Button push = null;
@@ -492,7 +492,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 37: Escape (sliding figurine) ----
     [Fact]
-    public void Row37_Escape_out_of_moves_restarts_then_slide_to_exit()
+    public void Escape_out_of_moves_restarts_then_slide_to_exit()
     {
         const string name = "mg_escape";
         MG.Criminalsymbols.DirectionButton[] moves = null;
@@ -527,7 +527,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 38: Evidence slots ----
     [Fact]
-    public void Row38_Evidence_items_dragged_into_slots_stage_by_stage()
+    public void Evidence_items_dragged_into_slots_stage_by_stage()
     {
         const string name = "mg_evidence";
         var pieces = new List<(MG.Evidence.DragObjectEvidence item, MG.Evidence.DropZoneEvidence zone)>();
@@ -558,7 +558,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 39: Fight (trace symbol) ----
     [Fact]
-    public void Row39_Fight_symbol_traced_from_either_end_after_a_wrong_point()
+    public void Fight_symbol_traced_from_either_end_after_a_wrong_point()
     {
         const string name = "mg_fight";
         Button[] points = null;
@@ -583,7 +583,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 40: Fight with raccoon ----
     [Fact]
-    public void Row40_FightWithRaccoon_mistimed_press_loses_then_timed_attack_wins()
+    public void FightWithRaccoon_mistimed_press_loses_then_timed_attack_wins()
     {
         const string name = "mg_fightwithraccoon";
         Button attack = null;
@@ -624,7 +624,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 41: Fighting the dragon scales ----
     [Fact]
-    public void Row41_Fightingthedragon_weight_dragged_onto_its_spring()
+    public void Fightingthedragon_weight_dragged_onto_its_spring()
     {
         const string name = "mg_fightingthedragon";
         MG.Fightingthedragon.DragObjectFightingthedragon weight = null;
@@ -670,7 +670,7 @@ public partial class Mg01to44Tests : MgTest
     }
 
     [Fact]
-    public void Row42_Fightwithkelpie_dead_end_restarts_then_token_reaches_target()
+    public void Fightwithkelpie_dead_end_restarts_then_token_reaches_target()
     {
         const string name = "mg_fightwithkelpie";
         // Dead end, start, two steps, the target, one beyond.
@@ -686,7 +686,7 @@ public partial class Mg01to44Tests : MgTest
     }
 
     [Fact]
-    public void Row42_Fightwithkelpie_token_reaching_its_target_with_no_move_left_stays_won()
+    public void Fightwithkelpie_token_reaching_its_target_with_no_move_left_stays_won()
     {
         const string name = "mg_fightwithkelpie";
         // Start, one step, the target; from the target no matching neighbour is left.
@@ -722,7 +722,7 @@ public partial class Mg01to44Tests : MgTest
     }
 
     [Fact]
-    public void Row43_Figures_swapped_into_win_order()
+    public void Figures_swapped_into_win_order()
     {
         var figures = PlayFigures();
         Click(figures[0]);
@@ -732,7 +732,7 @@ public partial class Mg01to44Tests : MgTest
     }
 
     [Fact]
-    public void Row43_Figures_skipped_while_a_swap_moves_wins()
+    public void Figures_skipped_while_a_swap_moves_wins()
     {
         var figures = PlayFigures();
         Until(SkipHintTimerManager.IsSkipLoaded, "the skip charge", 20000);
@@ -745,7 +745,7 @@ public partial class Mg01to44Tests : MgTest
 
     // ---- row 44: Final riddle ----
     [Fact]
-    public void Row44_Finalriddle_pieces_rotated_home()
+    public void Finalriddle_pieces_rotated_home()
     {
         const string name = "mg_finalriddle";
         MG.Finalriddle.MgFinalriddleItem[] items = null;
@@ -767,7 +767,7 @@ public partial class Mg01to44Tests : MgTest
     }
 
     [Fact]
-    public void Row44_Finalriddle_pieces_rotated_in_a_stage_off_the_centre_land_on_their_slots()
+    public void Finalriddle_pieces_rotated_in_a_stage_off_the_centre_land_on_their_slots()
     {
         const string name = "mg_finalriddle";
         MG.Finalriddle.MgFinalriddleItem[] items = null;
