@@ -20,7 +20,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 134: Album 7 rotation ----
     [Fact]
-    public void Row134_AlbumSeven_piece_rotated_upright()
+    public void AlbumSeven_piece_rotated_upright()
     {
         const string name = "mg_album_7";
         DorvaFen.mg_album_7.Scripts.MgAlbumSevenPuzzlePiece piece = null;
@@ -40,7 +40,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 135: Card fight ----
     [Fact]
-    public void Row135_CardFight_higher_card_played_on_a_zone_scores_the_winning_point()
+    public void CardFight_higher_card_played_on_a_zone_scores_the_winning_point()
     {
         const string name = "mg_cardfight";
         DorvaFen.mg_cardfight.Scripts.MgCardFightPlayerHand hand = null;
@@ -78,7 +78,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 136: Castle scheme ----
     [Fact]
-    public void Row136_CastleScheme_piece_slides_through_a_free_slot_to_the_wall()
+    public void CastleScheme_piece_slides_through_a_free_slot_to_the_wall()
     {
         const string name = "mg_castlescheme";
         DorvaFen.mg_castlescheme.Scripts.MgCastleSchemePiece piece = null;
@@ -108,7 +108,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 137: Coin distribution ----
     [Fact]
-    public void Row137_CoinDistribution_sliders_aim_at_the_target_and_the_throw_hits()
+    public void CoinDistribution_sliders_aim_at_the_target_and_the_throw_hits()
     {
         const string name = "mg_coindistribution";
         Slider[] sliders = null;
@@ -160,7 +160,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row138_ConstancesStory_story_heard_then_pictures_swapped_twice()
+    public void ConstancesStory_story_heard_then_pictures_swapped_twice()
     {
         const string name = "mg_constancesstory";
         (PointerEventsHandler next, DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItem[] items)[] stages = null;
@@ -184,7 +184,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row138_ConstancesStory_one_of_three_pictures_placed_then_skipped_leaves_the_game_unlocked()
+    public void ConstancesStory_one_of_three_pictures_placed_then_skipped_leaves_the_game_unlocked()
     {
         const string name = "mg_constancesstory";
         (PointerEventsHandler next, DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItem[] items) stage = default;
@@ -204,7 +204,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 139: Doctor's notes ----
     [Fact]
-    public void Row139_DoctorNotes_note_placed_then_the_last_page_turned()
+    public void DoctorNotes_note_placed_then_the_last_page_turned()
     {
         const string name = "mg_doctornotes";
         DorvaFen.mg_doctornotes.Scripts.MgDoctorNotesPiece piece = null;
@@ -232,7 +232,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 140: Dog assembling ----
     [Fact]
-    public void Row140_DogAssembling_bone_turned_upright_and_dropped_on_the_skeleton()
+    public void DogAssembling_bone_turned_upright_and_dropped_on_the_skeleton()
     {
         const string name = "mg_dogassembling";
         DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingPuzzlePiece bone = null;
@@ -263,7 +263,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row140_DogAssembling_bone_placed_then_arrow_pressed_stays_placed_after_a_return()
+    public void DogAssembling_bone_placed_then_arrow_pressed_stays_placed_after_a_return()
     {
         const string name = "mg_dogassembling";
         DorvaFen.mg_dogassembling.Scripts.MgDogAssemblingPuzzlePiece[] bones = null;
@@ -348,7 +348,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row141_FightWithGhosts_shot_into_a_same_coloured_pair_of_the_chain_defeats_the_ghost()
+    public void FightWithGhosts_shot_into_a_same_coloured_pair_of_the_chain_defeats_the_ghost()
     {
         const string name = "mg_fightwithghosts";
         (DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController game, Transform gun, Spine.Unity.SkeletonAnimation[], GameObject[]) fight = default;
@@ -359,7 +359,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row141_FightWithGhosts_round_loaded_ends_its_own_ghost_and_a_reset_restores_the_next_rounds_health()
+    public void FightWithGhosts_round_loaded_ends_its_own_ghost_and_a_reset_restores_the_next_rounds_health()
     {
         const string name = "mg_fightwithghosts";
         (DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController game, Transform gun, Spine.Unity.SkeletonAnimation[] ghosts, GameObject[] fills) fight = default;
@@ -389,7 +389,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row142_HarleyQuin_right_item_picked()
+    public void HarleyQuin_right_item_picked()
     {
         const string name = "mg_fightwithharleyquin";
         DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinClickItem[] items = null;
@@ -400,7 +400,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row142_HarleyQuin_wrong_item_costs_the_last_hp_and_restarts_the_fight()
+    public void HarleyQuin_wrong_item_costs_the_last_hp_and_restarts_the_fight()
     {
         const string name = "mg_fightwithharleyquin";
         DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinClickItem[] items = null;
@@ -418,7 +418,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 143: Final battle units ----
     [Fact]
-    public void Row143_FinalBattle_swordsman_placed_in_reach_of_the_enemy_defeats_it()
+    public void FinalBattle_swordsman_placed_in_reach_of_the_enemy_defeats_it()
     {
         const string name = "mg_finalbattle";
         DorvaFen.mg_finalbattle.Scripts.MgFinalBattleSwordsman swordsman = null;
@@ -455,7 +455,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 144: Hostage release ----
     [Fact]
-    public void Row144_HostageRelease_good_circles_let_through()
+    public void HostageRelease_good_circles_let_through()
     {
         const string name = "mg_hostagerelease";
         PlayMg(name, _ =>
@@ -473,7 +473,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 145: Interim result notebook ----
     [Fact]
-    public void Row145_InterimResult_page_turned_and_photo_dropped_in_its_slot()
+    public void InterimResult_page_turned_and_photo_dropped_in_its_slot()
     {
         const string name = "mg_interimresult";
         DorvaFen.mg_interimresult.Scripts.MgInterimResultPiece photo = null;
@@ -524,7 +524,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row146_InvestigationBoard_notes_then_photos_swapped_into_place()
+    public void InvestigationBoard_notes_then_photos_swapped_into_place()
     {
         const string name = "mg_investigationboard";
         DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardSwapItem[] first = null, second = null;
@@ -548,7 +548,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 147: Invitation differences ----
     [Fact]
-    public void Row147_Invitation_difference_found()
+    public void Invitation_difference_found()
     {
         const string name = "mg_invitation";
         DorvaFen.mg_invitation.Scripts.MgInvitationZone zone = null;
@@ -570,7 +570,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 148: List matching rotation ----
     [Fact]
-    public void Row148_ListMatching_piece_turned_upright()
+    public void ListMatching_piece_turned_upright()
     {
         const string name = "mg_listmatching";
         DorvaFen.mg_listmatching.Scripts.MgListMatchingPuzzlePiece piece = null;
@@ -591,7 +591,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 149: London criminals swap ----
     [Fact]
-    public void Row149_LondonCriminals_items_swapped_and_boards_open()
+    public void LondonCriminals_items_swapped_and_boards_open()
     {
         const string name = "mg_londoncriminals";
         DorvaFen.mg_londoncriminals.Scripts.SwapItem[] items = null;
