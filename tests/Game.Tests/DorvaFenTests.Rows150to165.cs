@@ -35,7 +35,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row150_Marksmanship_crack_shot_then_the_right_branch()
+    public void Marksmanship_crack_shot_then_the_right_branch()
     {
         const string name = "mg_marksmanship";
         MgMarksmenshipTarget[] targets = null;
@@ -50,7 +50,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row150_Marksmanship_a_wrong_branch_fails_and_closes_the_branches()
+    public void Marksmanship_a_wrong_branch_fails_and_closes_the_branches()
     {
         const string name = "mg_marksmanship";
         MgMarksmenshipTarget[] targets = null;
@@ -70,7 +70,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 151: Road from branches ----
     [Fact]
-    public void Row151_RoadFromBranches_piece_put_into_its_gap()
+    public void RoadFromBranches_piece_put_into_its_gap()
     {
         const string name = "mg_roadfrombranches";
         DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem pick = null, patch = null;
@@ -95,7 +95,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 152: Sorcerer's interference ----
     [Fact]
-    public void Row152_SorcerersInterference_hands_sequence_repeated()
+    public void SorcerersInterference_hands_sequence_repeated()
     {
         const string name = "mg_sorcerersinterference";
         PointerEventsHandler left = null;
@@ -140,7 +140,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row153_StoryOfSorrow_item_dropped_in_its_slot()
+    public void StoryOfSorrow_item_dropped_in_its_slot()
     {
         const string name = "mg_storyofsorrow";
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot[] slots = null;
@@ -152,7 +152,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row153_StoryOfSorrow_wrong_final_layout_fails_and_returns_the_items()
+    public void StoryOfSorrow_wrong_final_layout_fails_and_returns_the_items()
     {
         const string name = "mg_storyofsorrow";
         DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot[] slots = null;
@@ -204,7 +204,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row154_ToKoalas_character_led_through_a_crossing_to_the_end_twice()
+    public void ToKoalas_character_led_through_a_crossing_to_the_end_twice()
     {
         const string name = "mg_tokoalas";
         (DorvaFen.mg_tokoalas.Scripts.MgToKoalasMovingCharacter character, Transform end, DorvaFen.mg_tokoalas.Scripts.MgToKoalasCross cross) first = default, second = default;
@@ -224,7 +224,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 155: Unknown villain rings ----
     [Fact]
-    public void Row155_UnknownVillain_dialogue_then_ring_clicked()
+    public void UnknownVillain_dialogue_then_ring_clicked()
     {
         const string name = "mg_unknownvillain";
         DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainContainer ring = null;
@@ -249,7 +249,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row155_UnknownVillain_ring_clicked_turn_skipped_then_next_turn_played()
+    public void UnknownVillain_ring_clicked_turn_skipped_then_next_turn_played()
     {
         const string name = "mg_unknownvillain";
         DorvaFen.mg_unknownvillain.Scripts.MgUnknownVillainContainer[] rings = null;
@@ -281,7 +281,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 156: Breaking lock 2 ----
     [Fact]
-    public void Row156_BreakingLock2_hairpin_back_at_rest_after_a_reset_then_turned_to_the_cell_angle()
+    public void BreakingLock2_hairpin_back_at_rest_after_a_reset_then_turned_to_the_cell_angle()
     {
         const string name = "mg_breakinglock2";
         PointerEventsHandler hairpin = null;
@@ -330,7 +330,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row157_BypassTrap_safe_hole_clicked()
+    public void BypassTrap_safe_hole_clicked()
     {
         const string name = "mg_bypasstrap";
         DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem[] holes = null;
@@ -341,7 +341,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row157_BypassTrap_wrong_hole_fires_spikes_and_resets()
+    public void BypassTrap_wrong_hole_fires_spikes_and_resets()
     {
         const string name = "mg_bypasstrap";
         DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem[] holes = null;
@@ -360,7 +360,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 158: Curiosities swap ----
     [Fact]
-    public void Row158_Curiosities_pieces_swapped_into_their_places()
+    public void Curiosities_pieces_swapped_into_their_places()
     {
         const string name = "mg_curiosities";
         DorvaFen.mmg_curiosities.Scripts.Slot[] slots = null;
@@ -386,7 +386,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 159: Improve altar ----
     [Fact]
-    public void Row159_ImproveAltar_figure_slid_to_its_corner()
+    public void ImproveAltar_figure_slid_to_its_corner()
     {
         const string name = "mg_improvealtar";
         DorvaFen.mmg_improvealtar.Scripts.Figure figure = null;
@@ -410,7 +410,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 160: Portal setup lenses ----
     [Fact]
-    public void Row160_PortalSetup_lens_turned_to_pass_the_light()
+    public void PortalSetup_lens_turned_to_pass_the_light()
     {
         const string name = "mg_portalsetup";
         DorvaFen.mmg_portalsetup.Scripts.MmgPortalSetupLens lens = null;
@@ -428,7 +428,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 161: Proof (phone pages) ----
     [Fact]
-    public void Row161_Proof_page_turned_and_clues_dropped_into_slots()
+    public void Proof_page_turned_and_clues_dropped_into_slots()
     {
         const string name = "mg_proof";
         DorvaFen.mmg_proof.Scripts.PuzzleGroup[] groups = null;
@@ -456,7 +456,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 162: Restore paintings ----
     [Fact]
-    public void Row162_RestorePaintings_fragment_dropped_on_an_occupied_frame_swaps()
+    public void RestorePaintings_fragment_dropped_on_an_occupied_frame_swaps()
     {
         const string name = "mg_restorepaintings";
         DorvaFen.mmg_restorepaintings.Scripts.SwapContainer[] frames = null;
@@ -485,7 +485,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 163: Suitcase lock swap ----
     [Fact]
-    public void Row163_SuitcaseLock_items_swapped_into_place()
+    public void SuitcaseLock_items_swapped_into_place()
     {
         const string name = "mg_suitcaselock";
         DorvaFen.mmg_suitcaselock.Scripts.MmgSuitcaseLockSwapItem[] items = null;
@@ -525,7 +525,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row164_Sunrays_lens_turned_to_light_the_flower()
+    public void Sunrays_lens_turned_to_light_the_flower()
     {
         const string name = "mg_sunrays";
         var lens = PlaySunrays();
@@ -536,7 +536,7 @@ public partial class DorvaFenTests : MgTest
     }
 
     [Fact]
-    public void Row164_Sunrays_lens_with_a_ray_for_each_angle_turned_to_light_the_flower()
+    public void Sunrays_lens_with_a_ray_for_each_angle_turned_to_light_the_flower()
     {
         const string name = "mg_sunrays";
         GameObject ray90 = null;
@@ -550,7 +550,7 @@ public partial class DorvaFenTests : MgTest
 
     // ---- row 165: Theremin playing ----
     [Fact]
-    public void Row165_Theremin_arrow_sequence_repeated()
+    public void Theremin_arrow_sequence_repeated()
     {
         const string name = "mg_thereminplaying";
         DorvaFen.mmg_thereminplaying.Scripts.MmgThereminPlayingArrow[] arrows = null;
