@@ -25,7 +25,7 @@ public partial class MgLooseTests : MgTest
 
     // ---- row 166: Accident picture ----
     [Fact]
-    public void Row166_AccidentPicture_questions_answered_then_piece_dragged_into_its_slot()
+    public void AccidentPicture_questions_answered_then_piece_dragged_into_its_slot()
     {
         const string name = "mg_accidentpicture";
         Button[] truths = null;
@@ -105,7 +105,7 @@ public partial class MgLooseTests : MgTest
     }
 
     [Fact]
-    public void Row167_DodgingStones_four_stones_shot_while_the_aim_is_on_a_target()
+    public void DodgingStones_four_stones_shot_while_the_aim_is_on_a_target()
     {
         const string name = "mg_dodgingstones";
         var (shoot, _) = PlayDodgingStones(name);
@@ -115,7 +115,7 @@ public partial class MgLooseTests : MgTest
     }
 
     [Fact]
-    public void Row167_DodgingStones_shot_right_after_a_hit_dodges_nothing()
+    public void DodgingStones_shot_right_after_a_hit_dodges_nothing()
     {
         var (shoot, root) = PlayDodgingStones("mg_dodgingstones");
         var stones = root.Find("Spawner");
@@ -132,7 +132,7 @@ public partial class MgLooseTests : MgTest
 
     // ---- row 168: Escape trap (knots) ----
     [Fact]
-    public void Row168_EscapeTrap_knot_moved_knot_permuted_three_knots_unwound()
+    public void EscapeTrap_knot_moved_knot_permuted_three_knots_unwound()
     {
         const string name = "mg_escapetrap";
         KnotElement element = null;
@@ -198,7 +198,7 @@ public partial class MgLooseTests : MgTest
     }
 
     [Fact]
-    public void Row168_EscapeTrap_knot_put_back_on_its_start_is_restored_when_the_game_is_reopened()
+    public void EscapeTrap_knot_put_back_on_its_start_is_restored_when_the_game_is_reopened()
     {
         const string name = "mg_escapetrap";
         KnotElement knot = null;
@@ -228,7 +228,7 @@ public partial class MgLooseTests : MgTest
 
     // ---- row 169: New escape trap (points) ----
     [Fact]
-    public void Row169_NewEscapeTrap_route_through_every_point_after_reaching_the_end_too_early()
+    public void NewEscapeTrap_route_through_every_point_after_reaching_the_end_too_early()
     {
         const string name = "mg_newescapetrap";
         EscapeTrapNewPoint[] points = null;
@@ -260,7 +260,7 @@ public partial class MgLooseTests : MgTest
 
     // ---- row 170: Rock-down fight ----
     [Fact]
-    public void Row170_Fight_indicator_kept_centred_then_target_hit_as_it_crosses()
+    public void Fight_indicator_kept_centred_then_target_hit_as_it_crosses()
     {
         const string name = "mg_rockdownfight";
         FirstStageFightController first = null;
@@ -310,7 +310,7 @@ public partial class MgLooseTests : MgTest
 
     // ---- row 171: Acquaintance interrogation ----
     [Fact]
-    public void Row171_Interrogation_every_suspect_questioned_with_truthful_answers()
+    public void Interrogation_every_suspect_questioned_with_truthful_answers()
     {
         const string name = "mg_acquaintanceinterrogation";
         Button[] suspects = null;
@@ -355,7 +355,7 @@ public partial class MgLooseTests : MgTest
 
     // ---- row 172: Antidote preparation (potions, then the hexagon links) ----
     [Fact]
-    public void Row172_Potions_actions_in_order_after_an_out_of_order_one_then_hexagon_link_refused_on_a_full_cell_and_linked()
+    public void Potions_actions_in_order_after_an_out_of_order_one_then_hexagon_link_refused_on_a_full_cell_and_linked()
     {
         const string name = "mg_antidotepreparation";
         ClickZone[] actions = null;
@@ -410,7 +410,7 @@ public partial class MgLooseTests : MgTest
 
     // ---- row 173: Club secrets wires ----
     [Fact]
-    public void Row173_ClubSecrets_two_points_pressed_swap_the_wires_into_place()
+    public void ClubSecrets_two_points_pressed_swap_the_wires_into_place()
     {
         const string name = "mg_clubsecrets";
         ClubDropPoint[] points = null;
@@ -440,7 +440,7 @@ public partial class MgLooseTests : MgTest
 
     // ---- row 174: Clues research ----
     [Fact]
-    public void Row174_Cluesresearch_trash_gathered_on_one_point_then_trace_revealed()
+    public void Cluesresearch_trash_gathered_on_one_point_then_trace_revealed()
     {
         const string name = "mg_cluesresearch";
         PointInMg middle = null;
@@ -473,7 +473,7 @@ public partial class MgLooseTests : MgTest
 
     // ---- row 175: Conversation with Donal ----
     [Fact]
-    public void Row175_Donal_joy_questions_fill_joy_after_a_grief_question_fails_the_stage()
+    public void Donal_joy_questions_fill_joy_after_a_grief_question_fails_the_stage()
     {
         const string name = "mg_conversationwithdonal";
         MgConversationWithDonalQuestion[] questions = null;
@@ -507,7 +507,7 @@ public partial class MgLooseTests : MgTest
 
     // ---- row 176: Dark tradition variants ----
     [Fact]
-    public void Row176_Darktradition_variants_cycled_to_the_right_picture_in_each_scene()
+    public void Darktradition_variants_cycled_to_the_right_picture_in_each_scene()
     {
         const string name = "mg_darktradition";
         MgDarktraditionVariantController[] objects = null;
@@ -537,7 +537,7 @@ public partial class MgLooseTests : MgTest
 
     // ---- row 177: Dummy mini-game (a placeholder: enabling it runs its win action, nothing else is recorded) ----
     [Fact]
-    public void Row177_Dummy_enabled_runs_its_win_action()
+    public void Dummy_enabled_runs_its_win_action()
     {
         const string name = "mg_dummy";
         PlayMg(name, _ => Scenes.Set(BuildMg<MgDummy>(name).WinAction.GetComponent<OnEnableEvent>(), "_isWaitingForLoad", true));  // it runs as the scene opens
@@ -547,7 +547,7 @@ public partial class MgLooseTests : MgTest
 
     // ---- row 178: Ghost fight (match-3) ----
     [Fact]
-    public void Row178_GhostFight_matches_of_the_players_kind_fill_the_attack_bar()
+    public void GhostFight_matches_of_the_players_kind_fill_the_attack_bar()
     {
         const string name = "mg_ghostfight";
         Board board = null;
@@ -647,7 +647,7 @@ public partial class MgLooseTests : MgTest
     }
 
     [Fact]
-    public void Row179_LightPower_lines_placed_so_each_cell_has_its_count_after_removing_a_wrong_one()
+    public void LightPower_lines_placed_so_each_cell_has_its_count_after_removing_a_wrong_one()
     {
         const string name = "mg_lightpower";
         var (cells, lines) = PlayLightPower(name);
@@ -662,7 +662,7 @@ public partial class MgLooseTests : MgTest
     }
 
     [Fact]
-    public void Row179_LightPower_skipped_while_a_cell_is_selected_wins()
+    public void LightPower_skipped_while_a_cell_is_selected_wins()
     {
         const string name = "mg_lightpower";
         var (cells, _) = PlayLightPower(name);
