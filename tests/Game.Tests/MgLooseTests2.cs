@@ -11,7 +11,7 @@ public partial class MgLooseTests
 {
     // ---- row 180: Memories spiral ----
     [Fact]
-    public void Row180_Memories_pieces_dropped_in_the_order_that_spirals_them_home_after_a_wrong_order()
+    public void Memories_pieces_dropped_in_the_order_that_spirals_them_home_after_a_wrong_order()
     {
         const string name = "mg_memories";
         MemoryPiece[] pieces = null;
@@ -36,7 +36,7 @@ public partial class MgLooseTests
 
     // ---- row 181: Milverton's fears ----
     [Fact]
-    public void Row181_MilvertonsFears_piece_picked_up_and_dropped_on_its_point_swaps_the_occupant()
+    public void MilvertonsFears_piece_picked_up_and_dropped_on_its_point_swaps_the_occupant()
     {
         const string name = "mg_milvertonsfears";
         MgMilvertonsFearsPiece piece = null;
@@ -65,7 +65,7 @@ public partial class MgLooseTests
 
     // ---- row 182: Mysterious systems (untangle) ----
     [Fact]
-    public void Row182_MysteriousSystems_knot_moved_until_no_ropes_cross()
+    public void MysteriousSystems_knot_moved_until_no_ropes_cross()
     {
         const string name = "mg_mysterioussystems";
         MysteriousKnot knot = null;
@@ -97,7 +97,7 @@ public partial class MgLooseTests
 
     // ---- row 183: Pursuit (rotating pieces) ----
     [Fact]
-    public void Row183_Pursuit_selected_piece_rotated_back_to_position_zero()
+    public void Pursuit_selected_piece_rotated_back_to_position_zero()
     {
         const string name = "mg_pursuit";
         Button piece = null, rotate = null;
@@ -120,7 +120,7 @@ public partial class MgLooseTests
 
     // ---- row 184: Release (blades) ----
     [Fact]
-    public void Row184_Release_rows_slid_so_both_blades_drop_together_after_an_uneven_drop_fails()
+    public void Release_rows_slid_so_both_blades_drop_together_after_an_uneven_drop_fails()
     {
         const string name = "mg_release";
         MgReleaseBoard board = null;
@@ -165,7 +165,7 @@ public partial class MgLooseTests
 
     // ---- row 185: Shooting crossbow ----
     [Fact]
-    public void Row185_Shooting_slider_aims_the_crossbow_at_the_target_and_a_click_shoots()
+    public void Shooting_slider_aims_the_crossbow_at_the_target_and_a_click_shoots()
     {
         const string name = "mg_shooting";
         Slider height = null;
@@ -194,7 +194,7 @@ public partial class MgLooseTests
 
     // ---- row 186: Shrew story rings ----
     [Fact]
-    public void Row186_Shrewstory_ring_held_and_turned_turns_its_linked_ring_too()
+    public void Shrewstory_ring_held_and_turned_turns_its_linked_ring_too()
     {
         const string name = "mg_shrewstory";
         MgShrewstoryCircle ring = null;
@@ -216,7 +216,7 @@ public partial class MgLooseTests
 
     // ---- row 187: Video tiles (rows/columns) ----
     [Fact]
-    public void Row187_Video_tile_dragged_sideways_shifts_its_column_into_place()
+    public void Video_tile_dragged_sideways_shifts_its_column_into_place()
     {
         const string name = "mg_video";
         MgVideoPiece tile = null;
@@ -249,7 +249,7 @@ public partial class MgLooseTests
 
     // ---- row 188: Mike's stuff swap ----
     [Fact]
-    public void Row188_MikesStuff_pieces_sharing_colour_or_shape_swapped_into_their_slots()
+    public void MikesStuff_pieces_sharing_colour_or_shape_swapped_into_their_slots()
     {
         const string name = "mg_mikesstuff";
         MikePieceSlots[] slots = null;
@@ -286,7 +286,7 @@ public partial class MgLooseTests
     [Theory]
     [InlineData(0, 0)]
     [InlineData(150, 100)]   // the stage away from the origin
-    public void Row189_Breakinglock_bar_dragged_until_the_target_covers_the_win_point(float x, float y)
+    public void Breakinglock_bar_dragged_until_the_target_covers_the_win_point(float x, float y)
     {
         const string name = "mg_breakinglock";
         MmgBreakinglockObject bar = null;
@@ -313,7 +313,7 @@ public partial class MgLooseTests
 
     // ---- row 190: Enchantment (sun/moon) ----
     [Fact]
-    public void Row190_Enchantment_steps_in_order_with_the_moon_step_under_the_moon()
+    public void Enchantment_steps_in_order_with_the_moon_step_under_the_moon()
     {
         const string name = "mg_enchantment";
         ClickZone[] steps = null;
@@ -349,7 +349,7 @@ public partial class MgLooseTests
 
     // ---- row 191: Evil princess weapons ----
     [Fact]
-    public void Row191_EvilPrincess_weapons_placed_in_their_zones_then_the_lever_beats_the_enemies()
+    public void EvilPrincess_weapons_placed_in_their_zones_then_the_lever_beats_the_enemies()
     {
         const string name = "mg_evilprincess";
         MmgEvilPrincessDraggableObject[] weapons = null;
@@ -364,7 +364,7 @@ public partial class MgLooseTests
     }
 
     [Fact]
-    public void Row191_EvilPrincess_zone_holding_a_saved_weapon_turns_a_second_one_away()
+    public void EvilPrincess_zone_holding_a_saved_weapon_turns_a_second_one_away()
     {
         const string name = "mg_evilprincess";
         MmgEvilPrincessDraggableObject[] weapons = null;
@@ -398,7 +398,7 @@ public partial class MgLooseTests
 
     // ---- row 192: Game with ghosts (shell game) ----
     [Fact]
-    public void Row192_GameWithGhosts_correct_card_found_after_the_shuffle_then_the_final_card()
+    public void GameWithGhosts_correct_card_found_after_the_shuffle_then_the_final_card()
     {
         const string name = "mg_gamewithghosts";
         MmgGameWithGhostsManager manager = null;
@@ -438,7 +438,7 @@ public partial class MgLooseTests
 
     // ---- row 193: Main characters swap ----
     [Fact]
-    public void Row193_MainCharacters_two_figures_clicked_swap_places()
+    public void MainCharacters_two_figures_clicked_swap_places()
     {
         const string name = "mg_maincharacters";
         MmgMainCharactersFigure[] figures = null;
@@ -459,7 +459,7 @@ public partial class MgLooseTests
 
     // ---- row 194: Terrible toys hearts ----
     [Fact]
-    public void Row194_TerribleToys_heart_taken_swapped_and_placed_in_the_right_slots()
+    public void TerribleToys_heart_taken_swapped_and_placed_in_the_right_slots()
     {
         const string name = "mg_terribletoys";
         MmgTerribleToysSlot[] slots = null;
@@ -473,7 +473,7 @@ public partial class MgLooseTests
     }
 
     [Fact]
-    public void Row194_TerribleToys_saved_with_a_slot_emptied_and_no_heart_held_resumes_and_is_solved()
+    public void TerribleToys_saved_with_a_slot_emptied_and_no_heart_held_resumes_and_is_solved()
     {
         const string name = "mg_terribletoys";
         MmgTerribleToysSlot[] slots = null;
