@@ -12,7 +12,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Rows 303-311: the project features and the developer tools, each in the first scene as its scene holds it.</summary>
+/// <summary>The project features and the developer tools, each in the first scene as its scene holds it.</summary>
 public class BonusRoomFeaturesTests : GameTest
 {
     const string Office = BootScene.FirstSceneStandartLevel;
