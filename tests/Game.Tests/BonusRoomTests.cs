@@ -11,7 +11,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Rows 293-302: the bonus room scene "BonusRoom" (hub, previews sharing one set of arrow/select buttons, sub-rooms)
+/// The bonus room scene "BonusRoom" (hub, previews sharing one set of arrow/select buttons, sub-rooms)
 /// reached by the main menu's Bonus button.
 /// </summary>
 public class BonusRoomTests : MgTest
