@@ -11,7 +11,7 @@ using UnityEngine.UI;
 using UnityEngine.Video;
 using Xunit;
 
-/// <summary>Core gameplay jobs (JOBS.md rows 241..259): scene actions, locations, zones, inventory, map, diary, UI services.</summary>
+/// <summary>Core gameplay jobs: scene actions, locations, zones, inventory, map, diary, UI services.</summary>
 public class CoreGameplayTests : GameTest
 {
     // ---- shared scene builders ----
@@ -102,7 +102,7 @@ public class CoreGameplayTests : GameTest
         loc.AreaEvents.AddRange(new[] { _door, _light });
     }
 
-    // ---- 241 scene actions ----
+    // ---- scene actions ----
     [Fact]
     public void Clicked_action_runs_its_steps_saves_its_event_and_is_replayed_on_reload()
     {
@@ -123,7 +123,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 244 inventory bar & item use ----
+    // ---- inventory bar & item use ----
     GameObject _lock, _use;
     LocationController _location;
 
@@ -194,7 +194,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 247 inventory persistence ----
+    // ---- inventory persistence ----
     [Fact]
     public void Inventory_taken_before_a_restart_is_rebuilt_from_the_save_and_the_taken_object_stays_gone()
     {
@@ -208,7 +208,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 242 locations & scene transitions ----
+    // ---- locations & scene transitions ----
     /// <summary>rm_office with a gate to rm_hall and a note beside it, where the gate's name pops up; rm_hall with nothing to do.</summary>
     void OfficeWithGate(Scene _)
     {
@@ -236,7 +236,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 249 map ----
+    // ---- map ----
     static MapLocation OnMap(string scene) => MapManager.Instance.GetComponentsInChildren<MapLocation>(true).First(l => l.SceneID == scene);
 
     /// <summary>In rm_hall, opens the map from its button, reads the map's tutorial shown over it and clicks rm_office (at the map's centre) on it.</summary>
@@ -279,7 +279,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 243 zoom zones ----
+    // ---- zoom zones ----
     GameObject _zoneGate, _zone;
 
     /// <summary>rm_office with a gate to a desk close-up whose only action is opening a drawer.</summary>
@@ -330,7 +330,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 245 multi-part items ----
+    // ---- multi-part items ----
     /// <summary>rm_office with the two halves of a map to take, and a frame to put the whole map in.</summary>
     void OfficeWithMapHalves(Scene _)
     {
@@ -378,7 +378,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 246 complex items & inventory zones ----
+    // ---- complex items & inventory zones ----
     [Fact]
     public void Complex_item_opens_its_zone_where_another_item_is_used_and_leaves_the_inventory_when_the_zone_is_done()
     {
@@ -406,7 +406,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 250 diary ----
+    // ---- diary ----
     [Fact]
     public void Diary_notes_added_by_scene_actions_open_their_tab_on_its_first_page_up_to_the_last_note_and_no_further()
     {
@@ -439,7 +439,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 252 notes ----
+    // ---- notes ----
     /// <summary>rm_office's desk close-up holds a small letter; read big, it is taken into the inventory.</summary>
     void OfficeWithLetter(Scene _)
     {
@@ -479,7 +479,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 253 captions ----
+    // ---- captions ----
     [Fact]
     public void Caption_step_waits_for_the_click_that_dismisses_it()
     {
@@ -499,7 +499,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 254 global task banner ----
+    // ---- global task banner ----
     [Fact]
     public void Global_task_banner_slides_in_holds_while_hovered_and_a_skip_click_ends_its_step()
     {
@@ -520,7 +520,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 255 UI request queue & message windows ----
+    // ---- UI request queue & message windows ----
     [Fact]
     public void Queued_interface_requests_run_in_turn_and_a_message_window_calls_back_its_answer()
     {
@@ -544,7 +544,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 257 pause & game speed ----
+    // ---- pause & game speed ----
     [Fact]
     public void Losing_focus_pauses_time_and_audio_and_regaining_it_restores_the_chosen_game_speed()
     {
@@ -580,7 +580,7 @@ public class CoreGameplayTests : GameTest
         }
     }
 
-    // ---- 258 audio & music ----
+    // ---- audio & music ----
     [Fact]
     public void Voice_played_by_a_scene_action_dims_the_looping_music_until_it_ends()
     {
@@ -630,7 +630,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 259 custom cursors ----
+    // ---- custom cursors ----
     [Fact]
     public void Hovering_a_thing_to_take_shows_the_hand_cursor_but_a_disabled_button_keeps_the_arrow()
     {
@@ -657,7 +657,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 256 torch & loupe masks ----
+    // ---- torch & loupe masks ----
     [Fact]
     public void Torch_light_and_loupe_lens_follow_the_pointer_and_the_loupe_shifts_what_it_magnifies()
     {
@@ -680,7 +680,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 251 diary conclusions ----
+    // ---- diary conclusions ----
     [Fact]
     public void Conclusions_page_keeps_the_diary_open_until_the_right_finding_is_picked()
     {
@@ -708,7 +708,7 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
-    // ---- 248 inventory item videos ----
+    // ---- inventory item videos ----
     [Fact]
     public void Item_with_a_video_shows_the_video_in_place_of_its_icon_when_taken()
     {
