@@ -20,7 +20,7 @@ using VideoSystem;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Dialogue, story and media jobs (JOBS.md rows 260 to 271).</summary>
+/// <summary>Dialogue, story and media jobs.</summary>
 public class DialogueMediaTests : GameTest
 {
     /// <summary>More events of the location (Location lists them after its own).</summary>
