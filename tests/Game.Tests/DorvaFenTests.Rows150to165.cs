@@ -6,10 +6,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>DorvaFen mini-games, rows 150..165.</summary>
+/// <summary>DorvaFen mini-games, Marksmanship .. Theremin playing.</summary>
 public partial class DorvaFenTests : MgTest
 {
-    // ---- row 150: Marksmanship (cracks stage, then branching targets) ----
+    // ---- Marksmanship (cracks stage, then branching targets) ----
     static MgMarksmenshipTarget Target(Component parent, string name, bool correct, float x, float y, params MgMarksmenshipTarget[] children) =>
         With(At(Piece<MgMarksmenshipTarget>(parent, name, typeof(Image)), x, y), ("_isCorrect", correct), ("_childTargets", children), ("_image", null));
 
@@ -68,7 +68,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 151: Road from branches ----
+    // ---- Road from branches ----
     [Fact]
     public void RoadFromBranches_piece_put_into_its_gap()
     {
@@ -93,7 +93,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 152: Sorcerer's interference ----
+    // ---- Sorcerer's interference ----
     [Fact]
     public void SorcerersInterference_hands_sequence_repeated()
     {
@@ -125,7 +125,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 153: Story of sorrow ----
+    // ---- Story of sorrow ----
     static DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowSlot[] StoryOfSorrow(string name, out DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowItem item)
     {
         var stage = UiStaged<DorvaFen.mg_storyofsorrow.Scripts.MgStoryOfSorrowStage>(name);
@@ -167,7 +167,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 154: To koalas maze (two stages) ----
+    // ---- To koalas maze (two stages) ----
     static (DorvaFen.mg_tokoalas.Scripts.MgToKoalasMovingCharacter, Transform, DorvaFen.mg_tokoalas.Scripts.MgToKoalasCross) Maze<S>(MgManager mg, string stageName, float y, bool withCross)
         where S : AMgStageControllerBase
     {
@@ -222,7 +222,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 155: Unknown villain rings ----
+    // ---- Unknown villain rings ----
     [Fact]
     public void UnknownVillain_dialogue_then_ring_clicked()
     {
@@ -279,7 +279,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 156: Breaking lock 2 ----
+    // ---- Breaking lock 2 ----
     [Fact]
     public void BreakingLock2_hairpin_back_at_rest_after_a_reset_then_turned_to_the_cell_angle()
     {
@@ -312,7 +312,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 157: Bypass trap ----
+    // ---- Bypass trap ----
     static DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapItem[] BypassTrap(string name)
     {
         var stage = UiStaged<DorvaFen.mmg_bypasstrap.Scripts.MmgBypassTrapStage>(name);
@@ -358,7 +358,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 158: Curiosities swap ----
+    // ---- Curiosities swap ----
     [Fact]
     public void Curiosities_pieces_swapped_into_their_places()
     {
@@ -384,7 +384,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 159: Improve altar ----
+    // ---- Improve altar ----
     [Fact]
     public void ImproveAltar_figure_slid_to_its_corner()
     {
@@ -408,7 +408,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 160: Portal setup lenses ----
+    // ---- Portal setup lenses ----
     [Fact]
     public void PortalSetup_lens_turned_to_pass_the_light()
     {
@@ -426,7 +426,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 161: Proof (phone pages) ----
+    // ---- Proof (phone pages) ----
     [Fact]
     public void Proof_page_turned_and_clues_dropped_into_slots()
     {
@@ -454,7 +454,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 162: Restore paintings ----
+    // ---- Restore paintings ----
     [Fact]
     public void RestorePaintings_fragment_dropped_on_an_occupied_frame_swaps()
     {
@@ -483,7 +483,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 163: Suitcase lock swap ----
+    // ---- Suitcase lock swap ----
     [Fact]
     public void SuitcaseLock_items_swapped_into_place()
     {
@@ -506,7 +506,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 164: Sun rays lenses ----
+    // ---- Sun rays lenses ----
     /// <summary>One lens at (-200, 0) whose turn to 90 lights the flower; its rotations and their rays, under the stage, come from rays (none if null).</summary>
     DorvaFen.mmg_sunrays.Scripts.MmgSunraysLens PlaySunrays(Func<Transform, List<DorvaFen.mmg_sunrays.Scripts.LensRotation>> rays = null)
     {
@@ -548,7 +548,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 165: Theremin playing ----
+    // ---- Theremin playing ----
     [Fact]
     public void Theremin_arrow_sequence_repeated()
     {
