@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games of JOBS.md rows 134..165 (002_MG/src/DorvaFen), each played to its win in its own scene: shared builders and rows 134..149.</summary>
+/// <summary>Mini-games of 002_MG/src/DorvaFen, each played to its win in its own scene: shared builders and Album 7 .. London criminals.</summary>
 public partial class DorvaFenTests : MgTest
 {
     // ---- shared builders ----
@@ -18,7 +18,7 @@ public partial class DorvaFenTests : MgTest
         return c;
     }
 
-    // ---- row 134: Album 7 rotation ----
+    // ---- Album 7 rotation ----
     [Fact]
     public void AlbumSeven_piece_rotated_upright()
     {
@@ -38,7 +38,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 135: Card fight ----
+    // ---- Card fight ----
     [Fact]
     public void CardFight_higher_card_played_on_a_zone_scores_the_winning_point()
     {
@@ -76,7 +76,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 136: Castle scheme ----
+    // ---- Castle scheme ----
     [Fact]
     public void CastleScheme_piece_slides_through_a_free_slot_to_the_wall()
     {
@@ -106,7 +106,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 137: Coin distribution ----
+    // ---- Coin distribution ----
     [Fact]
     public void CoinDistribution_sliders_aim_at_the_target_and_the_throw_hits()
     {
@@ -135,7 +135,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 138: Constance's story (two stages: story, then swaps) ----
+    // ---- Constance's story (two stages: story, then swaps) ----
     static (PointerEventsHandler next, DorvaFen.mg_constancesstory.Scripts.MgConstancesStorySwapItem[] items) StoryStage<S>(MgManager mg, string stageName, object animationNames, float y, int count = 2)
         where S : AMgStageControllerBase
     {
@@ -202,7 +202,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 139: Doctor's notes ----
+    // ---- Doctor's notes ----
     [Fact]
     public void DoctorNotes_note_placed_then_the_last_page_turned()
     {
@@ -230,7 +230,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 140: Dog assembling ----
+    // ---- Dog assembling ----
     [Fact]
     public void DogAssembling_bone_turned_upright_and_dropped_on_the_skeleton()
     {
@@ -295,7 +295,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 141: Fight with ghosts (chain shooter) ----
+    // ---- Fight with ghosts (chain shooter) ----
     // The stage with a round for each of the health points given, each with its own ghost and path; returns its chain, gun, ghosts and health fills.
     static (DorvaFen.mg_fightwithghosts.Scripts.MgFightWithGhostsGameController game, Transform gun, Spine.Unity.SkeletonAnimation[] ghosts, GameObject[] fills) FightWithGhosts(string name, params int[] health)
     {
@@ -376,7 +376,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 142: Fight with Harley Quin ----
+    // ---- Fight with Harley Quin ----
     static DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinClickItem[] HarleyQuin(string name, out Image playerHealth)
     {
         var stage = UiStaged<DorvaFen.mg_fightwithharleyquin.Scripts.MgFightWithHarleyQuinStage>(name);
@@ -416,7 +416,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 143: Final battle units ----
+    // ---- Final battle units ----
     [Fact]
     public void FinalBattle_swordsman_placed_in_reach_of_the_enemy_defeats_it()
     {
@@ -453,7 +453,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 144: Hostage release ----
+    // ---- Hostage release ----
     [Fact]
     public void HostageRelease_good_circles_let_through()
     {
@@ -471,7 +471,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 145: Interim result notebook ----
+    // ---- Interim result notebook ----
     [Fact]
     public void InterimResult_page_turned_and_photo_dropped_in_its_slot()
     {
@@ -507,7 +507,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 146: Investigation board (two stages, each a swap board) ----
+    // ---- Investigation board (two stages, each a swap board) ----
     static DorvaFen.mg_investigationboard.Scripts.MgInvestigationBoardSwapItem[] BoardStage<S>(MgManager mg, string stageName, float y) where S : AMgStageControllerBase
     {
         var stage = Stage<S>(mg, stageName);
@@ -546,7 +546,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 147: Invitation differences ----
+    // ---- Invitation differences ----
     [Fact]
     public void Invitation_difference_found()
     {
@@ -568,7 +568,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 148: List matching rotation ----
+    // ---- List matching rotation ----
     [Fact]
     public void ListMatching_piece_turned_upright()
     {
@@ -589,7 +589,7 @@ public partial class DorvaFenTests : MgTest
         NoErrors();
     }
 
-    // ---- row 149: London criminals swap ----
+    // ---- London criminals swap ----
     [Fact]
     public void LondonCriminals_items_swapped_and_boards_open()
     {
