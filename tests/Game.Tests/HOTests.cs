@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Hidden-object jobs (JOBS.md rows 219-239): an ho_ scene (LocationController + HOController) played with pointer events.</summary>
+/// <summary>Hidden-object jobs: an ho_ scene (LocationController + HOController) played with pointer events.</summary>
 public class HOTests : GameTest
 {
     const string Ho = "ho_test";
@@ -88,7 +88,7 @@ public class HOTests : GameTest
     bool Won => PlayerInfo.Instance.IsEventDone(_win);
     static bool ReplayUnlocked => SaverAdapter.CommonPlayerGetBool("replay_unlocked_" + Ho);
 
-    [Fact] // 219
+    [Fact]
     public void HO_scene_runner_plays_its_stages_in_order_and_wins_through_the_dialog()
     {
         GameObject a = null, b = null;
@@ -148,7 +148,7 @@ public class HOTests : GameTest
     static int Saved => SaverAdapter.GetInt(Ho + "_0");
     static bool Input(GameObject go) => go.GetComponent<Collider2D>().enabled;
 
-    [Fact] // 220
+    [Fact]
     public void Item_panel_stage_counts_pictured_items_and_unlocks_a_marked_one()
     {
         GameObject key1 = null, key2 = null, cup = null, drawer = null;
@@ -205,7 +205,7 @@ public class HOTests : GameTest
 
     static GameObject Label(string task) => HOManager.Instance.FindObjectsByName(task + "LabelText");
 
-    [Fact] // 221
+    [Fact]
     public void Task_panel_stages_list_named_tasks_and_swap_in_the_thirteenth_then_the_13th_task_stage()
     {
         GameObject[] items = null, last = null;
@@ -279,7 +279,7 @@ public class HOTests : GameTest
         return ho;
     }
 
-    [Fact] // 234
+    [Fact]
     public void Universal_HO_in_a_location_runs_click_and_drag_events_then_a_one_button_stage()
     {
         UniversalHOStageClassicEventClickObject key = null;
@@ -361,7 +361,7 @@ public class HOTests : GameTest
         return mini;
     }
 
-    [Fact] // 233
+    [Fact]
     public void Mini_HO_in_a_zoom_zone_loads_when_the_zone_opens_and_wins_on_its_listed_items()
     {
         GameObject cup = null, pen = null;
@@ -381,7 +381,7 @@ public class HOTests : GameTest
         NoErrors();
     }
 
-    [Fact] // 238
+    [Fact]
     public void Miss_clicks_on_empty_space_are_recorded_and_cost_the_coins_and_the_no_miss_achievement()
     {
         GameObject vase = null, floor = null;
@@ -409,7 +409,7 @@ public class HOTests : GameTest
         NoErrors();
     }
 
-    [Fact] // 225
+    [Fact]
     public void Drag_drop_stage_takes_an_item_dropped_on_its_zone_and_returns_one_dropped_elsewhere()
     {
         GameObject key = null, lockZone = null;
@@ -435,7 +435,7 @@ public class HOTests : GameTest
         NoErrors();
     }
 
-    [Fact] // 223
+    [Fact]
     public void Pair_search_saves_a_pair_picked_together_and_drops_a_wrong_pair()
     {
         GameObject[] o = null;
@@ -491,7 +491,7 @@ public class HOTests : GameTest
 
     static int OpenCovers => SaverAdapter.GetInt(Ho + "_ho_add_covers");
 
-    [Fact] // 224
+    [Fact]
     public void Pair_search_with_covers_finds_pairs_whose_items_hide_under_covers()
     {
         var (o, _, covers) = PlayCoveredPairs();
@@ -513,7 +513,7 @@ public class HOTests : GameTest
         NoErrors();
     }
 
-    [Fact] // 237
+    [Fact]
     public void Covers_open_at_most_the_allowed_number_and_closing_one_drops_the_item_picked_under_it()
     {
         var (o, lights, covers) = PlayCoveredPairs();
@@ -541,7 +541,7 @@ public class HOTests : GameTest
         return zone;
     }
 
-    [Fact] // 222
+    [Fact]
     public void Highlighted_words_stage_finds_its_words_objects_once_marks_open_them_in_turn()
     {
         GameObject bell = null, coin = null, lid = null, box = null;
@@ -569,7 +569,7 @@ public class HOTests : GameTest
         NoErrors();
     }
 
-    [Fact] // 227
+    [Fact]
     public void Drop_from_item_panel_stage_takes_a_panel_item_dropped_on_its_scene_zone()
     {
         GameObject nail = null, hammer = null;
@@ -593,7 +593,7 @@ public class HOTests : GameTest
         NoErrors();
     }
 
-    [Fact] // 228
+    [Fact]
     public void Find_and_drop_stage_sends_a_found_item_to_the_panel_then_takes_it_dropped_on_its_target()
     {
         GameObject scissors = null, ribbon = null, panelItem = null;
@@ -621,7 +621,7 @@ public class HOTests : GameTest
         NoErrors();
     }
 
-    [Fact] // 229
+    [Fact]
     public void Mini_HO_drop_in_item_panel_takes_a_scene_item_dropped_on_its_panel_cell()
     {
         GameObject cell = null, stamp = null;
@@ -643,7 +643,7 @@ public class HOTests : GameTest
         NoErrors();
     }
 
-    [Fact] // 231
+    [Fact]
     public void Swap_stage_swaps_picked_objects_until_each_stands_in_its_own_slot()
     {
         GameObject[] t = null;
@@ -679,7 +679,7 @@ public class HOTests : GameTest
             ("_hearts", Enumerable.Range(0, count).Select(i => Scenes.Add<Image>("heart" + i, view.transform)).ToArray()));
     }
 
-    [Fact] // 235
+    [Fact]
     public void Ritual_duel_costs_a_heart_per_miss_attacks_on_each_whole_symbol_then_wins_the_timed_stage()
     {
         GameObject p1 = null, p2 = null, decoy = null, knife = null;
@@ -706,7 +706,7 @@ public class HOTests : GameTest
         NoErrors();
     }
 
-    [Fact] // 235
+    [Fact]
     public void Ritual_duel_with_a_heart_left_missed_twice_during_the_damage_animation_fails_once_without_errors()
     {
         GameObject decoy = null;
@@ -750,7 +750,7 @@ public class HOTests : GameTest
         return (new HOStageBase[] { duel, timed }, p1, p2, decoy, knife, player, enemy);
     }
 
-    [Fact] // 239
+    [Fact]
     public void HO_note_opens_its_big_note_turns_its_pages_and_holds_a_task_item()
     {
         HOSmallNoteController note = null;
@@ -788,7 +788,7 @@ public class HOTests : GameTest
         NoErrors();
     }
 
-    [Fact] // 236
+    [Fact]
     public void Tab_pages_show_one_page_at_a_time_and_the_hint_points_to_the_tab_holding_an_item()
     {
         GameObject tab2 = null, page2 = null, vase = null;
@@ -856,7 +856,7 @@ public class HOTests : GameTest
         NoErrors();
     }
 
-    [Fact] // 226
+    [Fact]
     public void Correlate_stage_marks_a_wrong_zone_with_a_cross_and_takes_each_item_in_its_own_zone()
     {
         GameObject a = null, b = null, za = null, zb = null;
@@ -888,7 +888,7 @@ public class HOTests : GameTest
         NoErrors();
     }
 
-    [Fact] // 230
+    [Fact]
     public void Slots_panel_stage_opens_a_slot_item_once_its_listed_objects_are_found_and_takes_it_on_its_zone()
     {
         GameObject cup = null, leaf = null, teapot = null, stove = null, slot1 = null;
@@ -925,7 +925,7 @@ public class HOTests : GameTest
         NoErrors();
     }
 
-    [Fact] // 232
+    [Fact]
     public void Dialogue_stage_runs_its_dialogue_and_the_dialogue_end_completes_the_stage()
     {
         Asset("Dialogues/" + Ho + "/talk.asset", "{\"StartNodeIndex\":0,\"Nodes\":[{\"Tasks\":[],\"Dependencies\":[],\"Transition\":{\"$type\":\"DialogueSystem.Data.Nodes.NodeTransitionCommonData\",\"NextNodeIndex\":-1}}]}");
