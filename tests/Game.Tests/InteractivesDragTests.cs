@@ -33,10 +33,10 @@ using Interacitve.BasicSwapperThroughAlpha;
 using Interacitve.Breackingng;
 using Xunit;
 
-/// <summary>Interactives, rows 202-218 (drag, hold, slider, lens and camera families); helpers in InteractivesTests.cs.</summary>
+/// <summary>Interactives (drag, hold, slider, lens and camera families); helpers in InteractivesTests.cs.</summary>
 public partial class InteractivesTests
 {
-    [Fact] // row 202
+    [Fact]
     public void Drag_and_click_tool_pressed_over_every_area_wins()
     {
         BoxCollider2D[] areas = null;
@@ -54,7 +54,7 @@ public partial class InteractivesTests
         Assert.Equal(new[] { 1, 1 }, Won(it)["AreasState"].ToObject<int[]>());
     }
 
-    [Fact] // row 203
+    [Fact]
     public void Drag_and_hold_lens_held_over_every_area_wins()
     {
         InteractiveDragAndHoldArea[] areas = null;
@@ -90,7 +90,7 @@ public partial class InteractivesTests
         Assert.Equal(new[] { 1, 1 }, Won(it)["AreasState"].ToObject<int[]>());
     }
 
-    [Fact] // row 204
+    [Fact]
     public void Scales_balanced_by_a_weight_dragged_onto_a_pan_win()
     {
         Transform weight = null, home = null;
@@ -118,7 +118,7 @@ public partial class InteractivesTests
         Assert.Equal(new[] { 1 }, Won(it)["WeightsState"].ToObject<int[]>());
     }
 
-    [Fact] // row 205
+    [Fact]
     public void Shooting_sight_fired_at_every_area_wins()
     {
         BoxCollider2D[] areas = null;
@@ -144,7 +144,7 @@ public partial class InteractivesTests
         Assert.False(backscreen.gameObject.activeSelf);
     }
 
-    [Fact] // row 206
+    [Fact]
     public void Text_variants_right_word_picked_for_every_field_wins_and_a_wrong_word_runs_wrong_steps()
     {
         GameObject blur = null;
@@ -175,7 +175,7 @@ public partial class InteractivesTests
         Assert.Equal(new[] { 1 }, Won(it)["Variants"].ToObject<int[]>());
     }
 
-    [Fact] // row 207
+    [Fact]
     public void Drag_drop_items_dropped_on_their_slots_win_and_a_drop_beside_returns_home()
     {
         var items = new InteractiveDragDropItem[2];
@@ -206,7 +206,7 @@ public partial class InteractivesTests
         Won(it, false);
     }
 
-    [Fact] // row 207
+    [Fact]
     public void Puzzle_pieces_dropped_on_their_own_slots_win_and_a_wrong_slot_sends_a_piece_back()
     {
         var pieces = new DragObjectPuzzle[2];
@@ -237,7 +237,7 @@ public partial class InteractivesTests
         Won(it, false);
     }
 
-    [Fact] // row 208
+    [Fact]
     public void Sequential_drag_and_drop_stages_completed_in_turn_win_and_a_wrong_drop_runs_wrong_steps()
     {
         var pieces = new DragObjectSequentialPuzzle[2];
@@ -277,7 +277,7 @@ public partial class InteractivesTests
         Assert.Equal(new[] { true, true }, Won(it)["StagesState"].ToObject<bool[]>());
     }
 
-    [Fact] // row 209
+    [Fact]
     public void Dialogue_drag_drop_turns_filled_in_turn_win()
     {
         var turns = new Turn[2];
@@ -288,7 +288,7 @@ public partial class InteractivesTests
         Assert.Equal(2, (int)Won(it)["CurrentTurn"]);
     }
 
-    [Fact] // row 209
+    [Fact]
     public void Dialogue_drag_drop_left_after_a_turn_and_reopened_plays_the_next_turn_to_the_win()
     {
         var turns = new Turn[2];
@@ -330,7 +330,7 @@ public partial class InteractivesTests
     /// <summary>Presses on the card, which the puzzle then moves with the pointer, and presses again over its slot.</summary>
     static void DragCard(InteractiveDialogueDragDropItem card) { PickDrop(card, card.TargetRect.position); Frames(30); }
 
-    [Fact] // row 209
+    [Fact]
     public void Dialogue_drag_drop_with_steps_runs_the_turn_steps_then_wins()
     {
         int steps = 0;
@@ -349,7 +349,7 @@ public partial class InteractivesTests
         Assert.Equal(1, (int)Won(it)["CurrentTurn"]);
     }
 
-    [Fact] // row 210
+    [Fact]
     public void Drag_wires_dots_dropped_on_their_zones_win_and_a_drop_off_zone_returns_the_dot()
     {
         var dots = new InteractiveDragWithWiresDot[2];
@@ -379,7 +379,7 @@ public partial class InteractivesTests
         Assert.Equal(new[] { 2, 3 }, Won(it)["Positions"].ToObject<int[]>());
     }
 
-    [Fact] // row 211
+    [Fact]
     public void Skulls_on_suitcase_piece_turned_so_neighbours_match_wins()
     {
         var pieces = new InteractiveSkullsOnSuitcasePiece[3];
@@ -402,7 +402,7 @@ public partial class InteractivesTests
         Assert.Equal(new[] { 0, 2 }, new[] { (int)infos[0]["CurrentLeftItemId"], (int)infos[0]["CurrentRightItemId"] });
     }
 
-    [Fact] // row 212
+    [Fact]
     public void Thinking_over_items_placed_then_swapped_into_order_win()
     {
         var clicks = new InteractiveThinkingOverClickItem[2];
@@ -447,7 +447,7 @@ public partial class InteractivesTests
         Assert.Equal(new[] { 0, 1 }, Won(it)["PlacedClickItemIndexes"].ToObject<int[]>());
     }
 
-    [Fact] // row 213
+    [Fact]
     public void Move_sliders_released_near_their_values_snap_and_win()
     {
         var sliders = new InteractiveMoveSlidersSlider[2];
@@ -480,7 +480,7 @@ public partial class InteractivesTests
         Assert.Equal(new[] { 0.5f, 0.8f }, Won(it)["Values"].ToObject<float[]>());
     }
 
-    [Fact] // row 214
+    [Fact]
     public void Required_flask_items_put_on_their_positions_win_after_a_trip_away_and_a_wrong_position()
     {
         var items = new Button[3];
@@ -520,7 +520,7 @@ public partial class InteractivesTests
         Assert.Equal(new[] { 0, 1, 2 }, Won(it)["SetGroupsIndices"].ToObject<int[]>());
     }
 
-    [Fact] // row 215
+    [Fact]
     public void Lens_opened_from_its_icon_wins_when_targets_are_clicked_in_task_order()
     {
         InteractiveLensButton[] buttons = null;
@@ -589,7 +589,7 @@ public partial class InteractivesTests
         return target;
     }
 
-    [Fact] // row 216
+    [Fact]
     public void Camera_panned_onto_the_target_and_clicked_wins()
     {
         GameObject target = null, shot = null;
@@ -615,7 +615,7 @@ public partial class InteractivesTests
         Won(it, false);
     }
 
-    [Fact] // row 216
+    [Fact]
     public void Camera_wi_panned_onto_the_target_and_clicked_once_wins()
     {
         GameObject button = null, target = null;
@@ -648,7 +648,7 @@ public partial class InteractivesTests
         Assert.True(SaverAdapter.GetBool(BootScene.FirstSceneStandartLevel + "_camera_interactive"));
     }
 
-    [Fact] // row 217
+    [Fact]
     public void Dialogue_interactive_answers_shift_bars_and_the_finish_enables_the_win_action()
     {
         var it = Play<DialogueInteractive>((d, t) =>
