@@ -33,7 +33,7 @@ using Interacitve.BasicSwapperThroughAlpha;
 using Interacitve.Breackingng;
 using Xunit;
 
-/// <summary>Interactives (JOBS.md rows 195-218): each family enabled in a location, played to its win action. Rows 195-201 here.</summary>
+/// <summary>Interactives: each family enabled in a location, played to its win action. The dummy and the click, code, swap and connector families here.</summary>
 public partial class InteractivesTests : GameTest
 {
     const string WinName = "win_interactive";
@@ -175,14 +175,14 @@ public partial class InteractivesTests : GameTest
         Unlocked();
     }
 
-    [Fact] // row 218
+    [Fact]
     public void Dummy_wins_when_enabled()
     {
         var it = Play<InteractiveDummy>((_, _) => { });
         Won(it, false);
     }
 
-    [Fact] // row 195
+    [Fact]
     public void Butterflies_clicked_in_order_win_after_a_wrong_click_and_a_restored_state()
     {
         var objs = new GameObject[3];
@@ -202,7 +202,7 @@ public partial class InteractivesTests : GameTest
         Assert.Equal(3, (int)Won(it)["NextObjectIndexToClick"]);
     }
 
-    [Fact] // row 195
+    [Fact]
     public void Phone_keys_tapped_in_order_win_and_a_key_out_of_order_resets()
     {
         var keys = new InteractivePhoneClickObj[3];
@@ -227,7 +227,7 @@ public partial class InteractivesTests : GameTest
         Assert.False(keys[1].GetComponent<Image>().raycastTarget);
     }
 
-    [Fact] // row 195
+    [Fact]
     public void Sequence_clicked_in_order_runs_the_last_number_steps_that_put_the_win_action_on()
     {
         var numbers = new GameObject[3];
@@ -253,7 +253,7 @@ public partial class InteractivesTests : GameTest
         Won(it, false);
     }
 
-    [Fact] // row 195
+    [Fact]
     public void Check_pulse_points_clicked_in_order_win_and_a_wrong_one_restarts()
     {
         var points = new ActionList[2];
@@ -286,7 +286,7 @@ public partial class InteractivesTests : GameTest
         Assert.True(Cursor.visible);
     }
 
-    [Fact] // row 196
+    [Fact]
     public void Clicks_in_order_win_and_a_click_out_of_order_resets()
     {
         var h = new PointerEventsHandler[2];
@@ -307,7 +307,7 @@ public partial class InteractivesTests : GameTest
         Assert.Equal(new[] { true, true }, Won(it)["IsClicked"].ToObject<bool[]>());
     }
 
-    [Fact] // row 196
+    [Fact]
     public void Clicks_on_a_fake_object_without_wrong_steps_leave_the_puzzle_playable_to_the_win()
     {
         var h = new PointerEventsHandler[2];
@@ -324,7 +324,7 @@ public partial class InteractivesTests : GameTest
         Assert.Equal(new[] { true, true }, Won(it)["IsClicked"].ToObject<bool[]>());
     }
 
-    [Fact] // row 197
+    [Fact]
     public void Gaze_turns_win_when_the_looked_at_object_is_clicked_and_a_wrong_one_turns_red()
     {
         var objs = new InteractiveGazeClickObject[4];
@@ -354,7 +354,7 @@ public partial class InteractivesTests : GameTest
         Assert.Equal(2, (int)Won(it)["CurrentTurn"]);
     }
 
-    [Fact] // row 198
+    [Fact]
     public void Code_wheels_turned_to_the_code_win()
     {
         var wheels = new Transform[2];
@@ -374,7 +374,7 @@ public partial class InteractivesTests : GameTest
         Assert.Equal(new[] { 1, 2 }, Won(it)["Positions"].ToObject<int[]>());
     }
 
-    [Fact] // row 198
+    [Fact]
     public void Code_lock_dials_turned_to_their_values_win()
     {
         var zones = new GameObject[2];
@@ -389,7 +389,7 @@ public partial class InteractivesTests : GameTest
         Won(it, false);
     }
 
-    [Fact] // row 199
+    [Fact]
     public void Correct_code_tiles_turned_to_their_angles_win_and_a_correct_tile_is_locked()
     {
         var tiles = new Button[2];
@@ -412,7 +412,7 @@ public partial class InteractivesTests : GameTest
         Assert.Equal(new[] { 90, 180 }, Won(it)["CurrentAngles"].ToObject<int[]>());
     }
 
-    [Fact] // row 199
+    [Fact]
     public void Breacking_elements_turned_right_from_the_first_lock_in_a_run_and_win()
     {
         var elements = new ElementController[2];
@@ -427,7 +427,7 @@ public partial class InteractivesTests : GameTest
         Assert.False(elements[1].GetComponent<Image>().raycastTarget);
     }
 
-    [Fact] // row 199
+    [Fact]
     public void Breacking_left_with_every_element_right_before_the_stick_turned_wins_on_reopening()
     {
         var elements = new ElementController[2];
@@ -453,7 +453,7 @@ public partial class InteractivesTests : GameTest
         return stick;
     }
 
-    [Fact] // row 200
+    [Fact]
     public void Swapper_pairs_swapped_into_place_win()
     {
         var tiles = new InteractiveSwapperObject[3];
@@ -475,7 +475,7 @@ public partial class InteractivesTests : GameTest
         Assert.Equal(new[] { 0, 1, 2 }, Won(it)["ObjectsState"].ToObject<int[]>());
     }
 
-    [Fact] // row 200
+    [Fact]
     public void Swap_items_swapped_into_their_positions_win()
     {
         var items = new InteractiveSwapItem[2];
@@ -498,7 +498,7 @@ public partial class InteractivesTests : GameTest
         Won(it, false);
     }
 
-    [Fact] // row 200
+    [Fact]
     public void Basic_swapper_tiles_swapped_into_order_win()
     {
         GameObject[] tiles = null;
@@ -511,7 +511,7 @@ public partial class InteractivesTests : GameTest
         Won(it, false);
     }
 
-    [Fact] // row 200
+    [Fact]
     public void Basic_swapper_with_wrong_steps_runs_them_on_a_swap_that_places_nothing_and_wins_in_order()
     {
         GameObject[] tiles = null;
@@ -528,7 +528,7 @@ public partial class InteractivesTests : GameTest
         Won(it, false);
     }
 
-    [Fact] // row 200
+    [Fact]
     public void Creatures_swapped_into_order_show_their_correct_pictures_and_win()
     {
         GameObject[] tiles = null;
@@ -544,7 +544,7 @@ public partial class InteractivesTests : GameTest
         Won(it, false);
     }
 
-    [Fact] // row 200
+    [Fact]
     public void Basic_swapper_through_alpha_positions_swapped_win()
     {
         var buttons = new Button[2];
@@ -568,7 +568,7 @@ public partial class InteractivesTests : GameTest
         Assert.Equal(1f, items[0].VisibleByState[0].alpha);
     }
 
-    [Fact] // row 201
+    [Fact]
     public void Connector_pairs_linked_win_and_a_wrong_partner_only_moves_the_selection()
     {
         var pairs = new Pair[2];
