@@ -92,7 +92,7 @@ public class MetaGameTests : MetaTest
 
     static List<string> OwnedLots => Newtonsoft.Json.JsonConvert.DeserializeObject<Shop.ShopSoftCurrencyController.State>(SaverAdapter.CommonPlayerGetString("Player_shop")).OwnedLots;
 
-    // ---- 279 Achievements ----
+    // ---- Achievements ----
     [Fact]
     public void Achievement_button_grants_it_and_slides_it_in()
     {
@@ -105,7 +105,7 @@ public class MetaGameTests : MetaTest
         NoErrors();
     }
 
-    // ---- 286 Tutorials ----
+    // ---- Tutorials ----
     [Fact]
     public void Tutorial_shown_with_first_achievement_is_marked_seen_on_click()
     {
@@ -126,7 +126,7 @@ public class MetaGameTests : MetaTest
         NoErrors();
     }
 
-    // ---- 287 Collectibles in scenes ----
+    // ---- Collectibles in scenes ----
     [Fact]
     public void Collectibles_found_are_saved_and_all_give_achievement()
     {
@@ -152,7 +152,7 @@ public class MetaGameTests : MetaTest
         NoErrors();
     }
 
-    // ---- 289 Shop (in-game soft currency only) ----
+    // ---- Shop (in-game soft currency only) ----
     [Fact]
     public void Shop_buys_wallpaper_with_coins()
     {
@@ -190,7 +190,7 @@ public class MetaGameTests : MetaTest
         NoErrors();
     }
 
-    // ---- 278 Export files to disk: the shop's free gift wallpaper saved as PNG in Documents ----
+    // ---- Export files to disk: the shop's free gift wallpaper saved as PNG in Documents ----
     [Fact]
     public void Export_free_wallpaper_to_documents_as_png()
     {
@@ -212,7 +212,7 @@ public class MetaGameTests : MetaTest
         NoErrors();
     }
 
-    // ---- 290 Album & office hub ----
+    // ---- Album & office hub ----
     [Fact]
     public void Office_album_shows_photographed_room_and_shop_button_opens_shop()
     {
@@ -253,7 +253,7 @@ public class MetaGameTests : MetaTest
         NoErrors();
     }
 
-    // ---- 280 Hints ----
+    // ---- Hints ----
     [Fact]
     public void Hint_button_highlights_next_action_then_needs_recharge()
     {
@@ -283,7 +283,7 @@ public class MetaGameTests : MetaTest
         NoErrors();
     }
 
-    // ---- 282 Cat's eye hint button ----
+    // ---- Cat's eye hint button ----
     [Fact]
     public void CatsEye_button_raises_eye_click_once()
     {
@@ -305,7 +305,7 @@ public class MetaGameTests : MetaTest
         NoErrors();
     }
 
-    // ---- 288 Coins (soft currency): a hidden-object scene won after one miss-click gives 2 coins ----
+    // ---- Coins (soft currency): a hidden-object scene won after one miss-click gives 2 coins ----
     [Fact]
     public void Coins_awarded_for_ho_by_miss_clicks()
     {
