@@ -4,7 +4,7 @@ using MG.ClicksInTheRightOrder;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Row 281: the recharging skip of the MG panel, on a one-stage click-in-order mini-game.</summary>
+/// <summary>The recharging skip of the MG panel, on a one-stage click-in-order mini-game.</summary>
 public class MetaSkipTests : MgTest
 {
     const string Name = "mg_skip";
