@@ -35,7 +35,7 @@ static class SceneUi
     }
 }
 
-/// <summary>Shared builders of the meta jobs (rows 273-292): the main menu and options scenes, profiles, fixture files.</summary>
+/// <summary>Shared builders of the meta jobs: the main menu and options scenes, profiles, fixture files.</summary>
 public abstract class MetaTest : GameTest, System.IDisposable
 {
     // A fresh process has no Settings of an earlier boot subscribed to PlayerInfo's or OptionsScript's static events,
@@ -267,7 +267,7 @@ public abstract class MetaTest : GameTest, System.IDisposable
 /// <summary>Menu-side jobs: main menu, profiles, play choice, saves, migration, settings, game mode, localization, guide, more games.</summary>
 public class MetaTests : MetaTest
 {
-    // ---- 273 Main menu ----
+    // ---- Main menu ----
     [Fact]
     public void MainMenu_quit_asks_then_quits()
     {
@@ -281,7 +281,7 @@ public class MetaTests : MetaTest
         NoErrors();
     }
 
-    // ---- 274 Player profiles ----
+    // ---- Player profiles ----
     [Fact]
     public void Profiles_new_player_in_empty_slot_becomes_current()
     {
@@ -327,7 +327,7 @@ public class MetaTests : MetaTest
         NoErrors();
     }
 
-    // ---- 275 Play choice: reset ----
+    // ---- Play choice: reset ----
     [Fact]
     public void PlayChoice_reset_clears_standard_progress()
     {
@@ -380,7 +380,7 @@ public class MetaTests : MetaTest
         NoErrors();
     }
 
-    // ---- 276 Saving / loading: a corrupted profile file is refused, then recreated ----
+    // ---- Saving / loading: a corrupted profile file is refused, then recreated ----
     [Fact]
     public void Save_corrupted_player_file_is_reported_and_recreated()
     {
@@ -400,7 +400,7 @@ public class MetaTests : MetaTest
         NoErrors();
     }
 
-    // ---- 277 Save migration ----
+    // ---- Save migration ----
     [Fact]
     public void Migration_old_version_save_is_upgraded_on_load()
     {
@@ -413,7 +413,7 @@ public class MetaTests : MetaTest
         NoErrors();
     }
 
-    // ---- 285 Localization: string.xml overrides a table entry before the first scene ----
+    // ---- Localization: string.xml overrides a table entry before the first scene ----
     [Fact]
     public void Localization_string_xml_overrides_table_entry()
     {
@@ -426,7 +426,7 @@ public class MetaTests : MetaTest
         NoErrors();
     }
 
-    // ---- 283 Settings / options ----
+    // ---- Settings / options ----
     [Fact]
     public void Options_volume_and_widescreen_saved_on_ok_and_alt_enter_leaves_full_screen()
     {
@@ -450,7 +450,7 @@ public class MetaTests : MetaTest
         NoErrors();
     }
 
-    // ---- 284 Game mode / difficulty ----
+    // ---- Game mode / difficulty ----
     [Fact]
     public void GameMode_custom_mode_saved_with_its_options()
     {
@@ -471,7 +471,7 @@ public class MetaTests : MetaTest
         NoErrors();
     }
 
-    // ---- 291 Strategy guide ----
+    // ---- Strategy guide ----
     [Fact]
     public void StrategyGuide_headline_and_next_page_are_saved()
     {
@@ -484,7 +484,7 @@ public class MetaTests : MetaTest
         NoErrors();
     }
 
-    // ---- 292 More games ----
+    // ---- More games ----
     [Fact]
     public void MoreGames_open_and_play_opens_store_url()
     {
