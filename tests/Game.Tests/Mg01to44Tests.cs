@@ -7,8 +7,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games of JOBS.md rows 1..44 (Album .. Final riddle), each played to its win in its own scene: the shared
-/// builders and rows 1..22 here, rows 23..44 in Mg23to44Tests.cs.</summary>
+/// <summary>Mini-games of 002_MG/src/MG from Album to Final riddle, each played to its win in its own scene: the shared
+/// builders and Album .. Clues location here, Connections .. Final riddle in Mg23to44Tests.cs.</summary>
 public partial class Mg01to44Tests : MgTest
 {
     static bool Won(string mgName) => PlayerInfo.Instance.IsEventDone(mgName, "win_" + mgName);
@@ -43,7 +43,7 @@ public partial class Mg01to44Tests : MgTest
         return piece;
     }
 
-    // ---- row 1: Album 1 ----
+    // ---- Album 1 ----
     [Fact]
     public void Album_reveal_then_route_wrong_turn_restarts_route()
     {
@@ -79,7 +79,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 2: Alive and dead rings ----
+    // ---- Alive and dead rings ----
     [Fact]
     public void Aliveanddead_tile_sent_in_once_the_centre_is_turned()
     {
@@ -107,7 +107,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 3: Apply make-up ----
+    // ---- Apply make-up ----
     [Fact]
     public void Applymakeup_item_from_menu_dragged_onto_face()
     {
@@ -136,7 +136,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 4: On the boat ----
+    // ---- On the boat ----
     [Fact]
     public void Ontheboat_crash_sinks_boat_then_lane_change_passes_barrier()
     {
@@ -165,7 +165,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 5: Ardent fight ----
+    // ---- Ardent fight ----
     [Fact]
     public void Ardentfight_bad_circle_through_restarts_then_tapping_bad_ones_wins()
     {
@@ -221,7 +221,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 6: Author's dream letters ----
+    // ---- Author's dream letters ----
     [Fact]
     public void Authordream_letters_pressed_in_order()
     {
@@ -250,7 +250,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 7: Barbed wire ----
+    // ---- Barbed wire ----
     [Fact]
     public void Barbedwire_wires_cut_in_order()
     {
@@ -281,7 +281,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 8: Basement labyrinth ----
+    // ---- Basement labyrinth ----
     [Fact]
     public void Basementlabyrinth_enemy_restarts_key_opens_door_to_exit()
     {
@@ -314,7 +314,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 9: Battle with ghosts near arch ----
+    // ---- Battle with ghosts near arch ----
     [Fact]
     public void Battlewithghosts_tile_clicked_when_the_rings_meet()
     {
@@ -343,7 +343,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 10: Battle with trickster ----
+    // ---- Battle with trickster ----
     [Fact]
     public void Battlewithtrickster_losing_move_restarts_then_capture_wins()
     {
@@ -379,7 +379,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 11: Bloody altar ----
+    // ---- Bloody altar ----
     [Fact]
     public void Bloodyaltar_figures_slide_together_obstacle_holds_one()
     {
@@ -403,7 +403,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 12: Book shelf ----
+    // ---- Book shelf ----
     [Fact]
     public void Bookshelf_books_swapped_into_order()
     {
@@ -433,7 +433,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 13: Breaking lock 3 ----
+    // ---- Breaking lock 3 ----
     [Fact]
     public void Breakinglock3_lockparts_touched_in_order()
     {
@@ -456,7 +456,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 14: Breaking the iron maiden ----
+    // ---- Breaking the iron maiden ----
     [Fact]
     public void Breakingtheironmaiden_number_moves_token_to_finish()
     {
@@ -479,7 +479,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 15: Bridge crossing ----
+    // ---- Bridge crossing ----
     [Fact]
     public void Bridgecrossing_stones_swapped_into_place()
     {
@@ -505,7 +505,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 16: CCTV recording tiles ----
+    // ---- CCTV recording tiles ----
     [Fact]
     public void CCTVRecording_tiles_swapped_into_place()
     {
@@ -530,7 +530,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 17: CCTV cameras ----
+    // ---- CCTV cameras ----
     [Fact]
     public void Cctvcameras_cell_cycled_to_win_value()
     {
@@ -549,7 +549,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 18: Dice merge chain (Raldator MergeDice) ----
+    // ---- Dice merge chain (Raldator MergeDice) ----
     [Fact]
     public void Chain_three_dice_dragged_over_and_merged()
     {
@@ -595,7 +595,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 19: Chess burglary plan ----
+    // ---- Chess burglary plan ----
     [Fact]
     public void Chess_wrong_cell_restarts_then_right_cell_wins()
     {
@@ -660,7 +660,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 20: Cleansing snakes ----
+    // ---- Cleansing snakes ----
     [Fact]
     public void Cleansingsnakes_first_object_unblocks_the_next()
     {
@@ -684,7 +684,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 21: Clicks in the right order ----
+    // ---- Clicks in the right order ----
     [Fact]
     public void Clicks_in_right_order_wrong_click_resets()
     {
@@ -712,7 +712,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 22: Clues location ----
+    // ---- Clues location ----
     [Fact]
     public void Clueslocation_win_tile_swapped_inside()
     {
