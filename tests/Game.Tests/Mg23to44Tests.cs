@@ -7,10 +7,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games of JOBS.md rows 23..44 (Connections .. Final riddle); builders in Mg01to44Tests.cs.</summary>
+/// <summary>Mini-games Connections .. Final riddle; builders in Mg01to44Tests.cs.</summary>
 public partial class Mg01to44Tests : MgTest
 {
-    // ---- row 23: Connections (notes) ----
+    // ---- Connections (notes) ----
     [Fact]
     public void Connections_two_notes_chosen_and_connected()
     {
@@ -66,7 +66,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 24: Corners chips ----
+    // ---- Corners chips ----
     [Fact]
     public void Corners_chip_moved_into_its_corner()
     {
@@ -104,7 +104,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 25: Crest puzzle ----
+    // ---- Crest puzzle ----
     [Fact]
     public void Crest_pieces_of_a_type_swapped_into_place()
     {
@@ -127,7 +127,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 26: Criminal symbols ----
+    // ---- Criminal symbols ----
     [Fact]
     public void Criminalsymbols_figurine_slid_to_its_place()
     {
@@ -156,7 +156,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 27: Dark creatures ----
+    // ---- Dark creatures ----
     [Fact]
     public void Darkcreatures_weapon_held_on_the_monsters_path()
     {
@@ -184,7 +184,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 28: Debunker's past ----
+    // ---- Debunker's past ----
     [Fact]
     public void Debunkerspast_row_shifted_restores_picture()
     {
@@ -208,7 +208,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 29: Deduction arrows ----
+    // ---- Deduction arrows ----
     [Fact]
     public void Deduction_arrows_drawn_down_then_up_between_circles()
     {
@@ -237,7 +237,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 30: Defense dots ----
+    // ---- Defense dots ----
     /// <summary>One row of four cells and two dots, on random cells; the symbol is the first dot left of the second, on the same row
     /// (or, if above, on the row above, which this board never forms).</summary>
     MG.Defense.MgDefenseDotController[] PlayDefense(bool above = false)
@@ -303,7 +303,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 31: Demonic ball ----
+    // ---- Demonic ball ----
     [Fact]
     public void Demonicball_ball_dragged_into_its_slot()
     {
@@ -326,7 +326,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 32: Direct ray mirrors ----
+    // ---- Direct ray mirrors ----
     [Fact]
     public void Directray_mirror_held_into_the_beam_reflects_it_to_the_finish()
     {
@@ -353,7 +353,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 33: Distracting machine ----
+    // ---- Distracting machine ----
     [Fact]
     public void Distractingmachine_long_conductor_swapped_in_then_tested()
     {
@@ -395,7 +395,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 34: Door breaking circuit ----
+    // ---- Door breaking circuit ----
     [Fact]
     public void Doorbreaking_piece_turned_into_circuit_then_wire_end_snapped()
     {
@@ -435,7 +435,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 35: Drag with wires ----
+    // ---- Drag with wires ----
     [Fact]
     public void DragWithWires_dot_picked_and_dropped_on_its_zone()
     {
@@ -463,7 +463,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 36: Enigma deciphering gears ----
+    // ---- Enigma deciphering gears ----
     [Fact]
     public void Enigmadeciphering_wire_pushes_gear_onto_win_cell()
     {
@@ -490,7 +490,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 37: Escape (sliding figurine) ----
+    // ---- Escape (sliding figurine) ----
     [Fact]
     public void Escape_out_of_moves_restarts_then_slide_to_exit()
     {
@@ -525,7 +525,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 38: Evidence slots ----
+    // ---- Evidence slots ----
     [Fact]
     public void Evidence_items_dragged_into_slots_stage_by_stage()
     {
@@ -556,7 +556,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 39: Fight (trace symbol) ----
+    // ---- Fight (trace symbol) ----
     [Fact]
     public void Fight_symbol_traced_from_either_end_after_a_wrong_point()
     {
@@ -581,7 +581,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 40: Fight with raccoon ----
+    // ---- Fight with raccoon ----
     [Fact]
     public void FightWithRaccoon_mistimed_press_loses_then_timed_attack_wins()
     {
@@ -622,7 +622,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 41: Fighting the dragon scales ----
+    // ---- Fighting the dragon scales ----
     [Fact]
     public void Fightingthedragon_weight_dragged_onto_its_spring()
     {
@@ -644,7 +644,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 42: Fight with kelpie hexes ----
+    // ---- Fight with kelpie hexes ----
     /// <summary>A row of hexes 100 wide at the given x positions, neighbours' colliders overlapping; the token starts on hexes[start] and its target is hexes[target].</summary>
     MG.Fightwithkelpie.MgFightwithkelpieHex[] PlayFightwithkelpie(int[] xs, int start, int target)
     {
@@ -699,7 +699,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 43: Figures and shadows ----
+    // ---- Figures and shadows ----
     /// <summary>Two figures side by side, whose win order is the reverse of their start.</summary>
     Button[] PlayFigures()
     {
@@ -743,7 +743,7 @@ public partial class Mg01to44Tests : MgTest
         NoErrors();
     }
 
-    // ---- row 44: Final riddle ----
+    // ---- Final riddle ----
     [Fact]
     public void Finalriddle_pieces_rotated_home()
     {
