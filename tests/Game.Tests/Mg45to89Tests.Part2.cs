@@ -6,10 +6,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games of JOBS.md rows 67..89 (Mayor's cat .. Opening brother's door); builders shared with Mg45to89Tests.cs.</summary>
+/// <summary>Mini-games Mayor's cat .. Opening brother's door; builders shared with Mg45to89Tests.cs.</summary>
 public partial class Mg45to89Tests
 {
-    // ---- 67 Mayor's cat ----
+    // ---- Mayor's cat ----
     Transform[][] _hand = new Transform[2][];
 
     /// <summary>Two rounds: the opponent shows a 1 at the top; the hand at the bottom holds a 2 and a 0, played onto the table between;
@@ -57,7 +57,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 68 Message decoding ----
+    // ---- Message decoding ----
     MG.Messagedecoding.DragObjectMessagedecoding _symbol;
 
     /// <summary>One symbol for one decoding slot at (200,0), under a timer of the given seconds.</summary>
@@ -100,7 +100,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 69 Chest hammers ----
+    // ---- Chest hammers ----
     MG.MgChest.CellController[] _chestCells;
     MG.MgChest.PlayerController _chestPlayer;
 
@@ -156,7 +156,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 70 Collect photos ----
+    // ---- Collect photos ----
     [Fact]
     public void Collectphotos_swapping_the_two_misplaced_pieces_wins_and_a_placed_piece_takes_no_click()
     {
@@ -195,7 +195,7 @@ public partial class Mg45to89Tests
         return glow;
     }
 
-    // ---- 71 Culprit interrogation ----
+    // ---- Culprit interrogation ----
     [Fact]
     public void Culpritinterrogation_swapping_the_angles_of_two_pieces_of_a_type_wins()
     {
@@ -217,7 +217,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 72, 73 Culprit interrogation 2 (any order, sequential) ----
+    // ---- Culprit interrogation 2 (any order, sequential) ----
     /// <summary>A clue-tapping stage S with two clues E, each with its highlight image.</summary>
     E[] PlayClues<S, E>(string mgName) where S : AMgStageControllerBase where E : Component
     {
@@ -253,7 +253,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 74 Demining ----
+    // ---- Demining ----
     [Fact]
     public void Demining_moving_the_piece_so_each_holder_sum_hits_its_target_wins()
     {
@@ -277,7 +277,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 75 Different houses ----
+    // ---- Different houses ----
     [Fact]
     public void Differenthouses_dropping_the_item_on_its_target_completes_the_chained_listener_and_wins()
     {
@@ -298,7 +298,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 76 Game of greats ----
+    // ---- Game of greats ----
     MG.MgGameofgreats.Figurine _figurine;
     MG.MgGameofgreats.Cell[] _greatCells;
 
@@ -343,7 +343,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 77 Ghoul battle ----
+    // ---- Ghoul battle ----
     PointerEventsHandler[] _ghoulPoints;
 
     /// <summary>Three points on a ring, each linked to its neighbours; the points are drawn over the lines and the selection mark.</summary>
@@ -392,7 +392,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 78 Hexagons ----
+    // ---- Hexagons ----
     [Fact]
     public void Hexagons_moving_a_tile_next_to_its_partner_satisfies_both_links_and_wins()
     {
@@ -420,7 +420,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 79 In catalogue ----
+    // ---- In catalogue ----
     [Fact]
     public void Incatalogue_swapping_the_two_items_into_their_slots_wins()
     {
@@ -440,7 +440,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 80 Secret passage ----
+    // ---- Secret passage ----
     [Fact]
     public void Secretpassage_tile_dropped_into_its_slot_completes_the_passage()
     {
@@ -459,7 +459,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 81 Traps ----
+    // ---- Traps ----
     /// <summary>The reel with its arrows beside its pictures, up above down (stretched: each fills a holder of 100 x 100 by its anchors,
     /// its collider dropped at start as the game's default does, so its shape alone takes the pointer); returns the down arrow.</summary>
     MG.MgTraps.DirectionButton PlayTraps(bool stretched = false)
@@ -507,7 +507,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 82 Missing people ----
+    // ---- Missing people ----
     [Fact]
     public void Missingpeople_sliding_the_layer_so_the_figure_meets_its_place_wins()
     {
@@ -530,7 +530,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 83 Accuracy ----
+    // ---- Accuracy ----
     [Fact]
     public void Accuracy_aiming_with_both_sliders_then_shooting_on_target_wins()
     {
@@ -563,7 +563,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 84 New assignment ----
+    // ---- New assignment ----
     [Fact]
     public void Newassignment_swapping_the_two_map_tiles_wins()
     {
@@ -584,7 +584,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 85 Mushrooms ----
+    // ---- Mushrooms ----
     PointerEventsHandler[] _dots;
 
     /// <summary>Dots 0..3 in a zigzag row with links 0-1, 1-2, 2-0 and 0-3; the walker starts on dot 0.</summary>
@@ -625,7 +625,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 86 Negotiation ----
+    // ---- Negotiation ----
     PointerEventsHandler[] _offers;
     Image _scale;
 
@@ -676,7 +676,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 87 Negotiations ----
+    // ---- Negotiations ----
     MG.Negotiations.MgNegotiationsAnswer[][] _answers;
     Button _tryAgain;
 
@@ -731,7 +731,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 88 Old arcade ----
+    // ---- Old arcade ----
     [Fact]
     public void Oldarcade_runner_jumping_the_obstacle_reaches_the_finish()
     {
@@ -771,7 +771,7 @@ public partial class Mg45to89Tests
         NoErrors();
     }
 
-    // ---- 89 Opening brother's door ----
+    // ---- Opening brother's door ----
     [Fact]
     public void Openingbrothersdoor_turning_a_dial_turns_its_connected_dial_into_the_win_angles()
     {
