@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games of JOBS.md rows 45..89 (Find a way .. Opening brother's door), each played to its win; rows 67.. are in Mg45to89Tests.Part2.cs.</summary>
+/// <summary>Mini-games of 002_MG/src/MG from Find a way to Opening brother's door, each played to its win; Mayor's cat .. Opening brother's door are in Mg45to89Tests.Part2.cs.</summary>
 public partial class Mg45to89Tests : MgTest
 {
     // ---- shared builders ----
@@ -17,7 +17,7 @@ public partial class Mg45to89Tests : MgTest
         return c;
     }
 
-    // ---- 45 Find a way ----
+    // ---- Find a way ----
     [Fact]
     public void Findaway_queued_commands_walk_the_marker_to_the_last_waypoint()
     {
@@ -49,7 +49,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 46 Finger position ----
+    // ---- Finger position ----
     [Fact]
     public void Fingerposition_tapping_a_finger_cycles_its_pose_to_the_win_pose()
     {
@@ -69,7 +69,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 47 Finger position 2 ----
+    // ---- Finger position 2 ----
     [Fact]
     public void Fingerposition2_tapping_a_finger_turns_it_to_the_win_angle()
     {
@@ -88,7 +88,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 48 Fish maze ----
+    // ---- Fish maze ----
     [Fact]
     public void Fishmaze_turning_the_flap_drops_the_fish_onto_the_goal_then_the_exit()
     {
@@ -126,7 +126,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 49 Fixing generator ----
+    // ---- Fixing generator ----
     [Fact]
     public void Fixinggenerator_connector_dragged_into_place_lights_the_path_to_the_end()
     {
@@ -153,7 +153,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 50 Follow traces ----
+    // ---- Follow traces ----
     [Fact]
     public void Followtraces_actor_clears_the_obstacle_and_walks_to_the_last_spot()
     {
@@ -187,7 +187,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 51 Friends' fears ----
+    // ---- Friends' fears ----
     [Fact]
     public void Friendsfears_clicking_a_cell_advances_it_and_its_related_cell_to_the_win_labels()
     {
@@ -215,7 +215,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 52 Gas trap ----
+    // ---- Gas trap ----
     MG.Gastrap.MgGastrapDragObject _gas;
 
     /// <summary>A one-row board of n tiles, 100 apart, and a two-tile piece that clears the tiles it is dropped on.</summary>
@@ -259,7 +259,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 53 Get out of chest ----
+    // ---- Get out of chest ----
     MG.Getoutofchest.MgGetoutofchestDragable _chestItem;
 
     /// <summary>A zone path from (0,0) to the win point (300,0), the item (a sprite with its collider) starting at (0,0).</summary>
@@ -305,7 +305,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 54 Get out of pool ----
+    // ---- Get out of pool ----
     Button _poolArrow, _poolUp;
     Button[] _poolCircles;
 
@@ -375,7 +375,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 55 Getting access card ----
+    // ---- Getting access card ----
     MG.Gettingaccesscard.MmgGettingaccesscardItem _card;
 
     /// <summary>A zone from (0,0) to the win point (300,0); the card (a sprite with its collider) follows the pointer and stops if it jumps more than 200 units.</summary>
@@ -414,7 +414,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 56 Holmes archive ----
+    // ---- Holmes archive ----
     [Fact]
     public void Holmesarchive_piece_dropped_on_its_slot_then_the_note_clicked_wins()
     {
@@ -454,7 +454,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 57 Into second story ----
+    // ---- Into second story ----
     MG.Intosecondstory.MgIntosecondstoryStar[] _stars;
 
     /// <summary>Three stars; the constellation is the link 0-1.</summary>
@@ -498,7 +498,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 58 Kingdom history ----
+    // ---- Kingdom history ----
     [Fact]
     public void Kingdomhistory_swapping_the_two_pictures_through_the_placeholder_wins()
     {
@@ -519,7 +519,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 59 Lanbevan ----
+    // ---- Lanbevan ----
     [Fact]
     public void Lanbevan_rope_pulled_then_small_parts_clicked_in_order_wins()
     {
@@ -542,7 +542,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 60 Last page ----
+    // ---- Last page ----
     [Fact]
     public void Lastpage_opening_the_two_cards_of_a_pair_wins()
     {
@@ -561,7 +561,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 61 Light bulbs ----
+    // ---- Light bulbs ----
     [Fact]
     public void Lightbulbs_turning_the_disk_onto_the_dark_bulb_lights_all_and_wins()
     {
@@ -579,7 +579,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 62 Lock pin ----
+    // ---- Lock pin ----
     /// <summary>One trigger at (200, 0), the follower and the pin the pointer carries.</summary>
     (MG.Lock.PinController pin, MG.Lock.PinFollower follower) PlayLock()
     {
@@ -629,7 +629,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 63 Lock fitting ----
+    // ---- Lock fitting ----
     [Fact]
     public void Lockfitting_spring_set_to_its_level_then_try_open_wins()
     {
@@ -651,7 +651,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 64 London map ----
+    // ---- London map ----
     [Fact]
     public void Londonmap_linking_two_points_with_their_right_choices_wins()
     {
@@ -679,7 +679,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 65 Long-time friendship ----
+    // ---- Long-time friendship ----
     [Fact]
     public void Longtimefriendship_swapping_the_two_items_between_springs_wins()
     {
@@ -696,7 +696,7 @@ public partial class Mg45to89Tests : MgTest
         NoErrors();
     }
 
-    // ---- 66 Mansion owner ----
+    // ---- Mansion owner ----
     [Fact]
     public void Mansionowner_part_clicked_with_its_thread_colour_is_coloured_and_wins()
     {
