@@ -6,10 +6,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games of JOBS.md rows 112..133 and the larger ones of 90..133 (second part of Mg90to133Tests).</summary>
+/// <summary>Mini-games Setting trap .. Who's next and Evil pumpkins, with the larger ones of the rest (Paul's trips, Riding a horse, Past two, Pursuit 2); second part of Mg90to133Tests.</summary>
 public partial class Mg90to133Tests
 {
-    // ---- 112 Setting trap ----
+    // ---- Setting trap ----
     [Fact]
     public void Settingtrap_tapping_a_fallen_item_matching_the_task_fills_the_bar()
     {
@@ -36,7 +36,7 @@ public partial class Mg90to133Tests
         Assert.Equal(0f, bar.padding.w);
     }
 
-    // ---- 113 Shaman village ----
+    // ---- Shaman village ----
     [Fact]
     public void Shamanvillage_swapping_tokens_between_connected_rings_matches_their_types()
     {
@@ -59,7 +59,7 @@ public partial class Mg90to133Tests
         Won("mg_shamanvillage");
     }
 
-    // ---- 114 Ships ----
+    // ---- Ships ----
     [Fact]
     public void Ships_selected_ship_moves_to_a_lit_neighbour_dot_which_is_its_goal()
     {
@@ -82,7 +82,7 @@ public partial class Mg90to133Tests
         Won("mg_ships");
     }
 
-    // ---- 115 Signal to Dorian ----
+    // ---- Signal to Dorian ----
     [Fact]
     public void Signaltodorian_click_rotates_three_pieces_and_the_ray_lands_on_the_board()
     {
@@ -117,7 +117,7 @@ public partial class Mg90to133Tests
         Won("mg_signaltodorian");
     }
 
-    // ---- 116 Skeleton arms ----
+    // ---- Skeleton arms ----
     [Fact]
     public void Skeletonarms_swapping_two_items_lights_both_slots_chains()
     {
@@ -141,7 +141,7 @@ public partial class Mg90to133Tests
         Assert.Equal("slot1", items[0].transform.parent.name);
     }
 
-    // ---- 117 Snake catch ----
+    // ---- Snake catch ----
     /// <summary>A 5x5 hex map of sprites 100 apart: the figurine at 12, a lose cell at 11 (its first way out), a win cell at 13, a free cell at 6,
     /// obstacles elsewhere; the active cells take clicks through their colliders.</summary>
     MG.Snakecatch.CellController[] Snakecatch()
@@ -186,7 +186,7 @@ public partial class Mg90to133Tests
         Won("mg_snakecatch");
     }
 
-    // ---- 118 Snatchy notes ----
+    // ---- Snatchy notes ----
     [Fact]
     public void Snatchynotes_piece_turned_upright_and_dragged_onto_its_slot_wins()
     {
@@ -228,7 +228,7 @@ public partial class Mg90to133Tests
         Assert.Equal(new Vector3(-300, 200, 0), pieces[0].transform.position);
     }
 
-    // ---- 119 Staff complaints ----
+    // ---- Staff complaints ----
     [Fact]
     public void Staffcomplaints_only_a_tile_beside_the_gap_slides_into_it()
     {
@@ -255,7 +255,7 @@ public partial class Mg90to133Tests
         Assert.Equal(new Vector3(75, -75, 0), tiles[2].transform.localPosition);
     }
 
-    // ---- 120 Starting mechanism ----
+    // ---- Starting mechanism ----
     [Fact]
     public void Startingmechanism_turning_the_maze_brings_the_exit_under_the_ball_which_falls_onto_it()
     {
@@ -276,7 +276,7 @@ public partial class Mg90to133Tests
         Won("mg_startingmechanism");
     }
 
-    // ---- 121 Stash ----
+    // ---- Stash ----
     [Fact]
     public void Stash_swapped_items_and_one_turned_by_its_slot_button_win()
     {
@@ -314,7 +314,7 @@ public partial class Mg90to133Tests
         Won("mg_stash");
     }
 
-    // ---- 122 Study legends ----
+    // ---- Study legends ----
     [Fact]
     public void Studylegends_piece_dropped_on_its_map_cell_fills_the_cell()
     {
@@ -339,7 +339,7 @@ public partial class Mg90to133Tests
         Assert.False(piece.gameObject.activeSelf);
     }
 
-    // ---- 123 Subdue ghoul ----
+    // ---- Subdue ghoul ----
     /// <summary>One slider 400 wide over 0..5, starting at start, whose target is target give or take errorRange.</summary>
     Slider PlaySubdueghoul(float target, float errorRange, float start = 0)
     {
@@ -380,7 +380,7 @@ public partial class Mg90to133Tests
         Won("mg_subdueghoul");
     }
 
-    // ---- 124 Tarot cards ----
+    // ---- Tarot cards ----
     [Fact]
     public void Tarotcards_wrong_card_turns_the_wheel_and_cards_in_the_shown_order_win()
     {
@@ -406,7 +406,7 @@ public partial class Mg90to133Tests
         Won("mg_tarotcards");
     }
 
-    // ---- 125 Team's things ----
+    // ---- Team's things ----
     [Fact]
     public void Teamsthings_pieces_slid_through_the_centre_swap_their_ring_places()
     {
@@ -429,7 +429,7 @@ public partial class Mg90to133Tests
         Assert.Equal(new Vector3(200, 200, 0), pieces[0].transform.localPosition);
     }
 
-    // ---- 126 Toad on leaves ----
+    // ---- Toad on leaves ----
     /// <summary>One row of leaves 150 apart: the start, a plain leaf, the end.</summary>
     MG.Toadonleaves.MmgToadonleavesTile[] Toad()
     {
@@ -471,7 +471,7 @@ public partial class Mg90to133Tests
         Won("mg_toadonleaves");
     }
 
-    // ---- 132 Who's next ----
+    // ---- Who's next ----
     [Fact]
     public void Whosnext_piece_dropped_on_its_target_wins()
     {
@@ -491,7 +491,7 @@ public partial class Mg90to133Tests
         Won("mg_whosnext");
     }
 
-    // ---- 133 Evil pumpkins ----
+    // ---- Evil pumpkins ----
     [Fact]
     public void Evilpumpkins_lighting_the_candle_a_pumpkin_needs_wins()
     {
@@ -511,7 +511,7 @@ public partial class Mg90to133Tests
         Assert.True(candle.transform.parent.Find("flame").gameObject.activeSelf);
     }
 
-    // ---- 130 Trip ----
+    // ---- Trip ----
     [Fact]
     public void Trip_piece_slides_right_until_the_board_edge_onto_the_finish()
     {
@@ -538,7 +538,7 @@ public partial class Mg90to133Tests
         Assert.Equal(new Vector3(250, 50, 0), arrows[1].transform.parent.parent.localPosition);
     }
 
-    // ---- 131 Video chronicle ----
+    // ---- Video chronicle ----
     [Fact]
     public void Videochronicle_lever_switches_the_layer_and_swapping_two_tiles_wins()
     {
@@ -590,7 +590,7 @@ public partial class Mg90to133Tests
         Assert.Equal(300f, tiles[2].transform.localPosition.x);
     }
 
-    // ---- 93 Paul's trips ----
+    // ---- Paul's trips ----
     [Fact]
     public void Paultrips_dots_listed_then_the_wrong_address_struck_then_the_right_one_found()
     {
@@ -623,7 +623,7 @@ public partial class Mg90to133Tests
         Won("mg_paultrips");
     }
 
-    // ---- 100 Riding a horse ----
+    // ---- Riding a horse ----
     /// <summary>Lanes at y 0 and 300 (the horse starts on the upper one), a 1000-unit road ridden at 500 a second, a rock on the upper lane; one life.</summary>
     PointerEventsHandler[] Ride()
     {
@@ -681,7 +681,7 @@ public partial class Mg90to133Tests
         Won("mg_ridingahorse");
     }
 
-    // ---- 128 Tracker ----
+    // ---- Tracker ----
     [Fact]
     public void Tracker_eye_handle_dragged_round_its_arc_to_the_top_aligns_the_image()
     {
@@ -708,7 +708,7 @@ public partial class Mg90to133Tests
         Assert.True(Math.Abs(image.localPosition.x) < 5);
     }
 
-    // ---- 129 Trespasser ----
+    // ---- Trespasser ----
     /// <summary>Sprites: ladder slots on floors 100 apart from y -200 at x 0 (the top one empty, its ladder in a spare slot at x 400), the player
     /// at the foot (drawn above the slots), one life (or lives), the enemy throwing stones from 200 above the player's floor at x = enemyX.</summary>
     Component[] Trespasser(float enemyX, int lives = 1)
@@ -778,7 +778,7 @@ public partial class Mg90to133Tests
         Until(() => !heart.activeSelf, "the second hit", 600);
     }
 
-    // ---- 127 Traces examination ----
+    // ---- Traces examination ----
     [Fact]
     public void Tracesexamination_trace_found_clue_dragged_to_its_slot_and_bubbles_linked_win()
     {
@@ -815,7 +815,7 @@ public partial class Mg90to133Tests
         Won("mg_tracesexamination");
     }
 
-    // ---- 92 Past two ----
+    // ---- Past two ----
     /// <summary>
     /// Sprites along a ground (its top at y -50): the figure falls from its spawn at x -550 onto it and walks right at 100 a second. The map
     /// tiles are 300 x 300 cells in slots at x -150, 150 and 450, each a trigger (the tiles find each other by it when one is dragged, and the
@@ -895,7 +895,7 @@ public partial class Mg90to133Tests
         NoErrors();
     }
 
-    // ---- 99 Pursuit 2 ----
+    // ---- Pursuit 2 ----
     /// <summary>One row of hexes: the start (0,0), the goal (1,0), a hole (2,0), or the types given; more adds to the stage.</summary>
     MG.Pursuit2.MgPursuitActiveTile[] Pursuit(int[] types = null, Action<MG.Pursuit2.MgPursuitStage> more = null)
     {
