@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games of JOBS.md rows 90..133 (Open safe .. Evil pumpkins), each played to its win.</summary>
+/// <summary>Mini-games of 002_MG/src/MG from Open safe to Who's next, and Evil pumpkins, each played to its win.</summary>
 public partial class Mg90to133Tests : MgTest
 {
     // ---- shared builders ----
@@ -36,7 +36,7 @@ public partial class Mg90to133Tests : MgTest
         NoErrors();
     }
 
-    // ---- 90 Open safe ----
+    // ---- Open safe ----
     [Fact]
     public void Opensafe_dragging_a_slider_pulls_its_linked_slider_and_both_land_on_the_win_values()
     {
@@ -65,7 +65,7 @@ public partial class Mg90to133Tests : MgTest
         Won("mg_opensafe");
     }
 
-    // ---- 91 Organization former member ----
+    // ---- Organization former member ----
     [Fact]
     public void Organizationformermember_held_piece_turned_upright_and_dropped_on_its_target_wins()
     {
@@ -92,7 +92,7 @@ public partial class Mg90to133Tests : MgTest
         Won("mg_organizationformermember");
     }
 
-    // ---- 94 Paul's story ----
+    // ---- Paul's story ----
     [Fact]
     public void Paulsstory_piece_dropped_on_its_target_wins()
     {
@@ -113,7 +113,7 @@ public partial class Mg90to133Tests : MgTest
         Won("mg_paulsstory");
     }
 
-    // ---- 95 Penetration ----
+    // ---- Penetration ----
     [Fact]
     public void Penetration_arrow_raises_the_stick_until_its_hole_meets_the_bar()
     {
@@ -136,7 +136,7 @@ public partial class Mg90to133Tests : MgTest
         Won("mg_penetration");
     }
 
-    // ---- 96 Performing ritual ----
+    // ---- Performing ritual ----
     /// <summary>Crystals start, dead end and end; a line of type 0 joins start and end, one of type 1 start and dead end.</summary>
     MG.Performingritual.MgPerformingritualCrystal[] Ritual()
     {
@@ -178,7 +178,7 @@ public partial class Mg90to133Tests : MgTest
         Won("mg_performingritual");
     }
 
-    // ---- 97 Players' final question ----
+    // ---- Players' final question ----
     [Fact]
     public void Playersfinal_only_answers_earned_earlier_are_open_and_choosing_one_wins()
     {
@@ -197,7 +197,7 @@ public partial class Mg90to133Tests : MgTest
         Won("mg_playersfinal");
     }
 
-    // ---- 98 Power of light ----
+    // ---- Power of light ----
     /// <summary>A 3x2 board of tiles 150 apart: the main figure starts at (1,0), a free figure at (0,1); the win has the main at (1,0) and the
     /// other at (0,0) (shown beside the board). The fail window over the board starts hidden.</summary>
     MG.Poweroflight.MgPoweroflightTile[,] Poweroflight()
@@ -256,7 +256,7 @@ public partial class Mg90to133Tests : MgTest
         Won("mg_poweroflight");
     }
 
-    // ---- 101 Road 2 ----
+    // ---- Road 2 ----
     [Fact]
     public void Road2_piece_dragged_from_the_tray_into_its_road_slot_wins()
     {
@@ -276,7 +276,7 @@ public partial class Mg90to133Tests : MgTest
         Won("mg_road2");
     }
 
-    // ---- 103 Road to Paris ----
+    // ---- Road to Paris ----
     [Fact]
     public void Roadtoparis_pressed_pin_moves_to_the_free_linked_point_which_is_its_place()
     {
@@ -297,7 +297,7 @@ public partial class Mg90to133Tests : MgTest
         Assert.Equal(new Vector3(200, 0, 0), pin.transform.localPosition);
     }
 
-    // ---- 102 Road map ----
+    // ---- Road map ----
     [Fact]
     public void Roadmap_folding_the_inner_column_pair_and_row_pair_leaves_the_target_map()
     {
@@ -322,7 +322,7 @@ public partial class Mg90to133Tests : MgTest
         Won("mg_roadmap");
     }
 
-    // ---- 104 Runaway ----
+    // ---- Runaway ----
     [Fact]
     public void Runaway_walk_past_an_enemy_is_stopped_and_the_safe_way_reaches_the_last_tree()
     {
@@ -359,7 +359,7 @@ public partial class Mg90to133Tests : MgTest
         Won("mg_runaway");
     }
 
-    // ---- 105 Safe breaking ----
+    // ---- Safe breaking ----
     [Fact]
     public void Safebreaking_turned_arrow_moves_the_dot_along_its_link_to_the_win_dot()
     {
@@ -384,7 +384,7 @@ public partial class Mg90to133Tests : MgTest
         Won("mg_safebreaking");
     }
 
-    // ---- 106 Sandstorm ghosts ----
+    // ---- Sandstorm ghosts ----
     /// <summary>Two hexagons turning 180 degrees a click: the first shows type 0 then 1, the second type 1 always; centre sticks of types 0 and 1.</summary>
     Button[] Sandstorm()
     {
@@ -427,7 +427,7 @@ public partial class Mg90to133Tests : MgTest
         Won("mg_sandstormghosts");
     }
 
-    // ---- 107 Break witch's protection ----
+    // ---- Break witch's protection ----
     [Fact]
     public void Breakwitchsprotection_moving_exactly_the_listed_hexagon_to_the_centre_wins()
     {
@@ -446,7 +446,7 @@ public partial class Mg90to133Tests : MgTest
         Assert.Equal(Vector3.zero, hex.transform.localPosition);
     }
 
-    // ---- 108 Scanning barrier ----
+    // ---- Scanning barrier ----
     [Fact]
     public void Scanningbarrier_launched_drone_scans_its_row_through_the_source_cell()
     {
@@ -476,7 +476,7 @@ public partial class Mg90to133Tests : MgTest
         Assert.True(source.activeSelf);
     }
 
-    // ---- 109 Secret information ----
+    // ---- Secret information ----
     /// <summary>Two slots 300 apart, each targeting the other's tile upright; the rotate button turns the picked tile by delta.</summary>
     (MG.SecretInformation.MgSecretInformationSlot[] slots, Button rotate) SecretInformation(float delta)
     {
@@ -517,7 +517,7 @@ public partial class Mg90to133Tests : MgTest
         Won("mg_secretinformation");
     }
 
-    // ---- 110 Secret order ----
+    // ---- Secret order ----
     [Fact]
     public void Secretorder_two_items_on_related_places_swap_into_order()
     {
@@ -541,7 +541,7 @@ public partial class Mg90to133Tests : MgTest
         Assert.True(items[0].transform.localPosition.magnitude < 0.01f);
     }
 
-    // ---- 111 Secret signs ----
+    // ---- Secret signs ----
     [Fact]
     public void Secretsigns_hovering_a_cell_lights_its_related_cells_and_clicking_toggles_them_all()
     {
