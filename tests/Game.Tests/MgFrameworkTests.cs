@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Row 240: the staged mini-game pipeline and the MG panel, on a two-stage click-in-order game.</summary>
+/// <summary>The staged mini-game pipeline and the MG panel, on a two-stage click-in-order game.</summary>
 public class MgFrameworkTests : MgTest
 {
     const string Name = "mg_framework";
