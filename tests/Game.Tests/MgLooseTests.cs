@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games of JOBS.md rows 166..179 (the loose Mg*/Mmg* files), each played to its win in its own scene; rows 180..194 in MgLooseTests2.cs.</summary>
+/// <summary>Mini-games of the loose Mg*/Mmg* files, each played to its win in its own scene; Memories spiral .. Terrible toys hearts in MgLooseTests2.cs.</summary>
 public partial class MgLooseTests : MgTest
 {
     // ---- shared builders ----
@@ -23,7 +23,7 @@ public partial class MgLooseTests : MgTest
         Up();
     }
 
-    // ---- row 166: Accident picture ----
+    // ---- Accident picture ----
     [Fact]
     public void AccidentPicture_questions_answered_then_piece_dragged_into_its_slot()
     {
@@ -74,7 +74,7 @@ public partial class MgLooseTests : MgTest
         return c;
     }
 
-    // ---- row 167: Dodging stones ----
+    // ---- Dodging stones ----
     /// <summary>Builds and starts the dodging-stones game (the start tap given); returns its shoot button and root.</summary>
     (Button shoot, Transform root) PlayDodgingStones(string name)
     {
@@ -130,7 +130,7 @@ public partial class MgLooseTests : MgTest
         NoErrors();
     }
 
-    // ---- row 168: Escape trap (knots) ----
+    // ---- Escape trap (knots) ----
     [Fact]
     public void EscapeTrap_knot_moved_knot_permuted_three_knots_unwound()
     {
@@ -226,7 +226,7 @@ public partial class MgLooseTests : MgTest
         NoErrors();
     }
 
-    // ---- row 169: New escape trap (points) ----
+    // ---- New escape trap (points) ----
     [Fact]
     public void NewEscapeTrap_route_through_every_point_after_reaching_the_end_too_early()
     {
@@ -258,7 +258,7 @@ public partial class MgLooseTests : MgTest
         NoErrors();
     }
 
-    // ---- row 170: Rock-down fight ----
+    // ---- Rock-down fight ----
     [Fact]
     public void Fight_indicator_kept_centred_then_target_hit_as_it_crosses()
     {
@@ -308,7 +308,7 @@ public partial class MgLooseTests : MgTest
         NoErrors();
     }
 
-    // ---- row 171: Acquaintance interrogation ----
+    // ---- Acquaintance interrogation ----
     [Fact]
     public void Interrogation_every_suspect_questioned_with_truthful_answers()
     {
@@ -353,7 +353,7 @@ public partial class MgLooseTests : MgTest
         NoErrors();
     }
 
-    // ---- row 172: Antidote preparation (potions, then the hexagon links) ----
+    // ---- Antidote preparation (potions, then the hexagon links) ----
     [Fact]
     public void Potions_actions_in_order_after_an_out_of_order_one_then_hexagon_link_refused_on_a_full_cell_and_linked()
     {
@@ -408,7 +408,7 @@ public partial class MgLooseTests : MgTest
         NoErrors();
     }
 
-    // ---- row 173: Club secrets wires ----
+    // ---- Club secrets wires ----
     [Fact]
     public void ClubSecrets_two_points_pressed_swap_the_wires_into_place()
     {
@@ -438,7 +438,7 @@ public partial class MgLooseTests : MgTest
         NoErrors();
     }
 
-    // ---- row 174: Clues research ----
+    // ---- Clues research ----
     [Fact]
     public void Cluesresearch_trash_gathered_on_one_point_then_trace_revealed()
     {
@@ -471,7 +471,7 @@ public partial class MgLooseTests : MgTest
         NoErrors();
     }
 
-    // ---- row 175: Conversation with Donal ----
+    // ---- Conversation with Donal ----
     [Fact]
     public void Donal_joy_questions_fill_joy_after_a_grief_question_fails_the_stage()
     {
@@ -505,7 +505,7 @@ public partial class MgLooseTests : MgTest
         NoErrors();
     }
 
-    // ---- row 176: Dark tradition variants ----
+    // ---- Dark tradition variants ----
     [Fact]
     public void Darktradition_variants_cycled_to_the_right_picture_in_each_scene()
     {
@@ -535,7 +535,7 @@ public partial class MgLooseTests : MgTest
         NoErrors();
     }
 
-    // ---- row 177: Dummy mini-game (a placeholder: enabling it runs its win action, nothing else is recorded) ----
+    // ---- Dummy mini-game (a placeholder: enabling it runs its win action, nothing else is recorded) ----
     [Fact]
     public void Dummy_enabled_runs_its_win_action()
     {
@@ -545,7 +545,7 @@ public partial class MgLooseTests : MgTest
         NoErrors();
     }
 
-    // ---- row 178: Ghost fight (match-3) ----
+    // ---- Ghost fight (match-3) ----
     [Fact]
     public void GhostFight_matches_of_the_players_kind_fill_the_attack_bar()
     {
@@ -621,7 +621,7 @@ public partial class MgLooseTests : MgTest
         return best;
     }
 
-    // ---- row 179: Light power lines ----
+    // ---- Light power lines ----
     (MgLightPowerCell[] cells, MgLightPowerLine[] lines) PlayLightPower(string name)
     {
         MgLightPowerCell[] cells = null;
