@@ -6,10 +6,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games of JOBS.md rows 180..194 (the loose Mg*/Mmg* files); builders in MgLooseTests.cs.</summary>
+/// <summary>Mini-games of the loose Mg*/Mmg* files, Memories spiral .. Terrible toys hearts; builders in MgLooseTests.cs.</summary>
 public partial class MgLooseTests
 {
-    // ---- row 180: Memories spiral ----
+    // ---- Memories spiral ----
     [Fact]
     public void Memories_pieces_dropped_in_the_order_that_spirals_them_home_after_a_wrong_order()
     {
@@ -34,7 +34,7 @@ public partial class MgLooseTests
         NoErrors();
     }
 
-    // ---- row 181: Milverton's fears ----
+    // ---- Milverton's fears ----
     [Fact]
     public void MilvertonsFears_piece_picked_up_and_dropped_on_its_point_swaps_the_occupant()
     {
@@ -63,7 +63,7 @@ public partial class MgLooseTests
         NoErrors();
     }
 
-    // ---- row 182: Mysterious systems (untangle) ----
+    // ---- Mysterious systems (untangle) ----
     [Fact]
     public void MysteriousSystems_knot_moved_until_no_ropes_cross()
     {
@@ -95,7 +95,7 @@ public partial class MgLooseTests
         NoErrors();
     }
 
-    // ---- row 183: Pursuit (rotating pieces) ----
+    // ---- Pursuit (rotating pieces) ----
     [Fact]
     public void Pursuit_selected_piece_rotated_back_to_position_zero()
     {
@@ -118,7 +118,7 @@ public partial class MgLooseTests
         NoErrors();
     }
 
-    // ---- row 184: Release (blades) ----
+    // ---- Release (blades) ----
     [Fact]
     public void Release_rows_slid_so_both_blades_drop_together_after_an_uneven_drop_fails()
     {
@@ -163,7 +163,7 @@ public partial class MgLooseTests
         NoErrors();
     }
 
-    // ---- row 185: Shooting crossbow ----
+    // ---- Shooting crossbow ----
     [Fact]
     public void Shooting_slider_aims_the_crossbow_at_the_target_and_a_click_shoots()
     {
@@ -192,7 +192,7 @@ public partial class MgLooseTests
         NoErrors();
     }
 
-    // ---- row 186: Shrew story rings ----
+    // ---- Shrew story rings ----
     [Fact]
     public void Shrewstory_ring_held_and_turned_turns_its_linked_ring_too()
     {
@@ -214,7 +214,7 @@ public partial class MgLooseTests
         NoErrors();
     }
 
-    // ---- row 187: Video tiles (rows/columns) ----
+    // ---- Video tiles (rows/columns) ----
     [Fact]
     public void Video_tile_dragged_sideways_shifts_its_column_into_place()
     {
@@ -247,7 +247,7 @@ public partial class MgLooseTests
         NoErrors();
     }
 
-    // ---- row 188: Mike's stuff swap ----
+    // ---- Mike's stuff swap ----
     [Fact]
     public void MikesStuff_pieces_sharing_colour_or_shape_swapped_into_their_slots()
     {
@@ -282,7 +282,7 @@ public partial class MgLooseTests
         NoErrors();
     }
 
-    // ---- row 189: Breaking lock (bars) ----
+    // ---- Breaking lock (bars) ----
     [Theory]
     [InlineData(0, 0)]
     [InlineData(150, 100)]   // the stage away from the origin
@@ -311,7 +311,7 @@ public partial class MgLooseTests
         NoErrors();
     }
 
-    // ---- row 190: Enchantment (sun/moon) ----
+    // ---- Enchantment (sun/moon) ----
     [Fact]
     public void Enchantment_steps_in_order_with_the_moon_step_under_the_moon()
     {
@@ -347,7 +347,7 @@ public partial class MgLooseTests
         NoErrors();
     }
 
-    // ---- row 191: Evil princess weapons ----
+    // ---- Evil princess weapons ----
     [Fact]
     public void EvilPrincess_weapons_placed_in_their_zones_then_the_lever_beats_the_enemies()
     {
@@ -396,7 +396,7 @@ public partial class MgLooseTests
         return lever;
     }
 
-    // ---- row 192: Game with ghosts (shell game) ----
+    // ---- Game with ghosts (shell game) ----
     [Fact]
     public void GameWithGhosts_correct_card_found_after_the_shuffle_then_the_final_card()
     {
@@ -436,7 +436,7 @@ public partial class MgLooseTests
         NoErrors();
     }
 
-    // ---- row 193: Main characters swap ----
+    // ---- Main characters swap ----
     [Fact]
     public void MainCharacters_two_figures_clicked_swap_places()
     {
@@ -457,7 +457,7 @@ public partial class MgLooseTests
         NoErrors();
     }
 
-    // ---- row 194: Terrible toys hearts ----
+    // ---- Terrible toys hearts ----
     [Fact]
     public void TerribleToys_heart_taken_swapped_and_placed_in_the_right_slots()
     {
