@@ -7,8 +7,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games Connections .. Final riddle; builders in Mg01to44Tests.cs.</summary>
-public partial class Mg01to44Tests : MgTest
+/// <summary>Mini-games Connections .. Final riddle; builders in MgAlbumToFinalRiddleTests.cs.</summary>
+public partial class MgAlbumToFinalRiddleTests : MgTest
 {
     // ---- Connections (notes) ----
     [Fact]

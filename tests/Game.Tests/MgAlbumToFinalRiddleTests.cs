@@ -8,8 +8,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Mini-games of 002_MG/src/MG from Album to Final riddle, each played to its win in its own scene: the shared
-/// builders and Album .. Clues location here, Connections .. Final riddle in Mg23to44Tests.cs.</summary>
-public partial class Mg01to44Tests : MgTest
+/// builders and Album .. Clues location here, Connections .. Final riddle in MgAlbumToFinalRiddleTests.ConnectionsToFinalRiddle.cs.</summary>
+public partial class MgAlbumToFinalRiddleTests : MgTest
 {
     static bool Won(string mgName) => PlayerInfo.Instance.IsEventDone(mgName, "win_" + mgName);
 
