@@ -6,8 +6,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games of 002_MG/src/MG from Find a way to Opening brother's door, each played to its win; Mayor's cat .. Opening brother's door are in Mg45to89Tests.Part2.cs.</summary>
-public partial class Mg45to89Tests : MgTest
+/// <summary>Mini-games of 002_MG/src/MG from Find a way to Opening brother's door, each played to its win; Mayor's cat .. Opening brother's door are in MgFindAWayToOpeningBrothersDoorTests.MayorsCatToOpeningBrothersDoor.cs.</summary>
+public partial class MgFindAWayToOpeningBrothersDoorTests : MgTest
 {
     // ---- shared builders ----
     /// <summary>c's object on the "Ignore Raycast" layer, where a scene puts a trigger zone that only senses overlaps: it takes no clicks. Returns c.</summary>

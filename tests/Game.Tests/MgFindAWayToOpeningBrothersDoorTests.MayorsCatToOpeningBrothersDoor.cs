@@ -6,8 +6,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games Mayor's cat .. Opening brother's door; builders shared with Mg45to89Tests.cs.</summary>
-public partial class Mg45to89Tests
+/// <summary>Mini-games Mayor's cat .. Opening brother's door; builders shared with MgFindAWayToOpeningBrothersDoorTests.cs.</summary>
+public partial class MgFindAWayToOpeningBrothersDoorTests
 {
     // ---- Mayor's cat ----
     Transform[][] _hand = new Transform[2][];
