@@ -6,8 +6,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games Setting trap .. Who's next and Evil pumpkins, with the larger ones of the rest (Paul's trips, Riding a horse, Past two, Pursuit 2); second part of Mg90to133Tests.</summary>
-public partial class Mg90to133Tests
+/// <summary>Mini-games Setting trap .. Who's next and Evil pumpkins, with the larger ones of the rest (Paul's trips, Riding a horse, Past two, Pursuit 2); second part of MgOpenSafeToEvilPumpkinsTests.</summary>
+public partial class MgOpenSafeToEvilPumpkinsTests
 {
     // ---- Setting trap ----
     [Fact]

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Mini-games of 002_MG/src/MG from Open safe to Who's next, and Evil pumpkins, each played to its win.</summary>
-public partial class Mg90to133Tests : MgTest
+public partial class MgOpenSafeToEvilPumpkinsTests : MgTest
 {
     // ---- shared builders ----
     /// <summary>A draggable piece with a kinematic body and a 100 x 100 box collider (plus the extra components), as trigger-based drags need.</summary>
