@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games of the loose Mg*/Mmg* files, each played to its win in its own scene; Memories spiral .. Terrible toys hearts in MgLooseTests2.cs.</summary>
+/// <summary>Mini-games of the loose Mg*/Mmg* files, each played to its win in its own scene; Memories spiral .. Terrible toys hearts in MgLooseTests.MemoriesSpiralToTerribleToys.cs.</summary>
 public partial class MgLooseTests : MgTest
 {
     // ---- shared builders ----
