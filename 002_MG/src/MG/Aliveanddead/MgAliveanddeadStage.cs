@@ -396,16 +396,16 @@ namespace MG.Aliveanddead
                     {
                         if (i == 0 || _state.Layers[i - 1].Contains(j))
                         {
-                            bool tileHasNoSpaceToMove = true;
+                            bool tileHasSpaceToMove = true;
                             for (int k = i; k < _tileButtons.Length; k++)
                             {
                                 if (_tilesStartIndexOffsets[k].Contains(j))
                                 {
-                                    tileHasNoSpaceToMove = false;
+                                    tileHasSpaceToMove = false;
                                     break;
                                 }                                
                             }
-                            _tileButtons[i][j].interactable = tileHasNoSpaceToMove;
+                            _tileButtons[i][j].interactable = tileHasSpaceToMove;
                         }
                     }
                 }    
