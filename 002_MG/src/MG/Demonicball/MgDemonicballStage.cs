@@ -161,16 +161,16 @@ namespace MG.Demonicball
             for (int i = 0; i < _slots.Length; i++)
             {
                 var isSlotCorrect = IsSlotCorrect(_slots[i]);
-                // This is true when the slot is full. Indicators show only then, so a half-filled
-                // slot shows neither correct nor wrong.
-                var isSlotFree = IsSlotFull(_slots[i]);
+                // Indicators show only when the slot is full, so a half-filled slot shows neither
+                // correct nor wrong.
+                var isSlotFull = IsSlotFull(_slots[i]);
                 for (int j = 0; j < _slots[i].CorrectIndicatorGameObjects.Length; j++)
                 {
-                    _slots[i].CorrectIndicatorGameObjects[j].SetActive(isSlotCorrect && isSlotFree);
+                    _slots[i].CorrectIndicatorGameObjects[j].SetActive(isSlotCorrect && isSlotFull);
                 }
                 for (int j = 0; j < _slots[i].WrongIndicatorGameObjects.Length; j++)
                 {
-                    _slots[i].WrongIndicatorGameObjects[j].SetActive(!isSlotCorrect && isSlotFree);
+                    _slots[i].WrongIndicatorGameObjects[j].SetActive(!isSlotCorrect && isSlotFull);
                 }
 
                 if (_slots[i].TitleWithNamesText != null)
