@@ -46,10 +46,10 @@ namespace MG.Darkcreatures
             _sequence.Kill();   
             // Return time is the distance to the world origin divided by Speed, e.g. 800 units at
             // 400 gives 2 s.
-            float speed = transform.position.magnitude / Speed;
+            float returnTime = transform.position.magnitude / Speed;
             _sequence = DOTween.Sequence();
-            _sequence.Append(transform.DOMove(Vector2.zero, speed).SetAs(_tParms))
-                .Join(transform.DOScale(0, speed).SetAs(_tParms))
+            _sequence.Append(transform.DOMove(Vector2.zero, returnTime).SetAs(_tParms))
+                .Join(transform.DOScale(0, returnTime).SetAs(_tParms))
                 .OnComplete(() => Destroy(gameObject));
         }
 
