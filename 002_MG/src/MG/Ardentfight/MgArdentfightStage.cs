@@ -76,7 +76,7 @@ namespace MG.Ardentfight
             for (int i = 0; i < _circleStages.Length; i++)
             {
                 // Only the current round is active and visible.
-                var stage = (Component) _circleStages[i];
+                var stage = _circleStages[i];
                 var isCurrent = i == _state.CurrentCircleStage;
                 var alpha = isCurrent ? 1f : 0f;
                 stage.GetComponent<CanvasGroup>().alpha = alpha;
