@@ -240,10 +240,10 @@ namespace MG.Bloodyaltar
                 // Only the last figure's tween reports completion; all share one duration, so it
                 // ends together with the others.
                 if (i != _figures.Length - 1)
-                    _figures[i].DOLocalMove(GetFigurePosition(i), 0.5f);
+                    _figures[i].DOLocalMove(GetFigurePosition(i), TWEEN_DURATION);
                 else
                 {
-                    _figures[i].DOLocalMove(GetFigurePosition(i), 0.5f).OnComplete(() =>
+                    _figures[i].DOLocalMove(GetFigurePosition(i), TWEEN_DURATION).OnComplete(() =>
                     {
                         OnStateUpdate?.Invoke(_state);
                         LockController.Instance.UnLock(this);
