@@ -382,9 +382,9 @@ namespace MG.Escape
                 _state.InteractedTrapY.Add(y);
                 return false;
             }
-            List<Direction> t = this.GetAvalibleDirection(x, y);
-            t.RemoveAll((Direction a) => { return a == forword || a == back; });
-            return t.Count == 0;
+            List<Direction> directions = this.GetAvalibleDirection(x, y);
+            directions.RemoveAll((Direction a) => { return a == forword || a == back; });
+            return directions.Count == 0;
         }
 
         public class State : IMgStageState
