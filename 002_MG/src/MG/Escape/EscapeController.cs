@@ -247,7 +247,7 @@ namespace MG.Escape
         /// <summary>
         /// The figure slides until the next cell is missing, a special cell is passed, or a side
         /// opening appears. The logical X/Y is set at once, while the tween finishes a second
-        /// later. The loop variable x holds the row when moving up or down.
+        /// later. The loop variable coordinate holds the row for up and down, else the column.
         /// </summary>
         private void MoveFigurine(Direction direction)
         {
@@ -256,7 +256,7 @@ namespace MG.Escape
             // Input stays locked during the slide, and UnlockAndCheck releases it when the tween
             // completes.
             LockController.Instance.Lock(this);
-            var x = 0;
+            var coordinate = 0;
             _player.TurnTo(direction);
             _state.FigurineInfo[2] = (int)direction;
             if (_counter != null)
@@ -268,56 +268,56 @@ namespace MG.Escape
             }
             if (direction == Direction.UP)
             {
-                x = _player.Y - 1;
-                while (x > 0 && _mapp[x - 1][_player.X] != null && CheckToStop(_player.X, x, Direction.UP, Direction.DOWN))
+                coordinate = _player.Y - 1;
+                while (coordinate > 0 && _mapp[coordinate - 1][_player.X] != null && CheckToStop(_player.X, coordinate, Direction.UP, Direction.DOWN))
                 {
-                    x--;
+                    coordinate--;
                 }
-                _player.transform.DOMove(_mapp[x][_player.X].transform.position, 1f, true).OnComplete(() =>
+                _player.transform.DOMove(_mapp[coordinate][_player.X].transform.position, 1f, true).OnComplete(() =>
                 {
                     UnlockAndCheck();
                 });
-                _player.Y = x;
+                _player.Y = coordinate;
             }
             else if (direction == Direction.DOWN)
             {
-                x = _player.Y + 1;
-                while (x + 1 < _rows && _mapp[x + 1][_player.X] != null && CheckToStop(_player.X, x, Direction.DOWN, Direction.UP))
+                coordinate = _player.Y + 1;
+                while (coordinate + 1 < _rows && _mapp[coordinate + 1][_player.X] != null && CheckToStop(_player.X, coordinate, Direction.DOWN, Direction.UP))
                 {
-                    x++;
+                    coordinate++;
                 }
-                _player.transform.DOMove(_mapp[x][_player.X].transform.position, 1f, true).OnComplete(() =>
+                _player.transform.DOMove(_mapp[coordinate][_player.X].transform.position, 1f, true).OnComplete(() =>
                 {
                     UnlockAndCheck();
                 });
-                _player.Y = x;
+                _player.Y = coordinate;
             }
             else if (direction == Direction.LEFT)
             {
-                x = _player.X - 1;
-                while (x > 0 && _mapp[_player.Y][x - 1] != null && CheckToStop(x, _player.Y, Direction.LEFT, Direction.RIGHT))
+                coordinate = _player.X - 1;
+                while (coordinate > 0 && _mapp[_player.Y][coordinate - 1] != null && CheckToStop(coordinate, _player.Y, Direction.LEFT, Direction.RIGHT))
                 {
-                    x--;
+                    coordinate--;
                 }
-                _player.transform.DOMove(_mapp[_player.Y][x].transform.position, 1f, true).OnComplete(() =>
+                _player.transform.DOMove(_mapp[_player.Y][coordinate].transform.position, 1f, true).OnComplete(() =>
                 {
                     UnlockAndCheck();
                 });
-                _player.X = x;
+                _player.X = coordinate;
             }
             else if (direction == Direction.RIGHT)
             {
-                x = _player.X + 1;
-                while (x + 1 < _columns && _mapp[_player.Y][x + 1] != null && CheckToStop(x, _player.Y, Direction.RIGHT, Direction.LEFT))
+                coordinate = _player.X + 1;
+                while (coordinate + 1 < _columns && _mapp[_player.Y][coordinate + 1] != null && CheckToStop(coordinate, _player.Y, Direction.RIGHT, Direction.LEFT))
                 {
-                    x++;
+                    coordinate++;
                 }
 
-                _player.transform.DOMove(_mapp[_player.Y][x].transform.position, 1f, true).OnComplete(() =>
+                _player.transform.DOMove(_mapp[_player.Y][coordinate].transform.position, 1f, true).OnComplete(() =>
                 {
                     UnlockAndCheck();
                 });
-                _player.X = x;
+                _player.X = coordinate;
             }
             _player.ShowAvalibleDirection(GetAvalibleDirection(_player.X, _player.Y));
         }
