@@ -111,16 +111,16 @@ namespace MG.Evidence
 
                 // A correctly placed item turns off its own colliders and raycasts and can no
                 // longer be picked up; a wrong one stays draggable.
-                bool inCorrect = _mmgEvidenceStage.IsDragZoneHaveCorrectObject(dropZoneEvidence);
+                bool isCorrect = _mmgEvidenceStage.IsDragZoneHaveCorrectObject(dropZoneEvidence);
                 foreach (GameObject o in _currectLights)
                 {
-                    o.SetActive(inCorrect);
+                    o.SetActive(isCorrect);
                 }
                 foreach (GameObject o in _wrongLights)
                 {
-                    o.SetActive(!inCorrect);
+                    o.SetActive(!isCorrect);
                 }
-                SetActiveInput(!inCorrect);
+                SetActiveInput(!isCorrect);
                 dropZoneEvidence.UpdateState();
             }
             else
