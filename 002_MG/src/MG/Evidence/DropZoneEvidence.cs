@@ -47,14 +47,14 @@ namespace MG.Evidence
             }
             
             
-            bool inCorrect = _mmgEvidenceStage.IsDragZoneHaveCorrectObject(this);
+            bool isCorrect = _mmgEvidenceStage.IsDragZoneHaveCorrectObject(this);
             if (_currectLight != null)
             {
-                _currectLight.SetActive(inCorrect);
+                _currectLight.SetActive(isCorrect);
             }
             if (_wrongLight != null)
             {
-                _wrongLight.SetActive(!inCorrect);
+                _wrongLight.SetActive(!isCorrect);
             }
         }
     }
