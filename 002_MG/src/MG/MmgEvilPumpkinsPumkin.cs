@@ -24,8 +24,8 @@ namespace MG {
 
         public void Init() {
             // Must run once only; each extra call adds another subscription per candle.
-            foreach (var VARIABLE in toggles) {
-                VARIABLE.OnStateChanged += OnToggleStateChanged;
+            foreach (var toggle in toggles) {
+                toggle.OnStateChanged += OnToggleStateChanged;
             }
         }
 
