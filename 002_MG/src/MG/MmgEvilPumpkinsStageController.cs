@@ -29,9 +29,9 @@ namespace MG {
         public override event Action OnStageFailed = () => { };
 
         public override void Init() {
-            foreach (var VARIABLE in Pumpkins) {
-                VARIABLE.Init();
-                VARIABLE.OnPumpkinStateChanged += PumpkinOnPumpkinStateChanged;
+            foreach (var pumpkin in Pumpkins) {
+                pumpkin.Init();
+                pumpkin.OnPumpkinStateChanged += PumpkinOnPumpkinStateChanged;
             }
 
             foreach (var candlesToggle in Candles) {
