@@ -151,8 +151,7 @@ public static class Log
     private static string AddCallerName()
     {
         var stackTrace = new StackTrace();
-        var className = "<b>" + $"[{stackTrace.GetFrame(2)?.GetMethod()?.DeclaringType?.Name}]" + "</b>" + " ";
-        return className;
+        return "<b>" + $"[{stackTrace.GetFrame(2)?.GetMethod()?.DeclaringType?.Name}]" + "</b>" + " ";
     }
 
     /// <summary>
@@ -213,8 +212,7 @@ public static class Log
 
     private static object SerializeParameter(object toJson)
     {
-        var result = toJson != null ? JsonConvert.SerializeObject(toJson) : "null";
-        return result;
+        return toJson != null ? JsonConvert.SerializeObject(toJson) : "null";
     }
 
     #endregion
