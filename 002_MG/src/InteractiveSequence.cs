@@ -18,8 +18,7 @@ public class InteractiveSequence : InteractiveManager
     public override List<GameObject> GetHintObject()
     {
         // Indexes past the end once every object has been clicked.
-        var objectList = new List<GameObject>() { _objectsToClick[_nextObjectToClick] };
-        return objectList;
+        return new List<GameObject>() { _objectsToClick[_nextObjectToClick] };
     }
     
 
