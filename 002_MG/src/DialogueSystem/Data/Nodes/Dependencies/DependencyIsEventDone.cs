@@ -16,9 +16,7 @@ namespace DialogueSystem.Data.Nodes.Dependencies
             if (string.IsNullOrEmpty(EventName))
                 return false;
 
-            bool result = PlayerInfo.Instance.IsEventDone(LocationName, EventName);
-
-            return result;
+            return PlayerInfo.Instance.IsEventDone(LocationName, EventName);
         }
     }
 }
