@@ -56,8 +56,8 @@ public class InteractiveCodeLock : InteractiveManager
     public void OnClickZone(int id) 
     {
         LockController.Instance.Lock(this);
-        var array = _buttonsOfLock[id].StatesGameObject[_buttonsOfLock[id].Value].GetComponentsInChildren<Image>();
-        foreach (Image image in array) 
+        var images = _buttonsOfLock[id].StatesGameObject[_buttonsOfLock[id].Value].GetComponentsInChildren<Image>();
+        foreach (Image image in images) 
         {
             ProgramAnimationsManager.AnimateImageAlpha(image, 1, 0, animTime); //Change from 1 to 0
         }
@@ -65,8 +65,8 @@ public class InteractiveCodeLock : InteractiveManager
         // Advances with wraparound. Example: with 4 states, 3 becomes 0.
         _buttonsOfLock[id].Value = ++_buttonsOfLock[id].Value % _buttonsOfLock[id].StatesGameObject.Length; //Change number
         
-        array = _buttonsOfLock[id].StatesGameObject[_buttonsOfLock[id].Value].GetComponentsInChildren<Image>();
-        foreach (Image image in array) 
+        images = _buttonsOfLock[id].StatesGameObject[_buttonsOfLock[id].Value].GetComponentsInChildren<Image>();
+        foreach (Image image in images) 
         {
             ProgramAnimationsManager.AnimateImageAlpha(image, 0, 1, animTime); //Change from 0 to 1
         }
