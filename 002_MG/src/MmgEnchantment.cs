@@ -144,7 +144,7 @@ public class MmgEnchantment : MgManager
         if (_skipRoutine == null)
         {
             // IsSkiped is saved first so reloading the puzzle mid-animation resumes the skip from
-            // LoadingCoroutine.
+            // LoadSavedSteps.
             _stateController.IsSkiped = true; 
             SaveState();
             _skipRoutine = StartCoroutine(SkipAnimation());
@@ -184,13 +184,13 @@ public class MmgEnchantment : MgManager
 
     protected override void LoadGame()
     {
-        LoadingCoroutine();
+        LoadSavedSteps();
     }
     /// <summary>
     /// Rebuilds the scene from saved flags without animations: play-animation steps are stripped
     /// and the rest are loaded or reset.
     /// </summary>
-    private void LoadingCoroutine()
+    private void LoadSavedSteps()
     {
             List<ActionStep> temp = new List<ActionStep>();
             for (int i = 0; i < _rightStructOrder.Count; i++)
