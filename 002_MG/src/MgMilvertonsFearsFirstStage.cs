@@ -136,7 +136,7 @@ public class MgMilvertonsFearsFirstStage : AMgStageController<MgMilvertonsFearsF
         }
 
         // Gives the 0.25 s snap animations time to finish before unlocking.
-        yield return new WaitForSeconds(.25f);
+        yield return new WaitForSeconds(MgMilvertonsFearsPiece.SNAP_DURATION);
         LockController.Instance.UnLock(this);
 
         if (CheckWin())
