@@ -83,7 +83,7 @@ public class MgMemoriesStage : AMgStageController<MgMemoriesStage.State>
 
             const float SHAKE_TIME = 0.5f;
             const float MOVE_TIME = 0.5f;
-            const int ROTATION_START = 90;
+            const int SHAKE_RANDOMNESS = 90;
             Sequence seq = DOTween.Sequence();
             for (int i = 0; i < _memoryPieces.Length; i++)
             {
@@ -92,7 +92,7 @@ public class MgMemoriesStage : AMgStageController<MgMemoriesStage.State>
                 // Every piece shakes for 0.5 s and then moves back for 0.5 s; all pieces run in
                 // parallel, so the whole reset takes about 1 s.
                 localSeq.Join(piece.transform
-                    .DOShakePosition(SHAKE_TIME, Vector3.one * 3 , 10, ROTATION_START))
+                    .DOShakePosition(SHAKE_TIME, Vector3.one * 3 , 10, SHAKE_RANDOMNESS))
                     .Append(piece.transform.DOMove(_piecesStartPositions[i], MOVE_TIME).SetEase(Ease.InOutSine));
                 seq.Join(localSeq);
             }
