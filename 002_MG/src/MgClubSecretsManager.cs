@@ -64,10 +64,10 @@ public class MgClubSecretsManager : MgManager
         _secondPoint = passedPiece;
         // Positions and rotations are captured before any tween runs, so each piece moves to the
         // other's starting pose.
-        var firstTransform = _firstPoint.SetClubWirePiece.transform.position;
+        var firstPosition = _firstPoint.SetClubWirePiece.transform.position;
         var firstQuaternion = _firstPoint.SetClubWirePiece.transform.rotation;
 
-        var secondTransform = _secondPoint.SetClubWirePiece.transform.position;
+        var secondPosition = _secondPoint.SetClubWirePiece.transform.position;
         var secondQuaternion = _secondPoint.SetClubWirePiece.transform.rotation;
 
         // Indices are taken now because both fields are cleared before the tweens finish.
@@ -75,13 +75,13 @@ public class MgClubSecretsManager : MgManager
         var secondIndex = _clubWirePoints.IndexOf(_secondPoint);
 
         StaticInstance<AudioSystem>.Instance.PlayEffectSound(_replaceAudio);
-        _firstPoint.SetClubWirePiece.transform.DOMove(secondTransform, 0.5f).SetEase(Ease.InOutSine).OnComplete(() =>
+        _firstPoint.SetClubWirePiece.transform.DOMove(secondPosition, 0.5f).SetEase(Ease.InOutSine).OnComplete(() =>
         {
             CheckSpark(firstIndex);
         });
         _firstPoint.SetClubWirePiece.transform.DORotate(secondQuaternion.eulerAngles, 0.5f);
 
-        _secondPoint.SetClubWirePiece.transform.DOMove(firstTransform, 0.5f).SetEase(Ease.InOutSine).OnComplete(() =>
+        _secondPoint.SetClubWirePiece.transform.DOMove(firstPosition, 0.5f).SetEase(Ease.InOutSine).OnComplete(() =>
         {
             CheckSpark(secondIndex);
         });
