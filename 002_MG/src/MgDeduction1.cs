@@ -277,16 +277,16 @@ public class MgDeduction1 : MgManager
 
         StaticInstance<AudioSystem>.Instance.PlayEffectSound(_removeArrowAudio, false);
 
-        var child = arrow.GetComponent<CanvasGroup>();
+        var canvasGroup = arrow.GetComponent<CanvasGroup>();
 
-        while (child.alpha > 0f)
+        while (canvasGroup.alpha > 0f)
         {
-            child.alpha -= 4f * Time.deltaTime;            
+            canvasGroup.alpha -= 4f * Time.deltaTime;            
             yield return null;
         }
 
         arrow.SetActive(false);
-        child.alpha = 1f;
+        canvasGroup.alpha = 1f;
 
         LockController.Instance.UnLock(this);
     }
