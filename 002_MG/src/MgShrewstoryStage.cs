@@ -122,9 +122,9 @@ public class MgShrewstoryStage : AMgStageController<MgShrewstoryStage.State>
 
 		for (var i = 0; i < _setCircles.Length; i++)
 		{
-			var position = _setCircles[i].transform.localRotation.eulerAngles;
+			var rotation = _setCircles[i].transform.localRotation.eulerAngles;
 
-			_state.circleRotations[i] = new System.Numerics.Vector3(position.x, position.y, position.z);
+			_state.circleRotations[i] = new System.Numerics.Vector3(rotation.x, rotation.y, rotation.z);
 		}
 
 		OnStateUpdate?.Invoke(_state);
