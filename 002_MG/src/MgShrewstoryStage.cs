@@ -37,18 +37,18 @@ public class MgShrewstoryStage : AMgStageController<MgShrewstoryStage.State>
 
 	public override IMgStageState GetDefaultState()
 	{
-		var mgOddMenBoxState = new State();
+		var defaultState = new State();
 
-		mgOddMenBoxState.circleRotations = new List<System.Numerics.Vector3>();
+		defaultState.circleRotations = new List<System.Numerics.Vector3>();
 
 		foreach (var circle in _setCircles)
 		{
 			var rotation = circle.transform.localRotation.eulerAngles;
 
-			mgOddMenBoxState.circleRotations.Add(new System.Numerics.Vector3(rotation.x, rotation.y, rotation.z));
+			defaultState.circleRotations.Add(new System.Numerics.Vector3(rotation.x, rotation.y, rotation.z));
 		}
 
-		return mgOddMenBoxState;
+		return defaultState;
 	}
 
 	public override void BeginStage(Action onComplete)
