@@ -141,7 +141,7 @@ public class MgVideoPieceManager : MonoBehaviour
 	{
 		var setPoint = -1;
 
-		var setXScaler = pivotPiece.transform.position.x;
+		var pivotX = pivotPiece.transform.position.x;
 
 		for (var i = 0; i < _columnPoints.Count; i++)
 		{
@@ -149,7 +149,7 @@ public class MgVideoPieceManager : MonoBehaviour
 
 			// Cell half width test; with anchors at 0 and 100 and size 100, X 49 lands in cell 0
 			// and 50 in cell 1.
-			if (setXScaler >= point.x - _sizeXScaler / 2.0f && setXScaler < point.x + _sizeXScaler / 2.0f)
+			if (pivotX >= point.x - _sizeXScaler / 2.0f && pivotX < point.x + _sizeXScaler / 2.0f)
 			{
 				setPoint = i;
 
@@ -163,7 +163,7 @@ public class MgVideoPieceManager : MonoBehaviour
 		var maxX = _columnPoints[_columnPoints.Count - 1].x;
 
 		// Outside every cell it clamps to the nearest end cell.
-		if (setPoint == -1) setPoint = setXScaler < minX ? 0 : _columnPoints.Count - 1;
+		if (setPoint == -1) setPoint = pivotX < minX ? 0 : _columnPoints.Count - 1;
 
 		if (newX < minX) newX = minX;
 		else if (newX > maxX) newX = maxX;
@@ -223,13 +223,13 @@ public class MgVideoPieceManager : MonoBehaviour
 	{
 		var setPoint = -1;
 
-		var setYScaler = pivotPiece.transform.position.y;
+		var pivotY = pivotPiece.transform.position.y;
 
 		for (var i = 0; i < _rowPoints.Count; i++)
 		{
 			var point = _rowPoints[i];
 
-			if (setYScaler >= point.y - _sizeYScaler / 2.0f && setYScaler < point.y + _sizeYScaler / 2.0f)
+			if (pivotY >= point.y - _sizeYScaler / 2.0f && pivotY < point.y + _sizeYScaler / 2.0f)
 			{
 				setPoint = i;
 
@@ -242,7 +242,7 @@ public class MgVideoPieceManager : MonoBehaviour
 		var minY = _rowPoints[0].y;
 		var maxY = _rowPoints[_rowPoints.Count - 1].y;
 
-		if (setPoint == -1) setPoint = setYScaler < minY ? 0 : _rowPoints.Count - 1;
+		if (setPoint == -1) setPoint = pivotY < minY ? 0 : _rowPoints.Count - 1;
 
 		if (newY < minY) newY = minY;
 		else if (newY > maxY) newY = maxY;
