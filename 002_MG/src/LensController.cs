@@ -458,18 +458,17 @@ public class LensController : MonoBehaviour, IGameSystem, IPointerDownHandler
     {
 
         Vector3 offset = new Vector3(600f, 0, 0);
-        var pos = _iconBack;
-        var currentPosition = pos.localPosition;
-        while (pos.localPosition.x < _startXposition + _width)
+        var currentPosition = _iconBack.localPosition;
+        while (_iconBack.localPosition.x < _startXposition + _width)
         {
-            currentPosition = pos.localPosition;
-            pos.localPosition = currentPosition + offset * Time.deltaTime;
+            currentPosition = _iconBack.localPosition;
+            _iconBack.localPosition = currentPosition + offset * Time.deltaTime;
 
             yield return null;
         }
 
         currentPosition.x = _startXposition + _width;
-        pos.localPosition = currentPosition;
+        _iconBack.localPosition = currentPosition;
         LockController.Instance.UnLock(this);
     }
 }
