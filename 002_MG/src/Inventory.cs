@@ -400,8 +400,8 @@ public class Inventory : MonoBehaviour, IGameSystem
             var child = item.transform.GetChild(0).gameObject;
             // In part mode only one piece is added per call. Adding stops once the counter reaches
             // the icon count, so extra calls change nothing.
-            int index = toAddOnlyPartIfMulti ? 1 : iconController.Icons.Count;
-            for (int i = 0; i < index && iconController.Counter < iconController.Icons.Count; i++)
+            int partsToAdd = toAddOnlyPartIfMulti ? 1 : iconController.Icons.Count;
+            for (int i = 0; i < partsToAdd && iconController.Counter < iconController.Icons.Count; i++)
             {
                 child.transform.GetChild(iconController.Counter).gameObject.SetActive(true);
                 SaveMultiItemState(item.name, iconController.Counter);
