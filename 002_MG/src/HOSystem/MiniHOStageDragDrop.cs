@@ -79,40 +79,40 @@ namespace HOSystem
 			HOManager.Instance.MiniTaskPanel.CellsCount = MiniItemPanelCellsCount;
 			if (_panelMode == PanelMode.MiniTaskPanel)
 			{
-				List<HOTask> list = new List<HOTask>();
+				List<HOTask> panelTasks = new List<HOTask>();
 				foreach (HOTaskDragDrop task in TaskList)
 				{
-					HOTask item = new HOTask(task.TaskName)
+					HOTask panelTask = new HOTask(task.TaskName)
 					{
 						ListTaskGameObjects = new List<GameObject> { null }
 					};
-					list.Add(item);
+					panelTasks.Add(panelTask);
 				}
-				HOManager.Instance.MiniTaskPanel.LoadTaskPanel(_miniHOController.HOName, list);
+				HOManager.Instance.MiniTaskPanel.LoadTaskPanel(_miniHOController.HOName, panelTasks);
 			}
 			else if (_panelMode == PanelMode.MiniItemPanel)
 			{
-				List<ItemPanelController.ItemPanelElementInfo> list2 = new List<ItemPanelController.ItemPanelElementInfo>();
-				foreach (HOTaskDragDrop task2 in TaskList)
+				List<ItemPanelController.ItemPanelElementInfo> panelItems = new List<ItemPanelController.ItemPanelElementInfo>();
+				foreach (HOTaskDragDrop task in TaskList)
 				{
-					ItemPanelController.ItemPanelElementInfo item2 = new ItemPanelController.ItemPanelElementInfo
+					ItemPanelController.ItemPanelElementInfo panelItem = new ItemPanelController.ItemPanelElementInfo
 					{
-						TaskName = task2.TaskName,
+						TaskName = task.TaskName,
 						TaskGameObjectsCount = 1,
-						TaskItemPanelObject = task2.ItemPanelGameObjects
+						TaskItemPanelObject = task.ItemPanelGameObjects
 					};
-					list2.Add(item2);
+					panelItems.Add(panelItem);
 				}
-				HOManager.Instance.MiniTaskPanel.LoadItemPanelWithoutCopy(_miniHOController.HOName, list2, _miniHOController.transform, true, true);
+				HOManager.Instance.MiniTaskPanel.LoadItemPanelWithoutCopy(_miniHOController.HOName, panelItems, _miniHOController.transform, true, true);
 			}
 			else if (_panelMode == PanelMode.BigTextCounter)
 			{
 				UpdateBigText();
 			}
-			foreach (HOTaskDragDrop task3 in TaskList)
+			foreach (HOTaskDragDrop task in TaskList)
 			{
-				HOManager.SetInputGameObject(task3.DropItemGameObjects, isActive: true);
-				HOManager.SetInputGameObject(task3.DropZoneGameObjects, isActive: true);
+				HOManager.SetInputGameObject(task.DropItemGameObjects, isActive: true);
+				HOManager.SetInputGameObject(task.DropZoneGameObjects, isActive: true);
 			}
 			// Lock indication is refreshed before inputs, and both run after every task was
 			// enabled above, so the final input state comes from UpdateInputs.
@@ -122,41 +122,41 @@ namespace HOSystem
 
 		public override void UpdateInputs()
 		{
-			List<string> list = null;
+			List<string> availableTaskNames = null;
 			switch (_panelMode)
 			{
 			case PanelMode.MiniTaskPanel:
-				list = HOManager.Instance.MiniTaskPanel.GetAvailableTaskList();
+				availableTaskNames = HOManager.Instance.MiniTaskPanel.GetAvailableTaskList();
 				break;
 			case PanelMode.MiniItemPanel:
-				list = HOManager.Instance.MiniTaskPanel.GetAvailableTaskList();
+				availableTaskNames = HOManager.Instance.MiniTaskPanel.GetAvailableTaskList();
 				break;
 			case PanelMode.BigTextCounter:
-				list = new List<string>();
+				availableTaskNames = new List<string>();
 				foreach (HOTaskDragDrop task in TaskList)
 				{
-					list.Add(task.TaskName);
+					availableTaskNames.Add(task.TaskName);
 				}
 				break;
 			}
 
-			foreach (HOTaskDragDrop task2 in TaskList)
+			foreach (HOTaskDragDrop task in TaskList)
 			{
 				// A task is enabled only if the panel reports it available; in BigTextCounter mode
 				// every task name is listed, so only completion gates input.
-				bool flag3 = list.Find(delegate(string x)
+				bool isTaskAvailable = availableTaskNames.Find(delegate(string x)
 				{
-					return x == task2.TaskName;
+					return x == task.TaskName;
 				}) != null;
-				if (!IsEventDone(task2.DropZoneGameObjects.name) && flag3)
+				if (!IsEventDone(task.DropZoneGameObjects.name) && isTaskAvailable)
 				{
-					HOManager.SetInputGameObject(task2.DropZoneGameObjects, isActive: true);
-					HOManager.SetInputGameObject(task2.DropItemGameObjects, isActive: true);
+					HOManager.SetInputGameObject(task.DropZoneGameObjects, isActive: true);
+					HOManager.SetInputGameObject(task.DropItemGameObjects, isActive: true);
 				}
 				else
 				{
-					HOManager.SetInputGameObject(task2.DropZoneGameObjects, isActive: false);
-					HOManager.SetInputGameObject(task2.DropItemGameObjects, isActive: false);
+					HOManager.SetInputGameObject(task.DropZoneGameObjects, isActive: false);
+					HOManager.SetInputGameObject(task.DropItemGameObjects, isActive: false);
 				}
 			}
 			foreach (HOMark mark in MarkList)
@@ -231,22 +231,22 @@ namespace HOSystem
 					// Click marks are found by the name convention mark name plus "ClickZone",
 					// drag marks by mark name plus "DropItem"; a missing object is skipped
 					// silently.
-					GameObject gameObject = GameObject.Find(mark.MarkName + "ClickZone");
-					if ((bool)gameObject)
+					GameObject clickZone = GameObject.Find(mark.MarkName + "ClickZone");
+					if ((bool)clickZone)
 					{
-						HOManager.SetInputGameObject(gameObject, isActive: false);
+						HOManager.SetInputGameObject(clickZone, isActive: false);
 						// Replaying the mark's action steps rebuilds the scene state the mark
 						// produced before the reload.
-						Executor.Load(gameObject.GetComponent<OnClickEvent>().ActionSteps, null);
+						Executor.Load(clickZone.GetComponent<OnClickEvent>().ActionSteps, null);
 					}
 				}
 				else if (mark.MarkType == HOMARKTYPE.DRAGDROP)
 				{
-					GameObject gameObject2 = GameObject.Find(mark.MarkName + "DropItem");
-					if ((bool)gameObject2)
+					GameObject dropItem = GameObject.Find(mark.MarkName + "DropItem");
+					if ((bool)dropItem)
 					{
-						HOManager.SetInputGameObject(gameObject2, isActive: false);
-						Executor.Load(gameObject2.GetComponent<HOMarkActionSteps>().ActionSteps, null);
+						HOManager.SetInputGameObject(dropItem, isActive: false);
+						Executor.Load(dropItem.GetComponent<HOMarkActionSteps>().ActionSteps, null);
 					}
 				}
 			}
@@ -333,19 +333,19 @@ namespace HOSystem
 			}
 			if (hOZoneComponent != null)
 			{
-				foreach (HOTaskDragDrop task2 in TaskList)
+				foreach (HOTaskDragDrop task in TaskList)
 				{
-					if (!IsEventDone(task2.DropZoneGameObjects.name) && task2.DropZoneGameObjects.activeInHierarchy && hOZoneComponent.IsGameObjectsInThisZone(new List<GameObject> { task2.DropZoneGameObjects }))
+					if (!IsEventDone(task.DropZoneGameObjects.name) && task.DropZoneGameObjects.activeInHierarchy && hOZoneComponent.IsGameObjectsInThisZone(new List<GameObject> { task.DropZoneGameObjects }))
 					{
 						switch (_panelMode)
 						{
 						// While a note zone is open, only tasks whose drop zone lies inside that
 						// zone are unlocked; the rest keep the lock set in the first loop.
 						case PanelMode.MiniTaskPanel:
-							HOManager.Instance.MiniTaskPanel.SetTaskUnlock(task2.TaskName);
+							HOManager.Instance.MiniTaskPanel.SetTaskUnlock(task.TaskName);
 							break;
 						case PanelMode.MiniItemPanel:
-							HOManager.Instance.MiniTaskPanel.SetTaskUnlock(task2.TaskName);
+							HOManager.Instance.MiniTaskPanel.SetTaskUnlock(task.TaskName);
 							break;
 						}
 					}
@@ -353,17 +353,17 @@ namespace HOSystem
 			}
 			else
 			{
-				foreach (HOTaskDragDrop task3 in TaskList)
+				foreach (HOTaskDragDrop task in TaskList)
 				{
-					if (!IsEventDone(task3.DropZoneGameObjects.name) && task3.DropZoneGameObjects.activeInHierarchy)
+					if (!IsEventDone(task.DropZoneGameObjects.name) && task.DropZoneGameObjects.activeInHierarchy)
 					{
 						switch (_panelMode)
 						{
 						case PanelMode.MiniTaskPanel:
-							HOManager.Instance.MiniTaskPanel.SetTaskUnlock(task3.TaskName);
+							HOManager.Instance.MiniTaskPanel.SetTaskUnlock(task.TaskName);
 							break;
 						case PanelMode.MiniItemPanel:
-							HOManager.Instance.MiniTaskPanel.SetTaskUnlock(task3.TaskName);
+							HOManager.Instance.MiniTaskPanel.SetTaskUnlock(task.TaskName);
 							break;
 						}
 					}
@@ -379,29 +379,29 @@ namespace HOSystem
 				}
 				foreach (GameObject unlockObject in mark.UnlockObjects)
 				{
-					HOTaskDragDrop taskByTaskDropZone2 = GetTaskByTaskDropZone(unlockObject);
-					if (taskByTaskDropZone2 != null)
+					HOTaskDragDrop taskByTaskDropZone = GetTaskByTaskDropZone(unlockObject);
+					if (taskByTaskDropZone != null)
 					{
 						switch (_panelMode)
 						{
 						case PanelMode.MiniTaskPanel:
-							HOManager.Instance.MiniTaskPanel.SetTaskLock(taskByTaskDropZone2.TaskName);
+							HOManager.Instance.MiniTaskPanel.SetTaskLock(taskByTaskDropZone.TaskName);
 							break;
 						case PanelMode.MiniItemPanel:
-							HOManager.Instance.MiniTaskPanel.SetTaskLock(taskByTaskDropZone2.TaskName);
+							HOManager.Instance.MiniTaskPanel.SetTaskLock(taskByTaskDropZone.TaskName);
 							break;
 						}
 					}
-					HOTaskDragDrop taskByTaskDropItem2 = GetTaskByTaskDropItem(unlockObject);
-					if (taskByTaskDropItem2 != null)
+					HOTaskDragDrop taskByTaskDropItem = GetTaskByTaskDropItem(unlockObject);
+					if (taskByTaskDropItem != null)
 					{
 						switch (_panelMode)
 						{
 						case PanelMode.MiniTaskPanel:
-							HOManager.Instance.MiniTaskPanel.SetTaskLock(taskByTaskDropItem2.TaskName);
+							HOManager.Instance.MiniTaskPanel.SetTaskLock(taskByTaskDropItem.TaskName);
 							break;
 						case PanelMode.MiniItemPanel:
-							HOManager.Instance.MiniTaskPanel.SetTaskLock(taskByTaskDropItem2.TaskName);
+							HOManager.Instance.MiniTaskPanel.SetTaskLock(taskByTaskDropItem.TaskName);
 							break;
 						}
 					}
@@ -412,16 +412,16 @@ namespace HOSystem
 		public override bool IsWin()
 		{
 			// An empty TaskList counts as won.
-			bool flag = true;
+			bool isWin = true;
 			foreach (HOTaskDragDrop task in TaskList)
 			{
 				if (!IsEventDone(task.DropZoneGameObjects.name))
 				{
-					flag = false;
+					isWin = false;
 					break;
 				}
 			}
-			return flag;
+			return isWin;
 		}
 
 		public override void WinStage(System.Action functionEnd)
@@ -437,80 +437,80 @@ namespace HOSystem
 
 		public override List<GameObject> GetHintInfo()
 		{
-			List<List<GameObject>> list = new List<List<GameObject>>();
-			List<HOHintAction> list2 = new List<HOHintAction>();
-			List<string> list3 = null;
+			List<List<GameObject>> hintVariants = new List<List<GameObject>>();
+			List<HOHintAction> availableActionList = new List<HOHintAction>();
+			List<string> availableTaskNames = null;
 			switch (_panelMode)
 			{
 			case PanelMode.MiniTaskPanel:
-				list3 = HOManager.Instance.MiniTaskPanel.GetAvailableTaskList();
+				availableTaskNames = HOManager.Instance.MiniTaskPanel.GetAvailableTaskList();
 				break;
 			case PanelMode.MiniItemPanel:
-				list3 = HOManager.Instance.MiniTaskPanel.GetAvailableTaskList();
+				availableTaskNames = HOManager.Instance.MiniTaskPanel.GetAvailableTaskList();
 				break;
 			case PanelMode.BigTextCounter:
-				list3 = new List<string>();
+				availableTaskNames = new List<string>();
 				foreach (HOTaskDragDrop task in TaskList)
 				{
-					list3.Add(task.TaskName);
+					availableTaskNames.Add(task.TaskName);
 				}
 				break;
 			}
-			foreach (HOTaskDragDrop task2 in TaskList)
+			foreach (HOTaskDragDrop task in TaskList)
 			{
-				if (list3.Find(delegate(string x)
+				if (availableTaskNames.Find(delegate(string x)
 				{
-					return x == task2.TaskName;
-				}) != null && !IsEventDone(task2.DropZoneGameObjects.name) && !HOManager.IsGameObjectLockedByMarks(task2.DropZoneGameObjects, MarkList, this) && !HOManager.IsGameObjectLockedByMarks(task2.DropItemGameObjects, MarkList, this))
+					return x == task.TaskName;
+				}) != null && !IsEventDone(task.DropZoneGameObjects.name) && !HOManager.IsGameObjectLockedByMarks(task.DropZoneGameObjects, MarkList, this) && !HOManager.IsGameObjectLockedByMarks(task.DropItemGameObjects, MarkList, this))
 				{
 					HOHintAction hOHintAction = new HOHintAction();
-					hOHintAction.ObjectsForCheckIsAvailable.Add(task2.DropItemGameObjects);
-					hOHintAction.ObjectsForCheckIsAvailable.Add(task2.DropZoneGameObjects);
-					hOHintAction.ObjectsForShowHintPoint.Add(task2.DropItemGameObjects);
-					hOHintAction.ObjectsForShowHintPoint.Add(task2.DropZoneGameObjects);
-					list2.Add(hOHintAction);
+					hOHintAction.ObjectsForCheckIsAvailable.Add(task.DropItemGameObjects);
+					hOHintAction.ObjectsForCheckIsAvailable.Add(task.DropZoneGameObjects);
+					hOHintAction.ObjectsForShowHintPoint.Add(task.DropItemGameObjects);
+					hOHintAction.ObjectsForShowHintPoint.Add(task.DropZoneGameObjects);
+					availableActionList.Add(hOHintAction);
 				}
 			}
 			foreach (HOMark mark in MarkList)
 			{
 				if (!IsEventDone(mark.MarkName) && !HOManager.IsMarkLockedByOtherMarks(mark, MarkList, this))
 				{
-					HOHintAction hOHintAction2 = new HOHintAction();
-					hOHintAction2.ObjectsForCheckIsAvailable.AddRange(mark.GetHintGameobjects());
-					hOHintAction2.ObjectsForShowHintPoint.AddRange(mark.GetHintGameobjects());
-					list2.Add(hOHintAction2);
+					HOHintAction hOHintAction = new HOHintAction();
+					hOHintAction.ObjectsForCheckIsAvailable.AddRange(mark.GetHintGameobjects());
+					hOHintAction.ObjectsForShowHintPoint.AddRange(mark.GetHintGameobjects());
+					availableActionList.Add(hOHintAction);
 				}
 			}
-			list.AddRange(HOManager.GetListHintGameObjectsForAvailableActionList(list2, _miniHOController));
+			hintVariants.AddRange(HOManager.GetListHintGameObjectsForAvailableActionList(availableActionList, _miniHOController));
 			// The page fallback runs only when no direct hint exists, and it points at the top
 			// zone containing an unfinished drop zone, or the drop zone itself when it sits in no
 			// zone.
-			if (list.Count == 0 && PageComponent != null)
+			if (hintVariants.Count == 0 && PageComponent != null)
 			{
-				List<GameObject> list4 = new List<GameObject>();
-				foreach (HOTaskDragDrop task3 in TaskList)
+				List<GameObject> pageHintObjects = new List<GameObject>();
+				foreach (HOTaskDragDrop task in TaskList)
 				{
-					bool flag2 = list3.Find(delegate(string x)
+					bool isTaskAvailable = availableTaskNames.Find(delegate(string x)
 					{
-						return x == task3.TaskName;
+						return x == task.TaskName;
 					}) != null;
-					if (!IsEventDone(task3.DropZoneGameObjects.name) && flag2)
+					if (!IsEventDone(task.DropZoneGameObjects.name) && isTaskAvailable)
 					{
-						HOZoneComponent topZoneForGameObject = _miniHOController.GetTopZoneForGameObject(new List<GameObject> { task3.DropZoneGameObjects });
+						HOZoneComponent topZoneForGameObject = _miniHOController.GetTopZoneForGameObject(new List<GameObject> { task.DropZoneGameObjects });
 						if (topZoneForGameObject == null)
 						{
-							list4.Add(task3.DropZoneGameObjects);
+							pageHintObjects.Add(task.DropZoneGameObjects);
 						}
 						else
 						{
-							list4.Add(topZoneForGameObject.gameObject);
+							pageHintObjects.Add(topZoneForGameObject.gameObject);
 						}
 					}
 				}
-				list.AddRange(PageComponent.GetHintPositionsForObjects(list4));
+				hintVariants.AddRange(PageComponent.GetHintPositionsForObjects(pageHintObjects));
 			}
 			// One variant is chosen from all candidate hint lists.
-			return HOManager.GetOneHintVariant(list, true);
+			return HOManager.GetOneHintVariant(hintVariants, true);
 		}
 
 		public override List<string> GetIDListForSaveInBit()
@@ -557,27 +557,27 @@ namespace HOSystem
 
 		private void UpdateBigText()
 		{
-			string arg = LocalizationController.GetLocalizedString("level_ho_tasks", "tsk_" + _miniHOController.HOName + "_" + StageName);
-			// num counts unfinished tasks; with 6 tasks and 2 left, "<count1>" becomes 4 and
+			string text = LocalizationController.GetLocalizedString("level_ho_tasks", "tsk_" + _miniHOController.HOName + "_" + StageName);
+			// remainingCount counts unfinished tasks; with 6 tasks and 2 left, "<count1>" becomes 4 and
 			// "<count2>" becomes 6, both tagged "active".
-			int num = 0;
+			int remainingCount = 0;
 			foreach (HOTaskDragDrop task in TaskList)
 			{
 				if (!IsEventDone(task.DropZoneGameObjects.name))
 				{
-					num++;
+					remainingCount++;
 				}
 			}
-			string arg2 = "complete";
+			string typeStyle = "complete";
 			// The "complete" style is used only once no task remains, which is also when IsWin is
 			// true.
-			if (num > 0)
+			if (remainingCount > 0)
 			{
-				arg2 = "active";
+				typeStyle = "active";
 			}
-			arg = arg.Replace("<count1>", "<type=" + arg2 + ">" + (TaskList.Count - num) + "</type>");
-			arg = arg.Replace("<count2>", "<type=" + arg2 + ">" + TaskList.Count + "</type>");
-			HOManager.Instance.MiniTaskPanel.ShowBigText(arg);
+			text = text.Replace("<count1>", "<type=" + typeStyle + ">" + (TaskList.Count - remainingCount) + "</type>");
+			text = text.Replace("<count2>", "<type=" + typeStyle + ">" + TaskList.Count + "</type>");
+			HOManager.Instance.MiniTaskPanel.ShowBigText(text);
 		}
 	}
 }
