@@ -83,16 +83,16 @@ namespace HOSystem
         {
             for (int i = 0; i < SearchedObjects.Length; i++)
             {
-                bool flag = false;
+                bool containsObject = false;
                 for (int j = 0; j < findObjects.Count; j++)
                 {
                     if (SearchedObjects[i].ActivateObjects.Contains(findObjects[j]))
                     {
-                        flag = true;
+                        containsObject = true;
                     }
                 }
 
-                if (flag)
+                if (containsObject)
                 {
                     Vector3 endPosObj1 = SearchedObjects[i].Object1.position;
                     Vector3 endPosObj2 = SearchedObjects[i].Object2.position;
@@ -188,16 +188,16 @@ namespace HOSystem
         {
             for (int i = 0; i < SearchedObjects.Length; i++)
             {
-                bool flag = false;
+                bool containsObject = false;
                 for (int j = 0; j < gameObjects.Count; j++)
                 {
                     if (SearchedObjects[i].ActivateObjects.Contains(gameObjects[j]))
                     {
-                        flag = true;
+                        containsObject = true;
                     }
                 }
 
-                if (flag)
+                if (containsObject)
                 {
                     return true;
                 }
