@@ -742,9 +742,9 @@ namespace HOSystem
                     return null;
                 }
 
-                if (_hintableRoot is ZZController zzSceneAnimationEvent)
+                if (_hintableRoot is ZZController zzController)
                 {
-                    List<GameObject> gameObjects = new List<GameObject> {zzSceneAnimationEvent.Gate};
+                    List<GameObject> gameObjects = new List<GameObject> {zzController.Gate};
                     return gameObjects;
                 }
                 else
