@@ -744,13 +744,11 @@ namespace HOSystem
 
                 if (_hintableRoot is ZZController zzController)
                 {
-                    List<GameObject> gameObjects = new List<GameObject> {zzController.Gate};
-                    return gameObjects;
+                    return new List<GameObject> {zzController.Gate};
                 }
                 else
                 {
-                    List<GameObject> gameObjects = new List<GameObject> {Inventory.Instance.FindObjectInInventory(_hintableRootName)};
-                    return  gameObjects;
+                    return new List<GameObject> {Inventory.Instance.FindObjectInInventory(_hintableRootName)};
                 }
             }
 
