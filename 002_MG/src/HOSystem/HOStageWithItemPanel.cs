@@ -630,8 +630,7 @@ namespace HOSystem
                 }
             }
 
-            var neededHintActionList = HOManager.GetOneHintVariant(result);
-            return neededHintActionList;
+            return HOManager.GetOneHintVariant(result);
         }
 
         /// <summary>
