@@ -28,7 +28,7 @@ public abstract class APuzzleBase : MonoBehaviour, IPointerDownHandler
     /// <summary>
     /// True when the piece's own collider is disabled, meaning it can't be clicked.
     /// </summary>
-    public bool IsColliderEnabled => !_selfCollider.enabled;
+    public bool IsColliderDisabled => !_selfCollider.enabled;
 
     /// <summary>
     /// Must run before SetClickable or any drag, since _selfCollider is only set here.

@@ -178,9 +178,9 @@ namespace MG.Paulsstory
 		{
 			for (int i = 0; i < _puzzlesData.Length; i++)
 			{
-				// Skip places only pieces whose collider is disabled; it wins only if that fills
-				// every slot.
-				if (!_puzzlesData[i].Puzzle.IsColliderEnabled)
+				// Skip places only pieces whose collider is still enabled (not yet placed); it wins
+				// only if that fills every slot.
+				if (!_puzzlesData[i].Puzzle.IsColliderDisabled)
 				{
 					SetCorrectPuzzle(i);
 				}

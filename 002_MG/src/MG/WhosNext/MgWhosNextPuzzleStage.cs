@@ -129,7 +129,7 @@ namespace MG.WhosNext
                 var puzzle = _puzzles[i];
                 // Only pieces not yet in their slot are placed here; placed ones are left, so each
                 // piece counts once and CheckWin then sees all of them.
-                if (!puzzle.IsColliderEnabled)
+                if (!puzzle.IsColliderDisabled)
                 {
                     SetCorrectPuzzle(i);
                     puzzle.SetClickable(false);
