@@ -97,9 +97,7 @@ public class ActionList : MonoBehaviour, ISelfLoadingEvent, IHintable
             // isResetHint is set only when the object itself is the target.
             isResetHint = true;
             
-            var obj = gameObject;
-            var res = new List<GameObject>() {obj}; 
-            return res;
+            return new List<GameObject>() {gameObject};
         }
         else if (_hintableRoot == null)
         {
@@ -112,14 +110,12 @@ public class ActionList : MonoBehaviour, ISelfLoadingEvent, IHintable
 
             if (zzRoot != null)
             {
-                var res = new List<GameObject>() {zzRoot.Gate};
-                return res;
+                return new List<GameObject>() {zzRoot.Gate};
             }
             else
             {
                 // May hold a null entry if the item is not in the inventory.
-                var res = new List<GameObject>(){Inventory.Instance.FindObjectInInventory(_hintableRootName)};
-                return res;
+                return new List<GameObject>(){Inventory.Instance.FindObjectInInventory(_hintableRootName)};
             }
         }
     }
