@@ -126,8 +126,7 @@ public class UIAudioSlider : UIAudioTool
         //RealTime sound is not used through PlayOnCustomAudioSource or through PlayOnDefaultAudioSystem
         if (_enablePlayRealTime && !_audioSystem.RealTimeSource.isPlaying)
         {
-            AudioClip playedClip = _valueChangeSound;
-            _audioSystem.PlayRealTime(playedClip);
+            _audioSystem.PlayRealTime(_valueChangeSound);
             return;
         }
 
