@@ -26,7 +26,7 @@ public class ChoiceController : MonoBehaviour, ISelfLoadingEvent
     [SerializeField] private List<Image> _progressBars;
     [SerializeField] private CanvasGroup _canvasGroup;
 
-    private float _timeLeft;
+    private float _timeElapsed;
     private bool _isCoroutineRunning;
 
     /// <summary>
@@ -133,18 +133,17 @@ public class ChoiceController : MonoBehaviour, ISelfLoadingEvent
 
         int time = 0;
         int savedTimer = 0;
-        // _timeLeft actually counts elapsed time up to _timeLimit; Load may start it from a saved
-        // value.
-        while (_timeLeft < _timeLimit)
+        // _timeElapsed counts up to _timeLimit; Load may start it from a saved value.
+        while (_timeElapsed < _timeLimit)
         {
-            _timeLeft += Time.deltaTime;
+            _timeElapsed += Time.deltaTime;
             foreach (var image in _progressBars)
             {
-                image.fillAmount = _timeLeft / _timeLimit;
+                image.fillAmount = _timeElapsed / _timeLimit;
             }
 
             // Whole seconds remaining, e.g. limit 30 with 12.4 elapsed gives 17.
-            time = (int)(_timeLimit - _timeLeft);
+            time = (int)(_timeLimit - _timeElapsed);
 
             // Saves every five remaining seconds; savedTimer stops repeated saves across the
             // frames within the same second.
@@ -210,7 +209,7 @@ public class ChoiceController : MonoBehaviour, ISelfLoadingEvent
             int savedRemaining = SaverAdapter.GetInt(gameObject.name + "_timer", 0);
             if (savedRemaining > 0)
             {
-                _timeLeft = _timeLimit - savedRemaining;
+                _timeElapsed = _timeLimit - savedRemaining;
             }
         }
     }
