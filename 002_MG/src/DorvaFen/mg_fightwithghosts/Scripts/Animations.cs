@@ -42,9 +42,9 @@ namespace DorvaFen.mg_fightwithghosts.Scripts
             if (Skeleton == null || Skeleton.skeletonDataAsset == null)
                 return dropdownList;
 
-            var _SkeletonData = Skeleton.skeletonDataAsset.GetSkeletonData(true);
+            var skeletonData = Skeleton.skeletonDataAsset.GetSkeletonData(true);
 
-            foreach (var item in _SkeletonData.Animations)
+            foreach (var item in skeletonData.Animations)
                 dropdownList.Add(item.Name);
 
             return dropdownList;
