@@ -136,10 +136,10 @@ namespace Raldator.MergeDice
 			if (!_gameEvents.TryGetValue(typeof(T), out UnityEvent<object, object> thisEvent))
 			{
 				//If key not found - create it
-				UnityEvent<object, object> _event = new UnityEvent<object, object>();
-				_gameEvents.Add(typeof(T), _event);
+				UnityEvent<object, object> newEvent = new UnityEvent<object, object>();
+				_gameEvents.Add(typeof(T), newEvent);
 
-				_event.AddListener(onTriggerCallback);
+				newEvent.AddListener(onTriggerCallback);
 			}
 			else
 			{
