@@ -139,8 +139,7 @@ namespace DorvaFen.mmg_bypasstrap.Scripts
         {
             LockController.Instance.Lock(this);
             _dangerScreen.gameObject.SetActive(true);
-            var staticInstance = StaticInstance<AudioSystem>.Instance;
-            staticInstance.PlayEffectSound(_dangerScreenSound);
+            StaticInstance<AudioSystem>.Instance.PlayEffectSound(_dangerScreenSound);
             DOVirtual.DelayedCall(TWEEN_TIME, () => 
             {
                 _dangerScreen.gameObject.SetActive(false);
