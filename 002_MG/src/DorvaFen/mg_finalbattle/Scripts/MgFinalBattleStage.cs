@@ -146,7 +146,7 @@ namespace DorvaFen.mg_finalbattle.Scripts
             foreach (var enemyUnit in _enemyUnits)
                 enemyUnit.EnemyUnitInfo.StartHealthPoints = 0;
             
-            var tween = _gameGroup.DOFade(0, TWEEN_TIME).OnComplete(() =>
+            _gameGroup.DOFade(0, TWEEN_TIME).OnComplete(() =>
             {
                 OnStateUpdate?.Invoke(_state);
                 OnStageCompleted?.Invoke();
