@@ -288,7 +288,7 @@ namespace DorvaFen.mg_finalbattle.Scripts
             // Input stays locked for the whole fade; interactivity changes only once the rules
             // panel has finished fading.
             LockController.Instance.Lock(this);
-            _rules.DOFade(isVisible ? 1 : 0, 0.5f).OnComplete(() =>
+            _rules.DOFade(isVisible ? 1 : 0, TWEEN_TIME).OnComplete(() =>
             {
                 _rules.interactable = isVisible;
                 _rules.blocksRaycasts = isVisible;
