@@ -25,7 +25,7 @@ namespace DorvaFen.mg_cardfight.Scripts
         {
             _currentCard.transform.rotation = transform.rotation;
             _currentCard.transform.SetParent(zone.transform);
-            _currentCard.transform.DOMove(zone.GetEnemyBase.transform.position, 0.5f).OnComplete(() =>
+            _currentCard.transform.DOMove(zone.GetEnemyBase.transform.position, TWEEN_TIME).OnComplete(() =>
             {
                 zone.AddNewCardToZone(_currentCard);
                 RemoveCard(_currentCard);
