@@ -44,8 +44,7 @@ namespace DorvaFen.mg_cardfight.Scripts
             get
             {
                 // Reads the most recently added card.
-                var index = _cards.Count - 1;
-                return  _cards[index].CardSettings.CardType;
+                return _cards[_cards.Count - 1].CardSettings.CardType;
             }
         }
 
