@@ -96,7 +96,7 @@ namespace DorvaFen.mg_dogassembling.Scripts
                 
             }
             
-            Rotate(0, duration, onComplete);
+            Rotate(CORRECT_ANGLE, duration, onComplete);
         }
         
         public void Rotate(float zAngle, float duration, Action onComplete = null)
