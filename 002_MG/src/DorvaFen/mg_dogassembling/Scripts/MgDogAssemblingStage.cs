@@ -252,9 +252,9 @@ namespace DorvaFen.mg_dogassembling.Scripts
         {
             piece.GetPuzzlePieceInfo.CurrentAngle = _state.PuzzlePieceInfo[index].CurrentAngle;
 
-            var z = piece.transform.eulerAngles;
-            z.z = piece.GetPuzzlePieceInfo.CurrentAngle;
-            piece.transform.eulerAngles = z;
+            var angles = piece.transform.eulerAngles;
+            angles.z = piece.GetPuzzlePieceInfo.CurrentAngle;
+            piece.transform.eulerAngles = angles;
         }
         
         private void RotateAllParts(int zAngle)
