@@ -304,15 +304,15 @@ namespace DorvaFen.mg_doctornotes.Scripts
             }
         }
 
-        private void CheckBookButtonClick(int index = 1)
+        private void CheckBookButtonClick(int direction = 1)
         {
             StaticInstance<AudioSystem>.Instance.PlayEffectSound(_bookButtonClickSound);
 
             int previousPageIndex = _state.CurrentPageIndex; 
             // Clamped so repeated clicks at either end leave the index unchanged. Example: 3
             // pages, index 2, +1 stays at 2.
-            _state.CurrentPageIndex = _currentPageIndex = Mathf.Clamp(_state.CurrentPageIndex + index, 0, _pages.Length - 1);
-            SetCurrentPage(previousPageIndex, TWEEN_TIME, index);
+            _state.CurrentPageIndex = _currentPageIndex = Mathf.Clamp(_state.CurrentPageIndex + direction, 0, _pages.Length - 1);
+            SetCurrentPage(previousPageIndex, TWEEN_TIME, direction);
 
             OnStateUpdate?.Invoke(_state);
         }
