@@ -143,12 +143,12 @@ namespace DorvaFen.mg_interimresult.Scripts
             LayoutRebuilder.ForceRebuildLayoutImmediate(_verticalLayout.transform as RectTransform);
         }
 
-        private void CheckPhoneButtonClick(int index = 1)
+        private void CheckPhoneButtonClick(int direction = 1)
         {
             StaticInstance<AudioSystem>.Instance.PlayEffectSound(_phoneButtonClickSound);
             
             // The upper bound is count minus 2, e.g. 6 unplaced pieces allow photo indexes 0 to 4.
-            _state.CurrentPhotoIndex = Mathf.Clamp(_state.CurrentPhotoIndex + index, 0, _state.PiecesIndexes.Count - 2);
+            _state.CurrentPhotoIndex = Mathf.Clamp(_state.CurrentPhotoIndex + direction, 0, _state.PiecesIndexes.Count - 2);
             SetCurrentPhoto();
             OnStateUpdate?.Invoke(_state);
         }
@@ -177,12 +177,12 @@ namespace DorvaFen.mg_interimresult.Scripts
             piece.transform.SetParent(_photoScroll.content.parent.parent);
         }
 
-        private void CheckBookButtonClick(int index = 1)
+        private void CheckBookButtonClick(int direction = 1)
         {
             StaticInstance<AudioSystem>.Instance.PlayEffectSound(_bookButtonClickSound);
             
             int previousIndex = _state.CurrentPageIndex;
-            _state.CurrentPageIndex = Mathf.Clamp(_state.CurrentPageIndex + index, 0, _pages.Length - 1);
+            _state.CurrentPageIndex = Mathf.Clamp(_state.CurrentPageIndex + direction, 0, _pages.Length - 1);
             SetCurrentPage(previousIndex, TWEEN_TIME);
             OnStateUpdate?.Invoke(_state);
         }
