@@ -76,11 +76,11 @@ namespace DorvaFen.mg_londoncriminals.Scripts
             // onComplete fires exactly once when the count reaches _items.Count.
             var movedItems = 0;
 
-            foreach (var i in _items)
+            foreach (var item in _items)
             {
-                var correctContainerNumber = i.GetCorrectContainerNumber();
+                var correctContainerNumber = item.GetCorrectContainerNumber();
 
-                if (i.GetSwapItemInfo.CurrentContainerNumber == correctContainerNumber)
+                if (item.GetSwapItemInfo.CurrentContainerNumber == correctContainerNumber)
                 {
                     movedItems++;
                     // If every item is already placed, onComplete runs synchronously inside this
@@ -91,7 +91,7 @@ namespace DorvaFen.mg_londoncriminals.Scripts
                 else
                 {
                     var correctContainer = _containers[correctContainerNumber];
-                    MoveToNewPosition(i, correctContainer.transform, correctContainerNumber, () =>
+                    MoveToNewPosition(item, correctContainer.transform, correctContainerNumber, () =>
                     {
                         movedItems++;
                         if (movedItems == _items.Count)
@@ -100,7 +100,7 @@ namespace DorvaFen.mg_londoncriminals.Scripts
 
                     // Marks the item as placed (highlight on, default cursor) as soon as its move
                     // starts.
-                    i.SetSwapState(false);
+                    item.SetSwapState(false);
                 }
             }
         }
@@ -113,11 +113,11 @@ namespace DorvaFen.mg_londoncriminals.Scripts
         {
             var movedItems = 0;
 
-            foreach (var i in _items)
+            foreach (var item in _items)
             {
-                var startContainerNumber = i.GetSwapItemInfo.StartContainerNumber;
+                var startContainerNumber = item.GetSwapItemInfo.StartContainerNumber;
 
-                if (i.GetSwapItemInfo.CurrentContainerNumber == startContainerNumber)
+                if (item.GetSwapItemInfo.CurrentContainerNumber == startContainerNumber)
                 {
                     movedItems++;
                     if (movedItems == _items.Count)
@@ -128,13 +128,13 @@ namespace DorvaFen.mg_londoncriminals.Scripts
                     var newContainer = _containers[startContainerNumber];
                     // Items sitting in their correct container were made unclickable, so they get
                     // the finger cursor and the click handler back before moving.
-                    if (i.GetSwapItemInfo.CurrentContainerNumber == i.GetCorrectContainerNumber())
+                    if (item.GetSwapItemInfo.CurrentContainerNumber == item.GetCorrectContainerNumber())
                     {
-                        i.SetSwapState(true);
-                        i.OnMouseClick += CheckClick;
+                        item.SetSwapState(true);
+                        item.OnMouseClick += CheckClick;
                     }
 
-                    MoveToNewPosition(i, newContainer.transform, startContainerNumber, () =>
+                    MoveToNewPosition(item, newContainer.transform, startContainerNumber, () =>
                     {
                         movedItems++;
                         if (movedItems == _items.Count)
