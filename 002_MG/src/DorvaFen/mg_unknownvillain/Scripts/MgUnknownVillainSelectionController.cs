@@ -30,9 +30,9 @@ namespace DorvaFen.mg_unknownvillain.Scripts
             // replaced.
             if (_playerSequence != null)
             {
-                foreach (var turnSequence in _playerSequence)
+                foreach (var container in _playerSequence)
                 {
-                    turnSequence.SetCorrectState(false);
+                    container.SetCorrectState(false);
                 }
             }
 
@@ -60,11 +60,11 @@ namespace DorvaFen.mg_unknownvillain.Scripts
             _turns = turns;
             foreach (var turn in _turns)
             {
-                foreach (var turnSequence in turn.GetTurnSequence())
+                foreach (var container in turn.GetTurnSequence())
                 {
                     // Every ring of every turn is subscribed once here; clicks on rings from other
                     // turns still arrive and are checked against the current turn.
-                    turnSequence.OnMouseClick += CheckContainerSelection;
+                    container.OnMouseClick += CheckContainerSelection;
                 }
             }
         }
