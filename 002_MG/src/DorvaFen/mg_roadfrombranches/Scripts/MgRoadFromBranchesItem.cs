@@ -32,7 +32,7 @@ namespace DorvaFen.mg_roadfrombranches.Scripts
             return _correctItemNumber;
         }
 
-        public void SetCorrectItemNumber(int container) { _correctItemNumber = container; }
+        public void SetCorrectItemNumber(int itemNumber) { _correctItemNumber = itemNumber; }
 
         public MgRoadFromBranchesItemInfo GetItemInfo => _itemInfo;
 
