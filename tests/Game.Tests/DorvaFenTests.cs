@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games of 002_MG/src/DorvaFen, each played to its win in its own scene: shared builders and Album 7 .. London criminals.</summary>
+/// <summary>Mini-games of MG/src/DorvaFen, each played to its win in its own scene: shared builders and Album 7 .. London criminals.</summary>
 public partial class DorvaFenTests : MgTest
 {
     // ---- shared builders ----

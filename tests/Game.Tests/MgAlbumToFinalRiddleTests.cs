@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games of 002_MG/src/MG from Album to Final riddle, each played to its win in its own scene: the shared
+/// <summary>Mini-games of MG/src/MG from Album to Final riddle, each played to its win in its own scene: the shared
 /// builders and Album .. Clues location here, Connections .. Final riddle in MgAlbumToFinalRiddleTests.ConnectionsToFinalRiddle.cs.</summary>
 public partial class MgAlbumToFinalRiddleTests : MgTest
 {

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games of 002_MG/src/MG from Find a way to Opening brother's door, each played to its win; Mayor's cat .. Opening brother's door are in MgFindAWayToOpeningBrothersDoorTests.MayorsCatToOpeningBrothersDoor.cs.</summary>
+/// <summary>Mini-games of MG/src/MG from Find a way to Opening brother's door, each played to its win; Mayor's cat .. Opening brother's door are in MgFindAWayToOpeningBrothersDoorTests.MayorsCatToOpeningBrothersDoor.cs.</summary>
 public partial class MgFindAWayToOpeningBrothersDoorTests : MgTest
 {
     // ---- shared builders ----

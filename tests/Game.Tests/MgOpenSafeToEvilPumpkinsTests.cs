@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Mini-games of 002_MG/src/MG from Open safe to Who's next, and Evil pumpkins, each played to its win.</summary>
+/// <summary>Mini-games of MG/src/MG from Open safe to Who's next, and Evil pumpkins, each played to its win.</summary>
 public partial class MgOpenSafeToEvilPumpkinsTests : MgTest
 {
     // ---- shared builders ----
