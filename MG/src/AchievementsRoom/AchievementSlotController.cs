@@ -106,9 +106,9 @@ public class AchievementSlotController : MonoBehaviour, IPointerEnterHandler, IP
 		// doesn't carry over.
 		_animator.ResetTrigger("NewlyFound");
 		_animator.SetTrigger("NewlyFound");
-		// Stores 2 under the achievement's numeric id right after the animation starts, and saves
+		// Stores Seen under the achievement's numeric id right after the animation starts, and saves
 		// at once.
-		SaverAdapter.CommonPlayerSetInt($"Achievement_{(int) _achievementID}",2);
+		SaverAdapter.CommonPlayerSetInt($"Achievement_{(int) _achievementID}",(int)AchievementState.Seen);
 		SaverAdapter.Save();
 	}
 
