@@ -298,8 +298,8 @@ namespace Notes
 
             // KillOnDisable stops a disabled note from finishing the tween later and firing
             // onComplete on an inactive object.
-            transform.DOLocalMove(bigNotePosition, 0.4f).SetLink(gameObject, LinkBehaviour.KillOnDisable);
-            transform.DOScale(bigNoteScale, 0.4f).SetLink(gameObject, LinkBehaviour.KillOnDisable).OnComplete(() => { onComplete?.Invoke(); });
+            transform.DOLocalMove(bigNotePosition, TWEEN_DURATION).SetLink(gameObject, LinkBehaviour.KillOnDisable);
+            transform.DOScale(bigNoteScale, TWEEN_DURATION).SetLink(gameObject, LinkBehaviour.KillOnDisable).OnComplete(() => { onComplete?.Invoke(); });
         }
 
         protected IEnumerator PerformCustomTransition(bool toShow, Action onComplete)
