@@ -31,7 +31,7 @@ namespace Notes
         public override void ChangeBigNoteState(bool toOpen, Action onComplete = null)
         {
             // The backdrop fades alongside the note and is killed if this object is disabled.
-            _backscreenCanvasGroup.DOFade(toOpen == true ? 1 : 0, 0.4f).SetLink(this.gameObject, LinkBehaviour.KillOnDisable);
+            _backscreenCanvasGroup.DOFade(toOpen == true ? 1 : 0, TWEEN_DURATION).SetLink(this.gameObject, LinkBehaviour.KillOnDisable);
 
             // The completion callback is passed on to the base transition.
             base.ChangeBigNoteState(toOpen, onComplete);
