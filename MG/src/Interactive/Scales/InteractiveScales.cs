@@ -164,12 +164,12 @@ namespace Interactive.Scales
             {
                 // A loaded win leaves the weights undraggable, the same as Win does.
                 _weights[i].Image.raycastTarget = !isWin;
-                if (_state.WeightsState[i] == 1)
+                if (_state.WeightsState[i] == (int)WeightPosition.LeftScale)
                 {
                     _weights[i].Transform.SetParent(_weights[i].LeftScaleParent);
                     _weights[i].Shadow.SetActive(false);
                 }
-                else if (_state.WeightsState[i] == 2)
+                else if (_state.WeightsState[i] == (int)WeightPosition.RightScale)
                 {
                     _weights[i].Transform.SetParent(_weights[i].RightScaleParent);
                     _weights[i].Shadow.SetActive(false);
@@ -275,13 +275,13 @@ namespace Interactive.Scales
                 if (col == _leftScale.DropCollider)
                 {
                     _dragObject.SetParent(_weights[_dragWeightIndex].LeftScaleParent, false);
-                    _state.WeightsState[_dragWeightIndex] = 1;
+                    _state.WeightsState[_dragWeightIndex] = (int)WeightPosition.LeftScale;
                     dropResult = true;
                 }
                 else if (col == _rightScale.DropCollider)
                 {
                     _dragObject.SetParent(_weights[_dragWeightIndex].RightScaleParent, false);
-                    _state.WeightsState[_dragWeightIndex] = 2;
+                    _state.WeightsState[_dragWeightIndex] = (int)WeightPosition.RightScale;
                     dropResult = true;
                 }
             }
@@ -292,7 +292,7 @@ namespace Interactive.Scales
             {
                 _weights[_dragWeightIndex].Shadow.SetActive(true);
                 _dragObject.SetParent(_weights[_dragWeightIndex].InitialParent, false);
-                _state.WeightsState[_dragWeightIndex] = 0;
+                _state.WeightsState[_dragWeightIndex] = (int)WeightPosition.None;
             }
 
             SetLocalValues(_dragWeightIndex);
@@ -343,9 +343,9 @@ namespace Interactive.Scales
             _rightScaleTotal = _rightScale.InitialWeight;
             for (int i = 0; i < _state.WeightsState.Length; i++)
             {
-                if (_state.WeightsState[i] == 1)
+                if (_state.WeightsState[i] == (int)WeightPosition.LeftScale)
                     _leftScaleTotal += _weights[i].Value;
-                else if (_state.WeightsState[i] == 2)
+                else if (_state.WeightsState[i] == (int)WeightPosition.RightScale)
                     _rightScaleTotal += _weights[i].Value;
             }
         }
