@@ -96,23 +96,23 @@ namespace Interactive.Scales
                 // Relies on WeightsState values matching the numbering of WeightPosition.
                 if (_state.WeightsState[i] != (int)_weights[i].TargetPositionForHint)
                 {
-                    GameObject gObjForSwitchOff = null;
+                    GameObject targetParent = null;
                     switch (_weights[i].TargetPositionForHint)
                     {
                         case WeightPosition.None:
-                            gObjForSwitchOff = _weights[i].InitialParent.gameObject;
+                            targetParent = _weights[i].InitialParent.gameObject;
                             break;
                         case WeightPosition.LeftScale:
-                            gObjForSwitchOff = _weights[i].LeftScaleParent.gameObject;
+                            targetParent = _weights[i].LeftScaleParent.gameObject;
                             break;
                         case WeightPosition.RightScale:
-                            gObjForSwitchOff = _weights[i].RightScaleParent.gameObject;
+                            targetParent = _weights[i].RightScaleParent.gameObject;
                             break;
                     }
-                    List<GameObject> sObjects = new List<GameObject>();
-                    sObjects.Add(_weights[i].Transform.gameObject);
-                    sObjects.Add(gObjForSwitchOff);
-                    return sObjects;
+                    List<GameObject> hintObjects = new List<GameObject>();
+                    hintObjects.Add(_weights[i].Transform.gameObject);
+                    hintObjects.Add(targetParent);
+                    return hintObjects;
                 }
             }
             return null;
