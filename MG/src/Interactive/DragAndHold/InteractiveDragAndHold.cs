@@ -63,11 +63,11 @@ namespace Interactive.DragAndHold
         public override List<GameObject> GetHintObject()
         {
             // Index of the first area not yet found, or -1 when all are found.
-            int foundCounter = System.Array.IndexOf(_state.AreasState, 0);
-            if (foundCounter != -1)
+            int indexOfNotFoundArea = System.Array.IndexOf(_state.AreasState, 0);
+            if (indexOfNotFoundArea != -1)
             {
                 List<GameObject> stateObjects = new List<GameObject>();
-                stateObjects.Add(_areasToHold[foundCounter].gameObject);
+                stateObjects.Add(_areasToHold[indexOfNotFoundArea].gameObject);
                 return stateObjects;
             }
             return null;
