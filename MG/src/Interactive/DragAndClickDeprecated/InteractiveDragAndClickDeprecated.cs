@@ -30,11 +30,11 @@ namespace Interactive.DragAndClickDeprecated
 
         public override List<GameObject> GetHintObject()
         {
-            int foundCounter = Array.IndexOf(_state.AreasState, 0);
-            if (foundCounter != -1)
+            int indexOfNotClickedArea = Array.IndexOf(_state.AreasState, 0);
+            if (indexOfNotClickedArea != -1)
             {
                 List<GameObject> stateObjects = new List<GameObject>();
-                stateObjects.Add(_areasToClick[foundCounter].gameObject);
+                stateObjects.Add(_areasToClick[indexOfNotClickedArea].gameObject);
                 return stateObjects;
             }
             return null;
