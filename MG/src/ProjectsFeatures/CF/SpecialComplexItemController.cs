@@ -36,14 +36,14 @@ namespace ProjectsFeatures.CF
             // Only the two tracked items react, matched by asset name.
             if (addedInvName == _specialComplexInv.name || addedInvName == _originalInv.name)
             {
-                GameObject gameObject = Inventory.Instance.FindObjectInInventory(addedInvName);
+                GameObject inventoryItem = Inventory.Instance.FindObjectInInventory(addedInvName);
                 if (addedInvName == _specialComplexInv.name)
                 {
                     // Only the special version gets the highlight.
-                    var prefab = Instantiate(_highlightPrefab, gameObject.transform);
-                    prefab.SetActive(true);
+                    var highlight = Instantiate(_highlightPrefab, inventoryItem.transform);
+                    highlight.SetActive(true);
                 }
-                gameObject.transform.parent.SetAsFirstSibling();
+                inventoryItem.transform.parent.SetAsFirstSibling();
                 // Scrolls the inventory back to the start so the item now in the first slot is
                 // visible.
                 if (Inventory.Instance.LeftItemIndex != 0)
