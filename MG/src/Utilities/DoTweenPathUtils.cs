@@ -20,10 +20,8 @@ public static class DoTweenPathUtils
     var (middlePointA, middlePointB) =
       (new Vector2(middlePointX, positionA.y), new Vector2(positionB.x, middlePointY));
 
-    var path = new Path(DG.Tweening.PathType.CubicBezier,
+    return new Path(DG.Tweening.PathType.CubicBezier,
       new Vector3[] { positionB, middlePointA, middlePointB }, subdivisions);
-
-    return path;
   }
 
 
@@ -40,9 +38,8 @@ public static class DoTweenPathUtils
     var (middlePointA, middlePointB) =
       (new Vector2(positionA.x, middlePointY), new Vector2(middlePointX, positionB.y));
 
-    var path = new Path(DG.Tweening.PathType.CubicBezier,
+    return new Path(DG.Tweening.PathType.CubicBezier,
       new Vector3[] { positionB, middlePointA, middlePointB }, subdivisions);
-    return path;
   }
 }
 }
