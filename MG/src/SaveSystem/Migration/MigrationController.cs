@@ -111,11 +111,10 @@ namespace SaveSystem.Migration
             {
                 // A new list is built on every access, so sorting it never changes any shared
                 // state.
-                var list = new List<IVersionMigration>
+                return new List<IVersionMigration>
                 {
                     new From_0_to_Actual(),
                 };
-                return list;
             }
         }
 
@@ -150,8 +149,7 @@ namespace SaveSystem.Migration
             get
             {
                 // Empty, so an edition change currently only updates the stored edition.
-                var list = new List<IEditionMigration>();
-                return list;
+                return new List<IEditionMigration>();
             }
         }
 
