@@ -108,8 +108,7 @@ public class CommonTimer
       // Stopped before the end events, so OnEnd handlers may start the timer again.
       Stop();
 
-      var zero = TimeSpan.FromSeconds(0);
-      OnTimerTick(zero);
+      OnTimerTick(TimeSpan.FromSeconds(0));
       TimerEnd();
       return;
     }
