@@ -21,8 +21,7 @@ namespace ProjectsFeatures.DetectivesUnited.ParallaxBackground
             var mousePosition = Input.mousePosition - new Vector3(Screen.width * .5f, Screen.height * .5f);
             foreach (var par in _levels)
             {
-                var par1 = mousePosition * par.GetFactorScale;
-                var deltaPosition = par1 + par.StartOffset;
+                var deltaPosition = mousePosition * par.GetFactorScale + par.StartOffset;
                 par.GetTransform.position = FindPosition(par.GetTransform.position, deltaPosition);
             }
         }
