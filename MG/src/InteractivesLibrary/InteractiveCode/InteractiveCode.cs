@@ -118,31 +118,31 @@ namespace InteractivesLibrary.InteractiveCode
             ScrollWheel(obj.GetChild(oldVariantIndex), obj.GetChild(_state.Positions[wheelIndex]));
         }
 
-        private void ScrollWheel(Transform obj1, Transform obj2)
+        private void ScrollWheel(Transform oldVariant, Transform newVariant)
         {
-            obj2.gameObject.SetActive(true);
+            newVariant.gameObject.SetActive(true);
             Sequence seq = DOTween.Sequence();
             if (_isAlphaMode)
             {
-                seq.Append(obj1.GetComponent<CanvasGroup>().DOFade(0, _scrollTime));
-                seq.Join(obj2.GetComponent<CanvasGroup>().DOFade(1, _scrollTime));
+                seq.Append(oldVariant.GetComponent<CanvasGroup>().DOFade(0, _scrollTime));
+                seq.Join(newVariant.GetComponent<CanvasGroup>().DOFade(1, _scrollTime));
             }
             else
             {
                 // The new symbol starts one step above and ends where the old one was.
-                obj2.position = new Vector2(obj1.position.x + _xDelta, obj1.position.y + _yDelta);
+                newVariant.position = new Vector2(oldVariant.position.x + _xDelta, oldVariant.position.y + _yDelta);
 
-                Vector2 down = new Vector2(obj1.position.x + _xDelta, obj1.position.y - _yDelta);
-                Vector2 up = obj1.position;
+                Vector2 down = new Vector2(oldVariant.position.x + _xDelta, oldVariant.position.y - _yDelta);
+                Vector2 up = oldVariant.position;
 
-                seq.Append(obj1.DOMove(down, _scrollTime));
-                seq.Join(obj2.DOMove(up, _scrollTime));
+                seq.Append(oldVariant.DOMove(down, _scrollTime));
+                seq.Join(newVariant.DOMove(up, _scrollTime));
             }
             seq.OnComplete(() =>
             {
                 // State is saved and the win checked only after the scroll has finished, with
                 // input locked until then.
-                obj1.gameObject.SetActive(false);
+                oldVariant.gameObject.SetActive(false);
                 LockController.Instance.UnLock(this);
                 SaveState();
                 if (CheckWin())
