@@ -60,8 +60,8 @@ namespace PopUpSystem
                     // timer fires.
                     if ((bool)newCloud)
                     {
-                        ProgramAnimationsManager.AnimateCanvasGroupAlpha(newCloud.GetComponent<CanvasGroup>(), 1f, 0f, PopUpTime / 10f, Delegate);
-                        void Delegate()
+                        ProgramAnimationsManager.AnimateCanvasGroupAlpha(newCloud.GetComponent<CanvasGroup>(), 1f, 0f, PopUpTime / 10f, DestroyCloud);
+                        void DestroyCloud()
                         {
                             Destroy(newCloud);
                         }
