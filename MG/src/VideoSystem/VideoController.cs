@@ -156,7 +156,7 @@ namespace VideoSystem
         /// </summary>
         public void PlayClipWithSubtitles(string videoId, Action onComplete, VideoPlayer.EventHandler videoOnFinish = null, bool isNeedFadeIn = false)
         {
-            if (!_videos.TryGetValue(videoId, out var addressablesItems))
+            if (!_videos.TryGetValue(videoId, out var videoKey))
             {
                 Log.Error(Log.LogType.All, $"Video {videoId} not found!", this);
                 return;
@@ -175,7 +175,7 @@ namespace VideoSystem
             _currentVideoOnFinish = videoOnFinish;
             _currentVideoOnComplete = onComplete;
 
-            StartCoroutine(PlayVideoCoroutine(addressablesItems));
+            StartCoroutine(PlayVideoCoroutine(videoKey));
         }
         
         /// <summary>
@@ -190,11 +190,11 @@ namespace VideoSystem
             }
             yield return LoadAsset(videoKey);
             
-            // Despite the name, this is the skip-button delay in seconds.
-            var width = _activeVideo.Result.SkipIsOnInSec;
+            // Seconds before the skip button shows.
+            var skipButtonDelay = _activeVideo.Result.SkipIsOnInSec;
 
             if(_activeVideo.Result.IsSkippable)
-                StartCoroutine(ShowSkipButton(width));
+                StartCoroutine(ShowSkipButton(skipButtonDelay));
 
             if (_activeVideo.Result.VideoClip != null)
             {
