@@ -81,12 +81,12 @@ namespace Utilities
             if (_image == null)
                 return true;
 
-            var rectSize = _rectTransform.rect;
-            var rectSize2 = new Vector2(rectSize.width / 2, rectSize.height / 2);
+            var rect = _rectTransform.rect;
+            var halfRectSize = new Vector2(rect.width / 2, rect.height / 2);
             // The hit point gets the same scaling by half the RectTransform size, so the shape
             // stretches with the rect. Both are measured from their own origin and match only when
             // those coincide.
-            var localPointNormalized = localPoint / rectSize2;
+            var localPointNormalized = localPoint / halfRectSize;
 
             foreach (var t in _physicShapes)
             {
