@@ -325,8 +325,7 @@ namespace InteractivesLibrary.InteractiveDragWithWires
 
             for (int i = 0; i < zones.Length; i++)
             {
-                int pos = System.Array.IndexOf(_allDropZones, zones[i]);
-                result[i] = pos;
+                result[i] = System.Array.IndexOf(_allDropZones, zones[i]);
             }
 
             return result;
