@@ -436,15 +436,15 @@ namespace HintSystem
                 result = JsonConvert.DeserializeObject<List<string>>(SaverAdapter.CommonPlayerGetString(scene + "_events"));
                 for (int i = 0; i < result.Count; i += 32)
                 {
-                    int tmpNumber = 0;
+                    int activeFlags = 0;
                     if (SaverAdapter.HasKey($"{scene}_active_{i / 32}"))
                     {
-                        tmpNumber = SaverAdapter.GetInt($"{scene}_active_{i / 32}");
+                        activeFlags = SaverAdapter.GetInt($"{scene}_active_{i / 32}");
                     }
 
                     for (int j = 0; j < 32; j++)
                     {
-                        if (BitOperations.Contains(tmpNumber, Bits.GetBit(j)))
+                        if (BitOperations.Contains(activeFlags, Bits.GetBit(j)))
                         {
                             // Assumes the event count is a multiple of 32, or that bits past the
                             // end are never set.
