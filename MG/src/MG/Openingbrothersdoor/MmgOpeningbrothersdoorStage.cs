@@ -76,19 +76,18 @@ namespace MG.Openingbrothersdoor
 		{
 			if (!isVisible)
 			{
-				// True when any dial has moved off its start angle, even though the name says the
-				// opposite.
-				var isNotStarted = false;
+				// True when any dial has moved off its start angle.
+				var isStarted = false;
 				for (int i = 0; i < _state.Angles.Length; i++)
 				{
 					if (_state.Angles[i] != _objectsInfo[i].StartAngle)
 					{
-						isNotStarted = true;
+						isStarted = true;
 						break;
 					}
 				}
 
-				if (isNotStarted)
+				if (isStarted)
 				{
 					AudioSystem.Instance.PlayEffectSound(_rotationSound);
 					// Index 0 is tweened on its own so that one completion callback ends the
