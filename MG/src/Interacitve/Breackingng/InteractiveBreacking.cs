@@ -53,12 +53,10 @@ namespace Interacitve.Breackingng
             {
                 if (!_elements[i].IsInRightPosition)
                 {
-                    var list = new List<GameObject>
+                    return new List<GameObject>
                     {
                         _elements[i].gameObject
                     };
-
-                    return list;
                 }
             }
             return null;
