@@ -84,9 +84,7 @@ namespace MG.Album
         {
             _roadsPool = new SimplePool<RectTransform>(() =>
             {
-                RectTransform road = Instantiate(_roadPrefab, _roadsGroup.transform);
-
-                return road;
+                return Instantiate(_roadPrefab, _roadsGroup.transform);
             });
 
             _usedRoads = new List<RectTransform>();
