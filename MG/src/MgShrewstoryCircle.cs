@@ -124,12 +124,10 @@ public class MgShrewstoryCircle : MonoBehaviour, IPointerDownHandler
 	/// </summary>
 	public Tween MoveToCorrect()
 	{
-		var sequence =
+		return
 			transform.DOLocalRotate(
 				new Vector3(transform.rotation.eulerAngles.x, transform.rotation.eulerAngles.y, _correctZ), 1.0f,
 				RotateMode.Fast);
-
-		return sequence;
 	}
 
 	/// <summary>
@@ -137,8 +135,6 @@ public class MgShrewstoryCircle : MonoBehaviour, IPointerDownHandler
 	/// </summary>
 	public Tween ResetToInitial()
 	{
-		var sequence = transform.DOLocalRotate(_originalRotation.eulerAngles, 1.0f, RotateMode.Fast);
-
-		return sequence;
+		return transform.DOLocalRotate(_originalRotation.eulerAngles, 1.0f, RotateMode.Fast);
 	}
 }
