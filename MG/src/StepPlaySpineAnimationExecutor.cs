@@ -42,12 +42,14 @@ public class StepPlaySpineAnimationExecutor : IStepExecutor
         if (!toPlay.Bool)
         {
             LockController.Instance.Lock(this);
+            Coroutine waitComplete = null;
             entry.Interrupt += InterruptedAnimation;
             
             // Unsubscribes itself so a later interrupt cannot complete the step a second time.
             void InterruptedAnimation(TrackEntry trackEntry)
             {
                 entry.Interrupt -= InterruptedAnimation;
+                Executor.Instance.StopCoroutine(waitComplete);
                 Log.Warning(Log.LogType.Developer, "Animation was interrupted!", toPlay.Obj);
                 OnCompleted(toPlay); 
             }
@@ -58,7 +60,7 @@ public class StepPlaySpineAnimationExecutor : IStepExecutor
             }
             
             // The coroutine runs on Executor because this executor is not a MonoBehaviour.
-            Executor.Instance.StartCoroutine(WaitComplete(toPlay, entry, onComplete: OnComplete));
+            waitComplete = Executor.Instance.StartCoroutine(WaitComplete(toPlay, entry, onComplete: OnComplete));
             return;
         }
 

@@ -123,6 +123,36 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
+    [Fact]
+    public void Spine_animation_cut_short_by_another_ends_its_step_and_leaves_the_next_animations_lock_alone()
+    {
+        GameObject gate = null, door = null, lamp = null;
+        Boot(_ =>
+        {
+            var loc = Location();
+            door = Scenes.Obj("door");
+            door.AddComponent<Spine.Unity.SkeletonAnimation>().Skeleton.Data.FindAnimation("open").Duration = 5;
+            lamp = Scenes.Obj("lamp");
+            lamp.AddComponent<Spine.Unity.SkeletonAnimation>().Skeleton.Data.FindAnimation("glow").Duration = 3;
+            // A second list sets the door idle a second in, then takes the door away.
+            var idle = Action<OnEnableEvent>("evt_idle", null, Step(STEPTYPE.WAITFORSECONDS), Step(STEPTYPE.PLAYSPINEANIMATION, door, "idle", b: true),
+                Step(STEPTYPE.WAITFORSECONDS), Step(STEPTYPE.REMOVEFROMLOCATION, door)).gameObject;
+            idle.SetActive(false);
+            foreach (var wait in idle.GetComponent<OnEnableEvent>().ActionSteps.Where(s => s.Steptype == STEPTYPE.WAITFORSECONDS)) Scenes.Set(wait, "_float1", 1f);
+            gate = Clickable(Action<OnClickEvent>("evt_gate", null, Step(STEPTYPE.PUTONLOCATION, idle), Step(STEPTYPE.PLAYSPINEANIMATION, door, "open"),
+                Step(STEPTYPE.PLAYSPINEANIMATION, lamp, "glow"), Step(STEPTYPE.SAVEACTION, null, "evt_gate")).gameObject, 0, 0);
+            loc.AreaEvents.AddRange(new[] { gate, idle });
+        });
+        Click(gate);
+        Until(() => !door.activeSelf, "the door taken away");
+        Frames(10);
+        Assert.True(LockController.Instance.IsLocked); // the lamp still glows
+        Assert.False(PlayerInfo.Instance.IsEventDone("rm_office", "evt_gate"));
+        Until(() => PlayerInfo.Instance.IsEventDone("rm_office", "evt_gate"), "the lamp's step done");
+        Unlocked();
+        NoErrors();
+    }
+
     // ---- inventory bar & item use ----
     GameObject _lock, _use;
     LocationController _location;
