@@ -97,17 +97,19 @@ public class DialogueMediaTests : GameTest
     [Fact]
     public void Video_request_plays_a_clip_to_its_end_then_a_placeholder_with_subtitles_until_skipped()
     {
-        Asset("VideoSettings/Intro/OpeningClip.asset", "{'Subtitles':[{'StringKey':'opening_line','TimeWhenVisible':{'x':0,'y':7}}]}");
+        Asset("VideoSettings/Intro/OpeningClip.asset", "{'SkipIsOnInSec':1,'Subtitles':[{'StringKey':'opening_line','TimeWhenVisible':{'x':0,'y':7}}]}");
         Asset("VideoSettings/Intro/IntroClip.asset", "{'PlaceholderText':'Night falls','SkipIsOnInSec':1,'Subtitles':[{'StringKey':'intro_line','TimeWhenVisible':{'x':0,'y':9}}]}");
         Asset("Localization/Voiceovers", "{'opening_line':'Rain.','intro_line':'It was a dark night.'}");
         Boot(_ => { });
         var video = VideoController.Instance;
         Resources.Load<VideoData>("VideoSettings/Intro/OpeningClip.asset").VideoClip = new UnityEngine.Video.VideoClip(2, 640, 360);
+        var skip = (Button)typeof(VideoController).GetField("_skipButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(video);
         var done = 0;
         InterfaceController.Instance.PlayVideoRequest("OpeningClip", () => done++, false);
+        Until(() => skip.gameObject.activeSelf, "the clip's skip button");
         Until(() => done == 1, "the clip's end");
+        Assert.False(skip.gameObject.activeSelf); // gone with the clip that ended by itself
         InterfaceController.Instance.PlayVideoRequest("IntroClip", () => done++, false);
-        var skip = (Button)typeof(VideoController).GetField("_skipButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(video);
         Until(() => skip.gameObject.activeSelf, "the skip button");
         Frames(300); // 5 s in, past the end of the first clip's subtitle
         Assert.True(video.IsPlaying);

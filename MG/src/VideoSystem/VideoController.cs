@@ -42,6 +42,7 @@ namespace VideoSystem
         private Action _currentVideoOnComplete;
         private VideoPlayer.EventHandler _currentVideoOnFinish;
         private Coroutine _subtitlesRun;
+        private Coroutine _skipButtonRun;
         
         private Dictionary<string, string> _videos;
 
@@ -194,7 +195,7 @@ namespace VideoSystem
             var skipButtonDelay = _activeVideo.Result.SkipIsOnInSec;
 
             if(_activeVideo.Result.IsSkippable)
-                StartCoroutine(ShowSkipButton(skipButtonDelay));
+                _skipButtonRun = StartCoroutine(ShowSkipButton(skipButtonDelay));
 
             if (_activeVideo.Result.VideoClip != null)
             {
@@ -302,6 +303,10 @@ namespace VideoSystem
             _videoPlayer.Stop();
             _subtitlesDisplayer.StopAllCoroutines();
             StopAllCoroutines();
+            if (LockController.Instance != null)
+            {
+                LockController.Instance.UnLock(this);
+            }
             _skipButton.gameObject.SetActive(false);
             
             _audioSystem.StopVoice(_activeVideo.Result.Voice);
@@ -328,6 +333,12 @@ namespace VideoSystem
             {
                 StopCoroutine(_subtitlesRun);
             }
+
+            if (_skipButtonRun != null)
+            {
+                StopCoroutine(_skipButtonRun);
+            }
+            _skipButton.gameObject.SetActive(false);
 
             _blockerImage.gameObject.SetActive(false);
 
