@@ -25,9 +25,8 @@ public class WaveShaderController : MonoBehaviour
         GetComponent<Image>().material = _material;
 
         var rectTransform = GetComponent<RectTransform>();
-        // sizeDelta[0] is the rect width but is stored as _height, and [1] as _width.
-        _height = rectTransform.sizeDelta[0];
-        _width = rectTransform.sizeDelta[1];
+        _height = rectTransform.sizeDelta[1];
+        _width = rectTransform.sizeDelta[0];
 
         UpdateParameters();
     }

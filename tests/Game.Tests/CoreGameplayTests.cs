@@ -710,6 +710,23 @@ public class CoreGameplayTests : GameTest
         NoErrors();
     }
 
+    [Fact]
+    public void Wave_effect_gives_its_shader_the_width_and_height_of_a_wide_picture()
+    {
+        Image river = null;
+        Boot(_ =>
+        {
+            Location();
+            river = Scenes.Add<Image>("river", UiCanvas(null));
+            ((RectTransform)river.transform).sizeDelta = new Vector2(400, 100);
+            river.gameObject.AddComponent<WaveShaderController>();
+        });
+        Frames();
+        Assert.Equal(400, river.material.GetFloat("_Width"));
+        Assert.Equal(100, river.material.GetFloat("_Height"));
+        NoErrors();
+    }
+
     // ---- diary conclusions ----
     [Fact]
     public void Conclusions_page_keeps_the_diary_open_until_the_right_finding_is_picked()
