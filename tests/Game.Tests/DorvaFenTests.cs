@@ -107,30 +107,61 @@ public partial class DorvaFenTests : MgTest
     }
 
     // ---- Coin distribution ----
+    /// <summary>The field (the back, width by 400, the aim on it) at the centre with a target there for each wind direction given, the sliders
+    /// right of it, the wind bar above.</summary>
+    static (DorvaFen.mg_coindistribution.Scripts.MgCoinDistributionStage stage, Slider[] sliders, PointerEventsHandler back, Image fill) CoinField(string name, float width, params int[] windDirections)
+    {
+        var stage = UiStaged<DorvaFen.mg_coindistribution.Scripts.MgCoinDistributionStage>(name);
+        var back = At(Piece<PointerEventsHandler>(stage, "Back", typeof(Image)), 0, 0, width, 400);
+        var aim = Piece<DorvaFen.mg_coindistribution.Scripts.MgCoinDistributionAim>(stage, "Aim");
+        var aimImage = At(Piece<Image>(aim, "Image"), 0, 0, 20, 20);
+        aimImage.raycastTarget = false;   // a mark over the back, which takes the throw
+        var sliders = Many<Slider>(stage, "Slider", 3, typeof(Image));
+        for (int i = 0; i < 3; i++) At(sliders[i], width / 2 + 200, 100 - 100 * i, 200, 30);
+        var targets = windDirections.Select(d => With(new DorvaFen.mg_coindistribution.Scripts.TargetGroup { EndSteps = new() }, ("Target", Piece<Transform>(stage, "Target")), ("_windDirection", d))).ToArray();
+        var fill = Piece<Image>(At(Piece<RectTransform>(stage, "WindBar"), 0, 280, 300, 20), "Fill");
+        With(stage, ("_sliders", sliders), ("_aim", With(aim, ("_image", aimImage))), ("_targetGroups", targets),
+            ("_backInput", back), ("_stageGroup", Piece<CanvasGroup>(stage, "Group")), ("_windBarFill", fill),
+            ("_windAnimations", new[] { new DorvaFen.mg_coindistribution.Scripts.WindAnimations { RightWindAnimations = new(), LeftWindAnimations = new() } }));
+        return (stage, sliders, back, fill);
+    }
+
     [Fact]
     public void CoinDistribution_sliders_aim_at_the_target_and_the_throw_hits()
     {
         const string name = "mg_coindistribution";
         Slider[] sliders = null;
         PointerEventsHandler back = null;
-        PlayMg(name, s =>
-        {
-            var stage = UiStaged<DorvaFen.mg_coindistribution.Scripts.MgCoinDistributionStage>(name);
-            // The field (the back, 400 square, the aim on it) at the centre, the sliders right of it, the wind bar above.
-            back = At(Piece<PointerEventsHandler>(stage, "Back", typeof(Image)), 0, 0, 400, 400);
-            var aim = Piece<DorvaFen.mg_coindistribution.Scripts.MgCoinDistributionAim>(stage, "Aim");
-            var aimImage = At(Piece<Image>(aim, "Image"), 0, 0, 20, 20);
-            aimImage.raycastTarget = false;   // a mark over the back, which takes the throw
-            sliders = Many<Slider>(stage, "Slider", 3, typeof(Image));
-            for (int i = 0; i < 3; i++) At(sliders[i], 400, 100 - 100 * i, 200, 30);
-            var target = With(new DorvaFen.mg_coindistribution.Scripts.TargetGroup { EndSteps = new() }, ("Target", Piece<Transform>(stage, "Target")), ("_windDirection", 1));
-            With(stage, ("_sliders", sliders), ("_aim", With(aim, ("_image", aimImage))), ("_targetGroups", new[] { target }),
-                ("_backInput", back), ("_stageGroup", Piece<CanvasGroup>(stage, "Group")), ("_windBarFill", Piece<Image>(At(Piece<RectTransform>(stage, "WindBar"), 0, 280, 300, 20), "Fill")),
-                ("_windAnimations", new[] { new DorvaFen.mg_coindistribution.Scripts.WindAnimations { RightWindAnimations = new(), LeftWindAnimations = new() } }));
-        });
+        PlayMg(name, s => (_, sliders, back, _) = CoinField(name, 400, 1));
         Drag(sliders[0], SliderPoint(sliders[0], 0.5f));   // up to the target's height
         Drag(sliders[1], SliderPoint(sliders[1], 0.5f));   // across to it
         Click(back);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void CoinDistribution_throws_in_alternating_wind_hit_aimed_by_the_wind_shown()
+    {
+        const string name = "mg_coindistribution";
+        Slider[] sliders = null;
+        PointerEventsHandler back = null;
+        Image fill = null;
+        UnityEngine.Random.InitState(1);
+        PlayMg(name, s =>
+        {
+            DorvaFen.mg_coindistribution.Scripts.MgCoinDistributionStage stage;
+            (stage, sliders, back, fill) = CoinField(name, 600, 0, 0);
+            With(stage, ("_minWindValue", 0.2f), ("_maxWindValue", 0.8f), ("_maxTargetOffset", 300f));
+        });
+        Drag(sliders[0], SliderPoint(sliders[0], 0.5f));
+        for (int i = 0; i < 2; i++)
+        {
+            // The bar unturned is a right wind, which carries the coin right: the aim goes left of the target by the wind shown.
+            var x = (fill.transform.eulerAngles.z == 0 ? -1 : 1) * fill.fillAmount * 300;
+            Drag(sliders[1], SliderPoint(sliders[1], 0.5f + x / 580));
+            Click(back);
+        }
         AssertWon(name);
         NoErrors();
     }

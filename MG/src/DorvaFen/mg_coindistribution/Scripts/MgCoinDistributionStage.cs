@@ -214,12 +214,12 @@ namespace DorvaFen.mg_coindistribution.Scripts
                     if (wind == 180)
                     {
                         _windBarFill.transform.parent.eulerAngles = new Vector3(0, 0, 0);
-                        _currentWindCoef = _windValue * _maxTargetOffset;
+                        _currentWindCoef = -_windValue * _maxTargetOffset;
                     }
                     else
                     {
                         _windBarFill.transform.parent.eulerAngles = new Vector3(0, 0, 180);
-                        _currentWindCoef = -_windValue * _maxTargetOffset;
+                        _currentWindCoef = _windValue * _maxTargetOffset;
                     }
                     break;
                 case 1:
@@ -261,11 +261,11 @@ namespace DorvaFen.mg_coindistribution.Scripts
             }
             else
             {
-                // Wind is rerolled before the hit test, so the shot is judged against the wind
-                // just shown.
-                UpdateWindValue();
                 var currentTarget = _targetGroups[_state.CurrentTarget].GetTarget;
                 var currentTargetPos = new Vector2(currentTarget.position.x + _currentWindCoef, currentTarget.position.y);
+                // Wind is rerolled after the target is shifted, so the shot is judged against the
+                // wind just shown and the next shot gets new wind.
+                UpdateWindValue();
                 var distance = Vector2.Distance(currentTargetPos,_aim.transform.position);
                 
                 // A hit needs the aim within 50 units of the wind-shifted target. Each hit raises
