@@ -69,27 +69,52 @@ public partial class DorvaFenTests : MgTest
     }
 
     // ---- Road from branches ----
+    /// <summary>count pairs of loose piece (below left) and gap (below right), pair i in column i.</summary>
+    static (DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesStage stage, DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem[] picks,
+        DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem[] patches) RoadFromBranches(string name, int count)
+    {
+        var stage = UiStaged<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesStage>(name);
+        DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem Item(string n, DorvaFen.mg_roadfrombranches.Scripts.ItemType type, float x, float y) =>
+            With(At(Piece<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem>(stage, n, typeof(Image)), x, y), ("_pointerEnterHandler", Piece<PointerEnterHandler>(stage, n + "Enter")),
+                ("_itemInfo", new DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItemInfo()), ("_fade", Scenes.Obj(n + "Fade", stage.transform)),
+                ("_outline", Scenes.Obj(n + "Outline", stage.transform, false)), ("_pickImage", Scenes.Obj(n + "Image", stage.transform)), ("_itemType", type));
+        var picks = Enumerable.Range(0, count).Select(i => Item("Pick" + i, DorvaFen.mg_roadfrombranches.Scripts.ItemType.Pick, -200, -100 + 150 * i)).ToArray();
+        var patches = Enumerable.Range(0, count).Select(i => Item("Patch" + i, DorvaFen.mg_roadfrombranches.Scripts.ItemType.Patch, 200, -100 + 150 * i)).ToArray();
+        With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_pickController", Piece<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesPickController>(stage, "Picker")),
+            ("_itemsInfo", Enumerable.Range(0, count).Select(i => new DorvaFen.mg_roadfrombranches.Scripts.ItemsInfo { PickItem = picks[i], PatchItem = patches[i] }).ToList()));
+        return (stage, picks, patches);
+    }
+
     [Fact]
     public void RoadFromBranches_piece_put_into_its_gap()
     {
         const string name = "mg_roadfrombranches";
-        DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem pick = null, patch = null;
-        PlayMg(name, _ =>
-        {
-            var stage = UiStaged<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesStage>(name);
-            DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem Item(string n, DorvaFen.mg_roadfrombranches.Scripts.ItemType type, float x) =>
-                With(At(Piece<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem>(stage, n, typeof(Image)), x, -100), ("_pointerEnterHandler", Piece<PointerEnterHandler>(stage, n + "Enter")),
-                    ("_itemInfo", new DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItemInfo()), ("_fade", Scenes.Obj(n + "Fade", stage.transform)),
-                    ("_outline", Scenes.Obj(n + "Outline", stage.transform, false)), ("_pickImage", Scenes.Obj(n + "Image", stage.transform)), ("_itemType", type));
-            pick = Item("Pick", DorvaFen.mg_roadfrombranches.Scripts.ItemType.Pick, -200);
-            patch = Item("Patch", DorvaFen.mg_roadfrombranches.Scripts.ItemType.Patch, 200);
-            With(stage, ("_canvasGroup", Piece<CanvasGroup>(stage, "Group")), ("_pickController", Piece<DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesPickController>(stage, "Picker")),
-                ("_itemsInfo", new List<DorvaFen.mg_roadfrombranches.Scripts.ItemsInfo> { new() { PickItem = pick, PatchItem = patch } }));
-        });
-        Click(pick);
-        Click(patch);
+        DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem[] picks = null, patches = null;
+        PlayMg(name, s => (_, picks, patches) = RoadFromBranches(name, 1));
+        Click(picks[0]);
+        Click(patches[0]);
         Wait(0.5f);
         AssertWon(name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void RoadFromBranches_two_pieces_put_into_their_gaps_complete_the_stage_once()
+    {
+        const string name = "mg_roadfrombranches";
+        DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesStage stage = null;
+        DorvaFen.mg_roadfrombranches.Scripts.MgRoadFromBranchesItem[] picks = null, patches = null;
+        PlayMg(name, _ => (stage, picks, patches) = RoadFromBranches(name, 2));
+        var completions = 0;
+        stage.OnStageCompleted += () => completions++;
+        for (int i = 0; i < 2; i++)
+        {
+            Click(picks[i]);
+            Click(patches[i]);
+        }
+        Wait(0.5f);
+        AssertWon(name);
+        Assert.Equal(1, completions);
         NoErrors();
     }
 

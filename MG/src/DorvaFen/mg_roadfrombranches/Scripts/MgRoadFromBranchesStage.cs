@@ -182,11 +182,7 @@ namespace DorvaFen.mg_roadfrombranches.Scripts
 
         private void DeactivateAllItems()
         {
-            foreach (var item in _patchItems)
-            {
-                // Starts the same coroutine once per gap, so completion fires once per pair.
-                StartCoroutine(DeactivateAllItemsWithDelay());
-            }
+            StartCoroutine(DeactivateAllItemsWithDelay());
         }
 
         /// <summary>
