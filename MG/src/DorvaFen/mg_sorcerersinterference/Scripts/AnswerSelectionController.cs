@@ -21,7 +21,7 @@ namespace  DorvaFen.mg_sorcerersinterference.Scripts
         [SerializeField] private List<Turn> _turns;
         [SerializeField] private List<ClickArrow> _arrows;
         [SerializeReference] private InputController _input;
-        [SerializeReference] private AnswerCellChanger _answerCellChanger;
+        [SerializeField] private AnswerCellChanger _answerCellChanger;
         [SerializeField] private AudioClip _clickSound;
         [SerializeField] private AudioClip _wrongClickSound; 
         [SerializeField] private AudioClip _endOfTurnSound; 
