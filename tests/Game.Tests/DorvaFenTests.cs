@@ -77,31 +77,58 @@ public partial class DorvaFenTests : MgTest
     }
 
     // ---- Castle scheme ----
+    /// <summary>Two slots 200 apart and a wall; their triggers are small marks at their centres, the piece's picture (in the first slot) is larger.</summary>
+    static DorvaFen.mg_castlescheme.Scripts.MgCastleSchemePiece CastleScheme(string name, float speed)
+    {
+        var stage = UiStaged<DorvaFen.mg_castlescheme.Scripts.MgCastleSchemeStage>(name);
+        var slots = new[] { 0f, 200f }.Select((x, i) => Trigger<BoxCollider2D>(stage.transform, "Slot" + i, new Vector3(x, 0)).gameObject.AddComponent<DorvaFen.mg_castlescheme.Scripts.MgCastleSchemeSlot>()).ToArray();
+        foreach (var slot in slots) slot.GetComponent<BoxCollider2D>().size = Vector2.one * 20;
+        Trigger<BoxCollider2D>(stage.transform, "Wall", new Vector3(350, 0)).size = new Vector2(20, 200);
+        var piece = At(Piece<DorvaFen.mg_castlescheme.Scripts.MgCastleSchemePiece>(stage, "Piece", typeof(Image), typeof(CircleCollider2D), typeof(Rigidbody2D)), 0, 0, 80, 80);
+        var add = Piece<Image>(piece, "Add");
+        add.rectTransform.sizeDelta = Vector2.one * 50;   // a move shorter than half its width is a tap
+        With(piece, ("_add", add));
+        piece.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+        piece.GetComponent<CircleCollider2D>().radius = 10;
+        With(stage, ("_pieceGroups", new[] { With(new DorvaFen.mg_castlescheme.Scripts.PieceGroup(), ("_piece", piece), ("_correctSlotId", 1)) }), ("_slots", slots),
+            ("_slotsGroup", Piece<CanvasGroup>(stage, "Slots")), ("_pieceMovementSpeed", speed));
+        return piece;
+    }
+
+    /// <summary>A click on the piece's picture (off the slot's mark), then one 120 to the right of it: a flick to the right.</summary>
+    static void Flick(DorvaFen.mg_castlescheme.Scripts.MgCastleSchemePiece piece)
+    {
+        ClickAt(piece.transform.position + new Vector3(30, 30));
+        Frames(2);
+        ClickAt(piece.transform.position + new Vector3(150, 30));
+    }
+
     [Fact]
     public void CastleScheme_piece_slides_through_a_free_slot_to_the_wall()
     {
         const string name = "mg_castlescheme";
         DorvaFen.mg_castlescheme.Scripts.MgCastleSchemePiece piece = null;
-        PlayMg(name, s =>
-        {
-            var stage = UiStaged<DorvaFen.mg_castlescheme.Scripts.MgCastleSchemeStage>(name);
-            // Two slots 200 apart and a wall; their triggers are small marks at their centres, the piece's picture is larger.
-            var slots = new[] { 0f, 200f }.Select((x, i) => Trigger<BoxCollider2D>(stage.transform, "Slot" + i, new Vector3(x, 0)).gameObject.AddComponent<DorvaFen.mg_castlescheme.Scripts.MgCastleSchemeSlot>()).ToArray();
-            foreach (var slot in slots) slot.GetComponent<BoxCollider2D>().size = Vector2.one * 20;
-            Trigger<BoxCollider2D>(stage.transform, "Wall", new Vector3(350, 0)).size = new Vector2(20, 200);
-            piece = At(Piece<DorvaFen.mg_castlescheme.Scripts.MgCastleSchemePiece>(stage, "Piece", typeof(Image), typeof(CircleCollider2D), typeof(Rigidbody2D)), 0, 0, 80, 80);
-            var add = Piece<Image>(piece, "Add");
-            add.rectTransform.sizeDelta = Vector2.one * 50;   // a move shorter than half its width is a tap
-            With(piece, ("_add", add));
-            piece.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-            piece.GetComponent<CircleCollider2D>().radius = 10;
-            With(stage, ("_pieceGroups", new[] { With(new DorvaFen.mg_castlescheme.Scripts.PieceGroup(), ("_piece", piece), ("_correctSlotId", 1)) }), ("_slots", slots),
-                ("_slotsGroup", Piece<CanvasGroup>(stage, "Slots")), ("_pieceMovementSpeed", 600f));
-        });
-        ClickAt(piece.transform.position + new Vector3(30, 30));       // on the piece's picture, off the slot's mark
-        Frames(2);
-        ClickAt(piece.transform.position + new Vector3(150, 30));      // flicked to the right
+        PlayMg(name, s => piece = CastleScheme(name, 600f));
+        Flick(piece);
         Wait(1f);
+        AssertWon(name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void CastleScheme_reset_while_the_piece_slides_puts_it_back_and_it_slides_again()
+    {
+        const string name = "mg_castlescheme";
+        DorvaFen.mg_castlescheme.Scripts.MgCastleSchemePiece piece = null;
+        PlayMg(name, s => piece = CastleScheme(name, 100f));
+        Flick(piece);
+        Wait(0.3f);
+        Click(MgReset);   // while it slides towards the second slot
+        Wait(1.5f);
+        Assert.Equal(Vector3.zero, piece.transform.localPosition);   // back in the first slot, and still
+        Assert.Equal("Slot0", piece.transform.parent.name);
+        Flick(piece);
+        Wait(4f);
         AssertWon(name);
         NoErrors();
     }

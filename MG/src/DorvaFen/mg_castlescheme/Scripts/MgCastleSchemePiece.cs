@@ -37,6 +37,7 @@ namespace DorvaFen.mg_castlescheme.Scripts
 
         public void Init(PieceInfo pieceInfo, MgCastleSchemeSlot slot)
         {
+            _isMoving = false;
             PieceInfo = pieceInfo;
             _currentSlot = slot;
             transform.SetParent(_currentSlot.transform);
@@ -108,8 +109,8 @@ namespace DorvaFen.mg_castlescheme.Scripts
         {
             while (_isMoving)
             {
-                // Runs until StopMovement or a final move clears the flag; the speed argument is
-                // used, not the _speed constant.
+                // Runs until StopMovement, Init or a final move clears the flag; the speed argument
+                // is used, not the _speed constant.
                 transform.position += (Vector3)direction * Time.deltaTime * speed;
                 yield return null;
             }

@@ -75,8 +75,9 @@ namespace DorvaFen.mg_castlescheme.Scripts
         {
             if (!isVisible)
             {
-                // Hiding stops any drag or movement coroutine and frees every slot; UpdateState
-                // then marks occupied slots busy again from the loaded state.
+                // Hiding stops any drag coroutine and frees every slot; UpdateState then puts each
+                // piece back in its slot, which ends a slide, and marks occupied slots busy again
+                // from the loaded state.
                 StopAllCoroutines();
 
                 foreach (var slot in _slots)
