@@ -179,11 +179,10 @@ public class AchievementsViewSlot : MonoBehaviour, IPointerEnterHandler, IPointe
 
     private void OnTutorialDone(string tutorialName)
     {
-        ShowTutorialHandler.OnDone -= OnTutorialDone;
-
-        // Other tutorials finishing leave the wait in place, but the handler is already removed.
+        // Other tutorials finishing leave the wait and the handler in place.
         if (tutorialName.StartsWith("AchievementsTutorial"))
         {
+            ShowTutorialHandler.OnDone -= OnTutorialDone;
             _waitingForTutorial = false;
             _mustShowTutorial = false;
         }

@@ -126,6 +126,39 @@ public class MetaGameTests : MetaTest
         NoErrors();
     }
 
+    [Fact]
+    public void Achievement_pop_up_waiting_behind_another_tutorial_hides_after_its_own()
+    {
+        Boot(scene =>
+        {
+            TrophyScene(scene);
+            // A clue whose click adds the diary's first note, so the diary button shows.
+            var clue = Scenes.Add<OnClickEvent>("evt_clue", null);
+            clue.gameObject.tag = Tags.ACTION;
+            clue.ActionSteps = new List<ActionStep> { new ActionStep { Steptype = STEPTYPE.DIARYNOTE, String1 = "Inventory", String2 = "note0" } };
+            clue.transform.position = new Vector3(300, -200, 0);
+            clue.gameObject.AddComponent<BoxCollider2D>();
+            Scenes.Add<LocationController>("Location").AreaEvents.Add(clue.gameObject);
+        });
+        var tutorials = InterfaceController.Instance.Tutorials;
+        var slot = Object.FindObjectOfType<AchievementsViewController>().Slots[0];
+        Click(GameObject.Find("evt_clue"));
+        Until(() => DiaryManager.Instance.DiaryUIButton.gameObject.activeInHierarchy, "the diary button");
+        PlayerInfo.Instance.IsStoryMode = false; // as in bonus content: no tutorial is queued with the achievement
+        Click(Trophy);
+        Click(DiaryManager.Instance.DiaryUIButton); // while the pop-up slides in: the diary's tutorial goes first
+        foreach (var name in new[] { "InsideDiarySystemTutorial(Clone)", "AchievementsTutorial(Clone)" })
+        {
+            TutorialController shown = null;
+            Until(() => (shown = tutorials.GetComponentInChildren<TutorialController>()) != null && shown.GetComponent<CanvasGroup>().alpha > 0.9f, name);
+            Assert.Equal(name, shown.name);
+            Click(shown);
+            Frames(60);
+        }
+        Until(() => !slot.IsShown, "the pop-up hidden");
+        NoErrors();
+    }
+
     // ---- Collectibles in scenes ----
     [Fact]
     public void Collectibles_found_are_saved_and_all_give_achievement()
