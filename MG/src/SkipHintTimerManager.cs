@@ -60,11 +60,11 @@ public class SkipHintTimerManager
         
         Settings.Instance.OnGameModeSettingsChanged -= SetSpeed; // отпишемся  на случай повторного выполнения метода
         
-        // Speeds must be set before the saved percents are read, because SetSpeed may already
-        // start loading clips from the current percents.
-        SetSpeed();
+        // The saved percents are read before SetSpeed, because SetSpeed may already start loading
+        // clips from the current percents.
         GetHintLoadPercentFromSave();
         GetSkipLoadPercentFromSave();
+        SetSpeed();
         
         Settings.Instance.OnGameModeSettingsChanged += SetSpeed; // подпишемся на событие смены скоростей подзарядки
     }
