@@ -299,6 +299,46 @@ public class MetaTests : MetaTest
     }
 
     [Fact]
+    public void Profiles_new_player_cancelled_keeps_the_current_one()
+    {
+        BootToMenu();
+        Click(M.ChangePlayer);
+        Click(M.Slots[2]);
+        Frames(30);
+        Assert.True(M.NameCancel.gameObject.activeInHierarchy, "cancel is offered");
+        Click(M.NameCancel);
+        Frames(30);
+        Assert.False(M.NameOk.GetComponentInParent<CanvasGroup>().blocksRaycasts);
+        Assert.False(SaverAdapter.CommonHasKey("saveSlot2"));
+        Assert.Equal(0, SaverAdapter.CommonGetInt("currentPlayer", -1));
+        NoErrors();
+    }
+
+    [Fact]
+    public void Profiles_new_player_cancelled_then_current_one_deleted_leaves_the_others()
+    {
+        BootToMenu();
+        Click(M.ChangePlayer);
+        foreach (var (slot, name) in new[] { (2, "Anna"), (4, "Bob") })
+        {
+            Click(M.Slots[slot]);
+            M.NameInput.text = name;
+            Click(M.NameOk);
+            Frames(30);
+        }
+        Click(M.Slots[5]);
+        Click(M.NameCancel);
+        Frames(30);
+        Click(M.Delete);
+        Click(M.MessageWindow.transform.Find("Yes").gameObject);
+        Frames(30);
+        Assert.Equal("Anna", SaverAdapter.CommonGetString("saveSlot2"));
+        Assert.False(SaverAdapter.CommonHasKey("saveSlot4"));
+        Assert.Equal(2, SaverAdapter.CommonGetInt("currentPlayer", -1));
+        NoErrors();
+    }
+
+    [Fact]
     public void Profiles_empty_name_is_refused()
     {
         BootToMenu();

@@ -257,11 +257,11 @@ namespace MainMenu
 
         private void CancelAddingProfile()
         {
-            // After cancelling, the first filled slot becomes current; if none exists the current
-            // index is left unchanged.
+            // After cancelling, a current slot without a profile gives way to the first filled
+            // slot; a filled current slot, or no filled slot at all, leaves the index unchanged.
             SetWindowState(_createPlayerWindow, false);
             // Get first created slot
-            for (int i = 0; i < PROFILES_COUNT; i++)
+            for (int i = 0; i < PROFILES_COUNT && _profiles[_currentPlayer] == null; i++)
             {
                 if (_profiles[i] != null)
                 {
@@ -350,10 +350,10 @@ namespace MainMenu
         private void ShowCreateProfileWindow(int slotIndex)
         {
             _createProfileSlotIndex = slotIndex;
-            // The field starts with the localized placeholder name, and cancel is hidden so
-            // creation must be finished.
+            // The field starts with the localized placeholder name, and cancel is hidden while no
+            // player exists yet, so the first creation must be finished.
             playerNameInput.text = LocalizationController.GetLocalizedString("Menu", "Player name");
-            _cancelButton.gameObject.SetActive(false);
+            _cancelButton.gameObject.SetActive(SaverAdapter.CommonHasKey("currentPlayer"));
             SetWindowState(_createPlayerWindow, true);
         }
 
