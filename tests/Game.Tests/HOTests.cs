@@ -925,10 +925,12 @@ public class HOTests : GameTest
         NoErrors();
     }
 
+    void TalkAsset() => Asset("Dialogues/" + Ho + "/talk.asset", "{\"StartNodeIndex\":0,\"Nodes\":[{\"Tasks\":[],\"Dependencies\":[],\"Transition\":{\"$type\":\"DialogueSystem.Data.Nodes.NodeTransitionCommonData\",\"NextNodeIndex\":-1}}]}");
+
     [Fact]
     public void Dialogue_stage_runs_its_dialogue_and_the_dialogue_end_completes_the_stage()
     {
-        Asset("Dialogues/" + Ho + "/talk.asset", "{\"StartNodeIndex\":0,\"Nodes\":[{\"Tasks\":[],\"Dependencies\":[],\"Transition\":{\"$type\":\"DialogueSystem.Data.Nodes.NodeTransitionCommonData\",\"NextNodeIndex\":-1}}]}");
+        TalkAsset();
         PlayHo(() => new HOStageBase[] { Scenes.Set(Stage(new HOStageDialogue()), "_dialogueName", "talk") });
         Until(() => DialogueSystem.DialogueManager.Instance.IsDialogueActive, "the dialogue");
         Assert.Equal(0, Saved);
@@ -937,6 +939,23 @@ public class HOTests : GameTest
         Until(() => Won, "the win event");
         Assert.Equal(1, Saved);
         Assert.True(DialogueSystem.DialogueManager.Instance.IsDialogueActiveOrComplete("talk"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void Dialogue_stage_whose_dialogue_already_ran_completes_at_once()
+    {
+        TalkAsset();
+        GameObject a = null;
+        PlayHo(() => { a = Item("a"); return new HOStageBase[] { ItemStage("s1", Task("ta", a)), Scenes.Set(Stage(new HOStageDialogue(), "s2"), "_dialogueName", "talk") }; });
+        DialogueSystem.DialogueManager.Instance.StartDialogue("talk"); // played by another trigger of the scene
+        Until(() => DialogueSystem.DialogueManager.Instance.IsDialogueActive, "the dialogue");
+        Click(DialogueSystem.DialogueManager.Instance.transform.Find("DialogueView/Skip"));
+        Until(() => !DialogueSystem.DialogueManager.Instance.IsDialogueActive, "the dialogue end");
+        Frames(120); // the HUD slides out and back in
+        Unlocked();
+        Click(a);
+        Until(() => Won, "the win event");
         NoErrors();
     }
 }

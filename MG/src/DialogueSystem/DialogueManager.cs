@@ -444,6 +444,11 @@ namespace DialogueSystem
             return IsDialogueCompleted(dialogueId, sceneName);
         }
 
+        public bool IsDialogueComplete(string dialogueId)
+        {
+            return IsDialogueCompleted(dialogueId, GetDialogueSceneName(_commonDialogues.ContainsKey(dialogueId)));
+        }
+
         public GameObject GetHintTarget()
         {
             Type transitionType = _currentNode.Transition.GetType();

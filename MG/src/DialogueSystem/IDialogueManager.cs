@@ -16,6 +16,8 @@ namespace DialogueSystem
 
         bool IsDialogueActiveOrComplete(string dialogueId);
 
+        bool IsDialogueComplete(string dialogueId);
+
         GameObject GetHintTarget();
 
         IEnumerable<GameObject> GetTutorialTargets();

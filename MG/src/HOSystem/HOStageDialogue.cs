@@ -35,11 +35,15 @@ namespace HOSystem
                 return;
             }
 
-            // Avoids restarting a dialogue that is already running or done; if it is already
-            // complete, this stage relies on the saved flag or a later finish event.
+            // Avoids restarting a dialogue that is already running or done; one already complete
+            // sends no finish event, so it completes the stage at once.
             if (!DialogueManagerWrapper.Instance.IsDialogueActiveOrComplete(_dialogueName))
             {
                 DialogueManagerWrapper.Instance.StartDialogue(_dialogueName, false, -1);
+            }
+            else if (DialogueManagerWrapper.Instance.IsDialogueComplete(_dialogueName))
+            {
+                OnDialogueFinish();
             }
         }
 

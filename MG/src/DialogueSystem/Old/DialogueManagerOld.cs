@@ -76,6 +76,8 @@ namespace DialogueSystem.Old
             return _active?.Id == dialogueId || IsDialogueCompleted(dialogueId);
         }
 
+        public bool IsDialogueComplete(string dialogueId) => IsDialogueCompleted(dialogueId);
+
         public GameObject GetHintTarget() => _controller.ActiveButtons.FirstOrDefault();
 
         public IEnumerable<GameObject> GetTutorialTargets() => _controller.ActiveButtons;
