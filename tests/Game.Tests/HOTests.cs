@@ -436,6 +436,31 @@ public class HOTests : GameTest
     }
 
     [Fact]
+    public void Drag_drop_stage_after_another_keeps_its_items_still_until_it_loads()
+    {
+        GameObject a = null, key = null, lockZone = null;
+        PlayHo(() =>
+        {
+            a = Item("a");
+            lockZone = DropZone("lock");
+            key = Draggable("key", lockZone);
+            var stage = Stage(new HOStageDragDrop { MarkList = new List<HOMark>(),
+                TaskList = new List<HOStageDragDrop.HOTaskDragDrop> { new HOStageDragDrop.HOTaskDragDrop("unlock") { DropItemGameObjects = key, DropZoneGameObjects = lockZone } } }, "s2");
+            Scenes.Set(stage, "_panelMode", HOStageDragDrop.PanelMode.TaskPanel);
+            return new HOStageBase[] { ItemStage("s1", Task("ta", a)), stage };
+        }, more: () => Scenes.Add<DraggableObjectsController>("DraggableObjects"));
+        Assert.False(Input(key)); // a task without a completed object too
+        Assert.False(Input(lockZone));
+
+        Click(a);
+        Until(() => Input(key), "the drag-drop stage");
+        Unlocked();
+        PickDrop(key, lockZone.transform.position);
+        Until(() => Won, "the win event");
+        NoErrors();
+    }
+
+    [Fact]
     public void Pair_search_saves_a_pair_picked_together_and_drops_a_wrong_pair()
     {
         GameObject[] o = null;
@@ -639,6 +664,29 @@ public class HOTests : GameTest
         Assert.Equal(0, SaverAdapter.GetInt("mini_desk_0"));
         PickDrop(stamp, cell.transform.position);
         Assert.Equal(1, SaverAdapter.GetInt("mini_desk_0"));
+        Until(() => Won, "the win event");
+        NoErrors();
+    }
+
+    [Fact]
+    public void Mini_HO_drag_drop_stage_keeps_its_items_still_until_the_stage_before_it_is_won()
+    {
+        GameObject cup = null, key = null, lockZone = null;
+        PlayMini(root =>
+        {
+            cup = UiItem("cup", UiCanvas(root));
+            lockZone = DropZone("lock");
+            key = Draggable("key", lockZone, root);
+            return new MiniHOStageBase[] { new MiniHOStageWithTaskPanel { StageName = "s1", TaskList = new List<HOTask> { Task("cup", cup) }, MarkList = new List<HOMark>() },
+                new MiniHOStageDragDrop { StageName = "s2", MarkList = new List<HOMark>(), TaskList = new List<MiniHOStageDragDrop.HOTaskDragDrop> {
+                    new MiniHOStageDragDrop.HOTaskDragDrop("unlock") { DropItemGameObjects = key, DropZoneGameObjects = lockZone } } } };
+        }, () => Scenes.Add<DraggableObjectsController>("DraggableObjects"));
+        Assert.False(Input(key)); // a task without a completed object too
+        Assert.False(Input(lockZone));
+
+        Click(cup);
+        Until(() => Input(key), "the drag-drop stage");
+        PickDrop(key, lockZone.transform.position);
         Until(() => Won, "the win event");
         NoErrors();
     }

@@ -61,15 +61,14 @@ namespace HOSystem
         {
             base.Init(hOController);
 
-            // Only tasks that have a completed object get their inputs turned off and the
-            // completed object hidden here; tasks without one keep their scene state until
-            // LoadStage.
+            // Every task gets its inputs turned off until LoadStage, and a completed object, if
+            // any, is hidden.
             foreach (HOTaskDragDrop task in TaskList)
             {
+                HOManager.SetInputGameObject(task.DropItemGameObjects, false);
+                HOManager.SetInputGameObject(task.DropZoneGameObjects, false);
                 if (task.CompletedGameObjects != null)
                 {
-                    HOManager.SetInputGameObject(task.DropItemGameObjects, false);
-                    HOManager.SetInputGameObject(task.DropZoneGameObjects, false);
                     HOManager.SetVisibleGameObject(task.CompletedGameObjects, false);
                 }
             }

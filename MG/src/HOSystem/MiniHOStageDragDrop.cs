@@ -56,12 +56,11 @@ namespace HOSystem
 			base.Init(miniHOController);
 			foreach (HOTaskDragDrop task in TaskList)
 			{
-				// Tasks without a CompletedGameObjects object are left untouched here; their input
-				// is set later by LoadStage and UpdateInputs.
+				// Every task starts without input; LoadStage and UpdateInputs set it later.
+				HOManager.SetInputGameObject(task.DropItemGameObjects, isActive: false);
+				HOManager.SetInputGameObject(task.DropZoneGameObjects, isActive: false);
 				if (task.CompletedGameObjects != null)
 				{
-					HOManager.SetInputGameObject(task.DropItemGameObjects, isActive: false);
-					HOManager.SetInputGameObject(task.DropZoneGameObjects, isActive: false);
 					HOManager.SetVisibleGameObject(task.CompletedGameObjects, isVisible: false);
 				}
 			}

@@ -57,18 +57,18 @@ namespace HOSystem
         }
 
         /// <summary>
-        /// Tasks without CompletedGameObjects are left untouched here, so their objects keep
-        /// whatever input and visibility the scene gives them.
+        /// Every task starts without input; tasks without CompletedGameObjects keep the
+        /// visibility the scene gives them.
         /// </summary>
         public override void Init(MiniHOController miniHOController)
         {
             base.Init(miniHOController);
             foreach (var task in TaskList)
             {
+                HOManager.SetInputGameObject(task.FindGameObjects, false);
+                HOManager.SetInputGameObject(task.TaskZoneGameObjects, false);
                 if (task.CompletedGameObjects != null)
                 {
-                    HOManager.SetInputGameObject(task.FindGameObjects, false);
-                    HOManager.SetInputGameObject(task.TaskZoneGameObjects, false);
                     HOManager.SetVisibleGameObject(task.LightAfterFindGameObject, false);
                     HOManager.SetVisibleGameObject(task.CompletedGameObjects, false);
                 }
