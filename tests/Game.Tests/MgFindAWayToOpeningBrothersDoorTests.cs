@@ -377,11 +377,15 @@ public partial class MgFindAWayToOpeningBrothersDoorTests : MgTest
 
     // ---- Getting access card ----
     MG.Gettingaccesscard.MmgGettingaccesscardItem _card;
+    Component _cardFirst;
 
-    /// <summary>A zone from (0,0) to the win point (300,0); the card (a sprite with its collider) follows the pointer and stops if it jumps more than 200 units.</summary>
-    void PlayCard() => PlayMg("mg_gettingaccesscard", _ =>
+    /// <summary>A zone from (0,0) to the win point (300,0); the card (a sprite with its collider) follows the pointer and stops if it jumps more than 200 units.
+    /// With <paramref name="first"/>, a stage before it waits for that one button to be clicked.</summary>
+    void PlayCard(Func<MgManager, Component> first = null) => PlayMg("mg_gettingaccesscard", _ =>
     {
-        var stage = Staged<MG.Gettingaccesscard.MmgGettingaccesscardStage>("mg_gettingaccesscard");
+        var mg = BuildMg<MgStagedManager>("mg_gettingaccesscard");
+        _cardFirst = first?.Invoke(mg);
+        var stage = Stage<MG.Gettingaccesscard.MmgGettingaccesscardStage>(mg);
         var zone = IgnoreRaycast(Piece<MG.Gettingaccesscard.MmgGettingaccesscardZone>(stage, "zone", typeof(BoxCollider2D)));
         With(zone.GetComponent<BoxCollider2D>(), ("isTrigger", true), ("size", new Vector2(500, 100)));
         zone.transform.localPosition = new Vector3(150, 0);
@@ -398,6 +402,25 @@ public partial class MgFindAWayToOpeningBrothersDoorTests : MgTest
     public void Gettingaccesscard_card_led_slowly_along_the_zone_reaches_the_reader()
     {
         PlayCard();
+        DragThrough(_card, new Vector3(100, 0), new Vector3(200, 0), new Vector3(300, 0));
+        AssertWon("mg_gettingaccesscard");
+        NoErrors();
+    }
+
+    [Fact]
+    public void Gettingaccesscard_card_stage_after_another_starts_with_the_card_inside_its_zone()
+    {
+        PlayCard(mg =>
+        {
+            var stage = Stage<MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage>(mg, "First");
+            var piece = At(Piece<MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderObject>(UiCanvas(stage.transform), "a", typeof(CanvasGroup), typeof(Image)), -300, -200);
+            Scenes.Set(stage, "_clicksInTheRightOrder", new[] { new MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage.CorrectClick { ObjToClick = piece, ActionSteps = new() } });
+            Scenes.Set(stage, "_wrongClicks", Enumerable.Range(0, 3).Select(_ => new MG.ClicksInTheRightOrder.MmgClicksInTheRightOrderStage.WrongClick { ActionSteps = new() }).ToArray());
+            return piece;
+        });
+        Click(_cardFirst);
+        Until(() => SavedState("mg_gettingaccesscard").CurrentStageIndex == 1, "the card stage");
+        Unlocked();
         DragThrough(_card, new Vector3(100, 0), new Vector3(200, 0), new Vector3(300, 0));
         AssertWon("mg_gettingaccesscard");
         NoErrors();

@@ -38,8 +38,6 @@ namespace MG.Gettingaccesscard
         public override void BeginStage(Action onComplete)
         {
             base.BeginStage(onComplete);
-            // Reset at start, since trigger counts are not saved with the state.
-            _item.InsideZoneCounter = 0;
         }
 
         public override bool CheckWin()
@@ -56,6 +54,10 @@ namespace MG.Gettingaccesscard
 
         public override void Init()
         {
+            // Reset here, before any zone can report the card, since trigger counts are not saved
+            // with the state; a zone the card already overlaps when the stage begins sends no new
+            // enter.
+            _item.InsideZoneCounter = 0;
             var mmgGettingaccesscardItems = GetComponentsInChildren<MmgGettingaccesscardItem>();
             foreach (var item in mmgGettingaccesscardItems)
             {
