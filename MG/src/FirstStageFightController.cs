@@ -329,7 +329,6 @@ public class FirstStageFightController : AMgStageController<FirstStageFightContr
     {
         StageComplete();
         yield return new WaitForSeconds(1);
-        OnStageCompleted?.Invoke();
     }
 
     public override void UpdateState(State state)
